@@ -1,0 +1,13 @@
+using SellaZo.Models.DB;
+using SellaZo.Services;
+using GalroLia.base_data;
+
+/// <summary>
+/// Has no fields or methods, so constructing it checks nothing.
+/// </summary>
+public class ContestRequirementChecker
+{
+    public ContestRequirementChecker ()
+    {
+    }
+}

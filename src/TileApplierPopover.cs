@@ -1,0 +1,108 @@
+using UnityEngine;
+using Cirrious.MvvmCross.Binding.BindingContext;
+using Cirrious.MvvmCross.Unity.Views;
+using SellaZo.Models.DB;
+
+/// <summary>
+/// Overlay for applying, rotating or cancelling a floor tile or wallpaper, with its name, total
+/// cost and tag info.
+/// </summary>
+[MvxUnityView("Views/WorldOverlay/TileApplierPopover")]
+public class TileApplierPopover : BaseView<TileApplierViewModel>
+{
+	public UIFollow Follow;
+
+	public UIButton ApplyButton;
+	public UIButton RotateButton;
+	public UIButton CancelButton;
+
+	public UIButton ExpandAllButton;
+	
+	public UILabel TotalCostLabel;
+	
+	public UILabel NameLabel;
+	
+	public UIButton InfoButton;
+	public GameObject InfoContainer;
+	public UILabel InfoText;
+
+	protected override void Awake () {
+
+       base.Awake();
+
+       this.DelayBind(_ => {
+				
+			this.CreateBindingSet<TileApplierPopover, TileApplierViewModel>()
+				.Bind(ApplyButton).To(x=>x.ApplyCommand)
+				.Bind(ExpandAllButton).To(x=>x.ExpandAllCommand)
+				.Bind(((Component)RotateButton).gameObject).For("active").To(x=>x.ShowRotateButton)
+				.Bind(((Component)CancelButton).gameObject).For("active").To(x=>x.ShowCancelButton)
+				.Bind(RotateButton).To(x=>x.RotateCommand)
+				.Bind(CancelButton).To(x=>x.CancelCommand)
+				.Bind(NameLabel).To(x=>x.TileName)
+				.Bind(TotalCostLabel).To(x=>x.TotalCost).WithConversion(Converters.StringFormat,"Total: {0}")
+				.Bind(((Component)TotalCostLabel).gameObject).For("active").To(x=>x.IsBuy)
+				.Apply();
+
+			// Rebuilds the tag text on every UpdateInfo change; disposed together with the view.
+			AddDisposable(ViewModel.WeakSubscribe<bool>(() => ViewModel.UpdateInfo, (s,e) => { OnUpdateInfoChanged(); }));
+
+			InfoContainer.SetActive (false);
+			
+			OnUpdateInfoChanged();
+		});
+	}
+
+	public void SetIsWallpaper(bool isWallpaper)
+	{
+	}
+
+	void OnUpdateInfoChanged()
+	{
+		// Cleared first so a TileObject of neither type, or null, leaves the text empty and hides
+		// the info button below.
+		InfoText.text = string.Empty;
+
+		if (ViewModel.TileObject != null)
+		{
+			if (ViewModel.TileObject is OmgWallpaper)
+			{
+				UpdateInfoText((OmgWallpaper) ViewModel.TileObject);
+			}
+			if (ViewModel.TileObject is OmgFloorTile)
+			{
+				UpdateInfoText((OmgFloorTile) ViewModel.TileObject);
+			}
+		}
+
+		// Hidden when tag info is locked or there are no tags; the button is not shown again here.
+		if (!GameController.Instance.UserDataService.IsAssetTagInfoUnlocked || string.IsNullOrEmpty(InfoText.text))
+		{
+			InfoButton.gameObject.SetActive(false);
+			InfoContainer.SetActive(false);
+		}
+	}
+
+	private void UpdateInfoText(OmgWallpaper obj)
+	{
+		// Six feature tag ids then three color tag ids, joined by a space that Trim drops when one
+		// side is empty.
+		InfoText.text = (GameController.Instance.UserDataService.GetFeatureTagNames(new int[] { obj.Wallpaper.FeatureTagId1,
+				obj.Wallpaper.FeatureTagId2, obj.Wallpaper.FeatureTagId3, obj.Wallpaper.FeatureTagId4, obj.Wallpaper.FeatureTagId5,
+				obj.Wallpaper.FeatureTagId6 }) + " " + GameController.Instance.UserDataService.GetColorTagNames(new int[] { obj.Wallpaper.ColorTagId1, 
+				obj.Wallpaper.ColorTagId2, obj.Wallpaper.ColorTagId3 })).Trim();
+	}
+
+	private void UpdateInfoText(OmgFloorTile obj)
+	{
+		InfoText.text = (GameController.Instance.UserDataService.GetFeatureTagNames(new int[] { obj.FloorTile.FeatureTagId1,
+				obj.FloorTile.FeatureTagId2, obj.FloorTile.FeatureTagId3, obj.FloorTile.FeatureTagId4, obj.FloorTile.FeatureTagId5,
+				obj.FloorTile.FeatureTagId6 }) + " " + GameController.Instance.UserDataService.GetColorTagNames(new int[] { obj.FloorTile.ColorTagId1, 
+				obj.FloorTile.ColorTagId2, obj.FloorTile.ColorTagId3 })).Trim();
+	}
+
+	public void OnInfoButtonClicked(bool value)
+	{
+		InfoContainer.SetActive(value);
+	}
+}
