@@ -1,0 +1,193 @@
+// Stand-in for the engine's GameObject (UnityEngine): components, activation, tags, layers, Find, messages.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> m_components = new List<Component>();
+        internal bool m_activeSelf = true;
+        internal bool m_isAsset;
+        internal bool m_dontDestroy;
+        Transform m_transform;
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name) : this(name, new Type[0]) { }
+        public GameObject(string name, params Type[] components)
+        {
+            this.name = name;
+            m_isAsset = EngineHost.s_buildingAsset;
+            m_transform = new Transform();
+            m_transform.m_gameObject = this;
+            m_components.Add(m_transform);
+            if (!m_isAsset) EngineHost.Register(this);
+            foreach (Type t in components) AddComponent(t);
+        }
+
+        public Transform transform { get { return m_transform; } }
+        internal void ReplaceTransform(Transform t) { m_components[m_components.IndexOf(m_transform)] = t; m_transform = t; }
+        public GameObject gameObject { get { return this; } }
+        public int layer { get; set; }
+        public string tag { get; set; } = "Untagged";
+        public bool isStatic { get; set; }
+        public bool activeSelf { get { return m_activeSelf; } }
+        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
+        public bool activeInHierarchy
+        {
+            get
+            {
+                for (Transform t = m_transform; t != null; t = t.m_parent)
+                    if (!t.gameObject.m_activeSelf) return false;
+                return true;
+            }
+        }
+        public Scene scene { get { return SceneManager.GetActiveScene(); } }
+
+        public void SetActive(bool value)
+        {
+            if (m_activeSelf == value || m_destroyed) return;
+            bool parentActive = m_transform.m_parent == null || m_transform.m_parent.gameObject.activeInHierarchy;
+            if (!value && parentActive) EngineHost.Deactivate(this);
+            m_activeSelf = value;
+            if (value && parentActive) EngineHost.Activate(this);
+        }
+        public void SetActiveRecursively(bool state)
+        {
+            foreach (Transform t in m_transform.GetComponentsInChildren<Transform>(true)) t.gameObject.SetActive(state);
+        }
+
+        public bool CompareTag(string tag) { return this.tag == tag; }
+
+        public Component AddComponent(Type componentType)
+        {
+            foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                    if (req != null && GetComponent(req) == null) AddComponent(req);
+            if (componentType == typeof(Transform)) return m_transform;
+            Component c = (Component)Activator.CreateInstance(componentType, true);
+            c.m_gameObject = this;
+            if (c is Transform tr) { tr.CopyFrom(m_transform); ReplaceTransform(tr); }
+            else m_components.Add(c);
+            EngineHost.ComponentAdded(c);
+            return c;
+        }
+        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+        public Component AddComponent(string className) { return AddComponent(EngineHost.FindType(className)); }
+
+        public Component GetComponent(Type type)
+        {
+            foreach (Component c in m_components) if (type.IsInstanceOfType(c) && Alive(c)) return c;
+            return null;
+        }
+        public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
+        public Component GetComponent(string type)
+        {
+            foreach (Component c in m_components) if (c.GetType().Name == type && Alive(c)) return c;
+            return null;
+        }
+        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
+        public Component[] GetComponents(Type type) { return m_components.Where(c => type.IsInstanceOfType(c) && Alive(c)).ToArray(); }
+        public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
+        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
+
+        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
+        public Component GetComponentInChildren(Type type, bool includeInactive) { return GetComponentsInChildren(type, includeInactive).FirstOrDefault(); }
+        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
+        public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
+        public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
+        {
+            var list = new List<Component>();
+            Collect(this, type, includeInactive, list);
+            return list.ToArray();
+        }
+        static void Collect(GameObject go, Type type, bool includeInactive, List<Component> list)
+        {
+            if (!includeInactive && !go.activeInHierarchy) return;
+            list.AddRange(go.GetComponents(type));
+            foreach (Transform child in go.m_transform.m_children.ToArray()) Collect(child.gameObject, type, includeInactive, list);
+        }
+        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
+        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
+
+        public Component GetComponentInParent(Type type) { return GetComponentsInParent(type, false).FirstOrDefault(); }
+        public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
+        public Component[] GetComponentsInParent(Type type) { return GetComponentsInParent(type, false); }
+        public Component[] GetComponentsInParent(Type type, bool includeInactive)
+        {
+            var list = new List<Component>();
+            for (Transform t = m_transform; t != null; t = t.m_parent)
+                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents(type));
+            return list.ToArray();
+        }
+        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
+        public T[] GetComponentsInParent<T>(bool includeInactive) { return GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray(); }
+
+        // Messages: every MonoBehaviour on the object with a method of that name (0 or 1 parameter).
+        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            if (!EngineHost.Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
+        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+        {
+            bool any = false;
+            foreach (Transform t in m_transform.GetComponentsInChildren<Transform>()) any |= EngineHost.Send(t.gameObject, methodName, parameter);
+            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+        }
+        public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
+        public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
+        public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
+        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
+        {
+            bool any = false;
+            for (Transform t = m_transform; t != null; t = t.m_parent) any |= EngineHost.Send(t.gameObject, methodName, value);
+            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
+        }
+
+        // Find: by name, or by path from a root ("a/b/c"); active objects only.
+        public static GameObject Find(string name)
+        {
+            if (name.Contains("/"))
+            {
+                string path = name.TrimStart('/');
+                foreach (GameObject root in EngineHost.RootObjects)
+                {
+                    if (!root.activeSelf) continue;
+                    int slash = path.IndexOf('/');
+                    if (root.name != path.Substring(0, slash)) continue;
+                    Transform t = root.transform.Find(path.Substring(slash + 1));
+                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+                }
+                return null;
+            }
+            return EngineHost.AllSceneObjects(false).FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+        }
+        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
+        public static GameObject FindGameObjectWithTag(string tag) { return EngineHost.AllSceneObjects(false).FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
+        public static GameObject[] FindGameObjectsWithTag(string tag) { return EngineHost.AllSceneObjects(false).Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
+
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>();
+            go.AddComponent<MeshRenderer>();
+            if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
+            return go;
+        }
+    }
+
+    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+}
