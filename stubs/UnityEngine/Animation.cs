@@ -50,6 +50,13 @@ namespace UnityEngine
             float dt = b.time - a.time, t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
             return (2 * t3 - 3 * t2 + 1) * a.value + (t3 - 2 * t2 + t) * a.outTangent * dt + (-2 * t3 + 3 * t2) * b.value + (t3 - t2) * b.inTangent * dt;
         }
+        // SmoothTangents: the key's in and out tangents made equal (their mean, weighted by 'weight' towards flat).
+        public void SmoothTangents(int index, float weight)
+        {
+            Keyframe k = m_keys[index];
+            k.inTangent = k.outTangent = (k.inTangent + k.outTangent) * 0.5f * (1f - weight);
+            m_keys[index] = k;
+        }
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             float s = (valueEnd - valueStart) / (timeEnd - timeStart);
@@ -111,7 +118,10 @@ namespace UnityEngine
         public void AddMixingTransform(Transform mix) { }
         public void AddMixingTransform(Transform mix, bool recursive) { }
     }
-    public class TrackedReference { }
+    public class TrackedReference
+    {
+        public static implicit operator bool(TrackedReference exists) { return !ReferenceEquals(exists, null); }
+    }
 
     // Animation: legacy clip player; a state plays until its clip's length has passed (or forever when it loops).
     public sealed class Animation : Behaviour, IEnumerable
@@ -182,6 +192,13 @@ namespace UnityEngine
         public AnimationClip this[AnimationClip clip] { get { return this[clip.name]; } set { this[clip.name] = value; } }
         public override AnimationClip[] animationClips { get { return m_overrides.Values.Where(c => c != null).ToArray(); } }
         public int overridesCount { get { return m_overrides.Count; } }
+        public void GetOverrides(List<KeyValuePair<AnimationClip, AnimationClip>> overrides)
+        {
+            overrides.Clear();
+            foreach (AnimationClip clip in runtimeAnimatorController != null ? runtimeAnimatorController.animationClips : new AnimationClip[0])
+                overrides.Add(new KeyValuePair<AnimationClip, AnimationClip>(clip, this[clip.name]));
+        }
+        public void ApplyOverrides(IList<KeyValuePair<AnimationClip, AnimationClip>> overrides) { foreach (var kv in overrides) if (kv.Key != null) this[kv.Key.name] = kv.Value; }
     }
 
     public struct AnimatorStateInfo

@@ -70,3 +70,9 @@ namespace UnityEngine
         void OnAfterDeserialize();
     }
 }
+
+namespace UnityEngine
+{
+    // The engine's old networking marker for remote-callable methods: a plain attribute here.
+    [AttributeUsage(AttributeTargets.Method)] public sealed class RPC : Attribute { }
+}
