@@ -108,11 +108,19 @@ namespace UnityEngine
             }
         }
 
+        // The game's types copy their serialized fields; the stand-in's own (engine) types copy all their fields.
         static void CopyFields(object src, object dst, Dictionary<object, object> map, int depth)
         {
             if (src is Behaviour b) ((Behaviour)dst).enabled = b.enabled;
-            foreach (FieldInfo f in SerializedFields(src.GetType()))
+            IEnumerable<FieldInfo> fields = src.GetType().Assembly == typeof(Object).Assembly ? EngineFields(src.GetType()) : SerializedFields(src.GetType());
+            foreach (FieldInfo f in fields)
                 f.SetValue(dst, CopyValue(f.GetValue(src), map, depth));
+        }
+        static IEnumerable<FieldInfo> EngineFields(Type type)
+        {
+            for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!typeof(Delegate).IsAssignableFrom(f.FieldType)) yield return f;
         }
 
         static object CopyValue(object v, Dictionary<object, object> map, int depth)

@@ -10,11 +10,16 @@ namespace UnityEngine
         public static bool isDebugBuild { get { return true; } }
         public static bool developerConsoleVisible { get; set; }
 
+        [ThreadStatic] static bool s_inHandler;
+
         internal static void Write(LogType type, string message, string stackTrace)
         {
             string prefix = type == LogType.Log ? "[log] " : type == LogType.Warning ? "[warning] " : type == LogType.Exception ? "[exception] " : type == LogType.Assert ? "[assert] " : "[error] ";
             lock (typeof(Debug)) Console.WriteLine(prefix + message);
-            Application.RaiseLog(message, stackTrace ?? "", type);
+            if (s_inHandler) return;                 // a log handler that logs does not call itself again
+            s_inHandler = true;
+            try { Application.RaiseLog(message, stackTrace ?? "", type); }
+            finally { s_inHandler = false; }
         }
 
         public static void Log(object message) { Write(LogType.Log, Str(message), null); }

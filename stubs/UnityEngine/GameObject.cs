@@ -65,7 +65,7 @@ namespace UnityEngine
         {
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && GetComponent(req) == null) AddComponent(req);
+                    if (req != null && GetComponent(req) == null && (!req.IsAbstract || req == typeof(Collider))) AddComponent(req == typeof(Collider) ? typeof(BoxCollider) : req);
             if (componentType == typeof(Transform)) return m_transform;
             Component c = (Component)Activator.CreateInstance(componentType, true);
             c.m_gameObject = this;
