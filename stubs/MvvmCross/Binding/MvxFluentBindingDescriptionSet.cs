@@ -1,0 +1,199 @@
+// Stand-in for MvvmCross's fluent bindings (Cirrious.MvvmCross.Binding.BindingContext):
+// set.Bind(target).For(..).To(..).WithConversion(..), then Apply() makes the bindings on the owner's context.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq.Expressions;
+using System.Windows.Input;
+using Cirrious.CrossCore;
+using Cirrious.CrossCore.Converters;
+using Cirrious.CrossCore.Platform;
+using Cirrious.MvvmCross.Binding.Bindings;
+using Cirrious.MvvmCross.Binding.Bindings.Target;
+using Cirrious.MvvmCross.Binding.Bindings.Target.Construction;
+
+namespace Cirrious.MvvmCross.Binding.BindingContext
+{
+    public abstract class MvxBaseFluentBindingDescription
+    {
+        protected MvxBaseFluentBindingDescription(object target)
+        {
+            Target = target;
+            Description = new MvxBindingDescription { Mode = MvxBindingMode.Default };
+        }
+
+        internal object Target { get; private set; }
+        internal MvxBindingDescription Description { get; private set; }
+
+        /// <summary>
+        /// Makes the binding and registers it with the context; the target name defaults to the name
+        /// registered for the target's type.
+        /// </summary>
+        internal void Apply(IMvxBindingContext context)
+        {
+            var targetName = Description.TargetName;
+            if (string.IsNullOrEmpty(targetName))
+            {
+                IMvxBindingNameLookup names;
+                if (Mvx.TryResolve(out names))
+                    targetName = names.DefaultFor(Target.GetType());
+            }
+            if (string.IsNullOrEmpty(targetName))
+            {
+                MvxBindingTrace.Trace(MvxTraceLevel.Error, "No target name for {0} (bound to '{1}')", Target.GetType().Name, Description.SourcePath);
+                return;
+            }
+            IMvxTargetBindingFactoryRegistry registry;
+            if (!Mvx.TryResolve(out registry))
+                registry = new MvxTargetBindingFactoryRegistry();
+            IMvxTargetBinding targetBinding;
+            if (!registry.TryCreateBinding(Target, targetName, out targetBinding))
+                return;
+            context.RegisterBinding(Target, new MvxFullBinding(targetBinding, Description));
+        }
+    }
+
+    public class MvxFluentBindingDescription<TTarget, TSource> : MvxBaseFluentBindingDescription where TTarget : class
+    {
+        public MvxFluentBindingDescription(TTarget target)
+            : base(target)
+        {
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> For(string targetPropertyName)
+        {
+            Description.TargetName = targetPropertyName;
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> For(Expression<Func<TTarget, object>> targetProperty)
+        {
+            Description.TargetName = MvxPropertyNameExtensions.GetPropertyPathFromExpression(targetProperty);
+            return this;
+        }
+
+        /// <summary>A dotted property path on the source; anything else is not a path and is refused.</summary>
+        public MvxFluentBindingDescription<TTarget, TSource> To(string sourcePropertyPath)
+        {
+            if (sourcePropertyPath != null && !System.Text.RegularExpressions.Regex.IsMatch(sourcePropertyPath, @"^\s*([A-Za-z_][A-Za-z0-9_]*(\.[A-Za-z_][A-Za-z0-9_]*)*|\.?)\s*$"))
+            {
+                MvxBindingTrace.Trace(MvxTraceLevel.Error, "Binding expression not supported: {0}", sourcePropertyPath);
+                sourcePropertyPath = null;
+            }
+            Description.SourcePath = sourcePropertyPath == null ? null : sourcePropertyPath.Trim();
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> To(Expression<Func<TSource, object>> sourceProperty)
+        {
+            Description.SourcePath = MvxPropertyNameExtensions.GetPropertyPathFromExpression(sourceProperty);
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> WithConversion(IMvxValueConverter converter, object converterParameter = null)
+        {
+            Description.Converter = converter;
+            Description.ConverterParameter = converterParameter;
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> WithFallback(object fallback)
+        {
+            Description.FallbackValue = fallback;
+            Description.HasFallbackValue = true;
+            return this;
+        }
+
+        /// <summary>The bound command runs with this parameter.</summary>
+        public MvxFluentBindingDescription<TTarget, TSource> CommandParameter(object parameter)
+        {
+            return WithConversion(new MvxCommandParameterValueConverter(), parameter);
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> Mode(MvxBindingMode mode)
+        {
+            Description.Mode = mode;
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> OneWay() { return Mode(MvxBindingMode.OneWay); }
+        public MvxFluentBindingDescription<TTarget, TSource> TwoWay() { return Mode(MvxBindingMode.TwoWay); }
+        public MvxFluentBindingDescription<TTarget, TSource> OneTime() { return Mode(MvxBindingMode.OneTime); }
+        public MvxFluentBindingDescription<TTarget, TSource> OneWayToSource() { return Mode(MvxBindingMode.OneWayToSource); }
+    }
+
+    public class MvxFluentBindingDescriptionSet<TOwner, TSource> where TOwner : class, IMvxBindingContextOwner
+    {
+        private readonly TOwner _owner;
+        private readonly List<MvxBaseFluentBindingDescription> _descriptions = new List<MvxBaseFluentBindingDescription>();
+
+        public MvxFluentBindingDescriptionSet(TOwner owner)
+        {
+            _owner = owner;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> Bind<TTarget>(TTarget target) where TTarget : class
+        {
+            var description = new MvxFluentBindingDescription<TTarget, TSource>(target);
+            _descriptions.Add(description);
+            return description;
+        }
+
+        public MvxFluentBindingDescription<TOwner, TSource> Bind()
+        {
+            return Bind(_owner);
+        }
+
+        /// <summary>Makes every binding described so far on the owner's binding context (one without a target is skipped).</summary>
+        public void Apply()
+        {
+            var context = _owner.BindingContext;
+            if (context == null)
+            {
+                MvxBindingTrace.Trace(MvxTraceLevel.Error, "{0} has no binding context: bindings not applied", _owner.GetType().Name);
+                return;
+            }
+            foreach (var description in _descriptions)
+            {
+                if (description.Target == null)
+                {
+                    MvxBindingTrace.Trace(MvxTraceLevel.Warning, "Binding to '{0}' on {1} has a null target", description.Description.SourcePath, _owner.GetType().Name);
+                    continue;
+                }
+                description.Apply(context);
+            }
+            _descriptions.Clear();
+        }
+    }
+
+    /// <summary>Wraps a bound command so that it runs with the binding's parameter.</summary>
+    internal class MvxCommandParameterValueConverter : MvxValueConverter
+    {
+        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var command = value as ICommand;
+            return command == null ? value : new MvxWrappingCommand(command, parameter);
+        }
+
+        private class MvxWrappingCommand : ICommand
+        {
+            private readonly ICommand _wrapped;
+            private readonly object _parameter;
+
+            public MvxWrappingCommand(ICommand wrapped, object parameter)
+            {
+                _wrapped = wrapped;
+                _parameter = parameter;
+            }
+
+            public event EventHandler CanExecuteChanged
+            {
+                add { _wrapped.CanExecuteChanged += value; }
+                remove { _wrapped.CanExecuteChanged -= value; }
+            }
+
+            public bool CanExecute(object parameter) { return _wrapped.CanExecute(_parameter); }
+            public void Execute(object parameter) { _wrapped.Execute(_parameter); }
+        }
+    }
+}

@@ -1,0 +1,63 @@
+// Stand-in for MvvmCross's MvxNotifyPropertyChanged (Cirrious.MvvmCross.ViewModels): PropertyChanged raised
+// by name or by () => Property, moved to the main thread when raised elsewhere.
+using System;
+using System.ComponentModel;
+using System.Linq.Expressions;
+using Cirrious.CrossCore;
+using Cirrious.CrossCore.Core;
+
+namespace Cirrious.MvvmCross.ViewModels
+{
+    public interface IMvxNotifyPropertyChanged : INotifyPropertyChanged
+    {
+        void RaisePropertyChanged<T>(Expression<Func<T>> property);
+        void RaisePropertyChanged(string whichProperty);
+        void RaisePropertyChanged(PropertyChangedEventArgs changedArgs);
+    }
+
+    public abstract class MvxNotifyPropertyChanged : MvxMainThreadDispatchingObject, IMvxNotifyPropertyChanged
+    {
+        private bool _shouldAlwaysRaiseInpcOnUserInterfaceThread = true;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public bool ShouldAlwaysRaiseInpcOnUserInterfaceThread()
+        {
+            return _shouldAlwaysRaiseInpcOnUserInterfaceThread;
+        }
+
+        public void ShouldAlwaysRaiseInpcOnUserInterfaceThread(bool value)
+        {
+            _shouldAlwaysRaiseInpcOnUserInterfaceThread = value;
+        }
+
+        public virtual void RaisePropertyChanged<T>(Expression<Func<T>> property)
+        {
+            RaisePropertyChanged(MvxPropertyNameExtensions.GetPropertyNameFromExpression(property));
+        }
+
+        public virtual void RaisePropertyChanged(string whichProperty)
+        {
+            RaisePropertyChanged(new PropertyChangedEventArgs(whichProperty));
+        }
+
+        public virtual void RaiseAllPropertiesChanged()
+        {
+            RaisePropertyChanged(new PropertyChangedEventArgs(string.Empty));
+        }
+
+        public virtual void RaisePropertyChanged(PropertyChangedEventArgs changedArgs)
+        {
+            Action raise = () =>
+            {
+                var handler = PropertyChanged;
+                if (handler != null)
+                    handler(this, changedArgs);
+            };
+            if (ShouldAlwaysRaiseInpcOnUserInterfaceThread())
+                InvokeOnMainThread(raise);
+            else
+                raise();
+        }
+    }
+}
