@@ -135,6 +135,18 @@ namespace Cirrious.CrossCore.WeakSubscription
             return new MvxNamedNotifyPropertyChangedEventSubscription<T>(source, property, eventHandler);
         }
 
+        public static MvxNamedNotifyPropertyChangedEventSubscription<T> WeakSubscribe<T>(this INotifyPropertyChanged source, EventHandler<PropertyChangedEventArgs> eventHandler, Expression<Func<T>> property)
+        {
+            return new MvxNamedNotifyPropertyChangedEventSubscription<T>(source, property, eventHandler);
+        }
+
+        /// <summary>The property named by source => source.Property.</summary>
+        public static MvxNamedNotifyPropertyChangedEventSubscription<T> WeakSubscribe<TSource, T>(this TSource source, Expression<Func<TSource, T>> property, EventHandler<PropertyChangedEventArgs> eventHandler)
+            where TSource : class, INotifyPropertyChanged
+        {
+            return new MvxNamedNotifyPropertyChangedEventSubscription<T>(source, MvxPropertyNameExtensions.GetPropertyNameFromExpression(property), eventHandler);
+        }
+
         public static MvxNamedNotifyPropertyChangedEventSubscription<object> WeakSubscribe(this INotifyPropertyChanged source, string property, EventHandler<PropertyChangedEventArgs> eventHandler)
         {
             return new MvxNamedNotifyPropertyChangedEventSubscription<object>(source, property, eventHandler);
