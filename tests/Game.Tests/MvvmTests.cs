@@ -95,9 +95,11 @@ public class MvvmTests
         var view = new View();
         var coinsField = new Field();
         var nameField = new Field();
+        var pageField = new Field();
         var set = view.CreateBindingSet<View, Model>();
         set.Bind(coinsField).For(f => f.Text).To(vm => vm.Coins).WithConversion(new Coins(), "{0} coins").OneWay();
         set.Bind(nameField).To(vm => vm.Name);
+        set.Bind(pageField).For("Text").To("Format('{0} for {1}', Coins, Name)").OneWay();
         set.Apply();
 
         var model = new Model { Coins = 3, Name = "Ann" };
@@ -107,6 +109,7 @@ public class MvvmTests
 
         model.Coins = 12;
         Assert.Equal("12 coins", coinsField.Text);
+        Assert.Equal("12 for Ann", pageField.Text);
 
         nameField.Type("Bea");
         Assert.Equal("Bea", model.Name);

@@ -3,7 +3,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Linq.Expressions;
+using System.Text.RegularExpressions;
 using System.Windows.Input;
 using Cirrious.CrossCore;
 using Cirrious.CrossCore.Converters;
@@ -24,6 +26,7 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
 
         internal object Target { get; private set; }
         internal MvxBindingDescription Description { get; private set; }
+        internal bool Refused { get; set; }
 
         /// <summary>
         /// Makes the binding and registers it with the context; the target name defaults to the name
@@ -31,6 +34,8 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
         /// </summary>
         internal void Apply(IMvxBindingContext context)
         {
+            if (Refused)
+                return;
             var targetName = Description.TargetName;
             if (string.IsNullOrEmpty(targetName))
             {
@@ -72,15 +77,29 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
             return this;
         }
 
-        /// <summary>A dotted property path on the source; anything else is not a path and is refused.</summary>
+        /// <summary>
+        /// A dotted property path on the source, or Format('text {0} {1}', PathA, PathB); any other
+        /// expression is refused.
+        /// </summary>
         public MvxFluentBindingDescription<TTarget, TSource> To(string sourcePropertyPath)
         {
-            if (sourcePropertyPath != null && !System.Text.RegularExpressions.Regex.IsMatch(sourcePropertyPath, @"^\s*([A-Za-z_][A-Za-z0-9_]*(\.[A-Za-z_][A-Za-z0-9_]*)*|\.?)\s*$"))
+            const string path = @"[A-Za-z_][A-Za-z0-9_]*(\.[A-Za-z_][A-Za-z0-9_]*)*";
+            var text = (sourcePropertyPath ?? string.Empty).Trim();
+            var format = Regex.Match(text, @"^Format\(\s*'((?:[^']|'')*)'\s*((?:,\s*" + path + @"\s*)*)\)$");
+            if (format.Success)
+            {
+                Description.SourceFormat = format.Groups[1].Value.Replace("''", "'");
+                Description.SourceFormatPaths = format.Groups[2].Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(p => p.Trim()).ToArray();
+                Description.SourcePath = null;
+                return this;
+            }
+            if (text.Length > 0 && text != "." && !Regex.IsMatch(text, "^" + path + "$"))
             {
                 MvxBindingTrace.Trace(MvxTraceLevel.Error, "Binding expression not supported: {0}", sourcePropertyPath);
-                sourcePropertyPath = null;
+                Refused = true;
             }
-            Description.SourcePath = sourcePropertyPath == null ? null : sourcePropertyPath.Trim();
+            Description.SourcePath = text;
             return this;
         }
 

@@ -27,6 +27,10 @@ namespace Cirrious.MvvmCross.Binding.Bindings
         public object FallbackValue { get; set; }
         public bool HasFallbackValue { get; set; }
         public MvxBindingMode Mode { get; set; }
+
+        /// <summary>For a Format('...', A, B) source: the format and its source paths (SourcePath is then unused).</summary>
+        public string SourceFormat { get; set; }
+        public string[] SourceFormatPaths { get; set; }
     }
 
     /// <summary>
@@ -175,6 +179,7 @@ namespace Cirrious.MvvmCross.Binding.Bindings
         private readonly MvxBindingDescription _description;
         private readonly MvxBindingMode _mode;
         private MvxSourcePathObserver _source;
+        private List<MvxSourcePathObserver> _formatSources;
         private object _dataContext;
         private bool _updatingSource;
         private bool _updatingTarget;
@@ -204,9 +209,14 @@ namespace Cirrious.MvvmCross.Binding.Bindings
             set
             {
                 _dataContext = value;
-                if (_source != null)
-                    _source.Dispose();
+                DisposeSources();
                 var observe = _mode == MvxBindingMode.OneWay || _mode == MvxBindingMode.TwoWay;
+                if (_description.SourceFormat != null)
+                {
+                    _formatSources = new List<MvxSourcePathObserver>();
+                    foreach (var path in _description.SourceFormatPaths)
+                        _formatSources.Add(new MvxSourcePathObserver(value, path, observe, UpdateTargetFromSource));
+                }
                 _source = new MvxSourcePathObserver(value, _description.SourcePath, observe, UpdateTargetFromSource);
                 if (_mode != MvxBindingMode.OneWayToSource)
                     UpdateTargetFromSource();
@@ -218,7 +228,7 @@ namespace Cirrious.MvvmCross.Binding.Bindings
             if (_updatingSource || _source == null)
                 return;
             object value;
-            if (_source.TryGetValue(out value))
+            if (TryGetSourceValue(out value))
             {
                 if (_description.Converter != null)
                     value = _description.Converter.Convert(value, _targetBinding.TargetType, _description.ConverterParameter, CultureInfo.CurrentCulture);
@@ -246,9 +256,31 @@ namespace Cirrious.MvvmCross.Binding.Bindings
             }
         }
 
+        /// <summary>The path's value, or for a Format source the formatted text of all its paths (an unresolved one counts as null).</summary>
+        private bool TryGetSourceValue(out object value)
+        {
+            if (_formatSources == null)
+                return _source.TryGetValue(out value);
+            var values = new object[_formatSources.Count];
+            for (var i = 0; i < values.Length; i++)
+                _formatSources[i].TryGetValue(out values[i]);
+            value = string.Format(CultureInfo.CurrentCulture, _description.SourceFormat, values);
+            return true;
+        }
+
+        private void DisposeSources()
+        {
+            if (_source != null)
+                _source.Dispose();
+            _source = null;
+            if (_formatSources != null)
+                _formatSources.ForEach(source => source.Dispose());
+            _formatSources = null;
+        }
+
         private void OnTargetValueChanged(object sender, MvxTargetChangedEventArgs e)
         {
-            if (_updatingTarget || _source == null)
+            if (_updatingTarget || _source == null || _formatSources != null)
                 return;
             var value = e.Value;
             if (_description.Converter != null)
@@ -267,9 +299,7 @@ namespace Cirrious.MvvmCross.Binding.Bindings
 
         public void Dispose()
         {
-            if (_source != null)
-                _source.Dispose();
-            _source = null;
+            DisposeSources();
             _targetBinding.ValueChanged -= OnTargetValueChanged;
             _targetBinding.Dispose();
         }
