@@ -1,0 +1,25 @@
+// Stand-in for LINQtoCSV's CsvColumnAttribute (how a record property maps to a CSV column).
+using System;
+
+namespace LINQtoCSV
+{
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    public class CsvColumnAttribute : Attribute
+    {
+        /// <summary>The column's header name; the property name when not set.</summary>
+        public string Name { get; set; }
+        /// <summary>Orders the columns when the file has no header line.</summary>
+        public int FieldIndex { get; set; } = int.MaxValue;
+        /// <summary>An empty field leaves the default value instead of raising an error.</summary>
+        public bool CanBeNull { get; set; } = true;
+
+        public CsvColumnAttribute() { }
+
+        public CsvColumnAttribute(string name, int fieldIndex, bool canBeNull)
+        {
+            Name = name;
+            FieldIndex = fieldIndex;
+            CanBeNull = canBeNull;
+        }
+    }
+}
