@@ -1,10 +1,9 @@
 using System;
 using System.Linq.Expressions;
 using System.Reflection;
-using EvdaFen.Extensions;
 using EvdaFen.Threading;
 
-namespace EvdaFen.IO
+namespace EvdaFen.Data
 {
     /// <summary>
     /// Persistence and change-notice shortcuts for data objects that use a shared unit of work, or

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using SQLite;
 using EvdaFen.Diagnostics;
-using EvdaFen.Utilities;
+using EvdaFen.Data;
 
 namespace EvdaFen.IO
 {

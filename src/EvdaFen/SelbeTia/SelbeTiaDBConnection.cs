@@ -5,6 +5,7 @@ using EvdaFen.Data;
 using SQLite;
 using SelbeTia.Models.DB;
 using System;
+using IDataAccessObjectExtensionMethods = SelbeTia.Models.DB.IDataAccessObjectExtensionMethods;
 
 namespace EvdaFen.SelbeTia{
 public class SelbeTiaDBConnection : SQLiteDatabaseManager
