@@ -7,7 +7,6 @@ using EvdaFen.Data;
 using SellaZo.Models.DB;
 using System.Linq.Expressions;
 using UnityEngine;
-using UnityExtensions;
 
 public partial class UserDataService : IDataAccessObject, System.ComponentModel.INotifyPropertyChanged
 {

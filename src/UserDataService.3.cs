@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityExtensions;
 
 public partial class UserDataService : IDataAccessObject
 {
@@ -465,7 +464,7 @@ public partial class UserDataService : IDataAccessObject
 		set
 		{
 			this._SortingParm = value;
-			this.RaisePropertyChanged((IDataAccessObject x) => x.SortingParm);
+			this.RaisePropertyChanged(() => this.SortingParm, PropertyChanged);
 		}
 	}
 
@@ -478,7 +477,7 @@ public partial class UserDataService : IDataAccessObject
 		set
 		{
 			this._DressupFilterParm = value;
-			this.RaisePropertyChanged((IDataAccessObject x) => x.DressupFilterParm);
+			this.RaisePropertyChanged(() => this.DressupFilterParm, PropertyChanged);
 		}
 	}
 
@@ -491,7 +490,7 @@ public partial class UserDataService : IDataAccessObject
 		set
 		{
 			this._OrderFilterParm = value;
-			this.RaisePropertyChanged((IDataAccessObject x) => x.OrderFilterParm);
+			this.RaisePropertyChanged(() => this.OrderFilterParm, PropertyChanged);
 		}
 	}
 
@@ -504,7 +503,7 @@ public partial class UserDataService : IDataAccessObject
 		set
 		{
 			this._DecoFilterParm = value;
-			this.RaisePropertyChanged((IDataAccessObject x) => x.DecoFilterParm);
+			this.RaisePropertyChanged(() => this.DecoFilterParm, PropertyChanged);
 		}
 	}
 

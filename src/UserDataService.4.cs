@@ -7,7 +7,6 @@ using EvdaFen.Data;
 using System.ComponentModel;
 using SellaZo.Models.DB;
 using SellaZo.Services;
-using UnityExtensions;
 using SQLite;
 using SellaZo.Models;
 using System.Linq.Expressions;
@@ -514,7 +513,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
 		}
 		set{
 			_RewardedVideoAvailble = value;
-			this.RaisePropertyChanged("RewardedVideoAvailble", currDispatcher);
+			this.RaisePropertyChanged("RewardedVideoAvailble", PropertyChanged);
 		}
 	}
 
@@ -544,7 +543,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
 			// runs on every tick.
 			if (_SoldOutBoosterRemainTime == value) { return; }
 			_SoldOutBoosterRemainTime = value;
-			this.RaisePropertyChanged("SoldOutBoosterRemainTime", currDispatcher);
+			this.RaisePropertyChanged("SoldOutBoosterRemainTime", PropertyChanged);
 		}
 	}
 
@@ -554,7 +553,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
 		{
 			if (_TipsBoosterRemainTime == value) { return; }
 			_TipsBoosterRemainTime = value;
-			this.RaisePropertyChanged("TipsBoosterRemainTime", currDispatcher);
+			this.RaisePropertyChanged("TipsBoosterRemainTime", PropertyChanged);
 		}
 	}
 

@@ -499,34 +499,6 @@ public partial class UserDataService : IDataAccessObject, System.ComponentModel.
     }
 
     /// <summary>
-    /// Lock-free add and remove. CompareExchange retries until no other thread changed dkl between
-    /// the read and the swap, so no handler is lost.
-    /// </summary>
-    public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged
-    {
-        add
-        {
-            System.ComponentModel.PropertyChangedEventHandler handler = dkl;
-            System.ComponentModel.PropertyChangedEventHandler assumed;
-            do
-            {
-                assumed = handler;
-                handler = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref dkl, (System.ComponentModel.PropertyChangedEventHandler)System.Delegate.Combine(assumed, value), assumed);
-            } while (handler != assumed);
-        }
-        remove
-        {
-            System.ComponentModel.PropertyChangedEventHandler handler = dkl;
-            System.ComponentModel.PropertyChangedEventHandler assumed;
-            do
-            {
-                assumed = handler;
-                handler = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref dkl, (System.ComponentModel.PropertyChangedEventHandler)System.Delegate.Remove(assumed, value), assumed);
-            } while (handler != assumed);
-        }
-    }
-
-    /// <summary>
     /// Builds "#Name " for each id found, with a trailing space. Unknown ids are skipped, and no
     /// ids gives an empty string. Spaces in names are kept here, unlike in GenerateFullTagMessage.
     /// </summary>

@@ -1,20 +1,15 @@
 using System;
 using System.Collections.Generic;
 using SQLite;
-using Antlr4.Runtime;
 using EvdaFen;
 using EvdaFen.Data;
 using System.Linq;
-using SellaZo.Web.API;
 using Cirrious.CrossCore;
 using SellaZo.Services;
 using UnityEngine;
-using UnityExtensions;
 
 using System.Globalization;
 using SellaZo.Models.DB;
-using SellaZo.Web.API.Server;
-using SellaZo.Web.Managers;
 
 public partial class UserDataService: IDataAccessObject
 {

@@ -4,8 +4,6 @@ using SQLite;
 using EvdaFen;
 using EvdaFen.Data;
 using EvdaFen.Services;
-using Bifrost.ContentManagement;
-using Bifrost.Extension;
 using System.Linq;
 using SellaZo;
 using SellaZo.Models.DB;

@@ -1,5 +1,4 @@
 using System.Collections;
-using Mono.Data.SqliteClient;
 using SQLite;
 using UnityEngine;
 

@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 using SQLite;
 using EvdaFen.Data;
-using SellaZo.Models.ShoppingCenter;
-using SellaZo.Controllers.BoutiqueShop;
 
 namespace SellaZo.Models.DB
 {

@@ -4,8 +4,6 @@ using System.ComponentModel;
 
 using SQLite;
 using SellaZo.Services;
-using SellaZo.ActionRequests;
-using SellaZo.ActionRequests.Respond;
 
 using EvdaFen.Data;
 

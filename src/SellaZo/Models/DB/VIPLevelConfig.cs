@@ -1,7 +1,6 @@
 using System;
 using SQLite;
 using System.Collections.Generic;
-using EvdaFen.Commons;
 using EvdaFen.Data;
 
 namespace SellaZo.Models.DB

@@ -2,7 +2,6 @@ using EvdaFen.Data;
 using SQLite;
 using System;
 using System.Collections.Generic;
-using EvdaFen.Commons;
 
 namespace SellaZo.Models.DB
 {
