@@ -37,6 +37,8 @@ namespace Amib.Threading
             lock (_lock) for (int i = 0; i < info.MinWorkerThreads; i++) StartThread();
         }
 
+        public int MaxThreads { get { return _info.MaxWorkerThreads; } }
+        public int MinThreads { get { return _info.MinWorkerThreads; } }
         /// <summary>Threads the pool holds now.</summary>
         public int ActiveThreads { get { lock (_lock) return _threads; } }
         /// <summary>Threads running a work item now.</summary>
