@@ -114,6 +114,13 @@ namespace LINQtoCSV
             if (t == typeof(DateTime)) return DateTime.Parse(text, culture);
             if (t == typeof(Guid)) return Guid.Parse(text);
             if (t == typeof(bool)) return bool.Parse(text);
+            if (t == typeof(double) || t == typeof(float)) return System.Convert.ChangeType(double.Parse(text, NumberStyles.Any, culture), t);
+            if (t.IsPrimitive || t == typeof(decimal))
+            {
+                var number = decimal.Parse(text, NumberStyles.Any, culture);
+                if (t != typeof(decimal) && number != decimal.Truncate(number)) throw new FormatException(text + " is no whole number");
+                return System.Convert.ChangeType(number, t);
+            }
             return System.Convert.ChangeType(text, t, culture);
         }
 
