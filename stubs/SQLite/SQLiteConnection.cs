@@ -261,7 +261,7 @@ namespace SQLite
                     : DateTime.Parse(Raw.ColumnString(stmt, i), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
             if (t.IsEnum)
                 return kind == Raw.ColType.Text ? Enum.Parse(t, Raw.ColumnString(stmt, i)) : Enum.ToObject(t, Raw.ColumnInt64(stmt, i));
-            return Convert.ChangeType(Raw.ColumnString(stmt, i), t, CultureInfo.InvariantCulture);
+            throw new NotSupportedException("Don't know how to read " + t);
         }
 
         /// <summary>A model that implements IDataSetter is filled through its setters (by property name); others by reflection.</summary>

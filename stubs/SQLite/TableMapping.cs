@@ -91,7 +91,8 @@ namespace SQLite
                 if (t == typeof(DateTime)) return storeDateTimeAsTicks ? "bigint" : "datetime";
                 if (t == typeof(byte[])) return "blob";
                 if (t == typeof(Guid)) return "varchar(36)";
-                return MaxStringLength.HasValue ? "varchar(" + MaxStringLength.Value + ")" : "varchar";
+                if (t == typeof(string)) return MaxStringLength.HasValue ? "varchar(" + MaxStringLength.Value + ")" : "varchar";
+                throw new NotSupportedException("Don't know about " + t);
             }
         }
     }
