@@ -1,0 +1,60 @@
+// Host-side entry of the NGUI stand-in (no NGUI counterpart): raises what a touch or the keyboard would.
+using UnityEngine;
+
+public static class NGUIHost
+{
+    // A tap on the object: select, press, release, click, as the touch events arrive on a device.
+    public static bool Click(GameObject go)
+    {
+        if (go == null || !go.activeInHierarchy) return false;
+        UICamera.MouseOrTouch touch = new UICamera.MouseOrTouch();
+        touch.current = go;
+        touch.last = go;
+        touch.pressed = go;
+        touch.pressStarted = true;
+        touch.pressTime = Time.time;
+        UICamera.currentTouch = touch;
+        UICamera.currentTouchID = -1;
+        try
+        {
+            UICamera.hoveredObject = go;
+            Select(go);
+            UICamera.Notify(go, "OnPress", true);
+            UICamera.Notify(go, "OnPress", false);
+            touch.pressed = null;
+            touch.clickTime = Time.time;
+            UICamera.Notify(go, "OnClick", null);
+        }
+        finally
+        {
+            UICamera.currentTouch = null;
+            UICamera.currentTouchID = -100;
+        }
+        return true;
+    }
+
+    // Typing into the input on the object (or below it): its text is replaced, then submitted as by the return key.
+    public static bool Type(GameObject go, string text)
+    {
+        if (go == null || !go.activeInHierarchy) return false;
+        UIInput input = go.GetComponent<UIInput>();
+        if (input == null) input = go.GetComponentInChildren<UIInput>();
+        if (input == null) return false;
+        Select(input.gameObject);
+        input.isSelected = true;
+        input.Type(text);
+        input.Submit();
+        UICamera.Notify(input.gameObject, "OnSubmit", null);
+        input.RemoveFocus();
+        return true;
+    }
+
+    static void Select(GameObject go)
+    {
+        if (UICamera.selectedObject == go) return;
+        GameObject old = UICamera.selectedObject;
+        UICamera.selectedObject = go;
+        if (old != null) UICamera.Notify(old, "OnSelect", false);
+        UICamera.Notify(go, "OnSelect", true);
+    }
+}

@@ -1,0 +1,64 @@
+// Stand-in for NGUI's UIButton (a clickable widget: onClick list, enabled state and state sprites).
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UIButton : UIButtonColor
+{
+    public static UIButton current;
+
+    public bool dragHighlight;
+    public string hoverSprite;
+    public string pressedSprite;
+    public string disabledSprite;
+    public List<EventDelegate> onClick = new List<EventDelegate>();
+
+    [SerializeField] string mNormalSprite;
+    bool mDisabled;
+
+    public override bool isEnabled
+    {
+        get { return enabled && !mDisabled; }
+        set
+        {
+            if (isEnabled == value) return;
+            mDisabled = !value;
+            Collider col = GetComponent<Collider>();
+            if (col != null) col.enabled = value;
+            SetState(value ? State.Normal : State.Disabled, false);
+        }
+    }
+
+    UISprite targetSprite { get { return targetWidget as UISprite; } }
+
+    public string normalSprite
+    {
+        get
+        {
+            if (mNormalSprite == null && targetSprite != null) mNormalSprite = targetSprite.spriteName;
+            return mNormalSprite;
+        }
+        set
+        {
+            mNormalSprite = value;
+            if (mState == State.Normal && targetSprite != null) targetSprite.spriteName = value;
+        }
+    }
+
+    public override void SetState(State state, bool instant)
+    {
+        string normal = normalSprite;
+        base.SetState(state, instant);
+        UISprite sp = targetSprite;
+        if (sp == null) return;
+        string name = state == State.Hover ? hoverSprite : state == State.Pressed ? pressedSprite : state == State.Disabled ? disabledSprite : normal;
+        sp.spriteName = string.IsNullOrEmpty(name) ? normal : name;
+    }
+
+    protected virtual void OnClick()
+    {
+        if (current != null || !isEnabled) return;
+        current = this;
+        try { EventDelegate.Execute(onClick); }
+        finally { current = null; }
+    }
+}

@@ -1,0 +1,56 @@
+// Stand-in for NGUI's UISprite (a widget showing a named sprite of an atlas).
+using UnityEngine;
+
+public class UISprite : UIBasicSprite
+{
+    [SerializeField] UIAtlas mAtlas;
+    [SerializeField] string mSpriteName;
+
+    public UIAtlas atlas
+    {
+        get { return mAtlas; }
+        set { mAtlas = value; }
+    }
+
+    public string spriteName
+    {
+        get { return mSpriteName; }
+        set { mSpriteName = value; }
+    }
+
+    public bool isValid { get { return GetAtlasSprite() != null; } }
+
+    public UISpriteData GetAtlasSprite()
+    {
+        return mAtlas != null ? mAtlas.GetSprite(mSpriteName) : null;
+    }
+
+    public override Material material
+    {
+        get { return mAtlas != null ? mAtlas.spriteMaterial : null; }
+        set { }
+    }
+
+    public override Texture mainTexture
+    {
+        get { return mAtlas != null ? mAtlas.texture : null; }
+        set { }
+    }
+
+    public Vector4 border
+    {
+        get
+        {
+            UISpriteData sp = GetAtlasSprite();
+            return sp == null ? Vector4.zero : new Vector4(sp.borderLeft, sp.borderBottom, sp.borderRight, sp.borderTop);
+        }
+    }
+
+    // Pixel perfect: the widget takes the size of its sprite.
+    public override void MakePixelPerfect()
+    {
+        UISpriteData sp = GetAtlasSprite();
+        if (sp == null || (type != Type.Simple && type != Type.Filled)) return;
+        SetDimensions(sp.width + sp.paddingLeft + sp.paddingRight, sp.height + sp.paddingTop + sp.paddingBottom);
+    }
+}

@@ -1,0 +1,42 @@
+// Stand-in for NGUI's UITexture (a widget showing a whole texture).
+using UnityEngine;
+
+public class UITexture : UIBasicSprite
+{
+    [SerializeField] Rect mRect = new Rect(0f, 0f, 1f, 1f);
+    [SerializeField] Texture mTexture;
+    [SerializeField] Material mMat;
+    [SerializeField] Shader mShader;
+
+    public override Texture mainTexture
+    {
+        get { return mTexture != null ? mTexture : (mMat != null ? mMat.mainTexture : null); }
+        set { mTexture = value; MarkAsChanged(); }
+    }
+
+    public override Material material
+    {
+        get { return mMat; }
+        set { mMat = value; }
+    }
+
+    public override Shader shader
+    {
+        get { return mMat != null ? mMat.shader : mShader; }
+        set { mShader = value; }
+    }
+
+    public Rect uvRect
+    {
+        get { return mRect; }
+        set { mRect = value; }
+    }
+
+    // Pixel perfect: the widget takes the size of its texture.
+    public override void MakePixelPerfect()
+    {
+        Texture tex = mainTexture;
+        if (tex == null || (type != Type.Simple && type != Type.Filled)) return;
+        SetDimensions(Mathf.RoundToInt(tex.width * uvRect.width), Mathf.RoundToInt(tex.height * uvRect.height));
+    }
+}
