@@ -1,0 +1,7 @@
+namespace UIKit {
+	public enum UIAlertActionStyle {
+		Default,
+		Cancel,
+		Destructive
+	}
+}

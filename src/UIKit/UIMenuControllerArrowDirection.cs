@@ -1,0 +1,9 @@
+namespace UIKit {
+	public enum UIMenuControllerArrowDirection {
+		Default,
+		Up,
+		Down,
+		Left,
+		Right
+	}
+}

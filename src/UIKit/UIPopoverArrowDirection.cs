@@ -1,0 +1,10 @@
+namespace UIKit {
+	public enum UIPopoverArrowDirection {
+		Up,
+		Down,
+		Left,
+		Right,
+		Any,
+		Unknown
+	}
+}
