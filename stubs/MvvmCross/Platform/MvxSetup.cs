@@ -156,7 +156,8 @@ namespace Cirrious.MvvmCross.Platform
         /// <summary>
         /// Each concrete IMvxView type is paired with its view model type: the type of a public
         /// ViewModel property that is a concrete view model, else the view model named like the view
-        /// ("XView" shows "XViewModel").
+        /// ("XView" shows "XViewModel"). Where several views show one view model, the one named after
+        /// it wins.
         /// </summary>
         protected virtual IDictionary<Type, Type> FindViewModelViewLookup(IEnumerable<Assembly> assemblies)
         {
@@ -178,7 +179,11 @@ namespace Cirrious.MvvmCross.Platform
                 }
                 if (viewModelType == null && viewType.Name.EndsWith("View"))
                     viewModelsByName.TryGetValue(viewType.Name + "Model", out viewModelType);
-                if (viewModelType != null && !lookup.ContainsKey(viewModelType))
+                if (viewModelType == null)
+                    continue;
+                Type existing;
+                var conventional = viewType.Name + "Model" == viewModelType.Name;
+                if (!lookup.TryGetValue(viewModelType, out existing) || (conventional && existing.Name + "Model" != viewModelType.Name))
                     lookup[viewModelType] = viewType;
             }
             return lookup;
