@@ -8,13 +8,18 @@ using UnityEngine;
 
 namespace RAIN.Core
 {
+    /// <summary>
+    /// The agent. Its parts are serialized fields of serializable types, so that an AI prefab's
+    /// copy (Instantiate) gets copies of its mind, tree, motor, animator and custom elements.
+    /// </summary>
+    [System.Serializable]
     public class AI
     {
-        GameObject _body;
-        RAINMind _mind;
-        RAINMotor _motor;
-        RAINAnimator _animator;
-        readonly List<CustomAIElement> _customElements = new List<CustomAIElement>();
+        [SerializeField] GameObject _body;
+        [SerializeField] RAINMind _mind;
+        [SerializeField] RAINMotor _motor;
+        [SerializeField] RAINAnimator _animator;
+        [SerializeField] List<CustomAIElement> _customElements = new List<CustomAIElement>();
 
         public bool IsActive = true;
         public RAINMemory WorkingMemory = new BasicMemory();
@@ -58,6 +63,15 @@ namespace RAIN.Core
             _customElements.Add(element);
         }
 
+        /// <summary>Points the parts back at this AI (after a copy).</summary>
+        internal void Rewire()
+        {
+            Mind = _mind;
+            Motor = _motor;
+            Animator = _animator;
+            foreach (CustomAIElement e in _customElements) e.AI = this;
+        }
+
         /// <summary>One frame of thinking: the mind runs its behaviour.</summary>
         internal void Think()
         {
@@ -72,7 +86,8 @@ namespace RAIN.Core
         }
     }
 
-    public abstract class CustomAIElement
+    [System.Serializable]
+    public class CustomAIElement
     {
         public AI AI { get; internal set; }
     }
@@ -84,6 +99,7 @@ namespace RAIN.Core
 
         void Awake()
         {
+            AI.Rewire();
             if (AI.Body == null) AI.Body = transform.parent != null ? transform.parent.gameObject : gameObject;
         }
 

@@ -5,19 +5,21 @@ using UnityEngine;
 
 namespace RAIN.Animation
 {
-    public abstract class RAINAnimator
+    [System.Serializable]
+    public class RAINAnimator
     {
         public AI AI { get; internal set; }
         public virtual void BodyInit() { }
-        public abstract List<string> GetStates();
-        public abstract bool IsStatePlaying(string animationName);
-        public abstract bool StartState(string animationName);
-        public abstract bool StopState(string animationName);
-        public abstract void UpdateAnimation();
-        public abstract void UpdateIK(int aLayerIndex);
+        public virtual List<string> GetStates() { return new List<string>(); }
+        public virtual bool IsStatePlaying(string animationName) { return false; }
+        public virtual bool StartState(string animationName) { return false; }
+        public virtual bool StopState(string animationName) { return false; }
+        public virtual void UpdateAnimation() { }
+        public virtual void UpdateIK(int aLayerIndex) { }
     }
 
     /// <summary>A named state of a BasicAnimator: the clip it plays and its layer.</summary>
+    [System.Serializable]
     public class BasicAnimatorState
     {
         public string stateName;
@@ -30,6 +32,7 @@ namespace RAIN.Animation
     /// Plays its states on the body's legacy Animation. It keeps which states are playing
     /// itself, so that the states answer the same without a clip.
     /// </summary>
+    [System.Serializable]
     public class BasicAnimator : RAINAnimator
     {
         public UnityEngine.Animation UnityAnimation;

@@ -11,10 +11,12 @@ namespace RAIN.Serialization
 namespace RAIN.Representation
 {
     /// <summary>A value a behaviour tree gives a node, kept as the text that was entered.</summary>
+    [System.Serializable]
     public class Expression
     {
         public Expression() { ExpressionAsEntered = string.Empty; }
         public Expression(string expressionAsEntered) { ExpressionAsEntered = expressionAsEntered; }
-        public string ExpressionAsEntered { get; set; }
+        public string ExpressionAsEntered { get { return expressionAsEntered; } set { expressionAsEntered = value; } }
+        [UnityEngine.SerializeField] string expressionAsEntered;
     }
 }

@@ -5,16 +5,18 @@ using RAIN.Core;
 
 namespace RAIN.Minds
 {
-    public abstract class RAINMind
+    [System.Serializable]
+    public class RAINMind
     {
         public AI AI { get; internal set; }
-        public abstract RAINAction.ActionResult Think();
+        public virtual RAINAction.ActionResult Think() { return RAINAction.ActionResult.NONE; }
     }
 
     /// <summary>
     /// Runs the root of its tree once a frame; when the root finishes, the next frame starts it
     /// again, as a tree asset repeats.
     /// </summary>
+    [System.Serializable]
     public class BasicMind : RAINMind
     {
         /// <summary>Stand-in API: the tree's root node, which the engine would load from the tree asset.</summary>

@@ -5,6 +5,7 @@ using UnityEngine;
 namespace RAIN.Motion
 {
     /// <summary>Where the agent is and how it moves.</summary>
+    [System.Serializable]
     public class Kinematic
     {
         public Vector3 Position;
@@ -12,17 +13,19 @@ namespace RAIN.Motion
         public Vector3 Rotation;
     }
 
-    public abstract class RAINMotor
+    [System.Serializable]
+    public class RAINMotor
     {
         public AI AI { get; internal set; }
         public virtual void BodyInit() { }
-        public abstract void ApplyMotionTransforms();
+        public virtual void ApplyMotionTransforms() { }
     }
 
     /// <summary>
     /// Keeps the kinematic in step with the body: whatever moved the body this frame (a path
     /// follower, a tween) shows as the velocity and the yaw rate.
     /// </summary>
+    [System.Serializable]
     public class BasicMotor : RAINMotor
     {
         float _lastYaw;

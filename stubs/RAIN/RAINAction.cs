@@ -8,7 +8,8 @@ namespace RAIN.BehaviorTrees
     /// A node of a behaviour tree. Run starts the node when it is not running, executes it once,
     /// and stops it when the result is no longer RUNNING.
     /// </summary>
-    public abstract class BTNode
+    [System.Serializable]
+    public class BTNode
     {
         bool _running;
 
@@ -48,18 +49,21 @@ namespace RAIN.Action
 {
     using RAIN.BehaviorTrees;
 
+    [System.Serializable]
     public class RAINAction : BTNode
     {
         public enum ActionResult { NONE, RUNNING, SUCCESS, FAILURE }
 
         /// <summary>The name the tree gives the node.</summary>
-        public string ActionName { get; set; }
+        public string ActionName { get { return actionName; } set { actionName = value; } }
+        [UnityEngine.SerializeField] string actionName;
     }
 
     /// <summary>An action with children; Stop also stops any child still running.</summary>
+    [System.Serializable]
     public class RAINDecision : RAINAction
     {
-        protected List<BTNode> _children = new List<BTNode>();
+        [UnityEngine.SerializeField] protected List<BTNode> _children = new List<BTNode>();
 
         /// <summary>Stand-in API: builds the tree that the engine's tree asset would hold.</summary>
         public RAINDecision AddChild(BTNode child)

@@ -87,7 +87,9 @@ namespace Game.Tests
             graph.center = new Vector3(2.5f, 0f, 2.5f);
             graph.UpdateSizeFromWidthDepth();
             astar.Scan();
-            for (int z = 0; z < 4; z++) astar.GetNearest(new Vector3(2.5f, 0f, z + 0.5f)).node.Walkable = false;
+            // A wall on x 2..3, z 0..4, as a furniture's colliders mark it.
+            astar.UpdateGraphs(new GraphUpdateObject { bounds = new Bounds(new Vector3(2.5f, 0f, 2f), new Vector3(0.9f, 1f, 3.9f)), updatePhysics = false, modifyWalkability = true, setWalkability = false });
+            astar.FlushGraphUpdates();
 
             Path found = null;
             new GameObject("walker").AddComponent<Seeker>().StartPath(new Vector3(0.5f, 0f, 0.5f), new Vector3(4.5f, 0f, 0.5f), p => found = p);
