@@ -6,7 +6,7 @@ using System.Threading;
 
 namespace Amib.Threading
 {
-    public class SmartThreadPool : IDisposable
+    public class SmartThreadPool
     {
         public delegate void ExceptionHandlerDelegate(Exception e);
 
@@ -14,20 +14,10 @@ namespace Amib.Threading
         public event ExceptionHandlerDelegate ExceptionDelegate;
 
         readonly STPStartInfo _info;
-        // One FIFO queue a priority, highest first.
-        readonly Queue<IWorkItemRunner>[] _queues = Enumerable.Range(0, 5).Select(_ => new Queue<IWorkItemRunner>()).ToArray();
+        // One FIFO queue a priority; the highest priority is served first.
+        readonly Queue<WorkItem<object>>[] _queues = Enumerable.Range(0, 5).Select(_ => new Queue<WorkItem<object>>()).ToArray();
         readonly object _lock = new object();
         int _threads, _busy;
-        bool _shutdown;
-
-        internal interface IWorkItemRunner { void Execute(); bool Cancel(bool abort); }
-
-        class Runner<T> : IWorkItemRunner
-        {
-            public WorkItem<T> Item;
-            public void Execute() { Item.Execute(); }
-            public bool Cancel(bool abort) { return Item.Cancel(abort); }
-        }
 
         public SmartThreadPool() : this(new STPStartInfo()) { }
 
@@ -43,22 +33,20 @@ namespace Amib.Threading
         public int ActiveThreads { get { lock (_lock) return _threads; } }
         /// <summary>Threads running a work item now.</summary>
         public int InUseThreads { get { lock (_lock) return _busy; } }
-        public int WaitingCallbacks { get { lock (_lock) return _queues.Sum(q => q.Count); } }
-        public bool IsIdle { get { lock (_lock) return _busy == 0 && _queues.All(q => q.Count == 0); } }
+        /// <summary>Work items waiting in the queue.</summary>
+        public int WorkItemsCount { get { lock (_lock) return _queues.Sum(q => q.Count); } }
 
         public IWorkItemResult QueueWorkItem(Action action, WorkItemPriority priority = WorkItemPriority.Normal)
         {
-            return Enqueue<object>(() => { action(); return null; }, priority, null);
-        }
-
-        public IWorkItemResult QueueWorkItem(WorkItemCallback callback, object state = null, WorkItemPriority priority = WorkItemPriority.Normal)
-        {
-            return Enqueue(() => callback(state), priority, state);
-        }
-
-        public IWorkItemResult<TResult> QueueWorkItem<TResult>(Func<TResult> func, WorkItemPriority priority = WorkItemPriority.Normal)
-        {
-            return Enqueue(func, priority, null);
+            var item = new WorkItem<object>(this, () => { action(); return null; });
+            lock (_lock)
+            {
+                _queues[(int)priority].Enqueue(item);
+                int waiting = _queues.Sum(q => q.Count);
+                if (_threads - _busy < waiting && _threads < Math.Max(1, _info.MaxWorkerThreads)) StartThread();
+                Monitor.PulseAll(_lock);
+            }
+            return item;
         }
 
         public IWorkItemsGroup CreateWorkItemsGroup(int concurrency, WIGStartInfo wigStartInfo = null)
@@ -66,18 +54,12 @@ namespace Amib.Threading
             return new WorkItemsGroup(this, concurrency, wigStartInfo ?? new WIGStartInfo());
         }
 
-        WorkItem<T> Enqueue<T>(Func<T> work, WorkItemPriority priority, object state)
+        /// <summary>Cancels the queued items; running items finish (this runtime cannot abort threads).</summary>
+        public void Cancel(bool abortExecution = false)
         {
-            var item = new WorkItem<T>(this, work, priority, state);
             lock (_lock)
-            {
-                if (_shutdown) throw new InvalidOperationException("The thread pool has been shut down");
-                _queues[(int)priority].Enqueue(new Runner<T> { Item = item });
-                int waiting = _queues.Sum(q => q.Count);
-                if (_threads - _busy < waiting && _threads < Math.Max(1, _info.MaxWorkerThreads)) StartThread();
-                Monitor.PulseAll(_lock);
-            }
-            return item;
+                foreach (var q in _queues)
+                    while (q.Count > 0) q.Dequeue().Cancel();
         }
 
         void StartThread()
@@ -90,21 +72,15 @@ namespace Amib.Threading
         {
             while (true)
             {
-                IWorkItemRunner next;
+                WorkItem<object> next;
                 lock (_lock)
                 {
-                    while (true)
-                    {
-                        next = _shutdown ? null : _queues.Reverse().Where(q => q.Count > 0).Select(q => q.Dequeue()).FirstOrDefault();
-                        if (next != null || _shutdown) break;
-                        if (!Monitor.Wait(_lock, _info.IdleTimeout) && _threads > _info.MinWorkerThreads) break;
-                    }
-                    if (next == null)
-                    {
-                        _threads--;
-                        Monitor.PulseAll(_lock);
-                        return;
-                    }
+                    while ((next = _queues.Reverse().Where(q => q.Count > 0).Select(q => q.Dequeue()).FirstOrDefault()) == null)
+                        if (!Monitor.Wait(_lock, _info.IdleTimeout) && _threads > _info.MinWorkerThreads)
+                        {
+                            _threads--;
+                            return;
+                        }
                     _busy++;
                 }
                 next.Execute();
@@ -121,40 +97,5 @@ namespace Amib.Threading
             var handler = ExceptionDelegate;
             if (handler != null) handler(e);
         }
-
-        /// <summary>Waits until no item is queued or running; false on timeout.</summary>
-        public bool WaitForIdle(int millisecondsTimeout = Timeout.Infinite)
-        {
-            var end = DateTime.UtcNow.AddMilliseconds(millisecondsTimeout);
-            lock (_lock)
-                while (_busy > 0 || _queues.Any(q => q.Count > 0))
-                {
-                    if (millisecondsTimeout == Timeout.Infinite) { Monitor.Wait(_lock); continue; }
-                    var left = (int)(end - DateTime.UtcNow).TotalMilliseconds;
-                    if (left <= 0) return false;
-                    Monitor.Wait(_lock, left);
-                }
-            return true;
-        }
-
-        /// <summary>Cancels the queued items; running items finish (this runtime cannot abort threads).</summary>
-        public void Cancel(bool abortExecution = false)
-        {
-            lock (_lock)
-                foreach (var q in _queues)
-                    while (q.Count > 0) q.Dequeue().Cancel(abortExecution);
-        }
-
-        public void Shutdown()
-        {
-            Cancel();
-            lock (_lock)
-            {
-                _shutdown = true;
-                Monitor.PulseAll(_lock);
-            }
-        }
-
-        public void Dispose() { Shutdown(); }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for SmartThreadPool's work item: one queued call, its priority, state, result and completion.
+// Stand-in for SmartThreadPool's work item: one queued call, its result or exception, and its completion.
 using System;
 using System.Threading;
 
@@ -12,17 +12,13 @@ namespace Amib.Threading
         int _state; // 0 queued, 1 running, 2 completed, 3 canceled
         TResult _result;
 
-        internal WorkItem(SmartThreadPool pool, Func<TResult> work, WorkItemPriority priority, object state)
+        internal WorkItem(SmartThreadPool pool, Func<TResult> work)
         {
             _pool = pool;
             _work = work;
-            Priority = priority;
-            State = state;
         }
 
-        internal WorkItemPriority Priority { get; private set; }
-        public object State { get; private set; }
-        public Exception Exception { get; private set; }
+        internal Exception Exception { get; private set; }
         public bool IsCompleted { get { return _state >= 2; } }
         public bool IsCanceled { get { return _state == 3; } }
 
@@ -36,36 +32,20 @@ namespace Amib.Threading
             _done.Set();
         }
 
-        public bool Cancel() { return Cancel(false); }
-
-        /// <summary>A running item cannot be stopped on this runtime; only queued items are canceled.</summary>
-        public bool Cancel(bool abortExecution)
+        /// <summary>A running item cannot be stopped on this runtime; only a queued item is canceled.</summary>
+        internal void Cancel()
         {
-            if (Interlocked.CompareExchange(ref _state, 3, 0) == 0)
-            {
-                _done.Set();
-                return true;
-            }
-            return _state == 3;
-        }
-
-        public TResult GetResult()
-        {
-            return GetResult(Timeout.Infinite, false);
+            if (Interlocked.CompareExchange(ref _state, 3, 0) == 0) _done.Set();
         }
 
         object IWorkItemResult.GetResult() { return GetResult(); }
 
-        object IWorkItemResult.GetResult(int millisecondsTimeout, bool exitContext) { return GetResult(millisecondsTimeout, exitContext); }
-
-        public TResult GetResult(int millisecondsTimeout, bool exitContext)
+        public TResult GetResult()
         {
-            if (!_done.Wait(millisecondsTimeout)) throw new WorkItemTimeoutException("Work item did not finish in time");
+            _done.Wait();
             if (IsCanceled) throw new WorkItemCancelException("Work item canceled");
             if (Exception != null) throw new WorkItemResultException("Work item threw an exception", Exception);
             return _result;
         }
-
-        public TResult Result { get { return GetResult(); } }
     }
 }

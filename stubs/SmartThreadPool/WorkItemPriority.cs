@@ -1,4 +1,4 @@
-// Stand-in for SmartThreadPool's WorkItemPriority and callback delegates.
+// Stand-in for SmartThreadPool's WorkItemPriority.
 namespace Amib.Threading
 {
     public enum WorkItemPriority
@@ -9,6 +9,4 @@ namespace Amib.Threading
         AboveNormal,
         Highest,
     }
-
-    public delegate object WorkItemCallback(object state);
 }

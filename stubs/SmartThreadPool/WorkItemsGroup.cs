@@ -48,7 +48,7 @@ namespace Amib.Threading
 
         WorkItem<T> Add<T>(Func<T> func)
         {
-            var item = new WorkItem<T>(_pool, func, _priority, null);
+            var item = new WorkItem<T>(_pool, func);
             lock (_lock) _pending.Enqueue(item.Execute);
             Pump();
             return item;
