@@ -7,9 +7,6 @@ using Cirrious.CrossCore;
 using UnityEngine;
 using EvdaFen;
 using EvdaFen.Net;
-using EvdaFen.UI;
-using EvdaFen.Services.RainExtensions;
-using UICamera = SellaZo.UI.UICamera;
 
 using SellaZo.Services;
 

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
 using UnityEngine;
-using SellaZo.Service;
 
 /// <summary>
 /// Base class for the dressup items.

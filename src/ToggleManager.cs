@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 
-using SmartLocalization;
 
 /// <summary>
 /// Tab-style switch: at most one item's container is shown by SetOn, and button and label colors

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using DG.Tweening;
-using DG.Tweening.Core;
 
 namespace UIKit {
 	/// <summary>

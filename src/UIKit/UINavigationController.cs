@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using DG.Tweening;
-using DG.Tweening.Core;
 
 namespace UIKit {
 	/// <summary>
@@ -14,6 +13,8 @@ namespace UIKit {
 		public UIView ContentView;
 
 		protected Transform cachedContentViewTransform;
+
+		UIViewControllerContextConcreteTransitioning _currentAnimationContext;
 
 		/// <summary>
 		/// Null until InitWithNavigationBar runs, so the stack methods and RootViewController need

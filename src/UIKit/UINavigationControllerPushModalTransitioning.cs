@@ -1,6 +1,5 @@
 using UnityEngine;
 using DG.Tweening;
-using DG.Tweening.Core;
 
 namespace UIKit {
 	/// <summary>

@@ -1,8 +1,6 @@
 using UnityEngine;
-using Cirrious.MvvmCross.Binding.Droid.Views;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Assets.Project.Views.UI;
-using Assets.Project.ViewModels.UI;
 using EvdaFen.Threading;
 using DG.Tweening;
 using Cirrious.MvvmCross.Binding.Bindings;

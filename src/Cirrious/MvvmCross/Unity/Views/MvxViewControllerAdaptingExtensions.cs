@@ -1,4 +1,3 @@
-using Cirrious.MvvmCross.Unity.Views.Sources;
 using Cirrious.CrossCore.Unity.Views;
 
 namespace Cirrious.MvvmCross.Unity.Views

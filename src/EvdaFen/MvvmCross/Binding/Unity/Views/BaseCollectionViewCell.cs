@@ -4,7 +4,6 @@ using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Binding.Unity.Views;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Cirrious.MvvmCross.ViewModels;
-using Cirrious.MvvmCross.Unity.Presenters;
 
 namespace EvdaFen.MvvmCross.Binding.Unity.Views
 {

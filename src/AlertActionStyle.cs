@@ -1,0 +1,5 @@
+public enum AlertActionStyle
+{
+	Default,
+	Cancel
+}

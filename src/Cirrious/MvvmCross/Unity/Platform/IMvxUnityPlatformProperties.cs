@@ -1,0 +1,7 @@
+namespace Cirrious.MvvmCross.Unity.Platform
+{
+    public interface IMvxUnityPlatformProperties
+    {
+        MvxUnityFormFactor FormFactor { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Cirrious.MvvmCross.Unity.Platform
+{
+    public enum MvxUnityFormFactor
+    {
+        Phone,
+        TallPhone,
+        Pad
+    }
+}

@@ -1,0 +1,6 @@
+namespace UIKit {
+	public interface IUIViewControllerAnimatedTransitioning {
+		void AnimateTransition(IUIViewControllerContextTransitioning transitionContext = null);
+		float TransitionDuration(IUIViewControllerContextTransitioning transitionContext = null);
+	}
+}
