@@ -55,6 +55,22 @@ public class NativeAndServicesTests
     }
 
     [Fact]
+    public void ZipEntryInflaterStreamReadsRawDeflate()
+    {
+        var original = Encoding.ASCII.GetBytes(string.Join(";", Enumerable.Range(0, 30000)));
+        var packed = new MemoryStream();
+        using (var z = new DeflateStream(packed, CompressionLevel.Fastest, true))
+            z.Write(original, 0, original.Length);
+        packed.Position = 0;
+
+        var inflated = new MemoryStream();
+        using (var s = new InflaterInputStream(packed, packed.Length, original.Length, true, false))
+            s.CopyTo(inflated);
+
+        Assert.Equal(original, inflated.ToArray());
+    }
+
+    [Fact]
     public void TruncatedDeflateStreamFails()
     {
         var packed = new MemoryStream();
