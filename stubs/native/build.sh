@@ -16,17 +16,19 @@ for l in "${libs[@]}"; do
 done
 [[ ${#stale[@]} -eq 0 ]] && exit 0
 
-have_header() { echo "#include <$1>" | cc -E -x c - >/dev/null 2>&1; }
-if ! command -v cc >/dev/null || ! have_header zlib.h || ! have_header jpeglib.h; then
+compiler() { command -v cc || command -v gcc; }
+have_header() { echo "#include <$1>" | "$(compiler)" -E -x c - >/dev/null 2>&1; }
+if ! compiler >/dev/null || ! have_header zlib.h || ! have_header jpeglib.h; then
   sudo=""; [[ $(id -u) -ne 0 ]] && sudo="sudo"
-  $sudo apt-get update -qq
-  $sudo apt-get install -y -qq gcc libc6-dev zlib1g-dev libjpeg62-turbo-dev >/dev/null
+  $sudo env DEBIAN_FRONTEND=noninteractive apt-get update -qq
+  $sudo env DEBIAN_FRONTEND=noninteractive apt-get install -y -qq gcc libc6-dev zlib1g-dev libjpeg62-turbo-dev >/dev/null
 fi
+cc=$(compiler)
 
 mkdir -p "$out"
 for l in "${stale[@]}"; do
   IFS=: read -r name src ldflags <<<"$l"
   # shellcheck disable=SC2086
-  cc -O2 -shared -fPIC -Wall -o "$out/lib$name.so" "$src" $ldflags
+  "$cc" -O2 -shared -fPIC -Wall -o "$out/lib$name.so" "$src" $ldflags
   echo "built $out/lib$name.so"
 done
