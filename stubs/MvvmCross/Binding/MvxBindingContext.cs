@@ -16,7 +16,6 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
         event EventHandler DataContextChanged;
         void DelayBind(Action action);
         void RegisterBinding(object target, IMvxUpdateableBinding binding);
-        void ClearBindings(object target);
         void ClearAllBindings();
     }
 
@@ -81,13 +80,6 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
         {
             _bindings.Add(new KeyValuePair<object, IMvxUpdateableBinding>(target, binding));
             binding.DataContext = _dataContext;
-        }
-
-        public void ClearBindings(object target)
-        {
-            foreach (var binding in _bindings.FindAll(b => ReferenceEquals(b.Key, target)))
-                binding.Value.Dispose();
-            _bindings.RemoveAll(b => ReferenceEquals(b.Key, target));
         }
 
         public void ClearAllBindings()

@@ -129,7 +129,7 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
             return WithConversion(new MvxCommandParameterValueConverter(), parameter);
         }
 
-        public MvxFluentBindingDescription<TTarget, TSource> Mode(MvxBindingMode mode)
+        private MvxFluentBindingDescription<TTarget, TSource> Mode(MvxBindingMode mode)
         {
             Description.Mode = mode;
             return this;
@@ -138,7 +138,6 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
         public MvxFluentBindingDescription<TTarget, TSource> OneWay() { return Mode(MvxBindingMode.OneWay); }
         public MvxFluentBindingDescription<TTarget, TSource> TwoWay() { return Mode(MvxBindingMode.TwoWay); }
         public MvxFluentBindingDescription<TTarget, TSource> OneTime() { return Mode(MvxBindingMode.OneTime); }
-        public MvxFluentBindingDescription<TTarget, TSource> OneWayToSource() { return Mode(MvxBindingMode.OneWayToSource); }
     }
 
     public class MvxFluentBindingDescriptionSet<TOwner, TSource> where TOwner : class, IMvxBindingContextOwner
@@ -156,11 +155,6 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
             var description = new MvxFluentBindingDescription<TTarget, TSource>(target);
             _descriptions.Add(description);
             return description;
-        }
-
-        public MvxFluentBindingDescription<TOwner, TSource> Bind()
-        {
-            return Bind(_owner);
         }
 
         /// <summary>Makes every binding described so far on the owner's binding context (one without a target is skipped).</summary>

@@ -61,7 +61,6 @@ namespace Cirrious.MvvmCross.Plugins.Messenger
         void Publish<TMessage>(TMessage message) where TMessage : MvxMessage;
         void Publish(MvxMessage message);
         bool HasSubscriptionsFor<TMessage>() where TMessage : MvxMessage;
-        int CountSubscriptionsFor<TMessage>() where TMessage : MvxMessage;
     }
 
     public class MvxMessengerHub : MvxMainThreadDispatchingObject, IMvxMessenger
@@ -170,12 +169,7 @@ namespace Cirrious.MvvmCross.Plugins.Messenger
 
         public bool HasSubscriptionsFor<TMessage>() where TMessage : MvxMessage
         {
-            return CountSubscriptionsFor<TMessage>() > 0;
-        }
-
-        public int CountSubscriptionsFor<TMessage>() where TMessage : MvxMessage
-        {
-            lock (_subscriptions) return _subscriptions.Count(s => s.MessageType == typeof(TMessage) && s.Action != null);
+            lock (_subscriptions) return _subscriptions.Any(s => s.MessageType == typeof(TMessage) && s.Action != null);
         }
     }
 

@@ -18,7 +18,6 @@ namespace Cirrious.CrossCore.Plugins
 
     public interface IMvxPluginManager
     {
-        bool IsPluginLoaded<TLoader>() where TLoader : IMvxPluginLoader;
         void EnsurePluginLoaded<TLoader>() where TLoader : IMvxPluginLoader;
         void EnsurePluginLoaded(Type loaderType);
         IEnumerable<Type> RegisteredLoaders { get; }
@@ -31,11 +30,6 @@ namespace Cirrious.CrossCore.Plugins
         public void Register<TLoader>() where TLoader : IMvxPluginLoader, new()
         {
             _loaders[typeof(TLoader)] = () => new TLoader();
-        }
-
-        public void Register(Type loaderType, Func<IMvxPluginLoader> loader)
-        {
-            _loaders[loaderType] = loader;
         }
 
         public IEnumerable<Type> LoaderTypes
@@ -62,11 +56,6 @@ namespace Cirrious.CrossCore.Plugins
         public IEnumerable<Type> RegisteredLoaders
         {
             get { return _registry.LoaderTypes; }
-        }
-
-        public bool IsPluginLoaded<TLoader>() where TLoader : IMvxPluginLoader
-        {
-            lock (_loaded) return _loaded.Contains(typeof(TLoader));
         }
 
         public void EnsurePluginLoaded<TLoader>() where TLoader : IMvxPluginLoader

@@ -11,7 +11,6 @@ namespace Cirrious.MvvmCross.ViewModels
     {
         IDictionary<string, string> Data { get; }
         void Write(object toStore);
-        T Read<T>() where T : new();
         object Read(Type type);
         IEnumerable<object> CreateArgumentList(IEnumerable<ParameterInfo> requiredParameters, string debugText);
     }
@@ -45,11 +44,6 @@ namespace Cirrious.MvvmCross.ViewModels
                     continue;
                 Data[property.Name] = MvxSimpleValues.ToText(property.GetValue(toStore, null));
             }
-        }
-
-        public T Read<T>() where T : new()
-        {
-            return (T)Read(typeof(T));
         }
 
         /// <summary>A new object of the type, each settable simple property set from the value of its name.</summary>

@@ -8,28 +8,9 @@ using Cirrious.CrossCore.Core;
 
 namespace Cirrious.MvvmCross.ViewModels
 {
-    public interface IMvxNotifyPropertyChanged : INotifyPropertyChanged
+    public abstract class MvxNotifyPropertyChanged : MvxMainThreadDispatchingObject, INotifyPropertyChanged
     {
-        void RaisePropertyChanged<T>(Expression<Func<T>> property);
-        void RaisePropertyChanged(string whichProperty);
-        void RaisePropertyChanged(PropertyChangedEventArgs changedArgs);
-    }
-
-    public abstract class MvxNotifyPropertyChanged : MvxMainThreadDispatchingObject, IMvxNotifyPropertyChanged
-    {
-        private bool _shouldAlwaysRaiseInpcOnUserInterfaceThread = true;
-
         public event PropertyChangedEventHandler PropertyChanged;
-
-        public bool ShouldAlwaysRaiseInpcOnUserInterfaceThread()
-        {
-            return _shouldAlwaysRaiseInpcOnUserInterfaceThread;
-        }
-
-        public void ShouldAlwaysRaiseInpcOnUserInterfaceThread(bool value)
-        {
-            _shouldAlwaysRaiseInpcOnUserInterfaceThread = value;
-        }
 
         public virtual void RaisePropertyChanged<T>(Expression<Func<T>> property)
         {
@@ -41,11 +22,6 @@ namespace Cirrious.MvvmCross.ViewModels
             RaisePropertyChanged(new PropertyChangedEventArgs(whichProperty));
         }
 
-        public virtual void RaiseAllPropertiesChanged()
-        {
-            RaisePropertyChanged(new PropertyChangedEventArgs(string.Empty));
-        }
-
         public virtual void RaisePropertyChanged(PropertyChangedEventArgs changedArgs)
         {
             Action raise = () =>
@@ -54,10 +30,7 @@ namespace Cirrious.MvvmCross.ViewModels
                 if (handler != null)
                     handler(this, changedArgs);
             };
-            if (ShouldAlwaysRaiseInpcOnUserInterfaceThread())
-                InvokeOnMainThread(raise);
-            else
-                raise();
+            InvokeOnMainThread(raise);
         }
     }
 }

@@ -16,7 +16,6 @@ namespace Cirrious.MvvmCross.ViewModels
     public class MvxRequestedBy
     {
         public static MvxRequestedBy Unknown { get { return new MvxRequestedBy(MvxRequestedByType.Unknown); } }
-        public static MvxRequestedBy UserAction { get { return new MvxRequestedBy(MvxRequestedByType.UserAction); } }
 
         public MvxRequestedBy() : this(MvxRequestedByType.Unknown) { }
 
@@ -52,11 +51,6 @@ namespace Cirrious.MvvmCross.ViewModels
         public IDictionary<string, string> ParameterValues { get; set; }
         public IDictionary<string, string> PresentationValues { get; set; }
         public MvxRequestedBy RequestedBy { get; set; }
-
-        public static MvxViewModelRequest GetDefaultRequest(Type viewModelType)
-        {
-            return new MvxViewModelRequest(viewModelType, null, null, null);
-        }
     }
 
     public abstract class MvxPresentationHint
