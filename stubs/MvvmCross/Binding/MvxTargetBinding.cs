@@ -153,6 +153,63 @@ namespace Cirrious.MvvmCross.Binding.Bindings.Target
         }
     }
 
+    /// <summary>
+    /// The default binding of a property: where the target also has a public "{Property}Changed"
+    /// event (EventHandler-like or Action), it is two-way and sends the property's new value back.
+    /// </summary>
+    public class MvxWithEventPropertyInfoTargetBinding : MvxPropertyInfoTargetBinding
+    {
+        private readonly EventInfo _changedEvent;
+        private Delegate _handler;
+
+        public MvxWithEventPropertyInfoTargetBinding(object target, PropertyInfo targetPropertyInfo)
+            : base(target, targetPropertyInfo)
+        {
+            _changedEvent = target.GetType().GetEvent(targetPropertyInfo.Name + "Changed", BindingFlags.Public | BindingFlags.Instance);
+        }
+
+        public override MvxBindingMode DefaultMode
+        {
+            get { return _changedEvent != null ? MvxBindingMode.TwoWay : MvxBindingMode.OneWay; }
+        }
+
+        public override void SubscribeToEvents()
+        {
+            var target = Target;
+            if (_changedEvent == null || target == null || _handler != null)
+                return;
+            var handlerType = _changedEvent.EventHandlerType;
+            var parameters = handlerType.GetMethod("Invoke").GetParameters();
+            var method = parameters.Length == 0 ? "OnChangedAction" : parameters.Length == 2 ? "OnChangedEvent" : null;
+            if (method == null)
+                return;
+            _handler = Delegate.CreateDelegate(handlerType, this, GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance), false);
+            if (_handler != null)
+                _changedEvent.AddEventHandler(target, _handler);
+        }
+
+        private void OnChangedAction()
+        {
+            var target = Target;
+            if (target != null)
+                FireValueChanged(TargetPropertyInfo.GetValue(target, null));
+        }
+
+        private void OnChangedEvent(object sender, EventArgs e)
+        {
+            OnChangedAction();
+        }
+
+        protected override void Dispose(bool isDisposing)
+        {
+            var target = Target;
+            if (isDisposing && _handler != null && target != null)
+                _changedEvent.RemoveEventHandler(target, _handler);
+            _handler = null;
+            base.Dispose(isDisposing);
+        }
+    }
+
     /// <summary>Sets a public field of the target (the default binding of a name that is a field).</summary>
     public class MvxFieldInfoTargetBinding : MvxConvertingTargetBinding
     {

@@ -44,7 +44,7 @@ namespace Cirrious.MvvmCross.Binding.Bindings.Target.Construction
 
         /// <summary>
         /// The factory registered for the nearest type (class chain first, then interfaces); else a
-        /// public property, else a public field, of that name.
+        /// public property (two-way where a "{name}Changed" event exists), else a public field, of that name.
         /// </summary>
         public bool TryCreateBinding(object target, string targetName, out IMvxTargetBinding binding)
         {
@@ -60,7 +60,7 @@ namespace Cirrious.MvvmCross.Binding.Bindings.Target.Construction
             var property = FindProperty(target.GetType(), targetName);
             if (property != null && property.CanWrite)
             {
-                binding = new MvxPropertyInfoTargetBinding(target, property);
+                binding = new MvxWithEventPropertyInfoTargetBinding(target, property);
                 return true;
             }
             var field = target.GetType().GetField(targetName, BindingFlags.Public | BindingFlags.Instance);
