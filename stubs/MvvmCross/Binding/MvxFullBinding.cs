@@ -135,9 +135,19 @@ namespace Cirrious.MvvmCross.Binding.Bindings
                     MvxBindingTrace.Trace(MvxTraceLevel.Warning, "Source property '{0}' not found on {1}", name, current.GetType().Name);
                     return;
                 }
-                var value = member is PropertyInfo
-                    ? ((PropertyInfo)member).GetValue(current, null)
-                    : ((FieldInfo)member).GetValue(current);
+                object value;
+                try
+                {
+                    value = member is PropertyInfo
+                        ? ((PropertyInfo)member).GetValue(current, null)
+                        : ((FieldInfo)member).GetValue(current);
+                }
+                catch (Exception exception)
+                {
+                    var inner = exception is TargetInvocationException && exception.InnerException != null ? exception.InnerException : exception;
+                    MvxBindingTrace.Trace(MvxTraceLevel.Warning, "Source property '{0}' of {1} threw: {2}", name, current.GetType().Name, inner.Message);
+                    return;
+                }
                 if (i == _parts.Length - 1)
                 {
                     _leafOwner = current;
@@ -228,22 +238,16 @@ namespace Cirrious.MvvmCross.Binding.Bindings
             if (_updatingSource || _source == null)
                 return;
             object value;
-            if (TryGetSourceValue(out value))
-            {
-                if (_description.Converter != null)
-                    value = _description.Converter.Convert(value, _targetBinding.TargetType, _description.ConverterParameter, CultureInfo.CurrentCulture);
-            }
-            else if (_description.HasFallbackValue)
-            {
-                value = _description.FallbackValue;
-            }
-            else
-            {
+            var resolved = TryGetSourceValue(out value);
+            if (!resolved && !_description.HasFallbackValue)
                 return;
-            }
             _updatingTarget = true;
             try
             {
+                if (!resolved)
+                    value = _description.FallbackValue;
+                else if (_description.Converter != null)
+                    value = _description.Converter.Convert(value, _targetBinding.TargetType, _description.ConverterParameter, CultureInfo.CurrentCulture);
                 _targetBinding.SetValue(value);
             }
             catch (Exception exception)
@@ -282,14 +286,18 @@ namespace Cirrious.MvvmCross.Binding.Bindings
         {
             if (_updatingTarget || _source == null || _formatSources != null)
                 return;
-            var value = e.Value;
-            if (_description.Converter != null)
-                value = _description.Converter.ConvertBack(value, _source.ValueType, _description.ConverterParameter, CultureInfo.CurrentCulture);
             _updatingSource = true;
             try
             {
+                var value = e.Value;
+                if (_description.Converter != null)
+                    value = _description.Converter.ConvertBack(value, _source.ValueType, _description.ConverterParameter, CultureInfo.CurrentCulture);
                 if (!_source.TrySetValue(value))
                     MvxBindingTrace.Trace(MvxTraceLevel.Warning, "Source '{0}' cannot be set", _description.SourcePath);
+            }
+            catch (Exception exception)
+            {
+                MvxBindingTrace.Trace(MvxTraceLevel.Error, "Setting source '{0}' failed: {1}", _description.SourcePath, exception);
             }
             finally
             {
