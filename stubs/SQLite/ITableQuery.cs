@@ -8,18 +8,11 @@ namespace SQLite
     public interface ITableQuery<T> : IEnumerable<T> where T : new()
     {
         ITableQuery<T> Where(Expression<Func<T, bool>> predExpr);
+        /// <summary>A second OrderBy orders within the first, as in sqlite-net.</summary>
         ITableQuery<T> OrderBy<U>(Expression<Func<T, U>> orderExpr);
-        ITableQuery<T> OrderByDescending<U>(Expression<Func<T, U>> orderExpr);
-        ITableQuery<T> ThenBy<U>(Expression<Func<T, U>> orderExpr);
-        ITableQuery<T> ThenByDescending<U>(Expression<Func<T, U>> orderExpr);
-        ITableQuery<T> Take(int n);
-        ITableQuery<T> Skip(int n);
-        T ElementAt(int index);
         int Count();
-        int Count(Expression<Func<T, bool>> predExpr);
         T First();
         T FirstOrDefault();
-        T First(Expression<Func<T, bool>> predExpr);
         T FirstOrDefault(Expression<Func<T, bool>> predExpr);
     }
 }

@@ -26,8 +26,7 @@ namespace SQLite
             _db = Wrap(() => new sqlitenet::SQLite.SQLiteConnection(databasePath, (sqlitenet::SQLite.SQLiteOpenFlags)(int)openFlags, storeDateTimeAsTicks));
         }
 
-        public string DatabasePath { get { return _db.DatabasePath; } }
-        public bool StoreDateTimeAsTicks { get; private set; }
+        readonly bool StoreDateTimeAsTicks;
         public bool IsInTransaction { get { return _db.IsInTransaction; } }
 
         public IEnumerable<TableMapping> TableMappings { get { lock (_mappings) return _mappings.Values.ToList(); } }
@@ -59,12 +58,10 @@ namespace SQLite
 
         // ---- tables ----
 
-        public int CreateTable<T>() { return CreateTable(typeof(T)); }
-
         /// <summary>Creates the table when missing, else adds the columns it lacks; then the indexes.</summary>
-        public int CreateTable(Type type)
+        public int CreateTable<T>()
         {
-            var map = (TableMapping)GetMapping(type);
+            var map = GetMapping<T>();
             var existing = Query("pragma table_info(\"" + map.TableName + "\")").Select(r => (string)r[1]).ToList();
             int result = 0;
             if (existing.Count == 0)
@@ -73,14 +70,8 @@ namespace SQLite
             else
                 foreach (var c in map.Columns.Where(c => !existing.Contains(c.Name, StringComparer.OrdinalIgnoreCase)))
                     Execute("alter table \"" + map.TableName + "\" add column " + c.SqlDecl(StoreDateTimeAsTicks));
-            var indexes = map.Columns.SelectMany(c => c.Indices.Select(i => new { Col = c, Index = i }))
-                .GroupBy(x => x.Index.Name ?? map.TableName + "_" + x.Col.Name);
-            foreach (var index in indexes)
-            {
-                var cols = index.OrderBy(x => x.Index.Order).Select(x => "\"" + x.Col.Name + "\"");
-                Execute(string.Format("create {0}index if not exists \"{1}\" on \"{2}\"({3})",
-                    index.Any(x => x.Index.Unique) ? "unique " : "", index.Key, map.TableName, string.Join(",", cols)));
-            }
+            foreach (var c in map.Columns.Where(c => c.IsIndexed))
+                Execute(string.Format("create index if not exists \"{0}_{1}\" on \"{0}\"(\"{1}\")", map.TableName, c.Name));
             return result;
         }
 
@@ -142,8 +133,6 @@ namespace SQLite
             return count;
         }
 
-        public int InsertOrReplace(object obj) { return Insert(obj, "OR REPLACE"); }
-
         public int InsertAll(IEnumerable objects, bool beginTransaction = true)
         {
             int count = 0;
@@ -164,14 +153,6 @@ namespace SQLite
             var args = cols.Select(c => c.GetValue(obj)).Concat(new[] { map.PK.GetValue(obj) }).ToArray();
             return Execute(string.Format("update \"{0}\" set {1} where \"{2}\" = ?", map.TableName,
                 string.Join(",", cols.Select(c => "\"" + c.Name + "\" = ?")), map.PK.Name), args);
-        }
-
-        public int UpdateAll(IEnumerable objects, bool beginTransaction = true)
-        {
-            int count = 0;
-            Action all = () => { foreach (var o in objects) count += Update(o); };
-            if (beginTransaction) RunInTransaction(all); else all();
-            return count;
         }
 
         public int Delete(object objectToDelete)

@@ -45,10 +45,7 @@ namespace SQLite
             public Type ColumnType { get; private set; }
             public bool IsPK { get; private set; }
             public bool IsAutoInc { get; private set; }
-            public bool IsNullable { get; private set; }
-            public int? MaxStringLength { get; private set; }
-            public string Collation { get; private set; }
-            public IEnumerable<IndexedAttribute> Indices { get; private set; }
+            public bool IsIndexed { get; private set; }
 
             public Column(PropertyInfo prop)
             {
@@ -58,12 +55,7 @@ namespace SQLite
                 ColumnType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
                 IsPK = prop.GetCustomAttribute<PrimaryKeyAttribute>(true) != null;
                 IsAutoInc = prop.GetCustomAttribute<AutoIncrementAttribute>(true) != null;
-                IsNullable = !IsPK && prop.GetCustomAttribute<NotNullAttribute>(true) == null;
-                var max = prop.GetCustomAttribute<MaxLengthAttribute>(true);
-                MaxStringLength = max != null ? max.Value : (int?)null;
-                var coll = prop.GetCustomAttribute<CollationAttribute>(true);
-                Collation = coll != null ? coll.Value : "";
-                Indices = prop.GetCustomAttributes<IndexedAttribute>(true).ToArray();
+                IsIndexed = prop.GetCustomAttribute<IndexedAttribute>(true) != null;
             }
 
             public object GetValue(object obj) { return PropertyInfo.GetValue(obj, null); }
@@ -76,8 +68,6 @@ namespace SQLite
                 var decl = "\"" + Name + "\" " + SqlType(storeDateTimeAsTicks);
                 if (IsPK) decl += " primary key";
                 if (IsAutoInc) decl += " autoincrement";
-                if (!IsNullable) decl += " not null";
-                if (!string.IsNullOrEmpty(Collation)) decl += " collate " + Collation;
                 return decl;
             }
 
@@ -91,7 +81,7 @@ namespace SQLite
                 if (t == typeof(DateTime)) return storeDateTimeAsTicks ? "bigint" : "datetime";
                 if (t == typeof(byte[])) return "blob";
                 if (t == typeof(Guid)) return "varchar(36)";
-                if (t == typeof(string)) return MaxStringLength.HasValue ? "varchar(" + MaxStringLength.Value + ")" : "varchar";
+                if (t == typeof(string)) return "varchar";
                 throw new NotSupportedException("Don't know about " + t);
             }
         }
