@@ -3,7 +3,7 @@ using System;
 
 namespace LINQtoCSV
 {
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    [AttributeUsage(AttributeTargets.Property)]
     public class CsvColumnAttribute : Attribute
     {
         /// <summary>The column's header name; the property name when not set.</summary>
@@ -12,14 +12,5 @@ namespace LINQtoCSV
         public int FieldIndex { get; set; } = int.MaxValue;
         /// <summary>An empty field leaves the default value instead of raising an error.</summary>
         public bool CanBeNull { get; set; } = true;
-
-        public CsvColumnAttribute() { }
-
-        public CsvColumnAttribute(string name, int fieldIndex, bool canBeNull)
-        {
-            Name = name;
-            FieldIndex = fieldIndex;
-            CanBeNull = canBeNull;
-        }
     }
 }

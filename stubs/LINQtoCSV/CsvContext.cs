@@ -23,13 +23,8 @@ namespace LINQtoCSV
         /// <summary>Records are read lazily, as the result is enumerated.</summary>
         public IEnumerable<T> Read<T>(string fileName, CsvFileDescription fileDescription) where T : class, new()
         {
-            using (var reader = new StreamReader(fileName, fileDescription.TextEncoding))
+            using (var reader = new StreamReader(fileName))
                 foreach (var record in Read<T>(reader, fileDescription, fileName)) yield return record;
-        }
-
-        public IEnumerable<T> Read<T>(StreamReader stream, CsvFileDescription fileDescription) where T : class, new()
-        {
-            return Read<T>(stream, fileDescription, "stream");
         }
 
         IEnumerable<T> Read<T>(TextReader reader, CsvFileDescription desc, string fileName) where T : class, new()
@@ -48,7 +43,7 @@ namespace LINQtoCSV
                     {
                         columns = fields.Select(f => members.FirstOrDefault(m => m.Name == f.Trim())).ToArray();
                         var unknown = fields.Where((f, i) => columns[i] == null && f.Trim().Length > 0).ToList();
-                        if (unknown.Count > 0 && !desc.IgnoreUnknownColumns)
+                        if (unknown.Count > 0)
                             throw new LINQtoCSVException(string.Format("{0}: column {1} matches no member of {2}", fileName, unknown[0], typeof(T).Name));
                         continue;
                     }
@@ -89,17 +84,13 @@ namespace LINQtoCSV
         static List<Member> Members(Type type, bool enforceAttribute)
         {
             var list = new List<Member>();
-            var flags = BindingFlags.Public | BindingFlags.Instance;
-            foreach (var mi in type.GetProperties(flags).Where(p => p.CanWrite).Cast<MemberInfo>().Concat(type.GetFields(flags)))
+            foreach (var prop in type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanWrite))
             {
-                var attr = mi.GetCustomAttribute<CsvColumnAttribute>(true);
+                var attr = prop.GetCustomAttribute<CsvColumnAttribute>(true);
                 if (attr == null && enforceAttribute) continue;
-                var m = new Member { Name = attr != null && !string.IsNullOrEmpty(attr.Name) ? attr.Name : mi.Name };
+                var m = new Member { Name = attr != null && !string.IsNullOrEmpty(attr.Name) ? attr.Name : prop.Name, Type = prop.PropertyType };
                 if (attr != null) { m.CanBeNull = attr.CanBeNull; m.Index = attr.FieldIndex; }
-                var prop = mi as PropertyInfo;
-                var field = mi as FieldInfo;
-                m.Type = prop != null ? prop.PropertyType : field.FieldType;
-                m.Set = prop != null ? (Action<object, object>)((o, v) => prop.SetValue(o, v)) : (o, v) => field.SetValue(o, v);
+                m.Set = (o, v) => prop.SetValue(o, v);
                 list.Add(m);
             }
             return list;

@@ -1,6 +1,4 @@
 // Stand-in for LINQtoCSV's CsvFileDescription (the layout of a CSV file and how strictly to read it).
-using System.Text;
-
 namespace LINQtoCSV
 {
     public class CsvFileDescription
@@ -11,9 +9,6 @@ namespace LINQtoCSV
         public bool EnforceCsvColumnAttribute { get; set; }
         /// <summary>Culture for parsing numbers and dates.</summary>
         public string FileCultureName { get; set; } = System.Globalization.CultureInfo.CurrentCulture.Name;
-        public Encoding TextEncoding { get; set; } = Encoding.UTF8;
-        /// <summary>Header names that match no member are skipped instead of raising an error.</summary>
-        public bool IgnoreUnknownColumns { get; set; }
         /// <summary>Fields past the last known column are skipped instead of raising an error.</summary>
         public bool IgnoreTooManyDataFieldsException { get; set; }
         /// <summary>Reading stops with an AggregatedException once this many data errors are collected.</summary>

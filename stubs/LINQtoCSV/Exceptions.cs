@@ -12,12 +12,9 @@ namespace LINQtoCSV
     /// <summary>The data errors of one read, raised together.</summary>
     public class AggregatedException : LINQtoCSVException
     {
-        public List<Exception> m_InnerExceptionsList { get; private set; }
-
         public AggregatedException(string fileName, List<Exception> errors)
             : base(string.Format("{0} error(s) reading {1}: {2}", errors.Count, fileName, string.Join(" | ", errors.ConvertAll(e => e.Message))))
         {
-            m_InnerExceptionsList = errors;
         }
     }
 }
