@@ -31,7 +31,9 @@ namespace Http
         readonly List<KeyValuePair<string, string>> _headers = new List<KeyValuePair<string, string>>();
         readonly CancellationTokenSource _cancel = new CancellationTokenSource();
         readonly object _lock = new object();
+        readonly string _method;
         readonly byte[] _body;
+        Uri _uri;
         HttpResponseMessage _message;
 
         public Request(string method) : this(method, null, null) { }
@@ -39,20 +41,15 @@ namespace Http
 
         public Request(string method, string uri, byte[] bytes)
         {
-            this.method = method;
+            _method = method;
             if (uri != null) SetUri(uri);
             _body = bytes;
         }
 
-        public string method { get; private set; }
-        public Uri uri { get; private set; }
         public bool acceptGzip = true;
         /// <summary>Receives the body instead of response.bytes when set.</summary>
         public Stream OutputStream { get; set; }
         public int BufferSize { get; set; } = 8192;
-        /// <summary>Whole-request time limit in seconds; 0 for none.</summary>
-        public float timeout { get; set; }
-
         public Response response { get; private set; }
         public Exception exception { get; private set; }
         public bool isDone { get; private set; }
@@ -67,7 +64,7 @@ namespace Http
         public event Action<Request> OnProgress;
         public event Action<Request> OnComplete;
 
-        public void SetUri(string uri) { this.uri = new Uri(uri); }
+        public void SetUri(string uri) { _uri = new Uri(uri); }
 
         public void AddHeader(string name, string value) { _headers.Add(new KeyValuePair<string, string>(name, value)); }
 
@@ -75,11 +72,6 @@ namespace Http
         {
             _headers.RemoveAll(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase));
             AddHeader(name, value);
-        }
-
-        public string GetHeader(string name)
-        {
-            return _headers.Where(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)).Select(h => h.Value).FirstOrDefault() ?? "";
         }
 
         /// <summary>Sends the request and reads the whole response on the pool; poll isDone.</summary>
@@ -123,8 +115,7 @@ namespace Http
 
         void ConnectNow()
         {
-            if (timeout > 0) _cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
-            var msg = new HttpRequestMessage(new HttpMethod(method.ToUpperInvariant()), uri);
+            var msg = new HttpRequestMessage(new HttpMethod(_method.ToUpperInvariant()), _uri);
             if (_body != null) msg.Content = new ByteArrayContent(_body);
             foreach (var h in _headers)
                 if (!msg.Headers.TryAddWithoutValidation(h.Key, h.Value) && msg.Content != null)

@@ -14,12 +14,12 @@ namespace Http
         public string message { get; internal set; }
         /// <summary>The body, when it was not written to the request's OutputStream.</summary>
         public byte[] bytes { get; internal set; }
-        public string Text { get { return bytes == null ? null : Encoding.UTF8.GetString(bytes); } }
+        internal string Text { get { return bytes == null ? null : Encoding.UTF8.GetString(bytes); } }
         /// <summary>Body bytes received so far.</summary>
         public long Downloaded { get; internal set; }
         /// <summary>Content-Length of the body, 0 when the server did not say.</summary>
         public long TotalLength { get; internal set; }
-        public Dictionary<string, string> headers { get; private set; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        internal Dictionary<string, string> headers { get; private set; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         public string GetHeader(string name)
         {
