@@ -69,7 +69,12 @@ public class MiniJSON
             foreach (var item in (IEnumerable)value) arr.Add(ToToken(item));
             return arr;
         }
-        if (value is float || value is double || value is decimal) return new JValue(Convert.ToDouble(value));
+        if (value is float || value is double || value is decimal)
+        {
+            // Numbers are written as MiniJSON writes a double: whole values without a fraction.
+            double d = Convert.ToDouble(value);
+            return Math.Floor(d) == d && Math.Abs(d) < 9007199254740992d ? new JValue((long)d) : new JValue(d);
+        }
         if (value.GetType().IsPrimitive) return new JValue(Convert.ToInt64(value));
         throw new NotSupportedException("MiniJSON cannot encode " + value.GetType());
     }
