@@ -29,10 +29,9 @@ namespace Game.Tests
             [Column("coins")] public int Coins { get; set; }
             public void SetInt(string c, int v) { if (c == "Id") Id = v; else if (c == "Coins") Coins = v; }
             public void SetString(string c, string v) { if (c == "Name") Name = v; }
-            public void SetFloat(string c, float v) { } public void SetDouble(string c, double v) { } public void SetBool(string c, bool v) { }
-            public void SetDateTime(string c, DateTime v) { } public void SetByte(string c, byte v) { } public void SetSByte(string c, sbyte v) { }
-            public void SetInt16(string c, short v) { } public void SetUInt16(string c, ushort v) { } public void SetUInt32(string c, uint v) { }
-            public void SetLong(string c, long v) { } public void SetDecimal(string c, decimal v) { } public void SetByteArray(string c, byte[] v) { }
+            public void SetFloat(string c, float v) { } public void SetDouble(string c, double v) { } public void SetBool(string c, bool v) { } public void SetDateTime(string c, DateTime v) { }
+            public void SetByte(string c, byte v) { } public void SetSByte(string c, sbyte v) { } public void SetInt16(string c, short v) { } public void SetUInt16(string c, ushort v) { }
+            public void SetUInt32(string c, uint v) { } public void SetLong(string c, long v) { } public void SetDecimal(string c, decimal v) { } public void SetByteArray(string c, byte[] v) { }
         }
 
         [Fact]
@@ -43,10 +42,7 @@ namespace Game.Tests
             File.WriteAllText(Path.Combine(dir, "indexed.csv"), "Scarf;1.500;x\n");
             var cc = new CsvContext();
             var named = cc.Read<Item>(Path.Combine(dir, "named.csv"), new CsvFileDescription { EnforceCsvColumnAttribute = true }).ToList();
-            Assert.Equal(new[] { "Hat, red", "Shoe" }, named.Select(i => i.Name));
-            Assert.Equal(new[] { 3, 1 }, named.Select(i => i.Count));
-            Assert.Equal("said \"hi\"", named[0].Note);
-            Assert.Null(named[1].Note);
+            Assert.Equal(new[] { ("Hat, red", 3, "said \"hi\""), ("Shoe", 1, null) }, named.Select(i => (i.Name, i.Count, i.Note)));
             var indexed = cc.Read<Item>(Path.Combine(dir, "indexed.csv"), new CsvFileDescription { FirstLineHasColumnNames = false, SeparatorChar = ';', FileCultureName = "de-DE" }).Single();
             Assert.Equal(("Scarf", 1500, "x"), (indexed.Name, indexed.Count, indexed.Note));
             File.WriteAllText(Path.Combine(dir, "missing.csv"), "ItemName,Count\n,2\n");
@@ -61,8 +57,7 @@ namespace Game.Tests
             {
                 db.CreateTable<Player>();
                 var ann = new Player { Name = "Ann", Coins = 10 };
-                Assert.Equal(1, db.Insert(ann));
-                db.Insert(new Player { Name = "Bob", Coins = 20 });
+                Assert.Equal(2, db.Insert(ann) + db.Insert(new Player { Name = "Bob", Coins = 20 }));
                 Assert.Equal(1, ann.Id);
                 Assert.Equal("Bob", db.Query<Player>("select * from player where coins > ?", 15).Single().Name);
                 Assert.Equal(10, db.Table<Player>().Where(p => p.Name == "Ann").First().Coins);
@@ -74,8 +69,7 @@ namespace Game.Tests
                     Assert.Equal(99, db.Find<Player>(1).Coins);
                     throw new InvalidOperationException("abort");
                 }));
-                Assert.Equal(10, db.Get<Player>(1).Coins);
-                Assert.Equal(2, db.ExecuteScalar<int>("select count(*) from player"));
+                Assert.Equal((10, 2), (db.Get<Player>(1).Coins, db.ExecuteScalar<int>("select count(*) from player")));
             }
         }
 
@@ -105,9 +99,9 @@ namespace Game.Tests
             using (var zip = Ionic.Zip.ZipFile.Read(ms))
             {
                 Assert.Equal(new[] { "a.txt", "dir/b.bin" }, zip.Entries.Select(e => e.FileName).OrderBy(n => n));
-                var out1 = new MemoryStream();
-                zip["a.txt"].Extract(out1);
-                Assert.Equal("first", Encoding.UTF8.GetString(out1.ToArray()));
+                var read = new MemoryStream();
+                zip["dir/b.bin"].Extract(read);
+                Assert.Equal(new byte[] { 1, 2, 3 }, read.ToArray());
             }
         }
 
@@ -116,17 +110,17 @@ namespace Game.Tests
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            var url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
             probe.Stop();
             var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Prefixes.Add(url);
             listener.Start();
             new Thread(() =>
             {
                 while (listener.IsListening)
                 {
                     HttpListenerContext ctx;
-                    try { ctx = listener.GetContext(); } catch (HttpListenerException) { return; }
+                    try { ctx = listener.GetContext(); } catch (Exception) { return; }
                     var body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
                     var answer = Encoding.UTF8.GetBytes(ctx.Request.HttpMethod + ":" + ctx.Request.Headers["X-Key"] + ":" + body);
                     ctx.Response.StatusCode = ctx.Request.Url.AbsolutePath == "/missing" ? 404 : 200;
@@ -137,13 +131,13 @@ namespace Game.Tests
             }) { IsBackground = true }.Start();
             try
             {
-                var get = Run(new Http.Request("GET", "http://127.0.0.1:" + port + "/x"));
+                var get = Run(new Http.Request("GET", url + "x"));
                 Assert.Equal((200, "GET::", "yes"), (get.response.status, get.text, get.response.GetHeader("x-served")));
-                var post = new Http.Request("POST", "http://127.0.0.1:" + port + "/x", Encoding.UTF8.GetBytes("a=1"));
+                var post = new Http.Request("POST", url + "x", Encoding.UTF8.GetBytes("a=1"));
                 post.AddHeader("X-Key", "k");
                 post.AddHeader("Content-Type", "application/x-www-form-urlencoded");
                 Assert.Equal("POST:k:a=1", Run(post).text);
-                Assert.Equal(404, Run(new Http.Request("GET", "http://127.0.0.1:" + port + "/missing")).response.status);
+                Assert.Equal(404, Run(new Http.Request("GET", url + "missing")).response.status);
             }
             finally { listener.Stop(); }
         }
@@ -151,10 +145,8 @@ namespace Game.Tests
         static Http.Request Run(Http.Request request)
         {
             request.Send();
-            var end = DateTime.UtcNow.AddSeconds(10);
-            while (!request.isDone && DateTime.UtcNow < end) Thread.Sleep(5);
-            Assert.True(request.isDone);
-            Assert.Null(request.error);
+            for (var end = DateTime.UtcNow.AddSeconds(10); !request.isDone && DateTime.UtcNow < end;) Thread.Sleep(5);
+            Assert.True(request.isDone && request.error == null);
             return request;
         }
     }
