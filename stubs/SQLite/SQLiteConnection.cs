@@ -12,7 +12,8 @@ namespace SQLite
 {
     public class SQLiteConnection : ISQLiteConnection
     {
-        const string DateTimeFormat = "yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fffffff";
+        // The text form sqlite-net-pcl writes when DateTimes are not stored as ticks.
+        const string DateTimeFormat = "yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff";
         static readonly IntPtr NegativePointer = new IntPtr(-1);
         readonly sqlitenet::SQLite.SQLiteConnection _db;
         readonly Dictionary<Type, TableMapping> _mappings = new Dictionary<Type, TableMapping>();
