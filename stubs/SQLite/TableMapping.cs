@@ -8,14 +8,14 @@ namespace SQLite
 {
     public class TableMapping : ITableMapping
     {
-        public Type MappedType { get; private set; }
+        internal Type MappedType { get; private set; }
         public string TableName { get; private set; }
         public Column[] Columns { get; private set; }
-        public Column PK { get; private set; }
-        public bool HasAutoIncPK { get { return PK != null && PK.IsAutoInc; } }
-        public Column[] InsertColumns { get { return Columns.Where(c => !c.IsAutoInc).ToArray(); } }
+        internal Column PK { get; private set; }
+        internal bool HasAutoIncPK { get { return PK != null && PK.IsAutoInc; } }
+        internal Column[] InsertColumns { get { return Columns.Where(c => !c.IsAutoInc).ToArray(); } }
 
-        public TableMapping(Type type)
+        internal TableMapping(Type type)
         {
             MappedType = type;
             var table = type.GetCustomAttribute<TableAttribute>(true);
@@ -27,27 +27,22 @@ namespace SQLite
             PK = Columns.FirstOrDefault(c => c.IsPK);
         }
 
-        public Column FindColumn(string columnName)
+        internal Column FindColumn(string columnName)
         {
             return Columns.FirstOrDefault(c => string.Equals(c.Name, columnName, StringComparison.OrdinalIgnoreCase));
         }
 
-        public Column FindColumnWithPropertyName(string propertyName)
-        {
-            return Columns.FirstOrDefault(c => c.PropertyName == propertyName);
-        }
-
         public class Column
         {
-            public PropertyInfo PropertyInfo { get; private set; }
+            internal PropertyInfo PropertyInfo { get; private set; }
             public string Name { get; private set; }
-            public string PropertyName { get { return PropertyInfo.Name; } }
-            public Type ColumnType { get; private set; }
-            public bool IsPK { get; private set; }
-            public bool IsAutoInc { get; private set; }
-            public bool IsIndexed { get; private set; }
+            internal string PropertyName { get { return PropertyInfo.Name; } }
+            internal Type ColumnType { get; private set; }
+            internal bool IsPK { get; private set; }
+            internal bool IsAutoInc { get; private set; }
+            internal bool IsIndexed { get; private set; }
 
-            public Column(PropertyInfo prop)
+            internal Column(PropertyInfo prop)
             {
                 PropertyInfo = prop;
                 var col = prop.GetCustomAttribute<ColumnAttribute>(true);
@@ -58,12 +53,12 @@ namespace SQLite
                 IsIndexed = prop.GetCustomAttribute<IndexedAttribute>(true) != null;
             }
 
-            public object GetValue(object obj) { return PropertyInfo.GetValue(obj, null); }
+            internal object GetValue(object obj) { return PropertyInfo.GetValue(obj, null); }
 
-            public void SetValue(object obj, object val) { PropertyInfo.SetValue(obj, val, null); }
+            internal void SetValue(object obj, object val) { PropertyInfo.SetValue(obj, val, null); }
 
             /// <summary>The column's declaration in CREATE TABLE / ALTER TABLE.</summary>
-            public string SqlDecl(bool storeDateTimeAsTicks)
+            internal string SqlDecl(bool storeDateTimeAsTicks)
             {
                 var decl = "\"" + Name + "\" " + SqlType(storeDateTimeAsTicks);
                 if (IsPK) decl += " primary key";
