@@ -6,6 +6,7 @@ using System.Collections.Generic;
 
 using System.Text;
 using Amib.Threading;
+using WorkItemPriority = Amib.Threading.WorkItemPriority;
 
 using UnityEngine;
 using EvdaFen.Threading;

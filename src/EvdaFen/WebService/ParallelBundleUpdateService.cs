@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Amib.Threading;
+using WorkItemPriority = Amib.Threading.WorkItemPriority;
 using System.Threading;
 using fastJSON;
 using Ionic.Zip;

@@ -11,6 +11,7 @@ using System.Security;
 using UnityEngine;
 
 using Amib.Threading;
+using WorkItemPriority = Amib.Threading.WorkItemPriority;
 
 using EvdaFen.WebService;
 using EvdaFen.Net;

@@ -1,4 +1,5 @@
 using Amib.Threading;
+using WorkItemPriority = Amib.Threading.WorkItemPriority;
 using EvdaFen;
 using EvdaFen.Solvavo;
 using EvdaFen.IO;
