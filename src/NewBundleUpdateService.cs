@@ -8,7 +8,6 @@ using System.IO;
 using fastJSON;
 using Amib.Threading;
 using System.Threading;
-using EvdaFen.N2RN;
 using Ionic.Zip;
 using System.Diagnostics;
 using EvdaFen.Net.FileDownloader;

@@ -9,8 +9,6 @@ using Ionic.Zip;
 
 using EvdaFen.CustomService;
 using EvdaFen.IO;
-using EvdaFen.Services.Email;
-using EvdaFen.Services.WebPage;
 using System.Security.Cryptography;
 using System.Collections;
 using EvdaFen.Net.Datamodel;

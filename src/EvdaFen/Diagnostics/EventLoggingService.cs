@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using EvdaFen.ExtensionMethods;
 using Amib.Threading;
 using Cirrious.CrossCore;
 using Cirrious.CrossCore.Core;

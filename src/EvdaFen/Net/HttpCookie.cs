@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using EvdaFen.IO;
-using EvdaFen.Collections;
 
 namespace EvdaFen.Net {
 	/**

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using EvdaFen.GameLogic;
 
 namespace EvdaFen.WebService
 {

@@ -9,6 +9,7 @@ using EvdaFen.IO;
 using EvdaFen.IO.Compression;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
+using ZipProgressEventType = Ionic.Zip.ZipProgressEventType;
 
 namespace EvdaFen.WebService
 {

@@ -10,15 +10,12 @@ using fastJSON;
 using Ionic.Zip;
 using System.Linq;
 
-using EvdaFen.Collections;
 using EvdaFen.IO;
-using EvdaFen.Json;
 using EvdaFen.Net;
 using EvdaFen.Net.Datamodel;
 using EvdaFen.Net.FileDownloader;
 using EvdaFen.Net.Protocol;
 using EvdaFen.Threading;
-using EvdaFen.Utilities;
 using EvdaFen.WebService;
 
 using System.Threading;

@@ -5,11 +5,8 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using EvdaFen;
-using EvdaFen.ClientFile;
-using EvdaFen.Events;
 using EvdaFen.Net.Datamodel;
 using EvdaFen.IO;
-using EvdaFen.Utilities;
 using fastJSON;
 
 namespace EvdaFen.WebService

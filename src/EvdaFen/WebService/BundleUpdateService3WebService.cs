@@ -1,6 +1,5 @@
 using System;
 using EvdaFen.Net.Datamodel;
-using EvdaFen.Appboy;
 
 namespace EvdaFen.WebService
 {

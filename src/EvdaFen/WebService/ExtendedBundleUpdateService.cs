@@ -6,8 +6,6 @@ using EvdaFen.Net.Datamodel;
 using UnityEngine;
 
 using EvdaFen.Threading;
-using EvdaFen.ExtensionMethods;
-using EvdaFen.WebService.Download;
 
 namespace EvdaFen.WebService {
     //

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using EvdaFen.Threading;
-using EvdaFen.ExtensionMethods;
-using EvdaFen.WebService.Download;
 
-using WeakReferenceSupport;
 using UnityCoroutine = System.Collections.IEnumerator;
 
 namespace EvdaFen.WebService {

@@ -12,9 +12,7 @@ using Ionic.Zip;
 using EvdaFen.IO;
 using EvdaFen.Net;
 using EvdaFen.Net.FileDownloader;
-using EvdaFen.Net.FileDownloader.ThrottledDownloader;
 using EvdaFen.Threading;
-using EvdaFen.Crypto;
 
 namespace EvdaFen.WebService
 {

@@ -7,7 +7,7 @@ namespace EvdaFen.WebService
 /// Controller that starts setup by itself: Awake reports the init start, and on init it registers
 /// itself as the launching handler, reports completion and then begins setup.
 /// </summary>
-public abstract class SimplifiedParallelBundleUpdateServiceController : ParallelBundleUpdateServiceController, ISimplifiedParallelBundleUpdateServiceHandler
+public abstract class SimplifiedParallelBundleUpdateServiceController : ParallelBundleUpdateServiceController, ISimplifiedParallelBundleUpdateServiceHandler, IParallelBundleUpdateServiceLaunchingHandler
 {
     protected SimplifiedParallelBundleUpdateServiceController(){}
 

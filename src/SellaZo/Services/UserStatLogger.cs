@@ -5,7 +5,6 @@ using Cirrious.CrossCore;
 using UnityEngine;
 using SellaZo.Models.DB;
 using EvdaFen.IO;
-using EvdaFen.Ads;
 
 namespace SellaZo.Services
 {

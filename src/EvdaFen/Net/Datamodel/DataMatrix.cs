@@ -1,4 +1,3 @@
-using EvdaFen.Runtime.Preloads;
 
 namespace EvdaFen.Net.Datamodel
 {
