@@ -54,8 +54,14 @@ namespace UnityEngine
         public static string loadedLevelName { get { return SceneManagement.SceneManager.GetActiveScene().name; } }
         public static bool isLoadingLevel { get { return false; } }
 
-        public static bool QuitRequested { get; private set; }
-        public static void Quit() { QuitRequested = true; Debug.Log("Application.Quit"); }
+        // Quit: every active object hears OnApplicationQuit; the host sees EngineHost.QuitRequested and stops.
+        public static void Quit()
+        {
+            Debug.Log("Application.Quit");
+            if (EngineHost.QuitRequested) return;
+            EngineHost.QuitRequested = true;
+            EngineHost.SendToAll("OnApplicationQuit", null);
+        }
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
         public static void CaptureScreenshot(string filename) { Debug.Log("Application.CaptureScreenshot " + filename + " (nothing is drawn)"); }
         public static void CaptureScreenshot(string filename, int superSize) { CaptureScreenshot(filename); }

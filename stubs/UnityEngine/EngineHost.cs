@@ -24,7 +24,7 @@ namespace UnityEngine
         static readonly object s_lock = new object();
 
         /// <summary>The active scene's root objects (objects without a parent), in creation order.</summary>
-        public static GameObject[] RootObjects { get { return AllSceneObjects(true).Where(g => g.transform.parent == null).ToArray(); } }
+        public static GameObject[] RootObjects { get { return AllSceneObjects().Where(g => g.transform.parent == null).ToArray(); } }
 
         /// <summary>Runs one frame: Start of new behaviours, Update, Invokes, coroutines, LateUpdate, end-of-frame coroutines, destroys.</summary>
         public static void RunFrame(float deltaTime)
@@ -80,8 +80,21 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (GameObject root in RootObjects) DestroyNow(root);
-            s_objects.Clear(); s_behaviours.Clear(); s_pendingDestroy.Clear(); s_timedDestroy.Clear();
+            lock (s_lock) s_objects.Clear();
+            s_behaviours.Clear(); s_pendingDestroy.Clear(); s_timedDestroy.Clear();
+            Input.s_keys.Clear(); Input.s_prevKeys.Clear(); Input.s_touches = new Touch[0];
+            QuitRequested = false;
             Time.ResetClock();
+        }
+
+        /// <summary>Set when the game called Application.Quit: the host ends its loop.</summary>
+        public static bool QuitRequested { get; internal set; }
+
+        /// <summary>Sends a message (as SendMessage) to every active object, e.g. "OnApplicationPause" with true.</summary>
+        public static void SendToAll(string methodName, object value)
+        {
+            foreach (GameObject go in AllSceneObjects().ToArray())
+                if (go.activeInHierarchy) Send(go, methodName, value);
         }
 
         /// <summary>Called by SceneManager.LoadScene/Application.LoadLevel after the old scene's objects are gone: the host builds the named scene.</summary>
@@ -100,7 +113,7 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) { lock (s_lock) s_objects.Add(go); }
 
-        internal static IEnumerable<GameObject> AllSceneObjects(bool includeDontDestroy)
+        internal static IEnumerable<GameObject> AllSceneObjects()
         {
             GameObject[] copy;
             lock (s_lock) copy = s_objects.ToArray();

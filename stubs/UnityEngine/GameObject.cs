@@ -172,11 +172,11 @@ namespace UnityEngine
                 }
                 return null;
             }
-            return EngineHost.AllSceneObjects(false).FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+            return EngineHost.AllSceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
         public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag) { return EngineHost.AllSceneObjects(false).FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
-        public static GameObject[] FindGameObjectsWithTag(string tag) { return EngineHost.AllSceneObjects(false).Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
+        public static GameObject FindGameObjectWithTag(string tag) { return EngineHost.AllSceneObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
+        public static GameObject[] FindGameObjectsWithTag(string tag) { return EngineHost.AllSceneObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {

@@ -75,9 +75,9 @@ namespace UnityEngine
         public static Object[] FindObjectsOfType(Type type)
         {
             if (type == typeof(GameObject) || type.IsSubclassOf(typeof(GameObject)))
-                return EngineHost.AllSceneObjects(false).Where(g => g.activeInHierarchy).Cast<Object>().ToArray();
+                return EngineHost.AllSceneObjects().Where(g => g.activeInHierarchy).Cast<Object>().ToArray();
             var list = new List<Object>();
-            foreach (GameObject go in EngineHost.AllSceneObjects(false))
+            foreach (GameObject go in EngineHost.AllSceneObjects())
             {
                 if (!go.activeInHierarchy) continue;
                 foreach (Component c in go.m_components)

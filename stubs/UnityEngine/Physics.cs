@@ -135,7 +135,7 @@ namespace UnityEngine
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             var hits = new List<RaycastHit>();
-            foreach (GameObject go in EngineHost.AllSceneObjects(true))
+            foreach (GameObject go in EngineHost.AllSceneObjects())
             {
                 if (!go.activeInHierarchy || ((1 << go.layer) & layerMask) == 0) continue;
                 foreach (Component c in go.m_components)

@@ -35,6 +35,7 @@ namespace UnityEngine.SceneManagement
             s_active = new Scene { name = sceneName, buildIndex = index };
             Time.LevelLoaded();
             EngineHost.SceneBuilder?.Invoke(sceneName);
+            EngineHost.SendToAll("OnLevelWasLoaded", index);
             sceneLoaded?.Invoke(s_active, mode);
         }
         public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
