@@ -29,6 +29,7 @@ namespace RAIN.Core
         {
             Mind = new BasicMind();
             Motor = new BasicMotor();
+            Animator = new BasicAnimator();
         }
 
         /// <summary>The agent's body; setting it initialises the parts that read the body.</summary>
@@ -100,7 +101,8 @@ namespace RAIN.Core
         void Awake()
         {
             AI.Rewire();
-            if (AI.Body == null) AI.Body = transform.parent != null ? transform.parent.gameObject : gameObject;
+            // Setting the body (the copied one, or by default the rig's parent) initialises the parts.
+            AI.Body = AI.Body != null ? AI.Body : transform.parent != null ? transform.parent.gameObject : gameObject;
         }
 
         void Update()
