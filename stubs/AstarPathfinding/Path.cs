@@ -12,8 +12,8 @@ namespace Pathfinding
         public bool error;
         public string errorLog = string.Empty;
         public List<Vector3> vectorPath = new List<Vector3>();
-        public List<GraphNode> path = new List<GraphNode>();
-        public OnPathDelegate callback;
+        internal List<GraphNode> path = new List<GraphNode>();
+        internal OnPathDelegate callback;
         readonly List<object> _claimed = new List<object>();
 
         internal abstract void Calculate(GridGraph graph);
@@ -49,7 +49,7 @@ namespace Pathfinding
         public Vector3 startPoint, endPoint;
         public GraphNode startNode, endNode;
 
-        public static ABPath Construct(Vector3 start, Vector3 end, OnPathDelegate callback = null)
+        internal static ABPath Construct(Vector3 start, Vector3 end, OnPathDelegate callback = null)
         {
             return new ABPath { startPoint = start, endPoint = end, callback = callback };
         }
@@ -85,8 +85,8 @@ namespace Pathfinding
     /// </summary>
     public class MultiTargetPath : ABPath
     {
-        public Vector3[] targetPoints;
-        public OnPathDelegate[] callbacks;
+        internal Vector3[] targetPoints;
+        internal OnPathDelegate[] callbacks;
 
         public static MultiTargetPath Construct(Vector3 start, Vector3[] targets, OnPathDelegate[] callbackDelegates, OnPathDelegate callback = null)
         {

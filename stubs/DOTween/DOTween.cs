@@ -141,7 +141,7 @@ namespace DG.Tweening
     }
 
     /// <summary>The hidden object whose Update moves the tweens each frame.</summary>
-    public class DOTweenComponent : MonoBehaviour
+    internal class DOTweenComponent : MonoBehaviour
     {
         void Update()
         {

@@ -14,7 +14,6 @@ public class FingerGestures : MonoBehaviour
 
     public class Finger
     {
-        public int Index;
         public Vector2 Position;
     }
 
@@ -57,7 +56,7 @@ public class FingerGestures : MonoBehaviour
     public static bool Drag(GameObject selection, Vector2 from, Vector2 to)
     {
         if (GlobalTouchFilter != null && !GlobalTouchFilter(0, from)) return false;
-        var finger = new Finger { Index = 0, Position = from };
+        var finger = new Finger { Position = from };
         var phases = new[] { ContinuousGesturePhase.Started, ContinuousGesturePhase.Updated, ContinuousGesturePhase.Ended };
         foreach (var phase in phases)
         {
@@ -67,7 +66,6 @@ public class FingerGestures : MonoBehaviour
             {
                 Phase = phase,
                 DeltaMove = phase == ContinuousGesturePhase.Updated ? to - from : Vector2.zero,
-                StartPosition = from,
             };
             g.Fingers.Add(finger);
             Deliver(g, "OnFingerDrag", phase == ContinuousGesturePhase.Ended ? GestureRecognitionState.Ended : GestureRecognitionState.InProgress, selection, at, 0f);
@@ -78,8 +76,7 @@ public class FingerGestures : MonoBehaviour
     static bool Raise(Gesture g, string message, GestureRecognitionState state, GameObject selection, Vector2 position, float elapsed)
     {
         if (GlobalTouchFilter != null && !GlobalTouchFilter(0, position)) return false;
-        g.Fingers.Add(new Finger { Index = 0, Position = position });
-        g.StartPosition = position;
+        g.Fingers.Add(new Finger { Position = position });
         Deliver(g, message, state, selection, position, elapsed);
         return true;
     }

@@ -13,7 +13,6 @@ public abstract class Gesture
     public GestureRecognitionState State;
     public GameObject Selection;
     public Vector2 Position;
-    public Vector2 StartPosition;
     public float ElapsedTime;
     public IList<FingerGestures.Finger> Fingers = new List<FingerGestures.Finger>();
 }

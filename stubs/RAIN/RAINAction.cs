@@ -13,8 +13,6 @@ namespace RAIN.BehaviorTrees
     {
         bool _running;
 
-        public bool IsRunning { get { return _running; } }
-
         public virtual void Start(AI ai) { }
         public virtual RAIN.Action.RAINAction.ActionResult Execute(AI ai) { return RAIN.Action.RAINAction.ActionResult.SUCCESS; }
         public virtual void Stop(AI ai) { }

@@ -5,11 +5,11 @@ namespace Vectrosity
 {
     public class VectorLine
     {
-        public string name;
+        internal string name;
         public Vector3[] points3;
-        public Color color;
-        public Material material;
-        public float lineWidth;
+        internal Color color;
+        internal Material material;
+        internal float lineWidth;
         public GameObject vectorObject;
         bool _active = true;
 
