@@ -1,11 +1,11 @@
-// Stand-in for FingerGestures' FingerGestures, ScreenRaycaster and GestureForwardEvents: gestures raised by a host call (tap, drag, long press, hold press).
+// Stand-in for FingerGestures' FingerGestures, GestureRecognizer (LongPressRecognizer, HoldPressRecognizer), ScreenRaycaster and GestureForwardEvents: gestures raised by a host call (tap, drag, long press, hold press).
 using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The touch hub. The engine's recognizers are replaced by the host calls below (stand-in API),
-/// which build the gesture and deliver it the way the recognizers do: OnGestureEvent, then the
-/// message (OnFingerTap, OnFingerDrag, ...) to the recognizers' objects (those holding a
+/// The touch hub. Touches come from the host calls below (stand-in API), which build the gesture
+/// and deliver it the way the recognizers do: OnGestureEvent, then the message (OnFingerTap,
+/// OnFingerDrag, ...) to the recognizers' objects (those holding a recognizer or the
 /// ScreenRaycaster) and to the selected object.
 /// </summary>
 public class FingerGestures : MonoBehaviour
@@ -89,15 +89,30 @@ public class FingerGestures : MonoBehaviour
         g.ElapsedTime = elapsed;
         if (OnGestureEvent != null) OnGestureEvent(g);
         var receivers = new List<GameObject>();
-        foreach (ScreenRaycaster r in Object.FindObjectsOfType<ScreenRaycaster>())
-            if (!receivers.Contains(r.gameObject)) receivers.Add(r.gameObject);
+        foreach (MonoBehaviour r in Object.FindObjectsOfType<MonoBehaviour>())
+            if ((r is GestureRecognizer || r is ScreenRaycaster) && !receivers.Contains(r.gameObject)) receivers.Add(r.gameObject);
         if (selection != null && !receivers.Contains(selection)) receivers.Add(selection);
         foreach (GameObject go in receivers)
             if (go != null && go.activeInHierarchy) go.SendMessage(message, g, SendMessageOptions.DontRequireReceiver);
     }
 }
 
-/// <summary>Marks the recognizers' object, which finds what a touch hits; layers to skip.</summary>
+/// <summary>A recognizer of one kind of gesture; it sits on the object that hears its messages.</summary>
+public abstract class GestureRecognizer : MonoBehaviour { }
+
+/// <summary>Recognizes a press held Duration seconds.</summary>
+public class LongPressRecognizer : GestureRecognizer
+{
+    public float Duration = 1f;
+}
+
+/// <summary>Follows a press held on past the long press, until Duration seconds.</summary>
+public class HoldPressRecognizer : GestureRecognizer
+{
+    public float Duration = 2f;
+}
+
+/// <summary>Finds what a touch hits, for the recognizers on its object; layers to skip.</summary>
 public class ScreenRaycaster : MonoBehaviour
 {
     public LayerMask IgnoreLayerMask;
