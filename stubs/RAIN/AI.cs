@@ -10,7 +10,7 @@ namespace RAIN.Core
 {
     /// <summary>
     /// The agent. Its parts are serialized fields of serializable types, so that an AI prefab's
-    /// copy (Instantiate) gets copies of its mind, tree, motor, animator and custom elements.
+    /// copy (Instantiate) gets copies of its mind, motor, animator and custom elements.
     /// </summary>
     [System.Serializable]
     public class AI

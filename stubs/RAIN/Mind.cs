@@ -13,25 +13,31 @@ namespace RAIN.Minds
     }
 
     /// <summary>
-    /// Runs the root of its tree once a frame; when the root finishes, the next frame starts it
-    /// again, as a tree asset repeats.
+    /// Runs its own copy of the tree asset, the root once a frame; when the root finishes, the
+    /// next frame starts it again, as a tree repeats.
     /// </summary>
     [System.Serializable]
     public class BasicMind : RAINMind
     {
-        /// <summary>Stand-in API: the tree's root node, which the engine would load from the tree asset.</summary>
-        public BTNode BehaviorRoot;
+        public BTAsset BehaviorTree;
+        BTNode _root;
+        BTAsset _rootFrom;
 
         public override RAINAction.ActionResult Think()
         {
-            if (BehaviorRoot == null) return RAINAction.ActionResult.NONE;
-            return BehaviorRoot.Run(AI);
+            if (BehaviorTree == null || BehaviorTree.Root == null) return RAINAction.ActionResult.NONE;
+            if (_root == null || _rootFrom != BehaviorTree)
+            {
+                _root = BehaviorTree.Root.CloneTree();
+                _rootFrom = BehaviorTree;
+            }
+            return _root.Run(AI);
         }
 
         /// <summary>Stops the running tree so the next frame starts from the root.</summary>
         public void ResetBehavior()
         {
-            if (BehaviorRoot != null) BehaviorRoot.Abort(AI);
+            if (_root != null) _root.Abort(AI);
         }
     }
 }

@@ -8,7 +8,16 @@ namespace RAIN.BehaviorTrees
     /// A node of a behaviour tree. Run starts the node when it is not running, executes it once,
     /// and stops it when the result is no longer RUNNING.
     /// </summary>
-    [System.Serializable]
+    /// <summary>
+    /// A behaviour tree as the engine keeps it: an asset shared by the agents that run it. Each
+    /// mind runs its own copy of the tree.
+    /// </summary>
+    public class BTAsset : UnityEngine.ScriptableObject
+    {
+        /// <summary>Stand-in API: the tree's root, which the engine would read from the tree file.</summary>
+        public BTNode Root;
+    }
+
     public class BTNode
     {
         bool _running;
@@ -33,6 +42,14 @@ namespace RAIN.BehaviorTrees
             return result;
         }
 
+        /// <summary>A copy of the node (and of its children) for one agent to run.</summary>
+        internal virtual BTNode CloneTree()
+        {
+            var copy = (BTNode)MemberwiseClone();
+            copy._running = false;
+            return copy;
+        }
+
         /// <summary>Stops the node if it is still running (a parent ended first, or the mind was reset).</summary>
         public void Abort(AI ai)
         {
@@ -47,21 +64,18 @@ namespace RAIN.Action
 {
     using RAIN.BehaviorTrees;
 
-    [System.Serializable]
     public class RAINAction : BTNode
     {
         public enum ActionResult { NONE, RUNNING, SUCCESS, FAILURE }
 
         /// <summary>The name the tree gives the node.</summary>
-        public string ActionName { get { return actionName; } set { actionName = value; } }
-        [UnityEngine.SerializeField] string actionName;
+        public string ActionName { get; set; }
     }
 
     /// <summary>An action with children; Stop also stops any child still running.</summary>
-    [System.Serializable]
     public class RAINDecision : RAINAction
     {
-        [UnityEngine.SerializeField] protected List<BTNode> _children = new List<BTNode>();
+        protected List<BTNode> _children = new List<BTNode>();
 
         /// <summary>Stand-in API: builds the tree that the engine's tree asset would hold.</summary>
         public RAINDecision AddChild(BTNode child)
@@ -73,6 +87,13 @@ namespace RAIN.Action
         public override void Stop(AI ai)
         {
             foreach (BTNode child in _children) child.Abort(ai);
+        }
+
+        internal override BTNode CloneTree()
+        {
+            var copy = (RAINDecision)base.CloneTree();
+            copy._children = _children.ConvertAll(c => c.CloneTree());
+            return copy;
         }
     }
 

@@ -3,6 +3,7 @@ using DG.Tweening;
 using PathologicalGames;
 using Pathfinding;
 using RAIN.Action;
+using RAIN.BehaviorTrees;
 using RAIN.Core;
 using RAIN.Minds;
 using UnityEngine;
@@ -56,8 +57,10 @@ namespace Game.Tests
             var rig = new GameObject("AI").AddComponent<AIRig>();
             rig.transform.SetParent(body.transform, false);
             var action = new RecordingAction();
+            var tree = ScriptableObject.CreateInstance<BTAsset>();
+            tree.Root = action;     // the mind runs its own copy, which writes to the same log
             rig.AI.Body = body;
-            ((BasicMind)rig.AI.Mind).BehaviorRoot = action;
+            ((BasicMind)rig.AI.Mind).BehaviorTree = tree;
 
             EngineHost.RunFrames(3, 0.1f);
             Assert.Equal(new[] { "Start", "Execute", "Execute", "Execute", "Stop" }, action.Log);
