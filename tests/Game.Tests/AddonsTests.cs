@@ -11,15 +11,13 @@ using Xunit;
 
 namespace Game.Tests
 {
-    [Collection("Engine")]
     public class AddonsTests
     {
         class RecordingAction : RAINAction
         {
             public readonly List<string> Log = new List<string>();
-            public int RunningFor = 2;
             int _left;
-            public override void Start(AI ai) { _left = RunningFor; Log.Add("Start"); }
+            public override void Start(AI ai) { _left = 2; Log.Add("Start"); }
             public override ActionResult Execute(AI ai) { Log.Add("Execute"); return _left-- > 0 ? ActionResult.RUNNING : ActionResult.SUCCESS; }
             public override void Stop(AI ai) { Log.Add("Stop"); }
         }
@@ -37,11 +35,9 @@ namespace Game.Tests
                 .Append(box.DOScale(2f, 0.5f))
                 .AppendCallback(() => log.Add("scaled " + box.localScale.x))
                 .OnComplete(() => completed++);
-
             EngineHost.RunFrames(5, 0.05f);
             Assert.Equal(0.5f, box.localPosition.x, 3);
             EngineHost.RunFrames(40, 0.05f);
-
             Assert.Equal(new[] { "moved 1 scale 1", "scaled 2" }, log);
             Assert.Equal(1, completed);
             Assert.Equal(new Vector3(1f, 0f, 0f), box.localPosition);
@@ -61,16 +57,13 @@ namespace Game.Tests
             tree.Root = action;     // the mind runs its own copy, which writes to the same log
             rig.AI.Body = body;
             ((BasicMind)rig.AI.Mind).BehaviorTree = tree;
-
             EngineHost.RunFrames(3, 0.1f);
             Assert.Equal(new[] { "Start", "Execute", "Execute", "Execute", "Stop" }, action.Log);
-
             // The tree starts again on the next frame; a reset stops the running action.
             action.Log.Clear();
             EngineHost.RunFrame(0.1f);
             ((BasicMind)rig.AI.Mind).ResetBehavior();
             Assert.Equal(new[] { "Start", "Execute", "Stop" }, action.Log);
-
             rig.AI.IsActive = false;
             action.Log.Clear();
             EngineHost.RunFrames(2, 0.1f);
@@ -84,25 +77,19 @@ namespace Game.Tests
             var astar = new GameObject("A*").AddComponent<AstarPath>();
             astar.astarData.Awake();
             var graph = astar.astarData.gridGraph;
-            graph.nodeSize = 1f;
-            graph.Width = 5;
-            graph.Depth = 5;
+            graph.Width = graph.Depth = 5;
             graph.center = new Vector3(2.5f, 0f, 2.5f);
             graph.UpdateSizeFromWidthDepth();
             astar.Scan();
             // A wall on x 2..3, z 0..4, as a furniture's colliders mark it.
             astar.UpdateGraphs(new GraphUpdateObject { bounds = new Bounds(new Vector3(2.5f, 0f, 2f), new Vector3(0.9f, 1f, 3.9f)), updatePhysics = false, modifyWalkability = true, setWalkability = false });
             astar.FlushGraphUpdates();
-
             Path found = null;
             new GameObject("walker").AddComponent<Seeker>().StartPath(new Vector3(0.5f, 0f, 0.5f), new Vector3(4.5f, 0f, 0.5f), p => found = p);
-
-            Assert.NotNull(found);
             Assert.False(found.error);
             Assert.Equal(new Vector3(4.5f, 0f, 0.5f), found.vectorPath[found.vectorPath.Count - 1]);
             Assert.Contains(found.vectorPath, v => v.z > 4f);
             Assert.DoesNotContain(found.vectorPath, v => v.x > 2f && v.x < 3f && v.z < 4f);
-
             for (int x = 0; x < 5; x++) astar.GetNearest(new Vector3(x + 0.5f, 0f, 2.5f)).node.Walkable = false;
             Path blocked = null;
             Object.FindObjectOfType<Seeker>().StartPath(new Vector3(0.5f, 0f, 0.5f), new Vector3(4.5f, 0f, 4.5f), p => blocked = p);
@@ -117,14 +104,12 @@ namespace Game.Tests
             var prefab = new GameObject("CharacterComponent");
             pool.CreatePrefabPool(new PrefabPool(prefab.transform));
             var elsewhere = new GameObject("scene").transform;
-
             Assert.Same(pool, PoolManager.Pools["SpawnPool (Character)"]);
             Transform first = pool.Spawn("CharacterComponent");
             first.SetParent(elsewhere, false);
             pool.Despawn(first, pool.transform);
             Assert.False(first.gameObject.activeSelf);
             Assert.Same(pool.transform, first.parent);
-
             Transform again = pool.Spawn("CharacterComponent");
             Transform second = pool.Spawn("CharacterComponent");
             Assert.Same(first, again);
