@@ -38,6 +38,13 @@ namespace DG.Tweening
             }
         }
 
+        internal static void KillAll(DOTweenComponent component)
+        {
+            if (!ReferenceEquals(component, _component)) return;
+            foreach (Tween t in _tweens.ToArray()) Kill(t, false);
+            _tweens.Clear();
+        }
+
         static List<Tween> Find(object targetOrId)
         {
             return _tweens.FindAll(t => t.active && t.Matches(targetOrId));
@@ -140,12 +147,17 @@ namespace DG.Tweening
         }
     }
 
-    /// <summary>The hidden object whose Update moves the tweens each frame.</summary>
+    /// <summary>The hidden object whose Update moves the tweens each frame; with it go its tweens.</summary>
     internal class DOTweenComponent : MonoBehaviour
     {
         void Update()
         {
             DOTween.Update(Time.deltaTime, Time.unscaledDeltaTime);
+        }
+
+        void OnDestroy()
+        {
+            DOTween.KillAll(this);
         }
     }
 }
