@@ -1,4 +1,4 @@
-// Stand-in for RAIN's actions and behaviour-tree nodes (RAIN.Action, RAIN.BehaviorTrees): BTNode, RAINAction, RAINDecision and their attributes.
+// Stand-in for RAIN's behaviour trees and actions (RAIN.BehaviorTrees, RAIN.Action): BTAsset, BTNode, RAINAction, RAINDecision and their attributes.
 using System.Collections.Generic;
 using RAIN.Core;
 
