@@ -6,6 +6,8 @@ using EvdaFen;
 using SellaZo.Models.DB;
 using SellaZo.Services;
 using UnityEngine;
+using RAIN.Core;
+using RAIN.Serialization;
 using Object = UnityEngine.Object;
 
 /// <summary>

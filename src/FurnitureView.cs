@@ -18,7 +18,7 @@ using UnityExtensions;
 [SelectionBase]
 public class FurnitureView : BaseCollectionViewCell<FurnitureViewModel>
 {
-    [ReadOnly]
+    [AdvancedInspector.ReadOnly]
     public int UserFurnitureId;
     
     public GameController GameController;
