@@ -7,6 +7,7 @@ using EvdaFen.Data;
 using SellaZo.Models.DB;
 using System.Linq.Expressions;
 using UnityEngine;
+using UnityExtensions;
 
 public partial class UserDataService : IDataAccessObject, System.ComponentModel.INotifyPropertyChanged
 {

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityExtensions;
 
 public partial class UserDataService : IDataAccessObject
 {

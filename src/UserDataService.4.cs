@@ -7,6 +7,7 @@ using EvdaFen.Data;
 using System.ComponentModel;
 using SellaZo.Models.DB;
 using SellaZo.Services;
+using UnityExtensions;
 using SQLite;
 using SellaZo.Models;
 using System.Linq.Expressions;

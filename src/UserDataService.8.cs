@@ -7,6 +7,7 @@ using System.Linq;
 using Cirrious.CrossCore;
 using SellaZo.Services;
 using UnityEngine;
+using UnityExtensions;
 
 using System.Globalization;
 using SellaZo.Models.DB;

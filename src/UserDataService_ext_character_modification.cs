@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using SellaZo.Models.DB;
 using EvdaFen.Data;
 using UnityEngine;
+using UnityExtensions;
 
 public partial class UserDataService : IDataAccessObject
 {
