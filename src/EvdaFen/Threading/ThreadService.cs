@@ -5,48 +5,42 @@ using Amib.Threading;
 namespace EvdaFen.Threading
 {
     /// <summary>
-    /// Knows the main thread and runs named work on one shared thread pool.
+    /// Runs the game's background work on one shared thread pool and tells whether the calling
+    /// thread is the main thread (the one that called SetMainThread).
     /// </summary>
     public static class ThreadService
     {
-        private static SmartThreadPool _smartThreadPool;
-        private static readonly object _lock = new object();
+        static Thread mainThread;
+        static SmartThreadPool smartThreadPool;
+        static readonly object poolLock = new object();
 
-        /// <summary>
-        /// Records the calling thread as the main thread (also for the UI thread dispatcher).
-        /// </summary>
         public static void SetMainThread()
         {
-            UIThreadDispatcher.MainThread = Thread.CurrentThread;
+            mainThread = Thread.CurrentThread;
         }
 
         public static bool IsMainThread
         {
-            get { return UIThreadDispatcher.MainThread == Thread.CurrentThread; }
+            get { return Thread.CurrentThread == mainThread; }
         }
 
         public static SmartThreadPool SmartThreadPool
         {
-            get
-            {
-                lock (_lock)
-                {
-                    if (_smartThreadPool == null)
-                    {
-                        _smartThreadPool = new SmartThreadPool(new STPStartInfo { IdleTimeout = 10000, MaxWorkerThreads = 4, MinWorkerThreads = 1 });
-                        _smartThreadPool.ExceptionDelegate += UnityEngine.Debug.LogException;
-                    }
-                    return _smartThreadPool;
+            get {
+                lock (poolLock) {
+                    if (smartThreadPool == null)
+                        smartThreadPool = new SmartThreadPool();
+                    return smartThreadPool;
                 }
             }
         }
 
         /// <summary>
-        /// Queues the work on the shared pool; the name only labels it.
+        /// Queues the action on the shared pool. The pool does not use the name.
         /// </summary>
-        public static IWorkItemResult StartThread(string name, Action threadFunction, WorkItemPriority priority = WorkItemPriority.Normal)
+        public static IWorkItemResult StartThread(string name, Action action, WorkItemPriority priority = WorkItemPriority.Normal)
         {
-            return SmartThreadPool.QueueWorkItem(threadFunction, (Amib.Threading.WorkItemPriority)priority);
+            return SmartThreadPool.QueueWorkItem(action, (Amib.Threading.WorkItemPriority)priority);
         }
     }
 }
