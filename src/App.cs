@@ -1,8 +1,6 @@
 using SellaZo;
 
-using EvdaFen.UI;
 using Cirrious.CrossCore;
-using Cirrious.MvvmCross.Localization;
 using Cirrious.MvvmCross.ViewModels;
 using EvdaFen;
 using Cirrious.MvvmCross.Plugins.Messenger;
@@ -11,7 +9,6 @@ using EvdaFen.WebService;
 using SellaZo.Services;
 using EvdaFen.Net;
 using EvdaFen.Net.Datamodel;
-using EvdaFen.Net.Http;
 using EvdaFen.IO.Compression;
 using EvdaFen.Imaging.JpegTurbo;
 using EvdaFen.Imaging;

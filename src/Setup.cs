@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using Cirrious.CrossCore;
 using Cirrious.CrossCore.Plugins;
 using Cirrious.MvvmCross.Binding.BindingContext;
-using Cirrious.MvvmCross.Unity.ExtensionMethods;
 
 using EvdaFen;
 using SQLite;
@@ -20,7 +19,6 @@ using EvdaFen.Threading;
 using SellaZo.Services;
 using SellaZo.Models.DB;
 using EvdaFen.MvvmCross.Unity.Platform;
-using SellaZo.UI;
 
 using EvdaFen.Services.Adcolony;
 using EvdaFen.Services.Chartboost;
@@ -29,15 +27,11 @@ using EvdaFen.Services.Polljoy;
 using EvdaFen.Services.Tapjoy;
 using EvdaFen.Services.SaveToGallery;
 using Cirrious.MvvmCross.Binding.Bindings.Target;
-using Cirrious.MvvmCross.Binding.Extensions;
-using Cirrious.MvvmCross.ExtensionMethods;
 using RAIN.Memory;
-using EvdaFen.MvvmCross.Binding.Android.Target;
 using EvdaFen.Imaging.JpegTurbo;
 using EvdaFen.IO.Compression.TinyInflater;
 using Cirrious.MvvmCross.Binding.EvdaFen.Target;
 using Cirrious.MvvmCross.Binding.Bindings.Target.Construction;
-using SellaZo.Core.ViewModel;
 using Debug = UnityEngine.Debug;
 using SystemInfo = EvdaFen.SystemInfo;
 

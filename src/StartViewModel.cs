@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Diagnostics;
 using Cirrious.MvvmCross.ViewModels;
-using Cirrious.MvvmCross.Plugins.PictureChooser;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.UserInteraction;
 using System.Timers;

@@ -48,14 +48,14 @@ namespace EvdaFen
             if (Background != null)
             {
                 Background.mainTexture = (Texture)Resources.Load("Icons/omg_splash_1024x600_comp") as Texture;
-                var memorySize = SystemInfo.systemMemorySize;
+                var memorySize = UnityEngine.SystemInfo.systemMemorySize;
                 // The second load replaces the first, so the background always ends up with the
                 // full-size texture.
                 Background.mainTexture = (Texture)Resources.Load("Icons/omg_splash_1024x600") as Texture;
             }
             if (Foreground != null)
             {
-                var memorySize = SystemInfo.systemMemorySize;
+                var memorySize = UnityEngine.SystemInfo.systemMemorySize;
                 Foreground.mainTexture = (Texture)Resources.Load("omg_splash") as Texture;
             }
 

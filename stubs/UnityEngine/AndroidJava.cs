@@ -26,4 +26,12 @@ namespace UnityEngine
     {
         public AndroidJavaClass(string className) { throw NoJava(className); }
     }
+
+    public delegate void AndroidJavaRunnable();
+
+    public static class AndroidJNI
+    {
+        public static int AttachCurrentThread() { throw AndroidJavaObject.NoJava("AttachCurrentThread"); }
+        public static int DetachCurrentThread() { throw AndroidJavaObject.NoJava("DetachCurrentThread"); }
+    }
 }

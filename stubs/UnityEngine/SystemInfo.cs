@@ -40,6 +40,7 @@ namespace UnityEngine
         public static NPOTSupport npotSupport { get { return NPOTSupport.Full; } }
         public static int maxTextureSize { get { return 4096; } }
         public static int supportedRenderTargetCount { get { return 1; } }
+        public static bool supports3DTextures { get { return false; } }
         public static bool supportsShadows { get { return false; } }
         public static bool supportsRenderTextures { get { return true; } }
         public static bool supportsRenderToCubemap { get { return false; } }

@@ -15,13 +15,24 @@ namespace EvdaFen.IO
 
         public static StoragePath Instance { get; private set; }
 
+        public StoragePath(ApplicationDetails applicationDetails = null)
+        {
+            ApplicationDetails = applicationDetails;
+        }
+
+        /// <summary>
+        /// The details of the application whose folders these are (may be null).
+        /// </summary>
+        protected ApplicationDetails ApplicationDetails { get; private set; }
+
         /// <summary>
         /// Makes the single instance and creates its folders. IsSecureDocumentPathMissingAtStart
         /// tells whether the secure document folder had to be created.
         /// </summary>
-        public static StoragePath Instantiate()
+        public static StoragePath Instantiate(ApplicationDetails applicationDetails = null)
         {
-            var storagePath = new StoragePath();
+            var storagePath = UnityEngine.Application.platform == UnityEngine.RuntimePlatform.Android
+                ? new AndroidStoragePath(applicationDetails) : new StoragePath(applicationDetails);
             storagePath.IsSecureDocumentPathMissingAtStart = !Directory.Exists(storagePath.SecureDocumentPath);
             storagePath.SetupFolders();
             Instance = storagePath;
@@ -90,6 +101,7 @@ namespace EvdaFen.IO
                 Directory.CreateDirectory(folder);
         }
 
+        public string GetSecureDocumentPath() { return SecureDocumentPath; }
         public string GetSecureDocumentPath(string fileName) { return Path.Combine(SecureDocumentPath, fileName); }
         public string GetStreamingAssetsPath(string fileName) { return Path.Combine(StreamingAssetsPath, fileName); }
         public string GetTemporaryPath(string fileName) { return Path.Combine(TemporaryPath, fileName); }
