@@ -1,5 +1,6 @@
 /// <summary>
-/// The application skins one build can show; the value indexes the skin's application details.
+/// The skins (branded builds) of the application. AppDelegate keeps one ApplicationDetails entry
+/// per value, indexed by the value.
 /// </summary>
 public enum ApplicationSkin
 {

@@ -1,69 +1,77 @@
 using System;
 using System.Collections.Generic;
-using EvdaFen.CustomerService;
 
 namespace EvdaFen
 {
     /// <summary>
-    /// Names, version and support mail of one application skin. The details of every skin are
-    /// registered once; CurrentDetails are those of CurrentSkin.
+    /// Names, ids and version of one application skin, set on the scene's AppDelegate. The details of
+    /// every skin are registered once; CurrentDetails are those of CurrentSkin. Names and ids come
+    /// from the platform block of the platform the game runs on.
     /// </summary>
     [Serializable]
     public class ApplicationDetails
     {
-        public string AppId;
-        public string AppCode;
-        public string ApplicationName;
-        public string ApplicationFullName;
-        public string DisplayName;
-        public string ApplicationVersion;
-        public string BuildVersion;
-        public int BundleVersionCode;
-        public string FolderName;
-        public EmailInfo EmailInfo;
+        static readonly Dictionary<object, ApplicationDetails> registered = new Dictionary<object, ApplicationDetails>();
 
         public static ApplicationSkin CurrentSkin;
-
-        private static readonly Dictionary<object, ApplicationDetails> _details = new Dictionary<object, ApplicationDetails>();
-
-        public static bool Has(object skin)
-        {
-            return _details.ContainsKey(skin);
-        }
-
-        public static void Add(object skin, ApplicationDetails details)
-        {
-            _details.Add(skin, details);
-        }
 
         public static ApplicationDetails CurrentDetails
         {
             get
             {
                 ApplicationDetails details;
-                _details.TryGetValue(CurrentSkin, out details);
-                return details;
+                return registered.TryGetValue(CurrentSkin, out details) ? details : null;
             }
+        }
+
+        public static bool Has(object skin)
+        {
+            return registered.ContainsKey(skin);
+        }
+
+        public static void Add(object skin, ApplicationDetails details)
+        {
+            registered.Add(skin, details);
         }
 
         /// <summary>
-        /// The version's dot-separated numbers, e.g. "1.4.2" gives 1, 4, 2.
+        /// "1.4.7" gives [1, 4, 7].
         /// </summary>
+        public static IList<int> GetApplicationVersion(string applicationVersion)
+        {
+            List<int> version = new List<int>();
+            foreach (string part in applicationVersion.Split('.'))
+                version.Add(int.Parse(part));
+            return version;
+        }
+
+        public string AppCode = string.Empty;
+        public string ApplicationVersion = string.Empty;
+        public string BuildVersion = string.Empty;
+        public int BundleVersionCode;
+        public AndroidPlatformInfo AndroidInfo;
+
+        public PlatformInfo CurrentPlatformInfo
+        {
+            get { return AndroidInfo; }
+        }
+
+        public string DisplayName { get { return CurrentPlatformInfo.DisplayName; } }
+        public string ApplicationName { get { return CurrentPlatformInfo.ApplicationName; } }
+        public string AppId { get { return CurrentPlatformInfo.AppId; } }
+        public string FolderName { get { return CurrentPlatformInfo.FolderName; } }
+
+        /// <summary>
+        /// The application name with its version, e.g. "com.shop.game 1.4.7".
+        /// </summary>
+        public string ApplicationFullName
+        {
+            get { return string.Format("{0} {1}", ApplicationName, ApplicationVersion); }
+        }
+
         public IList<int> GetApplicationVersion()
         {
             return GetApplicationVersion(ApplicationVersion);
-        }
-
-        public static IList<int> GetApplicationVersion(string version)
-        {
-            var numbers = new List<int>();
-            foreach (var part in (version ?? string.Empty).Split('.'))
-            {
-                int number;
-                if (int.TryParse(part, out number))
-                    numbers.Add(number);
-            }
-            return numbers;
         }
     }
 }

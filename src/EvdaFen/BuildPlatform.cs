@@ -1,9 +1,7 @@
-using UnityEngine;
-
 namespace EvdaFen
 {
     /// <summary>
-    /// The store platform a build is for; its name is the platform identifier sent to the servers.
+    /// The store a build is made for: Google Play, Amazon or the App Store.
     /// </summary>
     public static class BuildPlatform
     {
@@ -16,17 +14,19 @@ namespace EvdaFen
         }
 
         /// <summary>
-        /// iOS players answer ios, Android players ggl. Any other engine platform (editor, desktop)
-        /// answers ggl when defaultToGoogle is set, else UNKNOWN.
+        /// The store of the platform the game runs on. A platform without a store gives Google Play
+        /// when defaultToGoogle is set, else UNKNOWN.
         /// </summary>
-        public static Platform GetCurrentPlatform(bool defaultToGoogle = false)
+        public static Platform GetCurrentPlatform(bool defaultToGoogle)
         {
-            switch (Application.platform)
+            switch (EvdaFenPlatform.GetCurrentPlatform())
             {
-                case RuntimePlatform.IPhonePlayer:
-                    return Platform.ios;
-                case RuntimePlatform.Android:
+                case EvdaFenPlatform.Platform.android:
                     return Platform.ggl;
+                case EvdaFenPlatform.Platform.kindle:
+                    return Platform.amz;
+                case EvdaFenPlatform.Platform.ios:
+                    return Platform.ios;
                 default:
                     return defaultToGoogle ? Platform.ggl : Platform.UNKNOWN;
             }
