@@ -50,6 +50,7 @@ namespace EvdaFen
         public string BuildVersion = string.Empty;
         public int BundleVersionCode;
         public AndroidPlatformInfo AndroidInfo;
+        public EvdaFen.CustomerService.EmailInfo EmailInfo;
 
         public PlatformInfo CurrentPlatformInfo
         {

@@ -97,6 +97,9 @@ namespace Http
 
         public void Cancel() { _cancel.Cancel(); }
 
+        /// <summary>Ends the kept connection: the response being read, if any, is dropped.</summary>
+        public void CloseConnection() { Dispose(); }
+
         public void Dispose()
         {
             _cancel.Cancel();

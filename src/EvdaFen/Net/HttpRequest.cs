@@ -48,14 +48,16 @@ namespace EvdaFen.Net
         }
 
         public static LoadLocation CurrentLoadLocation = LoadLocation.EvdaFen;
+        /// <summary>The game's servers: the address is the setting GAME_SERVER_URL.</summary>
+        public static readonly string ServerUrl = Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "http://127.0.0.1:8787/";
         public static Dictionary<LoadLocation, string> LoadLocationPath = new Dictionary<LoadLocation, string>()
         {
-            {LoadLocation.EvdaFen, "http://api.service.example/api/"},
-            {LoadLocation.EvdaFenAPIDev, "http://acp.service.example:10001/api/"},
-            {LoadLocation.EvdaFenACP, "http://acp.service.example:10001/ACP/"},
-            {LoadLocation.EvdaFenACPDev, "http://acp.service.example:10001/ACPDev/"},
-            {LoadLocation.EvdaFenWaiACP, "http://acp.service.example:10001/userAACP/"},
-            {LoadLocation.EvdaFenJackyACP, "http://acp.service.example:10001/userBACP/"},
+            {LoadLocation.EvdaFen, ServerUrl + "api/"},
+            {LoadLocation.EvdaFenAPIDev, ServerUrl + "api/"},
+            {LoadLocation.EvdaFenACP, ServerUrl + "ACP/"},
+            {LoadLocation.EvdaFenACPDev, ServerUrl + "ACPDev/"},
+            {LoadLocation.EvdaFenWaiACP, ServerUrl + "userAACP/"},
+            {LoadLocation.EvdaFenJackyACP, ServerUrl + "userBACP/"},
         };
 
         private DateTime StartRequest;
@@ -724,7 +726,7 @@ namespace EvdaFen.Net
             {
                 InternetConnectionTestUrls = new Dictionary<string, Predicate<string>>()
                 {
-                    {"http://acp.service.example:10001/connection_testing.txt", InternetConnectionCheckValidator},
+                    {ServerUrl + "connection_testing.txt", InternetConnectionCheckValidator},
                 };
             }
 
@@ -789,7 +791,7 @@ namespace EvdaFen.Net
 
         public static UnityEngine.NetworkReachability UnityInternetReachability
         {
-            get{return NetworkStatus.NetworkReachability;}
+            get{return (UnityEngine.NetworkReachability)NetworkStatus.NetworkReachability;}
         }
 
         private static IEnumerator InternalTestInternetConnectionEnumerator()
@@ -1028,9 +1030,7 @@ namespace EvdaFen.Net
         /// </summary>
         public static Dictionary<String, Predicate<String>> InternetConnectionTestUrls = new Dictionary<string, Predicate<string>>()
         {
-            {"http://dl.service.example/connection_testing.txt", InternetConnectionCheckValidator},
-            {"http://cdn.service.example/connection_testing.txt", InternetConnectionCheckValidator},
-            {"http://www.service.example/connection_testing.txt", InternetConnectionCheckValidator}
+            {ServerUrl + "connection_testing.txt", InternetConnectionCheckValidator}
         };
 
         private static Boolean InternetConnectionCheckValidator(String text)

@@ -77,7 +77,7 @@ namespace EvdaFen.WebService {
             set { 
 
                 if (this.BundleUpdateService.UseNewBundleUpdateService == true)
-                    this._BaseUrl = "http://bundles.example/omg/sources/";
+                    this._BaseUrl = EvdaFen.Net.HttpRequest.ServerUrl + "bundles/";
                 else
                     this._BaseUrl = value;
 
