@@ -10,5 +10,7 @@ namespace Amib.Threading
         public int MaxWorkerThreads { get; set; } = 25;
         public int MinWorkerThreads { get; set; } = 0;
         public ThreadPriority ThreadPriority { get; set; } = ThreadPriority.Normal;
+        /// <summary>The priority of work queued without one.</summary>
+        public WorkItemPriority WorkItemPriority { get; set; } = WorkItemPriority.Normal;
     }
 }

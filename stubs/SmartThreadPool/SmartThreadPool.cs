@@ -36,12 +36,12 @@ namespace Amib.Threading
         /// <summary>Work items waiting in the queue.</summary>
         public int WorkItemsCount { get { lock (_lock) return _queues.Sum(q => q.Count); } }
 
-        public IWorkItemResult QueueWorkItem(Action action, WorkItemPriority priority = WorkItemPriority.Normal)
+        public IWorkItemResult QueueWorkItem(Action action, WorkItemPriority? priority = null)
         {
             var item = new WorkItem<object>(this, () => { action(); return null; });
             lock (_lock)
             {
-                _queues[(int)priority].Enqueue(item);
+                _queues[(int)(priority ?? _info.WorkItemPriority)].Enqueue(item);
                 int waiting = _queues.Sum(q => q.Count);
                 if (_threads - _busy < waiting && _threads < Math.Max(1, _info.MaxWorkerThreads)) StartThread();
                 Monitor.PulseAll(_lock);
@@ -62,6 +62,19 @@ namespace Amib.Threading
                     while (q.Count > 0) q.Dequeue().Cancel();
         }
 
+        /// <summary>Cancels the queued items; idle workers end, running items finish.</summary>
+        public void Shutdown()
+        {
+            Cancel();
+            lock (_lock)
+            {
+                _shutdown = true;
+                Monitor.PulseAll(_lock);
+            }
+        }
+
+        bool _shutdown;
+
         void StartThread()
         {
             _threads++;
@@ -76,7 +89,7 @@ namespace Amib.Threading
                 lock (_lock)
                 {
                     while ((next = _queues.Reverse().Where(q => q.Count > 0).Select(q => q.Dequeue()).FirstOrDefault()) == null)
-                        if (!Monitor.Wait(_lock, _info.IdleTimeout) && _threads > _info.MinWorkerThreads)
+                        if (_shutdown || (!Monitor.Wait(_lock, _info.IdleTimeout) && _threads > _info.MinWorkerThreads))
                         {
                             _threads--;
                             return;
