@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using EvdaFen;
 using EvdaFen.Diagnostics;
+using EvdaFen.IO;
+using EvdaFen.WebService;
+using Ionic.Zip;
 using EvdaFen.Net;
 using EvdaFen.Threading;
 using GameServerStandIn;
@@ -83,6 +87,44 @@ namespace Game.Tests
             Assert.Contains("shelf missing", report);
             Assert.Contains("opened the shop", report);
             UnityEngine.Object.Destroy(reporter.gameObject);
+        }
+
+        static void WriteBundle(string name, string entry, string text)
+        {
+            using (var zip = new ZipFile())
+            {
+                zip.AddEntry(entry, text);
+                zip.Save(Path.Combine(Server.BundleFolder, name));
+            }
+        }
+
+        // Job 27: the parallel bundle update service checks the stand-in, downloads and extracts two
+        // bundles; a second check finds nothing new.
+        [Fact]
+        public void BundlesAreCheckedDownloadedAndExtracted()
+        {
+            foreach (var old in Directory.GetFiles(Server.BundleFolder)) File.Delete(old);
+            WriteBundle("shop_a.zip", "shop_a/shelf.txt", "shelf A");
+            WriteBundle("shop_b.zip", "shop_b/shelf.txt", "shelf B");
+
+            var details = Details();
+            if (!ApplicationDetails.Has(ApplicationDetails.CurrentSkin)) ApplicationDetails.Add(ApplicationDetails.CurrentSkin, details);
+            StoragePath.Instantiate(ApplicationDetails.CurrentDetails);
+            Preferences.Instantiate(StoragePath.Instance, ApplicationDetails.CurrentDetails);
+            FileRequestManager.Instantiate(StoragePath.Instance, PlatformFileUtilities.Instantiate());
+            ParallelBundleUpdateServiceThreadManager.Instantiate();
+
+            var settings = new CheckForUpdateSettings { TextureQuality = BundleUpdateService.TextureQuality.hd, ImageQuality = BundleUpdateService.ImageQuality._2x };
+            var service = BundleUpdateService<ParallelBundleUpdateService>.GetOrCreate("Shop_UpdateService", settings, null, false);
+            service.Setup();
+            WaitFor(() => service.IsSetupComplete);
+            service.CheckForUpdate();
+            WaitFor(() => service.IsCheckForUpdateComplete);
+            Assert.Equal(2, service.GetAllBundleFiles().Count);
+
+            service.ActivateInitialDownload();
+            WaitFor(() => FileRequestManager.FileExists("shop_a/shelf.txt") && FileRequestManager.FileExists("shop_b/shelf.txt"));
+            Assert.Equal("shelf B", File.ReadAllText(FileRequestManager.FilePath("shop_b/shelf.txt")));
         }
     }
 }

@@ -5,8 +5,9 @@ namespace EvdaFen.WebService
 {
     /// <summary>
     /// One download chain of the parallel service: takes the next queued bundle file of its accepted
-    /// types, downloads and extracts it on the download pool, marks it complete (or in error) and
-    /// goes on with the next one until the queues are empty or the stream is deactivated.
+    /// types, downloads it on the download pool and hands it to the extraction manager, which marks
+    /// it complete (or in error) once extracted; goes on with the next file until the queues are
+    /// empty or the stream is deactivated. A failed download marks the file in error.
     /// </summary>
     [Serializable]
     public class BundleDownloadStream : IBundleDownloadStream
@@ -43,14 +44,24 @@ namespace EvdaFen.WebService
                 var finalState = ProgressState.Error;
                 try
                 {
-                    if (service.DownloadBundleFileInfo_Task(bfi) && service.ExtractBundleFileInfo_Task(bfi))
-                        finalState = ProgressState.Complete;
+                    if (service.DownloadBundleFileInfo_Task(bfi))
+                    {
+                        finalState = ProgressState.Extracting;
+                        service.BundleFileExtractionManager.EnqueueBundleFile(bfi, task =>
+                        {
+                            if (task.State == BundleFileExtractionState.Complete)
+                                service.DequeueBundleFile(bfi, true, ProgressState.Complete);
+                            else if (task.State == BundleFileExtractionState.Error)
+                                service.DequeueBundleFile(bfi, true, ProgressState.Error);
+                        });
+                    }
                 }
                 catch (Exception e)
                 {
                     Debug.LogWarning("download of {0} failed: {1}", bfi.Name, e.Message);
                 }
-                service.DequeueBundleFile(bfi, true, finalState);
+                if (finalState == ProgressState.Error)
+                    service.DequeueBundleFile(bfi, true, ProgressState.Error);
                 lock (this)
                 {
                     IsDownloading = false;
