@@ -99,7 +99,8 @@ namespace GameServerStandIn
         /// <summary>
         /// The bundles on offer are the files in the bundle folder: name, size, md5, the file's name
         /// without extension as its tag, type "initial". The version hash is the md5 over all of them,
-        /// so it changes whenever the folder does; a client that already has it gets no file list.
+        /// so it changes whenever the folder does. A quick check answers the hash only; the client
+        /// asks for the file list when the hash differs from the one it keeps.
         /// </summary>
         private static JToken PackingList(GameServer server, Dictionary<string, JToken> args)
         {
@@ -129,7 +130,7 @@ namespace GameServerStandIn
                 ["base_url"] = server.BaseUrl + "bundles/",
                 ["size"] = size
             };
-            if ((string)args["version_hash"] != versionHash)
+            if (args["quick_check"].Type != JTokenType.Boolean || !(bool)args["quick_check"])
                 data["files"] = files;
             return data;
         }

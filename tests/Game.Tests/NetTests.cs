@@ -98,33 +98,67 @@ namespace Game.Tests
             }
         }
 
-        // Job 27: the parallel bundle update service checks the stand-in, downloads and extracts two
-        // bundles; a second check finds nothing new.
-        [Fact]
-        public void BundlesAreCheckedDownloadedAndExtracted()
+        static int BundleGets()
         {
-            foreach (var old in Directory.GetFiles(Server.BundleFolder)) File.Delete(old);
-            WriteBundle("shop_a.zip", "shop_a/shelf.txt", "shelf A");
-            WriteBundle("shop_b.zip", "shop_b/shelf.txt", "shelf B");
+            return Server.WithState(() => Server.Log.Count(l => l.StartsWith("GET bundles/")));
+        }
 
-            var details = Details();
-            if (!ApplicationDetails.Has(ApplicationDetails.CurrentSkin)) ApplicationDetails.Add(ApplicationDetails.CurrentSkin, details);
-            StoragePath.Instantiate(ApplicationDetails.CurrentDetails);
-            Preferences.Instantiate(StoragePath.Instance, ApplicationDetails.CurrentDetails);
-            FileRequestManager.Instantiate(StoragePath.Instance, PlatformFileUtilities.Instantiate());
-            ParallelBundleUpdateServiceThreadManager.Instantiate();
-
+        static ParallelBundleUpdateService CheckedService()
+        {
+            BundleUpdateService.Reset<ParallelBundleUpdateService>();
             var settings = new CheckForUpdateSettings { TextureQuality = BundleUpdateService.TextureQuality.hd, ImageQuality = BundleUpdateService.ImageQuality._2x };
             var service = BundleUpdateService<ParallelBundleUpdateService>.GetOrCreate("Shop_UpdateService", settings, null, false);
             service.Setup();
             WaitFor(() => service.IsSetupComplete);
             service.CheckForUpdate();
             WaitFor(() => service.IsCheckForUpdateComplete);
+            return service;
+        }
+
+        // Job 27: the parallel bundle update service checks the stand-in, downloads and extracts two
+        // bundles (a broken download is retried on resume); a second check finds nothing new.
+        [Fact]
+        public void BundlesAreCheckedDownloadedAndExtracted()
+        {
+            foreach (var old in Directory.GetFiles(Server.BundleFolder)) File.Delete(old);
+            WriteBundle("shop_a.zip", "shop_a/shelf.txt", "shelf A");
+            WriteBundle("shop_b.zip", "shop_b/shelf.txt", "shelf B");
+            var sizes = Directory.GetFiles(Server.BundleFolder).Sum(f => new FileInfo(f).Length);
+            var bundleB = File.ReadAllBytes(Path.Combine(Server.BundleFolder, "shop_b.zip"));
+
+            if (!ApplicationDetails.Has(ApplicationDetails.CurrentSkin)) ApplicationDetails.Add(ApplicationDetails.CurrentSkin, Details());
+            StoragePath.Instantiate(ApplicationDetails.CurrentDetails);
+            Preferences.Instantiate(StoragePath.Instance, ApplicationDetails.CurrentDetails);
+            FileRequestManager.Instantiate(StoragePath.Instance, PlatformFileUtilities.Instantiate());
+            ParallelBundleUpdateServiceThreadManager.Instantiate();
+            foreach (var name in new[] { "shop_a/shelf.txt", "shop_b/shelf.txt" })
+                File.Delete(StoragePath.Instance.GetStreamingAssetsPath(name));
+            BundleUpdateService.ClearHistory<ParallelBundleUpdateService>();
+
+            var service = CheckedService();
             Assert.Equal(2, service.GetAllBundleFiles().Count);
 
+            File.WriteAllBytes(Path.Combine(Server.BundleFolder, "shop_b.zip"), new byte[] { 1, 2, 3 });
             service.ActivateInitialDownload();
-            WaitFor(() => FileRequestManager.FileExists("shop_a/shelf.txt") && FileRequestManager.FileExists("shop_b/shelf.txt"));
+            var b = service.BundleFileDownloadProgressManager.GetOrCreate("shop_b.zip");
+            WaitFor(() => FileRequestManager.FileExists("shop_a/shelf.txt") && b.State == ProgressState.Error);
+            Assert.False(FileRequestManager.FileExists("shop_b/shelf.txt"));
+
+            File.WriteAllBytes(Path.Combine(Server.BundleFolder, "shop_b.zip"), bundleB);
+            Assert.True(service.ResumeDownload());
+            WaitFor(() => FileRequestManager.FileExists("shop_b/shelf.txt"));
             Assert.Equal("shelf B", File.ReadAllText(FileRequestManager.FilePath("shop_b/shelf.txt")));
+            var progress = service.GetInitialDownloadProgress();
+            WaitFor(() => progress.CompletedBundleFiles == 2);
+            Assert.Equal(sizes, progress.TotalBundleFileSize);
+            Assert.Equal(sizes, progress.CompletedBundleFileSize);
+
+            int gets = BundleGets();
+            var again = CheckedService();
+            Assert.Empty(again.GetIncompleteTags());
+            again.ActivateInitialDownload();
+            for (int i = 0; i < 20; i++) EngineHost.RunFrame(0.02f);
+            Assert.Equal(gets, BundleGets());
         }
     }
 }

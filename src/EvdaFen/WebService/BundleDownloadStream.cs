@@ -5,9 +5,10 @@ namespace EvdaFen.WebService
 {
     /// <summary>
     /// One download chain of the parallel service: takes the next queued bundle file of its accepted
-    /// types, downloads it on the download pool and hands it to the extraction manager, which marks
-    /// it complete (or in error) once extracted; goes on with the next file until the queues are
-    /// empty or the stream is deactivated. A failed download marks the file in error.
+    /// types, downloads it on the download pool and hands it to the extraction manager; once
+    /// extracted, the file's md5 goes into the bundle history and the file is complete. Goes on with
+    /// the next file until the queues are empty or the stream is deactivated. A failed download or
+    /// extraction marks the file in error and leaves it queued, so resuming the download requeues it.
     /// </summary>
     [Serializable]
     public class BundleDownloadStream : IBundleDownloadStream
@@ -50,9 +51,12 @@ namespace EvdaFen.WebService
                         service.BundleFileExtractionManager.EnqueueBundleFile(bfi, task =>
                         {
                             if (task.State == BundleFileExtractionState.Complete)
+                            {
+                                service.BundleHistoryInfo.SetOrRemoveMd5(bfi.Name, bfi.Md5);
                                 service.DequeueBundleFile(bfi, true, ProgressState.Complete);
+                            }
                             else if (task.State == BundleFileExtractionState.Error)
-                                service.DequeueBundleFile(bfi, true, ProgressState.Error);
+                                service.BundleFileDownloadProgressManager.GetOrCreate(bfi).State = ProgressState.Error;
                         });
                     }
                 }
@@ -61,7 +65,7 @@ namespace EvdaFen.WebService
                     Debug.LogWarning("download of {0} failed: {1}", bfi.Name, e.Message);
                 }
                 if (finalState == ProgressState.Error)
-                    service.DequeueBundleFile(bfi, true, ProgressState.Error);
+                    service.BundleFileDownloadProgressManager.GetOrCreate(bfi).State = ProgressState.Error;
                 lock (this)
                 {
                     IsDownloading = false;
