@@ -4,9 +4,10 @@ using UnityEngine;
 public static class NGUIHost
 {
     // A tap on the object: select, press, release, click, as the touch events arrive on a device.
+    // A touch does not reach an inactive object or one whose collider is switched off.
     public static bool Click(GameObject go)
     {
-        if (go == null || !go.activeInHierarchy) return false;
+        if (!Reachable(go)) return false;
         UICamera.MouseOrTouch touch = new UICamera.MouseOrTouch();
         touch.current = go;
         touch.last = go;
@@ -36,7 +37,7 @@ public static class NGUIHost
     // Typing into the input on the object (or below it): its text is replaced, then submitted as by the return key.
     public static bool Type(GameObject go, string text)
     {
-        if (go == null || !go.activeInHierarchy) return false;
+        if (!Reachable(go)) return false;
         UIInput input = go.GetComponent<UIInput>();
         if (input == null) input = go.GetComponentInChildren<UIInput>();
         if (input == null) return false;
@@ -47,6 +48,13 @@ public static class NGUIHost
         UICamera.Notify(input.gameObject, "OnSubmit", null);
         input.RemoveFocus();
         return true;
+    }
+
+    static bool Reachable(GameObject go)
+    {
+        if (go == null || !go.activeInHierarchy) return false;
+        Collider col = go.GetComponent<Collider>();
+        return col == null || col.enabled;
     }
 
     static void Select(GameObject go)

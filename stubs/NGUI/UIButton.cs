@@ -13,7 +13,7 @@ public class UIButton : UIButtonColor
     public List<EventDelegate> onClick = new List<EventDelegate>();
 
     [SerializeField] string mNormalSprite;
-    bool mDisabled;
+    [SerializeField] bool mDisabled;
 
     public override bool isEnabled
     {
@@ -34,7 +34,7 @@ public class UIButton : UIButtonColor
     {
         get
         {
-            if (mNormalSprite == null && targetSprite != null) mNormalSprite = targetSprite.spriteName;
+            if (string.IsNullOrEmpty(mNormalSprite) && targetSprite != null) mNormalSprite = targetSprite.spriteName;
             return mNormalSprite;
         }
         set

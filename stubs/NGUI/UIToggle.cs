@@ -17,7 +17,7 @@ public class UIToggle : UIWidgetContainer
     public List<EventDelegate> onChange = new List<EventDelegate>();
     public Validate validator;
 
-    bool mIsActive = true;
+    bool mIsActive;
     bool mStarted;
 
     public bool value
