@@ -10,15 +10,12 @@ public static class NGUIHost
         if (!Reachable(go)) return false;
         UICamera.MouseOrTouch touch = new UICamera.MouseOrTouch();
         touch.current = go;
-        touch.last = go;
         touch.pressed = go;
-        touch.pressStarted = true;
         touch.pressTime = Time.time;
         UICamera.currentTouch = touch;
         UICamera.currentTouchID = -1;
         try
         {
-            UICamera.hoveredObject = go;
             Select(go);
             UICamera.Notify(go, "OnPress", true);
             UICamera.Notify(go, "OnPress", false);
@@ -42,11 +39,10 @@ public static class NGUIHost
         if (input == null) input = go.GetComponentInChildren<UIInput>();
         if (input == null) return false;
         Select(input.gameObject);
-        input.isSelected = true;
         input.Type(text);
         input.Submit();
         UICamera.Notify(input.gameObject, "OnSubmit", null);
-        input.RemoveFocus();
+        Select(null);
         return true;
     }
 
@@ -63,6 +59,6 @@ public static class NGUIHost
         GameObject old = UICamera.selectedObject;
         UICamera.selectedObject = go;
         if (old != null) UICamera.Notify(old, "OnSelect", false);
-        UICamera.Notify(go, "OnSelect", true);
+        if (go != null) UICamera.Notify(go, "OnSelect", true);
     }
 }

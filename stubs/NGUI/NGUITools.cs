@@ -26,8 +26,6 @@ public static class NGUITools
         return null;
     }
 
-    public static void SetActive(GameObject go, bool state) { SetActive(go, state, true); }
-
     public static void SetActive(GameObject go, bool state, bool compatibilityMode)
     {
         if (go != null) go.SetActive(state);
@@ -53,7 +51,7 @@ public static class NGUITools
     public static void NormalizePanelDepths()
     {
         List<UIPanel> list = new List<UIPanel>(UIPanel.list);
-        list.Sort(UIPanel.CompareFunc);
+        list.Sort((a, b) => a.depth.CompareTo(b.depth));
         int start = int.MinValue, depth = -1;
         foreach (UIPanel p in list)
         {

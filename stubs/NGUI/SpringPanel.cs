@@ -35,8 +35,6 @@ public class SpringPanel : MonoBehaviour
 
         UIPanel p = GetComponent<UIPanel>();
         if (p != null) p.clipOffset = p.clipOffset - new Vector2(moved.x, moved.y);
-        UIScrollView sv = GetComponent<UIScrollView>();
-        if (sv != null) sv.UpdateScrollbars(false);
 
         if (done)
         {

@@ -6,7 +6,6 @@ public class UIAtlas : MonoBehaviour
 {
     [SerializeField] Material material;
     [SerializeField] List<UISpriteData> mSprites = new List<UISpriteData>();
-    [SerializeField] float mPixelSize = 1f;
 
     public Material spriteMaterial { get { return material; } set { material = value; } }
 
@@ -18,21 +17,10 @@ public class UIAtlas : MonoBehaviour
         set { mSprites = value ?? new List<UISpriteData>(); }
     }
 
-    public float pixelSize { get { return mPixelSize; } set { mPixelSize = value; } }
-
     public UISpriteData GetSprite(string name)
     {
         if (string.IsNullOrEmpty(name)) return null;
         foreach (UISpriteData s in mSprites) if (s != null && s.name == name) return s;
         return null;
     }
-
-    public BetterList<string> GetListOfSprites()
-    {
-        BetterList<string> list = new BetterList<string>();
-        foreach (UISpriteData s in mSprites) if (s != null && !string.IsNullOrEmpty(s.name)) list.Add(s.name);
-        return list;
-    }
-
-    public void MarkAsChanged() { }
 }

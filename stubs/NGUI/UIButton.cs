@@ -6,10 +6,7 @@ public class UIButton : UIButtonColor
 {
     public static UIButton current;
 
-    public bool dragHighlight;
-    public string hoverSprite;
     public string pressedSprite;
-    public string disabledSprite;
     public List<EventDelegate> onClick = new List<EventDelegate>();
 
     [SerializeField] string mNormalSprite;
@@ -50,8 +47,7 @@ public class UIButton : UIButtonColor
         base.SetState(state, instant);
         UISprite sp = targetSprite;
         if (sp == null) return;
-        string name = state == State.Hover ? hoverSprite : state == State.Pressed ? pressedSprite : state == State.Disabled ? disabledSprite : normal;
-        sp.spriteName = string.IsNullOrEmpty(name) ? normal : name;
+        sp.spriteName = state == State.Pressed && !string.IsNullOrEmpty(pressedSprite) ? pressedSprite : normal;
     }
 
     protected virtual void OnClick()

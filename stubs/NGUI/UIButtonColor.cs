@@ -9,10 +9,9 @@ public class UIButtonColor : UIWidgetContainer
     public Color hover = new Color(225f / 255f, 200f / 255f, 150f / 255f, 1f);
     public Color pressed = new Color(183f / 255f, 163f / 255f, 123f / 255f, 1f);
     public Color disabledColor = Color.gray;
-    public float duration = 0.2f;
 
     protected State mState = State.Normal;
-    protected Color mDefaultColor;
+    protected Color mDefaultColor = Color.white;
     protected bool mInitDone;
 
     protected UIWidget targetWidget
@@ -24,12 +23,14 @@ public class UIButtonColor : UIWidgetContainer
         }
     }
 
+    // The default colour is the target widget's own, taken once the widget is there.
     protected void InitDefault()
     {
         if (mInitDone) return;
-        mInitDone = true;
         UIWidget w = targetWidget;
-        mDefaultColor = w != null ? w.color : Color.white;
+        if (w == null) return;
+        mInitDone = true;
+        mDefaultColor = w.color;
     }
 
     public Color defaultColor
@@ -37,19 +38,13 @@ public class UIButtonColor : UIWidgetContainer
         get { InitDefault(); return mDefaultColor; }
         set
         {
-            InitDefault();
+            mInitDone = true;
             mDefaultColor = value;
             if (mState == State.Normal) UpdateColor(true);
         }
     }
 
     public virtual bool isEnabled { get { return enabled; } set { enabled = value; } }
-
-    public State state
-    {
-        get { return mState; }
-        set { SetState(value, false); }
-    }
 
     public virtual void SetState(State state, bool instant)
     {
@@ -72,8 +67,6 @@ public class UIButtonColor : UIWidgetContainer
             default: w.color = mDefaultColor; break;
         }
     }
-
-    public void ResetDefaultColor() { defaultColor = mDefaultColor; }
 
     protected virtual void Awake() { InitDefault(); }
 

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UICamera (the event source of a UI: current touch, thresholds, and event delivery by message name).
+// Stand-in for NGUI's UICamera (the event source of a UI: the current touch, thresholds, and event delivery by message name).
 using System.Reflection;
 using UnityEngine;
 
@@ -7,39 +7,24 @@ public class UICamera : MonoBehaviour
     public class MouseOrTouch
     {
         public Vector2 pos;
-        public Vector2 lastPos;
         public Vector2 delta;
-        public Vector2 totalDelta;
-        public Camera pressedCam;
-        public GameObject last;
         public GameObject current;
         public GameObject pressed;
-        public GameObject dragged;
         public float pressTime;
         public float clickTime;
-        public bool touchBegan = true;
-        public bool pressStarted;
-        public bool dragStarted;
     }
 
     public static BetterList<UICamera> list = new BetterList<UICamera>();
 
+    // The touch whose events are being delivered; set only while they are.
     public static MouseOrTouch currentTouch;
     public static int currentTouchID = -100;
-    public static Camera currentCamera;
-    public static UICamera current;
-    public static GameObject hoveredObject;
     public static GameObject selectedObject;
-    public static Vector2 lastTouchPosition = Vector2.zero;
 
     public float mouseDragThreshold = 4f;
     public float mouseClickThreshold = 10f;
     public float touchDragThreshold = 40f;
     public float touchClickThreshold = 40f;
-
-    public Camera cachedCamera { get { return GetComponent<Camera>(); } }
-
-    public static bool isDragging { get { return currentTouch != null && currentTouch.dragStarted; } }
 
     public static bool IsPressed(GameObject go)
     {
@@ -53,7 +38,7 @@ public class UICamera : MonoBehaviour
         for (int i = 0; i < list.size; i++)
         {
             UICamera cam = list[i];
-            Camera c = cam != null ? cam.cachedCamera : null;
+            Camera c = cam != null ? cam.GetComponent<Camera>() : null;
             if (c != null && (c.cullingMask & mask) != 0) return cam;
         }
         return null;

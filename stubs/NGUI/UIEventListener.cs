@@ -10,8 +10,6 @@ public class UIEventListener : MonoBehaviour
     public delegate void ObjectDelegate(GameObject go, GameObject obj);
     public delegate void KeyCodeDelegate(GameObject go, KeyCode key);
 
-    public object parameter;
-
     public VoidDelegate onSubmit;
     public VoidDelegate onClick;
     public VoidDelegate onDoubleClick;
@@ -23,7 +21,6 @@ public class UIEventListener : MonoBehaviour
     public VectorDelegate onDrag;
     public VoidDelegate onDragOver;
     public VoidDelegate onDragOut;
-    public VoidDelegate onDragEnd;
     public ObjectDelegate onDrop;
     public KeyCodeDelegate onKey;
     public BoolDelegate onTooltip;
@@ -46,7 +43,6 @@ public class UIEventListener : MonoBehaviour
     void OnDrag(Vector2 delta) { if (onDrag != null) onDrag(gameObject, delta); }
     void OnDragOver() { if (onDragOver != null) onDragOver(gameObject); }
     void OnDragOut() { if (onDragOut != null) onDragOut(gameObject); }
-    void OnDragEnd() { if (onDragEnd != null) onDragEnd(gameObject); }
     void OnDrop(GameObject go) { if (onDrop != null) onDrop(gameObject, go); }
     void OnKey(KeyCode key) { if (onKey != null) onKey(gameObject, key); }
     void OnTooltip(bool show) { if (onTooltip != null) onTooltip(gameObject, show); }

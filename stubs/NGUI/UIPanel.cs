@@ -6,16 +6,13 @@ public class UIPanel : UIRect
 {
     public delegate void OnClippingMoved(UIPanel panel);
 
-    public static List<UIPanel> list = new List<UIPanel>();
+    internal static List<UIPanel> list = new List<UIPanel>();
 
     public OnClippingMoved onClipMove;
-    public int startingRenderQueue = 3000;
-    public int sortingOrder;
 
     [SerializeField] float mAlpha = 1f;
     [SerializeField] UIDrawCall.Clipping mClipping = UIDrawCall.Clipping.None;
     [SerializeField] Vector4 mClipRange = new Vector4(0f, 0f, 300f, 200f);
-    [SerializeField] Vector2 mClipSoftness = new Vector2(4f, 4f);
     [SerializeField] int mDepth;
     [SerializeField] Vector2 mClipOffset = Vector2.zero;
 
@@ -37,15 +34,7 @@ public class UIPanel : UIRect
         set { mClipping = value; }
     }
 
-    public bool hasClipping { get { return mClipping == UIDrawCall.Clipping.SoftClip || mClipping == UIDrawCall.Clipping.TextureMask; } }
-
-    // Center x, y and size of the clip area, before the clip offset.
-    public Vector4 baseClipRegion
-    {
-        get { return mClipRange; }
-        set { mClipRange = value; }
-    }
-
+    // Centre x, y and size of the clip area, with the clip offset.
     public Vector4 finalClipRegion
     {
         get { return new Vector4(mClipRange.x + mClipOffset.x, mClipRange.y + mClipOffset.y, mClipRange.z, mClipRange.w); }
@@ -60,20 +49,6 @@ public class UIPanel : UIRect
             mClipOffset = value;
             if (onClipMove != null) onClipMove(this);
         }
-    }
-
-    public Vector2 clipSoftness
-    {
-        get { return mClipSoftness; }
-        set { mClipSoftness = value; }
-    }
-
-    public float width { get { return GetViewSize().x; } }
-    public float height { get { return GetViewSize().y; } }
-
-    public List<UIWidget> widgets
-    {
-        get { return new List<UIWidget>(GetComponentsInChildren<UIWidget>(true)); }
     }
 
     public Vector2 GetViewSize()
@@ -104,17 +79,6 @@ public class UIPanel : UIRect
 
     protected virtual void OnDisable() { list.Remove(this); }
 
+    // Nothing is drawn, so there are no draw calls to rebuild.
     public void Refresh() { }
-
-    public void SetDirty() { }
-
-    public void RebuildAllDrawCalls() { }
-
-    public static int CompareFunc(UIPanel a, UIPanel b)
-    {
-        if (a == b) return 0;
-        if (a == null) return 1;
-        if (b == null) return -1;
-        return a.mDepth.CompareTo(b.mDepth);
-    }
 }

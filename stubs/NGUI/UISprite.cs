@@ -18,13 +18,6 @@ public class UISprite : UIBasicSprite
         set { mSpriteName = value; }
     }
 
-    public bool isValid { get { return GetAtlasSprite() != null; } }
-
-    public UISpriteData GetAtlasSprite()
-    {
-        return mAtlas != null ? mAtlas.GetSprite(mSpriteName) : null;
-    }
-
     public override Material material
     {
         get { return mAtlas != null ? mAtlas.spriteMaterial : null; }
@@ -37,19 +30,10 @@ public class UISprite : UIBasicSprite
         set { }
     }
 
-    public Vector4 border
-    {
-        get
-        {
-            UISpriteData sp = GetAtlasSprite();
-            return sp == null ? Vector4.zero : new Vector4(sp.borderLeft, sp.borderBottom, sp.borderRight, sp.borderTop);
-        }
-    }
-
     // Pixel perfect: the widget takes the size of its sprite.
     public override void MakePixelPerfect()
     {
-        UISpriteData sp = GetAtlasSprite();
+        UISpriteData sp = mAtlas != null ? mAtlas.GetSprite(mSpriteName) : null;
         if (sp == null || (type != Type.Simple && type != Type.Filled)) return;
         SetDimensions(sp.width + sp.paddingLeft + sp.paddingRight, sp.height + sp.paddingTop + sp.paddingBottom);
     }

@@ -6,7 +6,6 @@ public class UITexture : UIBasicSprite
     [SerializeField] Rect mRect = new Rect(0f, 0f, 1f, 1f);
     [SerializeField] Texture mTexture;
     [SerializeField] Material mMat;
-    [SerializeField] Shader mShader;
 
     public override Texture mainTexture
     {
@@ -20,23 +19,17 @@ public class UITexture : UIBasicSprite
         set { mMat = value; }
     }
 
-    public override Shader shader
-    {
-        get { return mMat != null ? mMat.shader : mShader; }
-        set { mShader = value; }
-    }
-
     public Rect uvRect
     {
         get { return mRect; }
         set { mRect = value; }
     }
 
-    // Pixel perfect: the widget takes the size of its texture.
+    // Pixel perfect: the widget takes the size of the shown part of its texture.
     public override void MakePixelPerfect()
     {
         Texture tex = mainTexture;
         if (tex == null || (type != Type.Simple && type != Type.Filled)) return;
-        SetDimensions(Mathf.RoundToInt(tex.width * uvRect.width), Mathf.RoundToInt(tex.height * uvRect.height));
+        SetDimensions(Mathf.RoundToInt(tex.width * mRect.width), Mathf.RoundToInt(tex.height * mRect.height));
     }
 }

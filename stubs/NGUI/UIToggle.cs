@@ -4,43 +4,26 @@ using UnityEngine;
 
 public class UIToggle : UIWidgetContainer
 {
-    public delegate bool Validate(bool choice);
-
     public static BetterList<UIToggle> list = new BetterList<UIToggle>();
     public static UIToggle current;
 
     public int group;
-    public UIWidget activeSprite;
-    public bool startsActive;
-    public bool instantTween;
-    public bool optionCanBeNone;
     public List<EventDelegate> onChange = new List<EventDelegate>();
-    public Validate validator;
 
+    [SerializeField] bool startsActive;
     bool mIsActive;
     bool mStarted;
 
+    // Until Start the value is only the one to start with; Start applies it (and reports it to onChange).
+    // An option of a radio group is turned off only by choosing another.
     public bool value
     {
         get { return mStarted ? mIsActive : startsActive; }
         set
         {
-            // An option of a radio group is only turned off by choosing another, unless none is allowed.
             if (!mStarted) startsActive = value;
-            else if (group == 0 || value || optionCanBeNone) Set(value, true);
+            else if (group == 0 || value) Set(value, true);
         }
-    }
-
-    public bool isChecked { get { return value; } set { this.value = value; } }
-
-    public static UIToggle GetActiveToggle(int group)
-    {
-        for (int i = 0; i < list.size; i++)
-        {
-            UIToggle t = list[i];
-            if (t != null && t.group == group && t.mIsActive) return t;
-        }
-        return null;
     }
 
     protected virtual void OnEnable() { if (!list.Contains(this)) list.Add(this); }
@@ -59,40 +42,29 @@ public class UIToggle : UIWidgetContainer
     {
         if (!enabled) return;
         if (!mStarted) Start();
-        // In a radio group a chosen option stays chosen when clicked again, unless none is allowed.
-        if (group != 0 && mIsActive && !optionCanBeNone) return;
         value = !value;
     }
 
-    public void Set(bool state) { Set(state, true); }
-
     public void Set(bool state, bool notify)
     {
-        if (validator != null && !validator(state)) return;
         if (!mStarted)
         {
             startsActive = state;
             return;
         }
         if (mIsActive == state) return;
-
         if (state && group != 0)
         {
             for (int i = 0; i < list.size; i++)
             {
                 UIToggle t = list[i];
-                if (t != this && t != null && t.group == group && t.mIsActive) t.Set(false, true);
+                if (t != this && t != null && t.group == group && t.mStarted && t.mIsActive) t.Set(false, notify);
             }
         }
-
         mIsActive = state;
-        if (activeSprite != null) activeSprite.alpha = state ? 1f : 0f;
-
-        if (notify && current == null)
-        {
-            current = this;
-            try { EventDelegate.Execute(onChange); }
-            finally { current = null; }
-        }
+        if (!notify || current != null) return;
+        current = this;
+        try { EventDelegate.Execute(onChange); }
+        finally { current = null; }
     }
 }

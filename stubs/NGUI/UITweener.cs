@@ -6,7 +6,6 @@ public abstract class UITweener : MonoBehaviour
 {
     public static UITweener current;
 
-    public bool ignoreTimeScale = true;
     public float delay;
     public float duration = 1f;
     public int tweenGroup;
@@ -18,8 +17,6 @@ public abstract class UITweener : MonoBehaviour
     float mDirection = 1f;
     bool mStarted;
     float mDelayLeft;
-
-    public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
 
     public static T Begin<T>(GameObject go, float duration) where T : UITweener
     {
@@ -42,7 +39,7 @@ public abstract class UITweener : MonoBehaviour
 
     protected virtual void Update()
     {
-        float dt = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
+        float dt = Time.unscaledDeltaTime;
         if (!mStarted)
         {
             mStarted = true;
@@ -57,7 +54,7 @@ public abstract class UITweener : MonoBehaviour
         mFactor += duration > 0f ? mDirection * dt / duration : mDirection;
         bool finished = mDirection > 0f ? mFactor >= 1f : mFactor <= 0f;
         mFactor = Mathf.Clamp01(mFactor);
-        Sample(mFactor, finished);
+        OnUpdate(mFactor, finished);
         if (!finished) return;
 
         enabled = false;
@@ -70,8 +67,6 @@ public abstract class UITweener : MonoBehaviour
         }
         finally { current = before; }
     }
-
-    public void Sample(float factor, bool isFinished) { OnUpdate(Mathf.Clamp01(factor), isFinished); }
 
     protected abstract void OnUpdate(float factor, bool isFinished);
 }
