@@ -11,7 +11,6 @@ public static class NGUIHost
         UICamera.MouseOrTouch touch = new UICamera.MouseOrTouch();
         touch.current = go;
         touch.pressed = go;
-        touch.pressTime = Time.time;
         UICamera.currentTouch = touch;
         UICamera.currentTouchID = -1;
         try
@@ -20,7 +19,6 @@ public static class NGUIHost
             UICamera.Notify(go, "OnPress", true);
             UICamera.Notify(go, "OnPress", false);
             touch.pressed = null;
-            touch.clickTime = Time.time;
             UICamera.Notify(go, "OnClick", null);
         }
         finally

@@ -10,8 +10,6 @@ public class UICamera : MonoBehaviour
         public Vector2 delta;
         public GameObject current;
         public GameObject pressed;
-        public float pressTime;
-        public float clickTime;
     }
 
     public static BetterList<UICamera> list = new BetterList<UICamera>();
