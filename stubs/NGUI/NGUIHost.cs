@@ -16,10 +16,10 @@ public static class NGUIHost
         try
         {
             Select(go);
-            UICamera.Notify(go, "OnPress", true);
-            UICamera.Notify(go, "OnPress", false);
+            Notify(go, "OnPress", true);
+            Notify(go, "OnPress", false);
             touch.pressed = null;
-            UICamera.Notify(go, "OnClick", null);
+            Notify(go, "OnClick", null);
         }
         finally
         {
@@ -39,9 +39,15 @@ public static class NGUIHost
         Select(input.gameObject);
         input.Type(text);
         input.Submit();
-        UICamera.Notify(input.gameObject, "OnSubmit", null);
+        Notify(input.gameObject, "OnSubmit", null);
         Select(null);
         return true;
+    }
+
+    // An event reaches the object as a message: each of its components with a method of that name gets it.
+    static void Notify(GameObject go, string funcName, object obj)
+    {
+        go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
     }
 
     static bool Reachable(GameObject go)
@@ -56,7 +62,7 @@ public static class NGUIHost
         if (UICamera.selectedObject == go) return;
         GameObject old = UICamera.selectedObject;
         UICamera.selectedObject = go;
-        if (old != null) UICamera.Notify(old, "OnSelect", false);
-        if (go != null) UICamera.Notify(go, "OnSelect", true);
+        if (old != null) Notify(old, "OnSelect", false);
+        if (go != null) Notify(go, "OnSelect", true);
     }
 }

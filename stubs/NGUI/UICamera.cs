@@ -1,5 +1,4 @@
-// Stand-in for NGUI's UICamera (the event source of a UI: the current touch, thresholds, and event delivery by message name).
-using System.Reflection;
+// Stand-in for NGUI's UICamera (the event source of a UI: the current touch and selection, the drag and click thresholds).
 using UnityEngine;
 
 public class UICamera : MonoBehaviour
@@ -38,37 +37,6 @@ public class UICamera : MonoBehaviour
             UICamera cam = list[i];
             Camera c = cam != null ? cam.GetComponent<Camera>() : null;
             if (c != null && (c.cullingMask & mask) != 0) return cam;
-        }
-        return null;
-    }
-
-    // Delivers an event the way a message is sent: to each component on the object with a method of that name.
-    public static void Notify(GameObject go, string funcName, object obj)
-    {
-        if (go == null) return;
-        foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
-        {
-            if (mb == null) continue;
-            MethodInfo m = FindHandler(mb.GetType(), funcName, obj);
-            if (m == null) continue;
-            m.Invoke(mb, m.GetParameters().Length == 0 ? null : new object[] { obj });
-        }
-    }
-
-    static MethodInfo FindHandler(System.Type t, string name, object obj)
-    {
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        for (; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-        {
-            MethodInfo none = null;
-            foreach (MethodInfo m in t.GetMethods(flags))
-            {
-                if (m.Name != name) continue;
-                ParameterInfo[] ps = m.GetParameters();
-                if (ps.Length == 1 && (obj == null ? !ps[0].ParameterType.IsValueType : ps[0].ParameterType.IsInstanceOfType(obj))) return m;
-                if (ps.Length == 0) none = m;
-            }
-            if (none != null) return none;
         }
         return null;
     }

@@ -63,7 +63,7 @@ public abstract class UITweener : MonoBehaviour
         try
         {
             EventDelegate.Execute(onFinished);
-            if (eventReceiver != null && !string.IsNullOrEmpty(callWhenFinished)) UICamera.Notify(eventReceiver, callWhenFinished, this);
+            if (eventReceiver != null && !string.IsNullOrEmpty(callWhenFinished)) eventReceiver.SendMessage(callWhenFinished, this, SendMessageOptions.DontRequireReceiver);
         }
         finally { current = before; }
     }
