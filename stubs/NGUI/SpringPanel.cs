@@ -5,8 +5,6 @@ public class SpringPanel : MonoBehaviour
 {
     public delegate void OnFinished();
 
-    public static SpringPanel current;
-
     public Vector3 target = Vector3.zero;
     public float strength = 10f;
     public OnFinished onFinished;
@@ -39,12 +37,7 @@ public class SpringPanel : MonoBehaviour
         if (done)
         {
             enabled = false;
-            if (onFinished != null)
-            {
-                current = this;
-                onFinished();
-                current = null;
-            }
+            if (onFinished != null) onFinished();
         }
     }
 }

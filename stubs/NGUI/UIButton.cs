@@ -4,8 +4,6 @@ using UnityEngine;
 
 public class UIButton : UIButtonColor
 {
-    public static UIButton current;
-
     public string pressedSprite;
     public List<EventDelegate> onClick = new List<EventDelegate>();
 
@@ -52,9 +50,6 @@ public class UIButton : UIButtonColor
 
     protected virtual void OnClick()
     {
-        if (current != null || !isEnabled) return;
-        current = this;
-        try { EventDelegate.Execute(onClick); }
-        finally { current = null; }
+        if (isEnabled) EventDelegate.Execute(onClick);
     }
 }

@@ -75,10 +75,4 @@ public class UIButtonColor : UIWidgetContainer
         if (!isEnabled) return;
         SetState(isPressed ? State.Pressed : State.Normal, false);
     }
-
-    protected virtual void OnHover(bool isOver)
-    {
-        if (!isEnabled) return;
-        SetState(isOver ? State.Hover : State.Normal, false);
-    }
 }

@@ -5,7 +5,7 @@ using UnityEngine;
 public class UIToggle : UIWidgetContainer
 {
     public static BetterList<UIToggle> list = new BetterList<UIToggle>();
-    public static UIToggle current;
+    static UIToggle current;
 
     public int group;
     public List<EventDelegate> onChange = new List<EventDelegate>();
@@ -61,6 +61,7 @@ public class UIToggle : UIWidgetContainer
                 if (t != this && t != null && t.group == group && t.mStarted && t.mIsActive) t.Set(false, notify);
             }
         }
+        // A change made by an onChange handler is not reported again while the first report runs.
         mIsActive = state;
         if (!notify || current != null) return;
         current = this;

@@ -4,8 +4,6 @@ using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
 {
-    public static UITweener current;
-
     public float delay;
     public float duration = 1f;
     public int tweenGroup;
@@ -58,14 +56,8 @@ public abstract class UITweener : MonoBehaviour
         if (!finished) return;
 
         enabled = false;
-        UITweener before = current;
-        current = this;
-        try
-        {
-            EventDelegate.Execute(onFinished);
-            if (eventReceiver != null && !string.IsNullOrEmpty(callWhenFinished)) eventReceiver.SendMessage(callWhenFinished, this, SendMessageOptions.DontRequireReceiver);
-        }
-        finally { current = before; }
+        EventDelegate.Execute(onFinished);
+        if (eventReceiver != null && !string.IsNullOrEmpty(callWhenFinished)) eventReceiver.SendMessage(callWhenFinished, this, SendMessageOptions.DontRequireReceiver);
     }
 
     protected abstract void OnUpdate(float factor, bool isFinished);

@@ -17,8 +17,7 @@ namespace Game.Tests
         {
             UIButton button = Make<UIButton>("Ok");
             int first = 0, second = 0, listener = 0;
-            UIButton seen = null;
-            EventDelegate.Callback one = () => { first++; seen = UIButton.current; };
+            EventDelegate.Callback one = () => first++;
             EventDelegate.Add(button.onClick, one);
             EventDelegate.Add(button.onClick, one);
             button.onClick.Add(new EventDelegate(() => second++));
@@ -26,7 +25,6 @@ namespace Game.Tests
 
             Assert.True(NGUIHost.Click(button.gameObject));
             Assert.Equal(new[] { 1, 1, 1 }, new[] { first, second, listener });
-            Assert.Same(button, seen);
 
             button.isEnabled = false;
             NGUIHost.Click(button.gameObject);
