@@ -1,4 +1,4 @@
 // Stand-in for NGUI's UIWidgetContainer (common base of grids, tables, buttons and other containers).
 using UnityEngine;
 
-public abstract class UIWidgetContainer : MonoBehaviour { }
+public class UIWidgetContainer : MonoBehaviour { }
