@@ -8,13 +8,18 @@ using UnityEngine;
 
 namespace RAIN.Core
 {
+    /// <summary>
+    /// The agent. Its parts are serialized fields of serializable types, so that an AI prefab's
+    /// copy (Instantiate) gets copies of its mind, motor, animator and custom elements.
+    /// </summary>
+    [System.Serializable]
     public class AI
     {
-        GameObject _body;
-        RAINMind _mind;
-        RAINMotor _motor;
-        RAINAnimator _animator;
-        readonly List<CustomAIElement> _customElements = new List<CustomAIElement>();
+        [SerializeField] GameObject _body;
+        [SerializeField] RAINMind _mind;
+        [SerializeField] RAINMotor _motor;
+        [SerializeField] RAINAnimator _animator;
+        [SerializeField] List<CustomAIElement> _customElements = new List<CustomAIElement>();
 
         public bool IsActive = true;
         public RAINMemory WorkingMemory = new BasicMemory();
@@ -24,6 +29,7 @@ namespace RAIN.Core
         {
             Mind = new BasicMind();
             Motor = new BasicMotor();
+            Animator = new BasicAnimator();
         }
 
         /// <summary>The agent's body; setting it initialises the parts that read the body.</summary>
@@ -58,6 +64,15 @@ namespace RAIN.Core
             _customElements.Add(element);
         }
 
+        /// <summary>Points the parts back at this AI (after a copy).</summary>
+        internal void Rewire()
+        {
+            Mind = _mind;
+            Motor = _motor;
+            Animator = _animator;
+            foreach (CustomAIElement e in _customElements) e.AI = this;
+        }
+
         /// <summary>One frame of thinking: the mind runs its behaviour.</summary>
         internal void Think()
         {
@@ -72,7 +87,8 @@ namespace RAIN.Core
         }
     }
 
-    public abstract class CustomAIElement
+    [System.Serializable]
+    public class CustomAIElement
     {
         public AI AI { get; internal set; }
     }
@@ -84,7 +100,9 @@ namespace RAIN.Core
 
         void Awake()
         {
-            if (AI.Body == null) AI.Body = transform.parent != null ? transform.parent.gameObject : gameObject;
+            AI.Rewire();
+            // Setting the body (the copied one, or by default the rig's parent) initialises the parts.
+            AI.Body = AI.Body != null ? AI.Body : transform.parent != null ? transform.parent.gameObject : gameObject;
         }
 
         void Update()
