@@ -15,10 +15,7 @@ namespace UnityEngine
         public void CallStatic(string methodName, params object[] args) { throw NoJava(methodName); }
         public T CallStatic<T>(string methodName, params object[] args) { throw NoJava(methodName); }
         public T Get<T>(string fieldName) { throw NoJava(fieldName); }
-        public void Set<T>(string fieldName, T val) { throw NoJava(fieldName); }
         public T GetStatic<T>(string fieldName) { throw NoJava(fieldName); }
-        public void SetStatic<T>(string fieldName, T val) { throw NoJava(fieldName); }
-        public IntPtr GetRawObject() { return IntPtr.Zero; }
         public void Dispose() { }
     }
 

@@ -6,13 +6,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+    public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-    public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
-    public enum AnimationBlendMode { Blend, Additive }
-    public enum AnimationCullingType { AlwaysAnimate, BasedOnRenderers }
-    public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
-    public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
 
     [Serializable]
     public struct Keyframe
@@ -20,7 +15,6 @@ namespace UnityEngine
         public float time, value, inTangent, outTangent;
         public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0f; }
         public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
-        public int tangentMode { get; set; }
     }
 
     [Serializable]
@@ -32,24 +26,8 @@ namespace UnityEngine
         public Keyframe[] keys { get { return m_keys.ToArray(); } set { m_keys = value.OrderBy(k => k.time).ToList(); } }
         public int length { get { return m_keys.Count; } }
         public Keyframe this[int index] { get { return m_keys[index]; } }
-        public WrapMode preWrapMode { get; set; }
-        public WrapMode postWrapMode { get; set; }
         public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
         public int AddKey(Keyframe key) { m_keys.Add(key); m_keys = m_keys.OrderBy(k => k.time).ToList(); return m_keys.IndexOf(key); }
-        public void RemoveKey(int index) { m_keys.RemoveAt(index); }
-        public int MoveKey(int index, Keyframe key) { m_keys.RemoveAt(index); return AddKey(key); }
-        // Evaluate: cubic Hermite between keys with their tangents; clamped outside.
-        public float Evaluate(float time)
-        {
-            if (m_keys.Count == 0) return 0f;
-            if (time <= m_keys[0].time) return m_keys[0].value;
-            if (time >= m_keys[m_keys.Count - 1].time) return m_keys[m_keys.Count - 1].value;
-            int i = 0;
-            while (m_keys[i + 1].time < time) i++;
-            Keyframe a = m_keys[i], b = m_keys[i + 1];
-            float dt = b.time - a.time, t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
-            return (2 * t3 - 3 * t2 + 1) * a.value + (t3 - 2 * t2 + t) * a.outTangent * dt + (-2 * t3 + 3 * t2) * b.value + (t3 - t2) * b.inTangent * dt;
-        }
         // SmoothTangents: the key's in and out tangents made equal (their mean, weighted by 'weight' towards flat).
         public void SmoothTangents(int index, float weight)
         {
@@ -57,25 +35,14 @@ namespace UnityEngine
             k.inTangent = k.outTangent = (k.inTangent + k.outTangent) * 0.5f * (1f - weight);
             m_keys[index] = k;
         }
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float s = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, s), new Keyframe(timeEnd, valueEnd, s, 0f));
-        }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) { return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd)); }
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) { return new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value)); }
     }
 
     public sealed class AnimationEvent
     {
         public string functionName { get; set; } = "";
         public float time { get; set; }
-        public string stringParameter { get; set; } = "";
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
         public Object objectReferenceParameter { get; set; }
         public AnimationState animationState { get; internal set; }
-        public SendMessageOptions messageOptions { get; set; }
     }
 
     public sealed class AnimationClip : Object
@@ -86,18 +53,12 @@ namespace UnityEngine
         public float frameRate { get; set; } = 60f;
         public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; }
-        public bool empty { get { return m_curves.Count == 0; } }
-        public Bounds localBounds { get; set; }
-        public AnimationEvent[] events { get { return m_events.ToArray(); } set { m_events.Clear(); m_events.AddRange(value); } }
         public void AddEvent(AnimationEvent evt) { m_events.Add(evt); }
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
         {
             m_curves[relativePath + "|" + type?.Name + "|" + propertyName] = curve;
             if (curve != null && curve.length > 0) length = Mathf.Max(length, curve[curve.length - 1].time);
         }
-        public void ClearCurves() { m_curves.Clear(); }
-        public void EnsureQuaternionContinuity() { }
-        public void SampleAnimation(GameObject go, float time) { }
     }
 
     public sealed class AnimationState : TrackedReference
@@ -110,13 +71,10 @@ namespace UnityEngine
         public WrapMode wrapMode { get; set; }
         public float speed { get; set; } = 1f;
         public int layer { get; set; }
-        public AnimationBlendMode blendMode { get; set; }
         public float length { get { return clip != null ? clip.length : 0f; } }
         public float time { get { return enabled ? (Time.time - m_startTime) * speed : 0f; } set { m_startTime = Time.time - value / (speed != 0f ? speed : 1f); } }
         public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
         internal bool Playing { get { return enabled && (wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong || wrapMode == WrapMode.ClampForever || time < length); } }
-        public void AddMixingTransform(Transform mix) { }
-        public void AddMixingTransform(Transform mix, bool recursive) { }
     }
     public class TrackedReference
     {
@@ -128,11 +86,7 @@ namespace UnityEngine
     {
         readonly List<AnimationState> m_states = new List<AnimationState>();
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
-        public bool animatePhysics { get; set; }
-        public AnimationCullingType cullingType { get; set; }
-        public Bounds localBounds { get; set; }
         public bool isPlaying { get { return enabled && m_states.Any(s => s.Playing); } }
         public AnimationState this[string name] { get { return m_states.FirstOrDefault(s => s.name == name); } }
         public IEnumerator GetEnumerator() { return m_states.ToList().GetEnumerator(); }
@@ -162,20 +116,11 @@ namespace UnityEngine
         public void CrossFade(string animation) { Play(animation); }
         public void CrossFade(string animation, float fadeLength) { Play(animation); }
         public void CrossFade(string animation, float fadeLength, PlayMode mode) { Play(animation, mode); }
-        public AnimationState PlayQueued(string animation) { Play(animation); return this[animation]; }
-        public AnimationState PlayQueued(string animation, QueueMode queue) { return PlayQueued(animation); }
-        public AnimationState CrossFadeQueued(string animation) { return PlayQueued(animation); }
-        public AnimationState CrossFadeQueued(string animation, float fadeLength) { return PlayQueued(animation); }
-        public void Blend(string animation) { Play(animation); }
-        public void Blend(string animation, float targetWeight) { Play(animation); }
-        public void Blend(string animation, float targetWeight, float fadeLength) { Play(animation); }
-        public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.Playing; }
         public void Stop() { foreach (AnimationState s in m_states) s.enabled = false; }
         public void Stop(string name) { AnimationState s = this[name]; if (s != null) s.enabled = false; }
         public void Rewind() { foreach (AnimationState s in m_states) s.time = 0f; }
         public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0f; }
         public void Sample() { }
-        public void SyncLayer(int layer) { }
     }
 
     public class RuntimeAnimatorController : Object
@@ -186,10 +131,8 @@ namespace UnityEngine
     {
         readonly Dictionary<string, AnimationClip> m_overrides = new Dictionary<string, AnimationClip>();
         public AnimatorOverrideController() { }
-        public AnimatorOverrideController(RuntimeAnimatorController controller) { runtimeAnimatorController = controller; }
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public AnimationClip this[string name] { get { return m_overrides.TryGetValue(name, out AnimationClip c) ? c : null; } set { m_overrides[name] = value; } }
-        public AnimationClip this[AnimationClip clip] { get { return this[clip.name]; } set { this[clip.name] = value; } }
         public override AnimationClip[] animationClips { get { return m_overrides.Values.Where(c => c != null).ToArray(); } }
         public int overridesCount { get { return m_overrides.Count; } }
         public void GetOverrides(List<KeyValuePair<AnimationClip, AnimationClip>> overrides)
@@ -203,26 +146,14 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        internal string m_name;
-        internal float m_normalizedTime, m_length;
-        public bool IsName(string name) { return m_name == name || (m_name != null && m_name.EndsWith("." + name)); }
-        public bool IsTag(string tag) { return false; }
-        public int fullPathHash { get { return Animator.StringToHash(m_name ?? ""); } }
-        public int shortNameHash { get { return fullPathHash; } }
-        public int nameHash { get { return fullPathHash; } }
-        public float normalizedTime { get { return m_normalizedTime; } }
-        public float length { get { return m_length; } }
-        public float speed { get { return 1f; } }
-        public bool loop { get { return false; } }
+        // No state machine runs here, so no state is current and none has the name.
+        public bool IsName(string name) { return false; }
     }
 
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
     // Animator: keeps its parameters and the state last asked for; there is no state machine to run.
@@ -232,36 +163,14 @@ namespace UnityEngine
         string m_state;
         float m_stateStart;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
         public bool isInitialized { get { return runtimeAnimatorController != null; } }
-        public bool hasBoundPlayables { get { return false; } }
-        public int layerCount { get { return 1; } }
-        public Avatar avatar { get; set; }
-        public bool logWarnings { get; set; } = true;
-
-        public static int StringToHash(string name) { unchecked { int h = 17; foreach (char c in name) h = h * 31 + c; return h; } }
         static string Key(int id) { return "#" + id; }
 
         public void SetTrigger(string name) { m_params[name] = true; }
-        public void SetTrigger(int id) { m_params[Key(id)] = true; }
         public void ResetTrigger(string name) { m_params[name] = false; }
-        public void ResetTrigger(int id) { m_params[Key(id)] = false; }
         public void SetBool(string name, bool value) { m_params[name] = value; }
-        public void SetBool(int id, bool value) { m_params[Key(id)] = value; }
-        public bool GetBool(string name) { return m_params.TryGetValue(name, out object v) && v is bool b && b; }
-        public bool GetBool(int id) { return GetBool(Key(id)); }
         public void SetInteger(string name, int value) { m_params[name] = value; }
-        public void SetInteger(int id, int value) { m_params[Key(id)] = value; }
-        public int GetInteger(string name) { return m_params.TryGetValue(name, out object v) && v is int i ? i : 0; }
-        public int GetInteger(int id) { return GetInteger(Key(id)); }
         public void SetFloat(string name, float value) { m_params[name] = value; }
-        public void SetFloat(int id, float value) { m_params[Key(id)] = value; }
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) { m_params[name] = value; }
-        public float GetFloat(string name) { return m_params.TryGetValue(name, out object v) && v is float f ? f : 0f; }
-        public float GetFloat(int id) { return GetFloat(Key(id)); }
 
         public void Play(string stateName) { Play(stateName, -1, 0f); }
         public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
@@ -269,17 +178,6 @@ namespace UnityEngine
         public void Play(int stateNameHash) { Play(Key(stateNameHash)); }
         public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
         public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName); }
-        public void CrossFadeInFixedTime(string stateName, float transitionDuration) { Play(stateName); }
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { m_name = m_state, m_normalizedTime = Time.time - m_stateStart, m_length = 1f }; }
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
-        public bool IsInTransition(int layerIndex) { return false; }
-        public void Rebind() { m_params.Clear(); m_state = null; }
         public void Update(float deltaTime) { }
-        public T GetBehaviour<T>() where T : StateMachineBehaviour { return null; }
-        public T[] GetBehaviours<T>() where T : StateMachineBehaviour { return new T[0]; }
-        public string GetLayerName(int layerIndex) { return "Base Layer"; }
-        public float GetLayerWeight(int layerIndex) { return 1f; }
-        public void SetLayerWeight(int layerIndex, float weight) { }
     }
-    public sealed class Avatar : Object { public bool isValid { get { return true; } } public bool isHuman { get { return false; } } }
 }

@@ -4,10 +4,9 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
+    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum SystemLanguage { English = 10, Unknown = 42 }
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+    public enum ThreadPriority { Normal = 2 }
 
     public static class Application
     {
@@ -20,8 +19,6 @@ namespace UnityEngine
             logMessageReceived?.Invoke(message, stackTrace, type);
             logMessageReceivedThreaded?.Invoke(message, stackTrace, type);
         }
-        public static void RegisterLogCallback(LogCallback handler) { logMessageReceived += handler; }
-        public static void RegisterLogCallbackThreaded(LogCallback handler) { logMessageReceivedThreaded += handler; }
 
         /// <summary>The one data folder: env GAME_DATA_DIR, default ".data" under the current directory; created on first use.</summary>
         internal static string DataRoot { get { return Dir(Environment.GetEnvironmentVariable("GAME_DATA_DIR") ?? Path.Combine(Directory.GetCurrentDirectory(), ".data")); } }
@@ -29,30 +26,15 @@ namespace UnityEngine
 
         public static string dataPath { get { string a = Environment.GetEnvironmentVariable("GAME_ASSETS_DIR"); return a != null ? Path.GetFullPath(a) : Dir(Path.Combine(DataRoot, "Assets")); } }
         public static string persistentDataPath { get { return Dir(Path.Combine(DataRoot, "persistent")); } }
-        public static string temporaryCachePath { get { return Dir(Path.Combine(DataRoot, "cache")); } }
         public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 
         public static bool isPlaying { get { return true; } }
         public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return false; } }
-        public static bool isFocused { get { return true; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static string version { get { return Environment.GetEnvironmentVariable("GAME_VERSION") ?? "1.0.0"; } }
-        public static string unityVersion { get { return "5.6.0"; } }
-        public static string productName { get { return "Game"; } }
-        public static string companyName { get { return "Studio"; } }
-        public static string bundleIdentifier { get { return identifier; } }
-        public static string identifier { get { return "com.studio.game"; } }
-        public static string cloudProjectId { get { return ""; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static int targetFrameRate { get; set; } = 30;
-        public static bool runInBackground { get; set; }
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
         public static bool HasProLicense() { return false; }
         public static int loadedLevel { get { return SceneManagement.SceneManager.GetActiveScene().buildIndex; } }
-        public static string loadedLevelName { get { return SceneManagement.SceneManager.GetActiveScene().name; } }
-        public static bool isLoadingLevel { get { return false; } }
 
         // Quit: every active object hears OnApplicationQuit; the host sees EngineHost.QuitRequested and stops.
         public static void Quit()
@@ -64,11 +46,9 @@ namespace UnityEngine
         }
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
         public static void CaptureScreenshot(string filename) { Debug.Log("Application.CaptureScreenshot " + filename + " (nothing is drawn)"); }
-        public static void CaptureScreenshot(string filename, int superSize) { CaptureScreenshot(filename); }
 
         public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
         public static void LoadLevel(int index) { SceneManagement.SceneManager.LoadScene(index); }
-        public static AsyncOperation LoadLevelAsync(string name) { return SceneManagement.SceneManager.LoadSceneAsync(name); }
         public static AsyncOperation LoadLevelAsync(int index) { return SceneManagement.SceneManager.LoadSceneAsync(index); }
     }
 }

@@ -32,23 +32,10 @@ namespace UnityEngine
         }
 
         public static AssetBundle LoadFromFile(string path) { return File.Exists(path) ? new AssetBundle(File.ReadAllBytes(path), Path.GetFileName(path)) : null; }
-        public static AssetBundle LoadFromFile(string path, uint crc) { return LoadFromFile(path); }
-        public static AssetBundle LoadFromFile(string path, uint crc, ulong offset) { return LoadFromFile(path); }
         public static AssetBundle LoadFromMemory(byte[] binary) { return binary == null ? null : new AssetBundle(binary, "memory"); }
-        public static AssetBundle LoadFromMemory(byte[] binary, uint crc) { return LoadFromMemory(binary); }
-        public static AssetBundle CreateFromMemoryImmediate(byte[] binary) { return LoadFromMemory(binary); }
         public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return Done(LoadFromFile(path)); }
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) { return Done(LoadFromFile(path)); }
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { return Done(LoadFromMemory(binary)); }
-        public static AssetBundleCreateRequest CreateFromMemory(byte[] binary) { return Done(LoadFromMemory(binary)); }
         static AssetBundleCreateRequest Done(AssetBundle b) { var r = new AssetBundleCreateRequest { m_bundle = b }; r.Finish(); return r; }
-        public static AssetBundle[] GetAllLoadedAssetBundles() { lock (s_loaded) return s_loaded.ToArray(); }
-
-        public Object mainAsset { get { return m_entries.Count > 0 ? LoadAsset(m_entries.Keys.First()) : null; } }
-        public bool isStreamedSceneAssetBundle { get { return false; } }
         public bool Contains(string name) { return Find(name) != null; }
-        public string[] GetAllAssetNames() { return m_entries.Keys.ToArray(); }
-        public string[] GetAllScenePaths() { return new string[0]; }
 
         string Find(string name)
         {
@@ -77,11 +64,9 @@ namespace UnityEngine
         public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }
         public AssetBundleRequest LoadAssetAsync(string name, Type type) { var r = new AssetBundleRequest { m_asset = LoadAsset(name, type) }; r.Finish(); return r; }
         public Object[] LoadAllAssets() { return m_entries.Keys.Select(k => LoadAsset(k)).ToArray(); }
-        public T[] LoadAllAssets<T>() where T : Object { return m_entries.Keys.Select(k => LoadAsset(k, typeof(T)) as T).Where(a => a != null).ToArray(); }
         public Object Load(string name) { return LoadAsset(name); }
         public Object Load(string name, Type type) { return LoadAsset(name, type); }
         public void Unload(bool unloadAllLoadedObjects) { lock (s_loaded) s_loaded.Remove(this); m_entries.Clear(); }
-        public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (AssetBundle b in GetAllLoadedAssetBundles()) b.Unload(unloadAllObjects); }
     }
 
     public class AssetBundleCreateRequest : AsyncOperation
@@ -93,6 +78,5 @@ namespace UnityEngine
     {
         internal Object m_asset;
         public Object asset { get { return m_asset; } }
-        public Object[] allAssets { get { return m_asset != null ? new[] { m_asset } : new Object[0]; } }
     }
 }

@@ -74,7 +74,7 @@ namespace UnityEngine
         {
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && Serializable(f.FieldType, 0))
+                    if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && Serializable(f.FieldType, 0))
                         yield return f;
         }
 
@@ -85,7 +85,8 @@ namespace UnityEngine
             if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType(), depth + 1);
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0], depth + 1);
             if (t.IsInterface || t.IsAbstract || typeof(Delegate).IsAssignableFrom(t) || t.IsGenericTypeDefinition) return false;
-            return t.IsValueType ? (t.Namespace == "UnityEngine" || t.IsSerializable) : t.IsSerializable && !typeof(IDictionary).IsAssignableFrom(t);
+            bool marked = t.IsDefined(typeof(SerializableAttribute), false);
+            return t.IsValueType ? (t.Namespace == "UnityEngine" || marked) : marked && !typeof(IDictionary).IsAssignableFrom(t);
         }
 
         // A new component's serialized fields as the engine's serializer leaves them: no null strings, lists, arrays or serializable objects.

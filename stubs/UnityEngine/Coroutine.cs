@@ -26,7 +26,6 @@ namespace UnityEngine
 
         internal void Stop() { m_done = true; m_stack.Clear(); m_owner?.m_coroutines.Remove(this); }
 
-        internal bool WaitsForEndOfFrame { get { return m_wait is WaitForEndOfFrame; } }
 
         // Ready: the current wait is over (endOfFrame says which phase of the frame is running).
         internal bool Ready(bool endOfFrame)
@@ -74,7 +73,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -87,7 +85,6 @@ namespace UnityEngine
     {
         public float waitTime { get; set; }
         float m_until = -1f;
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
         public override bool keepWaiting
         {
             get
@@ -104,21 +101,13 @@ namespace UnityEngine
         public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
         public override bool keepWaiting { get { return !m_predicate(); } }
     }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting { get { return m_predicate(); } }
-    }
 
     // AsyncOperation: done when its work is done (the stand-ins finish their work at once or in the background).
     public class AsyncOperation : YieldInstruction
     {
         internal volatile bool m_isDone;
-        internal float m_progress;
         public bool isDone { get { return m_isDone; } }
-        public float progress { get { return m_isDone ? 1f : m_progress; } }
-        public int priority { get; set; }
+        public float progress { get { return m_isDone ? 1f : 0f; } }
         public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
         internal void Finish() { m_isDone = true; completed?.Invoke(this); }

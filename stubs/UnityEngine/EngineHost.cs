@@ -71,8 +71,6 @@ namespace UnityEngine
         public static void SetKey(KeyCode key, bool down) { if (down) Input.s_keys.Add(key); else Input.s_keys.Remove(key); }
         /// <summary>The mouse position (pixels, origin bottom left) and whether the left button is held.</summary>
         public static void SetMouse(Vector3 position, bool leftButtonDown) { Input.mousePosition = position; SetKey(KeyCode.Mouse0, leftButtonDown); }
-        /// <summary>The touches of this frame (empty: none).</summary>
-        public static void SetTouches(params Touch[] touches) { Input.s_touches = touches ?? new Touch[0]; }
 
         public static void RunFrames(int n, float deltaTime = 1f / 30f) { for (int i = 0; i < n; i++) RunFrame(deltaTime); }
 
@@ -82,7 +80,7 @@ namespace UnityEngine
             foreach (GameObject root in RootObjects) DestroyNow(root);
             lock (s_lock) s_objects.Clear();
             s_behaviours.Clear(); s_pendingDestroy.Clear(); s_timedDestroy.Clear();
-            Input.s_keys.Clear(); Input.s_prevKeys.Clear(); Input.s_touches = new Touch[0];
+            Input.s_keys.Clear(); Input.s_prevKeys.Clear();
             QuitRequested = false;
             Time.ResetClock();
         }

@@ -16,10 +16,6 @@ namespace UnityEngine.Events
         [NonSerialized] internal readonly List<Delegate> m_listeners = new List<Delegate>();
         protected void Add(Delegate d) { if (d != null) m_listeners.Add(d); }
         protected void Remove(Delegate d) { m_listeners.Remove(d); }
-        protected void Call(params object[] args) { foreach (Delegate d in m_listeners.ToArray()) d.DynamicInvoke(args); }
-        public void RemoveAllListeners() { m_listeners.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
-        public string GetPersistentMethodName(int index) { return ""; }
         public override string ToString() { return base.ToString() + " " + m_listeners.Count + " listeners"; }
     }
 

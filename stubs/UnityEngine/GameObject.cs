@@ -44,7 +44,6 @@ namespace UnityEngine
                 return true;
             }
         }
-        public Scene scene { get { return SceneManager.GetActiveScene(); } }
 
         public void SetActive(bool value)
         {
@@ -53,10 +52,6 @@ namespace UnityEngine
             if (!value && parentActive) EngineHost.Deactivate(this);
             m_activeSelf = value;
             if (value && parentActive) EngineHost.Activate(this);
-        }
-        public void SetActiveRecursively(bool state)
-        {
-            foreach (Transform t in m_transform.GetComponentsInChildren<Transform>(true)) t.gameObject.SetActive(state);
         }
 
         public bool CompareTag(string tag) { return this.tag == tag; }
@@ -88,10 +83,8 @@ namespace UnityEngine
             foreach (Component c in m_components) if (c.GetType().Name == type && Alive(c)) return c;
             return null;
         }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public Component[] GetComponents(Type type) { return m_components.Where(c => type.IsInstanceOfType(c) && Alive(c)).ToArray(); }
         public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
         public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
         public Component GetComponentInChildren(Type type, bool includeInactive) { return GetComponentsInChildren(type, includeInactive).FirstOrDefault(); }
@@ -117,7 +110,6 @@ namespace UnityEngine
 
         public Component GetComponentInParent(Type type) { return GetComponentsInParent(type, false).FirstOrDefault(); }
         public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-        public Component[] GetComponentsInParent(Type type) { return GetComponentsInParent(type, false); }
         public Component[] GetComponentsInParent(Type type, bool includeInactive)
         {
             var list = new List<Component>();
@@ -125,35 +117,11 @@ namespace UnityEngine
                 if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents(type));
             return list.ToArray();
         }
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
         public T[] GetComponentsInParent<T>(bool includeInactive) { return GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray(); }
-
-        // Messages: every MonoBehaviour on the object with a method of that name (0 or 1 parameter).
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             if (!EngineHost.Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool any = false;
-            foreach (Transform t in m_transform.GetComponentsInChildren<Transform>()) any |= EngineHost.Send(t.gameObject, methodName, parameter);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            bool any = false;
-            for (Transform t = m_transform; t != null; t = t.m_parent) any |= EngineHost.Send(t.gameObject, methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
         }
 
         // Find: by name, or by path from a root ("a/b/c"); active objects only.
@@ -174,20 +142,7 @@ namespace UnityEngine
             }
             return EngineHost.AllSceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject FindGameObjectWithTag(string tag) { return EngineHost.AllSceneObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
-        public static GameObject[] FindGameObjectsWithTag(string tag) { return EngineHost.AllSceneObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
-
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            var go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>();
-            if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
-            return go;
-        }
     }
-
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 }

@@ -42,7 +42,6 @@ namespace UnityEngine
         public Vector4 GetColumn(int i) { return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]); }
         public Vector4 GetRow(int i) { return new Vector4(this[i, 0], this[i, 1], this[i, 2], this[i, 3]); }
         public void SetColumn(int i, Vector4 v) { this[0, i] = v.x; this[1, i] = v.y; this[2, i] = v.z; this[3, i] = v.w; }
-        public void SetRow(int i, Vector4 v) { this[i, 0] = v.x; this[i, 1] = v.y; this[i, 2] = v.z; this[i, 3] = v.w; }
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
@@ -62,19 +61,9 @@ namespace UnityEngine
         }
         public static bool operator ==(Matrix4x4 a, Matrix4x4 b) { for (int i = 0; i < 16; i++) if (a[i] != b[i]) return false; return true; }
         public static bool operator !=(Matrix4x4 a, Matrix4x4 b) { return !(a == b); }
-
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            Vector4 r = this * new Vector4(p.x, p.y, p.z, 1f);
-            return r.w != 0f ? new Vector3(r.x / r.w, r.y / r.w, r.z / r.w) : new Vector3(r.x, r.y, r.z);
-        }
         public Vector3 MultiplyPoint3x4(Vector3 p)
         {
             return new Vector3(m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
-        }
-        public Vector3 MultiplyVector(Vector3 v)
-        {
-            return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
         }
 
         public static Matrix4x4 Translate(Vector3 v) { Matrix4x4 m = identity; m.m03 = v.x; m.m13 = v.y; m.m23 = v.z; return m; }
@@ -103,11 +92,6 @@ namespace UnityEngine
             return m;
         }
 
-        public Matrix4x4 transpose { get { var r = new Matrix4x4(); for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[i, j] = this[j, i]; return r; } }
-        public float determinant { get { return Det(this); } }
-        public static Matrix4x4 Inverse(Matrix4x4 m) { return m.inverse; }
-        public static Matrix4x4 Transpose(Matrix4x4 m) { return m.transpose; }
-
         // inverse: Gauss-Jordan elimination with partial pivoting; zero when singular.
         public Matrix4x4 inverse
         {
@@ -135,19 +119,6 @@ namespace UnityEngine
                 return m;
             }
         }
-        static float Det(Matrix4x4 m)
-        {
-            float d = 0f;
-            for (int c = 0; c < 4; c++)
-            {
-                float[] s = new float[9]; int k = 0;
-                for (int i = 1; i < 4; i++) for (int j = 0; j < 4; j++) if (j != c) s[k++] = m[i, j];
-                float minor = s[0] * (s[4] * s[8] - s[5] * s[7]) - s[1] * (s[3] * s[8] - s[5] * s[6]) + s[2] * (s[3] * s[7] - s[4] * s[6]);
-                d += (c % 2 == 0 ? 1f : -1f) * m[0, c] * minor;
-            }
-            return d;
-        }
-
         public bool Equals(Matrix4x4 other) { return this == other; }
         public override bool Equals(object other) { return other is Matrix4x4 m && this == m; }
         public override int GetHashCode() { return GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1); }

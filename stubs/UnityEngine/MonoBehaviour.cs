@@ -7,7 +7,7 @@ namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
-        internal bool m_awoken, m_started, m_enableCalled, m_startQueued;
+        internal bool m_awoken, m_started, m_enableCalled;
         internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
         internal readonly List<EngineHost.Invocation> m_invokes = new List<EngineHost.Invocation>();
 
@@ -36,7 +36,6 @@ namespace UnityEngine
             if (co != null) co.m_methodName = methodName;
             return co;
         }
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
 
         public void StopCoroutine(IEnumerator routine)
         {
@@ -53,9 +52,5 @@ namespace UnityEngine
         public void InvokeRepeating(string methodName, float time, float repeatRate) { m_invokes.Add(new EngineHost.Invocation(methodName, Time.time + time, repeatRate)); }
         public void CancelInvoke() { m_invokes.Clear(); }
         public void CancelInvoke(string methodName) { m_invokes.RemoveAll(i => i.Method == methodName); }
-        public bool IsInvoking() { return m_invokes.Count > 0; }
-        public bool IsInvoking(string methodName) { return m_invokes.Exists(i => i.Method == methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

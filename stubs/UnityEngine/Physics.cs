@@ -5,18 +5,11 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    [Flags] public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
-
     public class Collider : Component
     {
         bool m_enabled = true;
         public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
-        public PhysicMaterial material { get; set; }
-        public PhysicMaterial sharedMaterial { get; set; }
         internal virtual Bounds LocalBounds { get { return new Bounds(Vector3.zero, Vector3.zero); } }
         public Bounds bounds
         {
@@ -34,19 +27,12 @@ namespace UnityEngine
             hitInfo = new RaycastHit { collider = this, distance = d, point = ray.GetPoint(d) };
             return true;
         }
-        public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
     }
     public class BoxCollider : Collider
     {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
         internal override Bounds LocalBounds { get { return new Bounds(center, size); } }
-    }
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        internal override Bounds LocalBounds { get { return new Bounds(center, Vector3.one * radius * 2f); } }
     }
     public class CapsuleCollider : Collider
     {
@@ -56,45 +42,17 @@ namespace UnityEngine
         public int direction { get; set; } = 1;
         internal override Bounds LocalBounds { get { Vector3 s = Vector3.one * radius * 2f; s[direction] = Mathf.Max(height, radius * 2f); return new Bounds(center, s); } }
     }
-    public class MeshCollider : Collider
-    {
-        public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
-        internal override Bounds LocalBounds { get { return sharedMesh != null ? sharedMesh.bounds : base.LocalBounds; } }
-    }
-    public class PhysicMaterial : Object
-    {
-        public float bounciness { get; set; }
-        public float dynamicFriction { get; set; }
-        public float staticFriction { get; set; }
-    }
 
     public class Rigidbody : Component
     {
-        public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1f;
-        public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
-        public bool detectCollisions { get; set; } = true;
-        public RigidbodyConstraints constraints { get; set; }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-        public void MovePosition(Vector3 p) { transform.position = p; }
-        public void MoveRotation(Quaternion r) { transform.rotation = r; }
-        public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
-        public void AddForce(Vector3 force, ForceMode mode) { if (!isKinematic) velocity += mode == ForceMode.VelocityChange || mode == ForceMode.Impulse ? force / (mode == ForceMode.Impulse ? mass : 1f) : force * Time.deltaTime / (mode == ForceMode.Force ? mass : 1f); }
-        public void Sleep() { }
-        public void WakeUp() { }
     }
     public class Joint : Component
     {
         public Rigidbody connectedBody { get; set; }
-        public float breakForce { get; set; } = float.PositiveInfinity;
-        public float breakTorque { get; set; } = float.PositiveInfinity;
-        public bool enableCollision { get; set; }
     }
     public class FixedJoint : Joint { }
 
@@ -120,17 +78,11 @@ namespace UnityEngine
                 return s_names.Count - 1;
             }
         }
-        public static string LayerToName(int layer) { lock (s_names) return layer >= 0 && layer < s_names.Count ? s_names[layer] : ""; }
-        public static int GetMask(params string[] layerNames) { int m = 0; foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
     }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
-        public const int IgnoreRaycastLayer = 4;
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers { get; set; } = true;
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
@@ -143,7 +95,6 @@ namespace UnityEngine
             }
             return hits.OrderBy(h => h.distance).ToArray();
         }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return RaycastAll(new Ray(origin, direction), maxDistance, layerMask); }
         public static bool Raycast(Ray ray) { return RaycastAll(ray).Length > 0; }
         public static bool Raycast(Ray ray, float maxDistance) { return RaycastAll(ray, maxDistance).Length > 0; }
         public static bool Raycast(Ray ray, float maxDistance, int layerMask) { return RaycastAll(ray, maxDistance, layerMask).Length > 0; }
@@ -161,8 +112,5 @@ namespace UnityEngine
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { return Raycast(new Ray(origin, direction), out hitInfo); }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { return Raycast(new Ray(origin, direction), out hitInfo, maxDistance); }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask); }
-        public static void IgnoreCollision(Collider a, Collider b) { }
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore) { }
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore) { }
     }
 }

@@ -7,14 +7,9 @@ namespace UnityEngine
         static int s_seed;
 
         public static int seed { get { return s_seed; } set { s_seed = value; s_random = new System.Random(value); } }
-        public static void InitState(int seed) { Random.seed = seed; }
         public static float value { get { return (float)s_random.NextDouble(); } }
         public static float Range(float min, float max) { return min + (float)s_random.NextDouble() * (max - min); }
         public static int Range(int min, int max) { return max <= min ? min : s_random.Next(min, max); }
         public static Vector2 insideUnitCircle { get { float a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); } }
-        public static Vector3 insideUnitSphere { get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); } }
-        public static Vector3 onUnitSphere { get { float z = Range(-1f, 1f), a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(1f - z * z); return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z); } }
-        public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
-        public static Color ColorHSV() { return Color.HSVToRGB(value, value, value); }
     }
 }

@@ -25,11 +25,6 @@ namespace UnityEngine
                 return o;
             }
         }
-        public static Object[] LoadAll(string path) { return new Object[0]; }
-        public static Object[] LoadAll(string path, Type systemTypeInstance) { return new Object[0]; }
-        public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
-
-        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
         public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
         public static ResourceRequest LoadAsync(string path, Type type)
         {
@@ -40,7 +35,6 @@ namespace UnityEngine
 
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Finish(); return op; }
         public static void UnloadAsset(Object assetToUnload) { }
-        public static Object[] FindObjectsOfTypeAll(Type type) { return Object.FindObjectsOfType(type); }
         public static T[] FindObjectsOfTypeAll<T>() where T : Object { return Object.FindObjectsOfType<T>(); }
 
         // A file: DATA/Resources/<path>.<ext> (or the assets folder's Resources); text as TextAsset, images as Texture2D.

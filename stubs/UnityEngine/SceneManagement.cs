@@ -4,17 +4,12 @@ using UnityEngine;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
-        public bool isLoaded { get { return true; } }
-        public bool IsValid() { return true; }
-        public string path { get { return "Assets/Scenes/" + name + ".unity"; } }
-        public GameObject[] GetRootGameObjects() { return EngineHost.RootObjects; }
-        public int rootCount { get { return EngineHost.RootObjects.Length; } }
     }
 
     public static class SceneManager
@@ -22,7 +17,6 @@ namespace UnityEngine.SceneManagement
         static Scene s_active = new Scene { name = "Boot", buildIndex = 0 };
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
-        public static int sceneCount { get { return 1; } }
 
         public static Scene GetActiveScene() { return s_active; }
         public static void LoadScene(int sceneBuildIndex) { LoadScene("Scene" + sceneBuildIndex, LoadSceneMode.Single, sceneBuildIndex); }

@@ -14,8 +14,6 @@ namespace UnityEngine
             return so;
         }
         public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-        public static ScriptableObject CreateInstance(string className) { return CreateInstance(Type.GetType(className) ?? EngineHost.FindAnyType(className)); }
-        public void SetDirty() { }
     }
 
     public class TextAsset : Object

@@ -7,10 +7,5 @@ namespace UnityEngine
     public static class StackTraceUtility
     {
         public static string ExtractStackTrace() { return new StackTrace(1, true).ToString(); }
-        public static string ExtractStringFromException(object exception)
-        {
-            var e = exception as Exception;
-            return e == null ? "" : e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace;
-        }
     }
 }

@@ -5,12 +5,11 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
-    public enum NPOTSupport { None, Restricted, Full }
+    public enum DeviceType { Unknown, Console, Desktop }
+    public enum NPOTSupport { None, Full }
 
     public static class SystemInfo
     {
-        public const string unsupportedIdentifier = "n/a";
         // A stable id for this machine and user (the engine gives one a device).
         public static string deviceUniqueIdentifier
         {
@@ -26,7 +25,6 @@ namespace UnityEngine
         public static string operatingSystem { get { return RuntimeInformation.OSDescription; } }
         public static int processorCount { get { return Environment.ProcessorCount; } }
         public static string processorType { get { return RuntimeInformation.ProcessArchitecture.ToString(); } }
-        public static int processorFrequency { get { return 0; } }
         public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
         public static int graphicsMemorySize { get { return 0; } }
         public static string graphicsDeviceName { get { return "Null Device"; } }
@@ -36,12 +34,10 @@ namespace UnityEngine
         public static GraphicsDeviceType graphicsDeviceType { get { return GraphicsDeviceType.Null; } }
         public static string graphicsDeviceVersion { get { return "NULL 1.0"; } }
         public static int graphicsShaderLevel { get { return 0; } }
-        public static bool graphicsMultiThreaded { get { return false; } }
         public static NPOTSupport npotSupport { get { return NPOTSupport.Full; } }
         public static int maxTextureSize { get { return 4096; } }
         public static int supportedRenderTargetCount { get { return 1; } }
         public static bool supportsShadows { get { return false; } }
-        public static bool supportsRenderTextures { get { return true; } }
         public static bool supportsRenderToCubemap { get { return false; } }
         public static bool supportsImageEffects { get { return false; } }
         public static bool supportsComputeShaders { get { return false; } }
@@ -52,12 +48,10 @@ namespace UnityEngine
         public static bool supportsAccelerometer { get { return false; } }
         public static bool supportsLocationService { get { return false; } }
         public static bool supportsVibration { get { return false; } }
-        public static int supportsStencil { get { return 0; } }
         // Uncompressed formats only: the stand-in keeps pixels, it has no GPU codecs.
         public static bool SupportsTextureFormat(TextureFormat format)
         {
             return format == TextureFormat.RGBA32 || format == TextureFormat.ARGB32 || format == TextureFormat.RGB24 || format == TextureFormat.Alpha8 || format == TextureFormat.RGB565 || format == TextureFormat.RGBA4444 || format == TextureFormat.ARGB4444 || format == TextureFormat.BGRA32;
         }
-        public static bool SupportsRenderTextureFormat(RenderTextureFormat format) { return format == RenderTextureFormat.ARGB32 || format == RenderTextureFormat.Default; }
     }
 }

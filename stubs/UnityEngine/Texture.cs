@@ -7,12 +7,10 @@ namespace UnityEngine
 {
     public enum TextureFormat
     {
-        Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14,
-        PVRTC_RGB2 = 30, PVRTC_RGBA2 = 31, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC_RGB4 = 34, ETC2_RGB = 45, ETC2_RGBA8 = 47,
-        ASTC_RGB_4x4 = 48, ASTC_RGBA_4x4 = 54, ASTC_RGBA_8x8 = 57, ASTC_RGBA_12x12 = 59
+        Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, RGBA4444 = 13, BGRA32 = 14, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC_RGB4 = 34, ETC2_RGBA8 = 47, ASTC_RGBA_4x4 = 54, ASTC_RGBA_8x8 = 57, ASTC_RGBA_12x12 = 59
     }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, RGB565 = 4, ARGB4444 = 5, Default = 7 }
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
+    public enum RenderTextureFormat { ARGB32 = 0, ARGBHalf = 2, RGB565 = 4, Default = 7 }
+    public enum RenderTextureReadWrite { Linear }
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureWrapMode { Repeat, Clamp }
 
@@ -25,10 +23,7 @@ namespace UnityEngine
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
         public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
         public virtual int mipmapCount { get { return 1; } }
-        public Vector2 texelSize { get { return new Vector2(1f / Mathf.Max(1, width), 1f / Mathf.Max(1, height)); } }
-        public IntPtr GetNativeTexturePtr() { return IntPtr.Zero; }
         internal void Allocate(int w, int h) { m_width = w; m_height = h; m_pixels = new Color32[Math.Max(0, w * h)]; }
         internal override void AfterClone() { m_pixels = (Color32[])m_pixels.Clone(); }
     }
@@ -42,23 +37,10 @@ namespace UnityEngine
 
         public TextureFormat format { get; private set; }
         public override int mipmapCount { get { if (!m_mipChain) return 1; int n = 1, s = Math.Max(width, height); while (s > 1) { s >>= 1; n++; } return n; } }
-        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.SetPixels32(Fill(16, new Color32(255, 255, 255, 255))); return t; } }
-        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); t.SetPixels32(Fill(16, new Color32(0, 0, 0, 255))); return t; } }
-        static Color32[] Fill(int n, Color32 c) { var a = new Color32[n]; for (int i = 0; i < n; i++) a[i] = c; return a; }
 
         public Color GetPixel(int x, int y) { x = Mathf.Clamp(x, 0, width - 1); y = Mathf.Clamp(y, 0, height - 1); return m_pixels[y * width + x]; }
-        public Color GetPixelBilinear(float u, float v) { return GetPixel((int)(u * width), (int)(v * height)); }
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) m_pixels[y * width + x] = color; }
-        public Color[] GetPixels() { return Array.ConvertAll(m_pixels, c => (Color)c); }
-        public Color[] GetPixels(int miplevel) { return GetPixels(); }
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var r = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = GetPixel(x + i, y + j);
-            return r;
-        }
         public void SetPixels(Color[] colors) { SetPixels(0, 0, width, height, colors); }
-        public void SetPixels(Color[] colors, int miplevel) { SetPixels(colors); }
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
             for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
@@ -66,12 +48,10 @@ namespace UnityEngine
         public Color32[] GetPixels32() { return (Color32[])m_pixels.Clone(); }
         public Color32[] GetPixels32(int miplevel) { return GetPixels32(); }
         public void SetPixels32(Color32[] colors) { Array.Copy(colors, m_pixels, Math.Min(colors.Length, m_pixels.Length)); }
-        public void SetPixels32(Color32[] colors, int miplevel) { SetPixels32(colors); }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
         public bool Resize(int width, int height) { Allocate(width, height); return true; }
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { Allocate(width, height); this.format = format; m_mipChain = hasMipMap; return true; }
         public void Compress(bool highQuality) { }
 
         // ReadPixels: copies from the active RenderTexture (what was put there; nothing is drawn).
@@ -123,7 +103,6 @@ namespace UnityEngine
             Allocate(w, h);
             return true;
         }
-        public bool LoadImageIntoTexture(byte[] data) { return LoadImage(data); }
         static bool ImageSize(byte[] d, out int w, out int h)
         {
             w = h = 0;
@@ -170,7 +149,6 @@ namespace UnityEngine
             return png.ToArray();
         }
         public byte[] EncodeToJPG() { return EncodeToPNG(); }
-        public byte[] EncodeToJPG(int quality) { return EncodeToPNG(); }
         static void BE(byte[] b, int o, int v) { b[o] = (byte)(v >> 24); b[o + 1] = (byte)(v >> 16); b[o + 2] = (byte)(v >> 8); b[o + 3] = (byte)v; }
         static void Chunk(Stream s, string type, byte[] data)
         {
@@ -189,25 +167,19 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { Allocate(width, height); this.depth = depth; this.format = format; }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
 
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
-        public bool useMipMap { get; set; }
         bool m_created;
         public bool Create() { m_created = true; return true; }
         public void Release() { m_created = false; }
         public bool IsCreated() { return m_created; }
         public void DiscardContents() { }
-        public static RenderTexture GetTemporary(int width, int height) { return new RenderTexture(width, height, 0); }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return new RenderTexture(width, height, depthBuffer); }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) { return new RenderTexture(width, height, depthBuffer, format); }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite) { return new RenderTexture(width, height, depthBuffer, format); }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing) { return new RenderTexture(width, height, depthBuffer, format) { antiAliasing = antiAliasing }; }
         public static void ReleaseTemporary(RenderTexture temp) { temp?.Release(); }
     }
 
@@ -215,10 +187,8 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect { get { return rect; } }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
-        public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f)); } }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {

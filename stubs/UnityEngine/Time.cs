@@ -11,14 +11,8 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float timeSinceLevelLoad { get; private set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get { return time; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get; private set; }
-        public static int renderedFrameCount { get { return frameCount; } }
         public static float timeScale { get; set; } = 1f;
-        public static int captureFramerate { get; set; }
         public static float realtimeSinceStartup { get { return (float)s_clock.Elapsed.TotalSeconds; } }
 
         internal static void Advance(float dt)

@@ -4,7 +4,5 @@ namespace UnityEngine.UI
     public class InputField : MonoBehaviour
     {
         public string text { get; set; } = "";
-        public int characterLimit { get; set; }
-        public bool interactable { get; set; } = true;
     }
 }
