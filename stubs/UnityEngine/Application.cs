@@ -26,6 +26,7 @@ namespace UnityEngine
 
         public static string dataPath { get { string a = Environment.GetEnvironmentVariable("GAME_ASSETS_DIR"); return a != null ? Path.GetFullPath(a) : Dir(Path.Combine(DataRoot, "Assets")); } }
         public static string persistentDataPath { get { return Dir(Path.Combine(DataRoot, "persistent")); } }
+        public static string temporaryCachePath { get { return Dir(Path.Combine(DataRoot, "cache")); } }
         public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 
         public static bool isPlaying { get { return true; } }

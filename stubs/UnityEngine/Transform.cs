@@ -82,6 +82,14 @@ namespace UnityEngine
             }
             EngineHost.ParentChanged(gameObject, wasActive);
         }
+        public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.m_children.IndexOf(this); }
+        public void SetSiblingIndex(int index)
+        {
+            if (m_parent == null) return;
+            m_parent.m_children.Remove(this);
+            m_parent.m_children.Insert(Mathf.Clamp(index, 0, m_parent.m_children.Count), this);
+        }
+        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
         public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
 
         // Find: a child by name, or a path of names ("a/b/c"); inactive children too.
