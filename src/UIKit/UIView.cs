@@ -7,6 +7,7 @@ namespace UIKit {
 	/// are child transforms. Hidden switches the GameObject off.
 	/// </summary>
 	public class UIView : MonoBehaviour, IDisposable {
+		[NonSerialized]
 		public UIViewController ViewController;
 
 		protected Transform cachedTransform;

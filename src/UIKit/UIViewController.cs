@@ -9,6 +9,7 @@ namespace UIKit {
 	/// the navigation and tab bar controllers.
 	/// </summary>
 	public class UIViewController : MonoBehaviour, IDisposable {
+		[NonSerialized]
 		public UIView View;
 
 		protected Transform cachedViewTransform;
@@ -44,7 +45,7 @@ namespace UIKit {
 			LoadView();
 		}
 
-		protected virtual void Start() {
+		public virtual void Start() {
 			if (!_viewLoaded) {
 				_viewLoaded = true;
 				ViewDidLoad();
