@@ -60,9 +60,13 @@ namespace EvdaFen.IO
             get { return Path.Combine(SecureDocumentPath, Cache); }
         }
 
+        /// <summary>
+        /// The folder that holds the application's Assets folder (the engine's data path), so
+        /// that GetApplicationPath("Assets", ...) names a file under the data path.
+        /// </summary>
         protected virtual string ApplicationPath
         {
-            get { return UnityEngine.Application.dataPath; }
+            get { return Path.GetDirectoryName(UnityEngine.Application.dataPath); }
         }
 
         /// <summary>
@@ -95,6 +99,7 @@ namespace EvdaFen.IO
         public string GetTemporaryPath(string fileName) { return Path.Combine(TemporaryPath, fileName); }
         public string GetCachePath(string fileName) { return Path.Combine(CachePath, fileName); }
         public string GetApplicationPath(string fileName) { return Path.Combine(ApplicationPath, fileName); }
+        public string GetApplicationPath(params string[] names) { return Path.Combine(ApplicationPath, Path.Combine(names)); }
         public string GetApplicationStreamingAssetsPath(string fileName) { return Path.Combine(ApplicationStreamingAssetsPath, fileName); }
     }
 }

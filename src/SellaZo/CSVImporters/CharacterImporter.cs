@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EvdaFen.Data;
-using EvdaFen.Data.AssetUtilities;
 using SellaZo.Models.DB;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using EvdaFen.Data;
-using EvdaFen.Data.AssetUtilities;
 using SellaZo.Models.DB;
 using UnityEngine;
 using System;

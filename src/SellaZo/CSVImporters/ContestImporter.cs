@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using EvdaFen.Data;
-using EvdaFen.Data.AssetUtilities;
 using SellaZo.Models.DB;
 using SQLite;
 using System;

@@ -37,6 +37,9 @@ namespace SellaZo.CSVImporters {
 		public ContestRequirementImporter(string csvFilename) : base(csvFilename) {
 		}
 
+		public override void Import() {
+		}
+
 		/// <summary>
 		/// Every lookup dictionary is rebuilt from the database before any rows are read.
 		/// ToDictionary throws if two rows share a display name, and that stops the whole import.
