@@ -1,3 +1,5 @@
+using Ionic.Zip;
+
 namespace EvdaFen.IO.Compression
 {
     /// <summary>

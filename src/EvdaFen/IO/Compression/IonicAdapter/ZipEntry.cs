@@ -34,7 +34,7 @@ namespace EvdaFen.IO.Compression.IonicAdapter
 
         public CompressionMethod CompressionMethod
         {
-            get { return this.ZLibZipEntry.CompressionMethod; }
+            get { return (CompressionMethod)this.ZLibZipEntry.CompressionMethod; }
         }
 
         public Int64 CompressedSize

@@ -28,7 +28,7 @@ namespace EvdaFen.IO.Compression.TinyInflater
             DataOffset = (long)fileDataPositionGetter.Invoke(zipEntry, null);
             FileName = zipEntry.FileName;
             IsDirectory = zipEntry.IsDirectory;
-            CompressionMethod = zipEntry.CompressionMethod;
+            CompressionMethod = (CompressionMethod)zipEntry.CompressionMethod;
             CompressedSize = zipEntry.CompressedSize;
             UncompressedSize = zipEntry.UncompressedSize;
         }
