@@ -15,13 +15,24 @@ namespace EvdaFen.IO
 
         public static StoragePath Instance { get; private set; }
 
+        public StoragePath(ApplicationDetails applicationDetails = null)
+        {
+            ApplicationDetails = applicationDetails;
+        }
+
+        /// <summary>
+        /// The details of the application whose folders these are (may be null).
+        /// </summary>
+        protected ApplicationDetails ApplicationDetails { get; private set; }
+
         /// <summary>
         /// Makes the single instance and creates its folders. IsSecureDocumentPathMissingAtStart
         /// tells whether the secure document folder had to be created.
         /// </summary>
-        public static StoragePath Instantiate()
+        public static StoragePath Instantiate(ApplicationDetails applicationDetails = null)
         {
-            var storagePath = new StoragePath();
+            var storagePath = UnityEngine.Application.platform == UnityEngine.RuntimePlatform.Android
+                ? new AndroidStoragePath(applicationDetails) : new StoragePath(applicationDetails);
             storagePath.IsSecureDocumentPathMissingAtStart = !Directory.Exists(storagePath.SecureDocumentPath);
             storagePath.SetupFolders();
             Instance = storagePath;
@@ -60,9 +71,13 @@ namespace EvdaFen.IO
             get { return Path.Combine(SecureDocumentPath, Cache); }
         }
 
+        /// <summary>
+        /// The folder that holds the application's Assets folder (the engine's data path), so
+        /// that GetApplicationPath("Assets", ...) names a file under the data path.
+        /// </summary>
         protected virtual string ApplicationPath
         {
-            get { return UnityEngine.Application.dataPath; }
+            get { return Path.GetDirectoryName(UnityEngine.Application.dataPath); }
         }
 
         /// <summary>
@@ -90,11 +105,13 @@ namespace EvdaFen.IO
                 Directory.CreateDirectory(folder);
         }
 
+        public string GetSecureDocumentPath() { return SecureDocumentPath; }
         public string GetSecureDocumentPath(string fileName) { return Path.Combine(SecureDocumentPath, fileName); }
         public string GetStreamingAssetsPath(string fileName) { return Path.Combine(StreamingAssetsPath, fileName); }
         public string GetTemporaryPath(string fileName) { return Path.Combine(TemporaryPath, fileName); }
         public string GetCachePath(string fileName) { return Path.Combine(CachePath, fileName); }
         public string GetApplicationPath(string fileName) { return Path.Combine(ApplicationPath, fileName); }
+        public string GetApplicationPath(params string[] names) { return Path.Combine(ApplicationPath, Path.Combine(names)); }
         public string GetApplicationStreamingAssetsPath(string fileName) { return Path.Combine(ApplicationStreamingAssetsPath, fileName); }
     }
 }
