@@ -4,16 +4,11 @@ using UnityEngine;
 
 public class UIButton : UIButtonColor
 {
-    public static UIButton current;
-
-    public bool dragHighlight;
-    public string hoverSprite;
     public string pressedSprite;
-    public string disabledSprite;
     public List<EventDelegate> onClick = new List<EventDelegate>();
 
     [SerializeField] string mNormalSprite;
-    bool mDisabled;
+    [SerializeField] bool mDisabled;
 
     public override bool isEnabled
     {
@@ -34,7 +29,7 @@ public class UIButton : UIButtonColor
     {
         get
         {
-            if (mNormalSprite == null && targetSprite != null) mNormalSprite = targetSprite.spriteName;
+            if (string.IsNullOrEmpty(mNormalSprite) && targetSprite != null) mNormalSprite = targetSprite.spriteName;
             return mNormalSprite;
         }
         set
@@ -50,15 +45,11 @@ public class UIButton : UIButtonColor
         base.SetState(state, instant);
         UISprite sp = targetSprite;
         if (sp == null) return;
-        string name = state == State.Hover ? hoverSprite : state == State.Pressed ? pressedSprite : state == State.Disabled ? disabledSprite : normal;
-        sp.spriteName = string.IsNullOrEmpty(name) ? normal : name;
+        sp.spriteName = state == State.Pressed && !string.IsNullOrEmpty(pressedSprite) ? pressedSprite : normal;
     }
 
     protected virtual void OnClick()
     {
-        if (current != null || !isEnabled) return;
-        current = this;
-        try { EventDelegate.Execute(onClick); }
-        finally { current = null; }
+        if (isEnabled) EventDelegate.Execute(onClick);
     }
 }
