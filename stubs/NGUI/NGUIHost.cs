@@ -4,26 +4,22 @@ using UnityEngine;
 public static class NGUIHost
 {
     // A tap on the object: select, press, release, click, as the touch events arrive on a device.
+    // A touch does not reach an inactive object or one whose collider is switched off.
     public static bool Click(GameObject go)
     {
-        if (go == null || !go.activeInHierarchy) return false;
+        if (!Reachable(go)) return false;
         UICamera.MouseOrTouch touch = new UICamera.MouseOrTouch();
         touch.current = go;
-        touch.last = go;
         touch.pressed = go;
-        touch.pressStarted = true;
-        touch.pressTime = Time.time;
         UICamera.currentTouch = touch;
         UICamera.currentTouchID = -1;
         try
         {
-            UICamera.hoveredObject = go;
             Select(go);
-            UICamera.Notify(go, "OnPress", true);
-            UICamera.Notify(go, "OnPress", false);
+            Notify(go, "OnPress", true);
+            Notify(go, "OnPress", false);
             touch.pressed = null;
-            touch.clickTime = Time.time;
-            UICamera.Notify(go, "OnClick", null);
+            Notify(go, "OnClick", null);
         }
         finally
         {
@@ -36,17 +32,29 @@ public static class NGUIHost
     // Typing into the input on the object (or below it): its text is replaced, then submitted as by the return key.
     public static bool Type(GameObject go, string text)
     {
-        if (go == null || !go.activeInHierarchy) return false;
+        if (!Reachable(go)) return false;
         UIInput input = go.GetComponent<UIInput>();
         if (input == null) input = go.GetComponentInChildren<UIInput>();
         if (input == null) return false;
         Select(input.gameObject);
-        input.isSelected = true;
         input.Type(text);
         input.Submit();
-        UICamera.Notify(input.gameObject, "OnSubmit", null);
-        input.RemoveFocus();
+        Notify(input.gameObject, "OnSubmit", null);
+        Select(null);
         return true;
+    }
+
+    // An event reaches the object as a message: each of its components with a method of that name gets it.
+    static void Notify(GameObject go, string funcName, object obj)
+    {
+        go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
+    }
+
+    static bool Reachable(GameObject go)
+    {
+        if (go == null || !go.activeInHierarchy) return false;
+        Collider col = go.GetComponent<Collider>();
+        return col == null || col.enabled;
     }
 
     static void Select(GameObject go)
@@ -54,7 +62,7 @@ public static class NGUIHost
         if (UICamera.selectedObject == go) return;
         GameObject old = UICamera.selectedObject;
         UICamera.selectedObject = go;
-        if (old != null) UICamera.Notify(old, "OnSelect", false);
-        UICamera.Notify(go, "OnSelect", true);
+        if (old != null) Notify(old, "OnSelect", false);
+        if (go != null) Notify(go, "OnSelect", true);
     }
 }

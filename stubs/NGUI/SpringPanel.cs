@@ -5,8 +5,6 @@ public class SpringPanel : MonoBehaviour
 {
     public delegate void OnFinished();
 
-    public static SpringPanel current;
-
     public Vector3 target = Vector3.zero;
     public float strength = 10f;
     public OnFinished onFinished;
@@ -35,18 +33,11 @@ public class SpringPanel : MonoBehaviour
 
         UIPanel p = GetComponent<UIPanel>();
         if (p != null) p.clipOffset = p.clipOffset - new Vector2(moved.x, moved.y);
-        UIScrollView sv = GetComponent<UIScrollView>();
-        if (sv != null) sv.UpdateScrollbars(false);
 
         if (done)
         {
             enabled = false;
-            if (onFinished != null)
-            {
-                current = this;
-                onFinished();
-                current = null;
-            }
+            if (onFinished != null) onFinished();
         }
     }
 }
