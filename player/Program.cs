@@ -3,7 +3,9 @@
 // log, and reads typed lines that stand in for the screen and the touches:
 //   tree | click PATH | type PATH TEXT | frames N | quit
 using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 
@@ -15,6 +17,8 @@ namespace Player
 
         public static int Main(string[] args)
         {
+            Configure();
+            BuildAppDb();
             BuildBootScene();
             EngineHost.RunFrames(5, FrameTime);
             string line;
@@ -40,16 +44,140 @@ namespace Player
             return 0;
         }
 
-        /// <summary>The boot scene: the AppDelegate object, as the game's first scene holds it.</summary>
+        /// <summary>
+        /// The settings the engine's player takes from its surroundings: the assets folder (the
+        /// repository's src/Assets unless GAME_ASSETS_DIR is set) and the game servers' address
+        /// (GAME_SERVER_URL, this machine by default).
+        /// </summary>
+        static void Configure()
+        {
+            if (Environment.GetEnvironmentVariable("GAME_ASSETS_DIR") == null)
+            {
+                for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                    if (File.Exists(Path.Combine(dir.FullName, "player", "Player.csproj")) && Directory.Exists(Path.Combine(dir.FullName, "src", "Assets")))
+                    {
+                        Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", Path.Combine(dir.FullName, "src", "Assets"));
+                        break;
+                    }
+            }
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_SERVER_URL")))
+                Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:8787/");
+            Console.WriteLine("player: assets " + Environment.GetEnvironmentVariable("GAME_ASSETS_DIR") + ", servers " + Environment.GetEnvironmentVariable("GAME_SERVER_URL"));
+        }
+
+        /// <summary>
+        /// The content database ships in the streaming assets; as the editor did, it is built from
+        /// the balancing CSV files when it is not there.
+        /// </summary>
+        static void BuildAppDb()
+        {
+            string appDb = Path.Combine(Application.streamingAssetsPath, "app.db");
+            if (File.Exists(appDb)) return;
+            Type manager = Type.GetType("DatabaseManager, Game");
+            if (manager == null) { Console.WriteLine("player: DatabaseManager is not in the build yet, app.db not built"); return; }
+            Directory.CreateDirectory(Application.streamingAssetsPath);
+            Console.WriteLine("player: building " + appDb);
+            manager.GetMethod("CreateAppDb").Invoke(Activator.CreateInstance(manager), new object[] { appDb });
+        }
+
+        /// <summary>
+        /// The boot scene as the game's first scene holds it: AppDelegate first, with its settings,
+        /// then the objects the code finds by name, tag or type.
+        /// </summary>
         static void BuildBootScene()
         {
-            Type appDelegate = Type.GetType("AppDelegate, Game");
-            if (appDelegate == null)
+            GameObject app = NewObject("AppDelegate", "AppDelegate", "Untagged", go =>
             {
-                Console.WriteLine("player: AppDelegate is not in the build yet (see README)");
-                return;
+                Component appDelegate = go.GetComponent("AppDelegate");
+                Set(appDelegate, "ApplicationSkin", "EvdaFen");
+                Set(appDelegate, "LoadLocation", "EvdaFen");
+                FieldInfo settings = appDelegate.GetType().GetField("ApplicationDetailsSettings");
+                Type details = settings.FieldType.GetElementType();
+                Array perSkin = Array.CreateInstance(details, Enum.GetValues(typeof(ApplicationSkin)).Length);
+                foreach (ApplicationSkin skin in Enum.GetValues(typeof(ApplicationSkin)))
+                {
+                    var d = (EvdaFen.ApplicationDetails)Serialized(details);
+                    d.AppCode = skin.ToString();
+                    d.ApplicationVersion = Application.version;
+                    d.AndroidInfo.DisplayName = "Boutique";
+                    d.AndroidInfo.ApplicationName = d.AndroidInfo.AppId = "org.example.boutique";
+                    d.AndroidInfo.FolderName = "Boutique";
+                    perSkin.SetValue(d, (int)skin);
+                }
+                settings.SetValue(appDelegate, perSkin);
+            });
+            if (app == null) Console.WriteLine("player: see README for what keeps AppDelegate out of the build");
+            NewObject("UIThreadDispatcher", "EvdaFen.Threading.UIThreadDispatcherRunner, Game", "Untagged");
+            NewObject("VersionController", "VersionController", "VersionController", go =>
+            {
+                Component controller = go.GetComponent("VersionController");
+                foreach (string field in new[] { "AndroidVersionControlObject", "AmazonVersionControlObject", "IOSVersionControlObject" })
+                {
+                    FieldInfo f = controller.GetType().GetField(field);
+                    f.SetValue(controller, Serialized(f.FieldType));
+                }
+            });
+            NewObject("NotificationController", "NotificationController", "NotificationController");
+            NewObject("GAv4", "GoogleAnalyticsV4, Stubs", "GA");
+            GameObject ui = NewObject("UI Root", "UIRoot, Stubs", "Untagged");
+            GameObject uiCamera = NewObject("Camera", "UICamera, Stubs", "Untagged");
+            uiCamera.AddComponent<Camera>();
+            uiCamera.transform.parent = ui.transform;
+            NewObject("Main Camera", "UnityEngine.Camera, Stubs", "MainCamera");
+            NewObject("WorldOverlayCamera", "UnityEngine.Camera, Stubs", "WorldOverlayCamera");
+            GameObject dialogCamera = NewObject("DialogCamera", "UnityEngine.Camera, Stubs", "DialogCamera");
+            NewObject("GameController", "GameController", "Untagged", go =>
+            {
+                var controller = go.GetComponent<GameController>();
+                controller.DialogCamera = dialogCamera.GetComponent<Camera>();
+                controller.Entrance = new GameObject("Entrance").transform;
+                controller.SpawnPoint = new GameObject("SpawnPoint").transform;
+                controller.Entrance.parent = controller.SpawnPoint.parent = go.transform;
+            });
+        }
+
+        /// <summary>
+        /// An object with a component of the named type, given its settings before it wakes, as a
+        /// scene's objects are. Null when the type is not in the build.
+        /// </summary>
+        static GameObject NewObject(string name, string typeName, string tag, Action<GameObject> settings = null)
+        {
+            Type type = Type.GetType(typeName.Contains(",") ? typeName : typeName + ", Game");
+            if (type == null)
+            {
+                Console.WriteLine("player: " + typeName + " is not in the build yet; " + name + " left out of the scene");
+                return null;
             }
-            new GameObject("AppDelegate").AddComponent(appDelegate);
+            var go = new GameObject(name);
+            go.SetActive(false);
+            go.tag = tag;
+            go.AddComponent(type);
+            if (settings != null) settings(go);
+            go.SetActive(true);
+            return go;
+        }
+
+        static void Set(object target, string field, string enumValue)
+        {
+            FieldInfo f = target.GetType().GetField(field);
+            f.SetValue(target, Enum.Parse(f.FieldType, enumValue));
+        }
+
+        /// <summary>
+        /// A settings object as the engine reads it from a scene: its serializable class fields
+        /// hold objects (never null), its arrays are empty and its strings are empty.
+        /// </summary>
+        static object Serialized(Type type)
+        {
+            object o = Activator.CreateInstance(type);
+            foreach (FieldInfo f in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (f.GetValue(o) != null) continue;
+                if (f.FieldType == typeof(string)) f.SetValue(o, "");
+                else if (f.FieldType.IsArray) f.SetValue(o, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                else if (f.FieldType.IsClass && f.FieldType.IsDefined(typeof(SerializableAttribute), false) && !typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)) f.SetValue(o, Serialized(f.FieldType));
+            }
+            return o;
         }
 
         static GameObject Find(string path)
