@@ -294,7 +294,7 @@ public partial class AppDelegate : ApplicationDelegate, IMvxApplicationDelegate
         try {
             // The main thread is recorded first, so later services can dispatch back to it.
             ThreadService.SetMainThread();
-            NetworkStatus.NetworkReachability = Application.internetReachability;
+            NetworkStatus.NetworkReachability = (NetworkStatus.AdapterConnectivity)Application.internetReachability;
             base.Start();
 
             this.InitLibraryEnumerator();
@@ -430,11 +430,11 @@ public partial class AppDelegate : ApplicationDelegate, IMvxApplicationDelegate
 				// Reachability is refreshed on both pause and resume, because the network may
 				// change while the app is in the background.
 				NetworkReachability newNetwork = Application.internetReachability;
-				NetworkStatus.NetworkReachability = newNetwork;
+				NetworkStatus.NetworkReachability = (NetworkStatus.AdapterConnectivity)newNetwork;
 	            this.OnPause();
 	        } else {
 				NetworkReachability newNetwork = Application.internetReachability;
-				NetworkStatus.NetworkReachability = newNetwork;
+				NetworkStatus.NetworkReachability = (NetworkStatus.AdapterConnectivity)newNetwork;
 				// Queued requests are released only when some network is reachable.
 				if(newNetwork != NetworkReachability.NotReachable)
 					HttpRequest.ExecuteOnInternetConnectionAvailable();

@@ -87,4 +87,5 @@ public static class MiniJsonExtensions
     public static string toJson(this IDictionary obj) { return MiniJSON.jsonEncode(obj); }
     public static string toJson(this IList obj) { return MiniJSON.jsonEncode(obj); }
     public static object jsonDecode(this string str) { return MiniJSON.jsonDecode(str); }
+    public static Hashtable hashtableFromJson(this string str) { return MiniJSON.jsonDecode(str) as Hashtable; }
 }

@@ -789,7 +789,7 @@ namespace EvdaFen.Net
 
         public static UnityEngine.NetworkReachability UnityInternetReachability
         {
-            get{return NetworkStatus.NetworkReachability;}
+            get{return (UnityEngine.NetworkReachability)NetworkStatus.NetworkReachability;}
         }
 
         private static IEnumerator InternalTestInternetConnectionEnumerator()
