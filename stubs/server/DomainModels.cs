@@ -44,8 +44,9 @@ namespace GameServerStandIn
                 Answer = (server, args) =>
                 {
                     var name = (string)args["filename"];
-                    server.WithState(() => server.Uploads[name] = Convert.FromBase64String((string)args["base64_data"]));
-                    return new JObject { ["filename"] = name };
+                    var bytes = Convert.FromBase64String((string)args["base64_data"]);
+                    server.WithState(() => server.Uploads[name] = bytes);
+                    return new JObject { ["filename"] = name, ["size"] = bytes.Length };
                 }
             };
             Actions[Stat + "actionRegisterDevice"] = StatEvent("app", "device_unique_id", "device_model", "device_name", "graphics_device_name", "graphics_memory_size", "operating_system", "processor_count", "processor_type", "system_memory_size", "screen_width", "screen_height", "version_name", "openudid", "macaddress");

@@ -8,6 +8,8 @@ using System.Text.RegularExpressions;
 using Ionic.Zip;
 
 using EvdaFen.CustomService;
+using EvdaFen.Services.Email;
+using EvdaFen.Services.WebPage;
 using EvdaFen.IO;
 using System.Security.Cryptography;
 using System.Collections;
