@@ -8,6 +8,7 @@
 //                                domain-model calls are answered from the table in DomainModels.cs
 //   GET  bundles/<file>          a bundle file from BundleFolder (setting GAME_SERVER_BUNDLES)
 //   GET  connection_testing.txt  the connection check
+//   GET  geo/json                the player's country (CountryCode, setting GAME_SERVER_COUNTRY)
 //   POST ortc/send, GET ortc/poll the chat endpoints of the Ortc stand-in
 using System;
 using System.Collections.Generic;
@@ -68,6 +69,9 @@ namespace GameServerStandIn
 
         /// <summary>Chat messages: id, channel, text.</summary>
         public readonly List<Tuple<long, string, string>> ChatMessages = new List<Tuple<long, string, string>>();
+
+        /// <summary>The country the geo lookup reports for the player (setting GAME_SERVER_COUNTRY).</summary>
+        public string CountryCode = Environment.GetEnvironmentVariable("GAME_SERVER_COUNTRY") ?? "US";
 
         /// <summary>Every call received, "METHOD path", in order.</summary>
         public readonly List<string> Log = new List<string>();

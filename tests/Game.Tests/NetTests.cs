@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -8,7 +9,9 @@ using EvdaFen.Diagnostics;
 using EvdaFen.IO;
 using EvdaFen.WebService;
 using Ionic.Zip;
+using EvdaFen.CustomService;
 using EvdaFen.Net;
+using EvdaFen.Net.Datamodel;
 using EvdaFen.Threading;
 using GameServerStandIn;
 using UnityEngine;
@@ -159,6 +162,39 @@ namespace Game.Tests
             again.ActivateInitialDownload();
             for (int i = 0; i < 20; i++) EngineHost.RunFrame(0.02f);
             Assert.Equal(gets, BundleGets());
+        }
+
+        // A domain-model call sends its arguments in declared order; the answer's data reaches the
+        // call's handler, and a server exception reaches its error handler.
+        [Fact]
+        public void DomainModelCallsMapArgumentsAndAnswers()
+        {
+            Hashtable answer = null;
+            new FileUploaderWebService().ActionUploadFile(Convert.ToBase64String(new byte[] { 7, 8, 9 }), "ref42.zip",
+                (response, request) => answer = response.GetData("data") as Hashtable).Commit();
+            WaitFor(() => answer != null);
+            Assert.Equal("ref42.zip", answer["filename"]);
+            Assert.Equal(3, Convert.ToInt32(answer["size"]));
+            Assert.Equal(new byte[] { 7, 8, 9 }, Server.WithState(() => Server.Uploads["ref42.zip"]));
+
+            Exception[] errors = null;
+            var unknown = new DataModel("Shop_Unknown", string.Empty, "actionPing:x").GetModelRequest("actionPing", (DataModel.JsonResponseHandler)((response, request) => { }), new DataModel.Conditions { { "x", 1 } });
+            unknown.ErrorHandler = e => errors = e;
+            unknown.Commit();
+            WaitFor(() => errors != null);
+            Assert.Contains("no such action: Shop_Unknown.actionPing", errors[0].Message);
+        }
+
+        // A failing download is tried MaxRetries more times, then fails once.
+        [Fact]
+        public void FailingRequestIsRetriedMaxRetriesTimes()
+        {
+            int failures = 0;
+            var request = new HttpRequest { Url = Server.BaseUrl + "missing/file.txt", MaxRetries = 2, RetryDelay = 0 };
+            request.RequestFailed += (r, e) => failures++;
+            request.DownloadProcessThreaddable();
+            Assert.Equal(1, failures);
+            Assert.Equal(3, Server.WithState(() => Server.Log.Count(l => l == "GET missing/file.txt")));
         }
     }
 }

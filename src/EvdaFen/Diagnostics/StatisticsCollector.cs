@@ -354,7 +354,7 @@ namespace EvdaFen.Diagnostics
 					
                     // Only this last assignment is requested; the earlier ones are overwritten
                     // before use.
-                    url="http://ip-api.com/json";
+                    url=EvdaFen.Net.HttpRequest.ServerUrl + "geo/json";
 
 
                         

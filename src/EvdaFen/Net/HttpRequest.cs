@@ -44,7 +44,8 @@ namespace EvdaFen.Net
             EvdaFenACP,
             EvdaFenACPDev,
             EvdaFenWaiACP,
-            EvdaFenJackyACP
+            EvdaFenJackyACP,
+            EvdaFenCloud
         }
 
         public static LoadLocation CurrentLoadLocation = LoadLocation.EvdaFen;
@@ -58,6 +59,7 @@ namespace EvdaFen.Net
             {LoadLocation.EvdaFenACPDev, ServerUrl + "ACPDev/"},
             {LoadLocation.EvdaFenWaiACP, ServerUrl + "userAACP/"},
             {LoadLocation.EvdaFenJackyACP, ServerUrl + "userBACP/"},
+            {LoadLocation.EvdaFenCloud, ServerUrl + "api/"},
         };
 
         private DateTime StartRequest;

@@ -1200,14 +1200,14 @@ namespace SellaZo.Services
             _pbus.nbus.EnqueueBundleFile(bundleInfoName, NewBundleUpdateService.BundleQueueState.New, true);
 
 
-            var baseUrl = "http://bundles.example/omg/sources/";
+            var baseUrl = HttpRequest.ServerUrl + "bundles/omg/sources/";
             if (EvdaFen.Net.HttpRequest.CurrentLoadLocation == HttpRequest.LoadLocation.EvdaFenCloud)
             {
-                baseUrl = "http://bundles.example/omg/bundles/";
+                baseUrl = HttpRequest.ServerUrl + "bundles/omg/bundles/";
             }
             else
             {
-                baseUrl = "http://acp.example:10001/Download/omg/bundles/";
+                baseUrl = HttpRequest.ServerUrl + "bundles/acp/Download/omg/bundles/";
             }
             baseUrl += string.Format("{0}.{1}/", ApplicationDetails.CurrentDetails.GetApplicationVersion()[0], ApplicationDetails.CurrentDetails.GetApplicationVersion()[1]);
             baseUrl += _pbus.nbus.VersionHash + "/";
@@ -1247,19 +1247,19 @@ namespace SellaZo.Services
 
                     if (HttpRequest.CurrentLoadLocation == HttpRequest.LoadLocation.EvdaFenCloud)
                     {
-                       baseUrl = "http://bundles.example/omg/AssetBundles/";
+                       baseUrl = HttpRequest.ServerUrl + "bundles/omg/AssetBundles/";
                         bundleFileName = GameController.Instance.FurnitureDownloadPath;
                     }
                     else
                     {
-                        baseUrl = "http://acp.example:10001/Projects/SellaZo/SellaZo/";
+                        baseUrl = HttpRequest.ServerUrl + "bundles/acp/Projects/SellaZo/SellaZo/";
                     }
 
                     baseUrl = string.Format("{0}{1}/",baseUrl, bundleFileName);
                 }
                 else
                 {
-                    baseUrl = "http://acp.example:10001/Projects/SellaZo/SellaZo/StreamingAssets/";
+                    baseUrl = HttpRequest.ServerUrl + "bundles/acp/Projects/SellaZo/SellaZo/StreamingAssets/";
                 }
                 baseUrl = string.Format("{0}{1}", baseUrl, bundleInfoName);
                 var downloadPath = StoragePath.Instance.TemporaryPath + "/" + _pbus.nbus.VersionHash + "/" + bundleInfoName;
