@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -37,6 +38,11 @@ namespace GameServerStandIn
             {
                 ArgumentNames = new[] { "app_version", "platform", "texture_quality", "image_quality", "tag", "version_hash", "app_code", "quick_check" },
                 Answer = PackingList
+            };
+            Actions["MobileApplication_BundleUpdateService3.actionLatestVersion1"] = new Action
+            {
+                ArgumentNames = new[] { "app_version", "platform", "texture_quality", "image_quality", "tag", "version_hash", "app_code", "quick_check" },
+                Answer = BundleInfoDb
             };
             Actions["EvdaFen_CustomerService_FileUploader.actionUploadFile"] = new Action
             {
@@ -133,6 +139,46 @@ namespace GameServerStandIn
             };
             if (args["quick_check"].Type != JTokenType.Boolean || !(bool)args["quick_check"])
                 data["files"] = files;
+            return data;
+        }
+
+        /// <summary>
+        /// The newer check: the bundles on offer as a SQLite database (table bundle_info, one row a
+        /// file inside a bundle: the bundle's name, size and md5, the file's name, size and md5, the
+        /// tags "all,&lt;bundle name without extension&gt;", type "initial"), zipped as bundle_info.zip
+        /// and served under bundles/; the answer names it beside the version hash and base address.
+        /// </summary>
+        private static JToken BundleInfoDb(GameServer server, Dictionary<string, JToken> args)
+        {
+            var data = (JObject)PackingList(server, args);
+            var versionHash = (string)data["version_hash"];
+            var folder = Path.Combine(Path.GetTempPath(), "game-server", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var dbPath = Path.Combine(folder, "bundle_info.db");
+            using (var db = new SQLite.SQLiteConnection(dbPath))
+            {
+                db.Execute("create table bundle_info (bundle_info_id integer primary key autoincrement, bundle_name text, bundle_size text, bundle_md5 text, file_name text, file_size text, file_md5 text, tags text, types text)");
+                foreach (var path in Directory.GetFiles(server.BundleFolder).OrderBy(p => p, StringComparer.Ordinal))
+                {
+                    var bytes = File.ReadAllBytes(path);
+                    var name = Path.GetFileName(path);
+                    using (var zip = new ZipArchive(new MemoryStream(bytes), ZipArchiveMode.Read))
+                        foreach (var entry in zip.Entries.Where(e => !e.FullName.EndsWith("/")))
+                        {
+                            var content = new MemoryStream();
+                            using (var stream = entry.Open()) stream.CopyTo(content);
+                            db.Execute("insert into bundle_info (bundle_name, bundle_size, bundle_md5, file_name, file_size, file_md5, tags, types) values (?, ?, ?, ?, ?, ?, ?, ?)",
+                                name, bytes.Length.ToString(), Md5(bytes), entry.FullName, content.Length.ToString(), Md5(content.ToArray()), "all," + Path.GetFileNameWithoutExtension(name), "initial");
+                        }
+                }
+            }
+            var packed = new MemoryStream();
+            using (var zip = new ZipArchive(packed, ZipArchiveMode.Create, true))
+                zip.CreateEntryFromFile(dbPath, "bundle_info.db");
+            Directory.Delete(folder, true);
+            server.WithState(() => server.Generated["bundle_info.zip"] = packed.ToArray());
+            data.Remove("files");
+            data["bundle_info_db"] = "bundle_info.zip";
             return data;
         }
 

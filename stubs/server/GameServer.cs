@@ -64,6 +64,9 @@ namespace GameServerStandIn
         /// <summary>Statistics events received: data model action and its named arguments.</summary>
         public readonly List<Dictionary<string, object>> Events = new List<Dictionary<string, object>>();
 
+        /// <summary>Files the stand-in made (the bundle info database), served under bundles/ by name.</summary>
+        public readonly Dictionary<string, byte[]> Generated = new Dictionary<string, byte[]>();
+
         /// <summary>Uploaded files by name (customer-service attachments).</summary>
         public readonly Dictionary<string, byte[]> Uploads = new Dictionary<string, byte[]>();
 

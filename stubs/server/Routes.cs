@@ -84,6 +84,10 @@ namespace GameServerStandIn
         {
             var server = GameServer.Current;
             var name = Path.GetFileName(request.Path.Substring("bundles/".Length));
+            byte[] generated = null;
+            server.WithState(() => server.Generated.TryGetValue(name, out generated));
+            if (generated != null)
+                return new ServerResponse { ContentType = "application/octet-stream", Body = generated };
             var path = Path.Combine(server.BundleFolder, name);
             if (!File.Exists(path))
                 return ServerResponse.NotFound(request.Path);

@@ -106,11 +106,28 @@ namespace Game.Tests
             return Server.WithState(() => Server.Log.Count(l => l.StartsWith("GET bundles/")));
         }
 
-        static ParallelBundleUpdateService CheckedService()
+        static void DeleteFile(string path)
+        {
+            if (File.Exists(path)) File.Delete(path);
+        }
+
+        static void SetUpStorage()
+        {
+            if (!ApplicationDetails.Has(ApplicationDetails.CurrentSkin)) ApplicationDetails.Add(ApplicationDetails.CurrentSkin, Details());
+            StoragePath.Instantiate(ApplicationDetails.CurrentDetails);
+            Preferences.Instantiate(StoragePath.Instance, ApplicationDetails.CurrentDetails);
+            FileRequestManager.Instantiate(StoragePath.Instance, PlatformFileUtilities.Instantiate());
+            ParallelBundleUpdateServiceThreadManager.Instantiate();
+        }
+
+        static ParallelBundleUpdateService CheckedService(bool newService = false)
         {
             BundleUpdateService.Reset<ParallelBundleUpdateService>();
-            var settings = new CheckForUpdateSettings { TextureQuality = BundleUpdateService.TextureQuality.hd, ImageQuality = BundleUpdateService.ImageQuality._2x };
-            var service = BundleUpdateService<ParallelBundleUpdateService>.GetOrCreate("Shop_UpdateService", settings, null, false);
+            var settings = newService
+                ? new CheckForUpdateSettings { TextureQuality = BundleUpdateService.TextureQuality.hd_pvretc1, ImageQuality = BundleUpdateService.ImageQuality._2x, RequestMethod = GeneralBundleUpdateServiceWebService.RequestMethods.AppCode }
+                : new CheckForUpdateSettings { TextureQuality = BundleUpdateService.TextureQuality.hd, ImageQuality = BundleUpdateService.ImageQuality._2x };
+            var service = BundleUpdateService<ParallelBundleUpdateService>.GetOrCreate(newService ? "omg" : "Shop_UpdateService", settings, newService ? "default" : null, false);
+            service.UseNewBundleUpdateService = newService;
             service.Setup();
             WaitFor(() => service.IsSetupComplete);
             service.CheckForUpdate();
@@ -129,13 +146,9 @@ namespace Game.Tests
             var sizes = Directory.GetFiles(Server.BundleFolder).Sum(f => new FileInfo(f).Length);
             var bundleB = File.ReadAllBytes(Path.Combine(Server.BundleFolder, "shop_b.zip"));
 
-            if (!ApplicationDetails.Has(ApplicationDetails.CurrentSkin)) ApplicationDetails.Add(ApplicationDetails.CurrentSkin, Details());
-            StoragePath.Instantiate(ApplicationDetails.CurrentDetails);
-            Preferences.Instantiate(StoragePath.Instance, ApplicationDetails.CurrentDetails);
-            FileRequestManager.Instantiate(StoragePath.Instance, PlatformFileUtilities.Instantiate());
-            ParallelBundleUpdateServiceThreadManager.Instantiate();
+            SetUpStorage();
             foreach (var name in new[] { "shop_a/shelf.txt", "shop_b/shelf.txt" })
-                File.Delete(StoragePath.Instance.GetStreamingAssetsPath(name));
+                DeleteFile(StoragePath.Instance.GetStreamingAssetsPath(name));
             BundleUpdateService.ClearHistory<ParallelBundleUpdateService>();
 
             var service = CheckedService();
@@ -195,6 +208,46 @@ namespace Game.Tests
             request.DownloadProcessThreaddable();
             Assert.Equal(1, failures);
             Assert.Equal(3, Server.WithState(() => Server.Log.Count(l => l == "GET missing/file.txt")));
+        }
+
+        // Job 27, newer generation: the check brings the bundle info database from the stand-in,
+        // which lists both bundles; they download and extract and are kept in the bundle history; a
+        // second check fetches nothing.
+        [Fact]
+        public void NewBundleServiceRecordsBundlesInBundleInfoDb()
+        {
+            foreach (var old in Directory.GetFiles(Server.BundleFolder)) File.Delete(old);
+            WriteBundle("room_a.zip", "room_a/wall.txt", "wall A");
+            WriteBundle("room_b.zip", "room_b/wall.txt", "wall B");
+            SetUpStorage();
+            foreach (var name in new[] { "room_a/wall.txt", "room_b/wall.txt" })
+                DeleteFile(StoragePath.Instance.GetStreamingAssetsPath(name));
+            const string package = "bundle-package.default.general.ggl-hd_pvretc1-2x.json";
+            DeleteFile(StoragePath.Instance.GetSecureDocumentPath(package));
+            DeleteFile(StoragePath.Instance.GetSecureDocumentPath("bundle-history.default.general.ggl-hd_pvretc1-2x.json"));
+            Directory.CreateDirectory(StoragePath.Instance.ApplicationStreamingAssetsPath);
+            File.WriteAllText(StoragePath.Instance.GetApplicationStreamingAssetsPath(package), "{\"version_hash\":\"\",\"base_url\":\"\"}");
+
+            var nbus = CheckedService(true).nbus;
+            var bundles = BundleInfoDB.Instance.GetBundleInfosByTags("all");
+            Assert.Equal(new[] { "room_a.zip", "room_b.zip" }, bundles.Select(b => b.BundleName).ToArray());
+            Assert.False(nbus.IsBundleDownloadedByTag("room_a"));
+
+            int done = 0;
+            foreach (var bundle in bundles)
+                nbus.DownloadAndExtractFiles(nbus.BaseUrl + bundle.BundleName, StoragePath.Instance.GetTemporaryPath(bundle.BundleName), StoragePath.Instance.StreamingAssetsPath, ok =>
+                {
+                    if (ok) nbus.SaveToHistory(bundle.FileName, bundle.FileMd5);
+                    Interlocked.Increment(ref done);
+                });
+            WaitFor(() => done == 2);
+            Assert.Equal("wall B", File.ReadAllText(FileRequestManager.FilePath("room_b/wall.txt")));
+            Assert.True(nbus.IsBundleDownloadedByTag("room_a") && nbus.IsBundleDownloadedByTag("room_b"));
+
+            int gets = BundleGets();
+            var again = CheckedService(true).nbus;
+            Assert.Equal(gets, BundleGets());
+            Assert.True(again.IsBundleDownloadedByTag("room_b"));
         }
     }
 }
