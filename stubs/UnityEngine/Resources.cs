@@ -35,6 +35,7 @@ namespace UnityEngine
 
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Finish(); return op; }
         public static void UnloadAsset(Object assetToUnload) { }
+        // The stand-in keeps no list of loaded assets: this finds what the scene's objects hold (as FindObjectsOfType).
         public static T[] FindObjectsOfTypeAll<T>() where T : Object { return Object.FindObjectsOfType<T>(); }
 
         // A file: DATA/Resources/<path>.<ext> (or the assets folder's Resources); text as TextAsset, images as Texture2D.
@@ -45,7 +46,8 @@ namespace UnityEngine
                 string dir = Path.GetDirectoryName(Path.Combine(root, path));
                 if (!Directory.Exists(dir)) continue;
                 string name = Path.GetFileName(path);
-                string file = Directory.GetFiles(dir).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name) ?? Directory.GetFiles(dir).FirstOrDefault(f => Path.GetFileName(f) == name);
+                string[] files = Directory.GetFiles(dir).Where(f => !f.EndsWith(".meta")).ToArray();
+                string file = files.FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name) ?? files.FirstOrDefault(f => Path.GetFileName(f) == name);
                 if (file == null) continue;
                 byte[] bytes = File.ReadAllBytes(file);
                 string ext = Path.GetExtension(file).ToLowerInvariant();
