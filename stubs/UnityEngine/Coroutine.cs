@@ -36,7 +36,6 @@ namespace UnityEngine
             if (endOfFrame) return false;
             if (w == null) return true;
             if (w is WaitForSeconds ws) return Time.time >= m_resumeAt;
-            if (w is WaitForSecondsRealtime wr) return Time.realtimeSinceStartup >= m_resumeAt;
             if (w is Coroutine c) return c.m_done;
             if (w is CustomYieldInstruction cy) return !cy.keepWaiting;
             if (w is AsyncOperation ao) return ao.isDone;
@@ -59,7 +58,6 @@ namespace UnityEngine
                 if (y is IEnumerator nested) { m_stack.Push(nested); continue; }
                 m_wait = y;
                 if (y is WaitForSeconds ws) m_resumeAt = Time.time + ws.m_Seconds;
-                else if (y is WaitForSecondsRealtime wr) m_resumeAt = Time.realtimeSinceStartup + wr.waitTime;
                 return;
             }
             m_done = true;
@@ -81,20 +79,6 @@ namespace UnityEngine
         public bool MoveNext() { return keepWaiting; }
         public virtual void Reset() { }
     }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        public float waitTime { get; set; }
-        float m_until = -1f;
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_until < 0f) m_until = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < m_until) return true;
-                m_until = -1f; return false;
-            }
-        }
-    }
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> m_predicate;
@@ -106,11 +90,11 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         internal volatile bool m_isDone;
+        internal float m_progress;
         public bool isDone { get { return m_isDone; } }
-        public float progress { get { return m_isDone ? 1f : 0f; } }
+        public float progress { get { return m_isDone ? 1f : m_progress; } }
         public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed;
-        internal void Finish() { m_isDone = true; completed?.Invoke(this); }
+        internal void Finish() { m_isDone = true; }
     }
     public class ResourceRequest : AsyncOperation
     {

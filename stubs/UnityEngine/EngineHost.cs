@@ -26,7 +26,7 @@ namespace UnityEngine
         /// <summary>The active scene's root objects (objects without a parent), in creation order.</summary>
         public static GameObject[] RootObjects { get { return AllSceneObjects().Where(g => g.transform.parent == null).ToArray(); } }
 
-        /// <summary>Runs one frame: Start of new behaviours, Update, Invokes, coroutines, LateUpdate, end-of-frame coroutines, destroys.</summary>
+        /// <summary>Runs one frame: Start of new behaviours, Update, Invokes, coroutines, LateUpdate, end-of-frame coroutines, destroys, scene loads.</summary>
         public static void RunFrame(float deltaTime)
         {
             Time.Advance(deltaTime);
@@ -64,6 +64,7 @@ namespace UnityEngine
             }
             s_behaviours.RemoveAll(mb => mb.m_destroyed);
             lock (s_lock) s_objects.RemoveAll(g => g.m_destroyed);
+            SceneManagement.SceneManager.ActivatePending();
             Input.EndFrame();
         }
 
@@ -82,6 +83,7 @@ namespace UnityEngine
             s_behaviours.Clear(); s_pendingDestroy.Clear(); s_timedDestroy.Clear();
             Input.s_keys.Clear(); Input.s_prevKeys.Clear();
             QuitRequested = false;
+            SceneManagement.SceneManager.Reset();
             Time.ResetClock();
         }
 

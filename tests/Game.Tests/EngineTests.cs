@@ -89,6 +89,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SceneLoadsAtTheEndOfTheFrameAndKeepsDontDestroyOnLoad()
+        {
+            var kept = new GameObject("kept");
+            Object.DontDestroyOnLoad(kept);
+            var old = new GameObject("old");
+            var load = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("Next");
+            load.allowSceneActivation = false;
+            EngineHost.RunFrame(0.1f);
+            Assert.True(old != null);                // held back
+            load.allowSceneActivation = true;
+            EngineHost.RunFrame(0.1f);
+            Assert.True(load.isDone && old == null && kept != null);
+            Assert.Equal("Next", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
         public void ResourcesGivesABlankPrefabForAComponentName()
         {
             var prefab = Resources.Load<GameObject>("Views/UI/EngineTestPanel");
