@@ -44,7 +44,7 @@ namespace UnityEngine
         }
         public void Render() { }
 
-        // Projections with the camera's real matrices (viewport: 0..1, screen: pixels, z: distance along view).
+        // Projections from the camera's position, rotation and field of view (viewport: 0..1, screen: pixels, z: distance along view).
         public Vector3 WorldToViewportPoint(Vector3 p)
         {
             Vector3 l = Quaternion.Inverse(transform.rotation) * (p - transform.position);

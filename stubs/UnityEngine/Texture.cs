@@ -92,14 +92,12 @@ namespace UnityEngine
         }
         static int Bpp(TextureFormat f) { return f == TextureFormat.RGB24 ? 3 : f == TextureFormat.Alpha8 ? 1 : 4; }
 
-        // LoadImage: takes the size from a PNG or JPEG header and keeps the bytes; the pixels stay blank.
-        internal byte[] m_imageBytes;
+        // LoadImage: takes the size from a PNG or JPEG header; the pixels stay blank (nothing decodes the image).
         public bool LoadImage(byte[] data) { return LoadImage(data, false); }
         public bool LoadImage(byte[] data, bool markNonReadable)
         {
             int w, h;
             if (!ImageSize(data, out w, out h)) return false;
-            m_imageBytes = data;
             Allocate(w, h);
             return true;
         }
