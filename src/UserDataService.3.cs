@@ -465,7 +465,7 @@ public partial class UserDataService : IDataAccessObject
 		set
 		{
 			this._SortingParm = value;
-			this.RaisePropertyChanged((IDataAccessObject x) => x.SortingParm);
+			this.RaisePropertyChanged(() => this.SortingParm, PropertyChanged);
 		}
 	}
 
@@ -478,7 +478,7 @@ public partial class UserDataService : IDataAccessObject
 		set
 		{
 			this._DressupFilterParm = value;
-			this.RaisePropertyChanged((IDataAccessObject x) => x.DressupFilterParm);
+			this.RaisePropertyChanged(() => this.DressupFilterParm, PropertyChanged);
 		}
 	}
 
@@ -491,7 +491,7 @@ public partial class UserDataService : IDataAccessObject
 		set
 		{
 			this._OrderFilterParm = value;
-			this.RaisePropertyChanged((IDataAccessObject x) => x.OrderFilterParm);
+			this.RaisePropertyChanged(() => this.OrderFilterParm, PropertyChanged);
 		}
 	}
 
@@ -504,7 +504,7 @@ public partial class UserDataService : IDataAccessObject
 		set
 		{
 			this._DecoFilterParm = value;
-			this.RaisePropertyChanged((IDataAccessObject x) => x.DecoFilterParm);
+			this.RaisePropertyChanged(() => this.DecoFilterParm, PropertyChanged);
 		}
 	}
 

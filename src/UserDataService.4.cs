@@ -514,7 +514,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
 		}
 		set{
 			_RewardedVideoAvailble = value;
-			this.RaisePropertyChanged("RewardedVideoAvailble", currDispatcher);
+			this.RaisePropertyChanged("RewardedVideoAvailble", PropertyChanged);
 		}
 	}
 
@@ -544,7 +544,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
 			// runs on every tick.
 			if (_SoldOutBoosterRemainTime == value) { return; }
 			_SoldOutBoosterRemainTime = value;
-			this.RaisePropertyChanged("SoldOutBoosterRemainTime", currDispatcher);
+			this.RaisePropertyChanged("SoldOutBoosterRemainTime", PropertyChanged);
 		}
 	}
 
@@ -554,7 +554,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
 		{
 			if (_TipsBoosterRemainTime == value) { return; }
 			_TipsBoosterRemainTime = value;
-			this.RaisePropertyChanged("TipsBoosterRemainTime", currDispatcher);
+			this.RaisePropertyChanged("TipsBoosterRemainTime", PropertyChanged);
 		}
 	}
 

@@ -1,0 +1,27 @@
+// Stand-in for NGUI's UIProgressBar (a 0..1 value with onChange).
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UIProgressBar : UIWidgetContainer
+{
+    public static UIProgressBar current;
+
+    public List<EventDelegate> onChange = new List<EventDelegate>();
+
+    [SerializeField] protected float mValue = 1f;
+
+    public float value
+    {
+        get { return mValue; }
+        set
+        {
+            float v = Mathf.Clamp01(value);
+            if (mValue == v) return;
+            mValue = v;
+            if (current != null) return;
+            current = this;
+            try { EventDelegate.Execute(onChange); }
+            finally { current = null; }
+        }
+    }
+}
