@@ -1,0 +1,6 @@
+namespace UIKit {
+	public interface IUICollectionViewDataSource {
+		int GetItemsCount(UICollectionView collectionView, int section);
+		UICollectionViewCell GetCell(UICollectionView collectionView, IndexPath indexPath);
+	}
+}
