@@ -1,5 +1,0 @@
-public enum AlertActionStyle
-{
-	Default,
-	Cancel
-}
