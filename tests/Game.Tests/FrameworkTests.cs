@@ -14,7 +14,13 @@ using Xunit;
 
 namespace Game.Tests
 {
-    [Collection("Engine")]
+    // Uses the engine and the MVVM container, both static: runs alone.
+    [CollectionDefinition("Framework", DisableParallelization = true)]
+    public class FrameworkCollection
+    {
+    }
+
+    [Collection("Framework")]
     public class FrameworkTests : IDisposable
     {
         public FrameworkTests()

@@ -1,6 +1,7 @@
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Binding;
 using Cirrious.MvvmCross.Binding.BindingContext;
+using Cirrious.MvvmCross.Binding.Unity;
 using Cirrious.MvvmCross.Binding.Bindings.Target.Construction;
 using Cirrious.MvvmCross.Platform;
 using Cirrious.MvvmCross.Unity.Platform;
@@ -49,7 +50,7 @@ namespace EvdaFen.MvvmCross.Unity.Platform
 
         protected override void InitializeLastChance()
         {
-            new MvxBindingBuilder(FillTargetFactories, FillBindingNames).DoRegistration();
+            new MvxUnityBindingBuilder(FillTargetFactories, FillBindingNames).DoRegistration();
             base.InitializeLastChance();
         }
 
