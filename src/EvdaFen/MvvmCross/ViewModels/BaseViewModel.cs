@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.Messenger;
+using Cirrious.MvvmCross.Plugins.UserInteraction;
 using Cirrious.MvvmCross.ViewModels;
 
 namespace EvdaFen.MvvmCross.ViewModels
@@ -15,6 +16,7 @@ namespace EvdaFen.MvvmCross.ViewModels
     {
         private List<IDisposable> _disposables = new List<IDisposable>();
         private ICommand _closeCommand;
+        private IMvxUserInteraction _userInteraction;
 
         protected BaseViewModel()
         {
@@ -23,6 +25,14 @@ namespace EvdaFen.MvvmCross.ViewModels
         public ICommand CloseCommand
         {
             get { return _closeCommand ?? (_closeCommand = new MvxCommand(() => DoClose())); }
+        }
+
+        /// <summary>
+        /// The alert service, resolved on first use.
+        /// </summary>
+        protected IMvxUserInteraction UserInteraction
+        {
+            get { return _userInteraction ?? (_userInteraction = Mvx.Resolve<IMvxUserInteraction>()); }
         }
 
         /// <summary>
