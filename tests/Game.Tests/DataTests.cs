@@ -1,7 +1,10 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using EvdaFen.Data;
 using EvdaFen.IO;
+using SellaZo.Models.DB;
 using SQLite;
 using Xunit;
 
@@ -42,6 +45,80 @@ namespace Game.Tests
             Assert.Equal(1, disconnected);
             Assert.False(File.Exists(StoragePath.Instance.GetSecureDocumentPath(db.Name)));
             File.Delete(StoragePath.Instance.GetStreamingAssetsPath("app" + id + ".db"));
+        }
+
+        class MarkingUnitOfWork : IUnitOfWork
+        {
+            public List<string> Marks = new List<string>();
+            public void MarkDirty(IDataAccessObject entity) { Marks.Add("dirty"); }
+            public void MarkNew(IDataAccessObject entity) { Marks.Add("new"); }
+            public void MarkDeleted(IDataAccessObject entity) { Marks.Add("deleted"); }
+            public void Commit() { Marks.Add("commit"); }
+            public void Rollback() { Marks.Add("rollback"); }
+        }
+
+        [Fact]
+        public void RowsCreateSaveAndRemoveThroughTheSharedConnectionUnlessAUnitOfWorkIsSet()
+        {
+            using (var conn = new SQLiteConnection(Path.Combine(Directory.CreateTempSubdirectory().FullName, "user.db"), false)) {
+                conn.CreateTable<Brand>();
+                EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = conn;
+                EvdaFen.Data.IDataAccessObjectExtensionMethods.UnitOfWork = null;
+
+                var brand = new Brand { BrandId = 3, DisplayName = "Maison" };
+                brand.Create();
+                brand.DisplayName = "Maison Neuve";
+                brand.Save();
+                Assert.Equal("Maison Neuve", conn.Find<Brand>(3).DisplayName);
+
+                var unitOfWork = new MarkingUnitOfWork();
+                EvdaFen.Data.IDataAccessObjectExtensionMethods.UnitOfWork = unitOfWork;
+                brand.DisplayName = "Unsaved";
+                brand.Save();
+                new Brand { BrandId = 4 }.Create();
+                brand.Remove();
+                Assert.Equal(new[] { "dirty", "new", "commit", "deleted" }, unitOfWork.Marks);
+                Assert.Equal("Maison Neuve", conn.Find<Brand>(3).DisplayName);
+                Assert.Null(conn.Find<Brand>(4));
+
+                EvdaFen.Data.IDataAccessObjectExtensionMethods.UnitOfWork = null;
+                brand.Remove();
+                Assert.Null(conn.Find<Brand>(3));
+                GC.KeepAlive(unitOfWork);
+            }
+        }
+
+        [Fact]
+        public void PreferencesKeepTypedValuesAcrossReopenUntilDeleted()
+        {
+            string path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "playerPrefs.db");
+            var prefs = new PreferencesDB();
+            prefs.OpenOrCreate(path);
+            var when = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
+            prefs.SetInt("level", 12);
+            prefs.SetBool("music", true);
+            prefs.SetFloat("volume", 0.25f);
+            prefs.SetString("name", "Mia");
+            prefs.SetDateTime("last", when);
+            prefs.SetArrayList("ids", new ArrayList { "a", "b" });
+            prefs.SetString("name", "Lea");
+            prefs.Close();
+
+            prefs.OpenOrCreate(path);
+            Assert.Equal(12, prefs.GetInt("level"));
+            Assert.True(prefs.GetBool("music"));
+            Assert.Equal(0.25f, prefs.GetFloat("volume"));
+            Assert.Equal("Lea", prefs.GetString("name"));
+            Assert.Equal(when, prefs.GetDateTime("last").Value.ToUniversalTime());
+            Assert.Equal(new object[] { "a", "b" }, prefs.GetArrayList("ids").ToArray());
+            Assert.Equal(5, prefs.GetInt("missing", 5));
+            Assert.Null(prefs.GetDateTime("missing"));
+
+            prefs.DeleteKey("level");
+            Assert.False(prefs.HasKey("level"));
+            prefs.DeleteAll();
+            Assert.False(prefs.HasKey("name"));
+            prefs.Close();
         }
     }
 }
