@@ -10,7 +10,8 @@ namespace SellaZo.CSVImporters
 {
 	/// <summary>
 	/// Imports the furniture and up to four colours of each piece. The furniture type column holds
-	/// a type's display name or name. ImportedFurnitures is keyed by furniture id.
+	/// a type's display name or name. The bundle, e.g. "furniture.Rack16", comes from the resource
+	/// path. ImportedFurnitures is keyed by furniture id.
 	/// </summary>
 	public class FurnitureImporter : CsvImporter
 	{
@@ -74,6 +75,7 @@ namespace SellaZo.CSVImporters
 					SizeZ = ParseInt(record.SizeZ),
 					ResourcePath = record.ResourcePath,
 					BundleName = string.IsNullOrEmpty(record.ResourcePath) ? null : ParseBundleName(record.ResourcePath),
+					StreamingBundleFilename = string.IsNullOrEmpty(record.ResourcePath) ? null : ParseBundleName(record.ResourcePath),
 					MaxQty = ParseInt(record.MaxQty),
 					BoutiqueId = ParseInt(record.BoutiqueId),
 					PriceEscalateFactor = string.IsNullOrEmpty(record.PriceEscalateFactor) ? 0f : ParseFloat(record.PriceEscalateFactor),

@@ -10,8 +10,8 @@ namespace SellaZo.CSVImporters
 	/// Imports the dialogs. Rows with the same tag form one slideshow, numbered from 1 in the
 	/// order the tags first appear; ImportedSlideshow maps each tag to its id. Each row is one
 	/// step (its Order) of up to three speaker lines:
-	/// - with a prompt: a PROMPT slide, then each line as a CHOICE whose NextSubOrder picks the
-	///   RESULT of the same sub order in the next step;
+	/// - with a prompt: a PROMPT slide without a speaker, then each line as a CHOICE of the
+	///   player whose NextSubOrder picks the RESULT of the same sub order in the next step;
 	/// - else several lines are the RESULT slides, sub orders 1 to 3;
 	/// - else the one line is a NORMAL slide.
 	/// Speakers are character names; "You" is the player, on the right. Faces and bodies are animation names or
@@ -68,7 +68,7 @@ namespace SellaZo.CSVImporters
 
 				if (!string.IsNullOrEmpty(record.PromptContent))
 				{
-					CreateSlide(slideshowId, order, 0, "prompt", speakers[0], record.PromptContent, record.PromptFace, record.PromptBody, bgs[0], 0);
+					CreateSlide(slideshowId, order, 0, "prompt", null, record.PromptContent, record.PromptFace, record.PromptBody, bgs[0], 0);
 					for (int i = 0; i < 3; i++)
 					{
 						if (!string.IsNullOrEmpty(contents[i]))

@@ -60,6 +60,7 @@ namespace SellaZo.CSVImporters
 					UnlockQuestId = ParseInt(record.UnlockQuestId),
 					ResourcePath = record.ResourcePath,
 					BundleName = string.IsNullOrEmpty(record.ResourcePath) ? null : ParseBundleName(record.ResourcePath),
+					StreamingBundleFilename = string.IsNullOrEmpty(record.ResourcePath) ? null : ParseBundleName(record.ResourcePath),
 					BoutiqueId = ParseInt(record.BoutiqueId),
 					IsHidden = record.IsHidden == "1"
 				};
