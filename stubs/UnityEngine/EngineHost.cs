@@ -24,7 +24,7 @@ namespace UnityEngine
         static readonly object s_lock = new object();
 
         /// <summary>The active scene's root objects (objects without a parent), in creation order.</summary>
-        public static GameObject[] RootObjects { get { return AllSceneObjects(true).Where(g => g.transform.parent == null).ToArray(); } }
+        public static GameObject[] RootObjects { get { return AllSceneObjects().Where(g => g.transform.parent == null).ToArray(); } }
 
         /// <summary>Runs one frame: Start of new behaviours, Update, Invokes, coroutines, LateUpdate, end-of-frame coroutines, destroys.</summary>
         public static void RunFrame(float deltaTime)
@@ -71,8 +71,6 @@ namespace UnityEngine
         public static void SetKey(KeyCode key, bool down) { if (down) Input.s_keys.Add(key); else Input.s_keys.Remove(key); }
         /// <summary>The mouse position (pixels, origin bottom left) and whether the left button is held.</summary>
         public static void SetMouse(Vector3 position, bool leftButtonDown) { Input.mousePosition = position; SetKey(KeyCode.Mouse0, leftButtonDown); }
-        /// <summary>The touches of this frame (empty: none).</summary>
-        public static void SetTouches(params Touch[] touches) { Input.s_touches = touches ?? new Touch[0]; }
 
         public static void RunFrames(int n, float deltaTime = 1f / 30f) { for (int i = 0; i < n; i++) RunFrame(deltaTime); }
 
@@ -80,8 +78,21 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (GameObject root in RootObjects) DestroyNow(root);
-            s_objects.Clear(); s_behaviours.Clear(); s_pendingDestroy.Clear(); s_timedDestroy.Clear();
+            lock (s_lock) s_objects.Clear();
+            s_behaviours.Clear(); s_pendingDestroy.Clear(); s_timedDestroy.Clear();
+            Input.s_keys.Clear(); Input.s_prevKeys.Clear();
+            QuitRequested = false;
             Time.ResetClock();
+        }
+
+        /// <summary>Set when the game called Application.Quit: the host ends its loop.</summary>
+        public static bool QuitRequested { get; internal set; }
+
+        /// <summary>Sends a message (as SendMessage) to every active object, e.g. "OnApplicationPause" with true.</summary>
+        public static void SendToAll(string methodName, object value)
+        {
+            foreach (GameObject go in AllSceneObjects().ToArray())
+                if (go.activeInHierarchy) Send(go, methodName, value);
         }
 
         /// <summary>Called by SceneManager.LoadScene/Application.LoadLevel after the old scene's objects are gone: the host builds the named scene.</summary>
@@ -100,7 +111,7 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) { lock (s_lock) s_objects.Add(go); }
 
-        internal static IEnumerable<GameObject> AllSceneObjects(bool includeDontDestroy)
+        internal static IEnumerable<GameObject> AllSceneObjects()
         {
             GameObject[] copy;
             lock (s_lock) copy = s_objects.ToArray();

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Amib.Threading;
+using WorkItemPriority = Amib.Threading.WorkItemPriority;
 using System.Threading;
 using fastJSON;
 using Ionic.Zip;
@@ -11,9 +12,7 @@ using Ionic.Zip;
 using EvdaFen.IO;
 using EvdaFen.Net;
 using EvdaFen.Net.FileDownloader;
-using EvdaFen.Net.FileDownloader.ThrottledDownloader;
 using EvdaFen.Threading;
-using EvdaFen.Crypto;
 
 namespace EvdaFen.WebService
 {
