@@ -1,0 +1,200 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using EvdaFen;
+using EvdaFen.Diagnostics;
+using EvdaFen.IO;
+using EvdaFen.WebService;
+using Ionic.Zip;
+using EvdaFen.CustomService;
+using EvdaFen.Net;
+using EvdaFen.Net.Datamodel;
+using EvdaFen.Threading;
+using GameServerStandIn;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class NetTests
+    {
+        static readonly GameServer Server = StartServer();
+
+        static NetTests() { }
+
+        /// <summary>
+        /// The game reads the server address once (GAME_SERVER_URL); the stand-in starts where it points.
+        /// </summary>
+        static GameServer StartServer()
+        {
+            if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
+            {
+                var probe = GameServer.Start();
+                probe.Dispose();
+                Environment.SetEnvironmentVariable("GAME_SERVER_URL", probe.BaseUrl);
+            }
+            var server = GameServer.Start(new Uri(HttpRequest.ServerUrl).Port);
+            NetworkStatus.NetworkReachability = NetworkStatus.AdapterConnectivity.ReachableViaLocalAreaNetwork;
+            if (!UIThreadDispatcher.Instantiated)
+                UIThreadDispatcher.Instantiate();
+            new GameObject("Dispatcher").AddComponent<UIThreadDispatcherRunner>();
+            return server;
+        }
+
+        static void WaitFor(Func<bool> condition, int seconds = 20)
+        {
+            var until = DateTime.Now.AddSeconds(seconds);
+            while (!condition() && DateTime.Now < until)
+            {
+                EngineHost.RunFrame(0.02f);
+                Thread.Sleep(20);
+            }
+            Assert.True(condition());
+        }
+
+        static List<Dictionary<string, object>> Events(string eventType)
+        {
+            return Server.WithState(() => Server.Events.Where(e => e.ContainsKey("event_type") && (string)e["event_type"] == eventType).ToList());
+        }
+
+        static ApplicationDetails Details()
+        {
+            return new ApplicationDetails
+            {
+                AppCode = "omg",
+                ApplicationVersion = "1.4.2",
+                AndroidInfo = new AndroidPlatformInfo { ApplicationName = "com.shop.game", DisplayName = "Shop", AppId = "42", FolderName = "shop" }
+            };
+        }
+
+        // Job 31: statistics events and crash reports reach the server.
+        [Fact]
+        public void LoggedEventsAndCrashReportsReachTheServer()
+        {
+            var stats = StatisticsCollector.Instantiate(Details());
+            stats.LogEvent("ShopOpened", new Dictionary<string, object> { { "shop", 3 } });
+            WaitFor(() => Events("ShopOpened").Count == 1);
+            var opened = Events("ShopOpened")[0];
+            Assert.Equal("com_shop_game", opened["app"]);
+            Assert.Contains("\"shop\"", (string)opened["parm_string"]);
+
+            var reporter = new GameObject("CrashReporter").AddComponent<EvdaFenCrashReporter>();
+            reporter.StatisticLogger = stats;
+            reporter.LogBreadCrumbs("opened the shop");
+            Debug.LogException(new InvalidOperationException("shelf missing"));
+            WaitFor(() => Events("ErrorLog").Count == 1);
+            var report = (string)Events("ErrorLog")[0]["parm_string"];
+            Assert.Contains("shelf missing", report);
+            Assert.Contains("opened the shop", report);
+            UnityEngine.Object.Destroy(reporter.gameObject);
+        }
+
+        static void WriteBundle(string name, string entry, string text)
+        {
+            using (var zip = new ZipFile())
+            {
+                zip.AddEntry(entry, text);
+                zip.Save(Path.Combine(Server.BundleFolder, name));
+            }
+        }
+
+        static int BundleGets()
+        {
+            return Server.WithState(() => Server.Log.Count(l => l.StartsWith("GET bundles/")));
+        }
+
+        static ParallelBundleUpdateService CheckedService()
+        {
+            BundleUpdateService.Reset<ParallelBundleUpdateService>();
+            var settings = new CheckForUpdateSettings { TextureQuality = BundleUpdateService.TextureQuality.hd, ImageQuality = BundleUpdateService.ImageQuality._2x };
+            var service = BundleUpdateService<ParallelBundleUpdateService>.GetOrCreate("Shop_UpdateService", settings, null, false);
+            service.Setup();
+            WaitFor(() => service.IsSetupComplete);
+            service.CheckForUpdate();
+            WaitFor(() => service.IsCheckForUpdateComplete);
+            return service;
+        }
+
+        // Job 27: the parallel bundle update service checks the stand-in, downloads and extracts two
+        // bundles (a broken download is retried on resume); a second check finds nothing new.
+        [Fact]
+        public void BundlesAreCheckedDownloadedAndExtracted()
+        {
+            foreach (var old in Directory.GetFiles(Server.BundleFolder)) File.Delete(old);
+            WriteBundle("shop_a.zip", "shop_a/shelf.txt", "shelf A");
+            WriteBundle("shop_b.zip", "shop_b/shelf.txt", "shelf B");
+            var sizes = Directory.GetFiles(Server.BundleFolder).Sum(f => new FileInfo(f).Length);
+            var bundleB = File.ReadAllBytes(Path.Combine(Server.BundleFolder, "shop_b.zip"));
+
+            if (!ApplicationDetails.Has(ApplicationDetails.CurrentSkin)) ApplicationDetails.Add(ApplicationDetails.CurrentSkin, Details());
+            StoragePath.Instantiate(ApplicationDetails.CurrentDetails);
+            Preferences.Instantiate(StoragePath.Instance, ApplicationDetails.CurrentDetails);
+            FileRequestManager.Instantiate(StoragePath.Instance, PlatformFileUtilities.Instantiate());
+            ParallelBundleUpdateServiceThreadManager.Instantiate();
+            foreach (var name in new[] { "shop_a/shelf.txt", "shop_b/shelf.txt" })
+                File.Delete(StoragePath.Instance.GetStreamingAssetsPath(name));
+            BundleUpdateService.ClearHistory<ParallelBundleUpdateService>();
+
+            var service = CheckedService();
+            Assert.Equal(2, service.GetAllBundleFiles().Count);
+
+            File.WriteAllBytes(Path.Combine(Server.BundleFolder, "shop_b.zip"), new byte[] { 1, 2, 3 });
+            service.ActivateInitialDownload();
+            var b = service.BundleFileDownloadProgressManager.GetOrCreate("shop_b.zip");
+            WaitFor(() => FileRequestManager.FileExists("shop_a/shelf.txt") && b.State == ProgressState.Error);
+            Assert.False(FileRequestManager.FileExists("shop_b/shelf.txt"));
+
+            File.WriteAllBytes(Path.Combine(Server.BundleFolder, "shop_b.zip"), bundleB);
+            Assert.True(service.ResumeDownload());
+            WaitFor(() => FileRequestManager.FileExists("shop_b/shelf.txt"));
+            Assert.Equal("shelf B", File.ReadAllText(FileRequestManager.FilePath("shop_b/shelf.txt")));
+            var progress = service.GetInitialDownloadProgress();
+            WaitFor(() => progress.CompletedBundleFiles == 2);
+            Assert.Equal(sizes, progress.TotalBundleFileSize);
+            Assert.Equal(sizes, progress.CompletedBundleFileSize);
+
+            int gets = BundleGets();
+            var again = CheckedService();
+            Assert.Empty(again.GetIncompleteTags());
+            again.ActivateInitialDownload();
+            for (int i = 0; i < 20; i++) EngineHost.RunFrame(0.02f);
+            Assert.Equal(gets, BundleGets());
+        }
+
+        // A domain-model call sends its arguments in declared order; the answer's data reaches the
+        // call's handler, and a server exception reaches its error handler.
+        [Fact]
+        public void DomainModelCallsMapArgumentsAndAnswers()
+        {
+            Hashtable answer = null;
+            new FileUploaderWebService().ActionUploadFile(Convert.ToBase64String(new byte[] { 7, 8, 9 }), "ref42.zip",
+                (response, request) => answer = response.GetData("data") as Hashtable).Commit();
+            WaitFor(() => answer != null);
+            Assert.Equal("ref42.zip", answer["filename"]);
+            Assert.Equal(3, Convert.ToInt32(answer["size"]));
+            Assert.Equal(new byte[] { 7, 8, 9 }, Server.WithState(() => Server.Uploads["ref42.zip"]));
+
+            Exception[] errors = null;
+            var unknown = new DataModel("Shop_Unknown", string.Empty, "actionPing:x").GetModelRequest("actionPing", (DataModel.JsonResponseHandler)((response, request) => { }), new DataModel.Conditions { { "x", 1 } });
+            unknown.ErrorHandler = e => errors = e;
+            unknown.Commit();
+            WaitFor(() => errors != null);
+            Assert.Contains("no such action: Shop_Unknown.actionPing", errors[0].Message);
+        }
+
+        // A failing download is tried MaxRetries more times, then fails once.
+        [Fact]
+        public void FailingRequestIsRetriedMaxRetriesTimes()
+        {
+            int failures = 0;
+            var request = new HttpRequest { Url = Server.BaseUrl + "missing/file.txt", MaxRetries = 2, RetryDelay = 0 };
+            request.RequestFailed += (r, e) => failures++;
+            request.DownloadProcessThreaddable();
+            Assert.Equal(1, failures);
+            Assert.Equal(3, Server.WithState(() => Server.Log.Count(l => l == "GET missing/file.txt")));
+        }
+    }
+}
