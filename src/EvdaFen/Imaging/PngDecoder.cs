@@ -7,7 +7,7 @@ using UnityEngine;
 using System.Diagnostics;
 
 using AOT;
-using EvdaFen.IO.Compression;
+using TinyInflater = EvdaFen.IO.Compression.TinyInflater;
 
 namespace EvdaFen.Imaging
 {
@@ -59,7 +59,7 @@ namespace EvdaFen.Imaging
 		{
 			inputStream = stream;
 			
-			TextureFormat = TextureFormat.ARGB32;
+			TextureFormat = TextureFormat.RGBA32;
 			
 			Stopwatch watch = Stopwatch.StartNew();
 			Prepass(stream, onHeaderReady);
@@ -76,8 +76,8 @@ namespace EvdaFen.Imaging
 
 		void CompressTexture()
 		{		
-			bool doETC1 = TextureFormat == TextureFormat.ARGB32 && CanConvertToEtc1(Width, Height);
-			bool doPVRTC = TextureFormat == TextureFormat.ARGB32 && CanConvertToPvrtc(Width, Height);
+			bool doETC1 = TextureFormat == TextureFormat.RGBA32 && CanConvertToEtc1(Width, Height);
+			bool doPVRTC = TextureFormat == TextureFormat.RGBA32 && CanConvertToPvrtc(Width, Height);
 			bool doHalfSize = false;
 			
 			if (doETC1)

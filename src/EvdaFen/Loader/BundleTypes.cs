@@ -14,6 +14,7 @@ namespace EvdaFen.Loader
         AssetBundles,
         Resources,
         EditorOnlyFolder,
+        DefaultLocation = AssetBundles,
     }
 
     public enum LoadTextureFrom
@@ -21,6 +22,7 @@ namespace EvdaFen.Loader
         StreamingAssets,
         Resources,
         EditorOnlyFolder,
-        Directly
+        Directly,
+        DefaultLocation = StreamingAssets
     }
 }
