@@ -1,7 +1,6 @@
 // materialColorTween.cs
 using UnityEngine;
 using DG.Tweening;
-using DG.Tweening.Plugins.Options;
 
 /// <summary>
 /// Loops the MaterialChanger colour between From and To until stopped; the tween is keyed by this

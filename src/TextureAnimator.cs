@@ -1,7 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 using System.Collections.Generic;
-using EvdaFen.Utilities.Messaging;
 
 public class TextureAnimator : MonoBehaviour {
 

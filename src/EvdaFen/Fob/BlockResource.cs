@@ -74,6 +74,16 @@ namespace EvdaFen.Fob
         }
 
         /// <summary>
+        /// A transform as stored in every version: position, rotation (x, y, z, w), scale.
+        /// </summary>
+        protected static void ReadTransform(BinaryReader reader, int version, out Vector3 position, out Quaternion rotation, out Vector3 scale)
+        {
+            position = ReadVector3(reader);
+            rotation = ReadQuaternion(reader);
+            scale = ReadVector3(reader);
+        }
+
+        /// <summary>
         /// Reads name, type byte, value entries until the reader has no bytes left, so the list
         /// must close the data the reader covers.
         /// </summary>

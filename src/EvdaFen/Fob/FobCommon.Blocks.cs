@@ -20,71 +20,6 @@ namespace EvdaFen.Fob
         DATATYPE_SOFTBODY_CONTROLLER = 13
     }
 
-    public enum DataSubType
-    {
-        SUBTYPE_VERTEX_ARRAY = 0,
-        SUBTYPE_NORMAL_ARRAY = 1,
-        SUBTYPE_UV_ARRAY = 2,
-        SUBTYPE_FACE_INDICES = 3,
-
-        SUBTYPE_VERTEX_WEIGHT_ARRAY = 4,
-        SUBTYPE_INFLUENCE_MAP = 5,
-
-        SUBTYPE_BIND_REFERENCE = 6,
-        SUBTYPE_MATERIAL_REFERENCE = 7,
-
-        #region Texture Param
-        SUBTYPE_TEXTURE_PARAM_TEXTURE_REF = 8,
-        SUBTYPE_TEXTURE_PARAM_TEXSLOT = 9,
-        SUBTYPE_TEXTURE_PARAM_UV_OFFSET = 10,
-        SUBTYPE_TEXTURE_PARAM_UV_SCALE = 11,
-        SUBTYPE_TEXTURE_PARAM_WRAPMODE = 12,
-        SUBTYPE_TEXTURE_PARAM_FILTER_MODE = 47,
-        SUBTYPE_TEXTURE_PARAM_UV_TRANS = 59,
-        #endregion
-
-        SUBTYPE_MORPH_TARGET = 13,
-        SUBTYPE_MORPH_TARGET_REFERENCE = 14,
-
-        SUBTYPE_COLOR_ARRAY = 15,
-        SUBTYPE_UNDO_INF_MAP = 16,
-
-        SUBTYPE_PARENT_TRANSFORM = 22,
-        SUBTYPE_TRANSFORM_KEYFRAME = 23,
-
-        SUBTYPE_INSTANCE_MATERIALS = 24,
-
-        SUBTYPE_READABLE = 25,
-        SUBTYPE_UNIT = 26,
-
-        SUBTYPE_UV2_ARRAY = 27,
-
-        SUBTYPE_VERTEX_ARRAY_V2 = 40,
-        SUBTYPE_NORMAL_ARRAY_V2 = 41,
-        SUBTYPE_UV_ARRAY_V2 = 42,
-        SUBTYPE_UV2_ARRAY_V2 = 43,
-        SUBTYPE_COLOR_ARRAY_V2 = 46,
-
-        SUBTYPE_VERTEX_WEIGHT_ARRAY_V3 = 50,
-        SUBTYPE_INFLUENCE_MAP_V3 = 51,
-
-        SUBTYPE_BIND_REFERENCE_V2 = 52,
-
-        SUBTYPE_UV3_ARRAY = 53,
-        SUBTYPE_UV4_ARRAY = 54,
-        SUBTYPE_UV5_ARRAY = 55,
-        SUBTYPE_UV6_ARRAY = 56,
-        SUBTYPE_UV7_ARRAY = 57,
-        SUBTYPE_UV8_ARRAY = 58,
-
-        SUBTYPE_UV3_ARRAY_V2 = 75,
-        SUBTYPE_UV4_ARRAY_V2 = 76,
-        SUBTYPE_UV5_ARRAY_V2 = 77,
-        SUBTYPE_UV6_ARRAY_V2 = 78,
-        SUBTYPE_UV7_ARRAY_V2 = 79,
-        SUBTYPE_UV8_ARRAY_V2 = 80
-    }
-
     public partial class FobLoader
     {
         public enum ETextureType
@@ -103,10 +38,11 @@ namespace EvdaFen.Fob
         private static string _assetsDir = null;
         private static ETextureType _tmpTextureType;
         private static string _materialName;
-        public static bool SkipUnknownBlockType = false;
         public static bool SkipCheckUV = true;
         public static bool SkipLegacySkinningHandling = false;
         public static bool ClothCompat = false;
+        public static bool TextureCorlor;
+        public static bool UseExternalTexture;
 
         static FobLoader()
         {

@@ -7,7 +7,7 @@ using System.Text;
 
 namespace EvdaFen.Fob
 {
-public class FobLoader
+public partial class FobLoader
 {
 	public static bool SkipSingleKeyframeAnimation = true;
 	public static bool SkipDuplicateBlock = false;

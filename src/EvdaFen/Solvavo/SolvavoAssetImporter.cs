@@ -4,7 +4,7 @@ using System.Text;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Character;
+using static EvdaFen.Solvavo.Character;
 using EvdaFen.Imaging;
 using EvdaFen.Fob;
 using UnityEngine;
