@@ -551,7 +551,7 @@ public class SolvavoRootComponent : MonoBehaviour, ISerializationCallbackReceive
 		}
 	}
 
-	public Texture2D CreateTexture(string textureName, Dictionary<string, TextureDecoder> decompressedTextures, TextureWrapMode textureWrapMode = TextureWrapMode.Clamp, int textureIndex = 0, bool mipMap = true, string key = null)
+	public Texture2D CreateTexture(string textureName, Dictionary<string, TextureDecoder> decompressedTextures, TextureWrapMode wrapMode = TextureWrapMode.Clamp, int textureIndex = 0, bool mipMap = true, string key = null)
 	{
 		if (key == null) key = textureName;
 		// An existing texture with the same key, ignoring case, is reused instead of decoding
@@ -561,7 +561,7 @@ public class SolvavoRootComponent : MonoBehaviour, ISerializationCallbackReceive
 		{
 			if (decompressedTextures != null)
 			{
-				texture2D = LoadTexture(textureName, decompressedTextures, textureWrapMode, textureIndex, mipMap, key);
+				texture2D = LoadTexture(textureName, decompressedTextures, wrapMode, textureIndex, mipMap, key);
 				if (texture2D) Textures.Add(texture2D);
 			}
 		}

@@ -20,6 +20,8 @@ namespace Amib.Threading
         IWorkItemResult QueueWorkItem(Action action);
         IWorkItemResult<TResult> QueueWorkItem<TResult>(Func<TResult> func);
         void Start();
+        /// <summary>Drops the work items that have not started yet.</summary>
+        void Cancel();
     }
 
     internal class WorkItemsGroup : IWorkItemsGroup
@@ -58,6 +60,11 @@ namespace Amib.Threading
         {
             lock (_lock) _suspended = false;
             Pump();
+        }
+
+        public void Cancel()
+        {
+            lock (_lock) _pending.Clear();
         }
 
         void Pump()

@@ -2273,6 +2273,23 @@ namespace EvdaFen.Solvavo
         }
 
         /// <summary>
+        /// Applies the animation like ApplyAnimation, but calls back once, when every layer set up
+        /// has ended, with the end events of all of them.
+        /// </summary>
+        public int ApplyAnimationWithSingleCallback(SolvavoLoader solvavo, AnimLayers layers, Action<IEnumerable<AnimationEvent>> callback)
+        {
+            var events = new List<AnimationEvent>();
+            int count = 0;
+            count = ApplyAnimation(solvavo, layers, e =>
+            {
+                events.Add(e);
+                if (events.Count == count)
+                    callback(events);
+            });
+            return count;
+        }
+
+        /// <summary>
         /// Returns how many layers got a clip set up; 0 when the solvavo has no imported animation.
         /// </summary>
         public int ApplyAnimation(SolvavoLoader solvavo, AnimLayers layer, Action<AnimationEvent> callback = null, int ClipIndex = 0)
