@@ -1,6 +1,5 @@
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Unity.Views;
-using com.lanmevia;
 using DG.Tweening;
 using UnityEngine;
 

@@ -14,18 +14,13 @@ using Cirrious.MvvmCross.ViewModels;
 
 using EvdaFen;
 using EvdaFen.CustomerService;
-using EvdaFen.DisplayUtility;
 using EvdaFen.IO;
-using EvdaFen.ServerCommunication.Parser;
 using EvdaFen.Threading;
 
-using SellaZo.Common;
-using SellaZo.Controllers;
 using SellaZo.Models;
 using SellaZo.Models.DB;
 using SellaZo.Services;
 
-using Polljoy;
 
 using Prime31;
 

@@ -6,7 +6,6 @@ using UnityEngine;
 
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
-using Cirrious.MvvmCross.Commands;
 using System.Windows.Input;
 using SellaZo.Services;
 using System.Security.Cryptography;
@@ -16,16 +15,8 @@ using SellaZo.Models.DB;
 using EvdaFen.Threading;
 using Prime31;
 
-using EvdaFen.GA;
-using EvdaFen.Rank;
-using EvdaFen.BI;
 using Debug = UnityEngine.Debug;
-using SellaZo.Models.Mannequins;
-using SellaZo.Models.Tutorials;
 using System.Linq;
-using SellaZo.Models.Quests;
-using SellaZo.Models.Utils;
-using SellaZo.Models.SpecialDeal;
 using Ionic.Zip;
 using EvdaFen.Services.Chartboost;
 

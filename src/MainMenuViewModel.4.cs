@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EvdaFen.IO;
-using EvdaFen.Utilities;
 using UnityEngine;
 
 using EvdaFen.CustomerService;
 using Cirrious.MvvmCross.ViewModels;
 using DG.Tweening;
 using EvdaFen.Services.Adcolony;
-using EvdaFen.Services.ADSource;
 using EvdaFen.Services.Polljoy;
 using SellaZo.Models.DB;
 using SellaZo.Services;
@@ -18,7 +16,6 @@ using Cirrious.CrossCore;
 using EvdaFen.Data;
 using EvdaFen.Simulation;
 using EvdaFen.Threading;
-using SimpleJSON;
 using EvdaFen;
 
 public partial class MainMenuViewModel : BaseViewModel

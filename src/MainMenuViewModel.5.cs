@@ -1,14 +1,8 @@
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Cirrious.MvvmCross.ViewModels;
 using EvdaFen;
-using EvdaFen.Ads.AdsWrapper;
-using EvdaFen.AssetBundles;
-using EvdaFen.AssetBundles.Services;
-using EvdaFen.CatalogBundle;
 using EvdaFen.Diagnostics;
-using EvdaFen.GameData;
 using EvdaFen.Net;
-using EvdaFen.Net.GameData;
 using EvdaFen.Services.Chartboost;
 using EvdaFen.Threading;
 using SellaZo.Models.DB;

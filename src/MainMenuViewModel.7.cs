@@ -3,41 +3,21 @@ using System;
 using System.IO;
 using SellaZo.Models.DB;
 using System.Collections.Generic;
-using SellaZo.Models.MVCS;
 using Cirrious.MvvmCross.ViewModels;
-using SellaZo.Models.Sprite;
 using EvdaFen.Threading;
 using SellaZo.Services;
 using SellaZo;
 using Cirrious.CrossCore;
-using EvdaFen.Services.Resource;
-using SellaZo.Models.MVCS.SignalR;
 using EvdaFen.Services.SaveToGallery;
-using EvdaFen.Services.Http;
 using Cirrious.MvvmCross.Plugins.UserInteraction;
-using EvdaFen.UnityHelpers.Service;
 using EvdaFen.IO;
-using EvdaFen.Common;
 using System.ComponentModel;
 using System.Windows.Input;
-using Assets.Scripts.Task;
-using Amazon.DynamoDBv2.Model;
-using SellaZo.Models.MVCS.Messaging;
 using Cirrious.CrossCore.Core;
 using Cirrious.CrossCore.Converters;
-using Cirrious.CrossCore.UI;
-using SimpleMvvm.Binding.Source;
-using SellaZo.UI;
 using Vectrosity;
-using SellaZo.RandomEvent;
-using SellaZo.ABTesting;
-using SellaZo.Operation;
-using SellaZo.Task;
-using SellaZo.ModelExtension;
 using PathologicalGames;
-using SellaZo.P31ImgUpload;
 
-using Tapjoy;
 
 public partial class MainMenuViewModel : BaseViewModel
 {

@@ -6,22 +6,15 @@ using Cirrious.CrossCore;
 using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using DG.Tweening;
-using SellaZo.Messenger;
 using SellaZo.Services;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using SellaZo.Models.DB;
-using UnityEngine.Scripting;
 using EvdaFen;
 using EvdaFen.IO;
 using EvdaFen.Threading;
-using EvdaFen.Extensions;
 using EvdaFen.Services.SaveToGallery;
-using SellaZo.Helpers;
-using SellaZo.Resx.Localization;
 using Prime31;
-using SD.Tools.PCLExtensions.PromiseUtils;
-using SimpleTouch;
 
 public partial class MainMenuViewModel : BaseViewModel
 {

@@ -1,17 +1,10 @@
-using RTLocalization;
 using EvdaFen.MvvmCross.ViewModels;
-using EvdaFen.MvvmCross.Services;
 using Cirrious.MvvmCross.Unity.Views;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Binding.Unity.Views;
 using Cirrious.MvvmCross.Views;
 using UnityEngine;
 using Cirrious.CrossCore.Core;
-using EvdaFen2;
-using Grimoire.UI;
-using EvdaFen.Backup;
-using Grimoire.UI.StandardScreens;
-using Grimoire.UI.Util;
 
 /// <summary>
 /// Settings screen: binds controls to SettingsViewModel and keeps the advanced panel's position

@@ -1,6 +1,5 @@
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Unity.Views;
-using SNS;
 using UnityEngine;
 
 [MvxUnityView("Views/UI/SimplePopupView")]

@@ -1,7 +1,5 @@
 using System.Windows.Input;
 using Cirrious.MvvmCross.ViewModels;
-using EvdaFen.Audio;
-using SellaZo.Controllers;
 
 /// <summary>
 /// Popup that hides selectable characters while open and shows them again on close.

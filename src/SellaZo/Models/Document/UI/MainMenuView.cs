@@ -3,20 +3,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using CALRITECResources = CALRITECLocalization.Resources;
 using EvdaFen.Simulation;
 using SellaZo.Models;
-using SellaZo.Models.Animation;
-using SellaZo.Models.Boutique.Simulation;
-using SellaZo.Models.BoutiqueModel;
 using SellaZo.Models.DB;
 using SellaZo.Models.Document;
 using SellaZo.Models.Document.UI;
-using SellaZo.Models.Outfit;
-using SellaZo.Models.Store;
 using SellaZo.Services;
 using SellaZo.ViewModels;
-using SellaZo.ViewModels.Popup;
 using Cirrious.MvvmCross.ViewModels;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Unity.Views;
@@ -26,8 +19,6 @@ using Cirrious.CrossCore.Converters;
 using Cirrious.CrossCore.WeakSubscription;
 using System.ComponentModel;
 
-using ProtoBuf;
-using InfinityCode.OnlineMapsDemos;
 
 namespace SellaZo.Models.Document.UI
 {
