@@ -716,7 +716,7 @@ public partial class MainMenuViewModel : BaseViewModel
 		EnableBoostToggle = false;
 	}
 
-	public void ShowFullScreenLoadingPanel(FullScreenLoadingPanelViewModel.LoadType loadType, int id, Action callBack)
+	public void ShowFullScreenLoadingPanel(FullScreenLoadingPanelViewModel.LoadType loadType, int id, Action callBack = null)
 	{
 		FullScreenLoadingPanelViewModel.Parameters p = new FullScreenLoadingPanelViewModel.Parameters();
 		p.LoadType = loadType;
