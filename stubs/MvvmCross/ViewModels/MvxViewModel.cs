@@ -21,9 +21,11 @@ namespace Cirrious.MvvmCross.ViewModels
 
     public abstract class MvxNavigatingObject : MvxNotifyPropertyChanged
     {
-        protected bool ShowViewModel<TViewModel>(object parameterValuesObject = null, IMvxBundle presentationBundle = null, MvxRequestedBy requestedBy = null)
+        /// <summary>The shown view model answers through RequestedBy.CallBack, which runs both callbacks (this project's fork).</summary>
+        protected bool ShowViewModel<TViewModel>(object parameterValuesObject = null, IMvxBundle presentationBundle = null, Action<object> closeCallback = null, Action<object> callbackOnTop = null)
             where TViewModel : IMvxViewModel
         {
+            var requestedBy = new MvxRequestedBy { CallBack = closeCallback + callbackOnTop };
             return ShowViewModel(typeof(TViewModel), parameterValuesObject, presentationBundle, requestedBy);
         }
 
