@@ -52,7 +52,7 @@ public partial class MainMenuViewModel : BaseViewModel
         }
     }
 
-    public IEnumerable SendLevel1Statistic(string level)
+    public IEnumerator SendLevel1Statistic(string level)
     {
         yield return new ContinueAfterSeconds(3f);
         int int_level = 0;
@@ -721,7 +721,7 @@ public partial class MainMenuViewModel : BaseViewModel
             UserDataService.UserData.UserXp = 0;
             gain = current_level_xp - 1;
         }
-        UserDataService.EarnXp(gain, StatisticsService.TransactionSubType.cheat);
+        UserDataService.EarnXp(gain, StatisticsService.TransactionSubType.cheat, StatisticsService.TransactionSubSubType.none);
 
     }
 

@@ -96,7 +96,7 @@ public partial class MainMenuViewModel : BaseViewModel
             DevSingleTon<DevManager>.Instance.visible = !DevSingleTon<DevManager>.Instance.visible;
 
             // Rechecks the daily special against the fake date without showing its popup.
-            TryShowDailySpecial(showPopup: false, isHack: false, isFakeServerDate: true);
+            TryShowDailySpecial(false, false, true);
         }
 
         if (CreateGUIButton("Toggle DevManager"))
@@ -112,7 +112,7 @@ public partial class MainMenuViewModel : BaseViewModel
 
         if (CreateGUIButton("Show Daily Special"))
         {
-            TryShowDailySpecial(showPopup: true, isHack: false, isFakeServerDate: false);
+            TryShowDailySpecial(true, false, false);
 
         }
 
@@ -393,7 +393,7 @@ public partial class MainMenuViewModel : BaseViewModel
 
         if (CreateGUIButton("Add Voting Key"))
         {
-            UserDataService.EarnKey();
+            UserDataService.EarnKey(1);
         }
 
         if (CreateGUIButton("Reduce Voting Key"))

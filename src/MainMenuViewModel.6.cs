@@ -194,19 +194,19 @@ public partial class MainMenuViewModel : BaseViewModel
 				ContestTipViewModel.Parameters p = new ContestTipViewModel.Parameters();
 				p.Title = contest.Title;
 				p.TipImagePath = contest.TipImagePath;
-				p.Duration = 3f;
+				p.Duration = 3;
 		 
 				ShowViewModel<ContestTipViewModel>(p, null, a => {
 					if(_decorateStateParam.ShowContestIndicator){
 						UIThreadDispatcher.Instance.EnqueueOnMainThread(()=>{
-							StatusBar.ContestIndicatorViewModel.ShowContestDetailsCommand.Execute();
+							StatusBar.ContestIndicatorViewModel.ShowContestDetailsCommand.Execute(null);
 						});
 					}
 				});
 			});
 		}else if(_decorateStateParam.ShowContestIndicator){
 			GameController.Instance.DelayFrame(10, () =>{
-				StatusBar.ContestIndicatorViewModel.ShowContestDetailsCommand.Execute();
+				StatusBar.ContestIndicatorViewModel.ShowContestDetailsCommand.Execute(null);
 			});
 		}
 	}
@@ -274,7 +274,7 @@ public partial class MainMenuViewModel : BaseViewModel
 				break;
 			case ChangeToDressUpStateParameter.DressupSubState.Contest:
 				Contest contest = UserDataService.GetContest(StatusBar.ContestIndicatorViewModel.ActiveContestId);
-					DressupViewModel.ShowContestWithStaff(dressupParam.Character, dressupParam.ContestId, isToggleState: true, showContestTip: dressupParam.ShowContestTip);
+					DressupViewModel.ShowContestWithStaff(dressupParam.Character, dressupParam.ContestId, showContestTip: dressupParam.ShowContestTip);
 				break;
 		}
 		// Dress-up hides coins, XP and the slot bar. Every leave handler restores them with
@@ -348,10 +348,10 @@ public partial class MainMenuViewModel : BaseViewModel
 		SlotPanel.CanHide = false;
 		GameController.Instance.CharacterService.HideCharacters();
 		var item = GameController.Instance.QueuePopupService.DequeuePopupState();
-		// Unknown means the queue is empty. Only then does the menu go back to Normal state, and
+		// None means the queue is empty. Only then does the menu go back to Normal state, and
 		// any interstitial flagged by an earlier level-up or quest reward is shown once and the
 		// flag cleared.
-		if (item == QueuePopupService.QueuePopupState.Unknown)
+		if (item == QueuePopupService.QueuePopupState.None)
 		{
 			if (_state != MainState.Normal)
 			{
@@ -702,7 +702,7 @@ public partial class MainMenuViewModel : BaseViewModel
 
 	public void OnTapScreen()
 	{
-		StatusBar.CloseStatusBarPopups(hideifIapOpen: false);
+		StatusBar.CloseStatusBarPopups(false);
 		// A tap returns to Normal only from a non-popup, non-normal state, when clicking to close
 		// is allowed, no decorate snapshot is open and the boutique panel exists and is not
 		// loading.

@@ -21,11 +21,11 @@ namespace Cirrious.MvvmCross.ViewModels
 
     public abstract class MvxNavigatingObject : MvxNotifyPropertyChanged
     {
-        /// <summary>The shown view model answers through RequestedBy.CallBack, which runs both callbacks (this project's fork).</summary>
-        protected bool ShowViewModel<TViewModel>(object parameterValuesObject = null, IMvxBundle presentationBundle = null, Action<object> closeCallback = null, Action<object> callbackOnTop = null)
+        /// <summary>The shown view model answers through RequestedBy.CallBack, which runs each callback given (this project's fork).</summary>
+        protected bool ShowViewModel<TViewModel>(object parameterValuesObject = null, IMvxBundle presentationBundle = null, Action<object> closeCallback = null, Action<object> callbackOnTop = null, Action<object> onClosed = null)
             where TViewModel : IMvxViewModel
         {
-            var requestedBy = new MvxRequestedBy { CallBack = closeCallback + callbackOnTop };
+            var requestedBy = new MvxRequestedBy { CallBack = closeCallback + callbackOnTop + onClosed };
             return ShowViewModel(typeof(TViewModel), parameterValuesObject, presentationBundle, requestedBy);
         }
 
