@@ -418,7 +418,7 @@ public class StatusBarView : BaseViewController<StatusBarViewModel>
 			});
 			// Club labels are filled now only in Normal status. Otherwise they wait for a
 			// MyClubInfo change.
-			if (ViewModel.ClubService.ClubStatus == ClubService.ClubStatusEnum.Normal)
+			if (ViewModel.ClubService.ClubStatus == ClubStatus.YESCLUB)
 			{
 				OnClubInfoChanged();
 			}
@@ -646,7 +646,7 @@ public class StatusBarView : BaseViewController<StatusBarViewModel>
 		bool flag = false;
 		// Only a club leader in Normal club status can see the notice. For anyone else the flag
 		// stays false and the container is hidden.
-		if (DynamoDBService.MyUserProfile.IsLeader && ViewModel.ClubService.ClubStatus == ClubService.ClubStatusEnum.Normal)
+		if (DynamoDBService.MyUserProfile.IsLeader && ViewModel.ClubService.ClubStatus == ClubStatus.YESCLUB)
 		{
 			List<string> list = ViewModel.ClubService.MyClubRequestList.Select((UserProfile x) => x.user_id).ToList();
 			// Requests count as new if any current user_id is missing from the ids saved when the

@@ -1327,6 +1327,12 @@ public partial class StatusBarViewModel : BaseViewModel
         }
     }
 
+    // The outfit popup closes as the status bar's popups do, one at a time.
+    private void DoCloseOutfit()
+    {
+        CloseStatusBarPopups();
+    }
+
     public Action OnOpenPopup = delegate {};
 
     private ICommand _SnapBoutiqueCommand;
