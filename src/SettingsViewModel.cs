@@ -751,7 +751,7 @@ public class SettingsViewModel : BaseNetworkViewModel
 					}
 				}
 
-			}, fbId, ignoreReachability: true);
+			}, fbId);
 		}
         
 		private void FacebookInfoPressed()
@@ -777,7 +777,7 @@ public class SettingsViewModel : BaseNetworkViewModel
 				{
 					FacebookService.FacebookId = "none";
 					DynamoDBService.MyUserProfile.UserId = string.Empty;
-					EvdaFen.Setup.RegisterSocialMediaService((loadingState) => LoadStatus = LoadingStatus.SUCCESS, true);
+					Setup.RegisterSocialMediaService((loadingState) => LoadStatus = LoadingStatus.SUCCESS, true);
 					UpdateFacebookConnect (false);
 				}
 			}
@@ -814,7 +814,7 @@ public class SettingsViewModel : BaseNetworkViewModel
 					FacebookService.LogOut();
 					FacebookService.FacebookId = "none";
 					DynamoDBService.MyUserProfile.UserId = string.Empty;
-					EvdaFen.Setup.RegisterSocialMediaService (null, true);
+					Setup.RegisterSocialMediaService (null, true);
 
 					UpdateFacebookConnect (false);
 				}
