@@ -1,0 +1,69 @@
+using System;
+using SellaZo.Services;
+using Xunit;
+using State = SellaZo.Services.QueuePopupService.QueuePopupState;
+
+namespace Game.Tests
+{
+    public class MenuTests
+    {
+        class Popup : IPopupViewModel
+        {
+            public IUIControllerViewModel LastViewModel { get; set; }
+            public bool Enabled { get; set; }
+            public Action OnCloseAction { get; set; }
+            public int Closed;
+            public void OnUIClosed() { Closed++; }
+        }
+
+        [Fact]
+        public void PopupStatesLeaveTheQueueInTheOrderTheyCameAndNoneWhenEmpty()
+        {
+            var queue = new QueuePopupService();
+            queue.EnqueuePopupState(State.SalesReport);
+            queue.EnqueuePopupState(State.Levelup);
+            queue.EnqueuePopupState(State.SalesReport);
+
+            Assert.True(queue.IsPopupStateAtTop(State.SalesReport));
+            Assert.True(queue.HaveLevelUpPopupInQueue());
+            Assert.Equal(State.SalesReport, queue.DequeuePopupState());
+            Assert.Equal(State.Levelup, queue.DequeuePopupState());
+            Assert.False(queue.HaveLevelUpPopupInQueue());
+            Assert.Equal(State.SalesReport, queue.DequeuePopupState());
+            Assert.Equal(0, queue.QueueCount);
+            Assert.Equal(State.None, queue.DequeuePopupState());
+            Assert.False(queue.IsPopupStateAtTop(State.None));
+        }
+
+        [Fact]
+        public void APopupShownOverAnotherWaitsForItToCloseThenTheNextFollows()
+        {
+            var ui = OMGUIController.Instance;
+            var first = new Popup();
+            var second = new Popup();
+            var third = new Popup();
+            bool firstCloseActionRan = false;
+
+            ui.ShowViewModel(first);
+            first.OnCloseAction += () => firstCloseActionRan = true;
+            ui.ShowViewModel(second);
+            ui.ShowViewModel(third);
+            Assert.True(first.Enabled);
+            Assert.False(second.Enabled);
+            Assert.False(third.Enabled);
+
+            ui.CloseViewModel(first);
+            Assert.False(first.Enabled);
+            Assert.True(firstCloseActionRan);
+            Assert.Equal(1, first.Closed);
+            Assert.True(second.Enabled);
+            Assert.False(third.Enabled);
+
+            ui.CloseViewModel(second);
+            Assert.True(third.Enabled);
+            ui.CloseViewModel(third);
+            Assert.False(third.Enabled);
+            Assert.Null(third.OnCloseAction);
+        }
+    }
+}
