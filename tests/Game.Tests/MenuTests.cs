@@ -65,5 +65,21 @@ namespace Game.Tests
             Assert.False(third.Enabled);
             Assert.Null(third.OnCloseAction);
         }
+
+        [Fact]
+        public void SoundAndMusicSwitchesLastIntoTheNextRun()
+        {
+            var settings = new SoundService();
+            settings.MusicOn = false;
+            settings.SFXOn = true;
+            var nextRun = new SoundService();
+            Assert.False(nextRun.MusicOn);
+            Assert.True(nextRun.SFXOn);
+            nextRun.MusicOn = true;
+            nextRun.SFXOn = false;
+            Assert.True(new SoundService().MusicOn);
+            Assert.False(new SoundService().SFXOn);
+            nextRun.SFXOn = true;
+        }
     }
 }
