@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EvdaFen.IO;
-using EvdaFen.Utilities;
 using UnityEngine;
 
 using EvdaFen.CustomerService;
 using Cirrious.MvvmCross.ViewModels;
 using DG.Tweening;
 using EvdaFen.Services.Adcolony;
-using EvdaFen.Services.ADSource;
 using EvdaFen.Services.Polljoy;
 using SellaZo.Models.DB;
 using SellaZo.Services;
@@ -18,7 +16,6 @@ using Cirrious.CrossCore;
 using EvdaFen.Data;
 using EvdaFen.Simulation;
 using EvdaFen.Threading;
-using SimpleJSON;
 using EvdaFen;
 
 public partial class MainMenuViewModel : BaseViewModel
@@ -99,7 +96,7 @@ public partial class MainMenuViewModel : BaseViewModel
             DevSingleTon<DevManager>.Instance.visible = !DevSingleTon<DevManager>.Instance.visible;
 
             // Rechecks the daily special against the fake date without showing its popup.
-            TryShowDailySpecial(showPopup: false, isHack: false, isFakeServerDate: true);
+            TryShowDailySpecial(false, false, true);
         }
 
         if (CreateGUIButton("Toggle DevManager"))
@@ -115,7 +112,7 @@ public partial class MainMenuViewModel : BaseViewModel
 
         if (CreateGUIButton("Show Daily Special"))
         {
-            TryShowDailySpecial(showPopup: true, isHack: false, isFakeServerDate: false);
+            TryShowDailySpecial(true, false, false);
 
         }
 
@@ -396,7 +393,7 @@ public partial class MainMenuViewModel : BaseViewModel
 
         if (CreateGUIButton("Add Voting Key"))
         {
-            UserDataService.EarnKey();
+            UserDataService.EarnKey(1);
         }
 
         if (CreateGUIButton("Reduce Voting Key"))

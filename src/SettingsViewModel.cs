@@ -6,14 +6,11 @@ using Cirrious.MvvmCross.ViewModels;
 using EvdaFen.Diagnostics;
 using EvdaFen.IO;
 using EvdaFen.Services.Polljoy;
-using EvdaFen.Services.WebPage;
 using EvdaFen.Threading;
 using EvdaFen.UserService;
 using SellaZo;
-using SellaZo.Models.Database;
 using SellaZo.Models.DB;
 using SellaZo.Services;
-using SellaZo.Services.Analytics;
 using EvdaFen.CustomerService;
 using Prime31;
 using SQLite;
@@ -754,7 +751,7 @@ public class SettingsViewModel : BaseNetworkViewModel
 					}
 				}
 
-			}, fbId, ignoreReachability: true);
+			}, fbId);
 		}
         
 		private void FacebookInfoPressed()
@@ -780,7 +777,7 @@ public class SettingsViewModel : BaseNetworkViewModel
 				{
 					FacebookService.FacebookId = "none";
 					DynamoDBService.MyUserProfile.UserId = string.Empty;
-					EvdaFen.Setup.RegisterSocialMediaService((loadingState) => LoadStatus = LoadingStatus.SUCCESS, true);
+					Setup.RegisterSocialMediaService((loadingState) => LoadStatus = LoadingStatus.SUCCESS, true);
 					UpdateFacebookConnect (false);
 				}
 			}
@@ -817,7 +814,7 @@ public class SettingsViewModel : BaseNetworkViewModel
 					FacebookService.LogOut();
 					FacebookService.FacebookId = "none";
 					DynamoDBService.MyUserProfile.UserId = string.Empty;
-					EvdaFen.Setup.RegisterSocialMediaService (null, true);
+					Setup.RegisterSocialMediaService (null, true);
 
 					UpdateFacebookConnect (false);
 				}
