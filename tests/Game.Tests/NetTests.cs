@@ -5,15 +5,15 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using EvdaFen;
+using EvdaFen.CustomService;
 using EvdaFen.Diagnostics;
 using EvdaFen.IO;
-using EvdaFen.WebService;
-using Ionic.Zip;
-using EvdaFen.CustomService;
 using EvdaFen.Net;
 using EvdaFen.Net.Datamodel;
 using EvdaFen.Threading;
+using EvdaFen.WebService;
 using GameServerStandIn;
+using Ionic.Zip;
 using UnityEngine;
 using Xunit;
 
@@ -22,8 +22,18 @@ namespace Game.Tests
     public class NetTests
     {
         static readonly GameServer Server = StartServer();
+        static UIThreadDispatcherRunner dispatcherRunner;
 
         static NetTests() { }
+
+        /// <summary>The main-thread work of the services runs from the frame loop, as in the game.</summary>
+        public NetTests()
+        {
+            if (!UIThreadDispatcher.Instantiated)
+                UIThreadDispatcher.Instantiate();
+            if (dispatcherRunner == null)
+                dispatcherRunner = new GameObject("Dispatcher").AddComponent<UIThreadDispatcherRunner>();
+        }
 
         /// <summary>
         /// The game reads the server address once (GAME_SERVER_URL); the stand-in starts where it points.
@@ -38,9 +48,6 @@ namespace Game.Tests
             }
             var server = GameServer.Start(new Uri(HttpRequest.ServerUrl).Port);
             NetworkStatus.NetworkReachability = NetworkStatus.AdapterConnectivity.ReachableViaLocalAreaNetwork;
-            if (!UIThreadDispatcher.Instantiated)
-                UIThreadDispatcher.Instantiate();
-            new GameObject("Dispatcher").AddComponent<UIThreadDispatcherRunner>();
             return server;
         }
 
