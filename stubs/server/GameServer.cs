@@ -26,6 +26,7 @@ namespace GameServerStandIn
         public string Method;
         public string Path;
         public Dictionary<string, string> Query = new Dictionary<string, string>();
+        public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public byte[] Body = new byte[0];
         public string ContentType;
         public string BodyText { get { return Encoding.UTF8.GetString(Body); } }
@@ -159,6 +160,8 @@ namespace GameServerStandIn
                 Path = context.Request.Url.AbsolutePath.TrimStart('/'),
                 ContentType = context.Request.ContentType
             };
+            foreach (string key in context.Request.Headers.Keys)
+                if (key != null) request.Headers[key] = context.Request.Headers[key];
             foreach (string key in context.Request.QueryString.Keys)
                 if (key != null) request.Query[key] = context.Request.QueryString[key];
             using (var body = new MemoryStream())

@@ -87,11 +87,29 @@ namespace GameServerStandIn
             byte[] generated = null;
             server.WithState(() => server.Generated.TryGetValue(name, out generated));
             if (generated != null)
-                return new ServerResponse { ContentType = "application/octet-stream", Body = generated };
+                return FileAnswer(request, generated);
             var path = Path.Combine(server.BundleFolder, name);
             if (!File.Exists(path))
                 return ServerResponse.NotFound(request.Path);
-            return new ServerResponse { ContentType = "application/octet-stream", Body = File.ReadAllBytes(path) };
+            return FileAnswer(request, File.ReadAllBytes(path));
+        }
+
+        /// <summary>
+        /// A file, or its rest from the offset of a "Range: bytes=N-" request (206; 416 when N is
+        /// past the end), as the downloader resumes a partial file.
+        /// </summary>
+        private static ServerResponse FileAnswer(ServerRequest request, byte[] bytes)
+        {
+            string range;
+            long from;
+            if (request.Headers.TryGetValue("Range", out range) && range.StartsWith("bytes=") && range.EndsWith("-")
+                && long.TryParse(range.Substring(6, range.Length - 7), out from) && from > 0)
+            {
+                if (from >= bytes.Length)
+                    return new ServerResponse { Status = 416, ContentType = "application/octet-stream" };
+                return new ServerResponse { Status = 206, ContentType = "application/octet-stream", Body = bytes.Skip((int)from).ToArray() };
+            }
+            return new ServerResponse { ContentType = "application/octet-stream", Body = bytes };
         }
 
         private static ServerResponse OrtcSend(ServerRequest request)

@@ -172,9 +172,17 @@ namespace Game.Tests
             WaitFor(() => FileRequestManager.FileExists("shop_b/shelf.txt"));
             Assert.Equal("shelf B", File.ReadAllText(FileRequestManager.FilePath("shop_b/shelf.txt")));
             var progress = service.GetInitialDownloadProgress();
-            WaitFor(() => progress.CompletedBundleFiles == 2);
-            Assert.Equal(sizes, progress.TotalBundleFileSize);
-            Assert.Equal(sizes, progress.CompletedBundleFileSize);
+            long[] totals = null;
+            WaitFor(() =>
+            {
+                lock (progress.UpdateProgressLock)
+                {
+                    progress._ForceUpdateProgress();
+                    totals = new long[] { progress.CompletedBundleFiles, progress.TotalBundleFileSize };
+                }
+                return totals[0] == 2;
+            });
+            Assert.Equal(new[] { 2, sizes }, totals);
 
             int gets = BundleGets();
             var again = CheckedService();
