@@ -14,18 +14,13 @@ using Cirrious.MvvmCross.ViewModels;
 
 using EvdaFen;
 using EvdaFen.CustomerService;
-using EvdaFen.DisplayUtility;
 using EvdaFen.IO;
-using EvdaFen.ServerCommunication.Parser;
 using EvdaFen.Threading;
 
-using SellaZo.Common;
-using SellaZo.Controllers;
 using SellaZo.Models;
 using SellaZo.Models.DB;
 using SellaZo.Services;
 
-using Polljoy;
 
 using Prime31;
 
@@ -57,7 +52,7 @@ public partial class MainMenuViewModel : BaseViewModel
         }
     }
 
-    public IEnumerable SendLevel1Statistic(string level)
+    public IEnumerator SendLevel1Statistic(string level)
     {
         yield return new ContinueAfterSeconds(3f);
         int int_level = 0;
@@ -726,7 +721,7 @@ public partial class MainMenuViewModel : BaseViewModel
             UserDataService.UserData.UserXp = 0;
             gain = current_level_xp - 1;
         }
-        UserDataService.EarnXp(gain, StatisticsService.TransactionSubType.cheat);
+        UserDataService.EarnXp(gain, StatisticsService.TransactionSubType.cheat, StatisticsService.TransactionSubSubType.none);
 
     }
 

@@ -44,8 +44,9 @@ namespace GameServerStandIn
                 Answer = (server, args) =>
                 {
                     var name = (string)args["filename"];
-                    server.WithState(() => server.Uploads[name] = Convert.FromBase64String((string)args["base64_data"]));
-                    return new JObject { ["filename"] = name };
+                    var bytes = Convert.FromBase64String((string)args["base64_data"]);
+                    server.WithState(() => server.Uploads[name] = bytes);
+                    return new JObject { ["filename"] = name, ["size"] = bytes.Length };
                 }
             };
             Actions[Stat + "actionRegisterDevice"] = StatEvent("app", "device_unique_id", "device_model", "device_name", "graphics_device_name", "graphics_memory_size", "operating_system", "processor_count", "processor_type", "system_memory_size", "screen_width", "screen_height", "version_name", "openudid", "macaddress");
@@ -99,7 +100,8 @@ namespace GameServerStandIn
         /// <summary>
         /// The bundles on offer are the files in the bundle folder: name, size, md5, the file's name
         /// without extension as its tag, type "initial". The version hash is the md5 over all of them,
-        /// so it changes whenever the folder does; a client that already has it gets no file list.
+        /// so it changes whenever the folder does. A quick check answers the hash only; the client
+        /// asks for the file list when the hash differs from the one it keeps.
         /// </summary>
         private static JToken PackingList(GameServer server, Dictionary<string, JToken> args)
         {
@@ -129,7 +131,7 @@ namespace GameServerStandIn
                 ["base_url"] = server.BaseUrl + "bundles/",
                 ["size"] = size
             };
-            if ((string)args["version_hash"] != versionHash)
+            if (args["quick_check"].Type != JTokenType.Boolean || !(bool)args["quick_check"])
                 data["files"] = files;
             return data;
         }
