@@ -4,7 +4,8 @@ using UnityEngine;
 public static class NGUIHost
 {
     // A tap on the object: select, press, release, click, as the touch events arrive on a device.
-    // A touch does not reach an inactive object or one whose collider is switched off.
+    // A touch does not reach an inactive object or one whose collider is switched off, nor any
+    // object while a UI camera takes no touches.
     public static bool Click(GameObject go)
     {
         if (!Reachable(go)) return false;
@@ -53,6 +54,8 @@ public static class NGUIHost
     static bool Reachable(GameObject go)
     {
         if (go == null || !go.activeInHierarchy) return false;
+        foreach (UICamera camera in Object.FindObjectsOfType<UICamera>())
+            if (camera.isActiveAndEnabled && !camera.useTouch) return false;
         Collider col = go.GetComponent<Collider>();
         return col == null || col.enabled;
     }

@@ -18,6 +18,9 @@ public class UICamera : MonoBehaviour
     public static int currentTouchID = -100;
     public static GameObject selectedObject;
 
+    /// <summary>While off, the camera takes no touches (no mouse clicks).</summary>
+    public bool useTouch = true;
+    public bool useMouse = true;
     public float mouseDragThreshold = 4f;
     public float mouseClickThreshold = 10f;
     public float touchDragThreshold = 40f;
