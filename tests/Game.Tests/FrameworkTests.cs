@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Reflection;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Binding.Unity.Views;
@@ -9,8 +8,8 @@ using Cirrious.MvvmCross.Unity.Views;
 using Cirrious.MvvmCross.Unity.Views.Presenters;
 using Cirrious.MvvmCross.ViewModels;
 using Cirrious.MvvmCross.Views;
-using UIKit;
 using EvdaFen.Threading;
+using UIKit;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Xunit;
@@ -63,7 +62,8 @@ namespace Game.Tests
         {
             return collectionView.ChildList.Select(cell => (string)cell.GetComponent<MvxCollectionViewCell>().DataContext).ToArray();
         }
-            [Fact]
+
+        [Fact]
         public void ShownViewModelGetsItsViewMadeBoundShownAndClosedByThePresenter()
         {
             new GameObject("UIThreadDispatcher").AddComponent<UIThreadDispatcherRunner>();
@@ -75,6 +75,7 @@ namespace Game.Tests
             dispatcher.ShowViewModel(new MvxViewModelRequest(typeof(GreetingViewModel), null, null, null));
             EngineHost.RunFrames(3);
             var greeting = Object.FindObjectOfType<GreetingView>();
+            // Made from its (blank) prefab, bound once its view loaded, and shown as the root.
             Assert.Equal("Hello shop", greeting.Label.text);
             Assert.Same(greeting.ViewModel, presenter.GetVisibleViewModel());
 
@@ -85,6 +86,8 @@ namespace Game.Tests
             Assert.Same(noticeViewModel, presenter.GetVisibleViewModel());
             Assert.True(notice.gameObject.activeInHierarchy);
 
+            // Its close button runs the view model's CloseCommand: the presenter takes the modal
+            // down, the view goes and disposes the view model it was made for.
             Assert.True(NGUIHost.Click(notice.CloseButton.gameObject));
             EngineHost.RunFrames(30);
             Assert.Null(Object.FindObjectOfType<NoticeView>());
