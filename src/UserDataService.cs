@@ -11,7 +11,6 @@ using System;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using SellaZo.Services;
-using SimpleJSON;
 using System.Collections;
 public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
 {
