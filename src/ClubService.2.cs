@@ -1,11 +1,8 @@
 using Cirrious.CrossCore;
-using GamePush;
 using EvdaFen;
 using EvdaFen.Data;
 using EvdaFen.Net.Datamodel;
-using EvdaFen.Net.Datamodel.DataModel;
 using EvdaFen.Net.Protocol;
-using EvdaFen.Net.Transportation;
 using EvdaFen.Threading;
 using EvdaFen.WebService.Social;
 using SellaZo.Services;

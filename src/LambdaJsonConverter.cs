@@ -1,6 +1,10 @@
 using System;
 using System.Collections;
+using System.IO;
+using System.IO.Compression;
 using System.Linq.Expressions;
+using System.Net;
+using System.Text;
 using UnityEngine;
 
 /// <summary>
@@ -49,6 +53,51 @@ public abstract class LambdaJsonConverter
         if (body is UnaryExpression)
             body = ((UnaryExpression)body).Operand;
         return ((MemberExpression)body).Member.Name;
+    }
+
+    /// <summary>
+    /// Text made short for sending: gzip, then base64.
+    /// </summary>
+    protected static string Compress(string text)
+    {
+        using (var packed = new MemoryStream())
+        {
+            using (var gzip = new GZipStream(packed, CompressionMode.Compress))
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(text);
+                gzip.Write(bytes, 0, bytes.Length);
+            }
+            return Convert.ToBase64String(packed.ToArray());
+        }
+    }
+
+    /// <summary>
+    /// The text that Compress made; empty when the text is not such.
+    /// </summary>
+    protected static string Decompress(string text)
+    {
+        try
+        {
+            using (var gzip = new GZipStream(new MemoryStream(Convert.FromBase64String(text)), CompressionMode.Decompress))
+            using (var reader = new StreamReader(gzip, Encoding.UTF8))
+                return reader.ReadToEnd();
+        }
+        catch (FormatException)
+        {
+            return string.Empty;
+        }
+        catch (InvalidDataException)
+        {
+            return string.Empty;
+        }
+    }
+
+    /// <summary>
+    /// Text with its HTML character references ("&amp;", "&#39;") turned back into characters.
+    /// </summary>
+    public string DecodeHtmlChars(string text)
+    {
+        return WebUtility.HtmlDecode(text);
     }
 
     /// <summary>
