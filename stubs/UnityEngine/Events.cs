@@ -45,6 +45,5 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1, T2> call) { Add(call); }
         public void RemoveListener(UnityAction<T0, T1, T2> call) { Remove(call); }
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (Delegate d in m_listeners.ToArray()) ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2); }
     }
 }
