@@ -1,7 +1,6 @@
 using System;
 using RAIN.Action;
 using SellaZo.Models.DB;
-using OmgUpstream;
 
 [RAINAction]
 public class AnimateHandleAction : RAINAction

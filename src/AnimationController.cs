@@ -1,5 +1,4 @@
 using AdvancedInspector;
-using EvdaFen.Solvavo.Character;
 using SellaZo.Services;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using Cirrious.MvvmCross.ViewModels;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Unity.Views;
-using Cirrious.MvvmCross.Application;
 using Cirrious.CrossCore.WeakSubscription;
 
 

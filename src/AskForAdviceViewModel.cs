@@ -2,13 +2,10 @@ using System;
 using System.Windows.Input;
 using Cirrious.MvvmCross.ViewModels;
 using UnityEngine;
-using Pathfinding.Ionic.Zip;
-using Pathfinding.Ionic.Zlib;
 using SellaZo.Services;
 using SellaZo.Models.DB;
 
 using Cirrious.CrossCore;
-using Cirrious.MvvmCross.Localization;
 using SellaZo.Models;
 
 /// <summary>

@@ -12,7 +12,6 @@ using EvdaFen.Imaging.JpegTurbo;
 using EvdaFen.IO.Compression;
 using EvdaFen.IO.Compression.TinyInflater;
 using EvdaFen.Threading;
-using EvdaFen.Debugging;
 
 /// <summary>
 /// Developer tool that loads a furniture prefab from an asset bundle, re-creates its textures at

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Cirrious.MvvmCross.ViewModels;
 using Cirrious.MvvmCross.Binding.BindingContext;
-using Cirrious.MvvmCross.Application;
 using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.Binding.Unity.Views;
 using Cirrious.MvvmCross.Unity.Views;

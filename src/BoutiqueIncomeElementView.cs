@@ -3,10 +3,6 @@ using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Views;
 using Cirrious.MvvmCross.Unity.Views;
-using Cirrious.MvvmCross.Binding.Attributes;
-using Cirrious.MvvmCross.ShareViewModels;
-using Cirrious.MvvmCross.Binding.Unity.ExtensionMethods;
-using Cirrious.MvvmCross.Unity.Presenters.Attributes;
 
 public class BoutiqueIncomeElementView : MvxCollectionViewCell
 {

@@ -7,7 +7,6 @@ using Cirrious.MvvmCross.Binding.Bindings;
 using Cirrious.CrossCore.WeakSubscription;
 using System.ComponentModel;
 using Cirrious.MvvmCross.ViewModels;
-using Cirrious.MvvmCross.Commands;
 using System.Linq.Expressions;
 using System.Collections;
 using System.Collections.Generic;

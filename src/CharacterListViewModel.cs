@@ -5,18 +5,14 @@ using System.Collections.Specialized;
 using System.Linq;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.ViewModels;
-using SellaZo.Library;
 using SellaZo.Models.DB;
 using SellaZo.Services;
 using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.CrossCore;
-using TileSystem.Models;
 using System.Collections.Generic;
 using System.Linq;
 using Cirrious.MvvmCross.ViewModels;
 using SellaZo.Services;
-using SellaZo.Mono.Services;
-using SellaZo.Library;
 
 /// <summary>
 /// Mirrors the character service's list as view models, tracks selection per mode, and reports

@@ -4,7 +4,6 @@ using RAIN.Motion;
 using UnityEngine;
 
 using Cirrious.MvvmCross.Binding.BindingContext;
-using Cirrious.MvvmCross.ExtensionMethods;
 using EvdaFen.Solvavo;
 
 public class CharacterView : BaseCollectionViewCell<CharacterViewModel>

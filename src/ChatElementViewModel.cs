@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using Cirrious.MvvmCross.Localization;
 using System;
 using Cirrious.MvvmCross.ViewModels;
 using EvdaFen.Threading;

@@ -1,6 +1,5 @@
 using Cirrious.MvvmCross.ViewModels;
 using System.Windows.Input;
-using Cirrious.MvvmCross.Localization;
 using EvdaFen.Threading;
 using SellaZo.Services;
 using SellaZo.Models.DB;

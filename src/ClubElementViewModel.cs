@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cirrious.MvvmCross.ViewModels;
-using Cirrious.MvvmCross.Localization;
 using System.Windows.Input;
 using EvdaFen.Threading;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Cirrious.MvvmCross.ViewModels;
 using System.Windows.Input;
 using SellaZo.Services;
-using SellaZo.Services.Social;
 
 /// <summary>
 /// Popup that lists clubs five per page. CurrentPage is one-based after a load and always names the

@@ -2,7 +2,6 @@ using System;
 using Cirrious.MvvmCross.ViewModels;
 using System.Windows.Input;
 using SellaZo.Services;
-using SellaZo.Services.Social;
 using UnityEngine;
 
 /// <summary>

@@ -5,7 +5,6 @@ using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Binding.Unity.Views;
 using Cirrious.MvvmCross.Unity.Views;
-using com.lanmevia;
 using DG.Tweening;
 using UIKit;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using Amazon.DynamoDBv2.DataModel;
 using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.ViewModels;
 using EvdaFen.Threading;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Realtime.ItemManager;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using System.ComponentModel;
 using Cirrious.CrossCore.WeakSubscription;

@@ -1,6 +1,5 @@
 using SellaZo.Models.DB;
 using SellaZo.Services;
-using GalroLia.base_data;
 
 /// <summary>
 /// Has no fields or methods, so constructing it checks nothing.

@@ -10,7 +10,6 @@ using DG.Tweening;
 using EvdaFen.Threading;
 using SellaZo.Models.DB;
 using SellaZo.Services;
-using SellaZo.Views;
 using UnityEngine;
 
 /// <summary>

@@ -2,7 +2,6 @@ using Cirrious.CrossCore.Converters;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Unity.Views;
 using SellaZo.Models.DB;
-using SellaZo.Models.JSON;
 using UnityEngine;
 
 

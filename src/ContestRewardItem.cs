@@ -2,8 +2,6 @@ using System;
 
 using SellaZo.Services;
 using SellaZo.Models.DB;
-using P31RestKit;
-using TileSystem.Runtime;
 
 /// <summary>
 /// Wraps a contest prize as a dressable item. It has no level, VIP or quest requirements, and its

@@ -1,5 +1,4 @@
 using System;
-using EvdaFen.Contest;
 using UnityEngine;
 using Cirrious.MvvmCross.ViewModels;
 using SellaZo.Models.DB;
@@ -8,10 +7,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Cirrious.CrossCore;
-using Pathfinding.Util;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using DemoScript;
 using EvdaFen;
 using EvdaFen.IO;
 using SellaZo;

@@ -8,7 +8,6 @@ using Cirrious.CrossCore.Platform;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Cirrious.MvvmCross.ViewModels;
-using SimpleJSON;
 
 /// <summary>
 /// Pages through the user's bought special deals, four per page. Pages past the reward deal set

@@ -6,7 +6,6 @@ using Cirrious.CrossCore.Platform;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Cirrious.MvvmCross.ViewModels;
-using SimpleJSON;
 
 /// <summary>
 /// Shows the contents of one special deal or one reward deal set.

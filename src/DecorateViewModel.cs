@@ -8,14 +8,12 @@ using System.Collections.Generic;
 using Cirrious.CrossCore.WeakSubscription;
 using Object = UnityEngine.Object;
 using System.ComponentModel;
-using SellaZo.MysterySet.UI;
 using Cirrious.CrossCore;
 using SellaZo.Services;
 using System.Windows.Input;
 using System.Collections.ObjectModel;
 using Cirrious.MvvmCross;
 using EvdaFen.Threading;
-using EvdaFen.Threading.Extension;
 using SellaZo.Models;
 
 

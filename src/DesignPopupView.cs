@@ -1,9 +1,7 @@
 using UnityEngine;
 using Cirrious.MvvmCross.Unity.Views;
 using Cirrious.MvvmCross.Binding.BindingContext;
-using System.Runtime.Remoting.Channels;
 using System;
-using PlayerMansion_Client;
 using Cirrious.MvvmCross.ViewModels;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Cirrious.CrossCore.WeakSubscription;

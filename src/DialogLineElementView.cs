@@ -3,7 +3,6 @@ using Cirrious.MvvmCross.Unity.Views;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.CrossCore.WeakSubscription;
 using DG.Tweening;
-using PlayerMansion_Client;
 
 /// <summary>
 /// One dialog choice row that fades in after the view model's Delay and only then accepts taps.

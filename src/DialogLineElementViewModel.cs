@@ -1,8 +1,6 @@
 using SellaZo.Models.DB;
 using EvdaFen.WebService;
 using SellaZo.Services;
-using SellaZo.Bundles;
-using EvdaFen.WebService.RestKit;
 using System;
 using System.Windows.Input;
 using Cirrious.MvvmCross.ViewModels;

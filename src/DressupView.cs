@@ -4,7 +4,6 @@ using Cirrious.MvvmCross.Unity.Views;
 using Cirrious.CrossCore.Converters;
 using Cirrious.CrossCore.WeakSubscription;
 using DG.Tweening;
-using Cirrious.MvvmCross.Core.ViewModels;
 using SellaZo.Services;
 using EvdaFen.Threading;
 using UnityExtensions;

@@ -7,8 +7,6 @@ using EvdaFen.MvvmCross.ViewModels;
 using SellaZo.Services;
 using UnityEngine;
 using SellaZo.Models.DB;
-using SellaZo.Plugins;
-using P31RestKit;
 
 /// <summary>
 /// Viewmodel for Dressup.

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Input;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
-using SellaZo.Bootstrap;
 using SellaZo.Models.DB;
 using SellaZo.Services;
 using UnityEngine;

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using SellaZo.Models.DB;
 using Cirrious.CrossCore.Core;
 using Cirrious.MvvmCross.ViewModels;
-using SellaZo.Models.DB.UserAttributes;
 using UnityEngine;
 
 public partial class DressupViewModel : BaseViewModel, IDressupViewModel

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using EvdaFen.Solvavo;
-using SellaZo.Domains.Users;
 using SellaZo.Models.DB;
 using SellaZo.Services;
 using System;

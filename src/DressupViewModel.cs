@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
 using SellaZo.Models.DB;
-using SellaZo.Exceptions.DressupExceptions;
-using SellaZo.Localization;
 
 public partial class DressupViewModel : BaseViewModel, IDressupViewModel
 {

@@ -1,9 +1,5 @@
 using UnityEngine;
-using Cirrious.MvvmCross.Binding.Droid.Views;
-using Assets.Project.ViewModels.UI;
 using Cirrious.MvvmCross.Binding.BindingContext;
-using Assets.Project.Models.Filter;
-using Assets.Scripts;
 
 /// <summary>
 /// List row for one filter type: detail text, a dot when the filter is active and a background when

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Cirrious.MvvmCross.Binding.Droid.Views;
-using Assets.Project.ViewModels.UI;
 using System.ComponentModel;
 using System.Linq;
 using Cirrious.MvvmCross.Binding.BindingContext;

@@ -7,10 +7,7 @@ using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
 using EvdaFen.MvvmCross.ViewModels;
 using SellaZo.Models.DB;
-using SellaZo.Service;
 using SellaZo.Services;
-using SellaZo.Utility;
-using TileSystem.Runtime;
 using UnityEngine;
 
 

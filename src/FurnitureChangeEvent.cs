@@ -4,9 +4,7 @@ using System.Linq;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using EvdaFen;
-using SellaZo.Model;
 using SellaZo.Services;
-using PrefabBuildControllers;
 using UnityEngine;
 
 /// <summary>

@@ -7,7 +7,6 @@ using DG.Tweening;
 using AdvancedInspector;
 using EvdaFen.Diagnostics;
 using SellaZo.Models.DB;
-using UnityEngine.Assertions;
 
 ///<summary>
 /// Notice: 

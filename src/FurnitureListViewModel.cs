@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Cirrious.CrossCore.Messenger;
 using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.ViewModels;
-using SellaZo.Data;
 using SellaZo.Models.DB;
 using SellaZo.Services;
-using TileSystem;
 
 
 /// <summary>

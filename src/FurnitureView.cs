@@ -8,7 +8,6 @@ using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using EvdaFen.Solvavo;
 using EvdaFen.Simulation;
-using MvvmCross.ExtensionMethods;
 using SellaZo.Models.DB;
 using SellaZo.Services;
 using UnityEngine;

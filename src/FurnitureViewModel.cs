@@ -6,7 +6,6 @@ using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.ViewModels;
 using System.Windows.Input;
 using EvdaFen.Threading;
-using EvdaFen.Effects;
 using DG.Tweening;
 using SellaZo.Models.DB;
 using SellaZo.Services;

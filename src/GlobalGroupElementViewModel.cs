@@ -1,11 +1,9 @@
 using Cirrious.MvvmCross.ViewModels;
 using System.Windows.Input;
-using Zynga.Zdk.Messaging;
 using Cirrious.CrossCore.Core;
 using Cirrious.CrossCore;
 using EvdaFen.Services.WebPage;
 using UnityEngine;
-using SellaZo.CrossCore;
 
 /// <summary>
 /// One entry in the community group list: a name, a link and up to four country flag sprites.

@@ -1,5 +1,4 @@
 using Cirrious.MvvmCross.Unity.Views;
-using TNetSdk;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.CrossCore.Converters;
 

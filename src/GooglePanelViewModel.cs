@@ -1,14 +1,9 @@
 using System;
 using Cirrious.MvvmCross.ViewModels;
 using System.Windows.Input;
-using Zynga.Zdk;
 using Cirrious.CrossCore;
-using Zynga.Zdk.Messaging;
-using I2.Loc;
 using JetBrains.Annotations;
-using SellaZo.CrossCore;
 using SellaZo.Services;
-using OurLife2.Services.OmgGooglePlayGamesServices;
 
 /// <summary>
 /// Sign-in panel for game services; it hides itself, records which screen was asked for, and opens

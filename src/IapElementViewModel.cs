@@ -2,9 +2,7 @@ using System;
 using Cirrious.MvvmCross.ViewModels;
 using JetBrains.Annotations;
 using System.Windows.Input;
-using Zynga.Zdk.Messaging;
 using Cirrious.CrossCore.Core;
-using SellaZo.CrossCore;
 using Cirrious.CrossCore;
 
 /// <summary>

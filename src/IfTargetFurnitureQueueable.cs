@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RAIN.Action;
 using RAIN.Core;
-using RAIN.Navigation;
 using UnityEngine;
 
 /// <summary>

@@ -5,7 +5,6 @@ using UnityEngine;
 using Cirrious.MvvmCross.Unity.Views;
 using Cirrious.MvvmCross.Binding;
 using UIKit;
-using Cirrious.MvvmCross.Diagnostics;
 
 
 [MvxUnityView("Views/UI/MultiBoutiquesPanelView")]

@@ -3,7 +3,6 @@ using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.ViewModels;
 using SellaZo.Models.DB;
 using SellaZo.Services;
-using SellaZo.Services.evaluation;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -8,13 +8,9 @@ using Cirrious.MvvmCross.Binding;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Binding.Unity.Views;
 using Cirrious.MvvmCross.Unity.Views;
-using com.shephertz.app42.gaming.multiplayer.client.command;
-using com.shephertz.app42.paas.sdk.csharp.util;
 using DG.Tweening;
-using Kinect2Avatar;
 using EvdaFen.Data;
 using EvdaFen.MvvmCross.ViewModels;
-using SellaZo.Data.App42Cloud.Managers;
 using SellaZo.Models.DB;
 using UnityEngine;
 

@@ -16,7 +16,6 @@ using EvdaFen.Services.Chartboost;
 
 using SellaZo.Services;
 using SellaZo.Models.DB;
-using SellaZo.View2D.Popup;
 
 using System.ComponentModel;
 using EvdaFen.CustomerService;

@@ -4,7 +4,6 @@ using UnityEngine;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.Binding.Bindings.Target.Construction;
-using Cirrious.MvvmCross.Plugins.Sqlite;
 using SellaZo.Models.DB;
 using EvdaFen;
 using EvdaFen.Threading;

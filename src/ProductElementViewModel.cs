@@ -1,6 +1,5 @@
 using System;
 using Cirrious.MvvmCross.ViewModels;
-using SellaZo.Common;
 using SellaZo.Models.DB;
 using System.Windows.Input;
 

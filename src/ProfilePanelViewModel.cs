@@ -1,6 +1,5 @@
 using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.ViewModels;
-using Com.Ootii.Cameras;
 using EvdaFen;
 using EvdaFen.Solvavo;
 using EvdaFen.IO;

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Cirrious.MvvmCross.ViewModels;
 using SellaZo.Services;
 using SellaZo.Models.DB;
-using SellaZo.Models.Json;
 
 public partial class QuestPanelViewModel : BaseViewModel {
 

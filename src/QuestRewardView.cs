@@ -1,15 +1,10 @@
 using System;
 using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.Binding.BindingContext;
-using Cirrious.MvvmCross.Binding.Bindings.SourceSteps;
 using Cirrious.MvvmCross.Binding.Unity.Views;
-using Cirrious.MvvmCross.Commands;
 using Cirrious.MvvmCross.ViewModels;
 using UnityEngine;
-using Cirrious.MvvmCross.Binding.Attributes;
 using System.Linq;
-using Cirrious.MvvmCross.EventProvider;
-using Cirrious.MvvmCross.Localization;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Cirrious.MvvmCross.Unity.Views;
 using Action = System.Action;

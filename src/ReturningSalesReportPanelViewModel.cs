@@ -11,7 +11,6 @@ using Cirrious.CrossCore.Exceptions;
 using Cirrious.MvvmCross.ViewModels;
 using UnityEngine;
 using Cirrious.MvvmCross.Binding.BindingContext;
-using Cirrious.MvvmCross.Plugins.PictureChooser;
 using Object = UnityEngine.Object;
 
 //Displays the money you earned while you're away

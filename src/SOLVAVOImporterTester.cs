@@ -1,7 +1,6 @@
 using UnityEngine;
 using EvdaFen.Solvavo;
 using EvdaFen.Imaging;
-using EvdaFen.IO.Http;
 using EvdaFen.Threading;
 
 

@@ -6,7 +6,6 @@ using EvdaFen.Solvavo;
 using System.Diagnostics;
 using Amib.Threading;
 using System.Threading;
-using EvdaFen.IO.Http;
 using EvdaFen.Threading;
 
 

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Cirrious.MvvmCross.ViewModels;
-using SellaZo.Controllers;
 using SellaZo.Models.DB;
 using SellaZo.Services;
-using SellaZo.Services.BaseModel;
 using UnityEngine;
 using System.Windows.Input;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Linq;
-using SellaZo.Models.View;
 using SellaZo.Models.DB;
 using System;
 using System.Collections.Generic;

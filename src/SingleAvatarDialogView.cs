@@ -1,5 +1,4 @@
 using Cirrious.CrossCore.WeakSubscription;
-using Cirrious.MvvmCross.Album.Library.Core;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Binding.Unity.Views;
 using Cirrious.MvvmCross.Unity.Views;

@@ -2,15 +2,11 @@ using System;
 using Cirrious.MvvmCross.ViewModels;
 using System.Windows.Input;
 using System.Collections.Generic;
-using SellaZo.Controllers;
 using SellaZo.Models.DB;
-using EvdaFen.Audio;
 using EvdaFen.Diagnostics;
-using SellaZo.Enum;
 using SellaZo.Services;
 using DG.Tweening;
 using System.Linq;
-using SellaZo.Enum.OmgEventCategories;
 
 /// <summary>
 /// Plays a slideshow dialog: slides are grouped by Order, shown one order per step, with

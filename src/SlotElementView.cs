@@ -5,7 +5,6 @@ using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Unity.Views;
 using DG.Tweening;
-using SellaZo.Common;
 using SellaZo.Models.DB;
 
 public class SlotElementView : BaseCollectionViewCell<SlotElementViewModel> {

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using DG.Tweening;
 using Cirrious.CrossCore;
 using SellaZo.Services;
-using SellaZo.Services.GameAgeServiceModel;
 using EvdaFen;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Affiliates;
 
 public class SlotOptions : MonoBehaviour
 {

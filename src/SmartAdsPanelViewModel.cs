@@ -1,12 +1,10 @@
 using System.Windows.Input;
 using Cirrious.MvvmCross.ViewModels;
 using EvdaFen.Services.Adcolony;
-using SellaZo.Draggable;
 using SellaZo.Models;
 using SellaZo.Models.DB;
 using SellaZo.Services;
 using UnityEngine;
-using EvdaFen.Extentions;
 using EvdaFen;
 
 /// <summary>

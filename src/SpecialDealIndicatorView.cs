@@ -1,10 +1,7 @@
-using SellaZo.Constants;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Binding.Unity;
 using Cirrious.MvvmCross.Unity.Views;
-using EvdaFen.State;
 using UnityEngine;
-using EvdaFen.BetaBackend.Connect;
 using Cirrious.CrossCore.WeakSubscription;
 
 [MvxUnityView("Views/UI/SpecialDealIndicatorView")]

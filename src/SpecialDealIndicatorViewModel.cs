@@ -6,7 +6,6 @@ using Cirrious.MvvmCross.ViewModels;
 using EvdaFen.Threading;
 using SellaZo.Services;
 using System.ComponentModel;
-using SolbeMex;
 
 public class SpecialDealIndicatorViewModel : BaseViewModel
 {

@@ -3,10 +3,8 @@ using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Binding.Unity.Views;
 using Cirrious.MvvmCross.Unity.Views;
 using DG.Tweening;
-using Maples.MvvmCross.Unity.Brushes;
 using EvdaFen.MvvmCross.ViewModels;
 using SellaZo.Models.DB;
-using SellaZo.MvvmCross.ViewModels;
 using System.Linq;
 using UnityEngine;
 

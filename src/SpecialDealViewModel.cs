@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Linq.Expressions;
 using System.Linq;
 
-using EvdaFen.SoundService;
 using Cirrious.CrossCore;
 using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.Binding.BindingContext;
@@ -20,16 +19,10 @@ using SellaZo.Models;
 using SellaZo.Models.DB;
 using SellaZo.Services;
 
-using EvdaFen.TileSelection;
-using EvdaFen.Logger;
-using EvdaFen.Native;
-using EvdaFen.Extensions;
 using EvdaFen.Services.Iap;
 using EvdaFen.CustomerService;
 using EvdaFen.Threading;
-using SellaZo.Contracts;
 
-using AD.Services;
 
 public class SpecialDealViewModel : BaseViewModel {
 

@@ -1,5 +1,4 @@
 using EvdaFen;
-using SellaZo.Controls;
 using SellaZo.Models.DB;
 using SellaZo.Services;
 using RAIN.Core;

@@ -1,7 +1,6 @@
 using Cirrious.CrossCore.Converters;
 using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.Binding.BindingContext;
-using Cirrious.MvvmCross.Binding.ExtensionMethods;
 using UnityEngine;
 using UIKit;
 using Cirrious.MvvmCross.Unity.Views;

@@ -3,7 +3,6 @@ using Cirrious.MvvmCross.Unity.Views;
 using Cirrious.MvvmCross.Binding;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.ViewModels;
-using RCCUtility;
 
 /// <summary>
 /// One bonus row in the VIP bonus list, showing a name and value.

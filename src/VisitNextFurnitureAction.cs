@@ -1,6 +1,5 @@
 using RAIN.Action;
 using RAIN.Core;
-using RAIN.Navigation;
 using UnityEngine;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using RAIN.Action;
 using RAIN.Core;
-using RAIN.Navigation;
 using RAIN.Representation;
 using UnityEngine;
 using System.Timers;

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using DG.Tweening;
 using Cirrious.MvvmCross.Binding.BindingContext;
-using EvdaFen.UI;
 using Cirrious.CrossCore.WeakSubscription;
 using SellaZo.Models.DB;
 

@@ -1,4 +1,3 @@
-using EvdaFen.UI;
 using Cirrious.MvvmCross.Unity.Views;
 using Cirrious.MvvmCross.Binding.Unity.Views;
 using Cirrious.MvvmCross.Binding.BindingContext;

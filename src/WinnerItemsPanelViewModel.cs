@@ -6,15 +6,11 @@ using System.Windows.Input;
 using Cirrious.MvvmCross.ViewModels;
 using SellaZo.Models.DB;
 using SellaZo.Services;
-using SellaZo.Mono.Services;
 using UnityEngine;
-using SellaZo.Library;
 using System.Collections.Generic;
 using System.Windows.Input;
 using Cirrious.MvvmCross.ViewModels;
 using SellaZo.Services;
-using SellaZo.Mono.Services;
-using SellaZo.Library;
 
 
 /// <summary>

@@ -1,5 +1,3 @@
-using GridFramework.Grids;
-using GridFramework.Projections;
 using GridFramework.Vectors;
 using UnityEngine;
 using Vectrosity;

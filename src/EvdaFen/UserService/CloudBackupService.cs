@@ -12,7 +12,6 @@ using EvdaFen.Net.Protocol;
 using SellaZo.Services;
 using UnityEngine;
 
-using EvdaFen.WebService.UserService;
 using Ionic.Zip;
 namespace EvdaFen.UserService
 {

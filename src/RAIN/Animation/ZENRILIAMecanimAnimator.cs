@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using RAIN.Animation;
-using RAIN.Animation.Mecanim;
 using RAIN.Motion;
 using RAIN.Serialization;
 using RAIN.Core;

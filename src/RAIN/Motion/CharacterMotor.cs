@@ -1,4 +1,3 @@
-using RAIN.Avatars;
 using RAIN.Core;
 using RAIN.Motion;
 using RAIN.Animation;

@@ -7,7 +7,6 @@ using EvdaFen.Data;
 using EvdaFen.Solvavo;
 
 using SellaZo.Models.DB;
-using SellaZo.DB;
 using UnityEngine;
 using PathologicalGames;
 using Random = UnityEngine.Random;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using SellaZo.Assets.Scripts;
 using SellaZo.Models.DB;
 using SellaZo.Services;
 using UnityExtensions;

@@ -1,22 +1,17 @@
 using System.Collections.Generic;
 
-using BestHTTP;
 using UnityEngine;
 
 
 using Cirrious.CrossCore;
 using SellaZo.Models;
 using SellaZo.Models.DB;
-using SellaZo.Models.Json;
 
 using EvdaFen.Solvavo;
-using EvdaFen.Extensions;
 using EvdaFen.Imaging;
 using EvdaFen.WebService;
 
 using ZipConstants = Pathfinding.Ionic.Zip.ZipConstants;
-using Pathfinding.Ionic.Zip;
-using Numerics;
 
 namespace SellaZo.Services
 {

@@ -1,6 +1,5 @@
 namespace SellaZo.Services {
     using AdvancedInspector;
-    using DG.Tweening.Core;
     using EvdaFen.Solvavo;
     using SellaZo.Models.DB;
     using System;

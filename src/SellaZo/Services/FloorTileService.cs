@@ -6,16 +6,10 @@ using System.Linq;
 using Cirrious.CrossCore;
 using SellaZo.Models.DB;
 using EvdaFen.Data;
-using EvdaFen.Diagnostics.Logging;
 using Rotorz.Tile;
 using EvdaFen.Loader;
 using EvdaFen.Threading;
 using SellaZo;
-using EvdaFen.Asset;
-using EvdaFen.Network.Http;
-using SellaZo.Models.Shop;
-using SellaZo.Resources;
-using SellaZo.Utils;
 
 namespace SellaZo.Services
 {

@@ -5,7 +5,6 @@ using Cirrious.MvvmCross.ViewModels;
 using EvdaFen.Data;
 using SellaZo.Models;
 using SellaZo.Models.DB;
-using SellaZo.Utils;
 using SQLite;
 using UnityEngine;
 

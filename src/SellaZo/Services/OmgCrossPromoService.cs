@@ -1,4 +1,3 @@
-using Mono.Data.SqliteClient;
 using EvdaFen.Diagnostics;
 using EvdaFen.SelbeTia;
 using System;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using EvdaFen.Data;
 using EvdaFen.IO;
-using EvdaFen.Validation;
-using EvdaFen.MappingSystem;
 using SellaZo.Models.DB;
 using Cirrious.CrossCore;
 

@@ -6,12 +6,10 @@ using SQLite;
 using C = UnityEngine.Debug;
 using EvdaFen;
 using EvdaFen.Data;
-using EvdaFen.CrossPromo;
 using EvdaFen.Threading;
 using UnityEngine;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
-using Cirrious.MvvmCross.Community.Plugins.Sqlite;
 using SellaZo.Models.DB;
 using EvdaFen.IO;
 

@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using SellaZo.Models.DB;
-using SellaZo.Models.DB.Helper;
 using EvdaFen.IO;
 using UnityEngine;
-using SellaZo.Localization;
 using SellaZo.Models;
 using Cirrious.CrossCore;
 

@@ -5,12 +5,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using RAIN.Core;
 using SellaZo.Models.DB;
-using SellaZo.ViewModels.Elements;
-using SellaZo.Models.DB.Contract;
 using SellaZo.Services;
-using DressUp;
 
-using SellaZo.Services.OmgEvent;
 
 
 namespace SellaZo.ViewModels

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MiniJSON;
 using System;
 using EvdaFen.Net.Datamodel;
 using EvdaFen.Net.Protocol;

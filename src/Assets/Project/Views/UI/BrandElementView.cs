@@ -1,11 +1,7 @@
 using Cirrious.MvvmCross.Views;
 using Cirrious.MvvmCross.Unity.Views;
 using Cirrious.MvvmCross.Binding.BindingContext;
-using Cirrious.MvvmCross.Unity.Presenters.Attributes;
 using Cirrious.CrossCore.WeakSubscription;
-using Cirrious.MvvmCross.Binding.Attributes;
-using Cirrious.MvvmCross.ShareViewModels;
-using Cirrious.MvvmCross.Binding.Unity.ExtensionMethods;
 
 namespace Assets.Project.Views.UI
 {

@@ -2,7 +2,6 @@ using System.Linq;
 using System.ComponentModel;
 using Cirrious.CrossCore.Converters;
 using Cirrious.MvvmCross.Binding.BindingContext;
-using Cirrious.MvvmCross.Binding.Binders;
 using Cirrious.CrossCore;
 using Cirrious.CrossCore.WeakSubscription;
 using DG.Tweening;

@@ -1,7 +1,6 @@
 using System;
 using Cirrious.MvvmCross.Binding.Bindings.Target;
 using Cirrious.CrossCore.Platform;
-using System.Windows.Interactivity;
 namespace Cirrious.MvvmCross.Binding.Unity.Target
 {
     /// <summary>
