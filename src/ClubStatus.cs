@@ -1,10 +1,10 @@
 /// <summary>
-/// Where the player stands with clubs, as ClubService last learnt it from the server.
+/// Where the player stands with clubs, as the club service last learned it.
 /// </summary>
 public enum ClubStatus
 {
-	DISCONNECTED,
-	NOCLUB,
-	YESCLUB,
-	JOINNED,
+    DISCONNECTED,
+    NOCLUB,
+    YESCLUB,
+    JOINNED
 }
