@@ -97,6 +97,16 @@ namespace Http
 
         public void Cancel() { _cancel.Cancel(); }
 
+        /// <summary>Lets the connection go: a response still being read is closed.</summary>
+        public void CloseConnection()
+        {
+            lock (_lock)
+            {
+                if (_message != null) _message.Dispose();
+                _message = null;
+            }
+        }
+
         public void Dispose()
         {
             _cancel.Cancel();

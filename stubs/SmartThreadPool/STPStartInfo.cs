@@ -1,4 +1,4 @@
-// Stand-in for SmartThreadPool's STPStartInfo (the pool's thread limits and thread priority).
+// Stand-in for SmartThreadPool's STPStartInfo (the pool's thread limits, thread priority and default work item priority).
 using System.Threading;
 
 namespace Amib.Threading
@@ -10,5 +10,7 @@ namespace Amib.Threading
         public int MaxWorkerThreads { get; set; } = 25;
         public int MinWorkerThreads { get; set; } = 0;
         public ThreadPriority ThreadPriority { get; set; } = ThreadPriority.Normal;
+        /// <summary>The priority of work items queued without one.</summary>
+        public WorkItemPriority WorkItemPriority { get; set; } = WorkItemPriority.Normal;
     }
 }

@@ -18,6 +18,7 @@ namespace Amib.Threading
         readonly Queue<WorkItem<object>>[] _queues = Enumerable.Range(0, 5).Select(_ => new Queue<WorkItem<object>>()).ToArray();
         readonly object _lock = new object();
         int _threads, _busy;
+        bool _shutdown;
 
         public SmartThreadPool() : this(new STPStartInfo()) { }
 
@@ -36,7 +37,12 @@ namespace Amib.Threading
         /// <summary>Work items waiting in the queue.</summary>
         public int WorkItemsCount { get { lock (_lock) return _queues.Sum(q => q.Count); } }
 
-        public IWorkItemResult QueueWorkItem(Action action, WorkItemPriority priority = WorkItemPriority.Normal)
+        public IWorkItemResult QueueWorkItem(Action action)
+        {
+            return QueueWorkItem(action, _info.WorkItemPriority);
+        }
+
+        public IWorkItemResult QueueWorkItem(Action action, WorkItemPriority priority)
         {
             var item = new WorkItem<object>(this, () => { action(); return null; });
             lock (_lock)
@@ -62,6 +68,17 @@ namespace Amib.Threading
                     while (q.Count > 0) q.Dequeue().Cancel();
         }
 
+        /// <summary>Cancels the queued items and ends the threads once their running items finish.</summary>
+        public void Shutdown()
+        {
+            Cancel();
+            lock (_lock)
+            {
+                _shutdown = true;
+                Monitor.PulseAll(_lock);
+            }
+        }
+
         void StartThread()
         {
             _threads++;
@@ -76,7 +93,7 @@ namespace Amib.Threading
                 lock (_lock)
                 {
                     while ((next = _queues.Reverse().Where(q => q.Count > 0).Select(q => q.Dequeue()).FirstOrDefault()) == null)
-                        if (!Monitor.Wait(_lock, _info.IdleTimeout) && _threads > _info.MinWorkerThreads)
+                        if (_shutdown || (!Monitor.Wait(_lock, _info.IdleTimeout) && _threads > _info.MinWorkerThreads))
                         {
                             _threads--;
                             return;

@@ -67,7 +67,7 @@ namespace EvdaFen.WebService
 			}
 			isTrackingStateChange = true;
 			
-			var prio = (int)ParallelBundleUpdateServiceThreadManager.ThreadPoolChannel.Regular;
+			var prio = (int)ParallelBundleUpdateServiceThreadManager.ThreadPoolChannel.Main;
 			if (TrackStateChangeAction == null)
 			{
 				TrackStateChangeAction = TrackStateChange;

@@ -293,6 +293,6 @@ namespace EvdaFen.Net.FileDownloader
         /// <summary>
         /// Returns true if internet connection is available
         /// </summary>
-        protected bool IsInternetConnectionAvailable { get { return global::HttpRequest.IsInternetConnectionAvailable; } }
+        protected bool IsInternetConnectionAvailable { get { return HttpRequest.IsInternetConnectionAvailable; } }
     }
 }
