@@ -97,15 +97,8 @@ namespace Http
 
         public void Cancel() { _cancel.Cancel(); }
 
-        /// <summary>Lets the connection go: a response still being read is closed.</summary>
-        public void CloseConnection()
-        {
-            lock (_lock)
-            {
-                if (_message != null) _message.Dispose();
-                _message = null;
-            }
-        }
+        /// <summary>Ends the kept connection: the response being read, if any, is dropped.</summary>
+        public void CloseConnection() { Dispose(); }
 
         public void Dispose()
         {

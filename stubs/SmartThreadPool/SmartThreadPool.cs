@@ -18,7 +18,6 @@ namespace Amib.Threading
         readonly Queue<WorkItem<object>>[] _queues = Enumerable.Range(0, 5).Select(_ => new Queue<WorkItem<object>>()).ToArray();
         readonly object _lock = new object();
         int _threads, _busy;
-        bool _shutdown;
 
         public SmartThreadPool() : this(new STPStartInfo()) { }
 
@@ -37,17 +36,12 @@ namespace Amib.Threading
         /// <summary>Work items waiting in the queue.</summary>
         public int WorkItemsCount { get { lock (_lock) return _queues.Sum(q => q.Count); } }
 
-        public IWorkItemResult QueueWorkItem(Action action)
-        {
-            return QueueWorkItem(action, _info.WorkItemPriority);
-        }
-
-        public IWorkItemResult QueueWorkItem(Action action, WorkItemPriority priority)
+        public IWorkItemResult QueueWorkItem(Action action, WorkItemPriority? priority = null)
         {
             var item = new WorkItem<object>(this, () => { action(); return null; });
             lock (_lock)
             {
-                _queues[(int)priority].Enqueue(item);
+                _queues[(int)(priority ?? _info.WorkItemPriority)].Enqueue(item);
                 int waiting = _queues.Sum(q => q.Count);
                 if (_threads - _busy < waiting && _threads < Math.Max(1, _info.MaxWorkerThreads)) StartThread();
                 Monitor.PulseAll(_lock);
@@ -68,7 +62,7 @@ namespace Amib.Threading
                     while (q.Count > 0) q.Dequeue().Cancel();
         }
 
-        /// <summary>Cancels the queued items and ends the threads once their running items finish.</summary>
+        /// <summary>Cancels the queued items; idle workers end, running items finish.</summary>
         public void Shutdown()
         {
             Cancel();
@@ -78,6 +72,8 @@ namespace Amib.Threading
                 Monitor.PulseAll(_lock);
             }
         }
+
+        bool _shutdown;
 
         void StartThread()
         {

@@ -3,8 +3,7 @@ using System.IO;
 namespace EvdaFen.IO
 {
     /// <summary>
-    /// Reads a file of the streaming assets (by name, through FileRequestManager) or any file (by
-    /// absolute path), whole into Data or as a stream.
+    /// Reads one content file, by name through FileRequestManager or by absolute path.
     /// </summary>
     public class FileRequest
     {
@@ -27,7 +26,7 @@ namespace EvdaFen.IO
 
         public Stream LoadAbsoluteAsStream(string path)
         {
-            return new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+            return File.OpenRead(path);
         }
     }
 }

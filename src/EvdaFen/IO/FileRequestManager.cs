@@ -3,8 +3,8 @@ using System.IO;
 namespace EvdaFen.IO
 {
     /// <summary>
-    /// Finds the files of the streaming assets by name: the copy in the storage's streaming assets
-    /// folder (downloaded or placed there) comes before the one shipped with the application.
+    /// Finds the game's content files by name: a file downloaded or extracted into the writable
+    /// streaming assets folder wins over the one shipped with the application.
     /// </summary>
     public static class FileRequestManager
     {
@@ -22,18 +22,19 @@ namespace EvdaFen.IO
             PlatformFileUtilities = platformFileUtilities;
         }
 
-        public static bool FileExists(string fileName)
-        {
-            return File.Exists(StoragePath.GetStreamingAssetsPath(fileName)) || PlatformFileUtilities.FileExists(fileName);
-        }
-
         /// <summary>
-        /// The full path of the file of that name.
+        /// The full path of the named file: the writable copy when there is one, else the shipped one.
         /// </summary>
         public static string FilePath(string fileName)
         {
-            string stored = StoragePath.GetStreamingAssetsPath(fileName);
-            return File.Exists(stored) ? stored : StoragePath.GetApplicationStreamingAssetsPath(fileName);
+            var storage = StoragePath ?? EvdaFen.IO.StoragePath.Instance;
+            var written = storage.GetStreamingAssetsPath(fileName);
+            return File.Exists(written) ? written : storage.GetApplicationStreamingAssetsPath(fileName);
+        }
+
+        public static bool FileExists(string fileName)
+        {
+            return File.Exists(FilePath(fileName));
         }
     }
 }

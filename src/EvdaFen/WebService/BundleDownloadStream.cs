@@ -1,69 +1,78 @@
 using System;
 using System.Collections.Generic;
-using Amib.Threading;
 
 namespace EvdaFen.WebService
 {
     /// <summary>
-    /// One download stream of the parallel bundle update service: while activated, it takes the
-    /// next queued bundle file of its accepted types, downloads and extracts it on the download
-    /// thread pool, takes it off the queue (complete, or in error when a step failed) and goes on
-    /// with the next, until no file of its types is queued.
+    /// One download chain of the parallel service: takes the next queued bundle file of its accepted
+    /// types, downloads it on the download pool and hands it to the extraction manager; once
+    /// extracted, the file's md5 goes into the bundle history and the file is complete. Goes on with
+    /// the next file until the queues are empty or the stream is deactivated. A failed download or
+    /// extraction marks the file in error and leaves it queued, so resuming the download requeues it.
     /// </summary>
     [Serializable]
     public class BundleDownloadStream : IBundleDownloadStream
     {
-        public BundleDownloadStream(ParallelBundleUpdateService parallelBundleUpdateService, List<ParallelBundleUpdateService.BundleTypes> acceptedBundleTypes)
-            : base(parallelBundleUpdateService)
+        public BundleDownloadStream(ParallelBundleUpdateService ParallelBundleUpdateService, List<ParallelBundleUpdateService.BundleTypes> acceptedBundleTypes)
+            : base(ParallelBundleUpdateService)
         {
             AcceptedBundleTypes = acceptedBundleTypes;
-            State = ProgressState.Idle;
         }
-
-        public BundleFileInfo CurrentBundleFile { get; private set; }
 
         protected override void DownloadNextFile()
         {
-            if (IsDownloading || ParallelBundleUpdateService == null)
+            var service = ParallelBundleUpdateService;
+            if (service == null)
                 return;
 
-            BundleFileInfo bfi = GetNextBundleFile();
-            CurrentBundleFile = bfi;
-            if (bfi == null)
+            BundleFileInfo bfi;
+            lock (this)
             {
-                State = ProgressState.Idle;
-                return;
+                if (IsDownloading)
+                    return;
+                bfi = GetNextBundleFile();
+                if (bfi == null)
+                {
+                    State = ProgressState.Idle;
+                    return;
+                }
+                IsDownloading = true;
+                State = ProgressState.Downloading;
             }
 
-            IsDownloading = true;
-            State = ProgressState.Downloading;
-            var service = ParallelBundleUpdateService;
-            ParallelBundleUpdateServiceThreadManager.GetSmartThreadPool(ParallelBundleUpdateServiceThreadManager.ThreadPoolChannel.Download).QueueWorkItem(() =>
+            ParallelBundleUpdateServiceThreadManager.StartThread(ParallelBundleUpdateServiceThreadManager.ThreadPoolChannel.Download, () =>
             {
-                ProgressState result = ProgressState.Error;
+                var finalState = ProgressState.Error;
                 try
                 {
                     if (service.DownloadBundleFileInfo_Task(bfi))
                     {
-                        State = ProgressState.Extracting;
-                        if (service.ExtractBundleFileInfo_Task(bfi))
-                            result = ProgressState.Complete;
+                        finalState = ProgressState.Extracting;
+                        service.BundleFileExtractionManager.EnqueueBundleFile(bfi, task =>
+                        {
+                            if (task.State == BundleFileExtractionState.Complete)
+                            {
+                                service.BundleHistoryInfo.SetOrRemoveMd5(bfi.Name, bfi.Md5);
+                                service.DequeueBundleFile(bfi, true, ProgressState.Complete);
+                            }
+                            else if (task.State == BundleFileExtractionState.Error)
+                                service.BundleFileDownloadProgressManager.GetOrCreate(bfi).State = ProgressState.Error;
+                        });
                     }
                 }
                 catch (Exception e)
                 {
-                    Debug.LogException(e);
+                    Debug.LogWarning("download of {0} failed: {1}", bfi.Name, e.Message);
                 }
-                finally
+                if (finalState == ProgressState.Error)
+                    service.BundleFileDownloadProgressManager.GetOrCreate(bfi).State = ProgressState.Error;
+                lock (this)
                 {
-                    service.DequeueBundleFile(bfi, true, result);
-                    CurrentBundleFile = null;
                     IsDownloading = false;
+                    State = finalState;
                 }
                 if (IsActivated)
                     ProceedNextDownload();
-                else
-                    State = ProgressState.Idle;
             });
         }
     }
