@@ -7,6 +7,7 @@ using EvdaFen.IO;
 using SellaZo.Models.DB;
 using SQLite;
 using Xunit;
+using SelbeTiaRows = SelbeTia.Models.DB.IDataAccessObjectExtensionMethods;
 
 namespace Game.Tests
 {
@@ -119,6 +120,29 @@ namespace Game.Tests
             prefs.DeleteAll();
             Assert.False(prefs.HasKey("name"));
             prefs.Close();
+        }
+
+        [Fact]
+        public void SelbeTiaDatabaseCreatesItsTablesAndItsRowsUseItsConnection()
+        {
+            StoragePath.Instantiate();
+            var db = new EvdaFen.SelbeTia.SelbeTiaDBConnection { Name = "selbetia" + Guid.NewGuid().ToString("N") + ".db" };
+            ISQLiteConnection seen = null;
+            db.ConnectDB(c => seen = c);
+            Assert.Same(db.Connection, seen);
+            Assert.Same(seen, SelbeTiaRows.Connection);
+
+            var schedule = new SelbeTia.Models.DB.EventSchedule { EsId = 11, EId = 2, Enable = "1" };
+            Assert.True(SelbeTiaRows.Create(schedule));
+            schedule.Enable = "0";
+            Assert.True(SelbeTiaRows.Save(schedule));
+            Assert.Equal("0", seen.Find<SelbeTia.Models.DB.EventSchedule>(11).Enable);
+            Assert.True(SelbeTiaRows.Remove(schedule));
+            Assert.False(SelbeTiaRows.Save(schedule));
+            Assert.Equal(0, seen.ExecuteScalar<int>("select count(*) from player_state_record"));
+
+            db.Remove();
+            Assert.Null(SelbeTiaRows.Connection);
         }
     }
 }
