@@ -231,6 +231,29 @@ public class GameController : MonoBehaviour
             || IsVipLevelupShowing || IsDialogPlaying || IsDressupTabOpen || IsDecorateTabOpen || IsOrderTabOpen);
     }
 
+    /// <summary>
+    /// The icon of a currency: ticket, gem, and coin for the others.
+    /// </summary>
+    public string GetCurrencySpriteName(CurrencyType currencyType)
+    {
+        return currencyType == CurrencyType.CURRENCY_TICKET ? "ticket" : (currencyType == CurrencyType.CURRENCY_GEM ? "gem" : "coin");
+    }
+
+    public bool IsDialogCameraRunning
+    {
+        get { return DialogCamera != null && DialogCamera.gameObject.activeSelf; }
+    }
+
+    public void TurnOnDialogCamera()
+    {
+        DialogCamera.gameObject.SetActive(true);
+    }
+
+    public void TurnOffDialogCamera()
+    {
+        DialogCamera.gameObject.SetActive(false);
+    }
+
     public void SetCurrentBoutiqueId(int boutiqueId)
     {
         if (CurrentBoutiqueId == boutiqueId)
