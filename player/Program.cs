@@ -47,7 +47,8 @@ namespace Player
         /// <summary>
         /// The settings the engine's player takes from its surroundings: the assets folder (the
         /// repository's src/Assets unless GAME_ASSETS_DIR is set) and the game servers' address
-        /// (GAME_SERVER_URL, this machine by default).
+        /// (GAME_SERVER_URL, this machine by default, where the game-server stand-in is started
+        /// when nothing listens there yet).
         /// </summary>
         static void Configure()
         {
@@ -63,6 +64,8 @@ namespace Player
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_SERVER_URL")))
                 Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:8787/");
             Console.WriteLine("player: assets " + Environment.GetEnvironmentVariable("GAME_ASSETS_DIR") + ", servers " + Environment.GetEnvironmentVariable("GAME_SERVER_URL"));
+            if (GameServerStandIn.GameServer.StartFromSetting() != null)
+                Console.WriteLine("player: game-server stand-in started at " + Environment.GetEnvironmentVariable("GAME_SERVER_URL"));
         }
 
         /// <summary>
