@@ -123,16 +123,19 @@ namespace Player
             NewObject("NotificationController", "NotificationController", "NotificationController");
             NewObject("GAv4", "GoogleAnalyticsV4, Stubs", "GA");
             GameObject ui = NewObject("UI Root", "UIRoot, Stubs", "Untagged");
-            GameObject uiCamera = NewObject("Camera", "UICamera, Stubs", "Untagged");
-            uiCamera.AddComponent<Camera>();
+            GameObject uiCamera = NewObject("Camera", "UICamera, Stubs", "Untagged", go => go.AddComponent<Camera>());
             uiCamera.transform.parent = ui.transform;
             NewObject("Main Camera", "UnityEngine.Camera, Stubs", "MainCamera");
             NewObject("WorldOverlayCamera", "UnityEngine.Camera, Stubs", "WorldOverlayCamera");
             GameObject dialogCamera = NewObject("DialogCamera", "UnityEngine.Camera, Stubs", "DialogCamera");
+            GameObject capturer = NewObject("ScreenCapturer", "EvdaFen.ScreenCapturer, Game", "Untagged", go => go.AddComponent<Camera>());
+            GameObject orthographicCapturer = NewObject("OthographicScreenCapturer", "EvdaFen.ScreenCapturer, Game", "Untagged", go => go.AddComponent<Camera>());
             NewObject("GameController", "GameController", "Untagged", go =>
             {
                 var controller = go.GetComponent<GameController>();
                 controller.DialogCamera = dialogCamera.GetComponent<Camera>();
+                controller.ScreenCapturer = capturer.GetComponent<EvdaFen.ScreenCapturer>();
+                controller.OthographicScreenCapturer = orthographicCapturer.GetComponent<EvdaFen.ScreenCapturer>();
                 controller.Entrance = new GameObject("Entrance").transform;
                 controller.SpawnPoint = new GameObject("SpawnPoint").transform;
                 controller.Entrance.parent = controller.SpawnPoint.parent = go.transform;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using EvdaFen;
 using EvdaFen.IO;
+using SellaZo.Services;
 using UnityEngine;
 using UnityEngine.Events;
 using Debug = UnityEngine.Debug;
@@ -104,6 +105,8 @@ public class GameController : MonoBehaviour
     public Transform Entrance;
     public Transform SpawnPoint;
     public Camera DialogCamera;
+    public ScreenCapturer ScreenCapturer;
+    public ScreenCapturer OthographicScreenCapturer;
 
     // What is showing or open.
     public bool IsAlertViewShowing;
@@ -129,6 +132,9 @@ public class GameController : MonoBehaviour
     public bool AssistTask;
     public bool switchingMap;
     public RewardAdsMode CurrentRewardAdsMode;
+
+    public readonly SoundService SoundService = new SoundService();
+    public readonly QueuePopupService QueuePopupService = new QueuePopupService();
 
     public bool Inited { get; private set; }
     public int CurrentBoutiqueId { get; private set; }
