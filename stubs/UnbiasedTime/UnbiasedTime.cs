@@ -23,7 +23,7 @@ public class UnbiasedTime
     /// <summary>
     /// Local time counted from the start with a monotonic clock.
     /// </summary>
-    public DateTime Now(bool updateOffset)
+    public DateTime Now(bool updateOffset = false)
     {
         DateTime now = _start + _elapsed.Elapsed;
         if (updateOffset)
