@@ -81,5 +81,17 @@ namespace Game.Tests
             Assert.False(new SoundService().SFXOn);
             nextRun.SFXOn = true;
         }
+
+        [Fact]
+        public void StatusBarConversionsFormatAndCompareByValue()
+        {
+            var culture = System.Globalization.CultureInfo.InvariantCulture;
+            Assert.Equal("Lv7", Converters.StringFormat.Convert(7, typeof(string), "Lv{0}", culture));
+            Assert.Equal(false, Converters.NotEqualTo.Convert(0L, typeof(bool), 0, culture));
+            Assert.Equal(true, Converters.NotEqualTo.Convert("hi", typeof(bool), string.Empty, culture));
+            Assert.Equal(true, Converters.GreaterThanOrEqualTo.Convert(5, typeof(bool), 5, culture));
+            Assert.Equal(false, Converters.GreaterThan.Convert(5, typeof(bool), 5, culture));
+            Assert.Equal("12,500", new Converters.DecimalFormat().Convert(12500, typeof(string), "N0", culture));
+        }
     }
 }
