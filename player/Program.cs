@@ -47,7 +47,8 @@ namespace Player
         /// <summary>
         /// The settings the engine's player takes from its surroundings: the assets folder (the
         /// repository's src/Assets unless GAME_ASSETS_DIR is set) and the game servers' address
-        /// (GAME_SERVER_URL, this machine by default).
+        /// (GAME_SERVER_URL, this machine by default, where the game-server stand-in is started
+        /// when nothing listens there yet).
         /// </summary>
         static void Configure()
         {
@@ -63,6 +64,8 @@ namespace Player
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_SERVER_URL")))
                 Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:8787/");
             Console.WriteLine("player: assets " + Environment.GetEnvironmentVariable("GAME_ASSETS_DIR") + ", servers " + Environment.GetEnvironmentVariable("GAME_SERVER_URL"));
+            if (GameServerStandIn.GameServer.StartFromSetting() != null)
+                Console.WriteLine("player: game-server stand-in started at " + Environment.GetEnvironmentVariable("GAME_SERVER_URL"));
         }
 
         /// <summary>
@@ -120,16 +123,19 @@ namespace Player
             NewObject("NotificationController", "NotificationController", "NotificationController");
             NewObject("GAv4", "GoogleAnalyticsV4, Stubs", "GA");
             GameObject ui = NewObject("UI Root", "UIRoot, Stubs", "Untagged");
-            GameObject uiCamera = NewObject("Camera", "UICamera, Stubs", "Untagged");
-            uiCamera.AddComponent<Camera>();
+            GameObject uiCamera = NewObject("Camera", "UICamera, Stubs", "Untagged", go => go.AddComponent<Camera>());
             uiCamera.transform.parent = ui.transform;
             NewObject("Main Camera", "UnityEngine.Camera, Stubs", "MainCamera");
             NewObject("WorldOverlayCamera", "UnityEngine.Camera, Stubs", "WorldOverlayCamera");
             GameObject dialogCamera = NewObject("DialogCamera", "UnityEngine.Camera, Stubs", "DialogCamera");
+            GameObject capturer = NewObject("ScreenCapturer", "EvdaFen.ScreenCapturer, Game", "Untagged", go => go.AddComponent<Camera>());
+            GameObject orthographicCapturer = NewObject("OthographicScreenCapturer", "EvdaFen.ScreenCapturer, Game", "Untagged", go => go.AddComponent<Camera>());
             NewObject("GameController", "GameController", "Untagged", go =>
             {
                 var controller = go.GetComponent<GameController>();
                 controller.DialogCamera = dialogCamera.GetComponent<Camera>();
+                controller.ScreenCapturer = capturer.GetComponent<EvdaFen.ScreenCapturer>();
+                controller.OthographicScreenCapturer = orthographicCapturer.GetComponent<EvdaFen.ScreenCapturer>();
                 controller.Entrance = new GameObject("Entrance").transform;
                 controller.SpawnPoint = new GameObject("SpawnPoint").transform;
                 controller.Entrance.parent = controller.SpawnPoint.parent = go.transform;
