@@ -1,0 +1,6 @@
+/// <summary>
+/// Current state of an ElvoriaGameObject as reported to OnStateChanged.
+/// </summary>
+public enum State
+{
+}
