@@ -1,7 +1,7 @@
 using System;
 using SellaZo.Services;
 using Xunit;
-using State = SellaZo.Services.QueuePopupService.QueuePopupState;
+using PopupState = SellaZo.Services.QueuePopupService.QueuePopupState;
 
 namespace Game.Tests
 {
@@ -20,19 +20,19 @@ namespace Game.Tests
         public void PopupStatesLeaveTheQueueInTheOrderTheyCameAndNoneWhenEmpty()
         {
             var queue = new QueuePopupService();
-            queue.EnqueuePopupState(State.SalesReport);
-            queue.EnqueuePopupState(State.Levelup);
-            queue.EnqueuePopupState(State.SalesReport);
+            queue.EnqueuePopupState(PopupState.SalesReport);
+            queue.EnqueuePopupState(PopupState.Levelup);
+            queue.EnqueuePopupState(PopupState.SalesReport);
 
-            Assert.True(queue.IsPopupStateAtTop(State.SalesReport));
+            Assert.True(queue.IsPopupStateAtTop(PopupState.SalesReport));
             Assert.True(queue.HaveLevelUpPopupInQueue());
-            Assert.Equal(State.SalesReport, queue.DequeuePopupState());
-            Assert.Equal(State.Levelup, queue.DequeuePopupState());
+            Assert.Equal(PopupState.SalesReport, queue.DequeuePopupState());
+            Assert.Equal(PopupState.Levelup, queue.DequeuePopupState());
             Assert.False(queue.HaveLevelUpPopupInQueue());
-            Assert.Equal(State.SalesReport, queue.DequeuePopupState());
+            Assert.Equal(PopupState.SalesReport, queue.DequeuePopupState());
             Assert.Equal(0, queue.QueueCount);
-            Assert.Equal(State.None, queue.DequeuePopupState());
-            Assert.False(queue.IsPopupStateAtTop(State.None));
+            Assert.Equal(PopupState.None, queue.DequeuePopupState());
+            Assert.False(queue.IsPopupStateAtTop(PopupState.None));
         }
 
         [Fact]
