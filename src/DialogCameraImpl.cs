@@ -41,7 +41,7 @@ public class DialogCameraImpl : DressupCameraImpl
 
     #region IDressupCamera Methods
 
-    public SellaZo.Services.DialogCharacter GetDialogCharacter()
+    public override SellaZo.Services.DialogCharacter GetDialogCharacter()
     {
         return _DialogCharacter;
     }
@@ -86,13 +86,13 @@ public class DialogCameraImpl : DressupCameraImpl
     /// <summary>
     /// This method is called when the Dressup is being closed. All the cleanup goes here.
     /// </summary>
-    public void OnClose()
+    public override void OnClose()
     {
         GameController.Instance.CharacterService.RemoveDialogCharacter(_DialogCharacter);
         TurnOffCamera();
     }
 
-    public void PrepareSnapshot()
+    public override void PrepareSnapshot()
     {
         // The mask, position and depth are saved before being overwritten, so that
         // RestoreAfterSnapshot can put them back.
@@ -117,7 +117,7 @@ public class DialogCameraImpl : DressupCameraImpl
         _DialogCharacter.CharacterComponent.gameObject.transform.localRotation = Quaternion.identity;
     }
 
-    public void RestoreAfterSnapshot()
+    public override void RestoreAfterSnapshot()
     {
         _DialogCharacter.CharacterComponent.gameObject.transform.localPosition = _oldCharPos;
         _DialogCharacter.CharacterComponent.gameObject.transform.localScale = _oldCharScale;

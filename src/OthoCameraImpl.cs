@@ -35,7 +35,7 @@ public class OthoCameraImpl : DressupCameraImpl
 
     #region IDressupCamera Methods
 
-    public SellaZo.Services.DialogCharacter GetDialogCharacter()
+    public override SellaZo.Services.DialogCharacter GetDialogCharacter()
     {
         return _DialogCharacter;
     }
@@ -73,7 +73,7 @@ public class OthoCameraImpl : DressupCameraImpl
     /// <summary>
     /// This method is called when the Dressup is being closed. All the cleanup goes here.
     /// </summary>
-    public void OnClose()
+    public override void OnClose()
     {
         // The character is removed before the camera is turned off, so nothing created here
         // outlives the dressup screen.
@@ -81,12 +81,12 @@ public class OthoCameraImpl : DressupCameraImpl
         TurnOffCamera();
     }
 
-    public void PrepareSnapshot()
+    public override void PrepareSnapshot()
     {
         GameController.Instance.OrthographicCameraSetup.SetupDressupSnapshotCamera();
     }
 
-    public void RestoreAfterSnapshot()
+    public override void RestoreAfterSnapshot()
     {
         // The snapshot settings are reverted and then the dressup setup is reapplied, because
         // reverting alone does not restore the dressup framing.

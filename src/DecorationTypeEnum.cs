@@ -1,0 +1,9 @@
+/// <summary>
+/// What kind of decoration an IDecorationElement stands for.
+/// </summary>
+public enum DecorationTypeEnum
+{
+    Furniture,
+    FloorTile,
+    Wallpaper
+}
