@@ -3,6 +3,7 @@ using SellaZo.Services;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using AnimLayers = EvdaFen.Solvavo.Character.AnimLayers;
 
 /// <summary>
 /// Says where an animation clip comes from; an empty Path means no override for that slot.

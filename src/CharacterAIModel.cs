@@ -51,6 +51,14 @@ public class CharacterAIModel : CustomAIElement
     }
 
     /// <summary>
+    /// The character's state for the debug gizmo; a character kind with a gizmo state tells it.
+    /// </summary>
+    public virtual string GetGizmoStateString()
+    {
+        return string.Empty;
+    }
+
+    /// <summary>
     /// Resolved lazily through Mvx on first access and cached; throws instead of returning null so
     /// callers never have to check for it.
     /// </summary>

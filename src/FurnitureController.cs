@@ -7,6 +7,7 @@ using DG.Tweening;
 using AdvancedInspector;
 using EvdaFen.Diagnostics;
 using SellaZo.Models.DB;
+using Animation = UnityEngine.Animation;
 
 ///<summary>
 /// Notice: 

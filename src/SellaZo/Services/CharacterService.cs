@@ -15,6 +15,7 @@ using System.Collections.ObjectModel;
 using Cirrious.MvvmCross.ViewModels;
 
 using System.Linq.Expressions;
+using Character = SellaZo.Models.DB.Character;
 
 
 namespace SellaZo.Services

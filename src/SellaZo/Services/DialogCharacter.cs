@@ -8,6 +8,7 @@ using EvdaFen.Solvavo;
 using EvdaFen.WebService;
 using EvdaFen.Imaging;
 using UnityExtensions;
+using Animation = UnityEngine.Animation;
 
 namespace SellaZo.Services
 {

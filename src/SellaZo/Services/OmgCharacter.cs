@@ -9,6 +9,7 @@ using EvdaFen;
 using EvdaFen.Solvavo;
 using SellaZo.Models.DB;
 using Cirrious.MvvmCross.ViewModels;
+using Character = SellaZo.Models.DB.Character;
 
 namespace SellaZo.Services
 {

@@ -1,0 +1,12 @@
+/// <summary>
+/// What a staff task asks a staff member to do.
+/// </summary>
+public enum HandleActionType
+{
+    Stock,
+    CleanUp,
+    ReceiveMoney,
+    WorkRegister,
+    Assist,
+    Advice
+}
