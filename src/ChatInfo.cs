@@ -5,7 +5,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Globalization;
-using SellaZo.ViewModels;
 
 using SellaZo.Models;
 using EvdaFen;

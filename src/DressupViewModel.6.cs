@@ -11,12 +11,6 @@ using UnityEngine;
 
 public partial class DressupViewModel : BaseViewModel, IDressupViewModel
 {
-	public bool FilterEnabled
-	{
-		get;
-		set;
-	}
-
     public void Filter(FilterParm DressupFiliterParm)
     {
         // Until the filter option sets have loaded, nothing is filtered and the current list stays

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using ui = SellaZo.Services.UserInterfaceService;
 
 
 public partial class DressupViewModel : BaseViewModel, IDressupViewModel {

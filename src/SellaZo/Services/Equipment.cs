@@ -11,7 +11,6 @@ using EvdaFen.Solvavo;
 using EvdaFen.Imaging;
 using EvdaFen.WebService;
 
-using ZipConstants = Pathfinding.Ionic.Zip.ZipConstants;
 
 namespace SellaZo.Services
 {

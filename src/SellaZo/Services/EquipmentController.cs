@@ -9,6 +9,8 @@ namespace SellaZo.Services {
     using System.Linq;
     using UnityEngine;
     using Debug = UnityEngine.Debug;
+    using Animation = UnityEngine.Animation;
+    using Character = EvdaFen.Solvavo.Character;
 
     /// <summary>
     /// Dresses one character. It tracks equipped items, the material customizers they applied,

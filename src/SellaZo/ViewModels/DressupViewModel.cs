@@ -9,8 +9,6 @@ using SellaZo.Services;
 
 
 
-namespace SellaZo.ViewModels
-{
     public partial class DressupViewModel : BaseViewModel, IDressupViewModel
     {
         /// <summary>
@@ -746,4 +744,3 @@ namespace SellaZo.ViewModels
                 }, TransactionPlace.EARLY_UNLOCK_DRESS);
         }
     }
-}

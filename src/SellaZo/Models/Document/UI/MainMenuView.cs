@@ -9,7 +9,6 @@ using SellaZo.Models.DB;
 using SellaZo.Models.Document;
 using SellaZo.Models.Document.UI;
 using SellaZo.Services;
-using SellaZo.ViewModels;
 using Cirrious.MvvmCross.ViewModels;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Unity.Views;
