@@ -1,10 +1,11 @@
 /// <summary>
-/// What a tap on a character in the boutique does: the normal actions, moving, assisting or asking for advice.
+/// The mode of the character list: plain, moving a character, or choosing one to assist or
+/// advise.
 /// </summary>
 public enum CharacterCollectionViewMode
 {
-	Normal,
-	Move,
-	Assist,
-	Advice,
+    Normal,
+    Move,
+    Assist,
+    Advice
 }
