@@ -12,19 +12,13 @@ public class SoundService
 	public bool MusicOn
 	{
 		get { return PlayerPrefs.GetInt(MusicOnKey, 1) == 1; }
-		set
-		{
-			PlayerPrefs.SetInt(MusicOnKey, value ? 1 : 0);
-		}
+		set { PlayerPrefs.SetInt(MusicOnKey, value ? 1 : 0); }
 	}
 
 	public bool SFXOn
 	{
 		get { return PlayerPrefs.GetInt(SFXOnKey, 1) == 1; }
-		set
-		{
-			PlayerPrefs.SetInt(SFXOnKey, value ? 1 : 0);
-		}
+		set { PlayerPrefs.SetInt(SFXOnKey, value ? 1 : 0); }
 	}
 
 	public float BGMVolume { get; private set; } = 1f;
