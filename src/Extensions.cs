@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-public static class IEnumerableExtensions
+public static partial class IEnumerableExtensions
 {
     /// <summary>
     /// One shared generator for all calls, so picks made in quick succession do not repeat the same

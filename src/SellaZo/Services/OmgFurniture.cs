@@ -15,7 +15,7 @@ namespace SellaZo.Services
         /// The on-sale and clean-up values are copied from the user record here, so later changes
         /// to that record are not seen until they are set again.
         /// </summary>
-        public OmgFurniture(FurnitureService furnitureService, Furniture fInfo, UserFurniture uf, bool canTakeFromStock, bool isPlaceHolder)
+        public OmgFurniture(FurnitureService furnitureService, Furniture fInfo, UserFurniture uf, bool canTakeFromStock, bool isPlaceHolder = false)
         {
             CanTakeFromStock = canTakeFromStock;
             _userFurniture = uf;

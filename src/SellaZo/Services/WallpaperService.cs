@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SellaZo.Models.DB;
 using EvdaFen.IO;
+using EvdaFen.Data;
 using UnityEngine;
 using SellaZo.Models;
 using Cirrious.CrossCore;
