@@ -829,6 +829,7 @@ public class FurnitureViewModel : BaseViewModel
     public enum PopoverState
     {
         None,
+        Idle = None, // FurnitureService's name for no popover
         Coin,
         CleanUp,
         Waiting,
