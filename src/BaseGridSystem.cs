@@ -42,6 +42,12 @@ public class BaseGridSystem : BasicGridSystem {
 	/// needs its own case in both switches below.
 	/// </summary>
 	public const int PersonLayer = 11; // The layer ID for characters
+	// The names FurnitureView uses for the same layers
+	public const int GridLayerForItem = OccupiedLayer;
+	public const int GridLayerForRug = RugLayer;
+	public const int GridLayerForDecoration = DecorationLayer;
+	public const int GridLayerForContainer = ContainerLayer;
+	public const int GridLayerForWallDecoration = WallDecorationLayer;
 
 	public BoxCollider Collider {
 		get {
