@@ -2,6 +2,7 @@ using System;
 using UIKit;
 using UnityEngine;
 using UnityEngine.Events;
+using FollowTarget = UnityEngine.Transform;
 
 /// <summary>
 /// Like move mode, but selection also flies the camera to the item first.

@@ -2,6 +2,7 @@ using System;
 using UIKit;
 using UnityEngine;
 using UnityEngine.Events;
+using FollowTarget = UnityEngine.Transform;
 
 /// <summary>
 /// Decorator over another collection delegate: each callback forwards to the wrapped delegate

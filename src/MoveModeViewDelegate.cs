@@ -2,6 +2,7 @@ using System;
 using UIKit;
 using UnityEngine;
 using UnityEngine.Events;
+using FollowTarget = UnityEngine.Transform;
 
 /// <summary>
 /// Move mode shows one edit view per selection and fades the other furniture while it is active.

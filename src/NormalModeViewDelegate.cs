@@ -3,6 +3,7 @@ using SellaZo.Services;
 using UIKit;
 using UnityEngine;
 using UnityEngine.Events;
+using FollowTarget = UnityEngine.Transform;
 
 /// <summary>
 /// Normal mode keeps at most one info view, shared by highlight and selection.

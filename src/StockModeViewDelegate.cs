@@ -2,6 +2,7 @@ using System;
 using UIKit;
 using UnityEngine;
 using UnityEngine.Events;
+using FollowTarget = UnityEngine.Transform;
 
 /// <summary>
 /// Stock mode attaches a stock popover to each selected item and keeps it on the FurnitureView
