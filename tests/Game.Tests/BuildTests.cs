@@ -80,5 +80,31 @@ namespace Game.Tests
             Assert.True(grid.IsOccupied(2, 1) && grid.IsOccupied(2, 2) && grid.IsOccupied(3, 1) && grid.IsOccupied(3, 2));
             Assert.True(grid.OccupiedMatrix.GetTile(2, 1).solidFlag);
         }
+
+        [Fact]
+        public void BoutiqueLayersKeepTheirOwnSquaresAndAddedOccupancyCounts()
+        {
+            var go = new GameObject("BoutiqueGrid");
+            var rectGrid = go.AddComponent<GFRectGrid>();
+            var grid = go.AddComponent<BaseGridSystem>();
+            grid.Grid = rectGrid;
+            grid.OccupiedMatrix = new GameObject("Furniture").AddComponent<TileSystem>();
+            grid.RugMatrix = new GameObject("Rugs").AddComponent<TileSystem>();
+            grid.OccupiedMatrix.CreateSystem(4, 4);
+            grid.RugMatrix.CreateSystem(4, 4);
+            var position = new Vector3(1, 0, 1);
+            var scale = new Vector3(2, 0, 2);
+
+            grid.AddOccupied(position, scale, BaseGridSystem.RugLayer, 1);
+            Assert.True(grid.IsOccupied(position, scale, BaseGridSystem.GridLayerForRug));
+            // A rug leaves the furniture layer free; a layer without tiles counts as occupied.
+            Assert.False(grid.IsOccupied(position, scale, BaseGridSystem.OccupiedLayer));
+            Assert.True(grid.IsOccupied(0, 0, BaseGridSystem.ContainerLayer));
+
+            grid.AddOccupied(position, scale, BaseGridSystem.RugLayer, 1);
+            Assert.Equal(2, grid.RugMatrix.GetTile(0, 1).tilesetIndex);
+            grid.SubtractOccupied(position, scale, BaseGridSystem.RugLayer, 1);
+            Assert.Equal(1, grid.RugMatrix.GetTile(1, 1).tilesetIndex);
+        }
     }
 }
