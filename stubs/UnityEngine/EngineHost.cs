@@ -97,7 +97,21 @@ namespace UnityEngine
                 if (go.activeInHierarchy) Send(go, methodName, value);
         }
 
-        /// <summary>Called by SceneManager.LoadScene/Application.LoadLevel after the old scene's objects are gone: the host builds the named scene.</summary>
+        /// <summary>Builds a scene as the engine loads one: the objects and components that <paramref name="build"/> makes
+        /// all exist before the first Awake/OnEnable runs; then the active ones wake, in the order they were made.</summary>
+        public static void BuildScene(Action build)
+        {
+            bool was = s_buildingScene;
+            s_buildingScene = true;
+            try { build(); }
+            finally { s_buildingScene = was; }
+            if (was) return;
+            foreach (MonoBehaviour mb in s_behaviours.ToArray())
+                if (Object.Alive(mb) && mb.gameObject.activeInHierarchy) Awaken(mb);
+        }
+        static bool s_buildingScene;
+
+        /// <summary>Called (inside BuildScene) by SceneManager.LoadScene/Application.LoadLevel after the old scene's objects are gone: the host builds the named scene.</summary>
         public static Action<string> SceneBuilder;
 
         static void RunCoroutines(MonoBehaviour[] all, bool endOfFrame)
@@ -144,6 +158,7 @@ namespace UnityEngine
 
         static void Awaken(MonoBehaviour mb)
         {
+            if (s_buildingScene) return;
             if (!mb.m_awoken) { mb.m_awoken = true; Call(mb, "Awake"); }
             if (mb.enabled && !mb.m_enableCalled && Object.Alive(mb) && mb.gameObject.activeInHierarchy) { mb.m_enableCalled = true; Call(mb, "OnEnable"); }
         }

@@ -51,7 +51,7 @@ namespace UnityEngine.SceneManagement
                 if (op.m_mode == LoadSceneMode.Single) { EngineHost.UnloadScene(); sceneUnloaded?.Invoke(s_active); }
                 s_active = new Scene { name = op.m_name, buildIndex = op.m_index };
                 Time.LevelLoaded();
-                EngineHost.SceneBuilder?.Invoke(op.m_name);
+                if (EngineHost.SceneBuilder != null) EngineHost.BuildScene(() => EngineHost.SceneBuilder(op.m_name));
                 EngineHost.SendToAll("OnLevelWasLoaded", op.m_index);
                 sceneLoaded?.Invoke(s_active, op.m_mode);
                 op.Finish();

@@ -29,9 +29,15 @@ namespace Game.Tests
         public Camera ViewCamera { get { return viewCamera; } }
     }
 
+    public class EngineFinder : MonoBehaviour
+    {
+        public static bool Found;
+        void Awake() { Found = FindObjectOfType<EngineTestPanel>() != null; }
+    }
+
     public class EngineTests
     {
-        public EngineTests() { EngineHost.Reset(); EngineLog.Calls.Clear(); }
+        public EngineTests() { EngineHost.Reset(); EngineLog.Calls.Clear(); EngineFinder.Found = false; }
 
         [Fact]
         public void LifecycleRunsInTheEnginesOrder()
@@ -48,6 +54,18 @@ namespace Game.Tests
             EngineHost.RunFrame(0.1f);
             Assert.Equal(new[] { "OnDisable", "OnDestroy" }, EngineLog.Calls);
             Assert.True(go == null);
+        }
+
+        [Fact]
+        public void ABuiltSceneWakesAfterAllItsObjectsExist()
+        {
+            EngineHost.BuildScene(() =>
+            {
+                new GameObject("finder").AddComponent<EngineFinder>();   // its Awake looks for the panel made after it
+                new GameObject("panel").AddComponent<EngineTestPanel>();
+                Assert.False(EngineFinder.Found);
+            });
+            Assert.True(EngineFinder.Found);
         }
 
         [Fact]
