@@ -1,12 +1,12 @@
 using System.Collections;
-using System.IO;
 using EvdaFen.IO;
 using UnityEngine;
 
 namespace EvdaFen.Loader
 {
 	/// <summary>
-	/// Loads an asset bundle file by name from the streaming assets folder, once for all users.
+	/// Loads an asset bundle file by name (a downloaded copy before the shipped one), once for all
+	/// users.
 	/// </summary>
 	public sealed class AssetBundleLoader : AbstractLoader
 	{
@@ -19,8 +19,7 @@ namespace EvdaFen.Loader
 
 		protected override IEnumerator LoadCore()
 		{
-			string path = Path.Combine(StoragePath.Instance != null ? StoragePath.Instance.StreamingAssetsPath : Application.streamingAssetsPath, Identifier);
-			AssetBundleCreateRequest request = AssetBundle.LoadFromFileAsync(path);
+			AssetBundleCreateRequest request = AssetBundle.LoadFromFileAsync(FileRequestManager.FilePath(Identifier));
 			while (!request.isDone)
 			{
 				Progress = request.progress;
