@@ -6,8 +6,9 @@ namespace EvdaFen.Loader
 {
 	/// <summary>
 	/// A loader shared by everyone asking for the same identifier: GetOrCreate gives the one
-	/// loader of a type and identifier until it is unloaded. Load runs the load once; a later or
-	/// second caller waits until it has ended.
+	/// loader of a type and identifier and counts the users; Unload lets one user go and unloads
+	/// when none is left, UnloadAll unloads at once. Load runs the load once; a later or second
+	/// caller waits until it has ended.
 	/// </summary>
 	public abstract class AbstractLoader : ILoader
 	{
@@ -17,6 +18,7 @@ namespace EvdaFen.Loader
 		protected object yieldInstruction = null;
 
 		private string identifier;
+		private int users;
 
 		public static T GetOrCreate<T>(string identifier) where T : AbstractLoader, new()
 		{
@@ -30,6 +32,7 @@ namespace EvdaFen.Loader
 					loader.Identifier = identifier;
 					loaders[key] = loader;
 				}
+				loader.users++;
 				return (T)loader;
 			}
 		}
@@ -92,6 +95,14 @@ namespace EvdaFen.Loader
 
 		public void Unload()
 		{
+			if (--users > 0)
+				return;
+			UnloadAll();
+		}
+
+		public void UnloadAll()
+		{
+			users = 0;
 			lock (loaders)
 			{
 				foreach (var pair in loaders)
@@ -106,11 +117,6 @@ namespace EvdaFen.Loader
 			Unloaded = true;
 			Started = false;
 			UnloadCore();
-		}
-
-		public void UnloadAll()
-		{
-			Unload();
 		}
 
 		/// <summary> Ends the load with the error: Progress reaches 1 and Error is set, then it throws. </summary>
