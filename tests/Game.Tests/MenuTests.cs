@@ -1,7 +1,7 @@
 using System;
 using SellaZo.Services;
 using Xunit;
-using State = SellaZo.Services.QueuePopupService.QueuePopupState;
+using PopupState = SellaZo.Services.QueuePopupService.QueuePopupState;
 
 namespace Game.Tests
 {
@@ -20,19 +20,19 @@ namespace Game.Tests
         public void PopupStatesLeaveTheQueueInTheOrderTheyCameAndNoneWhenEmpty()
         {
             var queue = new QueuePopupService();
-            queue.EnqueuePopupState(State.SalesReport);
-            queue.EnqueuePopupState(State.Levelup);
-            queue.EnqueuePopupState(State.SalesReport);
+            queue.EnqueuePopupState(PopupState.SalesReport);
+            queue.EnqueuePopupState(PopupState.Levelup);
+            queue.EnqueuePopupState(PopupState.SalesReport);
 
-            Assert.True(queue.IsPopupStateAtTop(State.SalesReport));
+            Assert.True(queue.IsPopupStateAtTop(PopupState.SalesReport));
             Assert.True(queue.HaveLevelUpPopupInQueue());
-            Assert.Equal(State.SalesReport, queue.DequeuePopupState());
-            Assert.Equal(State.Levelup, queue.DequeuePopupState());
+            Assert.Equal(PopupState.SalesReport, queue.DequeuePopupState());
+            Assert.Equal(PopupState.Levelup, queue.DequeuePopupState());
             Assert.False(queue.HaveLevelUpPopupInQueue());
-            Assert.Equal(State.SalesReport, queue.DequeuePopupState());
+            Assert.Equal(PopupState.SalesReport, queue.DequeuePopupState());
             Assert.Equal(0, queue.QueueCount);
-            Assert.Equal(State.None, queue.DequeuePopupState());
-            Assert.False(queue.IsPopupStateAtTop(State.None));
+            Assert.Equal(PopupState.None, queue.DequeuePopupState());
+            Assert.False(queue.IsPopupStateAtTop(PopupState.None));
         }
 
         [Fact]
@@ -80,6 +80,18 @@ namespace Game.Tests
             Assert.True(new SoundService().MusicOn);
             Assert.False(new SoundService().SFXOn);
             nextRun.SFXOn = true;
+        }
+
+        [Fact]
+        public void StatusBarConversionsFormatAndCompareByValue()
+        {
+            var culture = System.Globalization.CultureInfo.InvariantCulture;
+            Assert.Equal("Lv7", Converters.StringFormat.Convert(7, typeof(string), "Lv{0}", culture));
+            Assert.Equal(false, Converters.NotEqualTo.Convert(0L, typeof(bool), 0, culture));
+            Assert.Equal(true, Converters.NotEqualTo.Convert("hi", typeof(bool), string.Empty, culture));
+            Assert.Equal(true, Converters.GreaterThanOrEqualTo.Convert(5, typeof(bool), 5, culture));
+            Assert.Equal(false, Converters.GreaterThan.Convert(5, typeof(bool), 5, culture));
+            Assert.Equal("12,500", new Converters.DecimalFormat().Convert(12500, typeof(string), "N0", culture));
         }
     }
 }
