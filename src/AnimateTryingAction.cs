@@ -2,6 +2,7 @@ using System;
 using RAIN.Action;
 using SellaZo.Models.DB;
 using UnityEngine;
+using Animation = UnityEngine.Animation;
 
 [RAINAction]
 public class AnimateTryingAction : RAINAction

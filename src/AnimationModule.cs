@@ -387,7 +387,7 @@ public class AnimationModule {
             string propResourcePath = null;
             // Nothing is spawned unless the props define both a bundle and a resource path for the
             // requested type.
-            props.GetPropsOfType(productBehaviour.SpawnPropsType, out propBundleName, out propResourcePath);
+            props.GetPropsOfType(productBehaviour.SpawnPropsType, ref propBundleName, ref propResourcePath);
             if (propBundleName != null && propResourcePath != null) {
                 _characterModule.SpawnPropsProduct(propBundleName, propResourcePath, spawnTarget, product.Offset + productBehaviour.SpawnOffset, product.Rotation + productBehaviour.SpawnRotationOffset, productBehaviour.SpawnScale);
             }

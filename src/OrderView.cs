@@ -226,7 +226,7 @@ public class OrderView : BaseViewController<OrderViewModel> {
     {
         foreach (UIToggle toggle in UIToggle.list)
         {
-            if (ViewModel.PanelType == OrderViewModel.PanelTypeEnum.CLOTHING)
+            if (ViewModel.PanelType == OrderViewModel.PanelTypeEnum.FASHION)
             {
                 if (toggle.transform.IsChildOf(this.AssetGroups.UIContainer.transform) &&
                     toggle.gameObject.name == "ToggleFashion")

@@ -725,21 +725,21 @@ public class OrderViewModel
             {
                 ShowAlert(AlertFactory.CreateNoFurnitureAlert(soldType1,soldType2,tryType), ()=>
                 {
-                    Mvx.Resolve<StateService>().GoToDecorateState(furnitureType:soldType1);
+                    Mvx.Resolve<StateService>().GoToDecorateState(typeId: soldType1);
                 });
             }
             else if (!tryOnFurnitures.Any())
             {
                 ShowAlert(AlertFactory.CreateNoFurnitureAlert(0, 0, tryType), () =>
                 {
-                    Mvx.Resolve<StateService>().GoToDecorateState(furnitureType: tryType);
+                    Mvx.Resolve<StateService>().GoToDecorateState(typeId: tryType);
                 });
             }
             else
             {
                 ShowAlert(AlertFactory.CreateNoFurnitureAlert(soldType1, soldType2), () =>
                 {
-                    Mvx.Resolve<StateService>().GoToDecorateState(furnitureType: soldType1);
+                    Mvx.Resolve<StateService>().GoToDecorateState(typeId: soldType1);
                 });
             }
             return;
@@ -855,12 +855,12 @@ public class OrderViewModel
 
             polljoyService.GetPoll(
                 appVersion: EvdaFenApplicationDetails.CurrentDetails.ApplicationVersion,
-                userLevel: UserDataService.UserData.UserLevel,
+                level: UserDataService.UserData.UserLevel,
                 session: Polljoy.Session,
-                userTime: PolljoyCore.getTimeSinceInstall(),
+                timeSinceInstall: PolljoyCore.getTimeSinceInstall(),
                 userType: (EvdaFen.CustomerService.CustomerService.Instance.HasUserPay()) ? PJUserType.PJPayUser : PJUserType.PJNonPayUser,
-                sessionToken: string.Empty,
-                callback: (PolljoyDelegate)polljoyService);
+                tags: string.Empty,
+                pDelegate: (PolljoyDelegate)polljoyService);
 
             _RequestedPolljoy = true;
         }

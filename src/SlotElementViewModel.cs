@@ -270,7 +270,7 @@ public sealed class SlotElementViewModel : BaseViewModel
 	private void _showOrderView()
 	{
 		var stateService = Mvx.Resolve<StateService> ();
-		stateService.GoToOrderState (0, 0, QuestID.NONE);
+		stateService.GoToOrderState (0, 0, 0);
 	}
 
 	private void _displayStockableFurniture()
@@ -290,7 +290,7 @@ public sealed class SlotElementViewModel : BaseViewModel
 				int productFurnitureType = productBehaviour.SoldFurnitureTypeId1;
 				int extraFurnitureType = productBehaviour.SoldFurnitureTypeId2;
 
-				AlertData data = AlertFactory.CreateNoFreeFurnitureAlert(productFurnitureType, extraFurnitureType);
+				Alert data = AlertFactory.CreateNoFreeFurnitureAlert(productFurnitureType, extraFurnitureType);
 				ShowAlert(data, ()=>{
 					StateService stateService = Mvx.Resolve<StateService> ();
 	                    stateService.GoToDecorateState(0, productFurnitureType);

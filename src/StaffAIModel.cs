@@ -218,7 +218,7 @@ public class StaffAIModel : CharacterAIModel
         }
 
         // A staff member with no task and whose last job was a register returns to register duty.
-        if (LastFurnitureHandled != null && LastFurnitureHandled.Furniture.FurnitureTypeId == FurnitureType.TypeIds.register)
+        if (LastFurnitureHandled != null && LastFurnitureHandled.Furniture.FurnitureTypeId == (int)FurnitureType.TypeIds.register)
         {
             return StaffAIModel.Behaviour.REGISTER;
         }

@@ -25,6 +25,7 @@ namespace SellaZo.Services
 			Dressup,
 			Profile,
 			ShareOutfit,
+			Center,
 		};
 
 		private DialogPosition _position;

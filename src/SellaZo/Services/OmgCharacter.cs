@@ -10,6 +10,7 @@ using EvdaFen.Solvavo;
 using SellaZo.Models.DB;
 using Cirrious.MvvmCross.ViewModels;
 using Character = SellaZo.Models.DB.Character;
+using Animation = UnityEngine.Animation;
 
 namespace SellaZo.Services
 {
@@ -748,7 +749,7 @@ namespace SellaZo.Services
 
 			// Materials are refreshed only if some cosmetic part changed and the caller asked for
 			// it.
-			if (cp != CosmeticPart.NONE)
+			if (cp != CosmeticPart.None)
 			{
 				if (refreshAllMaterial)
 				{

@@ -1121,6 +1121,9 @@ namespace SellaZo.Models.DB
 			display_magazine = 39,
 			model_show = 40,
 			champagne_stand = 41,
+			Road = 42,
+			RectGame = 43,
+			Guestbook = 44,
 		}
 	}
 }
