@@ -290,7 +290,7 @@ public sealed class SlotElementViewModel : BaseViewModel
 				int productFurnitureType = productBehaviour.SoldFurnitureTypeId1;
 				int extraFurnitureType = productBehaviour.SoldFurnitureTypeId2;
 
-				Alert data = AlertFactory.CreateNoFreeFurnitureAlert(productFurnitureType, extraFurnitureType);
+				var data = AlertFactory.CreateNoFreeFurnitureAlert(productFurnitureType, extraFurnitureType);
 				ShowAlert(data, ()=>{
 					StateService stateService = Mvx.Resolve<StateService> ();
 	                    stateService.GoToDecorateState(0, productFurnitureType);
