@@ -10,7 +10,6 @@ using SellaZo.Models.DB;
 using UnityEngine;
 using PathologicalGames;
 using Random = UnityEngine.Random;
-using Character = SellaZo.Models.DB.Character;
 using SellaZo.Services;
 using System.Collections.ObjectModel;
 using Cirrious.MvvmCross.ViewModels;
