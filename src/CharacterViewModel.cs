@@ -27,7 +27,7 @@ public class CharacterViewModel : BaseViewModel
     private string _assistIconName;
 
     private bool _updateContent = false;
-    private UserDataService.Reward _ShowRewardRequest = null;
+    private UserDataService.Reward _ShowRewardRequest;
 
     private bool _ShowText = false;
     private bool hasSentTenjin = false;

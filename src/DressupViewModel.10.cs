@@ -29,6 +29,7 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel
         Contest,
         VipShop,
         DailySpecial,
+        Category,
         /// <summary>
         /// None sits last, so a value that is ordinal-compared or cast from an int past the real
         /// tabs lands on it only while no tab is added after it.
@@ -59,6 +60,8 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel
         Staff,
         Mannequin,
         Contest,
+        Character,
+        User,
     }
 
     #endregion

@@ -8,7 +8,7 @@ using UnityEngine;
 
 public partial class DressupViewModel : BaseViewModel, IDressupViewModel
 {
-	private void SetDefaultDressupObjects(bool haveCategory, bool haveBrand, bool showVipItems)
+	private void SetDefaultDressupObjects(bool haveCategory, bool haveBrand, bool showVipItems = false)
 	{
 		#region FilterData
 

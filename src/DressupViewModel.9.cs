@@ -56,7 +56,7 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel {
 		}
 
 		public abstract void Equip(IDressupObject dressupObject, bool saveInstantly = false);
-		public abstract void Unequip(IDressupObject dressupObject, bool saveInstantly = false);
+		public abstract void Unequip(IDressupObject dressupObject, bool reSaveSelectedItems = false);
 		public abstract bool SaveDressup();
 		public abstract void SaveCurrentWornItems();
 

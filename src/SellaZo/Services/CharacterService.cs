@@ -472,7 +472,8 @@ namespace SellaZo.Services
                             {
                                 CharacterId = charId,
                                 Character = c
-                            }.Create();
+                            };
+                            newStaff.Create();
 
                             _userDataService.UserCharacterList.Add(newStaff);
 
