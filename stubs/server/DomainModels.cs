@@ -1,4 +1,4 @@
-// Stand-in for the game's servers: the domain-model actions (bundle update check, statistics, file upload).
+// Stand-in for the game's servers: the domain-model actions (bundle update check, statistics, file upload, shared outfit images).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -53,6 +53,21 @@ namespace GameServerStandIn
                     var bytes = Convert.FromBase64String((string)args["base64_data"]);
                     server.WithState(() => server.Uploads[name] = bytes);
                     return new JObject { ["filename"] = name, ["size"] = bytes.Length };
+                }
+            };
+            Actions["Omg_ContestSystem.actionUploadShareImage"] = new Action
+            {
+                ArgumentNames = new[] { "device_unqiue_id", "record_id", "image_data", "platform", "brand", "is_beta", "meta" },
+                Answer = (server, args) =>
+                {
+                    var bytes = Convert.FromBase64String((string)args["image_data"]);
+                    var name = server.WithState(() =>
+                    {
+                        var n = "share/" + (server.Uploads.Count + 1) + ".jpg";
+                        server.Uploads[n] = bytes;
+                        return n;
+                    });
+                    return new JObject { ["success"] = "1", ["imagePath"] = server.BaseUrl + name };
                 }
             };
             Actions[Stat + "actionRegisterDevice"] = StatEvent("app", "device_unique_id", "device_model", "device_name", "graphics_device_name", "graphics_memory_size", "operating_system", "processor_count", "processor_type", "system_memory_size", "screen_width", "screen_height", "version_name", "openudid", "macaddress");

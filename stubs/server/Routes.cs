@@ -1,4 +1,4 @@
-// Stand-in for the game's servers: the route table (protocol batch, bundle files, connection check, chat).
+// Stand-in for the game's servers: the route table (protocol batch, bundle files, shared images, connection check, chat).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,6 +16,7 @@ namespace GameServerStandIn
         {
             GameServer.Routes["POST request-unity.php"] = ProtocolBatch;
             GameServer.Routes["GET bundles/"] = BundleFile;
+            GameServer.Routes["GET share/"] = SharedImage;
             GameServer.Routes["GET connection_testing.txt"] = r => ServerResponse.Text("1", "text/plain");
             GameServer.Routes["GET geo/json"] = r => ServerResponse.Text(new JObject { ["countryCode"] = GameServer.Current.CountryCode }.ToString(Formatting.None));
             GameServer.Routes["POST ortc/send"] = OrtcSend;
@@ -92,6 +93,15 @@ namespace GameServerStandIn
             if (!File.Exists(path))
                 return ServerResponse.NotFound(request.Path);
             return FileAnswer(request, File.ReadAllBytes(path));
+        }
+
+        /// <summary>An outfit image shared through the contest system, by the path its upload answered.</summary>
+        private static ServerResponse SharedImage(ServerRequest request)
+        {
+            var server = GameServer.Current;
+            byte[] bytes = null;
+            server.WithState(() => server.Uploads.TryGetValue(request.Path, out bytes));
+            return bytes == null ? ServerResponse.NotFound(request.Path) : FileAnswer(request, bytes);
         }
 
         /// <summary>
