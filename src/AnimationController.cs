@@ -362,7 +362,7 @@ public class AnimationController : MonoBehaviour
             {
                 // When the source file is missing, the bundle update service is asked to download
                 // it; this call can still return null.
-                animationClip = AssetSolvavoService.GetAnimationClip(options.OverrideSettings.Path, options.AnimLayers, true, fileName =>
+                animationClip = AssetSolvavoService.GetAnimationClip(options.OverrideSettings.Path, options.AnimLayers, mecanimAnimation: true, exceptionCallback: fileName =>
                  {
                      GameController.Instance.OmgBundleUpdateService.DownloadMissingFile(fileName);
                  });
