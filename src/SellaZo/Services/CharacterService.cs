@@ -10,7 +10,6 @@ using SellaZo.Models.DB;
 using UnityEngine;
 using PathologicalGames;
 using Random = UnityEngine.Random;
-using Character = SellaZo.Models.DB.Character;
 using SellaZo.Services;
 using System.Collections.ObjectModel;
 using Cirrious.MvvmCross.ViewModels;
@@ -472,7 +471,8 @@ namespace SellaZo.Services
                             {
                                 CharacterId = charId,
                                 Character = c
-                            }.Create();
+                            };
+                            newStaff.Create();
 
                             _userDataService.UserCharacterList.Add(newStaff);
 
