@@ -477,12 +477,15 @@ public class Setup : BaseSetup
 	}
 
 	/// <summary>
-	/// Does nothing when social features are off. It wires the chat analytics events, then on the
+	/// With transferPreferences the earlier preferences are copied over first (once, see
+	/// TransferPlayerPreferences). Does nothing more when social features are off. It wires the chat analytics events, then on the
 	/// main thread connects chat and fetches the user profile; callBack always runs on the main
 	/// thread, on success only after the club status first arrives.
 	/// </summary>
-	public static void RegisterSocialMediaService (System.Action<LoadingStatus> callBack = null, bool getFromRedis = true)
+	public static void RegisterSocialMediaService (System.Action<LoadingStatus> callBack = null, bool getFromRedis = true, bool transferPreferences = false)
 	{
+		if (transferPreferences)
+			TransferPlayerPreferences();
 		if(GameController.Instance.IsSocialFeatureEnabled)
 		{
 		try 

@@ -74,7 +74,7 @@ public class StartView : BaseViewController<StartViewModel>
 		// coroutine.
 		UIThreadDispatcher.Instance.EnqueueOnMainThread (PostInit ());
 
-		if (HttpRequest.CurrentLoadLocation != LoadLocationType.Live)
+		if (HttpRequest.CurrentLoadLocation != HttpRequest.LoadLocation.EvdaFen)
 			SettingMessage.text += "ACP/NonLive Server build\n";
 	}
 

@@ -580,7 +580,7 @@ public class StartViewModel : BaseViewModel, IOmgBundleUpdateServiceCallback
                             {
                                 TryRestoreFromCloud(ContinueLoadCallback);
                                 StatisticsService.LogTransferPlayerPreferences("startviewmodel-checkRecoverymode");
-                                Setup.TransferPlayerPreferences(overwrite: true);
+                                Setup.TransferPlayerPreferences(force: true);
                                 EvdaFen.IO.Preferences.Instance.SetBool("RecoveryMode", true);
                                 EvdaFen.IO.Preferences.Instance.Save();
                                 IsRecoveryMode = true;

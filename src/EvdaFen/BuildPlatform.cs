@@ -17,7 +17,7 @@ namespace EvdaFen
         /// The store of the platform the game runs on. A platform without a store gives Google Play
         /// when defaultToGoogle is set, else UNKNOWN.
         /// </summary>
-        public static Platform GetCurrentPlatform(bool defaultToGoogle)
+        public static Platform GetCurrentPlatform(bool defaultToGoogle = true)
         {
             switch (EvdaFenPlatform.GetCurrentPlatform())
             {

@@ -49,6 +49,11 @@ namespace Amib.Threading
             return item;
         }
 
+        /// <summary>A pool here runs from its creation, so starting it changes nothing.</summary>
+        public void Start()
+        {
+        }
+
         public IWorkItemsGroup CreateWorkItemsGroup(int concurrency, WIGStartInfo wigStartInfo = null)
         {
             return new WorkItemsGroup(this, concurrency, wigStartInfo ?? new WIGStartInfo());
