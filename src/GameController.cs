@@ -131,6 +131,9 @@ public partial class GameController : MonoBehaviour
     public bool NeedAssist;
     public bool AssistTask;
     public bool switchingMap;
+    public bool UsePhysics;
+    public bool IsVIPLevelUp;
+    public bool ShopLoading;
     public RewardAdsMode CurrentRewardAdsMode;
 
     public readonly SoundService SoundService = new SoundService();

@@ -64,7 +64,7 @@ public class MysterySetElementView : BaseCollectionViewCell<MysterySetElementVie
 		if (this.TimerContainer.activeSelf)
 		{
 			// The tick key joins display name and set id, so each set gets its own key.
-			SellaZo.GameController.Instance.AddGameTickAction(ViewModel.MysterySet.DisplayName + this.ViewModel.MysterySet.MysterySetId, this.OnGameTicks);
+			GameController.Instance.AddGameTickAction(ViewModel.MysterySet.DisplayName + this.ViewModel.MysterySet.MysterySetId, this.OnGameTicks);
 		}
 
 		// locked
