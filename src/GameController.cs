@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using EvdaFen;
+using EvdaFen.Diagnostics;
 using EvdaFen.IO;
 using SellaZo.Services;
 using UnityEngine;
@@ -315,6 +316,53 @@ public partial class GameController : MonoBehaviour
         for (int i = 0; i < frames; i++)
             yield return null;
         action();
+    }
+
+    /// <summary>
+    /// Logs that the player unlocked an item of a category at a place, paying gems or coins.
+    /// </summary>
+    public void SendUIUnlockStatistics(TransactionPlace place, string category, bool isGem)
+    {
+        LogUnlock("UIUnlock", place, category, isGem);
+    }
+
+    /// <summary>
+    /// Logs that the player unlocked an item before reaching its level.
+    /// </summary>
+    public void SendUIEarlyUnlockStatistics(TransactionPlace place, string category, bool isGem)
+    {
+        LogUnlock("UIEarlyUnlock", place, category, isGem);
+    }
+
+    public void SendContestUnlockStatistics(string contestType, int contestId, string category, bool isGem)
+    {
+        LogContestUnlock("ContestUnlock", contestType, contestId, category, isGem);
+    }
+
+    public void SendContestEarlyUnlockStatistics(string contestType, int contestId, string category, bool isGem)
+    {
+        LogContestUnlock("ContestEarlyUnlock", contestType, contestId, category, isGem);
+    }
+
+    void LogUnlock(string eventName, TransactionPlace place, string category, bool isGem)
+    {
+        StatisticsCollector.Instance.LogEvent(eventName, new Dictionary<string, object>
+        {
+            { "place", place.ToString() },
+            { "category", category },
+            { "currency", isGem ? "gem" : "coin" }
+        });
+    }
+
+    void LogContestUnlock(string eventName, string contestType, int contestId, string category, bool isGem)
+    {
+        StatisticsCollector.Instance.LogEvent(eventName, new Dictionary<string, object>
+        {
+            { "contest_type", contestType },
+            { "contest_id", contestId },
+            { "category", category },
+            { "currency", isGem ? "gem" : "coin" }
+        });
     }
 
     public void StartProfile(string key)
