@@ -103,9 +103,13 @@ public partial class GameController : MonoBehaviour
     public string SocialMsg = string.Empty;
     public string FurnitureDownloadPath = string.Empty;
     public string UserBackupZipPath = string.Empty;
+    public string FakeServerTime = string.Empty;
     public Transform Entrance;
     public Transform SpawnPoint;
     public Camera DialogCamera;
+    public int DialogLightMode;
+    public ParticleSystem FireEffect;
+    public Vector3 LastCameraPosition;
     public ScreenCapturer ScreenCapturer;
     public ScreenCapturer OthographicScreenCapturer;
 
