@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using EvdaFen;
+using EvdaFen.Diagnostics;
 using EvdaFen.IO;
 using SellaZo.Services;
 using UnityEngine;
@@ -14,7 +15,7 @@ using Debug = UnityEngine.Debug;
 /// (set in the scene or from the server's configuration), the state of the open panels, the game
 /// tick and small timing helpers.
 /// </summary>
-public class GameController : MonoBehaviour
+public partial class GameController : MonoBehaviour
 {
     public enum ScreenRatioEnum
     {
@@ -102,9 +103,13 @@ public class GameController : MonoBehaviour
     public string SocialMsg = string.Empty;
     public string FurnitureDownloadPath = string.Empty;
     public string UserBackupZipPath = string.Empty;
+    public string FakeServerTime = string.Empty;
     public Transform Entrance;
     public Transform SpawnPoint;
     public Camera DialogCamera;
+    public int DialogLightMode;
+    public ParticleSystem FireEffect;
+    public Vector3 LastCameraPosition;
     public ScreenCapturer ScreenCapturer;
     public ScreenCapturer OthographicScreenCapturer;
 
@@ -131,6 +136,9 @@ public class GameController : MonoBehaviour
     public bool NeedAssist;
     public bool AssistTask;
     public bool switchingMap;
+    public bool UsePhysics;
+    public bool IsVIPLevelUp;
+    public bool ShopLoading;
     public RewardAdsMode CurrentRewardAdsMode;
 
     public readonly SoundService SoundService = new SoundService();
@@ -312,6 +320,53 @@ public class GameController : MonoBehaviour
         for (int i = 0; i < frames; i++)
             yield return null;
         action();
+    }
+
+    /// <summary>
+    /// Logs that the player unlocked an item of a category at a place, paying gems or coins.
+    /// </summary>
+    public void SendUIUnlockStatistics(TransactionPlace place, string category, bool isGem)
+    {
+        LogUnlock("UIUnlock", place, category, isGem);
+    }
+
+    /// <summary>
+    /// Logs that the player unlocked an item before reaching its level.
+    /// </summary>
+    public void SendUIEarlyUnlockStatistics(TransactionPlace place, string category, bool isGem)
+    {
+        LogUnlock("UIEarlyUnlock", place, category, isGem);
+    }
+
+    public void SendContestUnlockStatistics(string contestType, int contestId, string category, bool isGem)
+    {
+        LogContestUnlock("ContestUnlock", contestType, contestId, category, isGem);
+    }
+
+    public void SendContestEarlyUnlockStatistics(string contestType, int contestId, string category, bool isGem)
+    {
+        LogContestUnlock("ContestEarlyUnlock", contestType, contestId, category, isGem);
+    }
+
+    void LogUnlock(string eventName, TransactionPlace place, string category, bool isGem)
+    {
+        StatisticsCollector.Instance.LogEvent(eventName, new Dictionary<string, object>
+        {
+            { "place", place.ToString() },
+            { "category", category },
+            { "currency", isGem ? "gem" : "coin" }
+        });
+    }
+
+    void LogContestUnlock(string eventName, string contestType, int contestId, string category, bool isGem)
+    {
+        StatisticsCollector.Instance.LogEvent(eventName, new Dictionary<string, object>
+        {
+            { "contest_type", contestType },
+            { "contest_id", contestId },
+            { "category", category },
+            { "currency", isGem ? "gem" : "coin" }
+        });
     }
 
     public void StartProfile(string key)
