@@ -380,7 +380,7 @@ public partial class MainMenuViewModel : BaseViewModel
         if (CreateGUIButton("Cheat Unlock All Deal"))
         {
             Debug.Log("Please make sure reach package download level");
-            GameController.Instance.SpecialDealService.CheatUnlockAllDeal();
+            GameController.Instance.SpecialDealService.CheatUnlockAllDeal(false);
         }
 
         if (CreateGUIButton("TenjinService.IsOrganicUser"))
@@ -680,7 +680,7 @@ public partial class MainMenuViewModel : BaseViewModel
                         {
                             Debug.Log("Cannot load ContestResult, UpdateContestAndTopTen Fail");
                         }
-                    });
+                    }, true);
                 }
                 
             }
