@@ -1,11 +1,15 @@
-// Stand-in for NGUI's UIButton (a clickable widget: onClick list, enabled state and state sprites).
+// Stand-in for NGUI's UIButton (a clickable widget: onClick list, enabled state and state sprites; Command is the studio's addition).
 using System.Collections.Generic;
+using System.Windows.Input;
 using UnityEngine;
 
 public class UIButton : UIButtonColor
 {
     public string pressedSprite;
     public List<EventDelegate> onClick = new List<EventDelegate>();
+
+    /// <summary>Run on click after onClick, when it can execute (the studio's addition, bound from view models).</summary>
+    public ICommand Command { get; set; }
 
     [SerializeField] string mNormalSprite;
     [SerializeField] bool mDisabled;
@@ -50,6 +54,8 @@ public class UIButton : UIButtonColor
 
     protected virtual void OnClick()
     {
-        if (isEnabled) EventDelegate.Execute(onClick);
+        if (!isEnabled) return;
+        EventDelegate.Execute(onClick);
+        if (Command != null && Command.CanExecute(null)) Command.Execute(null);
     }
 }

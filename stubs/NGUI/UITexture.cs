@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UITexture (a widget showing a whole texture).
+// Stand-in for NGUI's UITexture (a widget showing a whole texture; Texture2d is the studio's addition).
 using UnityEngine;
 
 public class UITexture : UIBasicSprite
@@ -17,6 +17,19 @@ public class UITexture : UIBasicSprite
     {
         get { return mMat; }
         set { mMat = value; }
+    }
+
+    string mTexturePath;
+
+    /// <summary>A Resources path: setting it loads that texture into mainTexture (the studio's addition, bound from view models).</summary>
+    public string Texture2d
+    {
+        get { return mTexturePath; }
+        set
+        {
+            mTexturePath = value;
+            mainTexture = string.IsNullOrEmpty(value) ? null : Resources.Load<Texture2D>(value);
+        }
     }
 
     public Rect uvRect

@@ -103,6 +103,13 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
             owner.BindingContext.DelayBind(action);
         }
 
+        /// <summary>As DelayBind(Action), the action getting the data context that has arrived.</summary>
+        public static void DelayBind(this IMvxBindingContextOwner owner, Action<object> action)
+        {
+            var context = owner.BindingContext;
+            context.DelayBind(() => action(context.DataContext));
+        }
+
         public static void ClearAllBindings(this IMvxBindingContextOwner owner)
         {
             owner.BindingContext.ClearAllBindings();
