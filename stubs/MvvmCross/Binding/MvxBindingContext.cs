@@ -2,6 +2,7 @@
 // context, the bindings made on it, and the actions delayed until the data context arrives.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Cirrious.MvvmCross.Binding.Bindings;
 
 namespace Cirrious.MvvmCross.Binding.BindingContext
@@ -98,6 +99,8 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
             return new MvxFluentBindingDescriptionSet<TOwner, TSource>(owner);
         }
 
+        // Preferred where a parameterless anonymous method (delegate { .. }) fits both overloads.
+        [OverloadResolutionPriority(1)]
         public static void DelayBind(this IMvxBindingContextOwner owner, Action action)
         {
             owner.BindingContext.DelayBind(action);

@@ -58,11 +58,38 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
         }
     }
 
+    /// <summary>The set a description came from, so that a chain can go on with the next Bind or end with Apply.</summary>
+    internal interface IMvxFluentBindingSet<TSource>
+    {
+        MvxFluentBindingDescription<TTarget, TSource> Bind<TTarget>(TTarget target) where TTarget : class;
+        void Apply();
+    }
+
     public class MvxFluentBindingDescription<TTarget, TSource> : MvxBaseFluentBindingDescription where TTarget : class
     {
+        private readonly IMvxFluentBindingSet<TSource> _set;
+
         public MvxFluentBindingDescription(TTarget target)
             : base(target)
         {
+        }
+
+        internal MvxFluentBindingDescription(TTarget target, IMvxFluentBindingSet<TSource> set)
+            : base(target)
+        {
+            _set = set;
+        }
+
+        /// <summary>Goes on with the set this description came from.</summary>
+        public MvxFluentBindingDescription<TNextTarget, TSource> Bind<TNextTarget>(TNextTarget target) where TNextTarget : class
+        {
+            return _set.Bind(target);
+        }
+
+        /// <summary>Applies the set this description came from.</summary>
+        public void Apply()
+        {
+            _set.Apply();
         }
 
         public MvxFluentBindingDescription<TTarget, TSource> For(string targetPropertyName)
@@ -140,7 +167,7 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
         public MvxFluentBindingDescription<TTarget, TSource> OneTime() { return Mode(MvxBindingMode.OneTime); }
     }
 
-    public class MvxFluentBindingDescriptionSet<TOwner, TSource> where TOwner : class, IMvxBindingContextOwner
+    public class MvxFluentBindingDescriptionSet<TOwner, TSource> : IMvxFluentBindingSet<TSource> where TOwner : class, IMvxBindingContextOwner
     {
         private readonly TOwner _owner;
         private readonly List<MvxBaseFluentBindingDescription> _descriptions = new List<MvxBaseFluentBindingDescription>();
@@ -152,7 +179,7 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
 
         public MvxFluentBindingDescription<TTarget, TSource> Bind<TTarget>(TTarget target) where TTarget : class
         {
-            var description = new MvxFluentBindingDescription<TTarget, TSource>(target);
+            var description = new MvxFluentBindingDescription<TTarget, TSource>(target, this);
             _descriptions.Add(description);
             return description;
         }

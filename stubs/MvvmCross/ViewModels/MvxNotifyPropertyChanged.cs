@@ -17,6 +17,12 @@ namespace Cirrious.MvvmCross.ViewModels
             RaisePropertyChanged(MvxPropertyNameExtensions.GetPropertyNameFromExpression(property));
         }
 
+        /// <summary>The studio's addition, called with the old and new values; raised as the one-argument form.</summary>
+        public virtual void RaisePropertyChanged<T>(Expression<Func<T>> property, T oldValue, T newValue)
+        {
+            RaisePropertyChanged(property);
+        }
+
         public virtual void RaisePropertyChanged(string whichProperty)
         {
             RaisePropertyChanged(new PropertyChangedEventArgs(whichProperty));
