@@ -1,4 +1,3 @@
-using debug=MyDebug.Console;
 using UnityEngine;
 using System.Collections.Generic;
 using EvdaFen.Imaging;
