@@ -4,7 +4,7 @@ using System.Text;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using static EvdaFen.Solvavo.Character;
+using AnimLayers = EvdaFen.Solvavo.Character.AnimLayers;
 using EvdaFen.Imaging;
 using EvdaFen.Fob;
 using UnityEngine;

@@ -8,7 +8,7 @@ using EvdaFen.IO.Compression.TinyInflater;
 using EvdaFen.Fob;
 using EvdaFen.Imaging;
 using EvdaFen.IO;
-using static EvdaFen.Solvavo.Character;
+using AnimLayers = EvdaFen.Solvavo.Character.AnimLayers;
 using EvdaFen.IO.Compression;
 
 namespace EvdaFen.Solvavo
