@@ -1,7 +1,7 @@
 // The start: does the engine player's part and no more. It builds the boot scene (the objects and
 // components that the game's first scene holds, AppDelegate first), runs the frame loop, prints the
 // log, and reads typed lines that stand in for the screen and the touches:
-//   tree | click PATH | type PATH TEXT | frames N | quit
+//   tree | click PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | frames N | quit
 using System;
 using System.IO;
 using System.Linq;
@@ -36,7 +36,9 @@ namespace Player
                         case "frames": EngineHost.RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1, FrameTime); break;
                         case "click": Report(NGUIHost.Click(Find(parts[1])), line); EngineHost.RunFrames(2, FrameTime); break;
                         case "type": Report(NGUIHost.Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""), line); EngineHost.RunFrames(2, FrameTime); break;
-                        default: Console.WriteLine("commands: tree | click PATH | type PATH TEXT | frames N | quit"); break;
+                        case "add": Add(parts[1], parts[2]); EngineHost.RunFrames(2, FrameTime); break;
+                        case "menu": Menu(Find(parts[1]), parts[2]); EngineHost.RunFrames(2, FrameTime); break;
+                        default: Console.WriteLine("commands: tree | click PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | frames N | quit"); break;
                     }
                 }
                 catch (Exception e) { Console.WriteLine("player: " + e.Message); }
@@ -198,6 +200,36 @@ namespace Player
             }
             if (go == null) throw new ArgumentException("no active object at " + path);
             return go;
+        }
+
+        /// <summary>
+        /// A developer's component (a tester, a debugger) put on the object at PATH, created when
+        /// missing, as the editor does when it is dropped on an object.
+        /// </summary>
+        static void Add(string path, string typeName)
+        {
+            Type type = Assembly.Load("Game").GetTypes().FirstOrDefault(t => t.FullName == typeName || t.Name == typeName);
+            if (type == null) throw new ArgumentException(typeName + " is not in the build");
+            GameObject go = null;
+            foreach (string name in path.Split('/'))
+            {
+                Transform t = go == null ? EngineHost.RootObjects.Select(g => g.transform).FirstOrDefault(r => r.name == name) : go.transform.Find(name);
+                if (t == null) { t = new GameObject(name).transform; if (go != null) t.parent = go.transform; }
+                go = t.gameObject;
+            }
+            go.AddComponent(type);
+            Console.WriteLine("player: added " + type.FullName + " to " + path);
+        }
+
+        /// <summary>
+        /// A developer's context-menu item on a component of the object, as the editor runs it.
+        /// </summary>
+        static void Menu(GameObject go, string item)
+        {
+            foreach (Component c in go.GetComponents(typeof(MonoBehaviour)))
+                foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+                    if (m.GetCustomAttributes<ContextMenu>().Any(a => a.menuItem == item)) { Console.WriteLine("player: menu " + item); m.Invoke(c, null); return; }
+            throw new ArgumentException("no menu item " + item);
         }
 
         static void Report(bool handled, string line)
