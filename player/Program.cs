@@ -228,7 +228,7 @@ namespace Player
         {
             foreach (Component c in go.GetComponents(typeof(MonoBehaviour)))
                 foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
-                    if (m.GetCustomAttributes<ContextMenu>().Any(a => a.menuItem == item)) { Console.WriteLine("player: menu " + item); m.Invoke(c, null); return; }
+                    if (m.GetCustomAttributes<ContextMenu>().Any(a => a.menuItem == item)) { Console.WriteLine("player: menu " + item); m.Invoke(c, BindingFlags.DoNotWrapExceptions, null, null, null); return; }
             throw new ArgumentException("no menu item " + item);
         }
 

@@ -6,6 +6,7 @@ using EvdaFen.Net.FileDownloader;
 using System.IO;
 using System.Collections.Generic;
 using EvdaFen.IO;
+using EvdaFen.Data;
 using EvdaFen.IO.Compression;
 using Cirrious.CrossCore;
 using SellaZo.Services;

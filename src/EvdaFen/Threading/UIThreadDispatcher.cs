@@ -71,6 +71,11 @@ namespace EvdaFen.Threading
             return Enqueue(new TaskNode { Action = action });
         }
 
+        public TaskNode EnqueueOnMainThread(IEnumerable routine)
+        {
+            return EnqueueOnMainThread(routine.GetEnumerator());
+        }
+
         public TaskNode EnqueueOnMainThread(IEnumerator routine)
         {
             var node = new TaskNode();
