@@ -1,13 +1,13 @@
 #!/usr/bin/env bash
 # Stand-in build for the small native libraries behind the game's DllImports (TinyInflater, Imaging,
-# jpeg-turbo, pvrtc_codec): compiles the C shims into stubs/native/bin/lib<name>.so, which
+# jpeg-turbo, pvrtc_codec, etc1_codec): compiles the C shims into stubs/native/bin/lib<name>.so, which
 # stubs/Stubs.csproj copies next to the test and player assemblies. Installs a C compiler and the
 # zlib/libjpeg-turbo headers with apt-get only when missing; does nothing when the .so files are
 # newer than their sources.
 set -euo pipefail
 cd "$(dirname "$0")"
 out=bin
-libs=("TinyInflater:tinyinflater.c:-lz" "jpeg-turbo:jpegturbo.c:-ljpeg" "pvrtc_codec:pvrtc.c:" "Imaging:imaging.c:")
+libs=("TinyInflater:tinyinflater.c:-lz" "jpeg-turbo:jpegturbo.c:-ljpeg" "pvrtc_codec:pvrtc.c:" "etc1_codec:etc1.c:" "Imaging:imaging.c:")
 
 stale=()
 for l in "${libs[@]}"; do
