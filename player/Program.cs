@@ -208,8 +208,8 @@ namespace Player
         /// </summary>
         static void Add(string path, string typeName)
         {
-            Type type = Assembly.Load("Game").GetTypes().FirstOrDefault(t => t.FullName == typeName || t.Name == typeName);
-            if (type == null) throw new ArgumentException(typeName + " is not in the build");
+            Type type = Assembly.Load("Game").GetTypes().FirstOrDefault(t => typeof(Component).IsAssignableFrom(t) && (t.FullName == typeName || t.Name == typeName));
+            if (type == null) throw new ArgumentException("no component " + typeName + " in the build");
             GameObject go = null;
             foreach (string name in path.Split('/'))
             {
