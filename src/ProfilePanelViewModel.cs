@@ -389,7 +389,7 @@ public class ProfilePanelViewModel : BaseNetworkViewModel
                 {
                     // backup_path is read from the returned Hashtable without a check, so a record
                     // without that key throws here.
-                    StandardCloudBackupManager.GetLatestS3("https://files.example/user_db_backup/" + hash["backup_path"].ToString(),
+                    StandardCloudBackupManager.GetLatestS3(EvdaFen.Net.HttpRequest.ServerUrl + "user_db_backup/" + hash["backup_path"].ToString(),
                         (string tempPath) =>
                         {
                             // The download callback may run off the main thread. File and Unity

@@ -527,7 +527,7 @@ public class SettingsViewModel : BaseNetworkViewModel
 
 			LoadStatus = LoadingStatus.LOADING;
 
-			StandardCloudBackupManager.GetLatestS3 ("https://user-files.example/user_db_backup/" + hashtable ["backup_path"], delegate(string tempPath) {
+			StandardCloudBackupManager.GetLatestS3 (EvdaFen.Net.HttpRequest.ServerUrl + "user_db_backup/" + hashtable ["backup_path"], delegate(string tempPath) {
 
 
                 

@@ -21,6 +21,7 @@ namespace GameServerStandIn
             GameServer.Routes["GET geo/json"] = r => ServerResponse.Text(new JObject { ["countryCode"] = GameServer.Current.CountryCode }.ToString(Formatting.None));
             GameServer.Routes["POST ortc/send"] = OrtcSend;
             GameServer.Routes["GET ortc/poll"] = OrtcPoll;
+            Social.Register();
         }
 
         /// <summary>
