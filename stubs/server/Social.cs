@@ -1,4 +1,4 @@
-// Stand-in for the game's user and social servers: cloud backups (upload, records, download).
+// Stand-in for the game's user and social servers: cloud backups, announcements, loop events and rankings, friend notifications.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,8 +13,160 @@ namespace GameServerStandIn
         /// <summary>Recorded backups: app, device_unique_id, platform, app_version, user_level, backup_path, facebook_id, upload_time.</summary>
         public static readonly List<JObject> Backups = new List<JObject>();
 
+        /// <summary>Announcements on offer: ann_id, app, content_json, button_json (strings).</summary>
+        public static readonly List<JObject> Announcements = new List<JObject>();
+        /// <summary>Loop events and their schedules: string columns, the id first (e_id, es_id), last_update among them.</summary>
+        public static readonly List<JObject> EventInfos = new List<JObject>();
+        public static readonly List<JObject> EventSchedules = new List<JObject>();
+        /// <summary>Event entrants: eid, device, user_id, user_name, user_profile_pic, pic, win, lost, rank_score, user_data.</summary>
+        public static readonly List<JObject> EventUsers = new List<JObject>();
+        /// <summary>Friend requests and event notifications: selbetia_notification_id, request_from_id, request_to_id, state.</summary>
+        public static readonly List<JObject> Notifications = new List<JObject>();
+
+        const string Events = "EvdaFen_SelbeTia_EventSystem.";
+        const string Schedule = "EvdaFen_SelbeTia_EventScheduleSystem.";
+        const string Friends = "EvdaFen_SelbeTia_SelbeTiaNotification_MakeFriendManager.";
+
+        static DomainModels.Action Act(Func<GameServer, Dictionary<string, JToken>, JToken> answer, params string[] names)
+        {
+            // Every answer is built under the server's lock, so the lists above stay consistent.
+            return new DomainModels.Action { ArgumentNames = names, Answer = (server, args) => server.WithState(() => answer(server, args)) };
+        }
+
+        static string Str(JToken token) { return token == null || token.Type == JTokenType.Null ? string.Empty : token.ToString(); }
+        static string Now() { return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"); }
+
+        /// <summary>Rows as the client reads them: {title: [column names], data: [[values as strings]]}.</summary>
+        static JObject Table(IEnumerable<JObject> rows)
+        {
+            var list = rows.ToList();
+            var title = new JArray(list.Count == 0 ? new string[0] : list[0].Properties().Select(p => p.Name).ToArray());
+            return new JObject { ["title"] = title, ["data"] = new JArray(list.Select(r => new JArray(r.Properties().Select(p => Str(p.Value))))) };
+        }
+
+        static int Int(JToken token) { int i; return int.TryParse(Str(token), out i) ? i : 0; }
+
+        /// <summary>An event's entrants by rank: higher rank_score first, then more wins, then who entered first.</summary>
+        static List<JObject> Ranked(string eid)
+        {
+            return EventUsers.Where(u => Str(u["eid"]) == eid).OrderByDescending(u => Int(u["rank_score"])).ThenByDescending(u => Int(u["win"])).ToList();
+        }
+
+        static JObject RankInfo(JObject user, int rank)
+        {
+            return new JObject { ["user_id"] = user["user_id"], ["user_name"] = user["user_name"], ["user_profile_pic"] = user["user_profile_pic"], ["pic"] = user["pic"],
+                ["rank"] = rank.ToString(), ["rank_score"] = Str(user["rank_score"]), ["win"] = Str(user["win"]), ["lost"] = Str(user["lost"]) };
+        }
+
+        /// <summary>The device's own rank rows (one an event) with the user's identity.</summary>
+        static JObject UserRanks(string device, int since)
+        {
+            var mine = EventUsers.Where(u => Str(u["device"]) == device).ToList();
+            var answer = new JObject { ["user_reg"] = mine.Count > 0 ? "1" : "0" };
+            if (mine.Count > 0)
+            {
+                answer["user_id"] = mine[0]["user_id"];
+                answer["user_name"] = mine[0]["user_name"];
+                answer["user_profile_pic"] = mine[0]["user_profile_pic"];
+            }
+            answer["data"] = Table(mine.Where(u => Int(u["last_update"]) > since).Select(u => new JObject
+            {
+                ["e_id"] = u["eid"], ["win"] = u["win"], ["lost"] = u["lost"], ["pic"] = u["pic"], ["rank_score"] = u["rank_score"],
+                ["result_score"] = u["rank_score"], ["last_update"] = u["last_update"]
+            }));
+            return answer;
+        }
+
         public static void Register()
         {
+            // The newest announcement of the app that the client has not seen yet (ids above maxAnnouncementId).
+            DomainModels.Actions["EvdaFen_SelbeTia_AnnouncementSystem.actionGetAnnouncement"] = Act((server, args) =>
+            {
+                var unseen = Announcements.Where(a => Str(a["app"]) == Str(args["appId"]) && Int(a["ann_id"]) > Int(args["maxAnnouncementId"])).OrderByDescending(a => Int(a["ann_id"])).FirstOrDefault();
+                return unseen == null ? new JObject { ["success"] = "0" } : new JObject { ["success"] = "1", ["data"] = unseen.DeepClone() };
+            }, "version", "appId", "platform", "maxAnnouncementId");
+
+            // Loop events: the events and schedules changed since the client's last update, and the server time.
+            DomainModels.Actions[Schedule + "actionGetEvent"] = Act((server, args) => new JObject
+            {
+                ["server_time"] = Now(),
+                ["event_info"] = Table(EventInfos.Where(e => Int(e["last_update"]) > Int(args["eventLastUpdate"]))),
+                ["event_sch"] = Table(EventSchedules.Where(e => Int(e["last_update"]) > Int(args["eventScheduleLastUpdate"])))
+            }, "app", "platform", "eventLastUpdate", "eventScheduleLastUpdate");
+            DomainModels.Actions[Schedule + "actionGetServerTime"] = Act((server, args) => new JObject { ["server_time"] = Now() });
+            DomainModels.Actions[Events + "actionGetUserRankingRel"] = Act((server, args) => UserRanks(Str(args["deviceUniqueId"]), Int(args["lastesUpdate"])),
+                "deviceUniqueId", "app", "platform", "lastesUpdate");
+            DomainModels.Actions[Events + "actionFinishResetFromClient"] = Act((server, args) => new JObject { ["success"] = "1" },
+                "platform", "deviceUniqueId", "app", "resetedEid");
+            // Entering an event: one entry a device and event; the device keeps one user id over all events.
+            DomainModels.Actions[Events + "actionRegEventUser"] = Act((server, args) =>
+            {
+                var device = Str(args["deviceUniqueId"]);
+                var eid = Str(args["eid"]);
+                if (!EventUsers.Any(u => Str(u["device"]) == device && Str(u["eid"]) == eid))
+                {
+                    var known = EventUsers.FirstOrDefault(u => Str(u["device"]) == device);
+                    EventUsers.Add(new JObject
+                    {
+                        ["eid"] = eid, ["device"] = device,
+                        ["user_id"] = known != null ? known["user_id"] : (JToken)(EventUsers.Select(u => Str(u["user_id"])).Distinct().Count() + 1).ToString(),
+                        ["user_name"] = Str(args["userName"]), ["user_profile_pic"] = Str(args["userPic"]), ["pic"] = string.Empty,
+                        ["win"] = "0", ["lost"] = "0", ["rank_score"] = "0", ["user_data"] = Str(args["userData"]), ["last_update"] = (EventUsers.Count + 1).ToString()
+                    });
+                }
+                var answer = UserRanks(device, 0);
+                answer["success"] = "1";
+                return answer;
+            }, "eid", "platform", "deviceUniqueId", "userName", "userPic", "userData");
+            DomainModels.Actions[Events + "actionUpdateEventUser"] = Act((server, args) =>
+            {
+                var user = EventUsers.FirstOrDefault(u => Str(u["device"]) == Str(args["deviceUniqueId"]) && Str(u["eid"]) == Str(args["eid"]));
+                if (user == null) return new JObject { ["success"] = "0" };
+                user["user_name"] = Str(args["userName"]);
+                user["user_data"] = Str(args["userData"]);
+                return new JObject { ["success"] = "1" };
+            }, "eid", "platform", "deviceUniqueId", "userName", "userPic", "userData");
+            DomainModels.Actions[Events + "actionGetTopUser"] = Act((server, args) =>
+            {
+                var ranked = Ranked(Str(args["eid"]));
+                return new JObject { ["success"] = "1", ["data"] = new JArray(ranked.Take(Int(args["topCount"])).Select((u, i) => RankInfo(u, i + 1))) };
+            }, "eid", "platform", "topCount");
+            // The five entrants around the device's own place.
+            DomainModels.Actions[Events + "actionCurrentFive"] = Act((server, args) =>
+            {
+                var ranked = Ranked(Str(args["eid"]));
+                var mine = ranked.FindIndex(u => Str(u["device"]) == Str(args["deviceUniqueId"]));
+                if (mine < 0) return new JObject { ["success"] = "0", ["data"] = new JArray() };
+                var first = Math.Max(0, Math.Min(mine - 2, ranked.Count - 5));
+                return new JObject { ["success"] = "1", ["data"] = new JArray(ranked.Skip(first).Take(5).Select((u, i) => RankInfo(u, first + i + 1))) };
+            }, "eid", "platform", "deviceUniqueId");
+            DomainModels.Actions[Events + "actionCheckRanking"] = Act((server, args) =>
+            {
+                var ranked = Ranked(Str(args["eid"]));
+                var mine = ranked.FindIndex(u => Str(u["device"]) == Str(args["deviceUniqueId"]));
+                return mine < 0 ? new JObject { ["success"] = "0" } : new JObject { ["success"] = "1", ["my_rank"] = (mine + 1).ToString(), ["all_rank"] = ranked.Count.ToString() };
+            }, "eid", "platform", "deviceUniqueId");
+
+            // Friend requests: a request is a notification to its receiver until confirmed or deleted.
+            DomainModels.Actions[Friends + "actionAdd"] = Act((server, args) =>
+            {
+                var id = (Notifications.Count + 1).ToString();
+                Notifications.Add(new JObject { ["selbetia_notification_id"] = id, ["request_from_id"] = Str(args["request_from_id"]), ["request_to_id"] = Str(args["request_to_id"]), ["state"] = "requested" });
+                return new JObject { ["selbetia_notification_id"] = id };
+            }, "request_from_id", "request_to_id");
+            DomainModels.Actions[Friends + "actionConfirmFriendRequest"] = Act((server, args) =>
+            {
+                var request = Notifications.FirstOrDefault(n => Str(n["request_from_id"]) == Str(args["request_from_id"]) && Str(n["request_to_id"]) == Str(args["request_to_id"]) && Str(n["state"]) == "requested");
+                if (request != null) request["state"] = "friends";
+                return new JObject { ["result"] = request != null ? "1" : "0" };
+            }, "request_from_id", "request_to_id");
+            DomainModels.Actions[Friends + "actionDelete"] = Act((server, args) =>
+                new JObject { ["result"] = Notifications.RemoveAll(n => Str(n["request_to_id"]) == Str(args["request_to_id"]) && Str(n["selbetia_notification_id"]) == Str(args["selbetia_notification_id"])).ToString() },
+                "request_to_id", "selbetia_notification_id");
+            DomainModels.Actions["EvdaFen_SelbeTia_SelbeTiaNotification_EventUpdateNotificationManager.actionDeleteRecord"] = Act((server, args) =>
+                new JObject { ["result"] = Notifications.RemoveAll(n => Str(n["selbetia_notification_id"]) == Str(args["selbetia_notification_id"])).ToString() },
+                "selbetia_user_id", "selbetia_notification_id", "date");
+
             // Uploaded zips are kept under user_db_backup/<name>.zip and served from there.
             DomainModels.Actions[Backup + "actionSaveProgress"] = new DomainModels.Action
             {

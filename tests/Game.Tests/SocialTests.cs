@@ -1,13 +1,16 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using EvdaFen;
 using EvdaFen.IO;
 using EvdaFen.Net;
+using EvdaFen.SelbeTia.Announcement;
 using EvdaFen.Threading;
 using EvdaFen.UserService;
 using GameServerStandIn;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -94,6 +97,37 @@ namespace Game.Tests
             StandardCloudBackupManager.GetLatestDynamo(hash => { other = hash; asked = true; }, "another-device", "no-such-account");
             WaitFor(() => asked);
             Assert.Null(other);
+        }
+    
+        // Announcements: the client gets the newest one it has not seen, once; a later one is offered again.
+        [Fact]
+        public void AnnouncementIsShownOnceUntilANewerOne()
+        {
+            Preferences.Instance.SetInt("max_announcement_id", 0);
+            Server.WithState(() =>
+            {
+                Social.Announcements.Add(new JObject { ["ann_id"] = "1", ["app"] = "annApp", ["content_json"] = "{\"title\":\"Old sale\"}", ["button_json"] = "{\"has_close_button\":\"1\"}" });
+                Social.Announcements.Add(new JObject { ["ann_id"] = "2", ["app"] = "annApp", ["content_json"] = "{\"title\":\"Spring sale\"}", ["button_json"] = "{\"has_close_button\":\"1\",\"button\":[{\"title\":\"Go\",\"link\":\"shop\"}]}" });
+                return 0;
+            });
+            AnnouncementData shown = null;
+            int answers = 0;
+            Action<bool, AnnouncementData> got = (success, data) => { shown = data; answers++; };
+
+            AnnouncementSystem.GetAnnouncement("annApp", "1.4.2", got);
+            WaitFor(() => answers == 1);
+            Assert.Equal("Spring sale", shown.Title);
+            Assert.Equal("Go", shown.GetButtonList()[0].Title);
+            Assert.Equal(2, AnnouncementData.MaxAnnouncementId);
+
+            AnnouncementSystem.GetAnnouncement("annApp", "1.4.2", got);
+            WaitFor(() => answers == 2);
+            Assert.Null(shown);
+
+            Server.WithState(() => { Social.Announcements.Add(new JObject { ["ann_id"] = "3", ["app"] = "annApp", ["content_json"] = "{\"title\":\"Summer sale\"}", ["button_json"] = "{}" }); return 0; });
+            AnnouncementSystem.GetAnnouncement("annApp", "1.4.2", got);
+            WaitFor(() => answers == 3);
+            Assert.Equal("Summer sale", shown.Title);
         }
     }
 }
