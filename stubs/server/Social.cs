@@ -1,4 +1,4 @@
-// Stand-in for the game's user and social servers: cloud backups, announcements, loop events and rankings, friend notifications.
+// Stand-in for the game's user and social servers: cloud backups, user profiles, clubs (members, join requests), announcements, loop events and rankings, friend notifications.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +23,14 @@ namespace GameServerStandIn
         /// <summary>Friend requests and event notifications: selbetia_notification_id, request_from_id, request_to_id, state.</summary>
         public static readonly List<JObject> Notifications = new List<JObject>();
 
+        /// <summary>User profiles by user_id (the profile's own field names, values as strings).</summary>
+        public static readonly Dictionary<string, JObject> Profiles = new Dictionary<string, JObject>();
+        /// <summary>Clubs: club_id, club_display_name, description, point, icon, member_limit, current_member, create_date.</summary>
+        public static readonly List<JObject> Clubs = new List<JObject>();
+        /// <summary>Join requests waiting for the club's answer: club_id and user_id.</summary>
+        public static readonly List<Tuple<string, string>> JoinRequests = new List<Tuple<string, string>>();
+
+        const string Club = "Social_Social.";
         const string Events = "EvdaFen_SelbeTia_EventSystem.";
         const string Schedule = "EvdaFen_SelbeTia_EventScheduleSystem.";
         const string Friends = "EvdaFen_SelbeTia_SelbeTiaNotification_MakeFriendManager.";
@@ -77,8 +85,181 @@ namespace GameServerStandIn
             return answer;
         }
 
+        /// <summary>The club calls send their fields as one "parms" object.</summary>
+        static JObject Parms(Dictionary<string, JToken> args)
+        {
+            var parms = args["parms"];
+            return parms is JObject ? (JObject)parms : parms.Type == JTokenType.String ? JObject.Parse((string)parms) : new JObject();
+        }
+
+        /// <summary>A request field's profile name: userName is the display name, the rest go camelCase to snake_case.</summary>
+        static string ProfileField(string key)
+        {
+            if (key == "userName") return "user_display_name";
+            if (key == "wearingAssetIdList") return "wearing_assetid_list";
+            return string.Concat(key.Select(c => char.IsUpper(c) ? "_" + char.ToLower(c) : c.ToString()));
+        }
+
+        static JObject Profile(string userId)
+        {
+            JObject profile;
+            if (!Profiles.TryGetValue(userId, out profile))
+                Profiles[userId] = profile = new JObject { ["user_id"] = userId, ["user_display_name"] = "Player " + userId, ["club_id"] = "none", ["club_position"] = " " };
+            return profile;
+        }
+
+        static JObject FindClub(JToken clubId) { return Clubs.FirstOrDefault(c => Str(c["club_id"]) == Str(clubId)); }
+
+        static List<JObject> MembersOf(string clubId) { return Profiles.Values.Where(p => Str(p["club_id"]) == clubId).ToList(); }
+
+        /// <summary>Puts a user into a club (or none) and keeps the club's member count.</summary>
+        static void SetClub(JObject profile, string clubId, string position)
+        {
+            var old = Str(profile["club_id"]);
+            profile["club_id"] = clubId;
+            profile["club_position"] = position;
+            foreach (var id in new[] { old, clubId })
+            {
+                var club = FindClub(id);
+                if (club != null) club["current_member"] = MembersOf(id).Count.ToString();
+            }
+        }
+
         public static void Register()
         {
+            // Profiles: found by user id, else by device or account; a new device gets a new profile.
+            DomainModels.Actions[Club + "actionGetUserProfile_1"] = Act((server, args) =>
+            {
+                var p = Parms(args);
+                var profile = p["userId"] != null && Profiles.ContainsKey(Str(p["userId"])) ? Profiles[Str(p["userId"])]
+                    : Profiles.Values.FirstOrDefault(x => !string.IsNullOrWhiteSpace(Str(p["facebookId"])) && Str(p["facebookId"]) != "none" && Str(x["facebook_id"]) == Str(p["facebookId"]))
+                    ?? Profiles.Values.FirstOrDefault(x => Str(x["device_unique_id"]) == Str(p["deviceUniqueId"]));
+                if (profile == null)
+                {
+                    profile = Profile((Profiles.Count + 1).ToString());
+                    profile["device_unique_id"] = Str(p["deviceUniqueId"]);
+                }
+                return profile.DeepClone();
+            }, "parms");
+            DomainModels.Actions[Club + "actionUpdateUserProfile_1"] = Act((server, args) =>
+            {
+                var p = Parms(args);
+                var profile = Profile(Str(p["userId"]));
+                foreach (var field in p.Properties().Where(f => f.Name != "gameName" && f.Name != "platform" && f.Name != "gameVersion" && f.Name != "clubId" && f.Name != "clubPosition"))
+                    profile[ProfileField(field.Name)] = Str(field.Value);
+                return new JObject { ["success"] = "updated" };
+            }, "parms");
+            DomainModels.Actions[Club + "actionGetServerTime"] = Act((server, args) => new JObject { ["server_time"] = Now() });
+
+            // Clubs: a user founds a club (names are unique, one club a user) and leads it.
+            DomainModels.Actions[Club + "actionCreateClub_1"] = Act((server, args) =>
+            {
+                var p = Parms(args);
+                var name = Uri.UnescapeDataString(Str(p["clubName"]));
+                var profile = Profile(Str(p["userId"]));
+                if (Clubs.Any(c => Uri.UnescapeDataString(Str(c["club_display_name"])).Equals(name, StringComparison.OrdinalIgnoreCase)))
+                    return new JObject { ["fail"] = "This club name is taken." };
+                if (FindClub(profile["club_id"]) != null)
+                    return new JObject { ["fail"] = "You are already in a club." };
+                var club = new JObject
+                {
+                    ["club_id"] = "club" + (Clubs.Count + 1), ["club_display_name"] = Uri.EscapeDataString(name), ["description"] = "none", ["point"] = "0",
+                    ["icon"] = "0", ["member_limit"] = "20", ["current_member"] = "0", ["create_date"] = Now()
+                };
+                Clubs.Add(club);
+                SetClub(profile, (string)club["club_id"], "Leader");
+                return new JObject { ["success"] = club["club_id"] };
+            }, "parms");
+            DomainModels.Actions[Club + "actionGetClubInfo_1"] = Act((server, args) =>
+            {
+                var club = FindClub(Parms(args)["clubId"]);
+                return club == null ? new JObject { ["msg"] = "no club" } : club.DeepClone();
+            }, "parms");
+            DomainModels.Actions[Club + "actionGetClubList_1"] = Act((server, args) =>
+            {
+                var limit = Int(Parms(args)["limit"]);
+                return new JObject { ["clubs"] = new JArray(Clubs.Take(limit > 0 ? limit : Clubs.Count).Select(c => c.DeepClone())) };
+            }, "parms");
+            DomainModels.Actions[Club + "actionSearchClub_1"] = Act((server, args) =>
+            {
+                var term = Uri.UnescapeDataString(Str(Parms(args)["clubName"])).ToLower();
+                return new JObject { ["clubs"] = new JArray(Clubs.Where(c => Uri.UnescapeDataString(Str(c["club_display_name"])).ToLower().Contains(term)).Select(c => c.DeepClone())) };
+            }, "parms");
+            DomainModels.Actions[Club + "actionGetClubMemberList_1"] = Act((server, args) =>
+                new JObject { ["members"] = new JArray(MembersOf(Str(Parms(args)["clubId"])).Select(m => m.DeepClone())) }, "parms");
+            DomainModels.Actions[Club + "actionGetClubPendingUserList_1"] = Act((server, args) =>
+            {
+                var clubId = Str(Parms(args)["clubId"]);
+                return new JObject { ["users"] = new JArray(JoinRequests.Where(r => r.Item1 == clubId).Select(r => Profile(r.Item2).DeepClone())) };
+            }, "parms");
+            // Joining: a user asks, the club accepts or rejects; a full club takes no one.
+            DomainModels.Actions[Club + "actionRequestJoinClub_1"] = Act((server, args) =>
+            {
+                var p = Parms(args);
+                var club = FindClub(p["clubId"]);
+                var userId = Str(p["userId"]);
+                if (club == null) return new JObject { ["failure"] = "The club does not exist." };
+                if (Int(club["current_member"]) >= Int(club["member_limit"])) return new JObject { ["failure"] = "The club is full." };
+                if (FindClub(Profile(userId)["club_id"]) != null) return new JObject { ["failure"] = "You are already in a club." };
+                if (!JoinRequests.Contains(Tuple.Create(Str(club["club_id"]), userId))) JoinRequests.Add(Tuple.Create(Str(club["club_id"]), userId));
+                return new JObject { ["success"] = "requested" };
+            }, "parms");
+            DomainModels.Actions[Club + "actionJoinClub_1"] = Act((server, args) =>
+            {
+                var p = Parms(args);
+                var club = FindClub(p["clubId"]);
+                var profile = Profile(Str(p["userId"]));
+                var request = Tuple.Create(Str(p["clubId"]), Str(p["userId"]));
+                if (club == null || !JoinRequests.Contains(request)) return new JObject { ["fail"] = "No such request." };
+                JoinRequests.RemoveAll(r => r.Item2 == request.Item2);
+                if (Int(club["current_member"]) >= Int(club["member_limit"])) return new JObject { ["fail"] = "The club is full." };
+                if (FindClub(profile["club_id"]) != null) return new JObject { ["fail"] = "Already in a club." };
+                SetClub(profile, request.Item1, Str(p["position"]));
+                return new JObject { ["success"] = "joined" };
+            }, "parms");
+            DomainModels.Actions[Club + "actionRejectJoinClub_1"] = Act((server, args) =>
+            {
+                var p = Parms(args);
+                JoinRequests.Remove(Tuple.Create(Str(p["clubId"]), Str(p["userId"])));
+                return new JObject { ["success"] = "rejected" };
+            }, "parms");
+            // Leaving (or being kicked): a club left without members is closed.
+            DomainModels.Actions[Club + "actionLeaveClub_1"] = Act((server, args) =>
+            {
+                var p = Parms(args);
+                var profile = Profile(Str(p["userId"]));
+                var clubId = Str(p["clubId"]);
+                if (Str(profile["club_id"]) != clubId) return new JObject { ["0"] = "not a member" };
+                SetClub(profile, "none", " ");
+                if (MembersOf(clubId).Count == 0) Clubs.RemoveAll(c => Str(c["club_id"]) == clubId);
+                return new JObject { ["1"] = "left" };
+            }, "parms");
+            DomainModels.Actions[Club + "actionChangeClubPosition_1"] = Act((server, args) =>
+            {
+                var p = Parms(args);
+                var leader = Profile(Str(p["leaderUserId"]));
+                var member = Profile(Str(p["memberUserId"]));
+                if (Str(leader["club_id"]) != Str(member["club_id"])) return new JObject { ["fail"] = "not in the same club" };
+                leader["club_position"] = Str(p["leaderClubPosition"]);
+                member["club_position"] = Str(p["memberClubPosition"]);
+                return new JObject { ["success"] = "changed" };
+            }, "parms");
+            DomainModels.Actions[Club + "actionUpdateClubInfo"] = Act((server, args) =>
+            {
+                var club = FindClub(args["clubId"]);
+                if (club == null) return new JObject { ["fail"] = "no club" };
+                club["club_display_name"] = Str(args["clubName"]);
+                club["description"] = Str(args["clubDescription"]);
+                club["point"] = Str(args["clubPoint"]);
+                return new JObject { ["success"] = "updated" };
+            }, "gameName", "clubId", "clubName", "clubDescription", "clubPoint", "platform", "gameVersion");
+            // The club's chat room: the messages sent on its channel through the chat endpoints.
+            DomainModels.Actions[Club + "actionGetChatRoomHistory_1"] = Act((server, args) =>
+            {
+                var clubId = Str(Parms(args)["clubId"]);
+                return new JObject { ["messages"] = new JArray(server.ChatMessages.Where(m => m.Item2 == clubId).Select(m => new JObject { ["id"] = m.Item1.ToString(), ["message"] = m.Item3 })) };
+            }, "parms");
+
             // The newest announcement of the app that the client has not seen yet (ids above maxAnnouncementId).
             DomainModels.Actions["EvdaFen_SelbeTia_AnnouncementSystem.actionGetAnnouncement"] = Act((server, args) =>
             {
