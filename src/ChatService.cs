@@ -12,8 +12,8 @@ using UnityEngine;
 public class ChatService : IDataAccessObject, INotifyPropertyChanged
 {
     // Fields
-    public readonly string URL = "http://ortc-developers.realtime.co/server/2.1";
-    public readonly string URLSSL = "https://ortc-developers.realtime.co/server/ssl/2.1";
+    public readonly string URL = EvdaFen.Net.HttpRequest.ServerUrl + "ortc/";
+    public readonly string URLSSL = EvdaFen.Net.HttpRequest.ServerUrl + "ortc/";
     public readonly bool ClientIsCluster = true;
     public readonly string ApplicationKey = "YOUR_APPLICATION_KEY";
     public readonly string PrivateKey = "YOUR_PRIVATE_KEY";
