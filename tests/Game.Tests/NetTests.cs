@@ -21,7 +21,7 @@ namespace Game.Tests
 {
     public class NetTests
     {
-        static readonly GameServer Server = StartServer();
+        static readonly GameServer Server = TestServer.Instance;
         static UIThreadDispatcherRunner dispatcherRunner;
 
         static NetTests() { }
@@ -38,18 +38,6 @@ namespace Game.Tests
         /// <summary>
         /// The game reads the server address once (GAME_SERVER_URL); the stand-in starts where it points.
         /// </summary>
-        static GameServer StartServer()
-        {
-            if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
-            {
-                var probe = GameServer.Start();
-                probe.Dispose();
-                Environment.SetEnvironmentVariable("GAME_SERVER_URL", probe.BaseUrl);
-            }
-            var server = GameServer.Start(new Uri(HttpRequest.ServerUrl).Port);
-            NetworkStatus.NetworkReachability = NetworkStatus.AdapterConnectivity.ReachableViaLocalAreaNetwork;
-            return server;
-        }
 
         static void WaitFor(Func<bool> condition, int seconds = 20)
         {
@@ -162,8 +150,8 @@ namespace Game.Tests
             Assert.Equal(2, service.GetAllBundleFiles().Count);
 
             File.WriteAllBytes(Path.Combine(Server.BundleFolder, "shop_b.zip"), new byte[] { 1, 2, 3 });
-            service.ActivateInitialDownload();
             var b = service.BundleFileDownloadProgressManager.GetOrCreate("shop_b.zip");
+            service.ActivateInitialDownload();
             WaitFor(() => FileRequestManager.FileExists("shop_a/shelf.txt") && b.State == ProgressState.Error);
             Assert.False(FileRequestManager.FileExists("shop_b/shelf.txt"));
 

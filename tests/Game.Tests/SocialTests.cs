@@ -18,7 +18,7 @@ namespace Game.Tests
 {
     public class SocialTests
     {
-        static readonly GameServer Server = StartServer();
+        static readonly GameServer Server = TestServer.Instance;
         static UIThreadDispatcherRunner dispatcherRunner;
 
         public SocialTests()
@@ -38,18 +38,6 @@ namespace Game.Tests
             Preferences.Instantiate(StoragePath.Instance, ApplicationDetails.CurrentDetails);
         }
 
-        static GameServer StartServer()
-        {
-            if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
-            {
-                var probe = GameServer.Start();
-                probe.Dispose();
-                Environment.SetEnvironmentVariable("GAME_SERVER_URL", probe.BaseUrl);
-            }
-            var server = GameServer.Start(new Uri(HttpRequest.ServerUrl).Port);
-            NetworkStatus.NetworkReachability = NetworkStatus.AdapterConnectivity.ReachableViaLocalAreaNetwork;
-            return server;
-        }
 
         static void WaitFor(Func<bool> condition, int seconds = 20)
         {

@@ -23,6 +23,7 @@ namespace Game.Tests
             var details = new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" };
             if (!ApplicationDetails.Has(ApplicationSkin.Evnenor))
                 ApplicationDetails.Add(ApplicationSkin.Evnenor, details);
+            var skinBefore = ApplicationDetails.CurrentSkin;
             ApplicationDetails.CurrentSkin = ApplicationSkin.Evnenor;
 
             var controller = new GameObject("VersionController").AddComponent<VersionController>();
@@ -36,6 +37,7 @@ namespace Game.Tests
             Assert.False(controller.ViewProfileEnabled("2.19.0"));
             Assert.True(controller.ViewProfileEnabled("2.20.1"));
             Assert.False(controller.ViewProfileEnabled(""));
+            ApplicationDetails.CurrentSkin = skinBefore;
         }
 
         [Fact]

@@ -1,0 +1,25 @@
+using System;
+using EvdaFen.Net;
+using GameServerStandIn;
+
+namespace Game.Tests
+{
+    /// <summary>One stand-in of the game's servers for the whole test run, at the address the game reads from GAME_SERVER_URL.</summary>
+    static class TestServer
+    {
+        public static readonly GameServer Instance = Start();
+
+        static GameServer Start()
+        {
+            if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
+            {
+                var probe = GameServer.Start();
+                probe.Dispose();
+                Environment.SetEnvironmentVariable("GAME_SERVER_URL", probe.BaseUrl);
+            }
+            var server = GameServer.Start(new Uri(HttpRequest.ServerUrl).Port);
+            NetworkStatus.NetworkReachability = NetworkStatus.AdapterConnectivity.ReachableViaLocalAreaNetwork;
+            return server;
+        }
+    }
+}
