@@ -116,6 +116,11 @@ public class UserConfigService {
         return GetInt (key) == 1;
     }
 
+    public bool GetBool(string key, bool defaultValue)
+    {
+        return HasKey(key) ? GetBool(key) : defaultValue;
+    }
+
     /// <summary>
     /// Gets the float.
     /// </summary>

@@ -352,6 +352,11 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
 	}
 	#endregion
 
+	private ITableQuery<CountryBundleLevel> GetCountryBundleLevelTable()
+	{
+		return Connection.Table<CountryBundleLevel>();
+	}
+
 	#region ExpandBoutique
 	private ITableQuery<ExpandBoutique> GetExpandBoutiqueTable()
 	{

@@ -381,7 +381,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
 
     public bool HasUserUnlockItem(IUnlockableElement element)
     {
-        if (element.UnlockType == UnlockTypeEnum.None)
+        if (element.UnlockType == UnlockTypeEnum.NotSpecified)
         {
             return false;
         }
@@ -428,7 +428,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
     public bool AddUserUnlockItem(string type, int unlockId)
     {
         // Types that map to None are rejected and never stored.
-        if (UserUnlockItem.GetUnlockTypeEnum(type) == UnlockTypeEnum.None)
+        if (UserUnlockItem.GetUnlockTypeEnum(type) == UnlockTypeEnum.NotSpecified)
         {
             return false;
         }
@@ -758,6 +758,16 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
     #endregion
 
     #region UserMannequinWornItem
+    /// <summary>
+    /// The player's stock of an item: the furniture that holds the item's product, with its
+    /// quantity; null when no furniture holds it.
+    /// </summary>
+    public UserFurniture GetUserItem(int itemId)
+    {
+        return UserFurnitureList.FirstOrDefault(x => x.Product != null && x.Product.ItemId == itemId && x.Quantity > 0)
+            ?? UserFurnitureList.FirstOrDefault(x => x.Product != null && x.Product.ItemId == itemId);
+    }
+
     public void SaveUserMannequinWornItems(UserFurniture userFurniture, IEnumerable<Item> newOutfit)
     {
         var currentSavedOutfit = GetUserMannequinWornItemTable().Where(x => x.UserFurnitureId == userFurniture.UserFurnitureId).ToArray();

@@ -638,7 +638,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
 		
 		// Only content rows of type SpecialDeal linked to this deal's id are returned.
 		var contentList = SpecialDealContentList.Where(delegate(SpecialDealContent x) { 
-			return x.DealContentType == DealContentEnum.SpecialDeal && x.ContentDealId == deal.SpecialDealId; }).ToList();
+			return x.DealContentType == SpecialDealContent.ContentType.SPECIAL_DEAL && x.ContentDealId == deal.SpecialDealId; }).ToList();
 		
 		return contentList;
 	}
@@ -650,7 +650,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
 			return null;
 		
 		
-		var contentList = SpecialDealContentList.Where(x => x.DealContentType == DealContentEnum.SpecialDeal && 
+		var contentList = SpecialDealContentList.Where(x => x.DealContentType == SpecialDealContent.ContentType.SPECIAL_DEAL && 
 		                                               x.ContentDealId == deal.SpecialDealId).ToList();
 		
 		return contentList;

@@ -132,7 +132,7 @@ public partial class UserDataService: IDataAccessObject
     public int  MaxMysteryPick
     {
         get{
-            DayOfWeek nowDay = GameTime.StartGameServerTime.AddSeconds(GameTime.TimeSinceReturn).DayOfWeek;
+            DayOfWeek nowDay = EvdaFen.GameTime.StartGameServerTime.AddSeconds(EvdaFen.GameTime.TimeSinceReturn).DayOfWeek;
             // Saturday and Sunday on the game clock add the weekend bonus on top of the base picks
             // and the VIP picks.
             int extraForWeek = (nowDay == DayOfWeek.Saturday || nowDay == DayOfWeek.Sunday) ? _MysteryBoxExtraForWeek : 0; 
@@ -147,12 +147,12 @@ public partial class UserDataService: IDataAccessObject
         {
             // This is how many seconds early the refill happens. It is negative when the next date
             // is still in the future and is only logged.
-            double previousGacha = (GameTime.StartGameServerTime.AddSeconds(GameTime.TimeSinceReturn) - UserData.NextMysteryBoxDate).TotalSeconds;
+            double previousGacha = (EvdaFen.GameTime.StartGameServerTime.AddSeconds(EvdaFen.GameTime.TimeSinceReturn) - UserData.NextMysteryBoxDate).TotalSeconds;
 
-            UserData.NextMysteryBoxDate = GameTime.StartGameServerTime.AddSeconds(GameTime.TimeSinceReturn).AddHours(MysteryService.TimePeriod);
+            UserData.NextMysteryBoxDate = EvdaFen.GameTime.StartGameServerTime.AddSeconds(EvdaFen.GameTime.TimeSinceReturn).AddHours(MysteryService.TimePeriod);
 
             StatisticsService st = Mvx.Resolve<StatisticsService>();
-            st.LogMysteryUpdateTime("speed_up", GameTime.StartGameServerTime.AddSeconds(GameTime.TimeSinceReturn), 
+            st.LogMysteryUpdateTime("speed_up", EvdaFen.GameTime.StartGameServerTime.AddSeconds(EvdaFen.GameTime.TimeSinceReturn), 
                                     UserData.NextMysteryBoxDate, (int)previousGacha);
         }
         UserData.MysteryBoxPick = MaxMysteryPick;
@@ -162,7 +162,7 @@ public partial class UserDataService: IDataAccessObject
     public void CheckAndUpdateNextGachaDate(Action<System.DateTime> callBack = null)
     {
         GameController.Instance.Log("CheckAndUpdateNextGachaDate next: "+UserData.NextMysteryBoxDate);
-        GameTime.GetServerTime("CheckAndUpdateMystery", (System.DateTime serverTime)=>
+        EvdaFen.GameTime.GetServerTime("CheckAndUpdateMystery", (System.DateTime serverTime)=>
                                {
             // A MinValue date means the box timer was never set, so the mystery box is initialized
             // instead of refilled.
@@ -381,7 +381,7 @@ public partial class UserDataService: IDataAccessObject
                 
                 // The daily set expires one day after the stored sale date, measured against the
                 // current game clock. The result can be negative after midnight.
-                return outDateDate.Subtract(GameTime.StartGameServerTime.AddSeconds(GameTime.TimeSinceReturn));
+                return outDateDate.Subtract(EvdaFen.GameTime.StartGameServerTime.AddSeconds(EvdaFen.GameTime.TimeSinceReturn));
             }
             catch (Exception ex)
             {
@@ -407,13 +407,13 @@ public partial class UserDataService: IDataAccessObject
 
             // Without the server time the date is unknown, so an empty set is returned and nothing
             // is cached. The next read tries again.
-            if (!GameTime.IsStartGameServerTimeReady)
+            if (!EvdaFen.GameTime.IsStartGameServerTimeReady)
             {
                 return new Dictionary<int, IDressupObject>();
             }
 
             _DailySpecialItems = new Dictionary<int, IDressupObject>();
-            string serverDate = GameTime.StartGameServerTime.ToString(dailySpecialDateFormat);
+            string serverDate = EvdaFen.GameTime.StartGameServerTime.ToString(dailySpecialDateFormat);
             string lastSaleDate = UserConfigService.Instance.GetString(UserConfigKey.LastSaleItemDate, string.Empty);
             // If the list was already built for today's server date, rebuild it from the stored
             // ids. This keeps the set stable after a restart, even if the candidate pool has
@@ -595,7 +595,7 @@ public partial class UserDataService: IDataAccessObject
             return false;
         }
 
-        string serverDate = GameTime.StartGameServerTime.ToString(dailySpecialDateFormat);
+        string serverDate = EvdaFen.GameTime.StartGameServerTime.ToString(dailySpecialDateFormat);
         if (IsDailyItem(dressupObject))
         {
             // Only items without their own limited date count as on sale, so the stamped daily
@@ -624,12 +624,12 @@ public partial class UserDataService: IDataAccessObject
             return false;
         }
         
-        if (!GameTime.IsStartGameServerTimeReady) 
+        if (!EvdaFen.GameTime.IsStartGameServerTimeReady) 
         {
             return true;
         }
 
-        string serverDate = GameTime.StartGameServerTime.ToString(dailySpecialDateFormat);
+        string serverDate = EvdaFen.GameTime.StartGameServerTime.ToString(dailySpecialDateFormat);
         if (!dressupObject.GetDailyLimitedDate().ToString(dailySpecialDateFormat).Equals(serverDate))
         {
             return true;
@@ -655,11 +655,11 @@ public partial class UserDataService: IDataAccessObject
     //checks if the item is among the daily item for today
     public bool IsDailyItemForToday(IDressupObject dressupObject)
     {
-        if (!GameTime.IsStartGameServerTimeReady) {
+        if (!EvdaFen.GameTime.IsStartGameServerTimeReady) {
             return false;
         }
 
-        string serverDate = GameTime.StartGameServerTime.ToString(dailySpecialDateFormat);
+        string serverDate = EvdaFen.GameTime.StartGameServerTime.ToString(dailySpecialDateFormat);
         if (dressupObject.GetDailyLimitedDate().ToString(dailySpecialDateFormat) == serverDate) { 
             return true;
         }

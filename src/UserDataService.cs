@@ -156,7 +156,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
                 int customerId = customer.CharacterId;
                 // Checking the unlock id avoids a second unlock row for the same customer.
                 if (getUserUnlockCharacterByUnlockId(customerId) == null) {
-                    UserUnlockCharacter userUnlockCharacter = AddUserUnlockCharacter(customer);
+                    AddUserUnlockCharacter(customer);
                     if (customer.StartDeactivated) {
             			UpdateUnlockedCharacterState(customerId, UserUnlockCharacter.STATE_DEACTIVATED);
                     } else {

@@ -34,6 +34,17 @@ namespace EvdaFen
             get { return UnityEngine.Time.realtimeSinceStartup - _serverTimeSetAt; }
         }
 
+        /// <summary>
+        /// Gives the server's time now (the server time at start plus the time since) to the
+        /// callback; the name says who asks, for the warning when the server time is not known yet.
+        /// </summary>
+        public static void GetServerTime(string name, Action<DateTime> callback, bool warn = true)
+        {
+            if (warn && !IsStartGameServerTimeReady)
+                UnityEngine.Debug.LogWarning(name + ": the server time is not known yet");
+            callback(StartGameServerTime.AddSeconds(TimeSinceReturn));
+        }
+
         public static float Time
         {
             get { return UnityEngine.Time.time; }

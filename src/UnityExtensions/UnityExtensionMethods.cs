@@ -53,6 +53,20 @@ namespace UnityExtensions
         /// <summary>
         /// True for the type's default value (null for a reference, the zero value otherwise).
         /// </summary>
+        /// <summary>
+        /// Runs the action on each element and gives the elements back, in order.
+        /// </summary>
+        public static List<T> Do<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            var list = new List<T>();
+            foreach (T item in source)
+            {
+                action(item);
+                list.Add(item);
+            }
+            return list;
+        }
+
         public static bool IsTNull<T>(this T value)
         {
             return EqualityComparer<T>.Default.Equals(value, default(T));

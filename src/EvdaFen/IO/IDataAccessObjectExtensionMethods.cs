@@ -72,6 +72,13 @@ namespace EvdaFen.Data
         private static WeakReference _UnitOfWork = new WeakReference(null);
         private static WeakReference _Connection = new WeakReference(null);
 
+        // The typed forms that callers write as dao.Save<UserSlot>(); they do the same as the untyped
+        // ones, and Create gives the object back.
+        public static T Create<T>(this T dao) where T : IDataAccessObject { Create((IDataAccessObject)dao); return dao; }
+        public static void Save<T>(this T dao) where T : IDataAccessObject { Save((IDataAccessObject)dao); }
+        public static void Remove<T>(this T dao) where T : IDataAccessObject { Remove((IDataAccessObject)dao); }
+        public static bool Update<T>(this T dao) where T : IDataAccessObject { return Update((IDataAccessObject)dao); }
+
         public static SQLite.ISQLiteConnection Connection
         {
             get { return _Connection.Target as SQLite.ISQLiteConnection; }

@@ -120,7 +120,7 @@ namespace EvdaFen.IO
             return PrefsImpl.GetHashtable(key, defaultValue);
         }
 
-        public ArrayList GetArrayList(string key, ArrayList defaultValue)
+        public ArrayList GetArrayList(string key, ArrayList defaultValue = null)
         {
             if(PrefsImpl == null) {
                 return defaultValue;

@@ -109,6 +109,8 @@ namespace EvdaFen.IO
         public string GetSecureDocumentPath(string fileName) { return Path.Combine(SecureDocumentPath, fileName); }
         public string GetStreamingAssetsPath(string fileName) { return Path.Combine(StreamingAssetsPath, fileName); }
         public string GetTemporaryPath(string fileName) { return Path.Combine(TemporaryPath, fileName); }
+        public string GetStreamingAssetsPath(params string[] names) { return Path.Combine(StreamingAssetsPath, Path.Combine(names)); }
+        public string GetTemporaryPath(params string[] names) { return Path.Combine(TemporaryPath, Path.Combine(names)); }
         public string GetCachePath(string fileName) { return Path.Combine(CachePath, fileName); }
         public string GetApplicationPath(string fileName) { return Path.Combine(ApplicationPath, fileName); }
         public string GetApplicationPath(params string[] names) { return Path.Combine(ApplicationPath, Path.Combine(names)); }

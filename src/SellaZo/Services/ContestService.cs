@@ -137,10 +137,10 @@ namespace SellaZo.Services
         {
             _userDataService = userDataService;
 
-            SellaZo.GameController.Instance.StartProfile("Contest Images!!!!!!!!!!!!!!!!!!!!!");
+            GameController.Instance.StartProfile("Contest Images!!!!!!!!!!!!!!!!!!!!!");
 
             RemoveUnusedContestImages();
-            SellaZo.GameController.Instance.EndProfile("Contest Images!!!!!!!!!!!!!!!!!!!!!");
+            GameController.Instance.EndProfile("Contest Images!!!!!!!!!!!!!!!!!!!!!");
         }
 
         /// <summary>

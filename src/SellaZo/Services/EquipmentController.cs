@@ -1257,6 +1257,16 @@ namespace SellaZo.Services {
   /// <summary>
   /// Scene types that SetQuality maps to texture settings. BOUTIQUE and NONE get the same values.
   /// </summary>
+  /// <summary>
+  /// Item categories that belong to the body rather than the outfit (the game's own code skips
+  /// category 13 among worn items and 20 among customisations).
+  /// </summary>
+  public enum EquipmentCategory
+  {
+    BASE = 13,
+    SKIN = 20
+  }
+
   public enum EquipmentQualityEnum
   {
     DRESSUP,

@@ -81,6 +81,8 @@ namespace SellaZo.Services
             rug,
             customer,
             none,
+            special_deal,
+            seasonal_deal
         }
 
         public enum PlayerActionTargetType

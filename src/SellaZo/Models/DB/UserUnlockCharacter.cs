@@ -50,6 +50,10 @@ namespace SellaZo.Models.DB
             }
         }
 
+        // The states of an unlocked character.
+        public const int STATE_ACTIVATED = 1;
+        public const int STATE_DEACTIVATED = 2;
+
         private int _State;
         [Column("state")]
         public int State
