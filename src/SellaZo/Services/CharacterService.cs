@@ -10,6 +10,7 @@ using SellaZo.Models.DB;
 using UnityEngine;
 using PathologicalGames;
 using Random = UnityEngine.Random;
+using Character = SellaZo.Models.DB.Character;
 using SellaZo.Services;
 using System.Collections.ObjectModel;
 using Cirrious.MvvmCross.ViewModels;
