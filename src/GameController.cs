@@ -14,7 +14,7 @@ using Debug = UnityEngine.Debug;
 /// (set in the scene or from the server's configuration), the state of the open panels, the game
 /// tick and small timing helpers.
 /// </summary>
-public class GameController : MonoBehaviour
+public partial class GameController : MonoBehaviour
 {
     public enum ScreenRatioEnum
     {
