@@ -144,5 +144,28 @@ namespace Game.Tests
             db.Remove();
             Assert.Null(SelbeTiaRows.Connection);
         }
+
+        [Fact]
+        public void CreateUserDbMakesTheOneUserRowAndCheckUserDbKeepsASoundFile()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "user-db-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
+            StoragePath.Instantiate();
+            string path = StoragePath.Instance.GetSecureDocumentPath("user.db");
+
+            new DatabaseManager().CreateUserDb(path);
+            new DatabaseManager().CheckUserDB();
+
+            using (var c = new SQLiteConnection(path, false))
+            {
+                UserData user = c.Table<UserData>().First();
+                Assert.Equal(1, c.Table<UserData>().Count());
+                Assert.Equal(1, user.UserId);
+                Assert.Equal(1, user.UserLevel);
+                Assert.True(user.IsFirstLaunch);
+                Assert.Equal(0, c.Table<UserSlot>().Count());
+            }
+        }
     }
 }
