@@ -28,7 +28,7 @@ public static class StructureViewExtensions
     /// This adds the gesture forward events component, or reuses the existing one,
     /// so the finger gestures get sent to the target
     /// </summary>
-    public static void AddGestureForwardEvents(this IEnumerable<Collider> fromList, GameObject to, bool canTap, bool canDrag, bool canLongPress, bool canHoldPress)
+    public static void AddGestureForwardEvents(this IEnumerable<Collider> fromList, GameObject to, bool canTap = true, bool canDrag = true, bool canLongPress = true, bool canHoldPress = true)
     {
         foreach (Collider collider in fromList)
         {
@@ -40,7 +40,7 @@ public static class StructureViewExtensions
     /// Only one GestureForwardEvents is kept per GameObject, so a second call overwrites the target
     /// and all four flags of the first rather than adding to them.
     /// </summary>
-    public static void AddGestureForwardEvents(this Component addTo, GameObject to, bool canTap, bool canDrag, bool canLongPress, bool canHoldPress)
+    public static void AddGestureForwardEvents(this Component addTo, GameObject to, bool canTap = true, bool canDrag = true, bool canLongPress = true, bool canHoldPress = true)
     {
         var forwardEvents = addTo.gameObject.GetComponent<GestureForwardEvents>();
         if (!forwardEvents)

@@ -35,6 +35,16 @@ namespace UnityExtensions
             return mask.value & ~(1 << layer);
         }
 
+        public static LayerMask AddToMask(this LayerMask mask, string layerName)
+        {
+            return mask.AddToMask(LayerMask.NameToLayer(layerName));
+        }
+
+        public static LayerMask RemoveFromMask(this LayerMask mask, string layerName)
+        {
+            return mask.RemoveFromMask(LayerMask.NameToLayer(layerName));
+        }
+
         /// <summary>
         /// Degrees (-180..180) that turn the other direction into this one about the up axis, e.g.
         /// a heading turned a quarter to the right against forward gives 90.
