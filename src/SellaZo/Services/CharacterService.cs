@@ -472,8 +472,7 @@ namespace SellaZo.Services
                             {
                                 CharacterId = charId,
                                 Character = c
-                            };
-                            newStaff.Create();
+                            }.Create();
 
                             _userDataService.UserCharacterList.Add(newStaff);
 
