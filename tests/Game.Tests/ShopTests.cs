@@ -91,6 +91,13 @@ namespace Game.Tests
             box.SetWalkability(false);
         }
 
+        static Transform Spot(float x, float z)
+        {
+            var spot = new GameObject("spot").transform;
+            spot.position = new Vector3(x, 0f, z);
+            return spot;
+        }
+
         [Fact]
         public void SpotFinderKeepsOnlySpotsReachableAroundOccupiedSquares()
         {
@@ -108,6 +115,41 @@ namespace Game.Tests
             Assert.True(finder.IsDone);
             Assert.True(completed);
             Assert.Equal(new[] { reachable }, finder.ValidSpots);
+        }
+    
+        [Fact]
+        public void StaffTaskFailsOnlyWhenNoStaffMemberCanReachTheFurniture()
+        {
+            BoutiqueWithShelf();
+            var executor = new PathfindingTaskExecutor<StaffTask, string>();
+            var shelfSpots = new List<Transform> { Spot(2.5f, 1.5f), Spot(2.5f, 4.5f) };
+            var onShelfSpots = new List<Transform> { Spot(3.5f, 1.5f) };
+            var handled = new List<StaffTask>();
+            PathfindingTaskExecutor<StaffTask, string>.OnCompleteDelegate markUnreachable = (task, results) =>
+            {
+                foreach (var result in results)
+                    if (!result.Success) task.MarkUnreachable();
+                handled.Add(task);
+            };
+
+            var stock = StaffTask.Create(HandleActionType.Stock, 7);
+            stock.SetMaxUnreachableCount(2);
+            var cleanUp = StaffTask.Create(HandleActionType.CleanUp, 8);
+            cleanUp.SetMaxUnreachableCount(2);
+            executor.EnqueueTask(stock, new[]
+            {
+                new PathfindingTask<string>("left", new Vector3(0.5f, 0f, 0.5f), shelfSpots),
+                new PathfindingTask<string>("right", new Vector3(5.5f, 0f, 5.5f), shelfSpots),
+            }, markUnreachable);
+            executor.EnqueueTask(cleanUp, new[]
+            {
+                new PathfindingTask<string>("left", new Vector3(0.5f, 0f, 0.5f), onShelfSpots),
+                new PathfindingTask<string>("right", new Vector3(5.5f, 0f, 5.5f), onShelfSpots),
+            }, markUnreachable);
+
+            Assert.Equal(new[] { stock, cleanUp }, handled);
+            Assert.False(stock.Failed);
+            Assert.True(cleanUp.Failed);
         }
     }
 }
