@@ -51,18 +51,95 @@ public partial class GameController
         Inited = true;
     }
 
-    public SlotPanelViewModel SlotPanel { get; set; }
-    public CharacterInfoView CurrentCharacterInfoView { get; set; }
-    public static bool UsePhysics;
-    public Occasions AssistMode { get; set; }
-    public string FakeServerTime { get; set; }
-    // The share of a sale that a customer adds as a tip while the tips booster runs (0.1 = 10%).
-    public float TipsBoostPercent = 0.1f;
+    /// <summary>
+    /// Spends the amount when the player has it and answers true. Gems and coins are first
+    /// confirmed in a popup when the player's settings ask so (and the caller does not skip it);
+    /// a refused popup answers false. Without enough of the currency the store opens on it and
+    /// the answer is false.
+    /// </summary>
+    public void SpendCurrency(CurrencyType currencyType, int amount, Action<bool> callback, TransactionPlace tp = TransactionPlace.NONE, bool askToConfirm = true)
+    {
+        bool canSpend;
+        switch (currencyType)
+        {
+            case CurrencyType.CURRENCY_GEM: canSpend = UserDataService.CanSpendGem(amount); break;
+            case CurrencyType.CURRENCY_KEY: canSpend = UserDataService.CanSpendKey(amount); break;
+            case CurrencyType.CURRENCY_TICKET: canSpend = UserDataService.CanSpendTicket(amount); break;
+            default: canSpend = UserDataService.CanSpendCoin(amount); break;
+        }
+        if (!canSpend)
+        {
+            ShowIapPanel(currencyType, amount);
+            if (callback != null)
+                callback(false);
+            return;
+        }
+
+        Action spend = () =>
+        {
+            switch (currencyType)
+            {
+#pragma warning disable 618
+                case CurrencyType.CURRENCY_GEM: UserDataService.SpendGem(amount, tp); break;
+                case CurrencyType.CURRENCY_KEY: UserDataService.SpendKey(amount); break;
+                case CurrencyType.CURRENCY_TICKET: UserDataService.SpendTicket(amount, tp); break;
+                default: UserDataService.SpendCoin(amount, tp); break;
+#pragma warning restore 618
+            }
+            if (callback != null)
+                callback(true);
+        };
+        bool confirmGem = currencyType == CurrencyType.CURRENCY_GEM && ConfirmGemSpend;
+        bool confirmCoin = currencyType == CurrencyType.CURRENCY_COIN && ConfirmCoinSpend;
+        if (askToConfirm && (confirmGem || confirmCoin))
+            MainMenuViewModel.ShowAlert(confirmGem ? AlertFactory.CreateConfirmGemSpendAlert() : AlertFactory.CreateConfirmCoinSpendAlert(), spend, () =>
+            {
+                if (callback != null)
+                    callback(false);
+            });
+        else
+            spend();
+    }
+
+    public void ShowIapPanel(CurrencyType currencyType, int requiredAmount, Action closed = null)
+    {
+        MainMenuViewModel.ShowIapPanel(currencyType, requiredAmount, closed);
+    }
+
+    public void ShowRequirementNotMetPanel()
+    {
+        MainMenuViewModel.ShowRequirementNotMetPopup();
+    }
+
+    public void ShowContestIndicatorPanel()
+    {
+        MainMenuViewModel.ShowContestIndicatorPopup();
+    }
+
+    public void ShowBuyCapacityPopup(int furnitureTypeId, Action closed)
+    {
+        MainMenuViewModel.ShowBuyCapacityPopup(furnitureTypeId, closed);
+    }
 
     /// <summary>
-    /// The boutique the player is in.
+    /// The unlock popup for a dress-up item; a product can be ordered, anything else worn.
     /// </summary>
-    public Boutique CurrentBoutique
+    public void ShowUnlockDressupItemPopup(IDressupObject dressupObject, Action closed)
+    {
+        MainMenuViewModel.ShowUnlockPopup(dressupObject.GetName(), dressupObject.GetThumbnail(), string.Empty, dressupObject.IsProduct(), !dressupObject.IsProduct(), closed);
+    }
+
+    public void ShowUnlockOccasionPopup(IDressupObject dressupObject, Action closed)
+    {
+        MainMenuViewModel.ShowUnlockPopup(dressupObject.GetName(), dressupObject.GetThumbnail(), string.Empty, false, true, closed);
+    }
+
+    public void ShowUnlockDecorPopup(IDecorationElement decoration, Action closed)
+    {
+        MainMenuViewModel.ShowUnlockPopup(decoration.Name, decoration.Thumbnail, string.Empty, false, false, closed);
+    }
+
+    public SellaZo.Models.DB.Boutique CurrentBoutique
     {
         get { return UserDataService.GetBoutique(CurrentBoutiqueId); }
     }
@@ -74,13 +151,58 @@ public partial class GameController
 
     public bool IsMysteryLocked
     {
-        get { return !MysteryFeature || UserDataService.UserData.UserLevel < MysteryUnlockLevel; }
+        get { return UserDataService.UserData.UserLevel < MysteryUnlockLevel; }
     }
 
     public bool IsDailySpecialLocked
     {
-        get { return !DailySpecialFeature || UserDataService.UserData.UserLevel < DailySpecialUnlockLevel; }
+        get { return UserDataService.UserData.UserLevel < DailySpecialUnlockLevel; }
     }
+
+    public bool HasUnlockedProfile
+    {
+        get { return UserDataService.UserData.UserLevel >= ProfileUnlockLevel; }
+    }
+
+    public bool IsExpandBoutiqueLocked
+    {
+        get { return !ExpandBoutiqueFeature; }
+    }
+
+    /// <summary>
+    /// True for a level the player has reached whose content bundle is not downloaded yet.
+    /// </summary>
+    public bool IsLevelReachedButBundleNotReady(int level)
+    {
+        return UserDataService.UserData.UserLevel >= level && !OmgBundleUpdateService.IsLevelBundleDownloaded(level);
+    }
+
+    public void ShowBundleDownloadingAlert()
+    {
+        MainMenuViewModel.ShowAlert(AlertFactory.CreateContentDownloadingAlert(OmgBundleUpdateService.CurrentBundleLevel(), EvdaFen.Net.NetworkStatus.HaveNetwork));
+    }
+
+    public bool IsOrthographicCameraRunning
+    {
+        get { return OrthographicCameraSetup != null && OrthographicCameraSetup.gameObject.activeSelf; }
+    }
+
+    public void TurnOnOrthographicCamera()
+    {
+        OrthographicCameraSetup.gameObject.SetActive(true);
+    }
+
+    public void TurnOffOrthographicCamera()
+    {
+        OrthographicCameraSetup.gameObject.SetActive(false);
+    }
+
+    public SlotPanelViewModel SlotPanel { get; set; }
+    public CharacterInfoView CurrentCharacterInfoView { get; set; }
+    public Occasions AssistMode { get; set; }
+    public string FakeServerTime { get; set; }
+    // The share of a sale that a customer adds as a tip while the tips booster runs (0.1 = 10%).
+    public float TipsBoostPercent = 0.1f;
 
     public float GetTipBoostPercenatage()
     {
@@ -126,28 +248,6 @@ public partial class GameController
     }
 
     /// <summary>
-    /// Spends the amount when the player has it and answers true; otherwise spends nothing and
-    /// answers false.
-    /// </summary>
-    public void SpendCurrency(CurrencyType currencyType, int amount, Action<bool> callback, TransactionPlace place = TransactionPlace.NONE, bool confirm = false)
-    {
-        bool canSpend = currencyType == CurrencyType.CURRENCY_GEM ? UserDataService.CanSpendGem(amount)
-            : currencyType == CurrencyType.CURRENCY_TICKET ? UserDataService.UserData.UserTicket >= amount
-            : UserDataService.CanSpendCoin(amount);
-        if (canSpend)
-        {
-            if (currencyType == CurrencyType.CURRENCY_GEM)
-                UserDataService.SpendGem(amount, place);
-            else if (currencyType == CurrencyType.CURRENCY_TICKET)
-                UserDataService.SpendTicket(amount, place);
-            else
-                UserDataService.SpendCoin(amount, place);
-        }
-        if (callback != null)
-            callback(canSpend);
-    }
-
-    /// <summary>
     /// An animation prop (a hanger, a bag...) by its resource name, or null when there is none.
     /// </summary>
     public Transform SpawnAnimationProps(string propsName)
@@ -176,21 +276,6 @@ public partial class GameController
     }
 
     public FloorTileService FloorTileService { get; set; }
-
-    public bool IsOrthographicCameraRunning
-    {
-        get { return OrthographicCameraSetup != null && OrthographicCameraSetup.gameObject.activeSelf; }
-    }
-
-    public void TurnOnOrthographicCamera()
-    {
-        OrthographicCameraSetup.gameObject.SetActive(true);
-    }
-
-    public void TurnOffOrthographicCamera()
-    {
-        OrthographicCameraSetup.gameObject.SetActive(false);
-    }
 
     /// <summary>
     /// One rewarded video of today's allowance is used up; the allowance does not go below 0.
