@@ -106,6 +106,14 @@ public abstract class BaseViewModel : EvdaFen.MvvmCross.ViewModels.BaseViewModel
         }
     }
 
+    /// <summary>
+    /// Closes this view model's view, clearing the screen for the next one.
+    /// </summary>
+    protected void Clear()
+    {
+        Close(this);
+    }
+
     protected virtual void OnAlertClose(Alert alert)
     {
         if (GameController.Instance && GameController.Instance.CloseUpCameraService != null)

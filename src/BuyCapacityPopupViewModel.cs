@@ -133,7 +133,7 @@ public class BuyCapacityPopupViewModel : BaseViewModel
 					}
 					else
 					{
-						GameController.Instance.ShowIapPanel(SellaZo.CurrencyType.CURRENCY_COIN, CoinUpgradeCost);
+						GameController.Instance.ShowIapPanel(CurrencyType.CURRENCY_COIN, CoinUpgradeCost);
 					}
 				});
 			return _buyCommand;

@@ -39,7 +39,7 @@ public class ClubCreatePanelViewModel : BaseNetworkViewModel
 		FROM = param.FROM;
 		// Gem cost comes from server config as text; a non-numeric value makes int.Parse throw and
 		// the screen fails to initialise.
-		Gem = int.Parse(UserDataService.GetGeneralConfigValue(SellaZo.Models.DB.GeneralConfigType.SocialCreateClubGemRequire));		
+		Gem = int.Parse(UserDataService.GetGeneralConfigValue(GeneralConfigType.SocialCreateClubGemRequire));		
 		OmgGoogleAnalyticsService.Instance.LogScreen("SocialCreateClub");
 	}
 

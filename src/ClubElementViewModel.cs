@@ -35,7 +35,7 @@ public class ClubElementViewModel : BaseViewModel
 	public bool CanJoinClub
 	{
 		// Evaluated on every read; a non-numeric config value throws here.
-		get { return UserDataService.UserData.UserLevel >= int.Parse(UserDataService.GetGeneralConfigValue(SellaZo.Models.DB.GeneralConfigType.SocialJoinClubLevel)); }
+		get { return UserDataService.UserData.UserLevel >= int.Parse(UserDataService.GetGeneralConfigValue(GeneralConfigType.SocialJoinClubLevel)); }
 	}
 
 	/////////////////////////////////////////////////////////////////////////

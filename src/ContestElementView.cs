@@ -137,7 +137,7 @@ public class ContestElementView : BaseCollectionViewCell<ContestElementViewModel
 		{
 		// Entering shows either the entered, can-enter or locked marker, and only on the Enter
 		// tab.
-		case ContestElementViewModel.ContestState.Entering:
+		case ContestElementViewModel.ContestState.InProcess:
             LabelRemainTime.gameObject.SetActive(true);
 			if(ViewModel.CurrentTab == ContestElementViewModel.ContestTabs.Enter){
 				if(ViewModel.CanEnter){

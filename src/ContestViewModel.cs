@@ -2210,7 +2210,7 @@ public class ContestViewModel : BaseNetworkViewModel
                 {
                     return ContestStateIndex.CommingSoon;
                 }
-                else if (_selectedCev.ContestNowState == ContestElementViewModel.ContestState.Enter)
+                else if (_selectedCev.ContestNowState == ContestElementViewModel.ContestState.InProcess)
                 {
                     if (_selectedCev.Contest.UnlockLevel > this.UserDataService.UserData.UserLevel)
                         return ContestStateIndex.Locked;

@@ -69,7 +69,7 @@ public class DailySpecialElementViewModel : DressupElementViewModel
 			// A positive GemDesignCost makes the item cost gems; zero or negative falls back to
 			// the coin DesignCost, both scaled by the VIP level.
 			Cost = product.GemDesignCost <= 0 ? this.UserDataService.getDesignCost(levelIndex, product.DesignCost) : this.UserDataService.getDesignCost(levelIndex, product.GemDesignCost);
-			CurrencyType = product.GemDesignCost <= 0 ? CurrencyType.COIN : CurrencyType.GEM;
+			CurrencyType = product.GemDesignCost <= 0 ? CurrencyType.CURRENCY_COIN : CurrencyType.CURRENCY_GEM;
 		}
 		else if(DressupObject is DressupViewModel.CurrentlyWornItem)
 		{
@@ -79,14 +79,14 @@ public class DailySpecialElementViewModel : DressupElementViewModel
 			if(unlockableItem.Product != null)
 			{
 				Cost = unlockableItem.Product.GemDesignCost <= 0 ? this.UserDataService.getDesignCost(levelIndex, unlockableItem.Product.DesignCost) : this.UserDataService.getDesignCost(levelIndex, unlockableItem.Product.GemDesignCost);
-				CurrencyType = unlockableItem.Product.GemDesignCost <= 0 ? CurrencyType.COIN : CurrencyType.GEM;
+				CurrencyType = unlockableItem.Product.GemDesignCost <= 0 ? CurrencyType.CURRENCY_COIN : CurrencyType.CURRENCY_GEM;
 			}
 		}
 		else
 		{
 			bool isGem;
 			Cost = this.UserDataService.GetUnlockItemCost (DressupObject, out isGem);
-			CurrencyType = isGem ? CurrencyType.GEM : CurrencyType.COIN;
+			CurrencyType = isGem ? CurrencyType.CURRENCY_GEM : CurrencyType.CURRENCY_COIN;
 		}
 		
 		// Today-only items sell at full Cost; the discount price applies only to the other list.

@@ -355,7 +355,7 @@ public class DecorateViewModel : BaseNetworkViewModel
 		string timeStamp = UnbiasedTime.Instance.Now().ToString();
 		// The upload is named by the current unbiased time. On failure only a network alert is
 		// shown, and AskForAdvice stays disabled.
-		GameController.Instance.ContestService.UploadImage(BoutiqueSnapshotTexture, timeStamp, isThumb: false, callback: (success, url) =>
+		GameController.Instance.ContestService.UploadImage(BoutiqueSnapshotTexture, timeStamp, false, (success, url) =>
 		{
 			if (success)
 			{
@@ -830,7 +830,7 @@ public class DecorateViewModel : BaseNetworkViewModel
 			// Both collection views return to normal mode before the furniture is removed, and
 			// only once the player confirms.
 			return new MvxCommand(()=>{
-				ShowAlert(AlertFactory.CreateRemoveAllFurnitureAlert(GameController.Instance.FurnitureService.getIdleFurnitureNumber()), confirmAction:()=>{
+				ShowAlert(AlertFactory.CreateRemoveAllFurnitureAlert(GameController.Instance.FurnitureService.getIdleFurnitureNumber()), cb_confirmed:()=>{
 					Publish(FurnitureCollectionViewChangeModeMessage.ChangeToNormalMode(this));
 					Publish (CharacterCollectionViewChangeModeMessage.ChangeToNormalMode(this));
 					GameController.Instance.FurnitureService.RemoveAllFurniture();

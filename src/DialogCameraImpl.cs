@@ -17,7 +17,7 @@ public class DialogCameraImpl : DressupCameraImpl
     {
         // Same order as the orthographic camera: hide scene characters, turn on the dialog camera,
         // then create the dressup character.
-        SellaZo.Services.BaseController baseController = GameController.Instance;
+        GameController baseController = GameController.Instance;
 
         baseController.CharacterService.HideCharacters();
         GameController.Instance.TurnOnDialogCamera();

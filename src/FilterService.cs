@@ -9,6 +9,35 @@ public static class FilterService
 		return IsEmoji(addedChar) ? (char)0 : addedChar;
 	}
 
+	/// <summary>
+	/// The text without its emoji characters, trimmed when asked.
+	/// </summary>
+	public static string RemoveEmoji(string text, bool trim)
+	{
+		var sb = new System.Text.StringBuilder(text.Length);
+		foreach (char c in text)
+		{
+			if (!IsEmoji(c))
+				sb.Append(c);
+		}
+		return trim ? sb.ToString().Trim() : sb.ToString();
+	}
+
+	/// <summary>
+	/// A string is usable as a name or text when it has a visible character and no control characters.
+	/// </summary>
+	public static bool IsValidString(string text)
+	{
+		if (string.IsNullOrEmpty(text) || text.Trim().Length == 0)
+			return false;
+		foreach (char c in text)
+		{
+			if (char.IsControl(c))
+				return false;
+		}
+		return true;
+	}
+
 	static bool IsEmoji(char c)
 	{
 		return char.IsSurrogate(c)

@@ -111,11 +111,11 @@ public class FurnitureEditView : BaseView<FurnitureViewModel>
 
             set.Bind(this.FurnitureNameLabel).To(vm => vm.FurnitureDisplayName);
             set.Bind(this.FurnitureHintsNameLabel).To(vm => vm.FurnitureDisplayName);
-            set.Bind(this.FlipButton.gameObject).To(vm => vm.FurnitureNew.FurnitureTypeId).WithConversion(Converters.EqualTo, (int) DB.Furniture.FurnitureTypeEnum.WallCorrelated).WithFallback (false);
+            set.Bind(this.FlipButton.gameObject).To(vm => vm.FurnitureNew.FurnitureTypeId).WithConversion(Converters.EqualTo, (int) FurnitureType.TypeIds.wallstickers).WithFallback (false);
             set.Bind(this.FlipButton).To(vm => vm.FlipCommand);
-            set.Bind(this.StickerUpButton.gameObject).To(vm => vm.FurnitureNew.FurnitureTypeId).WithConversion(Converters.EqualTo, (int) DB.Furniture.FurnitureTypeEnum.WallCorrelated).WithFallback (false);
+            set.Bind(this.StickerUpButton.gameObject).To(vm => vm.FurnitureNew.FurnitureTypeId).WithConversion(Converters.EqualTo, (int) FurnitureType.TypeIds.wallstickers).WithFallback (false);
             set.Bind(this.StickerUpButton).To(vm => vm.StickerUpCommand);
-            set.Bind(this.StickerDownButton.gameObject).To(vm => vm.FurnitureNew.FurnitureTypeId).WithConversion(Converters.EqualTo, (int) DB.Furniture.FurnitureTypeEnum.WallCorrelated).WithFallback (false);
+            set.Bind(this.StickerDownButton.gameObject).To(vm => vm.FurnitureNew.FurnitureTypeId).WithConversion(Converters.EqualTo, (int) FurnitureType.TypeIds.wallstickers).WithFallback (false);
             set.Bind(this.StickerDownButton).To(vm => vm.StickerDownCommand);
 
             set.Apply();

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Cirrious.CrossCore.WeakSubscription;
 using System;
 using System.Linq.Expressions;
 using Cirrious.MvvmCross.Unity.Views;

@@ -1117,7 +1117,7 @@ public class FurnitureViewModel : BaseViewModel
             })
             .AddFailureAction(() =>
             {
-                if (FurnitureNew.FurnitureTypeId == (int)FurnitureType.TypeIds.ICE_CREAM_MAKER)
+                if (FurnitureNew.FurnitureTypeId == (int)FurnitureType.TypeIds.register)
                     State = PopoverState.Coin;
                 else
                 {
@@ -1146,7 +1146,7 @@ public class FurnitureViewModel : BaseViewModel
         GameController.Instance.MainMenuViewModel.TryShowCleanupRewardTicketViewModel();
 
         // Ice-cream makers pay out as offline register sales, not as sold-out or clean-up rewards.
-        if (FurnitureNew.FurnitureTypeId == (int)FurnitureType.TypeIds.ICE_CREAM_MAKER)
+        if (FurnitureNew.FurnitureTypeId == (int)FurnitureType.TypeIds.register)
         {
             UserDataService.EarnCoin(reward.TotalCoinGain, TransactionPlace.REGISTER);
             if (reward.TotalCoinGain > 0)
@@ -1528,16 +1528,16 @@ public class FurnitureViewModel : BaseViewModel
     {
         switch (ProductTryingFurnitureType)
         {
-            case (int)FurnitureType.TypeIds.CHAIR:
+            case (int)FurnitureType.TypeIds.chair:
                 FunctionalFurnitureMessage = "Add seating to sell this item!";
                 break;
-            case (int)FurnitureType.TypeIds.MIRROR:
+            case (int)FurnitureType.TypeIds.mirror:
                 FunctionalFurnitureMessage = "Add mirrors to sell this item!";
                 break;
-            case (int)FurnitureType.TypeIds.FITTING_ROOM:
+            case (int)FurnitureType.TypeIds.fitting_room:
                 FunctionalFurnitureMessage = "Add fitting rooms to sell this item!";
                 break;
-            case (int)FurnitureType.TypeIds.VANITY:
+            case (int)FurnitureType.TypeIds.vanity:
                 FunctionalFurnitureMessage = "Add vanities to sell this item!";
                 break;
             default:

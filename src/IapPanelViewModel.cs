@@ -10,7 +10,6 @@ using SellaZo.Models.DB;
 using SellaZo.Services;
 using Cirrious.MvvmCross.ViewModels;
 using UnityEngine;
-using UserData = EvdaFen.UserData.UserData;
 
 public class IapPanelViewModel : BaseViewModel
 {

@@ -580,7 +580,7 @@ public class MultiBoutiquesPanelViewModel : BaseViewModel
     /// </summary>
     public void ReloadBoutique()
     {
-        GameController.Instance.MainMenuViewModel.TabCommand.Execute(MainMenuViewModel.Tab.Boutique);
+        GameController.Instance.MainMenuViewModel.TabCommand.Execute((int)MainMenuViewModel.TabIndex.TAB_INDEX_MAP);
         this._loadBoutique(GameController.Instance.CurrentBoutique);
     }
 
@@ -590,7 +590,7 @@ public class MultiBoutiquesPanelViewModel : BaseViewModel
     /// </summary>
     public void HighlightBoutique(Boutique boutique)
     {
-        GameController.Instance.MainMenuViewModel.TabCommand.Execute(MainMenuViewModel.Tab.Boutique);
+        GameController.Instance.MainMenuViewModel.TabCommand.Execute((int)MainMenuViewModel.TabIndex.TAB_INDEX_MAP);
 
         MultiBoutiquesElementViewModel element = _boutiqueList.Where(x => x.Boutique.BoutiqueId == boutique.BoutiqueId).FirstOrDefault();
         if (element != null)

@@ -12,6 +12,7 @@ using DG.Tweening;
 using EvdaFen.Data;
 using EvdaFen.MvvmCross.ViewModels;
 using SellaZo.Models.DB;
+using UIKit;
 using UnityEngine;
 
 [MvxUnityView("Views/UI/MysteryPanelView")]

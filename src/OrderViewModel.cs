@@ -766,7 +766,7 @@ public class OrderViewModel
                             string categoryName = UserDataService.GetCategory(item.CategoryId).DisplayName;
 
                             categoryName = categoryName.Trim();
-                            categoryName = EvdaFen.Extensions.StringExtensions.RemoveWhitespace(categoryName);
+                            categoryName = StringExtensions.RemoveWhitespace(categoryName);
 
                             StatisticsService.LogTransaction(StatisticsService.TransactionType.gems_out, StatisticsService.TransactionSubType.order, StatisticsService.GetTransactionSubSubTypeByCategory(item.CategoryId), DisplayedAsset.GemOrderCost, DisplayedAsset.ProductId, DisplayedAsset.Name, 0, DisplayedAsset.UnlockLevel.ToString());
 
@@ -789,7 +789,7 @@ public class OrderViewModel
                             string categoryName = UserDataService.GetCategory(item.CategoryId).DisplayName;
 
                             categoryName = categoryName.Trim();
-                            categoryName = EvdaFen.Extensions.StringExtensions.RemoveWhitespace(categoryName);
+                            categoryName = StringExtensions.RemoveWhitespace(categoryName);
 
                             StatisticsService.LogTransaction(StatisticsService.TransactionType.coins_out, StatisticsService.TransactionSubType.order, StatisticsService.GetTransactionSubSubTypeByCategory(item.CategoryId), DisplayedAsset.OrderCost, DisplayedAsset.ProductId, DisplayedAsset.Name, 0, DisplayedAsset.UnlockLevel.ToString());
 
@@ -919,7 +919,7 @@ public class OrderViewModel
 
 	                    string categoryName = UserDataService.GetCategory(item.CategoryId).DisplayName;
 	                    categoryName = categoryName.Trim();
-	                    categoryName = EvdaFen.Extensions.StringExtensions.RemoveWhitespace(categoryName);
+	                    categoryName = StringExtensions.RemoveWhitespace(categoryName);
 
 	                    GameController.Instance.SendUIUnlockStatistics(TransactionPlace.ORDER, categoryName, true);
 
@@ -945,7 +945,7 @@ public class OrderViewModel
 
 						string categoryName = UserDataService.GetCategory(item.CategoryId).DisplayName;
 						categoryName = categoryName.Trim();
-						categoryName = EvdaFen.Extensions.StringExtensions.RemoveWhitespace(categoryName);
+						categoryName = StringExtensions.RemoveWhitespace(categoryName);
 						
 						GameController.Instance.SendUIUnlockStatistics(TransactionPlace.ORDER, categoryName, false);
 

@@ -21,7 +21,7 @@ public class OthoCameraImpl : DressupCameraImpl
         // already shows the dressup framing.
         GameController.Instance.OrthographicCameraSetup.SetupDressupCamera();
 
-        SellaZo.Services.BaseController baseController = GameController.Instance;
+        GameController baseController = GameController.Instance;
 
         // Scene characters are hidden first so that only the orthographic dressup character
         // created below is visible.

@@ -343,7 +343,7 @@ public class QuestRewardViewModel : BaseViewModel
                         if (f != null)
                         {
                             GameController.Instance.ShowUnlockDecorPopup(
-                                new OmgDisplayFurniture(UserDataService.GetFurniture(_finishedQuest.UnlockId)),
+                                new OmgDisplayFurniture(UserDataService.GetFurniture(_finishedQuest.UnlockId), GameController.Instance.FurnitureService.GetFurnitureOnMapCount),
                                 delegate { CloseCommand.Execute(null); });
                             return;
                         }

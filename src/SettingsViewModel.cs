@@ -593,7 +593,7 @@ public class SettingsViewModel : BaseNetworkViewModel
 					}
 
 					StatisticsService.LogTransferPlayerPreferences("settings-getHighestLevel");
-					EvdaFen.Setup.TransferPlayerPreferences(true);
+					Setup.TransferPlayerPreferences(true);
 					// RecoveryMode and Device_ID are saved before quitting, so the next launch can
 					// act on the restored data.
 					Preferences.Instance.SetBool("RecoveryMode", true);

@@ -189,7 +189,7 @@ public class SpecialDealViewModel : BaseViewModel {
 		}
 
 		foreach (SpecialDealContent specialDealElement in SpecialDealElementList) {
-			DealElementViewModel oneSpecialDealElement = new DealElementViewModel (0, this.UserDataService, specialDealElement);
+			DealElementViewModel oneSpecialDealElement = new DealElementViewModel (0, this.UserDataService, specialDealElement, null);
 			SpecialDealTempList.Add (oneSpecialDealElement);
 		}
 
@@ -302,7 +302,7 @@ public class SpecialDealViewModel : BaseViewModel {
 							// On counts that do not complete a set, the main menu shows progress
 							// toward the next reward, and its confirm action opens the collector
 							// panel with page -1 and the stamping animation.
-							string alertMsg = AlertFactory.CreateAfterBoughtSpecialDealAlert (total, this.UnlockDealReward.DisplayName);
+							var alertMsg = AlertFactory.CreateAfterBoughtSpecialDealAlert (total, this.UnlockDealReward.DisplayName);
 
 							GameController.Instance.MainMenuViewModel.ShowAlert (alertMsg, () => {
 								DealCollectorPanelViewModel.Params param = new DealCollectorPanelViewModel.Params();

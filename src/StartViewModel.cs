@@ -629,7 +629,7 @@ public class StartViewModel : BaseViewModel, IOmgBundleUpdateServiceCallback
             yield return new EvdaFen.Threading.ContinueAfterSeconds(0.5f);
         }
         var alert = AlertFactory.Create("Database Backup Unavailable",
-                    "Continue with game?", showCancel: true, confirmMessage: "Okay");
+                    "Continue with game?", true, "Okay");
         UnityEngine.Debug.Log("Showing the alert!!!!");
         // Confirm continues loading. Cancel restarts the whole database load, which repeats the
         // recovery check.
@@ -2251,7 +2251,7 @@ public class StartViewModel : BaseViewModel, IOmgBundleUpdateServiceCallback
     /// Clears the recovery flag and starts the game controller once the bundle check callback
     /// fires. It also stops ProgressChecker by setting Breakout.
     /// </summary>
-    private IEnumerable WaitForPackingList()
+    private IEnumerator WaitForPackingList()
     {
         if (GameController.Instance.OmgBundleUpdateService.UseNewBundleUpdateService)
         {
@@ -2318,7 +2318,7 @@ public class StartViewModel : BaseViewModel, IOmgBundleUpdateServiceCallback
         yield break;
     }
 
-    private IEnumerable ProgressChecker()
+    private IEnumerator ProgressChecker()
     {
         EvdaFen.Diagnostics.EvdaFenCrashReporter.StaticLogBreadCrumbs("SVM:ProgressChecker Started");
         // Polls every 0.5 s until Breakout is set. While downloads are pending, the bar is mapped
@@ -2361,7 +2361,7 @@ public class StartViewModel : BaseViewModel, IOmgBundleUpdateServiceCallback
     /// <summary>
     /// Waits until no alert is open, then runs the action, so that alerts never overlap.
     /// </summary>
-    private IEnumerable WaitAndShowAlertAction(System.Action action)
+    private IEnumerator WaitAndShowAlertAction(System.Action action)
     {
         IMvxUserInteraction userInteraction = Mvx.Resolve<IMvxUserInteraction>();
 

@@ -21,4 +21,9 @@ public static class StringExtensions
                               .Where(c => c != '_')
                               .ToArray());
     }
+
+    public static string FormatStr(this string format, params object[] args)
+    {
+        return string.Format(format, args);
+    }
 }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Unity.Views;
 using SellaZo.Models.DB;

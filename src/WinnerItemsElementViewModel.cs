@@ -113,7 +113,7 @@ public class WinnerItemsElementViewModel : DressupElementViewModel
             Product product = (Product)DressupObject;
             Cost = product.GemDesignCost <= 0 ? UserDataService.getDesignCost(vipLevelLimit, product.DesignCost) 
                                               : UserDataService.getDesignCost(vipLevelLimit, product.GemDesignCost);
-            CurrencyType = product.GemDesignCost <= 0 ? CurrencyType.COIN : CurrencyType.GEM; 
+            CurrencyType = product.GemDesignCost <= 0 ? CurrencyType.CURRENCY_COIN : CurrencyType.CURRENCY_GEM; 
         }
         else if (DressupObject is DressupViewModel.CurrentlyWornItem)
         {
@@ -123,7 +123,7 @@ public class WinnerItemsElementViewModel : DressupElementViewModel
             {
                 Cost = currentlyWornItem.Product.GemDesignCost <= 0 ? UserDataService.getDesignCost(vipLevelLimit, currentlyWornItem.Product.DesignCost) 
                                                                 : UserDataService.getDesignCost(vipLevelLimit, currentlyWornItem.Product.GemDesignCost);
-                CurrencyType = currentlyWornItem.Product.GemDesignCost <= 0 ? CurrencyType.COIN : CurrencyType.GEM;
+                CurrencyType = currentlyWornItem.Product.GemDesignCost <= 0 ? CurrencyType.CURRENCY_COIN : CurrencyType.CURRENCY_GEM;
             }
         }
         else
@@ -131,7 +131,7 @@ public class WinnerItemsElementViewModel : DressupElementViewModel
             bool isGem;
             // Retrieve the cost of unlocking the given item and whether its purchased with gems or not
             Cost = UserDataService.GetUnlockItemCost(DressupObject, out isGem);
-            CurrencyType = isGem ? CurrencyType.GEM : CurrencyType.COIN;
+            CurrencyType = isGem ? CurrencyType.CURRENCY_GEM : CurrencyType.CURRENCY_COIN;
         }
 
         // With no daily sale, DiscountCost equals Cost, so the view can always show DiscountCost.

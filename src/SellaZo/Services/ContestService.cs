@@ -1774,7 +1774,7 @@ namespace SellaZo.Services
 		/// was already answered synchronously (cache hit, local fake result, or no available
 		/// connection), and false once a request is queued or the early reachability checks fail.
 		/// </summary>
-		public bool UpdateContestAndTopTen(SellaZo.Models.DB.Contest c, Action<bool, int> cb, bool isCheat)
+		public bool UpdateContestAndTopTen(SellaZo.Models.DB.Contest c, Action<bool, int> cb, bool isCheat = false)
         {
             if (!HttpRequest.UnityIsInternetReachable)
             {

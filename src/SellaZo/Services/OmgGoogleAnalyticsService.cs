@@ -178,7 +178,7 @@ namespace SellaZo.Services
             });
         }
 
-        public void LogEvent(string eventCategory, string eventAction, string eventLabel, long value)
+        public void LogEvent(string eventCategory, string eventAction, string eventLabel, long value = 0)
         {
             if (!_isInit)
             {

@@ -267,7 +267,7 @@ namespace SellaZo.Services
 				}
 			}
 
-			public void CheatUnlockAllDeal(bool showInactive, int[] OnlyUnlockEarlyDealIds = null)
+			public void CheatUnlockAllDeal(bool showInactive = false, int[] OnlyUnlockEarlyDealIds = null)
 			{
 				var addDeals = false;
 				foreach (OmgSpecialDeal deal in _omgSpecialDealList)

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Assets.Project.Views.UI;
 using EvdaFen.Threading;
