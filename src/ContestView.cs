@@ -648,7 +648,7 @@ public class ContestView : BaseNetworkViewController<ContestViewModel>
         PreviewPanel.gameObject.SetActive(ViewModel.PreviewInResult);
         if (ViewModel.PreviewInResult)
         {
-            if (ViewModel.ResultNowTag == ContestViewModel.ResultTag.TopTen)
+            if (ViewModel.ResultNowTag == ContestViewModel.ResultTag.All)
             {
                 TextureResultPreview.mainTexture = TextureTopTen.mainTexture;
             }
@@ -989,7 +989,7 @@ public class ContestView : BaseNetworkViewController<ContestViewModel>
     {
         if (ViewModel.State == ContestViewModel.ContestViewState.Result)
         {
-            if(ViewModel.ResultNowTag == ContestViewModel.ResultTag.TopTen)
+            if(ViewModel.ResultNowTag == ContestViewModel.ResultTag.All)
             {
                 BtnAll.GetComponent<Collider>().enabled = false;
                 ImageAllCover.gameObject.SetActive(true);
@@ -1176,7 +1176,7 @@ public class ContestView : BaseNetworkViewController<ContestViewModel>
                 TopTenContainer.gameObject.SetActive(false);
                 if (ViewModel.ResultSelectState == ContestViewModel.ResultSelectContestState.LoadImageFinish)
                 {
-                    if (ViewModel.ResultNowTag == ContestViewModel.ResultTag.TopTen)
+                    if (ViewModel.ResultNowTag == ContestViewModel.ResultTag.All)
                     {
                         TopTenContainer.gameObject.SetActive(true);
                         LoadTexture(TextureTopTen, ViewModel.ResultImageRawData);

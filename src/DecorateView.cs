@@ -49,7 +49,7 @@ public class DecorateView : BaseNetworkViewController<DecorateViewModel>
 	protected override void ViewDidLoad()
 	{	
 		base.ViewDidLoad();
-		var presentation = this.CreateBindingSet();
+		var presentation = this.CreateBindingSet<DecorateView, DecorateViewModel>();
 		_bindCategoryList(presentation);
 		_bindBrandList(presentation);
 
@@ -230,7 +230,7 @@ public class DecorateView : BaseNetworkViewController<DecorateViewModel>
 		SnapshotBoutiquePanel.SetActive(ViewModel.IsSnapShot);
 
 		// The status bar is hidden in snapshot mode so it does not sit over the capture area.
-		GameController.Instance.StatusBarViewModel.SetStatus(ViewModel.IsSnapShot ? StatusBarViewModel.StatusBarType.kHide : StatusBarViewModel.StatusBarType.kShow);
+		GameController.Instance.StatusBarViewModel.SetStatus(ViewModel.IsSnapShot ? StatusBarViewModel.StatusBarType.None : StatusBarViewModel.StatusBarType.Normal);
 
 		// This is turned off on every change, whether snapshot mode is entering or leaving.
 		GameController.Instance.MainMenuViewModel.AskForAdvice.Enabled = false;

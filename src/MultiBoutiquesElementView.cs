@@ -21,24 +21,24 @@ public class MultiBoutiquesElementView : BaseCollectionViewCell<MultiBoutiquesEl
 
             set.Bind(BtnSelectBoutique).To((MultiBoutiquesElementViewModel vm) => vm.SelectBoutiqueCommand);
             set.Bind(LabelBoutiqueName).To((MultiBoutiquesElementViewModel vm) => vm.BoutiqueName);
-            set.Bind(LabelLockLevel).To((MultiBoutiquesElementViewModel vm) => vm.BoutiqueLockLevel).WithConversion(new Converters.StringFormat(), "Lv.{0}");
+            set.Bind(LabelLockLevel).To((MultiBoutiquesElementViewModel vm) => vm.BoutiqueLockLevel).WithConversion(Converters.StringFormat, "Lv.{0}");
             set.Bind(LabelLockCoins).To((MultiBoutiquesElementViewModel vm) => vm.BoutiqueLockCost).WithConversion(new Converters.DecimalFormat(), "N0");
-            set.Bind(LabelNotificationCount).To((MultiBoutiquesElementViewModel vm) => vm.NotificationCount).WithConversion(new Converters.StringFormat(), "{0}");
+            set.Bind(LabelNotificationCount).To((MultiBoutiquesElementViewModel vm) => vm.NotificationCount).WithConversion(Converters.StringFormat, "{0}");
 
-            set.Bind(GroupGo).For("active").To((MultiBoutiquesElementViewModel vm) => vm.IsLocked).WithConversion(new Converters.Not()); ;
+            set.Bind(GroupGo).For("active").To((MultiBoutiquesElementViewModel vm) => vm.IsLocked).WithConversion(Converters.Not); ;
             set.Bind(GroupLocked).For("active").To((MultiBoutiquesElementViewModel vm) => vm.IsLocked);
             set.Bind(GroupLevelLocked).For("active").To((MultiBoutiquesElementViewModel vm) => vm.IsLevelLocked);
             set.Bind(GroupBuyLocked).For("active").To((MultiBoutiquesElementViewModel vm) => vm.IsBuyLocked);
             // Badge shows only for a count above zero; fallback 0 keeps it hidden while the count
             // cannot be read.
-            set.Bind(GroupNotification).For("active").To((MultiBoutiquesElementViewModel vm) => vm.NotificationCount).WithConversion(new Converters.GreaterThan(), 0).WithFallback(0); ;
+            set.Bind(GroupNotification).For("active").To((MultiBoutiquesElementViewModel vm) => vm.NotificationCount).WithConversion(Converters.GreaterThan, 0).WithFallback(0); ;
             // This group is shown for every shop except the current one.
-            set.Bind(GroupCurrentShop).For("active").To((MultiBoutiquesElementViewModel vm) => vm.IsCurrentBoutique).WithConversion(new Converters.Not()); ;
+            set.Bind(GroupCurrentShop).For("active").To((MultiBoutiquesElementViewModel vm) => vm.IsCurrentBoutique).WithConversion(Converters.Not); ;
             // The current shop's button is disabled so it cannot be selected again.
-            set.Bind(BtnSelectBoutique).For("isEnabled").To((MultiBoutiquesElementViewModel vm) => vm.IsCurrentBoutique).WithConversion(new Converters.Not()); ;
+            set.Bind(BtnSelectBoutique).For("isEnabled").To((MultiBoutiquesElementViewModel vm) => vm.IsCurrentBoutique).WithConversion(Converters.Not); ;
 
             set.Bind(GemSprite.gameObject).For("active").To((MultiBoutiquesElementViewModel vm) => vm.IsGemBoutique);
-            set.Bind(CoinSprite.gameObject).For("active").To((MultiBoutiquesElementViewModel vm) => vm.IsGemBoutique).WithConversion(new Converters.Not()); ;
+            set.Bind(CoinSprite.gameObject).For("active").To((MultiBoutiquesElementViewModel vm) => vm.IsGemBoutique).WithConversion(Converters.Not); ;
 
             set.Bind(ImageBoutiqueIcon).To((MultiBoutiquesElementViewModel vm) => vm.BoutiqueIconName);
 

@@ -1,3 +1,4 @@
+using Cirrious.CrossCore.WeakSubscription;
 using System;
 using Cirrious.CrossCore;
 using Cirrious.CrossCore.Core;

@@ -1,3 +1,4 @@
+using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Binding.Unity.Views;
 using Cirrious.MvvmCross.Unity.Views;
@@ -116,11 +117,11 @@ public class QuestPanelView : BaseViewController<QuestPanelViewModel>
         set.Bind(UnlockSpecialDealLabel).To(vm => vm.UnlockSpecialDealName);
 
         // Set update
-        this.WeakSubscribe(this.ViewModel, () => this.ViewModel.StateChanged,
+        this.ViewModel.WeakSubscribe(() => this.ViewModel.StateChanged,
                            this.StateChanged);
-        this.WeakSubscribe(this.ViewModel, () => this.ViewModel.UpdateContent,
+        this.ViewModel.WeakSubscribe(() => this.ViewModel.UpdateContent,
                            this.UpdateContent);
-        this.WeakSubscribe(this.ViewModel, () => this.ViewModel.ThisCityOnlyOn,
+        this.ViewModel.WeakSubscribe(() => this.ViewModel.ThisCityOnlyOn,
                            this.UpdateQuestList);
 
         // The bindings take effect here, and the two calls below then draw the current state once
@@ -134,7 +135,7 @@ public class QuestPanelView : BaseViewController<QuestPanelViewModel>
 
         // The completed list is a wrap grid, so its item count is pushed through maxIndex instead
         // of through a collection binding.
-        this.WeakSubscribe(this.ViewModel, () => this.ViewModel.QuestCompletedLength,
+        this.ViewModel.WeakSubscribe(() => this.ViewModel.QuestCompletedLength,
             (s, e) => { SetQuestCompletedListLength(); });
 
         // The wrap grid reuses its item objects; each reused item is handed to the view model with

@@ -672,6 +672,16 @@ public partial class QuestPanelViewModel : BaseViewModel {
 	}
 	
 	/// <summary>
+	/// The atlas image for a task that has no texture icon: the placeholder image, untinted.
+	/// </summary>
+	private string GetTaskImageString(OmgTask t, out Color iconColor, out int imageType)
+	{
+		iconColor = Color.white;
+		imageType = 1;
+		return "question_mark";
+	}
+
+	/// <summary>
 	/// Picks the icon path for a task from its VariableC, D, X, Y, Z and S fields in type-specific
 	/// priority order. The first lookup that resolves wins. noTexture is true only when nothing in
 	/// the branch returned. A branch can still return null from an X or Z lookup, with noTexture

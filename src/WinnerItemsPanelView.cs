@@ -1,3 +1,4 @@
+using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.Unity.Views;
 using Cirrious.MvvmCross.Binding.Unity.Views;
 using Cirrious.MvvmCross.Binding.BindingContext;

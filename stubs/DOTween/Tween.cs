@@ -17,6 +17,7 @@ namespace DG.Tweening
         internal int loops = 1;
         internal LoopType loopType = LoopType.Restart;
         internal Ease ease = Ease.OutQuad;
+        internal UnityEngine.AnimationCurve easeCurve;
         internal bool autoKill = true;
         internal bool isIndependentUpdate;
         internal TweenCallback onStart, onStepComplete, onComplete;
@@ -142,7 +143,7 @@ namespace DG.Tweening
             float p = duration > 0f ? t / duration : 1f;
             if (p > 1f) p = 1f;
             if (loopType == LoopType.Yoyo && (loop & 1) == 1) p = 1f - p;
-            return EaseCurve.Evaluate(ease, p);
+            return easeCurve != null ? easeCurve.Evaluate(p) : EaseCurve.Evaluate(ease, p);
         }
     }
 

@@ -35,6 +35,19 @@ namespace UnityEngine
             k.inTangent = k.outTangent = (k.inTangent + k.outTangent) * 0.5f * (1f - weight);
             m_keys[index] = k;
         }
+        // Evaluate: the curve's value at 'time', cubic Hermite between the two keys around it (held flat outside the keys).
+        public float Evaluate(float time)
+        {
+            if (m_keys.Count == 0) return 0f;
+            if (time <= m_keys[0].time) return m_keys[0].value;
+            if (time >= m_keys[m_keys.Count - 1].time) return m_keys[m_keys.Count - 1].value;
+            int i = 1;
+            while (m_keys[i].time < time) i++;
+            Keyframe a = m_keys[i - 1], b = m_keys[i];
+            float dt = b.time - a.time, t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
+            return (2f * t3 - 3f * t2 + 1f) * a.value + (t3 - 2f * t2 + t) * dt * a.outTangent
+                + (-2f * t3 + 3f * t2) * b.value + (t3 - t2) * dt * b.inTangent;
+        }
     }
 
     public sealed class AnimationEvent

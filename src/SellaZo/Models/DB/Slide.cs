@@ -171,7 +171,8 @@ namespace SellaZo.Models.DB
             CHOICE,
             RESULT,
             NORMAL,
-            NONE
+            NONE,
+            LINE
         };
 
 
