@@ -416,6 +416,12 @@ public partial class ClubInfoPanelViewModel : BaseNetworkViewModel
         get { return new MvxCommand(DoClubPoint); }
     }
 
+    // Shows the club's points.
+    private void DoClubPoint()
+    {
+        ShowAlert(AlertFactory.CreateCustomAlert("Club Points", ClubInfo.ClubPoint));
+    }
+
     public ICommand LeaveClubCommand
     {
         get { return new MvxCommand(DoLeaveClub); }

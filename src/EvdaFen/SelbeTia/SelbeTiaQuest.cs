@@ -11,6 +11,7 @@ using Protocol = EvdaFen.Net.Protocol;
 
 namespace EvdaFen.SelbeTia
 {
+    using SystemInfo = UnityEngine.SystemInfo;
     public class SelbeTiaQuest
     {
         public class detail

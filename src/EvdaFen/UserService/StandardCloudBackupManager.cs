@@ -99,7 +99,7 @@ namespace EvdaFen.UserService
         /// The highest-level backup of a device or account (empty ids: this device and account, which
         /// are then kept as the latest); null when there is none.
         /// </summary>
-        public static void GetLatestDynamo(Action<Hashtable> callback, string deviceUniqueId, string facebookId)
+        public static void GetLatestDynamo(Action<Hashtable> callback, string deviceUniqueId, string facebookId, bool highestLevel = true)
         {
             if (string.IsNullOrEmpty(deviceUniqueId) && string.IsNullOrEmpty(facebookId))
             {
@@ -110,7 +110,7 @@ namespace EvdaFen.UserService
                 });
                 return;
             }
-            GetBackups(deviceUniqueId, facebookId, backups => callback(backups == null ? null : Pick(backups, true)));
+            GetBackups(deviceUniqueId, facebookId, backups => callback(backups == null ? null : Pick(backups, highestLevel)));
         }
 
         /// <summary>Downloads the newest backup and hands over the folder it was unpacked into.</summary>
