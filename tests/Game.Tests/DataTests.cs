@@ -153,6 +153,13 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
             StoragePath.Instantiate();
             string path = StoragePath.Instance.GetSecureDocumentPath("user.db");
+            // The new user row records the running version, which the app delegate registers.
+            if (!EvdaFen.ApplicationDetails.Has(ApplicationSkin.Evnenor))
+                EvdaFen.ApplicationDetails.Add(ApplicationSkin.Evnenor, new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" });
+            EvdaFen.ApplicationDetails.CurrentSkin = ApplicationSkin.Evnenor;
+            // Row changes are announced on the main thread's dispatcher, which the game starts first.
+            if (!EvdaFen.Threading.UIThreadDispatcher.Instantiated)
+                EvdaFen.Threading.UIThreadDispatcher.Instantiate();
 
             new DatabaseManager().CreateUserDb(path);
             new DatabaseManager().CheckUserDB();
@@ -164,6 +171,7 @@ namespace Game.Tests
                 Assert.Equal(1, user.UserId);
                 Assert.Equal(1, user.UserLevel);
                 Assert.True(user.IsFirstLaunch);
+                Assert.Equal("4.34.0", user.PreviousVersion);
                 Assert.Equal(0, c.Table<UserSlot>().Count());
             }
         }
