@@ -629,7 +629,7 @@ public class StartViewModel : BaseViewModel, IOmgBundleUpdateServiceCallback
             yield return new EvdaFen.Threading.ContinueAfterSeconds(0.5f);
         }
         var alert = AlertFactory.Create("Database Backup Unavailable",
-                    "Continue with game?", true, "Okay");
+                    "Continue with game?", showCloseButton: true, actionText: "Okay");
         UnityEngine.Debug.Log("Showing the alert!!!!");
         // Confirm continues loading. Cancel restarts the whole database load, which repeats the
         // recovery check.
