@@ -1,6 +1,7 @@
 /// <summary>
 /// Filters what the player types: as an input's validator, it drops emoji (characters outside the
-/// basic plane, their joiners and selectors, and the symbol and dingbat blocks).
+/// basic plane, their joiners and selectors, and the symbol and dingbat blocks); names and titles
+/// are cleaned of emoji and checked before they are sent.
 /// </summary>
 public static class FilterService
 {
@@ -9,32 +10,27 @@ public static class FilterService
 		return IsEmoji(addedChar) ? (char)0 : addedChar;
 	}
 
-	/// <summary>
-	/// The text without its emoji characters, trimmed when asked.
-	/// </summary>
-	public static string RemoveEmoji(string text, bool trim)
+	/// <summary>The text without emoji; line breaks are kept only when allowed.</summary>
+	public static string RemoveEmoji(string text, bool allowLineBreaks)
 	{
-		var sb = new System.Text.StringBuilder(text.Length);
+		var result = new System.Text.StringBuilder(text.Length);
 		foreach (char c in text)
 		{
-			if (!IsEmoji(c))
-				sb.Append(c);
+			if (IsEmoji(c) || (!allowLineBreaks && (c == '\n' || c == '\r')))
+				continue;
+			result.Append(c);
 		}
-		return trim ? sb.ToString().Trim() : sb.ToString();
+		return result.ToString();
 	}
 
-	/// <summary>
-	/// A string is usable as a name or text when it has a visible character and no control characters.
-	/// </summary>
+	/// <summary>A name or title is valid when it has something besides blanks and no control characters.</summary>
 	public static bool IsValidString(string text)
 	{
 		if (string.IsNullOrEmpty(text) || text.Trim().Length == 0)
 			return false;
 		foreach (char c in text)
-		{
 			if (char.IsControl(c))
 				return false;
-		}
 		return true;
 	}
 
