@@ -1,5 +1,6 @@
 using UnityEngine;
 using Cirrious.MvvmCross.Binding.BindingContext;
+using Cirrious.CrossCore.WeakSubscription;
 
 using Cirrious.MvvmCross.Unity.Views;
 using Cirrious.MvvmCross.Binding.Unity.Views;

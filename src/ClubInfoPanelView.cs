@@ -69,15 +69,15 @@ public class ClubInfoPanelView : BaseNetworkViewController<ClubInfoPanelViewMode
 		bindingSet.Bind(BtnAccept).To(vm => vm.AcceptCommand);
 		bindingSet.Bind(BtnDeny).To(vm => vm.DenyCommand);
 
-		this.WeakSubscribe(() => ViewModel.ClubInfoTab, (s, e) => OnClubInfoTabChanged());
+		ViewModel.WeakSubscribe(() => ViewModel.ClubInfoTab, (s, e) => OnClubInfoTabChanged());
 		
-		this.WeakSubscribe(() => ViewModel.ClubInfo, (s, e) => OnClubInfoChanged());
+		ViewModel.WeakSubscribe(() => ViewModel.ClubInfo, (s, e) => OnClubInfoChanged());
 
-		this.WeakSubscribe(() => ViewModel.TargetEditProfile, (s, e) => OnTargetEditProfileChanged());
+		ViewModel.WeakSubscribe(() => ViewModel.TargetEditProfile, (s, e) => OnTargetEditProfileChanged());
 
-		this.WeakSubscribe(() => ViewModel.ClubRequestList, (s, e) => OnClubRequestListChanged());
+		ViewModel.WeakSubscribe(() => ViewModel.ClubRequestList, (s, e) => OnClubRequestListChanged());
 
-		this.WeakSubscribe(() => ViewModel.IsPending, (s, e) => OnPendingChanged());
+		ViewModel.WeakSubscribe(() => ViewModel.IsPending, (s, e) => OnPendingChanged());
 				
 		var collectionSourceMemberList = new MvxCollectionViewSource(MemberList);
 		MemberList.Source = collectionSourceMemberList;

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.ComponentModel;
 using System.Linq;
 using Cirrious.MvvmCross.Binding.BindingContext;
+using Cirrious.CrossCore.WeakSubscription;
 
 
 /// <summary>

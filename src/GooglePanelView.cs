@@ -1,5 +1,6 @@
 using Cirrious.MvvmCross.Unity.Views;
 using Cirrious.MvvmCross.Binding.BindingContext;
+using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.CrossCore.Converters;
 
 

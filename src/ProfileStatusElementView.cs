@@ -2,6 +2,7 @@ using System;
 using Cirrious.CrossCore;
 using Cirrious.CrossCore.Core;
 using Cirrious.MvvmCross.Binding.BindingContext;
+using Cirrious.CrossCore.WeakSubscription;
 using UnityEngine;
 
 /// <summary>
