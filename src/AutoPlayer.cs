@@ -7,6 +7,7 @@ using Assets.Project.Views.UI;
 using Cirrious.CrossCore;
 using EvdaFen;
 using SellaZo.Models.DB;
+using SellaZo.Models.Document.UI;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
@@ -130,7 +131,7 @@ public class AutoPlayer : MonoBehaviour {
             // The query is deferred, so Any and GetRandomElement each rescan the scene; every loop
             // pass also rebuilds it after the last command took effect.
             var actionableFurnitures = from x in FindObjectsOfType<FurnitureView>().Select(x => x.ViewModel)
-                                       where x.State != FurnitureCollectionState.kNone && x.CanPerformAction
+                                       where x.State != FurnitureViewModel.PopoverState.None && x.CanPerformAction
                                        select x;
 
             // The loop ends only when no furniture is left in an actionable non-kNone state, so a
@@ -287,7 +288,7 @@ public class AutoPlayer : MonoBehaviour {
         var selectableDecorateElements = from x in FindObjectsOfType<DecorateElementView>().Select(x => x.ViewModel)                                         
                                          where x.IsMaxStock == false
                                          where x.State != DecorateElementState.Locked
-                                         where (!x.IsGemItem && _userDataService.CanSpendCoin((uint)x.Cost)) || (x.IsGemItem && _userDataService.CanSpendGem((ushort)x.Cost))
+                                         where (!x.IsGemItem && _userDataService.CanSpendCoin((int)x.Cost)) || (x.IsGemItem && _userDataService.CanSpendGem((ushort)x.Cost))
                                          select x;
         // No emptiness check precedes this pick, unlike the other queries.
         TryExecuteCommand(selectableDecorateElements.GetRandomElement(), x => x.OnSelectedCommand);
