@@ -137,7 +137,7 @@ public abstract class AbstractBundleUpdateServiceTester : AbstractBundleUpdateSe
     /// Polls once per frame; on Error the loop ends without calling completeCallback, so results
     /// are not refreshed.
     /// </summary>
-    protected virtual IEnumerable WaitForCheckComplete(Action completeCallback)
+    protected virtual IEnumerator WaitForCheckComplete(Action completeCallback)
     {
         while (!IsCheckDone)
         {
@@ -165,7 +165,7 @@ public abstract class AbstractBundleUpdateServiceTester : AbstractBundleUpdateSe
         }
     }
 
-    protected virtual IEnumerable WaitForDownloadComplete()
+    protected virtual IEnumerator WaitForDownloadComplete()
     {
         // Refreshes the ready text every frame so the inspector shows progress while downloading.
         while (!IsDownloadDone)
