@@ -2361,7 +2361,7 @@ public class StartViewModel : BaseViewModel, IOmgBundleUpdateServiceCallback
     /// <summary>
     /// Waits until no alert is open, then runs the action, so that alerts never overlap.
     /// </summary>
-    private IEnumerable WaitAndShowAlertAction(System.Action action)
+    private IEnumerator WaitAndShowAlertAction(System.Action action)
     {
         IMvxUserInteraction userInteraction = Mvx.Resolve<IMvxUserInteraction>();
 

@@ -35,6 +35,16 @@ namespace UnityExtensions
             return mask.value & ~(1 << layer);
         }
 
+        public static LayerMask AddToMask(this LayerMask mask, string layerName)
+        {
+            return mask.AddToMask(LayerMask.NameToLayer(layerName));
+        }
+
+        public static LayerMask RemoveFromMask(this LayerMask mask, string layerName)
+        {
+            return mask.RemoveFromMask(LayerMask.NameToLayer(layerName));
+        }
+
         /// <summary>
         /// Degrees (-180..180) that turn the other direction into this one about the up axis, e.g.
         /// a heading turned a quarter to the right against forward gives 90.
@@ -53,6 +63,20 @@ namespace UnityExtensions
         /// <summary>
         /// True for the type's default value (null for a reference, the zero value otherwise).
         /// </summary>
+        /// <summary>
+        /// Runs the action on each element and gives the elements back, in order.
+        /// </summary>
+        public static List<T> Do<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            var list = new List<T>();
+            foreach (T item in source)
+            {
+                action(item);
+                list.Add(item);
+            }
+            return list;
+        }
+
         public static bool IsTNull<T>(this T value)
         {
             return EqualityComparer<T>.Default.Equals(value, default(T));

@@ -10,6 +10,7 @@ using SellaZo.Models.DB;
 using UnityEngine;
 using PathologicalGames;
 using Random = UnityEngine.Random;
+using Character = SellaZo.Models.DB.Character;
 using SellaZo.Services;
 using System.Collections.ObjectModel;
 using Cirrious.MvvmCross.ViewModels;
@@ -471,8 +472,7 @@ namespace SellaZo.Services
                             {
                                 CharacterId = charId,
                                 Character = c
-                            };
-                            newStaff.Create();
+                            }.Create();
 
                             _userDataService.UserCharacterList.Add(newStaff);
 
