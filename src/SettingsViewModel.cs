@@ -527,7 +527,7 @@ public class SettingsViewModel : BaseNetworkViewModel
 
 			LoadStatus = LoadingStatus.LOADING;
 
-			StandardCloudBackupManager.GetLatestS3 ("https://user-files.example/user_db_backup/" + hashtable ["backup_path"], delegate(string tempPath) {
+			StandardCloudBackupManager.GetLatestS3 (EvdaFen.Net.HttpRequest.ServerUrl + "user_db_backup/" + hashtable ["backup_path"], delegate(string tempPath) {
 
 
                 
@@ -593,7 +593,7 @@ public class SettingsViewModel : BaseNetworkViewModel
 					}
 
 					StatisticsService.LogTransferPlayerPreferences("settings-getHighestLevel");
-					EvdaFen.Setup.TransferPlayerPreferences(true);
+					Setup.TransferPlayerPreferences(true);
 					// RecoveryMode and Device_ID are saved before quitting, so the next launch can
 					// act on the restored data.
 					Preferences.Instance.SetBool("RecoveryMode", true);
