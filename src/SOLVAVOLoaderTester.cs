@@ -42,7 +42,7 @@ public class SOLVAVOLoaderTester : MonoBehaviour {
 				STPInfo.IdleTimeout = (int) (10 * 1000);
 				STPInfo.MaxWorkerThreads = 0x4;			
 				STPInfo.MinWorkerThreads = 0x1;
-				STPInfo.ThreadPriority = ThreadPriority.Lowest;
+				STPInfo.ThreadPriority = System.Threading.ThreadPriority.Lowest;
 				_stp = new Amib.Threading.SmartThreadPool(STPInfo);
 				_stp.ExceptionDelegate += UnityEngine.Debug.LogException;
 			}
