@@ -108,6 +108,7 @@ namespace Game.Tests
 
         static void SetUpStorage()
         {
+            ApplicationDetails.CurrentSkin = ApplicationSkin.EvdaFen;
             if (!ApplicationDetails.Has(ApplicationDetails.CurrentSkin)) ApplicationDetails.Add(ApplicationDetails.CurrentSkin, Details());
             StoragePath.Instantiate(ApplicationDetails.CurrentDetails);
             Preferences.Instantiate(StoragePath.Instance, ApplicationDetails.CurrentDetails);

@@ -27,6 +27,7 @@ namespace Game.Tests
                 UIThreadDispatcher.Instantiate();
             if (dispatcherRunner == null)
                 dispatcherRunner = new GameObject("Dispatcher").AddComponent<UIThreadDispatcherRunner>();
+            ApplicationDetails.CurrentSkin = ApplicationSkin.EvdaFen;
             if (!ApplicationDetails.Has(ApplicationDetails.CurrentSkin))
                 ApplicationDetails.Add(ApplicationDetails.CurrentSkin, new ApplicationDetails
                 {
