@@ -23,6 +23,9 @@ namespace UIKit {
 
 		public UIViewController PresentedViewController { get; set; }
 
+		/// <summary>The object that supplies this controller's presentation transitions; null keeps the default ones.</summary>
+		public object TransitioningDelegate { get; set; }
+
 		public List<UIViewController> ChildViewControllers {
 			get { return _childViewControllers; }
 		}
