@@ -65,5 +65,30 @@ namespace Game.Tests
 
             Assert.Equal(new[] { AssetSortOrder.RecentDescending, AssetSortOrder.RecentDescending, AssetSortOrder.LevelAscending }, reported);
         }
+
+        static SellaZo.Models.DB.Item Item(int categoryId, string assetType = "solvavo")
+        {
+            return new SellaZo.Models.DB.Item { CategoryId = categoryId, AssetType = assetType };
+        }
+
+        [Fact]
+        public void AnOptionalTopTakesOffDefaultBottomsButDefaultItemsWearTogether()
+        {
+            var defaultBottoms = Item(2);
+            var defaultShoes = Item(3);
+            var top = Item(1);
+            var defaults = new[] { defaultBottoms, defaultShoes };
+
+            Assert.True(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(top, defaultBottoms, defaults));
+            Assert.True(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(defaultShoes, Item(3), defaults));
+            Assert.False(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(defaultBottoms, defaultShoes, defaults));
+        }
+
+        [Fact]
+        public void JsonAssetsConflictOnlyWithinTheirCategory()
+        {
+            Assert.True(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(Item(10, "json"), Item(10)));
+            Assert.False(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(Item(10, "json"), Item(11)));
+        }
     }
 }
