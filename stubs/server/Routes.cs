@@ -17,11 +17,13 @@ namespace GameServerStandIn
             GameServer.Routes["POST request-unity.php"] = ProtocolBatch;
             GameServer.Routes["GET bundles/"] = BundleFile;
             GameServer.Routes["GET share/"] = SharedImage;
+            GameServer.Routes["GET contest/"] = SharedImage;
             GameServer.Routes["GET connection_testing.txt"] = r => ServerResponse.Text("1", "text/plain");
             GameServer.Routes["GET geo/json"] = r => ServerResponse.Text(new JObject { ["countryCode"] = GameServer.Current.CountryCode }.ToString(Formatting.None));
             GameServer.Routes["POST ortc/send"] = OrtcSend;
             GameServer.Routes["GET ortc/poll"] = OrtcPoll;
             Social.Register();
+            Contests.Register();
         }
 
         /// <summary>
