@@ -1,6 +1,10 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Linq;
+using EvdaFen;
+using EvdaFen.IO;
+using EvdaFen.Net;
 using System.Threading;
 using EvdaFen.Net.Datamodel;
 using EvdaFen.Threading;
@@ -28,14 +32,19 @@ namespace Game.Tests
         {
             Hashtable answer = null;
             action(new ContestSystemWebService(), (response, request) => answer = response.GetData("data") as Hashtable).Commit();
+            WaitFor(() => answer != null);
+            return answer;
+        }
+
+        static void WaitFor(Func<bool> condition)
+        {
             var until = DateTime.Now.AddSeconds(20);
-            while (answer == null && DateTime.Now < until)
+            while (!condition() && DateTime.Now < until)
             {
                 EngineHost.RunFrame(0.02f);
                 Thread.Sleep(20);
             }
-            Assert.NotNull(answer);
-            return answer;
+            Assert.True(condition());
         }
 
         // The contest calls as ContestService makes them: three devices enter, a fourth votes on the
@@ -75,6 +84,54 @@ namespace Game.Tests
             var reward = Call((ws, h) => ws.ActionGetReward(contest, c, "Android", "evdafen", 0, h));
             Assert.Equal("1", ((Hashtable)reward["data"])["rewarded"]);
             Assert.Equal("4", Call((ws, h) => ws.ActionGetReward(contest, c, "Android", "evdafen", 0, h))["error_code"]);
+        }
+        // Job 13 through ContestService as the game joins it: app.db from the CSVs with user.db
+        // attached, the current contest, then the sync with the stand-in.
+        [Fact]
+        public void ContestServiceFindsTheContestAndSyncs()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "contest-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
+            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", AssetsDir());
+            StoragePath.Instantiate();
+            if (!EvdaFen.ApplicationDetails.Has(ApplicationSkin.EvdaFen))
+                EvdaFen.ApplicationDetails.Add(ApplicationSkin.EvdaFen, new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" });
+            EvdaFen.ApplicationDetails.CurrentSkin = ApplicationSkin.EvdaFen;
+            Preferences.Instantiate(StoragePath.Instance, EvdaFen.ApplicationDetails.CurrentDetails);
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(data);
+            try { new DatabaseManager().CreateAppDb(StoragePath.Instance.GetStreamingAssetsPath("app.db")); }
+            finally { Directory.SetCurrentDirectory(cwd); }
+            new DatabaseManager().CreateUserDb(StoragePath.Instance.GetSecureDocumentPath("user.db"));
+
+            var userData = new UserDataService();
+            var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
+            db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; userData.Connection = c; };
+            db.Connect();
+            db.Upgrade(new System.Collections.Generic.List<int>());
+            var game = new GameObject("GameController").AddComponent<GameController>();
+            game.TileController = new GameObject("TileController").AddComponent<TileController>();
+            game.Init(userData);
+            var contests = game.ContestService;
+            var contest = contests.ContestDictionary.Values.Single();
+            Assert.Equal(30001, contest.ContestId);
+
+            HttpRequest.Init();
+            WaitFor(() => HttpRequest.IsInternetConnectionTested && HttpRequest.IsInternetConnectionAvailable);
+            bool? synced = null;
+            contests.InitUpdate((ok, code) => synced = ok);
+            WaitFor(() => synced != null);
+            Assert.True(synced);
+            db.Disconnect();
+        }
+
+        static string AssetsDir()
+        {
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "src", "Assets", "Project", "CSV")))
+                    return Path.Combine(dir.FullName, "src", "Assets");
+            throw new DirectoryNotFoundException("src/Assets/Project/CSV");
         }
     }
 }
