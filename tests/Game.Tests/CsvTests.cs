@@ -91,15 +91,15 @@ namespace Game.Tests
                 Assert.True(c.Table<Item>().Where(x => x.ItemId == 108).First().IsAwardItem);
 
                 // The welcome quest: dialogs by tag, owner by name, tasks by code, unlock by id.
-                Quest quest = c.Table<Quest>().Where(x => x.QuestId == 1).First();
+                Quest quest = c.Table<Quest>().Where(x => x.QuestId == 4001).First();
                 Assert.Equal("furniture", quest.UnlockType);
                 Assert.Equal(5, quest.UnlockId);
                 Assert.Equal(4, quest.QuestOwnerId);
                 int talkDialog = c.Table<Slideshow>().Where(x => x.Code == "task_talk").First().SlideshowId;
                 Task talk = c.Table<Task>().Where(x => x.Code == "T_TALK").First();
-                Assert.Equal(1, talk.QuestId);
+                Assert.Equal(4001, talk.QuestId);
                 Assert.Equal(talkDialog, talk.VariableX);
-                Assert.Equal(1, c.Table<QuestPrerequisite>().Where(x => x.QuestId == 2).First().PreValue);
+                Assert.Equal(4001, c.Table<QuestPrerequisite>().Where(x => x.QuestId == 4002).First().PreValue);
 
                 // The deal's product content is stored as its item.
                 Assert.Equal(110, c.Table<SpecialDealContent>().Where(x => x.ContentDealId == 1 && x.UnlockType == "item").First().UnlockId);
