@@ -42,6 +42,9 @@ namespace Game.Tests
                 EvdaFen.ApplicationDetails.Add(ApplicationSkin.Evnenor, new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" });
             EvdaFen.ApplicationDetails.CurrentSkin = ApplicationSkin.Evnenor;
             Preferences.Instantiate(StoragePath.Instance, EvdaFen.ApplicationDetails.CurrentDetails);
+            string logPath = StoragePath.Instance.GetSecureDocumentPath() + "/";
+            AppDelegate.CoinLog = new AppDelegate.TransactionLog("CoinTransactionLog", logPath + "CoinTransactionLog.dk");
+            AppDelegate.GemLog = new AppDelegate.TransactionLog("GemTransactionLog", logPath + "GemTransactionLog.dk");
 
             string cwd = Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(data);
@@ -50,14 +53,21 @@ namespace Game.Tests
             new DatabaseManager().CreateUserDb(StoragePath.Instance.GetSecureDocumentPath("user.db"));
 
             Mvx.RegisterSingleton(new StatisticsService(new List<EvdaFen.Diagnostics.IStatisticsCollectable>(), new List<EvdaFen.Diagnostics.IEventLoggable>()));
+            Mvx.RegisterSingleton<Cirrious.MvvmCross.Plugins.Messenger.IMvxMessenger>(new Cirrious.MvvmCross.Plugins.Messenger.MvxMessengerHub());
+            Mvx.RegisterSingleton(new StateService());
             var user = new UserDataService { UserStatLogger = new UserStatLogger() };
+            Mvx.RegisterSingleton(user);
             var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
             db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; user.Connection = c; };
             db.Connect();
+            db.Upgrade(EvdaFen.ApplicationDetails.CurrentDetails.GetApplicationVersion());
 
+            if (OmgGoogleAnalyticsService.Instance == null)
+                new GameObject("GAv4").AddComponent<OmgGoogleAnalyticsService>();
             new GameObject("GameController").AddComponent<GameController>();
-            GameController.Instance.UserDataService = user;
-            return new QuestService(user);
+            GameController.Instance.TileController = new GameObject("TileController").AddComponent<TileController>();
+            GameController.Instance.Init(user);
+            return GameController.Instance.QuestService;
         }
 
         static void RunQueued()
@@ -77,6 +87,39 @@ namespace Game.Tests
             quests.Preload();
             RunQueued();
             Assert.Equal(new[] { QuestService.FirstQuestId }, quests.AvailQuestIdList);
+            Assert.Equal(new[] { QuestService.FirstQuestId }, added);
+            OmgQuest welcome = quests.GetQuest(QuestService.FirstQuestId);
+            Assert.Equal(new[] { "T_TALK", "T_STOCK" }, welcome.TaskList.Select(t => t.TaskInfo.Code));
+            OmgTask talk = welcome.TaskList[0], stock = welcome.TaskList[1];
+
+            // Stocking counts brand 1 products only (VariableY), and the stock task waits for the talk.
+            Assert.True(quests.IsTaskLocked(stock));
+            Assert.True(quests.ShowText(talk));
+            Assert.False(quests.IsTaskLocked(stock));
+            UserDataService user = quests.UserDataService;
+            Product brand1 = user.Connection.Table<Product>().Where(p => p.BrandId == 1).First();
+            Product brand2 = user.Connection.Table<Product>().Where(p => p.BrandId == 2).First();
+            quests.StockProduct(brand2, 1);
+            quests.StockProduct(brand1, 1);
+            Assert.Equal(1, stock.UserTask.FulfillCount);
+            Assert.Empty(completed);
+            quests.StockProduct(brand1, 1);
+            Assert.Equal(new[] { QuestService.FirstQuestId }, completed);
+            Assert.DoesNotContain(QuestService.FirstQuestId, quests.AvailQuestIdList);
+
+            // The reward is added once; the growth quest unlocks on its prerequisite.
+            int coins = user.UserData.UserCoin;
+            OmgQuest finished = quests.DequeueFinishedQuest();
+            quests.RewardQuest(finished);
+            quests.RewardQuest(finished);
+            Assert.Equal(coins + 500, user.UserData.UserCoin);
+            Assert.Equal("rewarded", user.GetUserQuestTable().Where(q => q.QuestId == QuestService.FirstQuestId).First().State);
+            RunQueued();
+            Assert.Equal(new[] { 4002 }, quests.AvailQuestIdList);
+
+            // Reaching level 2 finishes it.
+            quests.ReachLevel(2);
+            Assert.Equal(new[] { QuestService.FirstQuestId, 4002 }, completed);
         }
     }
 }
