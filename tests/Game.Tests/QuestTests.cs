@@ -55,6 +55,8 @@ namespace Game.Tests
             Mvx.RegisterSingleton(new StatisticsService(new List<EvdaFen.Diagnostics.IStatisticsCollectable>(), new List<EvdaFen.Diagnostics.IEventLoggable>()));
             Mvx.RegisterSingleton<Cirrious.MvvmCross.Plugins.Messenger.IMvxMessenger>(new Cirrious.MvvmCross.Plugins.Messenger.MvxMessengerHub());
             Mvx.RegisterSingleton(new StateService());
+            GameServices.Unlocked.Clear();
+            Mvx.RegisterSingleton(System.Reflection.DispatchProxy.Create<EvdaFen.Services.GooglePlayGameServices.IGooglePlayGameServices, GameServices>());
             var user = new UserDataService { UserStatLogger = new UserStatLogger() };
             Mvx.RegisterSingleton(user);
             var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
@@ -66,8 +68,22 @@ namespace Game.Tests
                 new GameObject("GAv4").AddComponent<OmgGoogleAnalyticsService>();
             new GameObject("GameController").AddComponent<GameController>();
             GameController.Instance.TileController = new GameObject("TileController").AddComponent<TileController>();
+            GameController.Instance.OmgBundleUpdateService = new OmgBundleUpdateService();
             GameController.Instance.Init(user);
             return GameController.Instance.QuestService;
+        }
+
+        /// <summary>A signed-in player's game services, recording the achievements unlocked.</summary>
+        public class GameServices : System.Reflection.DispatchProxy
+        {
+            public static List<string> Unlocked = new List<string>();
+
+            protected override object Invoke(System.Reflection.MethodInfo method, object[] args)
+            {
+                if (method.Name == "UnlockAchievement")
+                    Unlocked.Add((string)args[0]);
+                return method.Name == "IsSignedIn" ? (object)true : null;
+            }
         }
 
         static void RunQueued()
@@ -107,18 +123,25 @@ namespace Game.Tests
             Assert.Equal(new[] { QuestService.FirstQuestId }, completed);
             Assert.DoesNotContain(QuestService.FirstQuestId, quests.AvailQuestIdList);
 
-            // The reward is added once; the growth quest unlocks on its prerequisite.
-            int coins = user.UserData.UserCoin;
-            OmgQuest finished = quests.DequeueFinishedQuest();
-            quests.RewardQuest(finished);
-            quests.RewardQuest(finished);
+            // The reward popup adds the reward once and unlocks the quest's achievement; the
+            // growth quest unlocks on its prerequisite.
+            int coins = user.UserData.UserCoin, xp = user.UserData.UserXp;
+            var popup = new QuestRewardViewModel(user);
+            popup.Init();
+            popup.Init();
+            quests.RewardQuest(welcome);
             Assert.Equal(coins + 500, user.UserData.UserCoin);
+            Assert.Equal(xp + 50, user.UserData.UserXp);
+            Assert.Equal(new[] { "ACH_GRAND_OPENING" }, GameServices.Unlocked);
             Assert.Equal("rewarded", user.GetUserQuestTable().Where(q => q.QuestId == QuestService.FirstQuestId).First().State);
             RunQueued();
             Assert.Equal(new[] { 4002 }, quests.AvailQuestIdList);
 
-            // Reaching level 2 finishes it.
-            quests.ReachLevel(2);
+            // Reaching level 2 by XP unlocks the level achievement; the level quest finishes.
+            user.EarnXp(50);
+            Assert.Equal(2, user.UserData.UserLevel);
+            Assert.Equal(new[] { "ACH_GRAND_OPENING", "ACH_RISING_STAR" }, GameServices.Unlocked);
+            quests.ReachLevel(user.UserData.UserLevel);
             Assert.Equal(new[] { QuestService.FirstQuestId, 4002 }, completed);
         }
     }
