@@ -143,6 +143,12 @@ namespace Game.Tests
             Assert.Equal(new[] { "ACH_GRAND_OPENING", "ACH_RISING_STAR" }, GameServices.Unlocked);
             quests.ReachLevel(user.UserData.UserLevel);
             Assert.Equal(new[] { QuestService.FirstQuestId, 4002 }, completed);
+
+            // Entering the fashion contest counts for the contest quest that the growth quest unlocks.
+            RunQueued();
+            Assert.Equal(new[] { 4003 }, quests.AvailQuestIdList);
+            quests.EnterContest(user.Connection.Table<Contest>().First());
+            Assert.Equal(new[] { QuestService.FirstQuestId, 4002, 4003 }, completed);
         }
     }
 }
