@@ -107,17 +107,22 @@ namespace Game.Tests
             OmgQuest welcome = quests.GetQuest(QuestService.FirstQuestId);
             Assert.Equal(new[] { "T_TALK", "T_STOCK" }, welcome.TaskList.Select(t => t.TaskInfo.Code));
             OmgTask talk = welcome.TaskList[0], stock = welcome.TaskList[1];
+            var row = new QuestElementViewModel(welcome, null, null);
+            Assert.Equal("Grand Opening", row.QuestTitle);
+            Assert.Equal("0 of 2", row.FinishedTask);
 
             // Stocking counts brand 1 products only (VariableY), and the stock task waits for the talk.
             Assert.True(quests.IsTaskLocked(stock));
             Assert.True(quests.ShowText(talk));
             Assert.False(quests.IsTaskLocked(stock));
+            row.UpdateContent();
+            Assert.Equal("1 of 2", row.FinishedTask);
             UserDataService user = quests.UserDataService;
             Product brand1 = user.Connection.Table<Product>().Where(p => p.BrandId == 1).First();
             Product brand2 = user.Connection.Table<Product>().Where(p => p.BrandId == 2).First();
             quests.StockProduct(brand2, 1);
             quests.StockProduct(brand1, 1);
-            Assert.Equal(1, stock.UserTask.FulfillCount);
+            Assert.Equal(1, user.GetUserTaskTable().Where(t => t.TaskId == stock.GetTaskId()).First().FulfillCount);
             Assert.Empty(completed);
             quests.StockProduct(brand1, 1);
             Assert.Equal(new[] { QuestService.FirstQuestId }, completed);
