@@ -1,5 +1,6 @@
 using Cirrious.CrossCore.WeakSubscription;
 using Cirrious.MvvmCross.ViewModels;
+using UnityEngine;
 
 /// <summary>
 /// A view controller whose view model loads from the network: follows the view model's load status.
@@ -28,5 +29,21 @@ public abstract class BaseNetworkViewController<TViewModel> : BaseViewController
 
 	protected virtual void OnLoadStatusChanged(LoadingStatus status)
 	{
+	}
+
+	/// <summary>The catcher behind the panel that takes the touches outside it.</summary>
+	public UIWidget BlockArea;
+
+	/// <summary>
+	/// Stretches the block area over the screen less the given margins, counted as widget anchors
+	/// are: left and bottom inwards from their edges, right and top outwards (negative is inwards).
+	/// </summary>
+	protected void SetBlockArea(UIWidget area, int left, int bottom, int right, int top)
+	{
+		if (area == null)
+			return;
+		area.width = Screen.width - left + right;
+		area.height = Screen.height - bottom + top;
+		area.transform.localPosition = new Vector3((left + right) / 2f, (bottom + top) / 2f, 0f);
 	}
 }

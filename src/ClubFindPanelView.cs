@@ -1,3 +1,4 @@
+using Cirrious.CrossCore.WeakSubscription;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
