@@ -69,8 +69,8 @@ namespace Game.Tests
                 Assert.Equal(10, c.Table<Item>().Count());
                 Assert.Equal(7, c.Table<Furniture>().Count());
                 Assert.Equal(9, c.Table<FurnitureColor>().Count());
-                Assert.Equal(2, c.Table<Quest>().Count());
-                Assert.Equal(3, c.Table<Task>().Count());
+                Assert.Equal(3, c.Table<Quest>().Count());
+                Assert.Equal(4, c.Table<Task>().Count());
                 Assert.Equal(8, c.Table<Slide>().Count());
                 Assert.Equal(4, c.Table<VIPLevelConfig>().Count());
                 Assert.Equal(5, c.Table<LevelConfig>().Count());
@@ -91,15 +91,15 @@ namespace Game.Tests
                 Assert.True(c.Table<Item>().Where(x => x.ItemId == 108).First().IsAwardItem);
 
                 // The welcome quest: dialogs by tag, owner by name, tasks by code, unlock by id.
-                Quest quest = c.Table<Quest>().Where(x => x.QuestId == 1).First();
+                Quest quest = c.Table<Quest>().Where(x => x.QuestId == 4001).First();
                 Assert.Equal("furniture", quest.UnlockType);
                 Assert.Equal(5, quest.UnlockId);
                 Assert.Equal(4, quest.QuestOwnerId);
                 int talkDialog = c.Table<Slideshow>().Where(x => x.Code == "task_talk").First().SlideshowId;
                 Task talk = c.Table<Task>().Where(x => x.Code == "T_TALK").First();
-                Assert.Equal(1, talk.QuestId);
+                Assert.Equal(4001, talk.QuestId);
                 Assert.Equal(talkDialog, talk.VariableX);
-                Assert.Equal(1, c.Table<QuestPrerequisite>().Where(x => x.QuestId == 2).First().PreValue);
+                Assert.Equal(4001, c.Table<QuestPrerequisite>().Where(x => x.QuestId == 4002).First().PreValue);
 
                 // The deal's product content is stored as its item.
                 Assert.Equal(110, c.Table<SpecialDealContent>().Where(x => x.ContentDealId == 1 && x.UnlockType == "item").First().UnlockId);
