@@ -3,12 +3,18 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using EvdaFen;
+using EvdaFen.Data;
+using EvdaFen.Diagnostics;
 using EvdaFen.IO;
 using EvdaFen.Net;
 using System.Threading;
 using EvdaFen.Net.Datamodel;
 using EvdaFen.Threading;
+using Cirrious.CrossCore;
+using Cirrious.MvvmCross.Plugins.Messenger;
 using GameServerStandIn;
+using SellaZo.Models.DB;
+using SellaZo.Services;
 using SellaZo.WebService;
 using UnityEngine;
 using Xunit;
@@ -85,10 +91,13 @@ namespace Game.Tests
             Assert.Equal("1", ((Hashtable)reward["data"])["rewarded"]);
             Assert.Equal("4", Call((ws, h) => ws.ActionGetReward(contest, c, "Android", "evdafen", 0, h))["error_code"]);
         }
-        // Job 13 through ContestService as the game joins it: app.db from the CSVs with user.db
-        // attached, the current contest, then the sync with the stand-in.
+        // Job 13 through ContestService as the game joins it (app.db from the CSVs, user.db, the
+        // services of GameController.Init): the current contest's requirement (two Basic Line items
+        // worn) blocks entry until the outfit meets it; the player enters, votes on two others'
+        // entries, and once the contest has finished syncs, gets the results and collects the
+        // rewards into user.db, once.
         [Fact]
-        public void ContestServiceFindsTheContestAndSyncs()
+        public void PlayerEntersVotesAndCollectsTheRewardOnce()
         {
             string data = Path.Combine(Path.GetTempPath(), "contest-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
@@ -96,7 +105,12 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", AssetsDir());
             StoragePath.Instantiate();
             if (!EvdaFen.ApplicationDetails.Has(ApplicationSkin.EvdaFen))
-                EvdaFen.ApplicationDetails.Add(ApplicationSkin.EvdaFen, new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" });
+                EvdaFen.ApplicationDetails.Add(ApplicationSkin.EvdaFen, new EvdaFenApplicationDetails
+                {
+                    AppCode = "omg",
+                    ApplicationVersion = "1.4.2",
+                    AndroidInfo = new AndroidPlatformInfo { ApplicationName = "com.shop.game", DisplayName = "Shop", AppId = "42", FolderName = "shop" }
+                });
             EvdaFen.ApplicationDetails.CurrentSkin = ApplicationSkin.EvdaFen;
             Preferences.Instantiate(StoragePath.Instance, EvdaFen.ApplicationDetails.CurrentDetails);
             string cwd = Directory.GetCurrentDirectory();
@@ -105,7 +119,14 @@ namespace Game.Tests
             finally { Directory.SetCurrentDirectory(cwd); }
             new DatabaseManager().CreateUserDb(StoragePath.Instance.GetSecureDocumentPath("user.db"));
 
-            var userData = new UserDataService();
+            Mvx.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
+            Mvx.RegisterSingleton<StatisticsService>(new StatisticsService(new IStatisticsCollectable[0], new IEventLoggable[0], null));
+            // What the app delegate and the start screen set up: the transaction logs and the stat logger.
+            string logPath = StoragePath.Instance.GetSecureDocumentPath() + "/";
+            AppDelegate.CoinLog = new AppDelegate.TransactionLog("CoinTransactionLog", logPath + "CoinTransactionLog.dk");
+            AppDelegate.GemLog = new AppDelegate.TransactionLog("GemTransactionLog", logPath + "GemTransactionLog.dk");
+            var userData = new UserDataService { UserStatLogger = new UserStatLogger() };
+            Mvx.RegisterSingleton<UserDataService>(userData);
             var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
             db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; userData.Connection = c; };
             db.Connect();
@@ -113,17 +134,94 @@ namespace Game.Tests
             var game = new GameObject("GameController").AddComponent<GameController>();
             game.TileController = new GameObject("TileController").AddComponent<TileController>();
             game.Init(userData);
+            if (OmgGoogleAnalyticsService.Instance == null)
+                new GameObject("GoogleAnalytics").AddComponent<OmgGoogleAnalyticsService>();
+            userData.Init();
+            game.QuestService.Preload();
+            HttpRequest.Init();
+            WaitFor(() => HttpRequest.IsInternetConnectionTested && HttpRequest.IsInternetConnectionAvailable);
             var contests = game.ContestService;
             var contest = contests.ContestDictionary.Values.Single();
             Assert.Equal(30001, contest.ContestId);
+            bool? done = null;
+            contests.InitUpdate((ok, code) => done = ok);
+            WaitFor(() => done != null);
+            Assert.True(done);
 
-            HttpRequest.Init();
-            WaitFor(() => HttpRequest.IsInternetConnectionTested && HttpRequest.IsInternetConnectionAvailable);
-            bool? synced = null;
-            contests.InitUpdate((ok, code) => synced = ok);
-            WaitFor(() => synced != null);
-            Assert.True(synced);
+            // The requirement, checked against the outfit.
+            var requirements = game.ContestRequirementService;
+            requirements.SetActiveContest(contest.ContestId);
+            Assert.False(requirements.CurrentContestRequirements.Single().IsMetRequirement);
+            foreach (var id in new[] { 101, 109 })
+            {
+                userData.AddUserUnlockItem("item", id);
+                userData.AddUserWormItem(userData.GetUserCharacterByCharacterId(1).UserCharacterId, id);
+            }
+            requirements.SetActiveContest(contest.ContestId);
+            Assert.True(requirements.CurrentContestRequirements.Single().IsMetRequirement);
+
+            // Two others enter through the contest calls; the player enters with a snapshot.
+            Func<string, int> other = device => int.Parse((string)((Hashtable)Call((ws, h) => ws.ActionSubmitContest(contest.ContestId, device, 0,
+                Convert.ToBase64String(new Texture2D(8, 8).EncodeToJPG()), "Android", "evdafen", 0, "{\"json\":[],\"solvavo\":[Tops_1002],\"gem\":0,\"coin\":0}", h))["data"])["server_record_id"]);
+            int x = other("dev-x"), y = other("dev-y");
+            // A new player starts with no key (INIT_KEY); the entry key comes as a key purchase brings it.
+            userData.EarnKey(1);
+            int keys = userData.UserData.UserKey;
+            done = null;
+            Assert.True(contests.SubmitSnapshot(contest, new Texture2D(64, 64), true, (ok, code) => done = ok));
+            WaitFor(() => done != null);
+            Assert.True(done);
+            Assert.Equal(keys - contest.ReqKey, userData.UserData.UserKey);
+            int mine = contests.GetUserContest(contest.ContestId).ServerRecordId;
+
+            // The player votes on the pair offered, the others' entries with their pictures.
+            int first = 0, second = 0;
+            byte[] picture = null;
+            contests.GetVotingList(contest, (id1, raw1, id2, raw2) => { first = id1; second = id2; picture = raw1; }, code => first = -1, final => { }, false, false);
+            WaitFor(() => first != 0);
+            Assert.Equal(new[] { x, y }, new[] { first, second }.OrderBy(i => i));
+            Assert.NotEmpty(picture);
+            Hashtable won = null;
+            contests.Vote(contest, first, second, (w, l, finished) => won = w, code => won = new Hashtable(), false, true);
+            WaitFor(() => won != null);
+            Assert.Equal(first.ToString(), won["record_id"]);
+            Call((ws, h) => ws.ActionVote(contest.ContestId, "dev-x", x, mine, y, "Android", "evdafen", 0, 0, h));
+            Call((ws, h) => ws.ActionVote(contest.ContestId, "dev-y", y, mine, x, "Android", "evdafen", 0, 0, h));
+
+            // The contest ends: the sync lists it finished, the results rank the player first.
+            Server.WithState(() => { Contests.Finish(contest.ContestId); return 0; });
+            done = null;
+            contests.InitUpdate((ok, code) => done = ok);
+            WaitFor(() => done != null);
+            Assert.Contains(contest.ContestId, contests.FinishedContestIdList);
+            done = null;
+            contests.UpdateContestAndTopTen(contest, (ok, code) => done = ok);
+            WaitFor(() => done != null);
+            var entry = contests.GetUserContest(contest.ContestId);
+            Assert.Equal(1, entry.Ranking);
+            Assert.Equal(3, entry.TotalUser);
+            Assert.Equal(mine, contests.GetTopTenList(contest)[0].RecordId);
+
+            // Rewards: the participant's coins, the top tier's gems and the great result's item, once.
+            int coins = userData.UserData.UserCoin, gems = userData.UserData.UserGem;
+            int? failure = null;
+            contests.GetReward(contest, (ok, code) => failure = ok ? 0 : code);
+            WaitFor(() => failure != null);
+            Assert.Equal(0, failure);
+            Assert.Equal(coins + contests.GetParticipantRewardBasedOnLevel(contest.RewardParticipantValue), userData.UserData.UserCoin);
+            Assert.Equal(gems + contest.TopHighGems, userData.UserData.UserGem);
+            Assert.True(userData.HasUserUnlockItem("item", contest.RewardGreatValue));
+            failure = null;
+            contests.GetReward(contest, (ok, code) => failure = ok ? 0 : code);
+            WaitFor(() => failure != null);
+            Assert.Equal(4, failure);
+            Assert.Equal(gems + contest.TopHighGems, userData.UserData.UserGem);
             db.Disconnect();
+            using (var saved = new SQLite.SQLiteConnection(StoragePath.Instance.GetSecureDocumentPath("user.db"), false))
+            {
+                Assert.Equal(gems + contest.TopHighGems, saved.Table<UserData>().First().UserGem);
+                Assert.Equal(1, saved.Table<UserContest>().First().Rewarded);
+            }
         }
 
         static string AssetsDir()

@@ -57,7 +57,7 @@ namespace Game.Tests
 
         static ApplicationDetails Details()
         {
-            return new ApplicationDetails
+            return new EvdaFenApplicationDetails
             {
                 AppCode = "omg",
                 ApplicationVersion = "1.4.2",

@@ -29,7 +29,7 @@ namespace Game.Tests
                 dispatcherRunner = new GameObject("Dispatcher").AddComponent<UIThreadDispatcherRunner>();
             ApplicationDetails.CurrentSkin = ApplicationSkin.EvdaFen;
             if (!ApplicationDetails.Has(ApplicationDetails.CurrentSkin))
-                ApplicationDetails.Add(ApplicationDetails.CurrentSkin, new ApplicationDetails
+                ApplicationDetails.Add(ApplicationDetails.CurrentSkin, new EvdaFenApplicationDetails
                 {
                     AppCode = "omg",
                     ApplicationVersion = "1.4.2",
