@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using EvdaFen;
@@ -222,6 +223,77 @@ namespace Game.Tests
                 Assert.Equal(gems + contest.TopHighGems, saved.Table<UserData>().First().UserGem);
                 Assert.Equal(1, saved.Table<UserContest>().First().Rewarded);
             }
+        }
+
+        class Asset : IAssetTag
+        {
+            public int BrandId { get; set; }
+            public int CollectionId { get; set; }
+            public int DealId { get; set; }
+            public int TypeId { get; set; }
+            public int ParentTypeId { get; set; }
+            public int SpecificId { get; set; }
+            public int MetaCategoryId { get; set; }
+            public int ColorTagId1 { get; set; }
+            public int ColorTagId2 { get; set; }
+            public int ColorTagId3 { get; set; }
+            public int FeatureTagId1 { get; set; }
+            public int FeatureTagId2 { get; set; }
+            public int FeatureTagId3 { get; set; }
+            public int FeatureTagId4 { get; set; }
+            public int FeatureTagId5 { get; set; }
+            public int FeatureTagId6 { get; set; }
+            public bool IsAwardItem { get; set; }
+            public bool IsUsedItem { get; set; }
+            public int LastSubmitedContestId { get; set; }
+        }
+
+        static ContestRequirement Requirement(string label, int value, int quantity = 1, int valueOr = 0)
+        {
+            return new ContestRequirement { ContestId = 30001, Quantity = quantity, AllowReuse = true,
+                Conditions = new List<ContestRequirementContent> { new ContestRequirementContent { Label = label, IntValue = value, IntValueOr = valueOr } } };
+        }
+
+        // The requirement rules (ContestRequirementChecker itself holds none; ContestRequirementService
+        // checks): each condition label met and unmet by an outfit or boutique asset, the "or" value,
+        // the meta category, the quantity (-1: none allowed), unique items and reuse of a used item.
+        [Fact]
+        public void RequirementsAreMetOnlyByMatchingAssets()
+        {
+            var rules = new ContestRequirementService(null, null);
+            var dress = new Asset { BrandId = 1, CollectionId = 2, DealId = 3, SpecificId = 101, TypeId = 5, ParentTypeId = 4, MetaCategoryId = 1,
+                ColorTagId2 = 7, FeatureTagId6 = 8, IsAwardItem = true };
+            var sofa = new Asset { SpecificId = 301, MetaCategoryId = 3 };
+            var floor = new Asset { SpecificId = 401, TypeId = 9 };
+            var wall = new Asset { SpecificId = 501, TypeId = 10 };
+            var plain = new Asset { SpecificId = 102, MetaCategoryId = 1 };
+            foreach (var rule in new[] { Tuple.Create("Brand", 1, dress), Tuple.Create("Collection", 2, dress), Tuple.Create("Deal", 3, dress),
+                Tuple.Create("SpecificItem", 101, dress), Tuple.Create("Type", 4, dress), Tuple.Create("Color", 7, dress), Tuple.Create("feature", 8, dress),
+                Tuple.Create("AwardItem", 0, dress), Tuple.Create("Furniture", 301, sofa), Tuple.Create("FloorTile", 401, floor), Tuple.Create("Wallpaper", 501, wall) })
+            {
+                Assert.True(rules.IsMeetRequirement(Requirement(rule.Item1, rule.Item2), new IAssetTag[] { rule.Item3 }), rule.Item1);
+                Assert.False(rules.IsMeetRequirement(Requirement(rule.Item1, rule.Item2), new IAssetTag[] { plain }), rule.Item1);
+            }
+            Assert.False(rules.IsMeetRequirement(Requirement("Furniture", 101), new IAssetTag[] { dress }));
+            Assert.True(rules.IsMeetRequirement(Requirement("Brand", 9, 1, 1), new IAssetTag[] { dress }));
+
+            var topsOnly = Requirement("Brand", 1);
+            topsOnly.MetaCategoryId = 3;
+            Assert.False(rules.IsMeetRequirement(topsOnly, new IAssetTag[] { dress }));
+            Assert.False(rules.IsMeetRequirement(Requirement("Brand", 1, 2), new IAssetTag[] { dress }));
+            Assert.True(rules.IsMeetRequirement(Requirement("Brand", 1, 2), new IAssetTag[] { dress, dress }));
+            var unique = Requirement("Brand", 1, 2);
+            unique.NeedUnique = true;
+            Assert.False(rules.IsMeetRequirement(unique, new IAssetTag[] { dress, dress }));
+            Assert.True(rules.IsMeetRequirement(Requirement("Brand", 1, -1), new IAssetTag[] { plain }));
+            Assert.False(rules.IsMeetRequirement(Requirement("Brand", 1, -1), new IAssetTag[] { dress }));
+            var fresh = Requirement("Brand", 1);
+            fresh.AllowReuse = false;
+            dress.IsUsedItem = true;
+            dress.LastSubmitedContestId = 29999;
+            Assert.False(rules.IsMeetRequirement(fresh, new IAssetTag[] { dress }));
+            dress.LastSubmitedContestId = 30001;
+            Assert.True(rules.IsMeetRequirement(fresh, new IAssetTag[] { dress }));
         }
 
         static string AssetsDir()
