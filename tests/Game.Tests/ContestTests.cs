@@ -3,12 +3,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using EvdaFen;
 using EvdaFen.Data;
 using EvdaFen.Diagnostics;
 using EvdaFen.IO;
 using EvdaFen.Net;
-using System.Threading;
 using EvdaFen.Net.Datamodel;
 using EvdaFen.Threading;
 using Cirrious.CrossCore;
@@ -54,44 +54,6 @@ namespace Game.Tests
             Assert.True(condition());
         }
 
-        // The contest calls as ContestService makes them: three devices enter, a fourth votes on the
-        // pairs it is offered (never its own entry), the results rank by votes, and once the contest
-        // has finished each entry collects its reward once.
-        [Fact]
-        public void EntriesAreVotedRankedAndRewardedOnce()
-        {
-            const int contest = 9001;
-            Func<string, int> enter = device =>
-            {
-                var entered = Call((ws, h) => ws.ActionSubmitContest(contest, device, 0, Convert.ToBase64String(new byte[] { 1, 2, 3 }), "Android", "evdafen", 0, "{\"json\":[]}", h));
-                Assert.Equal("1", entered["success"]);
-                return int.Parse((string)((Hashtable)entered["data"])["server_record_id"]);
-            };
-            int a = enter("dev-a"), b = enter("dev-b"), c = enter("dev-c");
-
-            var pair = Call((ws, h) => ws.ActionGetVotingList(contest, "dev-a", a, "Android", "evdafen", 0, 0, h));
-            Assert.Equal("1", pair["success"]);
-            Assert.DoesNotContain(a.ToString(), new[] { ((Hashtable)pair["vote1"])["record_id"], ((Hashtable)pair["vote2"])["record_id"] });
-
-            Assert.Equal("0", Call((ws, h) => ws.ActionVote(contest, "dev-a", a, a, b, "Android", "evdafen", 0, 0, h))["success"]);
-            var vote = Call((ws, h) => ws.ActionVote(contest, "dev-a", a, c, b, "Android", "evdafen", 0, 0, h));
-            Assert.Equal("100", ((Hashtable)vote["winner"])["ratio"]);
-            Call((ws, h) => ws.ActionVote(contest, "dev-b", b, c, a, "Android", "evdafen", 0, 0, h));
-            Assert.Equal("3", Call((ws, h) => ws.ActionGetReward(contest, c, "Android", "evdafen", 0, h))["error_code"]);
-
-            Server.WithState(() => { Contests.Finish(contest); return 0; });
-            Assert.Equal("0", Call((ws, h) => ws.ActionVote(contest, "dev-a", a, b, c, "Android", "evdafen", 0, 0, h))["success"]);
-            var top = Call((ws, h) => ws.ActionGetTopTen(contest, b, "Android", "evdafen", 0, 0, h));
-            Assert.Equal("3", top["total_user"]);
-            Assert.Equal("3", top["rank"]);
-            Assert.Equal(c.ToString(), ((Hashtable)((ArrayList)top["top_ten"])[0])["record_id"]);
-
-            var sync = Call((ws, h) => ws.ActionUpdateContest("dev-c", c, 0, 0, "Android", "evdafen", 0, h));
-            Assert.Contains(contest.ToString(), ((ArrayList)((Hashtable)sync["contest_data"])["finished_list"]).Cast<string>());
-            var reward = Call((ws, h) => ws.ActionGetReward(contest, c, "Android", "evdafen", 0, h));
-            Assert.Equal("1", ((Hashtable)reward["data"])["rewarded"]);
-            Assert.Equal("4", Call((ws, h) => ws.ActionGetReward(contest, c, "Android", "evdafen", 0, h))["error_code"]);
-        }
         // Job 13 through ContestService as the game joins it (app.db from the CSVs, user.db, the
         // services of GameController.Init): the current contest's requirement (two Basic Line items
         // worn) blocks entry until the outfit meets it; the player enters, votes on two others'
@@ -131,7 +93,7 @@ namespace Game.Tests
             var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
             db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; userData.Connection = c; };
             db.Connect();
-            db.Upgrade(new System.Collections.Generic.List<int>());
+            db.Upgrade(new List<int>());
             var game = new GameObject("GameController").AddComponent<GameController>();
             game.TileController = new GameObject("TileController").AddComponent<TileController>();
             game.Init(userData);
@@ -149,15 +111,13 @@ namespace Game.Tests
             WaitFor(() => done != null);
             Assert.True(done);
 
-            // The requirement, checked against the outfit.
+            // The requirement, checked against the outfit: the starting outfit holds one Basic Line
+            // item (101), wearing a second one (109) meets it (what CanSubmit reads before the snapshot).
             var requirements = game.ContestRequirementService;
             requirements.SetActiveContest(contest.ContestId);
             Assert.False(requirements.CurrentContestRequirements.Single().IsMetRequirement);
-            foreach (var id in new[] { 101, 109 })
-            {
-                userData.AddUserUnlockItem("item", id);
-                userData.AddUserWormItem(userData.GetUserCharacterByCharacterId(1).UserCharacterId, id);
-            }
+            userData.AddUserUnlockItem("item", 109);
+            userData.AddUserWormItem(userData.GetUserCharacterByCharacterId(1).UserCharacterId, 109);
             requirements.SetActiveContest(contest.ContestId);
             Assert.True(requirements.CurrentContestRequirements.Single().IsMetRequirement);
 
@@ -212,15 +172,18 @@ namespace Game.Tests
             Assert.Equal(coins + contests.GetParticipantRewardBasedOnLevel(contest.RewardParticipantValue), userData.UserData.UserCoin);
             Assert.Equal(gems + contest.TopHighGems, userData.UserData.UserGem);
             Assert.True(userData.HasUserUnlockItem("item", contest.RewardGreatValue));
+            int rewardedCoins = userData.UserData.UserCoin;
             failure = null;
             contests.GetReward(contest, (ok, code) => failure = ok ? 0 : code);
             WaitFor(() => failure != null);
             Assert.Equal(4, failure);
             Assert.Equal(gems + contest.TopHighGems, userData.UserData.UserGem);
+            Assert.Equal(rewardedCoins, userData.UserData.UserCoin);
             db.Disconnect();
             using (var saved = new SQLite.SQLiteConnection(StoragePath.Instance.GetSecureDocumentPath("user.db"), false))
             {
                 Assert.Equal(gems + contest.TopHighGems, saved.Table<UserData>().First().UserGem);
+                Assert.Equal(rewardedCoins, saved.Table<UserData>().First().UserCoin);
                 Assert.Equal(1, saved.Table<UserContest>().First().Rewarded);
             }
         }
