@@ -7,6 +7,7 @@
 //   POST api/request-unity.php   the game's protocol batch (form field "{}" = JSON array of calls);
 //                                domain-model calls are answered from the table in DomainModels.cs
 //   GET  bundles/<file>          a bundle file from BundleFolder (setting GAME_SERVER_BUNDLES)
+//   GET  share/<n>.jpg, contest/<id>/<record>.jpg  shared outfit images and contest entries (Contests.cs)
 //   GET  connection_testing.txt  the connection check
 //   GET  geo/json                the player's country (CountryCode, setting GAME_SERVER_COUNTRY)
 //   POST ortc/send, GET ortc/poll the chat endpoints of the Ortc stand-in
