@@ -5,8 +5,10 @@ using System.IO;
 using System.Linq;
 using Cirrious.CrossCore;
 using EvdaFen.IO;
+using EvdaFen.Services.Iap;
 using EvdaFen.Threading;
 using SellaZo.Models.DB;
+using SellaZo.Services;
 using Xunit;
 
 namespace Game.Tests
@@ -34,7 +36,11 @@ namespace Game.Tests
             if (!EvdaFen.ApplicationDetails.Has(ApplicationSkin.Evnenor))
                 EvdaFen.ApplicationDetails.Add(ApplicationSkin.Evnenor, new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" });
             EvdaFen.ApplicationDetails.CurrentSkin = ApplicationSkin.Evnenor;
+            var details = EvdaFenApplicationDetails.CurrentDetails;
+            if (details.AndroidPluginInfo == null)
+                details.AndroidPluginInfo = new PluginInfo { AdColonyInfo = new AdColonyInfo(), PolljoyInfo = new PolljoyInfo { AppId = "economy-test" } };
 
+            EvdaFen.IO.Preferences.Instantiate(StoragePath.Instance, details);
             // The transaction logs that the app delegate opens at start.
             string logs = StoragePath.Instance.GetSecureDocumentPath() + "/";
             AppDelegate.CoinLog = new AppDelegate.TransactionLog("CoinTransactionLog", logs + "CoinTransactionLog.dk");
@@ -49,10 +55,12 @@ namespace Game.Tests
             finally { Directory.SetCurrentDirectory(cwd); }
             new DatabaseManager().CreateUserDb(StoragePath.Instance.GetSecureDocumentPath("user.db"));
 
-            var service = new UserDataService();
+            var service = new UserDataService { UserStatLogger = new UserStatLogger() };
             var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
             db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; service.Connection = c; };
+            Mvx.RegisterSingleton(db);
             db.Connect();
+            db.Upgrade(new int[0]);
             service.Init();
             // The start hands the service and the bundle updater to the game controller.
             var controller = new UnityEngine.GameObject("GameController").AddComponent<GameController>();
@@ -61,6 +69,43 @@ namespace Game.Tests
             if (SellaZo.Services.OmgGoogleAnalyticsService.Instance == null)
                 new UnityEngine.GameObject("GA").AddComponent<SellaZo.Services.OmgGoogleAnalyticsService>();
             return service;
+        }
+
+        [Fact]
+        public void StoreListsPacksWithPricesAndGrantsAPackOnlyOnThePaidAnswerOnce()
+        {
+            UserDataService service = Start();
+            Mvx.RegisterSingleton(service);
+            // What the setup registers before the store: statistics (no collectors here) and the poll service.
+            Mvx.RegisterSingleton(new StatisticsService(new EvdaFen.Diagnostics.IStatisticsCollectable[0], new EvdaFen.Diagnostics.IEventLoggable[0]));
+            var polls = new EvdaFen.Services.Polljoy.PolljoyService();
+            polls.StartSession(EvdaFenApplicationDetails.CurrentDetails.PolljoyInfo.AppId);
+            Mvx.RegisterSingleton<EvdaFen.Services.Polljoy.IPolljoyService>(polls);
+            var store = new OmgIapService();
+            Mvx.RegisterSingleton(store);
+            store.PrepareForIap(service);
+            // The gem packs as the store panel lists them: price, gain.
+            Assert.Equal(6, store.IapGemsPackages.Count);
+            Assert.Equal("$ 1.99", store.IapGemsPackages[0].Cost);
+            Assert.Equal(100, store.IapGemsPackages[0].Gain);
+            string sku = store.IapGemsPackages[0].Sku;
+
+            int gems = service.UserData.UserGem;
+            bool? paid = null;
+            store.Purchase(sku, (ok, pack) => paid = ok);
+            Assert.False(paid);
+            Assert.Equal(gems, service.UserData.UserGem);
+            Assert.Equal(0, service.UserData.UserVIP_Pt);
+
+            Prime31.GoogleIAB.TestPurchasesSucceed = true;
+            try { store.Purchase(sku, (ok, pack) => paid = ok); }
+            finally { Prime31.GoogleIAB.TestPurchasesSucceed = false; }
+            Assert.True(paid);
+            Assert.Equal(gems + 100, service.UserData.UserGem);
+            Assert.Equal(20, service.UserData.UserVIP_Pt);
+            // The purchase was consumed, so restoring grants nothing again.
+            IapService.Instance.ReStorePurchase();
+            Assert.Equal(gems + 100, service.UserData.UserGem);
         }
 
         [Fact]
