@@ -55,6 +55,8 @@ namespace Game.Tests
             finally { Directory.SetCurrentDirectory(cwd); }
             new DatabaseManager().CreateUserDb(StoragePath.Instance.GetSecureDocumentPath("user.db"));
 
+            // The setup's statistics service, here without collectors.
+            Mvx.RegisterSingleton(new StatisticsService(new EvdaFen.Diagnostics.IStatisticsCollectable[0], new EvdaFen.Diagnostics.IEventLoggable[0]));
             var service = new UserDataService { UserStatLogger = new UserStatLogger() };
             var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
             db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; service.Connection = c; };
@@ -64,7 +66,8 @@ namespace Game.Tests
             service.Init();
             // The start hands the service and the bundle updater to the game controller.
             var controller = new UnityEngine.GameObject("GameController").AddComponent<GameController>();
-            controller.UserDataService = service;
+            controller.TileController = new UnityEngine.GameObject("TileController").AddComponent<TileController>();
+            controller.Init(service);
             controller.OmgBundleUpdateService = new SellaZo.Services.OmgBundleUpdateService();
             if (SellaZo.Services.OmgGoogleAnalyticsService.Instance == null)
                 new UnityEngine.GameObject("GA").AddComponent<SellaZo.Services.OmgGoogleAnalyticsService>();
@@ -76,8 +79,7 @@ namespace Game.Tests
         {
             UserDataService service = Start();
             Mvx.RegisterSingleton(service);
-            // What the setup registers before the store: statistics (no collectors here) and the poll service.
-            Mvx.RegisterSingleton(new StatisticsService(new EvdaFen.Diagnostics.IStatisticsCollectable[0], new EvdaFen.Diagnostics.IEventLoggable[0]));
+            // What the setup registers before the store: the poll service.
             var polls = new EvdaFen.Services.Polljoy.PolljoyService();
             polls.StartSession(EvdaFenApplicationDetails.CurrentDetails.PolljoyInfo.AppId);
             Mvx.RegisterSingleton<EvdaFen.Services.Polljoy.IPolljoyService>(polls);
@@ -120,6 +122,26 @@ namespace Game.Tests
             Assert.Equal(service.BASE_MAX_KEY + 1, service.UserData.UserMaxKey);
             service.EarnVIP_Pt(900);
             Assert.Equal(3, service.UserData.UserVIP_Level);
+        }
+    
+        [Fact]
+        public void MysteryBoxSpendsAPickAndGrantsItsDrawnContent()
+        {
+            UserDataService service = Start();
+            MysteryService mystery = GameController.Instance.MysteryService;
+            mystery.InitializeMysteryBox();
+            int picks = service.UserData.MysteryBoxPick;
+            Assert.True(picks > 0);
+
+            // The first box holds the configured first item (MysteryBoxFirstPickItem).
+            UserMysteryBox first = mystery.UserMysteryBoxList[0];
+            mystery.OpenMysteryBox(first);
+            Assert.Equal(picks - 1, service.UserData.MysteryBoxPick);
+            Assert.Equal(109, first.ContentId);
+            Assert.True(service.HasUserUnlockItem(first.ContentTypeName, 109));
+            Assert.Equal(UserMysteryBox.BoxState.OPEN, first.State);
+            mystery.OpenMysteryBox(first);
+            Assert.Equal(picks - 1, service.UserData.MysteryBoxPick);
         }
     }
 }
