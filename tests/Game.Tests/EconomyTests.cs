@@ -58,6 +58,7 @@ namespace Game.Tests
             // The setup's statistics service, here without collectors.
             Mvx.RegisterSingleton(new StatisticsService(new EvdaFen.Diagnostics.IStatisticsCollectable[0], new EvdaFen.Diagnostics.IEventLoggable[0]));
             var service = new UserDataService { UserStatLogger = new UserStatLogger() };
+            Mvx.RegisterSingleton(service);
             var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
             db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; service.Connection = c; };
             Mvx.RegisterSingleton(db);
@@ -78,7 +79,6 @@ namespace Game.Tests
         public void StoreListsPacksWithPricesAndGrantsAPackOnlyOnThePaidAnswerOnce()
         {
             UserDataService service = Start();
-            Mvx.RegisterSingleton(service);
             // What the setup registers before the store: the poll service.
             var polls = new EvdaFen.Services.Polljoy.PolljoyService();
             polls.StartSession(EvdaFenApplicationDetails.CurrentDetails.PolljoyInfo.AppId);
@@ -142,6 +142,29 @@ namespace Game.Tests
             Assert.Equal(UserMysteryBox.BoxState.OPEN, first.State);
             mystery.OpenMysteryBox(first);
             Assert.Equal(picks - 1, service.UserData.MysteryBoxPick);
+        }
+    
+        [Fact]
+        public void ACompletedMysterySetGivesItsRewardOnce()
+        {
+            UserDataService service = Start();
+            MysteryService mystery = GameController.Instance.MysteryService;
+            // Set 1 opens at level 3.
+            service.EarnXp(300);
+            Assert.Equal(3, service.UserData.UserLevel);
+            MysterySet set = mystery.GetMysterySetById(1);
+            UserMysterySet userSet = null;
+            foreach (MysterySetContent content in mystery.FullMysterySetDict[set])
+                userSet = mystery.AddMysterySetContentItem(content);
+            Assert.Equal(MysteryService.UserMysterySetState.FINISH, userSet.State);
+
+            int gems = service.UserData.UserGem;
+            var panel = new MysteryPanelViewModel();
+            panel.CheckSetFinish(userSet);
+            panel.CheckSetFinish(userSet);
+            Assert.Equal(MysteryService.UserMysterySetState.REWARD, userSet.State);
+            Assert.Equal(gems + set.RewardGem, service.UserData.UserGem);
+            Assert.True(service.HasUserUnlockItem(set.RewardContentTypeName, set.RewardContentId));
         }
     }
 }
