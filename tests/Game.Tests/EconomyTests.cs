@@ -13,8 +13,18 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class EconomyTests
+    public class EconomyTests : IDisposable
     {
+        /// <summary>
+        /// The game controller left running would go on with its delayed work (bundle downloads
+        /// after a level-up, the mystery timer) in the frames of later test classes.
+        /// </summary>
+        public void Dispose()
+        {
+            if (GameController.Instance != null)
+                UnityEngine.Object.DestroyImmediate(GameController.Instance.gameObject);
+        }
+
         /// <summary>
         /// The start's order: app.db from the CSVs into the data folder's streaming assets, a new
         /// user.db, the manager connected with app.db attached, the service on its connection.
@@ -99,15 +109,20 @@ namespace Game.Tests
             Assert.Equal(gems, service.UserData.UserGem);
             Assert.Equal(0, service.UserData.UserVIP_Pt);
 
+            // (Billing services left by other test classes also hear the plugin's static events,
+            // so the answers are filtered for the granted pack.)
+            IapPackage granted = null;
             Prime31.GoogleIAB.TestPurchasesSucceed = true;
-            try { store.Purchase(sku, (ok, pack) => paid = ok); }
+            try { store.Purchase(sku, (ok, pack) => { if (ok) granted = pack; }); }
             finally { Prime31.GoogleIAB.TestPurchasesSucceed = false; }
-            Assert.True(paid);
+            Assert.Same(store.IapGemsPackages[0], granted);
             Assert.Equal(gems + 100, service.UserData.UserGem);
             Assert.Equal(20, service.UserData.UserVIP_Pt);
             // The purchase was consumed, so restoring grants nothing again.
             IapService.Instance.ReStorePurchase();
             Assert.Equal(gems + 100, service.UserData.UserGem);
+            // The billing plugin's events are static: the store lets go of them for other tests.
+            store.Dispose();
         }
 
         [Fact]
