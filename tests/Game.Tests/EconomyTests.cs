@@ -86,7 +86,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void StoreListsPacksWithPricesAndGrantsAPackOnlyOnThePaidAnswerOnce()
+        public void StoreListsPacksWithPricesAndGrantsAPackOrADealOnlyOnThePaidAnswerOnce()
         {
             UserDataService service = Start();
             // What the setup registers before the store: the poll service.
@@ -121,6 +121,19 @@ namespace Game.Tests
             // The purchase was consumed, so restoring grants nothing again.
             IapService.Instance.ReStorePurchase();
             Assert.Equal(gems + 100, service.UserData.UserGem);
+            // A deal's SKU (not a pack) unlocks the deal's contents and pays its currency, only when paid.
+            int coins = service.UserData.UserCoin;
+            store.Purchase("pack.starter", (ok, pack) => { });
+            Assert.False(service.HasUserUnlockItem("furniture", 6));
+            Prime31.GoogleIAB.TestPurchasesSucceed = true;
+            try { store.Purchase("pack.starter", (ok, pack) => { }); }
+            finally { Prime31.GoogleIAB.TestPurchasesSucceed = false; }
+            Assert.True(service.HasUserUnlockItem("furniture", 6));
+            Assert.Equal(coins + 5000, service.UserData.UserCoin);
+            Assert.Equal(gems + 100 + 50, service.UserData.UserGem);
+            Assert.Equal(20 + 10, service.UserData.UserVIP_Pt);
+            Assert.Equal(1, service.GetUserSpecialDeal(1).BoughtQty);
+
             // The billing plugin's events are static: the store lets go of them for other tests.
             store.Dispose();
         }
