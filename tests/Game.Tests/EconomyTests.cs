@@ -194,5 +194,19 @@ namespace Game.Tests
             Assert.Equal(gems + set.RewardGem, service.UserData.UserGem);
             Assert.True(service.HasUserUnlockItem(set.RewardContentTypeName, set.RewardContentId));
         }
+    
+        [Fact]
+        public void ATipsBoostBoughtWithGemsCostsTheScenePriceAndRunsForItsPeriod()
+        {
+            UserDataService service = Start();
+            // The boost prices and period are the game controller's scene settings.
+            GameController.Instance.TipsGems = 20;
+            GameController.Instance.TipsTimePeriodN = 600;
+            service.EarnGem(50);
+            var panel = new BoostUpPanelViewModel(service) { CurrentPanelBoostMode = BoostUpPanelViewModel.BoostMode.TipsBoost };
+            panel.BoostByGemCommand.Execute(null);
+            Assert.Equal(30, service.UserData.UserGem);
+            Assert.Equal(600, service.TipsBoosterRemainTime);
+        }
     }
 }
