@@ -1,5 +1,5 @@
 // The economy jobs through the game's own services on the shipped CSVs: VIP levels from points,
-// the in-app store through the billing stand-in, mystery boxes.
+// the in-app store and deals through the billing stand-in, mystery boxes and sets, gem boosts.
 using System;
 using System.IO;
 using System.Linq;
