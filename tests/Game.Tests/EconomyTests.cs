@@ -1,0 +1,212 @@
+// The economy jobs through the game's own services on the shipped CSVs: VIP levels from points,
+// the in-app store and deals through the billing stand-in, mystery boxes and sets, gem boosts.
+using System;
+using System.IO;
+using System.Linq;
+using Cirrious.CrossCore;
+using EvdaFen.IO;
+using EvdaFen.Services.Iap;
+using EvdaFen.Threading;
+using SellaZo.Models.DB;
+using SellaZo.Services;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class EconomyTests : IDisposable
+    {
+        /// <summary>
+        /// The game controller left running would go on with its delayed work (bundle downloads
+        /// after a level-up, the mystery timer) in the frames of later test classes.
+        /// </summary>
+        public void Dispose()
+        {
+            if (GameController.Instance != null)
+                UnityEngine.Object.DestroyImmediate(GameController.Instance.gameObject);
+        }
+
+        /// <summary>
+        /// The start's order: app.db from the CSVs into the data folder's streaming assets, a new
+        /// user.db, the manager connected with app.db attached, the service on its connection.
+        /// </summary>
+        static UserDataService Start()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "economy-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
+            string assets = AppContext.BaseDirectory;
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "src", "Assets", "Project", "CSV")))
+                { assets = Path.Combine(dir.FullName, "src", "Assets"); break; }
+            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", assets);
+            StoragePath.Instantiate();
+            StoragePath.Instance.SetupFolders();
+            if (!UIThreadDispatcher.Instantiated)
+                UIThreadDispatcher.Instantiate();
+            if (!EvdaFen.ApplicationDetails.Has(ApplicationSkin.Evnenor))
+                EvdaFen.ApplicationDetails.Add(ApplicationSkin.Evnenor, new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" });
+            EvdaFen.ApplicationDetails.CurrentSkin = ApplicationSkin.Evnenor;
+            var details = EvdaFenApplicationDetails.CurrentDetails;
+            if (details.AndroidPluginInfo == null)
+                details.AndroidPluginInfo = new PluginInfo { AdColonyInfo = new AdColonyInfo(), PolljoyInfo = new PolljoyInfo { AppId = "economy-test" } };
+
+            EvdaFen.IO.Preferences.Instantiate(StoragePath.Instance, details);
+            // The transaction logs that the app delegate opens at start.
+            string logs = StoragePath.Instance.GetSecureDocumentPath() + "/";
+            AppDelegate.CoinLog = new AppDelegate.TransactionLog("CoinTransactionLog", logs + "CoinTransactionLog.dk");
+            AppDelegate.GemLog = new AppDelegate.TransactionLog("GemTransactionLog", logs + "GemTransactionLog.dk");
+            AppDelegate.DebugLog = new AppDelegate.TransactionLog("DebugLog", logs + "DebugLog.dk");
+            AppDelegate.PurchaseLog = new AppDelegate.TransactionLog("PurchaseLog", logs + "PurchaseLog.dk");
+            AppDelegate.VipPointLog = new AppDelegate.TransactionLog("VipPointLog", logs + "VipPointLog.dk");
+
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(data);
+            try { new DatabaseManager().CreateAppDb(StoragePath.Instance.GetStreamingAssetsPath("app.db")); }
+            finally { Directory.SetCurrentDirectory(cwd); }
+            new DatabaseManager().CreateUserDb(StoragePath.Instance.GetSecureDocumentPath("user.db"));
+
+            // The setup's statistics service, here without collectors.
+            Mvx.RegisterSingleton(new StatisticsService(new EvdaFen.Diagnostics.IStatisticsCollectable[0], new EvdaFen.Diagnostics.IEventLoggable[0]));
+            var service = new UserDataService { UserStatLogger = new UserStatLogger() };
+            Mvx.RegisterSingleton(service);
+            var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
+            db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; service.Connection = c; };
+            Mvx.RegisterSingleton(db);
+            db.Connect();
+            db.Upgrade(new int[0]);
+            service.Init();
+            // The start hands the service and the bundle updater to the game controller.
+            var controller = new UnityEngine.GameObject("GameController").AddComponent<GameController>();
+            controller.TileController = new UnityEngine.GameObject("TileController").AddComponent<TileController>();
+            controller.Init(service);
+            controller.OmgBundleUpdateService = new SellaZo.Services.OmgBundleUpdateService();
+            if (SellaZo.Services.OmgGoogleAnalyticsService.Instance == null)
+                new UnityEngine.GameObject("GA").AddComponent<SellaZo.Services.OmgGoogleAnalyticsService>();
+            return service;
+        }
+
+        [Fact]
+        public void StoreListsPacksWithPricesAndGrantsAPackOrADealOnlyOnThePaidAnswerOnce()
+        {
+            UserDataService service = Start();
+            // What the setup registers before the store: the poll service.
+            var polls = new EvdaFen.Services.Polljoy.PolljoyService();
+            polls.StartSession(EvdaFenApplicationDetails.CurrentDetails.PolljoyInfo.AppId);
+            Mvx.RegisterSingleton<EvdaFen.Services.Polljoy.IPolljoyService>(polls);
+            var store = new OmgIapService();
+            Mvx.RegisterSingleton(store);
+            store.PrepareForIap(service);
+            // The gem packs as the store panel lists them: price, gain.
+            Assert.Equal(6, store.IapGemsPackages.Count);
+            Assert.Equal("$ 1.99", store.IapGemsPackages[0].Cost);
+            Assert.Equal(100, store.IapGemsPackages[0].Gain);
+            string sku = store.IapGemsPackages[0].Sku;
+
+            int gems = service.UserData.UserGem;
+            bool? paid = null;
+            store.Purchase(sku, (ok, pack) => paid = ok);
+            Assert.False(paid);
+            Assert.Equal(gems, service.UserData.UserGem);
+            Assert.Equal(0, service.UserData.UserVIP_Pt);
+
+            // (Billing services left by other test classes also hear the plugin's static events,
+            // so the answers are filtered for the granted pack.)
+            IapPackage granted = null;
+            Prime31.GoogleIAB.TestPurchasesSucceed = true;
+            try { store.Purchase(sku, (ok, pack) => { if (ok) granted = pack; }); }
+            finally { Prime31.GoogleIAB.TestPurchasesSucceed = false; }
+            Assert.Same(store.IapGemsPackages[0], granted);
+            Assert.Equal(gems + 100, service.UserData.UserGem);
+            Assert.Equal(20, service.UserData.UserVIP_Pt);
+            // The purchase was consumed, so restoring grants nothing again.
+            IapService.Instance.ReStorePurchase();
+            Assert.Equal(gems + 100, service.UserData.UserGem);
+            // A deal's SKU (not a pack) unlocks the deal's contents and pays its currency, only when paid.
+            int coins = service.UserData.UserCoin;
+            store.Purchase("pack.starter", (ok, pack) => { });
+            Assert.False(service.HasUserUnlockItem("furniture", 6));
+            Prime31.GoogleIAB.TestPurchasesSucceed = true;
+            try { store.Purchase("pack.starter", (ok, pack) => { }); }
+            finally { Prime31.GoogleIAB.TestPurchasesSucceed = false; }
+            Assert.True(service.HasUserUnlockItem("furniture", 6));
+            Assert.Equal(coins + 5000, service.UserData.UserCoin);
+            Assert.Equal(gems + 100 + 50, service.UserData.UserGem);
+            Assert.Equal(20 + 10, service.UserData.UserVIP_Pt);
+            Assert.Equal(1, service.GetUserSpecialDeal(1).BoughtQty);
+
+            // The billing plugin's events are static: the store lets go of them for other tests.
+            store.Dispose();
+        }
+
+        [Fact]
+        public void VipPointsRaiseTheLevelAtTheThresholdsOfTheVipConfig()
+        {
+            UserDataService service = Start();
+            Assert.Equal(0, service.CurrentVIPLevelConfig.VipLevel);
+            service.EarnVIP_Pt(99);
+            Assert.Equal(0, service.UserData.UserVIP_Level);
+            service.EarnVIP_Pt(1);
+            Assert.Equal(1, service.UserData.UserVIP_Level);
+            Assert.Equal(service.BASE_MAX_KEY + 1, service.UserData.UserMaxKey);
+            service.EarnVIP_Pt(900);
+            Assert.Equal(3, service.UserData.UserVIP_Level);
+        }
+    
+        [Fact]
+        public void MysteryBoxSpendsAPickAndGrantsItsDrawnContent()
+        {
+            UserDataService service = Start();
+            MysteryService mystery = GameController.Instance.MysteryService;
+            mystery.InitializeMysteryBox();
+            int picks = service.UserData.MysteryBoxPick;
+            Assert.True(picks > 0);
+
+            // The first box holds the configured first item (MysteryBoxFirstPickItem).
+            UserMysteryBox first = mystery.UserMysteryBoxList[0];
+            mystery.OpenMysteryBox(first);
+            Assert.Equal(picks - 1, service.UserData.MysteryBoxPick);
+            Assert.Equal(109, first.ContentId);
+            Assert.True(service.HasUserUnlockItem(first.ContentTypeName, 109));
+            Assert.Equal(UserMysteryBox.BoxState.OPEN, first.State);
+            mystery.OpenMysteryBox(first);
+            Assert.Equal(picks - 1, service.UserData.MysteryBoxPick);
+        }
+    
+        [Fact]
+        public void ACompletedMysterySetGivesItsRewardOnce()
+        {
+            UserDataService service = Start();
+            MysteryService mystery = GameController.Instance.MysteryService;
+            // Set 1 opens at level 3.
+            service.EarnXp(300);
+            Assert.Equal(3, service.UserData.UserLevel);
+            MysterySet set = mystery.GetMysterySetById(1);
+            UserMysterySet userSet = null;
+            foreach (MysterySetContent content in mystery.FullMysterySetDict[set])
+                userSet = mystery.AddMysterySetContentItem(content);
+            Assert.Equal(MysteryService.UserMysterySetState.FINISH, userSet.State);
+
+            int gems = service.UserData.UserGem;
+            var panel = new MysteryPanelViewModel();
+            panel.CheckSetFinish(userSet);
+            panel.CheckSetFinish(userSet);
+            Assert.Equal(MysteryService.UserMysterySetState.REWARD, userSet.State);
+            Assert.Equal(gems + set.RewardGem, service.UserData.UserGem);
+            Assert.True(service.HasUserUnlockItem(set.RewardContentTypeName, set.RewardContentId));
+        }
+    
+        [Fact]
+        public void ATipsBoostBoughtWithGemsCostsTheScenePriceAndRunsForItsPeriod()
+        {
+            UserDataService service = Start();
+            // The boost prices and period are the game controller's scene settings.
+            GameController.Instance.TipsGems = 20;
+            GameController.Instance.TipsTimePeriodN = 600;
+            service.EarnGem(50);
+            var panel = new BoostUpPanelViewModel(service) { CurrentPanelBoostMode = BoostUpPanelViewModel.BoostMode.TipsBoost };
+            panel.BoostByGemCommand.Execute(null);
+            Assert.Equal(30, service.UserData.UserGem);
+            Assert.Equal(600, service.TipsBoosterRemainTime);
+        }
+    }
+}
