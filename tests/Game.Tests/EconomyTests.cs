@@ -178,7 +178,7 @@ namespace Game.Tests
             UserDataService service = Start();
             MysteryService mystery = GameController.Instance.MysteryService;
             // Set 1 opens at level 3.
-            service.EarnXp(300);
+            service.EarnXp(400);
             Assert.Equal(3, service.UserData.UserLevel);
             MysterySet set = mystery.GetMysterySetById(1);
             UserMysterySet userSet = null;
