@@ -174,8 +174,9 @@ namespace Game.Tests
             Assert.Equal(new[] { 2, sizes }, totals);
 
             int gets = BundleGets();
-            var again = CheckedService();
-            Assert.Empty(again.GetIncompleteTags());
+            // The history of the finished downloads may still be on its way to disk: check again until it is.
+            ParallelBundleUpdateService again = null;
+            WaitFor(() => (again = CheckedService()).GetIncompleteTags().Count == 0);
             again.ActivateInitialDownload();
             for (int i = 0; i < 20; i++) EngineHost.RunFrame(0.02f);
             Assert.Equal(gets, BundleGets());
