@@ -18,8 +18,8 @@ namespace Player
         public static int Main(string[] args)
         {
             Configure();
-            BuildAppDb();
             BuildBootScene();
+            BuildAppDb();
             EngineHost.RunFrames(5, FrameTime);
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -110,6 +110,7 @@ namespace Player
                 settings.SetValue(appDelegate, perSkin);
             });
             if (app == null) Console.WriteLine("player: see README for what keeps AppDelegate out of the build");
+            NewObject("CrashReporter", "EvdaFen.Diagnostics.EvdaFenCrashReporter, Game", "Untagged");
             NewObject("UIThreadDispatcher", "EvdaFen.Threading.UIThreadDispatcherRunner, Game", "Untagged");
             NewObject("VersionController", "VersionController", "VersionController", go =>
             {
@@ -121,7 +122,7 @@ namespace Player
                 }
             });
             NewObject("NotificationController", "NotificationController", "NotificationController");
-            NewObject("GAv4", "GoogleAnalyticsV4, Stubs", "GA");
+            NewObject("GAv4", "GoogleAnalyticsV4, Stubs", "GA", go => go.AddComponent<SellaZo.Services.OmgGoogleAnalyticsService>());
             GameObject ui = NewObject("UI Root", "UIRoot, Stubs", "Untagged");
             GameObject uiCamera = NewObject("Camera", "UICamera, Stubs", "Untagged", go => go.AddComponent<Camera>());
             uiCamera.transform.parent = ui.transform;

@@ -149,7 +149,7 @@ namespace GameServerStandIn
                     profile[ProfileField(field.Name)] = Str(field.Value);
                 return new JObject { ["success"] = "updated" };
             }, "parms");
-            DomainModels.Actions[Club + "actionGetServerTime"] = Act((server, args) => new JObject { ["server_time"] = Now() });
+            DomainModels.Actions[Club + "actionGetServerTime"] = Act((server, args) => new JObject { ["time"] = Now() });
 
             // Clubs: a user founds a club (names are unique, one club a user) and leads it.
             DomainModels.Actions[Club + "actionCreateClub_1"] = Act((server, args) =>
