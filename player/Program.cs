@@ -20,7 +20,7 @@ namespace Player
             Configure();
             BuildBootScene();
             BuildAppDb();
-            EngineHost.RunFrames(5, FrameTime);
+            RunFrames(5);
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -33,15 +33,30 @@ namespace Player
                     {
                         case "quit": return 0;
                         case "tree": PrintTree(); break;
-                        case "frames": EngineHost.RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1, FrameTime); break;
-                        case "click": Report(NGUIHost.Click(Find(parts[1])), line); EngineHost.RunFrames(2, FrameTime); break;
-                        case "type": Report(NGUIHost.Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""), line); EngineHost.RunFrames(2, FrameTime); break;
+                        case "frames": RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
+                        case "click": Report(NGUIHost.Click(Find(parts[1])), line); RunFrames(2); break;
+                        case "type": Report(NGUIHost.Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""), line); RunFrames(2); break;
                         default: Console.WriteLine("commands: tree | click PATH | type PATH TEXT | frames N | quit"); break;
                     }
                 }
                 catch (Exception e) { Console.WriteLine("player: " + e.Message); }
             }
             return 0;
+        }
+
+        /// <summary>
+        /// Frames at the engine player's pace, one each FrameTime of real time, so that the work
+        /// the game hands to its own threads (downloads, databases) goes on between them.
+        /// </summary>
+        static void RunFrames(int n)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; i < n; i++)
+            {
+                EngineHost.RunFrames(1, FrameTime);
+                int wait = (int)((i + 1) * FrameTime * 1000 - clock.ElapsedMilliseconds);
+                if (wait > 0) System.Threading.Thread.Sleep(wait);
+            }
         }
 
         /// <summary>
@@ -80,7 +95,13 @@ namespace Player
             if (manager == null) { Console.WriteLine("player: DatabaseManager is not in the build yet, app.db not built"); return; }
             Directory.CreateDirectory(Application.streamingAssetsPath);
             Console.WriteLine("player: building " + appDb);
-            manager.GetMethod("CreateAppDb").Invoke(Activator.CreateInstance(manager), new object[] { appDb });
+            // As in the editor: the importers find the CSV files through the storage paths, and the
+            // exporter writes its scripts into the working folder (here the data folder).
+            EvdaFen.IO.StoragePath.Instantiate();
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Application.persistentDataPath);
+            try { manager.GetMethod("CreateAppDb").Invoke(Activator.CreateInstance(manager), new object[] { appDb }); }
+            finally { Directory.SetCurrentDirectory(cwd); }
         }
 
         /// <summary>
