@@ -126,6 +126,9 @@ namespace Player
                     d.AndroidInfo.DisplayName = "Boutique";
                     d.AndroidInfo.ApplicationName = d.AndroidInfo.AppId = "org.example.boutique";
                     d.AndroidInfo.FolderName = "Boutique";
+                    PluginInfo plugins = ((EvdaFenApplicationDetails)d).AndroidPluginInfo;
+                    plugins.PolljoyInfo.AppId = plugins.ChartboostInfo.AppId = "boutique";
+                    plugins.ChartboostInfo.AppSignature = "boutique";
                     perSkin.SetValue(d, (int)skin);
                 }
                 settings.SetValue(appDelegate, perSkin);
@@ -143,6 +146,7 @@ namespace Player
                 }
             });
             NewObject("NotificationController", "NotificationController", "NotificationController");
+            NewObject("DevManager", "DevManager", "Untagged");
             NewObject("GAv4", "GoogleAnalyticsV4, Stubs", "GA", go => go.AddComponent<SellaZo.Services.OmgGoogleAnalyticsService>());
             GameObject ui = NewObject("UI Root", "UIRoot, Stubs", "Untagged");
             GameObject uiCamera = NewObject("Camera", "UICamera, Stubs", "Untagged", go => go.AddComponent<Camera>());
@@ -152,6 +156,13 @@ namespace Player
             GameObject dialogCamera = NewObject("DialogCamera", "UnityEngine.Camera, Stubs", "DialogCamera");
             GameObject capturer = NewObject("ScreenCapturer", "EvdaFen.ScreenCapturer, Game", "Untagged", go => go.AddComponent<Camera>());
             GameObject orthographicCapturer = NewObject("OthographicScreenCapturer", "EvdaFen.ScreenCapturer, Game", "Untagged", go => go.AddComponent<Camera>());
+            GameObject boutique = NewObject("Boutique", "BoutiqueIndexer", "Untagged", go => go.GetComponent<BoutiqueIndexer>().Walls = new Wall[0]);
+            NewObject("WallpaperController", "WallpaperController", "Untagged", go =>
+            {
+                go.AddComponent<WallpaperMaterialChanger>();
+                go.GetComponent<WallpaperController>().BoutiqueIndexer = boutique.GetComponent<BoutiqueIndexer>();
+            });
+            NewObject("CloseUpCameraController", "CloseUpCameraController", "Untagged");
             NewObject("GameController", "GameController", "Untagged", go =>
             {
                 var controller = go.GetComponent<GameController>();
@@ -161,6 +172,9 @@ namespace Player
                 controller.Entrance = new GameObject("Entrance").transform;
                 controller.SpawnPoint = new GameObject("SpawnPoint").transform;
                 controller.Entrance.parent = controller.SpawnPoint.parent = go.transform;
+                controller.TileController = Child<TileController>(go, "TileController");
+                controller.AssetSolvavoService = Child<SellaZo.Services.AssetSolvavoService>(go, "AssetSolvavoService");
+                controller.OrthographicCameraSetup = Child<OrthographicCameraSetup>(go, "OrthographicCameraSetup");
             });
         }
 
@@ -183,6 +197,14 @@ namespace Player
             if (settings != null) settings(go);
             go.SetActive(true);
             return go;
+        }
+
+        /// <summary>A child object holding a component of the given type, as the scene places the controller's parts.</summary>
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.parent = parent.transform;
+            return go.AddComponent<T>();
         }
 
         static void Set(object target, string field, string enumValue)

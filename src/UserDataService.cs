@@ -203,6 +203,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
     }
     private void TimeIndependentFirstLaunchSetup() {
         Connection.RunInTransaction(delegate {
+            SetupInitialUserData();
         });
         UserConfigService.Instance.SetString(UserConfigKey.first_install_version, EvdaFenApplicationDetails.CurrentDetails.ApplicationVersion);
     }
