@@ -151,7 +151,7 @@ namespace Player
             GameObject ui = NewObject("UI Root", "UIRoot, Stubs", "Untagged");
             GameObject uiCamera = NewObject("Camera", "UICamera, Stubs", "Untagged", go => go.AddComponent<Camera>());
             uiCamera.transform.parent = ui.transform;
-            NewObject("Main Camera", "UnityEngine.Camera, Stubs", "MainCamera");
+            NewObject("Main Camera", "UnityEngine.Camera, Stubs", "MainCamera", go => go.AddComponent<CameraController>());
             NewObject("WorldOverlayCamera", "UnityEngine.Camera, Stubs", "WorldOverlayCamera");
             GameObject dialogCamera = NewObject("DialogCamera", "UnityEngine.Camera, Stubs", "DialogCamera");
             GameObject capturer = NewObject("ScreenCapturer", "EvdaFen.ScreenCapturer, Game", "Untagged", go => go.AddComponent<Camera>());
@@ -162,7 +162,7 @@ namespace Player
                 go.AddComponent<WallpaperMaterialChanger>();
                 go.GetComponent<WallpaperController>().BoutiqueIndexer = boutique.GetComponent<BoutiqueIndexer>();
             });
-            NewObject("CloseUpCameraController", "CloseUpCameraController", "Untagged");
+            NewObject("CloseUpCameraController", "CloseUpCameraController", "Untagged", go => go.GetComponent<CloseUpCameraController>().Camera = Child<Camera>(go, "Camera"));
             NewObject("GameController", "GameController", "Untagged", go =>
             {
                 var controller = go.GetComponent<GameController>();
@@ -176,6 +176,9 @@ namespace Player
                 controller.AssetSolvavoService = Child<SellaZo.Services.AssetSolvavoService>(go, "AssetSolvavoService");
                 controller.OrthographicCameraSetup = Child<OrthographicCameraSetup>(go, "OrthographicCameraSetup");
             });
+            // The furniture list's prefab holds a furniture cell as its collection's cell prefab.
+            var furnitureList = (GameObject)Resources.Load("Views/World/Furnitures/FurnitureListView");
+            furnitureList.GetComponent<FurnitureListView>().CollectionView.CellPrefab = ((GameObject)Resources.Load("FurnitureView")).GetComponent<FurnitureView>();
         }
 
         /// <summary>

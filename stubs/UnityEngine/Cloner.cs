@@ -132,8 +132,14 @@ namespace UnityEngine
             if (depth > 7) return null;
             if (v is Array a)
             {
-                Array na = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
-                for (int i = 0; i < a.Length; i++) na.SetValue(CopyValue(a.GetValue(i), map, depth + 1), i);
+                int[] lengths = new int[a.Rank], idx = new int[a.Rank];
+                for (int d = 0; d < a.Rank; d++) lengths[d] = a.GetLength(d);
+                Array na = Array.CreateInstance(a.GetType().GetElementType(), lengths);
+                for (int i = 0; i < a.Length; i++)
+                {
+                    for (int d = a.Rank - 1, r = i; d >= 0; r /= lengths[d], d--) idx[d] = r % lengths[d];
+                    na.SetValue(CopyValue(a.GetValue(idx), map, depth + 1), idx);
+                }
                 return na;
             }
             if (v is IList list)

@@ -124,6 +124,8 @@ namespace UnityEngine
                 }
                 else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && !ft.IsGenericTypeDefinition)
                 {
+                    // A prefab cannot hold the scene's own objects (e.g. its controllers): such fields stay empty.
+                    if (typeof(MonoBehaviour).IsAssignableFrom(ft) && Object.FindObjectOfType(ft) != null) continue;
                     var child = new GameObject(f.Name);
                     child.transform.SetParent(c.transform, false);
                     Component cc = ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
