@@ -40,6 +40,7 @@ namespace Player
                     }
                 }
                 catch (Exception e) { Console.WriteLine("player: " + e.Message); }
+                if (EngineHost.QuitRequested) { Console.WriteLine("player: the game quit"); return 0; }
             }
             return 0;
         }
@@ -156,6 +157,7 @@ namespace Player
             GameObject dialogCamera = NewObject("DialogCamera", "UnityEngine.Camera, Stubs", "DialogCamera");
             GameObject capturer = NewObject("ScreenCapturer", "EvdaFen.ScreenCapturer, Game", "Untagged", go => go.AddComponent<Camera>());
             GameObject orthographicCapturer = NewObject("OthographicScreenCapturer", "EvdaFen.ScreenCapturer, Game", "Untagged", go => go.AddComponent<Camera>());
+            NewObject("GridSystem", "BaseGridSystem", "Untagged", go => go.GetComponent<BaseGridSystem>().Grid = go.AddComponent<GFRectGrid>());
             GameObject boutique = NewObject("Boutique", "BoutiqueIndexer", "Untagged", go => go.GetComponent<BoutiqueIndexer>().Walls = new Wall[0]);
             NewObject("WallpaperController", "WallpaperController", "Untagged", go =>
             {
@@ -176,9 +178,15 @@ namespace Player
                 controller.AssetSolvavoService = Child<SellaZo.Services.AssetSolvavoService>(go, "AssetSolvavoService");
                 controller.OrthographicCameraSetup = Child<OrthographicCameraSetup>(go, "OrthographicCameraSetup");
             });
-            // The furniture list's prefab holds a furniture cell as its collection's cell prefab.
+            // The furniture list's prefab holds a furniture cell as its collection's cell prefab; the
+            // cell gets its mannequin parts at run time, for mannequins only.
             var furnitureList = (GameObject)Resources.Load("Views/World/Furnitures/FurnitureListView");
-            furnitureList.GetComponent<FurnitureListView>().CollectionView.CellPrefab = ((GameObject)Resources.Load("FurnitureView")).GetComponent<FurnitureView>();
+            var cell = ((GameObject)Resources.Load("FurnitureView")).GetComponent<FurnitureView>();
+            UnityEngine.Object.DestroyImmediate(cell.EquipmentController.gameObject);
+            UnityEngine.Object.DestroyImmediate(cell.MannequinComponent.gameObject);
+            cell.EquipmentController = null;
+            cell.MannequinComponent = null;
+            furnitureList.GetComponent<FurnitureListView>().CollectionView.CellPrefab = cell;
         }
 
         /// <summary>

@@ -109,6 +109,14 @@ namespace UnityEngine
             finally { EngineHost.s_buildingAsset = was; }
         }
 
+        static bool KeepsStaticInstance(Type t)
+        {
+            const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+            if (t.Assembly == typeof(Object).Assembly) return false;   // the engine's and libraries' own types (Camera.main...) are parts
+            return t.GetFields(statics).Any(f => typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.IsAssignableFrom(t))
+                || t.GetProperties(statics).Any(p => typeof(Component).IsAssignableFrom(p.PropertyType) && p.PropertyType.IsAssignableFrom(t));
+        }
+
         static void Fill(Component c, int depth)
         {
             if (depth >= 3) return;
@@ -124,8 +132,8 @@ namespace UnityEngine
                 }
                 else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && !ft.IsGenericTypeDefinition)
                 {
-                    // A prefab cannot hold the scene's own objects (e.g. its controllers): such fields stay empty.
-                    if (typeof(MonoBehaviour).IsAssignableFrom(ft) && Object.FindObjectOfType(ft) != null) continue;
+                    // A prefab cannot hold the scene's own objects (game types keeping a static instance of themselves): such fields stay empty.
+                    if (KeepsStaticInstance(ft)) continue;
                     var child = new GameObject(f.Name);
                     child.transform.SetParent(c.transform, false);
                     Component cc = ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
