@@ -178,6 +178,18 @@ namespace Player
                 controller.AssetSolvavoService = Child<SellaZo.Services.AssetSolvavoService>(go, "AssetSolvavoService");
                 controller.OrthographicCameraSetup = Child<OrthographicCameraSetup>(go, "OrthographicCameraSetup");
             });
+            // The characters' pool holds the three character prefabs, kept inactive under it.
+            NewObject("SpawnPool (Character)", "PathologicalGames.SpawnPool, Stubs", "Untagged", go =>
+            {
+                foreach (string name in new[] { "CharacterComponentCustomer", "CharacterComponentStaff", "CharacterComponentDialog" })
+                {
+                    var prefab = new GameObject(name);
+                    prefab.SetActive(false);
+                    prefab.transform.parent = go.transform;
+                    prefab.AddComponent<EvdaFen.Solvavo.CharacterComponent>();
+                    go.GetComponent<PathologicalGames.SpawnPool>().CreatePrefabPool(new PathologicalGames.PrefabPool(prefab.transform));
+                }
+            });
             // The furniture list's prefab holds a furniture cell as its collection's cell prefab; the
             // cell gets its mannequin parts at run time, for mannequins only.
             var furnitureList = (GameObject)Resources.Load("Views/World/Furnitures/FurnitureListView");

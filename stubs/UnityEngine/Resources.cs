@@ -134,6 +134,11 @@ namespace UnityEngine
                 {
                     // A prefab cannot hold the scene's own objects (game types keeping a static instance of themselves): such fields stay empty.
                     if (KeepsStaticInstance(ft)) continue;
+                    // A field of the filled component's own type links other instances at run time; one naming an
+                    // enclosing part (e.g. a part's owner) points to it.
+                    if (ft != typeof(Transform) && ft.IsAssignableFrom(c.GetType())) continue;
+                    Component owner = ft == typeof(Transform) ? null : c.gameObject.GetComponentsInParent(ft, true).FirstOrDefault();
+                    if (owner != null) { f.SetValue(c, owner); continue; }
                     var child = new GameObject(f.Name);
                     child.transform.SetParent(c.transform, false);
                     Component cc = ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
