@@ -178,6 +178,8 @@ namespace Player
                 controller.AssetSolvavoService = Child<SellaZo.Services.AssetSolvavoService>(go, "AssetSolvavoService");
                 controller.OrthographicCameraSetup = Child<OrthographicCameraSetup>(go, "OrthographicCameraSetup");
             });
+            NewObject("SpawnPool (Asset)", "PathologicalGames.SpawnPool, Stubs", "Untagged");
+            NewObject("SpawnPool (Baked)", "PathologicalGames.SpawnPool, Stubs", "Untagged");
             // The characters' pool holds the three character prefabs, kept inactive under it.
             NewObject("SpawnPool (Character)", "PathologicalGames.SpawnPool, Stubs", "Untagged", go =>
             {
