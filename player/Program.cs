@@ -18,9 +18,9 @@ namespace Player
         public static int Main(string[] args)
         {
             Configure();
-            BuildAppDb();
             BuildBootScene();
-            EngineHost.RunFrames(5, FrameTime);
+            BuildAppDb();
+            RunFrames(5);
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -33,17 +33,33 @@ namespace Player
                     {
                         case "quit": return 0;
                         case "tree": PrintTree(); break;
-                        case "frames": EngineHost.RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1, FrameTime); break;
-                        case "click": Report(NGUIHost.Click(Find(parts[1])), line); EngineHost.RunFrames(2, FrameTime); break;
-                        case "type": Report(NGUIHost.Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""), line); EngineHost.RunFrames(2, FrameTime); break;
-                        case "add": Add(parts[1], parts[2]); EngineHost.RunFrames(2, FrameTime); break;
-                        case "menu": Menu(Find(parts[1]), parts[2]); EngineHost.RunFrames(2, FrameTime); break;
+                        case "frames": RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
+                        case "click": Report(NGUIHost.Click(Find(parts[1])), line); RunFrames(2); break;
+                        case "type": Report(NGUIHost.Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""), line); RunFrames(2); break;
+                        case "add": Add(parts[1], parts[2]); RunFrames(2); break;
+                        case "menu": Menu(Find(parts[1]), parts[2]); RunFrames(2); break;
                         default: Console.WriteLine("commands: tree | click PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | frames N | quit"); break;
                     }
                 }
                 catch (Exception e) { Console.WriteLine("player: " + e.Message); }
+                if (EngineHost.QuitRequested) { Console.WriteLine("player: the game quit"); return 0; }
             }
             return 0;
+        }
+
+        /// <summary>
+        /// Frames at the engine player's pace, one each FrameTime of real time, so that the work
+        /// the game hands to its own threads (downloads, databases) goes on between them.
+        /// </summary>
+        static void RunFrames(int n)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; i < n; i++)
+            {
+                EngineHost.RunFrames(1, FrameTime);
+                int wait = (int)((i + 1) * FrameTime * 1000 - clock.ElapsedMilliseconds);
+                if (wait > 0) System.Threading.Thread.Sleep(wait);
+            }
         }
 
         /// <summary>
@@ -82,7 +98,13 @@ namespace Player
             if (manager == null) { Console.WriteLine("player: DatabaseManager is not in the build yet, app.db not built"); return; }
             Directory.CreateDirectory(Application.streamingAssetsPath);
             Console.WriteLine("player: building " + appDb);
-            manager.GetMethod("CreateAppDb").Invoke(Activator.CreateInstance(manager), new object[] { appDb });
+            // As in the editor: the importers find the CSV files through the storage paths, and the
+            // exporter writes its scripts into the working folder (here the data folder).
+            EvdaFen.IO.StoragePath.Instantiate();
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Application.persistentDataPath);
+            try { manager.GetMethod("CreateAppDb").Invoke(Activator.CreateInstance(manager), new object[] { appDb }); }
+            finally { Directory.SetCurrentDirectory(cwd); }
         }
 
         /// <summary>
@@ -107,11 +129,15 @@ namespace Player
                     d.AndroidInfo.DisplayName = "Boutique";
                     d.AndroidInfo.ApplicationName = d.AndroidInfo.AppId = "org.example.boutique";
                     d.AndroidInfo.FolderName = "Boutique";
+                    PluginInfo plugins = ((EvdaFenApplicationDetails)d).AndroidPluginInfo;
+                    plugins.PolljoyInfo.AppId = plugins.ChartboostInfo.AppId = "boutique";
+                    plugins.ChartboostInfo.AppSignature = "boutique";
                     perSkin.SetValue(d, (int)skin);
                 }
                 settings.SetValue(appDelegate, perSkin);
             });
             if (app == null) Console.WriteLine("player: see README for what keeps AppDelegate out of the build");
+            NewObject("CrashReporter", "EvdaFen.Diagnostics.EvdaFenCrashReporter, Game", "Untagged");
             NewObject("UIThreadDispatcher", "EvdaFen.Threading.UIThreadDispatcherRunner, Game", "Untagged");
             NewObject("VersionController", "VersionController", "VersionController", go =>
             {
@@ -123,15 +149,24 @@ namespace Player
                 }
             });
             NewObject("NotificationController", "NotificationController", "NotificationController");
-            NewObject("GAv4", "GoogleAnalyticsV4, Stubs", "GA");
+            NewObject("DevManager", "DevManager", "Untagged");
+            NewObject("GAv4", "GoogleAnalyticsV4, Stubs", "GA", go => go.AddComponent<SellaZo.Services.OmgGoogleAnalyticsService>());
             GameObject ui = NewObject("UI Root", "UIRoot, Stubs", "Untagged");
             GameObject uiCamera = NewObject("Camera", "UICamera, Stubs", "Untagged", go => go.AddComponent<Camera>());
             uiCamera.transform.parent = ui.transform;
-            NewObject("Main Camera", "UnityEngine.Camera, Stubs", "MainCamera");
+            NewObject("Main Camera", "UnityEngine.Camera, Stubs", "MainCamera", go => go.AddComponent<CameraController>());
             NewObject("WorldOverlayCamera", "UnityEngine.Camera, Stubs", "WorldOverlayCamera");
             GameObject dialogCamera = NewObject("DialogCamera", "UnityEngine.Camera, Stubs", "DialogCamera");
             GameObject capturer = NewObject("ScreenCapturer", "EvdaFen.ScreenCapturer, Game", "Untagged", go => go.AddComponent<Camera>());
             GameObject orthographicCapturer = NewObject("OthographicScreenCapturer", "EvdaFen.ScreenCapturer, Game", "Untagged", go => go.AddComponent<Camera>());
+            NewObject("GridSystem", "BaseGridSystem", "Untagged", go => go.GetComponent<BaseGridSystem>().Grid = go.AddComponent<GFRectGrid>());
+            GameObject boutique = NewObject("Boutique", "BoutiqueIndexer", "Untagged", go => go.GetComponent<BoutiqueIndexer>().Walls = new Wall[0]);
+            NewObject("WallpaperController", "WallpaperController", "Untagged", go =>
+            {
+                go.AddComponent<WallpaperMaterialChanger>();
+                go.GetComponent<WallpaperController>().BoutiqueIndexer = boutique.GetComponent<BoutiqueIndexer>();
+            });
+            NewObject("CloseUpCameraController", "CloseUpCameraController", "Untagged", go => go.GetComponent<CloseUpCameraController>().Camera = Child<Camera>(go, "Camera"));
             NewObject("GameController", "GameController", "Untagged", go =>
             {
                 var controller = go.GetComponent<GameController>();
@@ -141,7 +176,33 @@ namespace Player
                 controller.Entrance = new GameObject("Entrance").transform;
                 controller.SpawnPoint = new GameObject("SpawnPoint").transform;
                 controller.Entrance.parent = controller.SpawnPoint.parent = go.transform;
+                controller.TileController = Child<TileController>(go, "TileController");
+                controller.AssetSolvavoService = Child<SellaZo.Services.AssetSolvavoService>(go, "AssetSolvavoService");
+                controller.OrthographicCameraSetup = Child<OrthographicCameraSetup>(go, "OrthographicCameraSetup");
             });
+            NewObject("SpawnPool (Asset)", "PathologicalGames.SpawnPool, Stubs", "Untagged");
+            NewObject("SpawnPool (Baked)", "PathologicalGames.SpawnPool, Stubs", "Untagged");
+            // The characters' pool holds the three character prefabs, kept inactive under it.
+            NewObject("SpawnPool (Character)", "PathologicalGames.SpawnPool, Stubs", "Untagged", go =>
+            {
+                foreach (string name in new[] { "CharacterComponentCustomer", "CharacterComponentStaff", "CharacterComponentDialog" })
+                {
+                    var prefab = new GameObject(name);
+                    prefab.SetActive(false);
+                    prefab.transform.parent = go.transform;
+                    prefab.AddComponent<EvdaFen.Solvavo.CharacterComponent>();
+                    go.GetComponent<PathologicalGames.SpawnPool>().CreatePrefabPool(new PathologicalGames.PrefabPool(prefab.transform));
+                }
+            });
+            // The furniture list's prefab holds a furniture cell as its collection's cell prefab; the
+            // cell gets its mannequin parts at run time, for mannequins only.
+            var furnitureList = (GameObject)Resources.Load("Views/World/Furnitures/FurnitureListView");
+            var cell = ((GameObject)Resources.Load("FurnitureView")).GetComponent<FurnitureView>();
+            UnityEngine.Object.DestroyImmediate(cell.EquipmentController.gameObject);
+            UnityEngine.Object.DestroyImmediate(cell.MannequinComponent.gameObject);
+            cell.EquipmentController = null;
+            cell.MannequinComponent = null;
+            furnitureList.GetComponent<FurnitureListView>().CollectionView.CellPrefab = cell;
         }
 
         /// <summary>
@@ -163,6 +224,14 @@ namespace Player
             if (settings != null) settings(go);
             go.SetActive(true);
             return go;
+        }
+
+        /// <summary>A child object holding a component of the given type, as the scene places the controller's parts.</summary>
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.parent = parent.transform;
+            return go.AddComponent<T>();
         }
 
         static void Set(object target, string field, string enumValue)
