@@ -15,7 +15,7 @@ namespace UnityEngine
         internal static void Write(LogType type, string message, string stackTrace)
         {
             string prefix = type == LogType.Log ? "[log] " : type == LogType.Warning ? "[warning] " : type == LogType.Exception ? "[exception] " : type == LogType.Assert ? "[assert] " : "[error] ";
-            lock (typeof(Debug)) Console.WriteLine(prefix + message);
+            lock (typeof(Debug)) Console.WriteLine(prefix + message + (type == LogType.Exception && stackTrace != null ? "\n" + stackTrace : ""));
             if (s_inHandler) return;                 // a log handler that logs does not call itself again
             s_inHandler = true;
             try { Application.RaiseLog(message, stackTrace ?? "", type); }
