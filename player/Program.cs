@@ -159,7 +159,18 @@ namespace Player
             GameObject dialogCamera = NewObject("DialogCamera", "UnityEngine.Camera, Stubs", "DialogCamera");
             GameObject capturer = NewObject("ScreenCapturer", "EvdaFen.ScreenCapturer, Game", "Untagged", go => go.AddComponent<Camera>());
             GameObject orthographicCapturer = NewObject("OthographicScreenCapturer", "EvdaFen.ScreenCapturer, Game", "Untagged", go => go.AddComponent<Camera>());
-            NewObject("GridSystem", "BaseGridSystem", "Untagged", go => go.GetComponent<BaseGridSystem>().Grid = go.AddComponent<GFRectGrid>());
+            // The first boutique's scene: its grid of 10 by 10 squares (its row in the content) holds a tile system a layer.
+            NewObject("GridSystem", "BaseGridSystem", "Untagged", go =>
+            {
+                var grid = go.GetComponent<BaseGridSystem>();
+                grid.Grid = go.AddComponent<GFRectGrid>();
+                foreach (string layer in new[] { "OccupiedMatrix", "RugMatrix", "DecorationMatrix", "ContainerMatrix", "WallDecorationMatrix", "PersonMatrix" })
+                {
+                    var tiles = Child<Rotorz.Tile.TileSystem>(go, layer);
+                    tiles.CreateSystem(10, 10);
+                    typeof(BaseGridSystem).GetField(layer).SetValue(grid, tiles);
+                }
+            });
             GameObject boutique = NewObject("Boutique", "BoutiqueIndexer", "Untagged", go => go.GetComponent<BoutiqueIndexer>().Walls = new Wall[0]);
             NewObject("WallpaperController", "WallpaperController", "Untagged", go =>
             {
@@ -203,6 +214,9 @@ namespace Player
             cell.EquipmentController = null;
             cell.MannequinComponent = null;
             furnitureList.GetComponent<FurnitureListView>().CollectionView.CellPrefab = cell;
+            // The character list's cells are character views, each standing for one character in the boutique.
+            var characterList = (GameObject)Resources.Load("Views/World/Characters/CharacterListView");
+            characterList.GetComponent<CharacterListView>().CollectionView.CellPrefab = ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>();
         }
 
         /// <summary>
