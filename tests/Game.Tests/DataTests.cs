@@ -175,5 +175,51 @@ namespace Game.Tests
                 Assert.Equal(0, c.Table<UserSlot>().Count());
             }
         }
-    }
+    
+        [Fact]
+        public void CheckUserDbReplacesADamagedUserDbWithACopyOfItsRowsAndUpgradeAddsWhatAnOlderOneLacks()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "user-db-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
+            StoragePath.Instantiate();
+            string path = StoragePath.Instance.GetSecureDocumentPath("user.db");
+            if (!EvdaFen.ApplicationDetails.Has(ApplicationSkin.Evnenor))
+                EvdaFen.ApplicationDetails.Add(ApplicationSkin.Evnenor, new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" });
+            EvdaFen.ApplicationDetails.CurrentSkin = ApplicationSkin.Evnenor;
+            if (!EvdaFen.Threading.UIThreadDispatcher.Instantiated)
+                EvdaFen.Threading.UIThreadDispatcher.Instantiate();
+            new DatabaseManager().CreateUserDb(path);
+
+            // A save of an older version (no mystery box table yet) whose unlock index no longer
+            // matches its rows: the index is declared on another column than the one it holds.
+            var signOut = new DateTime(2026, 3, 4, 5, 6, 7);
+            using (var c = new SQLiteConnection(path, true))
+            {
+                c.Execute("update user_data set user_coin = ?, device_id = ?, sign_out_time = ?", 250, "Mia's phone", signOut);
+                c.Insert(new UserUnlockItem { UnlockType = "item", UnlockId = 737 });
+                c.Execute("drop table if exists user_mystery_box");
+                c.Execute("PRAGMA writable_schema = ON");
+                c.Execute("update sqlite_master set sql = replace(sql, ?, ?) where name = ?", "(\"unlock_type\")", "(\"unlock_id\")", "user_unlock_item_unlock_type");
+            }
+            using (var c = new SQLiteConnection(path, true))
+                Assert.NotEqual("ok", c.ExecuteScalar<string>("PRAGMA integrity_check"));
+
+            new DatabaseManager().CheckUserDB();
+
+            Assert.True(File.Exists(StoragePath.Instance.GetSecureDocumentPath("user_crash.db")));
+            var db = new DatabaseManager { Name = "user.db" };
+            db.Connect();
+            db.Upgrade(new[] { 4, 34, 0 });
+            var c2 = db.Connection;
+            Assert.Equal("ok", c2.ExecuteScalar<string>("PRAGMA integrity_check"));
+            UserData user = c2.Find<UserData>(1);
+            Assert.Equal(250, user.UserCoin);
+            Assert.Equal("Mia's phone", c2.ExecuteScalar<string>("select device_id from user_data"));
+            Assert.Equal(signOut, user.SignOutTime);
+            Assert.Equal(737, c2.Table<UserUnlockItem>().First().UnlockId);
+            Assert.Equal(0, c2.Table<UserMysteryBox>().Count());
+            db.Disconnect();
+        }
+}
 }
