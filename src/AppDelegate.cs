@@ -220,6 +220,8 @@ public partial class AppDelegate : ApplicationDelegate, IMvxApplicationDelegate
 					if(formSplit.Length > 0 && DateTime.TryParseExact(formSplit[0],format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out tempDateTime)){
 						if(smallestDateTime == DateTime.MinValue){
 							smallestDateTime = tempDateTime;
+							this.NextLogLine = lastLogFileLinePlus1;
+							smallestSetLine = fileSingleLine;
 						}
 						else if(tempDateTime.Subtract(smallestDateTime).TotalSeconds < 0){
 							smallestDateTime = tempDateTime;

@@ -221,5 +221,57 @@ namespace Game.Tests
             Assert.Equal(0, c2.Table<UserMysteryBox>().Count());
             db.Disconnect();
         }
-}
+
+        /// <summary>
+        /// The start's order in StartViewModel.StartLoadDB: the user-db check, the manager on
+        /// user.db with app.db attached handing its connection to the service, then the start's
+        /// Upgrade step (private to the view model), which creates user.db when missing and reconnects.
+        /// </summary>
+        static UserDataService Boot(out DatabaseManager db)
+        {
+            var service = new UserDataService { UserStatLogger = new SellaZo.Services.UserStatLogger() };
+            new DatabaseManager().CheckUserDB();
+            db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
+            db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; service.Connection = c; };
+            db.Disconnected += () => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = null; service.Connection = null; };
+            typeof(StartViewModel).GetMethod("Upgrade", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .Invoke(null, new object[] { db });
+            return service;
+        }
+
+        [Fact]
+        public void TheUsersStateWrittenThroughTheServiceIsReadBackAfterARestart()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "restart-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
+            StoragePath.Instantiate();
+            StoragePath.Instance.SetupFolders();
+            if (!EvdaFen.ApplicationDetails.Has(ApplicationSkin.Evnenor))
+                EvdaFen.ApplicationDetails.Add(ApplicationSkin.Evnenor, new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" });
+            EvdaFen.ApplicationDetails.CurrentSkin = ApplicationSkin.Evnenor;
+            if (!EvdaFen.Threading.UIThreadDispatcher.Instantiated)
+                EvdaFen.Threading.UIThreadDispatcher.Instantiate();
+            Preferences.Instantiate(StoragePath.Instance, EvdaFen.ApplicationDetails.CurrentDetails);
+            string logs = StoragePath.Instance.GetSecureDocumentPath() + "/";
+            AppDelegate.CoinLog = new AppDelegate.TransactionLog("CoinTransactionLog", logs + "CoinTransactionLog.dk");
+            AppDelegate.CoinLog.Init();
+            // The start reads the contests of app.db; here the content database holds none.
+            using (var app = new SQLiteConnection(StoragePath.Instance.GetStreamingAssetsPath("app.db"), false))
+                app.CreateTable<Contest>();
+
+            DatabaseManager db;
+            UserDataService first = Boot(out db);
+            first.TimeDependentFirstLaunchSetup();
+            first.EarnCoin(120);
+            first.AddUserUnlockItem("item", 737);
+            db.Disconnect();
+
+            UserDataService second = Boot(out db);
+            Assert.Equal(120, second.UserData.UserCoin);
+            Assert.False(second.UserData.IsFirstLaunch);
+            Assert.True(second.HasUserUnlockItem("item", 737));
+            db.Disconnect();
+        }
+    }
 }

@@ -52,5 +52,36 @@ namespace Game.Tests
             GameTime.Calculate(GameTime.CurrentGameTime, signOut, signOut.AddSeconds(-5));
             Assert.Equal(0f, GameTime.ElapsedOfflineGameTime);
         }
+
+        [Fact]
+        public void TransactionLogKeepsItsLastLinesUnderTheHeaderAndGoesOnFromTheOldestAfterARestart()
+        {
+            string path = System.IO.Path.Combine(System.IO.Directory.CreateTempSubdirectory().FullName, "CoinTransactionLog.dk");
+            string[] header = { "date", "amount" };
+            var log = new AppDelegate.TransactionLog("CoinTransactionLog", path) { MAXLINE = 3 };
+            log.Init(header);
+            for (int i = 1; i <= 5; i++)
+                log.LogToTransactionFile("24-01-01 00:00:0" + i + "," + i, false);
+            Assert.Equal(new[] { "date,amount", "24-01-01 00:00:04,4", "24-01-01 00:00:05,5", "24-01-01 00:00:03,3" }, System.IO.File.ReadAllLines(path));
+
+            // A restart finds the oldest entry and overwrites it next; an entry of two lines
+            // also covers the line after it.
+            log = new AppDelegate.TransactionLog("CoinTransactionLog", path) { MAXLINE = 3 };
+            Assert.Equal("24-01-01 00:00:03,3", log.Init(header));
+            log.LogToTransactionFile("24-01-01 00:00:06,6", false);
+            log.LogToTransactionFile("24-01-01 00:00:07,7\nmore", false);
+            Assert.Equal(new[] { "date,amount", "24-01-01 00:00:07,7", "more", "24-01-01 00:00:06,6" }, System.IO.File.ReadAllLines(path));
+
+            // Without a header the log wraps to line 0, where a restart goes on when the oldest is there.
+            System.IO.File.Delete(path);
+            log = new AppDelegate.TransactionLog("DebugLog", path);
+            log.Init(3);
+            for (int i = 1; i <= 8; i++)
+                log.LogToTransactionFile("24-01-01 00:00:0" + i, false);
+            log = new AppDelegate.TransactionLog("DebugLog", path);
+            Assert.Equal("24-01-01 00:00:05", log.Init(3));
+            log.LogToTransactionFile("24-01-01 00:00:09", false);
+            Assert.Equal(new[] { "24-01-01 00:00:09", "24-01-01 00:00:06", "24-01-01 00:00:07", "24-01-01 00:00:08" }, System.IO.File.ReadAllLines(path));
+        }
     }
 }
