@@ -207,16 +207,15 @@ namespace Player
             });
             // The furniture list's prefab holds a furniture cell as its collection's cell prefab; the
             // cell gets its mannequin parts at run time, for mannequins only.
-            var furnitureList = (GameObject)Resources.Load("Views/World/Furnitures/FurnitureListView");
+            var furnitureList = Resources.Load<FurnitureListView>("Views/World/Furnitures/FurnitureListView");
             var cell = ((GameObject)Resources.Load("FurnitureView")).GetComponent<FurnitureView>();
             UnityEngine.Object.DestroyImmediate(cell.EquipmentController.gameObject);
             UnityEngine.Object.DestroyImmediate(cell.MannequinComponent.gameObject);
             cell.EquipmentController = null;
             cell.MannequinComponent = null;
-            furnitureList.GetComponent<FurnitureListView>().CollectionView.CellPrefab = cell;
+            furnitureList.CollectionView.CellPrefab = cell;
             // The character list's cells are character views, each standing for one character in the boutique.
-            var characterList = (GameObject)Resources.Load("Views/World/Characters/CharacterListView");
-            characterList.GetComponent<CharacterListView>().CollectionView.CellPrefab = ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>();
+            Resources.Load<CharacterListView>("Views/World/Characters/CharacterListView").CollectionView.CellPrefab = ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>();
         }
 
         /// <summary>

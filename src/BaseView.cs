@@ -20,7 +20,7 @@ public abstract class BaseView<TViewModel> : BaseView where TViewModel : class, 
 
 /// <summary>
 /// A bindable view that is not a view controller: its data context is set from outside (a
-/// binding or its owner). Disposables and the bindings go with the view.
+/// binding or its owner). Disposables and the bindings go with the view or its data context.
 /// </summary>
 public abstract class BaseView : UIView, IMvxBindingContextOwner, IMvxDataConsumer
 {
@@ -31,7 +31,13 @@ public abstract class BaseView : UIView, IMvxBindingContextOwner, IMvxDataConsum
 	public object DataContext
 	{
 		get { return BindingContext.DataContext; }
-		set { BindingContext.DataContext = value; }
+		set
+		{
+			// A view whose data context is cleared (before it goes) lets go of what it subscribed to.
+			if (value == null)
+				ClearDisposables();
+			BindingContext.DataContext = value;
+		}
 	}
 
 	public IMvxViewModel ViewModel

@@ -36,9 +36,12 @@ public partial class GameController
     {
         UserDataService = userDataService;
         QuestService = new QuestService(userDataService);
-        // Quests are reported to analytics as they are added and completed, from the first one on.
-        QuestService.OnQuestAdded += OmgGoogleAnalyticsService.Instance.OnQuestAdded;
-        QuestService.OnQuestCompleted += OmgGoogleAnalyticsService.Instance.OnQuestCompleted;
+        // Quests are reported to the scene's analytics as they are added and completed, from the first one on.
+        if (OmgGoogleAnalyticsService.Instance != null)
+        {
+            QuestService.OnQuestAdded += OmgGoogleAnalyticsService.Instance.OnQuestAdded;
+            QuestService.OnQuestCompleted += OmgGoogleAnalyticsService.Instance.OnQuestCompleted;
+        }
         QuestService.Preload();
         FurnitureService = new FurnitureService(userDataService);
         CharacterService = new CharacterService(userDataService, AssetSolvavoService);

@@ -100,7 +100,6 @@ namespace Game.Tests
             var completed = new List<int>();
             quests.OnQuestAdded += q => added.Add(q.QuestId);
             quests.OnQuestCompleted += q => completed.Add(q.QuestId);
-            quests.Preload();
             RunQueued();
             Assert.Equal(new[] { QuestService.FirstQuestId }, quests.AvailQuestIdList);
             Assert.Equal(new[] { QuestService.FirstQuestId }, added);

@@ -48,9 +48,10 @@ namespace Cirrious.MvvmCross.Unity.Views
             var attribute = (MvxUnityViewAttribute)Attribute.GetCustomAttribute(viewType, typeof(MvxUnityViewAttribute));
             if (attribute != null)
             {
-                var prefab = Resources.Load(attribute.Url) as GameObject;
+                // The prefab is asked for by the view's type, so its root carries the view.
+                var prefab = Resources.Load(attribute.Url, viewType) as Component;
                 if (prefab != null)
-                    viewObject = (GameObject)UnityEngine.Object.Instantiate(prefab);
+                    viewObject = (GameObject)UnityEngine.Object.Instantiate(prefab.gameObject);
             }
             if (viewObject == null)
                 viewObject = new GameObject(viewType.Name);

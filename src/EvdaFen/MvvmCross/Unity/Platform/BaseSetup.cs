@@ -51,6 +51,7 @@ namespace EvdaFen.MvvmCross.Unity.Platform
         protected override void InitializeLastChance()
         {
             new MvxUnityBindingBuilder(FillTargetFactories, FillBindingNames).DoRegistration();
+            Mvx.RegisterSingleton<Cirrious.MvvmCross.Plugins.UserInteraction.IMvxUserInteraction>(new MvxUnityUserInteraction());
             base.InitializeLastChance();
         }
 
