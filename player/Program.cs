@@ -209,10 +209,13 @@ namespace Player
             // cell gets its mannequin parts at run time, for mannequins only.
             var furnitureList = Resources.Load<FurnitureListView>("Views/World/Furnitures/FurnitureListView");
             var cell = ((GameObject)Resources.Load("FurnitureView")).GetComponent<FurnitureView>();
-            UnityEngine.Object.DestroyImmediate(cell.EquipmentController.gameObject);
-            UnityEngine.Object.DestroyImmediate(cell.MannequinComponent.gameObject);
-            cell.EquipmentController = null;
-            cell.MannequinComponent = null;
+            if (cell.EquipmentController != null)     // (prefabs are prepared once; a restart's scene finds them so)
+            {
+                UnityEngine.Object.DestroyImmediate(cell.EquipmentController.gameObject);
+                UnityEngine.Object.DestroyImmediate(cell.MannequinComponent.gameObject);
+                cell.EquipmentController = null;
+                cell.MannequinComponent = null;
+            }
             furnitureList.CollectionView.CellPrefab = cell;
             // The character list's cells are character views, each standing for one character in the boutique.
             Resources.Load<CharacterListView>("Views/World/Characters/CharacterListView").CollectionView.CellPrefab = ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>();

@@ -11,8 +11,27 @@ public class AlertView : MonoBehaviour
     public UILabel TitleLabel;
     public UILabel ContentLabel;
 
+    public UIButton ConfirmButton;
+    public UIButton CancelButton;
+
     private Alert _alert;
     private Action<Alert> _onClose;
+
+    void Awake()
+    {
+        if (ConfirmButton != null)
+            EventDelegate.Add(ConfirmButton.onClick, DoConfirm);
+        if (CancelButton != null)
+            EventDelegate.Add(CancelButton.onClick, DoClose);
+    }
+
+    /// <summary>The alert's default action: it closes confirmed.</summary>
+    public void DoConfirm()
+    {
+        if (_alert != null)
+            _alert.Confirmed = true;
+        DoClose();
+    }
 
     public void Show(Alert alert, Action<Alert> onClose)
     {

@@ -9,13 +9,19 @@ namespace Game.Tests
     {
         public static readonly GameServer Instance = Start();
 
+        /// <summary>An address on this machine where nothing listens yet.</summary>
+        public static string FreeUrl()
+        {
+            var probe = GameServer.Start();
+            probe.Dispose();
+            return probe.BaseUrl;
+        }
+
         static GameServer Start()
         {
             if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
             {
-                var probe = GameServer.Start();
-                probe.Dispose();
-                Environment.SetEnvironmentVariable("GAME_SERVER_URL", probe.BaseUrl);
+                Environment.SetEnvironmentVariable("GAME_SERVER_URL", FreeUrl());
             }
             var server = GameServer.Start(new Uri(HttpRequest.ServerUrl).Port);
             NetworkStatus.NetworkReachability = NetworkStatus.AdapterConnectivity.ReachableViaLocalAreaNetwork;
