@@ -203,6 +203,7 @@ namespace Player
             cell.EquipmentController = null;
             cell.MannequinComponent = null;
             furnitureList.GetComponent<FurnitureListView>().CollectionView.CellPrefab = cell;
+            AIPrefabs.BuildAICache();
         }
 
         /// <summary>
