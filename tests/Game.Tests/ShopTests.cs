@@ -1,6 +1,17 @@
 // Tests of the shop simulation's rules through the project's classes: the queue of characters on a
-// square (the register), and which spots around furniture a character can reach on the boutique grid.
+// square (the register), and which spots around furniture a character can reach on the boutique grid;
+// and the shop's jobs through the game's services on the shipped CSVs: ordering stock into the slots
+// and stocking it on furniture (job 8), customers buying from the shelves (job 9).
+using System;
 using System.Collections.Generic;
+using System.IO;
+using Path = System.IO.Path;
+using System.Linq;
+using Cirrious.CrossCore;
+using EvdaFen.IO;
+using EvdaFen.Threading;
+using SellaZo.Models.DB;
+using SellaZo.Services;
 using EvdaFen.Simulation;
 using Pathfinding;
 using RAIN.Core;
@@ -10,12 +21,132 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class ShopTests
+    public class ShopTests : IDisposable
     {
         public ShopTests()
         {
             EngineHost.Reset();
             GridSystem.Instance = null;
+        }
+
+        public void Dispose()
+        {
+            if (GameController.Instance != null)
+                UnityEngine.Object.DestroyImmediate(GameController.Instance.gameObject);
+        }
+
+        /// <summary>
+        /// The start's order (as in the economy tests): app.db from the CSVs, a new user.db, the
+        /// manager connected with app.db attached, the service on its connection, the controller.
+        /// </summary>
+        static UserDataService Start()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "shop-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
+            string assets = AppContext.BaseDirectory;
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "src", "Assets", "Project", "CSV")))
+                { assets = Path.Combine(dir.FullName, "src", "Assets"); break; }
+            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", assets);
+            StoragePath.Instantiate();
+            StoragePath.Instance.SetupFolders();
+            if (!UIThreadDispatcher.Instantiated)
+                UIThreadDispatcher.Instantiate();
+            if (!EvdaFen.ApplicationDetails.Has(ApplicationSkin.Evnenor))
+                EvdaFen.ApplicationDetails.Add(ApplicationSkin.Evnenor, new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" });
+            EvdaFen.ApplicationDetails.CurrentSkin = ApplicationSkin.Evnenor;
+            var details = EvdaFenApplicationDetails.CurrentDetails;
+            if (details.AndroidPluginInfo == null)
+                details.AndroidPluginInfo = new PluginInfo { AdColonyInfo = new AdColonyInfo(), PolljoyInfo = new PolljoyInfo { AppId = "shop-test" } };
+            EvdaFen.IO.Preferences.Instantiate(StoragePath.Instance, details);
+            string logs = StoragePath.Instance.GetSecureDocumentPath() + "/";
+            AppDelegate.CoinLog = new AppDelegate.TransactionLog("CoinTransactionLog", logs + "CoinTransactionLog.dk");
+            AppDelegate.GemLog = new AppDelegate.TransactionLog("GemTransactionLog", logs + "GemTransactionLog.dk");
+            AppDelegate.DebugLog = new AppDelegate.TransactionLog("DebugLog", logs + "DebugLog.dk");
+            AppDelegate.PurchaseLog = new AppDelegate.TransactionLog("PurchaseLog", logs + "PurchaseLog.dk");
+            AppDelegate.VipPointLog = new AppDelegate.TransactionLog("VipPointLog", logs + "VipPointLog.dk");
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(data);
+            try { new DatabaseManager().CreateAppDb(StoragePath.Instance.GetStreamingAssetsPath("app.db")); }
+            finally { Directory.SetCurrentDirectory(cwd); }
+            new DatabaseManager().CreateUserDb(StoragePath.Instance.GetSecureDocumentPath("user.db"));
+
+            Mvx.RegisterSingleton(new StatisticsService(new EvdaFen.Diagnostics.IStatisticsCollectable[0], new EvdaFen.Diagnostics.IEventLoggable[0]));
+            var service = new UserDataService { UserStatLogger = new UserStatLogger() };
+            Mvx.RegisterSingleton(service);
+            var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
+            db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; service.Connection = c; };
+            Mvx.RegisterSingleton(db);
+            db.Connect();
+            db.Upgrade(new int[0]);
+            service.Init();
+            var controller = new GameObject("GameController").AddComponent<GameController>();
+            controller.TileController = new GameObject("TileController").AddComponent<TileController>();
+            controller.Init(service);
+            controller.OmgBundleUpdateService = new OmgBundleUpdateService();
+            if (OmgGoogleAnalyticsService.Instance == null)
+                new GameObject("GA").AddComponent<OmgGoogleAnalyticsService>();
+            return service;
+        }
+
+        /// <summary>
+        /// Job 8: an order fills an empty slot and is paid in the product's currency (gems when it
+        /// has a gem cost, else coins, as the order panel pays); it arrives when its order time has
+        /// passed in game time; a rush pays the gems the remaining time costs and makes it ready at
+        /// once; stocking a ready slot puts the product's quantity on a furniture and empties the slot.
+        /// </summary>
+        [Fact]
+        public void OrderedStockArrivesAfterItsTimeOrAtOnceWhenRushedAndFillsTheFurniture()
+        {
+            UserDataService service = Start();
+            GameController game = GameController.Instance;
+            // (No customers come in: this job is the player's alone.)
+            game.CharacterService.HideCharacters();
+            game.SetCurrentBoutiqueId(1);
+            service.GameTick(1000f);
+            // The main menu creates the slots the player's level opens.
+            service.CreateUserSlotsByLevel(service.UserData.UserLevel);
+            List<UserSlot> slots = service.GetSlotListByBoutiqueId(game.CurrentBoutiqueId);
+            slots.ForEach(service.UpdateSlotState);
+            UserSlot first = slots.First(x => x.SlotState == SlotState.Empty);
+            Product product = service.GetProduct(1);
+
+            service.EarnGem(20);
+            int gems = service.UserData.UserGem;
+            bool paid = false;
+            game.SpendCurrency(CurrencyType.CURRENCY_GEM, product.GemOrderCost, ok => { if (paid = ok) service.AddAsset(first, product); }, TransactionPlace.ORDER, false);
+            Assert.True(paid);
+            Assert.Equal(gems - product.GemOrderCost, service.UserData.UserGem);
+            Assert.Equal(SlotState.IsFilled, first.SlotState);
+            Assert.Equal(product.OrderTime, service.GetSlotRemainingTime(first));
+
+            service.GameTick(1000f + product.OrderTime - 1);
+            service.UpdateSlotState(first);
+            Assert.Equal(SlotState.IsFilled, first.SlotState);
+            service.GameTick(1000f + product.OrderTime);
+            service.UpdateSlotState(first);
+            Assert.Equal(SlotState.IsReady, first.SlotState);
+
+            // A second order, rushed: the gems the remaining time costs, then ready at once.
+            UserSlot second = slots.First(x => x.SlotState == SlotState.Empty);
+            Product slow = service.GetProduct(2);
+            service.AddAsset(second, slow);
+            int rushCost = service.RushSlotGemCost(second);
+            Assert.True(rushCost > 0);
+            gems = service.UserData.UserGem;
+            game.SpendCurrency(CurrencyType.CURRENCY_GEM, rushCost, ok => { if (ok) service.RushSlot(second); }, TransactionPlace.NONE, false);
+            Assert.Equal(gems - rushCost, service.UserData.UserGem);
+            Assert.Equal(SlotState.IsReady, second.SlotState);
+
+            // Stocking the first slot's product on a furniture of the boutique, as the staff's stock task ends.
+            game.FurnitureService.AddFurnituresByBoutiqueId(game.CurrentBoutiqueId);
+            OmgFurniture rack = game.FurnitureService.FurnitureList.First(x => x.OnSaleProductId == 0 && x.FurnitureInfo.FurnitureTypeId == service.GetProductBehaviour(product).SoldFurnitureTypeId1);
+            service.RemoveAsset(first);
+            game.FurnitureService.AddProduct(rack, product);
+            Assert.Equal(SlotState.Empty, first.SlotState);
+            Assert.Equal(product.Quantity, rack.UserFurniture.Quantity);
+            Assert.Equal(product.ProductId, service.GetUserFurniture(rack.UserFurniture.UserFurnitureId).ProductId);
         }
 
         static AI Character(string name)
