@@ -72,6 +72,7 @@ namespace Game.Tests
             finally { Directory.SetCurrentDirectory(cwd); }
             new DatabaseManager().CreateUserDb(StoragePath.Instance.GetSecureDocumentPath("user.db"));
 
+            Mvx.RegisterSingleton<Cirrious.MvvmCross.Plugins.Messenger.IMvxMessenger>(new Cirrious.MvvmCross.Plugins.Messenger.MvxMessengerHub());
             Mvx.RegisterSingleton(new StatisticsService(new EvdaFen.Diagnostics.IStatisticsCollectable[0], new EvdaFen.Diagnostics.IEventLoggable[0]));
             var service = new UserDataService { UserStatLogger = new UserStatLogger() };
             Mvx.RegisterSingleton(service);
@@ -199,6 +200,64 @@ namespace Game.Tests
             Assert.Equal("a", queue.RemoveFirst());
             Assert.Equal("c", queue.First());
             Assert.Throws<CharacterQueueException>(() => queue.Leave("a"));
+        }
+
+        /// <summary>
+        /// Job 9, the customer's rules through the game's customer model on the boutique's
+        /// furniture: a stocked shelf is interesting, so the customer examines it and picks its
+        /// product up; carrying it she goes to try it on; having decided to buy she pays at a
+        /// register: coins rise by the product's price and the shelf loses one piece; with nothing
+        /// left to buy or see she leaves.
+        /// </summary>
+        [Fact]
+        public void CustomerExaminesTriesOnPaysAtTheRegisterAndLeaves()
+        {
+            UserDataService service = Start();
+            GameController game = GameController.Instance;
+            game.CharacterService.HideCharacters();
+            game.SetCurrentBoutiqueId(1);
+            service.GameTick(1000f);
+            // The boutique's furniture with their views, as the furniture list shows them.
+            game.FurnitureService.AddFurnituresByBoutiqueId(1);
+            var list = new FurnitureListViewModel(service);
+            var prefab = ((GameObject)Resources.Load("FurnitureView")).GetComponent<FurnitureView>();
+            foreach (OmgFurniture f in game.FurnitureService.FurnitureList)
+            {
+                FurnitureView view = UnityEngine.Object.Instantiate(prefab);
+                view.ViewModel = new FurnitureViewModel(list, f);
+                game.FurnitureService.RegisterFurnitureView(view);
+            }
+            Product product = service.GetProduct(1);
+            OmgFurniture rack = game.FurnitureService.FurnitureList.First(x => x.FurnitureInfo.FurnitureTypeId == service.GetProductBehaviour(product).SoldFurnitureTypeId1);
+            game.FurnitureService.AddProduct(rack, product);
+
+            var body = new GameObject("customer");
+            var ai = new AI { Body = body };
+            var customer = new CustomerAIModel();
+            ai.AddCustomElement(customer);
+            customer.Spawn();
+            Assert.Equal(CustomerAIModel.Behaviour.EXAMINE, customer.GetBehaviour(body.transform));
+            Assert.Same(game.FurnitureService.GetFurnitureView(rack), customer.FindClosestInterestingFurniture(body.transform));
+            Assert.True(customer.ShouldPickUpInterestingAsset());
+            customer.MarkTargetFurnitureUninteresting();
+            customer.PickUpInterestingAsset();
+
+            Assert.Equal(CustomerAIModel.Behaviour.TRY, customer.GetBehaviour(body.transform));
+            FurnitureView fitting = customer.FindTryingFurniture();
+            Assert.Equal(service.GetTryingFurnitureTypeId(product), (int)fitting.FurnitureTypeId);
+            // She buys what she tried on with the code's chance (0.8): a seed whose first draw buys.
+            UnityEngine.Random.seed = 1;
+            Assert.True(UnityEngine.Random.value < 0.8f);
+            UnityEngine.Random.seed = 1;
+            customer.TryOnCarriedAsset();
+
+            Assert.Equal(CustomerAIModel.Behaviour.PAY, customer.GetBehaviour(body.transform));
+            Assert.Equal(FurnitureType.TypeIds.register, customer.FindRandomCashRegister().FurnitureTypeId);
+            int coins = service.UserData.UserCoin;
+            customer.PayForAssets();
+            Assert.Equal(coins + product.SellPricePerPiece, service.UserData.UserCoin);
+            Assert.Equal(product.Quantity - 1, rack.UserFurniture.Quantity);
+            Assert.Equal(CustomerAIModel.Behaviour.EXIT, customer.GetBehaviour(body.transform));
         }
 
         // A 6 x 6 boutique grid with a row of furniture across it at x = 3 (the right side walled off).
