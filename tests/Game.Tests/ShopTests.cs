@@ -82,12 +82,12 @@ namespace Game.Tests
             db.Connect();
             db.Upgrade(new int[0]);
             service.Init();
+            if (OmgGoogleAnalyticsService.Instance == null)
+                new GameObject("GA").AddComponent<OmgGoogleAnalyticsService>();
             var controller = new GameObject("GameController").AddComponent<GameController>();
             controller.TileController = new GameObject("TileController").AddComponent<TileController>();
             controller.Init(service);
             controller.OmgBundleUpdateService = new OmgBundleUpdateService();
-            if (OmgGoogleAnalyticsService.Instance == null)
-                new GameObject("GA").AddComponent<OmgGoogleAnalyticsService>();
             return service;
         }
 
