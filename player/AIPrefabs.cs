@@ -14,11 +14,39 @@ using RAIN.Minds;
 using RAIN.Motion;
 using RAIN.Representation;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace Player
 {
     public static class AIPrefabs
     {
+        /// <summary>The shop simulation's parts of the first scene: the AI cache and the boutique's pathfinder.</summary>
+        public static void Build()
+        {
+            BuildAICache();
+            BuildPathfinder();
+        }
+
+        /// <summary>
+        /// The boutique's pathfinder (the shop prefab's AstarPath): a grid graph over the
+        /// boutique's squares and the three rows in front of it, laid out and scanned as the
+        /// shop controller lays out its graph.
+        /// </summary>
+        public static AstarPath BuildPathfinder()
+        {
+            var squares = Object.FindObjectOfType<BaseGridSystem>().OccupiedMatrix;
+            var astar = new GameObject("Pathfinder").AddComponent<AstarPath>();
+            astar.astarData.Awake();
+            GridGraph graph = astar.astarData.gridGraph;
+            graph.nodeSize = 1f;
+            graph.Width = squares.RowCount;
+            graph.Depth = squares.ColumnCount + 3;
+            graph.center = new Vector3(squares.RowCount / 2f, 0f, (squares.ColumnCount + 3) / 2f - 3f);
+            graph.UpdateSizeFromWidthDepth();
+            astar.Scan();
+            return astar;
+        }
+
         /// <summary>
         /// The scene's AI cache (tagged AICache), which the characters read their AI prefab from
         /// by name. The prefabs are kept under an inactive holder, so they never run themselves.

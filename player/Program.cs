@@ -217,7 +217,7 @@ namespace Player
             // The character list's cells are character views, each standing for one character in the boutique.
             var characterList = (GameObject)Resources.Load("Views/World/Characters/CharacterListView");
             characterList.GetComponent<CharacterListView>().CollectionView.CellPrefab = ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>();
-            AIPrefabs.BuildAICache();
+            AIPrefabs.Build();
         }
 
         /// <summary>
