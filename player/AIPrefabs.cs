@@ -104,8 +104,9 @@ namespace Player
 
         /// <summary>
         /// The customer: initialised once, walks in, then chooses a behaviour again each time the
-        /// last one ends. Examine: to the closest interesting furniture's free spot, mark it seen,
-        /// pick its product up when it is worth it. Try: to a trying furniture's spot, try on.
+        /// last one ends. Examine: to the closest interesting furniture's free spot (while it is
+        /// not emptied), mark it seen, pick its product up when it is worth it (a furniture that
+        /// cannot be queued for or reached is marked seen too). Try: to a trying furniture's spot, try on.
         /// Pay: to a register's spot, ask for staff, wait to be served, pay (the cart is emptied
         /// when that takes too long). Visit: to the next furniture to visit (none: the customer
         /// leaves). Exit: put everything down, walk out, despawn.
@@ -121,11 +122,12 @@ namespace Player
                         new GetInterestingFurnitureAction(),
                         Sel(Decide(new IfTargetFurnitureQueueable(),
                                 new QueueGetFurnitureSpotAction(),
-                                new Move(),
-                                new MarkTargetFurnitureUninterestingAction(),
-                                Decide(new WhileShouldPickUpAsset(),
-                                    new AnimatePickUpAction(),
-                                    new PickUpInterestingAsset())),
+                                Decide(new WhileTargetFurnitureNotEmpty(),
+                                    new Move(),
+                                    new MarkTargetFurnitureUninterestingAction(),
+                                    Decide(new WhileShouldPickUpAsset(),
+                                        new AnimatePickUpAction(),
+                                        new PickUpInterestingAsset()))),
                             new MarkTargetFurnitureUninterestingAction())),
                     Seq("TRY",
                         new DeoccupySquare(),
