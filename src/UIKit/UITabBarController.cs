@@ -53,6 +53,11 @@ namespace UIKit {
 				if (next != null && previous != next) {
 					next.gameObject.SetActive(true);
 					next.View.Hidden = false;
+					// A tab that is a navigation controller shows its visible controller, loaded
+					// before it appears.
+					var shown = next is UINavigationController ? ((UINavigationController)next).VisibleViewController : null;
+					if (shown != null) { shown.gameObject.SetActive(true); shown.View.Hidden = false; shown.Start(); }
+					next.Start();
 					next.ViewWillAppear(false);
 					next.ViewDidAppear(false);
 				}
