@@ -31,6 +31,9 @@ namespace Game.Tests
         /// the user data on the connection, the game controller's services made on it.</summary>
         static QuestService Start()
         {
+            // What an earlier test left queued runs on its own databases first.
+            if (UIThreadDispatcher.Instantiated)
+                RunQueued();
             string data = Path.Combine(Path.GetTempPath(), "quest-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
@@ -69,8 +72,14 @@ namespace Game.Tests
             new GameObject("GameController").AddComponent<GameController>();
             GameController.Instance.TileController = new GameObject("TileController").AddComponent<TileController>();
             GameController.Instance.OmgBundleUpdateService = new OmgBundleUpdateService();
+            user.Init();
             GameController.Instance.Init(user);
-            return GameController.Instance.QuestService;
+            // What the start screen does next: the analytics handlers on the quest events, the preload.
+            QuestService quests = GameController.Instance.QuestService;
+            quests.OnQuestAdded += OmgGoogleAnalyticsService.Instance.OnQuestAdded;
+            quests.OnQuestCompleted += OmgGoogleAnalyticsService.Instance.OnQuestCompleted;
+            quests.Preload();
+            return quests;
         }
 
         /// <summary>A signed-in player's game services, recording the achievements unlocked.</summary>
@@ -92,6 +101,47 @@ namespace Game.Tests
             UIThreadDispatcher.Instance.Run();
         }
 
+        /// <summary>What the furniture view model's place command does: a placeholder made owned, then the quest recount.</summary>
+        static OmgFurniture Place(int furnitureId)
+        {
+            FurnitureService shop = GameController.Instance.FurnitureService;
+            OmgFurniture f = shop.AddPlaceHolderFurniture(furnitureId, 0, 0, 0);
+            Assert.True(shop.HaveAvailableCapacity(f.FurnitureTypeId));
+            shop.PlaceFurniture(f);
+            GameController.Instance.QuestService.UpdatePlaceFurniture(f);
+            return f;
+        }
+
+        [Fact]
+        public void PlacedFurnitureAndTheDressUpPreviewAdvanceTheTasksThatCountThem()
+        {
+            QuestService quests = Start();
+            // The shop load's furniture, then the furniture view models' first read of the type counts.
+            GameController.Instance.SetCurrentBoutiqueId(1);
+            GameController.Instance.FurnitureService.AddFurnituresByBoutiqueId(1);
+            Assert.True(GameController.Instance.FurnitureService.HasPlacedFurnitureType(1));
+            RunQueued();
+            quests.AddQuest(4004);
+            RunQueued();
+            OmgQuest style = quests.GetQuest(4004);
+            OmgTask racks = style.TaskList[0], glassline = style.TaskList[1], city = style.TaskList[2];
+
+            // At creation the furniture tasks count what the shop already holds: one rack, two
+            // Glassline plants; the dress task waits for Anna's staff figure.
+            Assert.Equal(new[] { 1, 2, 0 }, style.TaskList.Select(t => t.UserTask.FulfillCount));
+
+            // Type 3 counts by manufacturer (VariableY), type 4 by furniture type (VariableY).
+            Place(2);
+            Assert.Equal(new[] { 1, 2, 0 }, style.TaskList.Select(t => t.UserTask.FulfillCount));
+            Place(6);
+            Assert.Equal(new[] { 1, 3, 0 }, style.TaskList.Select(t => t.UserTask.FulfillCount));
+            Assert.True(glassline.IsTaskFinish());
+            Assert.False(racks.IsTaskFinish());
+            Place(1);
+            Assert.True(racks.IsTaskFinish());
+            Assert.False(style.IsFinished());
+        }
+
         [Fact]
         public void QuestChainAdvancesByGameEventsRewardsOnceAndUnlocksTheNext()
         {
@@ -100,7 +150,6 @@ namespace Game.Tests
             var completed = new List<int>();
             quests.OnQuestAdded += q => added.Add(q.QuestId);
             quests.OnQuestCompleted += q => completed.Add(q.QuestId);
-            quests.Preload();
             RunQueued();
             Assert.Equal(new[] { QuestService.FirstQuestId }, quests.AvailQuestIdList);
             Assert.Equal(new[] { QuestService.FirstQuestId }, added);
