@@ -101,6 +101,81 @@ namespace Game.Tests
             UIThreadDispatcher.Instance.Run();
         }
 
+        /// <summary>The screens the view models ask the view dispatcher for, in order; a dialog is
+        /// closed as the dialog view model's close does it, through its requester's callback.</summary>
+        public class Screens : Cirrious.MvvmCross.Views.IMvxViewDispatcher
+        {
+            public List<Cirrious.MvvmCross.ViewModels.MvxViewModelRequest> Shown = new List<Cirrious.MvvmCross.ViewModels.MvxViewModelRequest>();
+            public bool ShowViewModel(Cirrious.MvvmCross.ViewModels.MvxViewModelRequest request) { Shown.Add(request); return true; }
+            public bool ChangePresentation(Cirrious.MvvmCross.ViewModels.MvxPresentationHint hint) { return true; }
+            public bool RequestMainThreadAction(Action action) { action(); return true; }
+
+            /// <summary>The first line of the last dialog asked for, which is then closed.</summary>
+            public string CloseDialog()
+            {
+                var request = Shown.Last();
+                Assert.Equal(typeof(SingleAvatarDialogViewModel), request.ViewModelType);
+                int slideshow = int.Parse(request.ParameterValues["SlideShowId"]);
+                if (request.RequestedBy.CallBack != null)
+                    request.RequestedBy.CallBack(null);
+                return GameController.Instance.UserDataService.GetSlideListBySlideshowId(slideshow).OrderBy(s => s.Order).First().Content;
+            }
+        }
+
+        [Fact]
+        public void QuestPanelListsTheQuestPlaysItsDialogsAndTheRewardPopupPaysOnce()
+        {
+            QuestService quests = Start();
+            RunQueued();
+            UserDataService user = quests.UserDataService;
+            var screens = new Screens();
+            Mvx.RegisterSingleton<Cirrious.MvvmCross.Views.IMvxViewDispatcher>(screens);
+            Mvx.RegisterSingleton(new OmgCrossPromoService(new EvdaFen.Diagnostics.StatisticsCollector(EvdaFen.ApplicationDetails.CurrentDetails)));
+            // The main menu's status bar, which the panel hides (the main menu itself needs the shop's art).
+            GameController.Instance.StatusBarViewModel = (StatusBarViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(StatusBarViewModel));
+
+            var panel = new QuestPanelViewModel(user);
+            panel.Init();
+            Assert.Equal(new[] { "Grand Opening 0 of 2" }, panel.QuestList.Select(q => q.QuestTitle + " " + q.FinishedTask));
+
+            // A new quest opens with its story; the task page lists the talk and the (locked) stocking.
+            panel.QuestList[0].SelectQuestCommand.Execute(null);
+            Assert.Equal(QuestPanelViewModel.QuestPanelState.Task, panel.State);
+            Assert.Equal("Welcome to Main Street! Let's open your boutique.", screens.CloseDialog());
+            Assert.Equal(new[] { "Talk to Mia  False", "Stock 2 Basic Line products 0/2 True" },
+                panel.TaskList.Select(t => t.TaskDetail + " " + t.TaskFulFill + " " + t.IsLocked));
+
+            // The talk plays its dialog; closing it finishes the talk and unlocks the stocking.
+            panel.TaskList[0].SelectTaskCommand.Execute(null);
+            Assert.Equal("Put some Basic Line clothes on the rack.", screens.CloseDialog());
+            Assert.False(panel.TaskList[0].ShowGoBtn);
+            Assert.False(panel.TaskList[1].IsLocked);
+            Assert.Equal("1 of 2", panel.QuestList[0].FinishedTask);
+
+            // Stocking two Basic Line products completes the quest; the reward popup pays once,
+            // after the closing dialog.
+            Product basic = user.Connection.Table<Product>().Where(p => p.BrandId == 1).First();
+            quests.StockProduct(basic, 1);
+            quests.StockProduct(basic, 1);
+            Assert.True(quests.HaveFinishedQuest);
+            int coins = user.UserData.UserCoin;
+            var popup = new QuestRewardViewModel(user);
+            popup.Init();
+            popup.ShowClosingDialog();
+            Assert.False(popup.ShowRewardPanel);
+            Assert.Equal("Well done! Here is your reward.", screens.CloseDialog());
+            Assert.True(popup.ShowRewardPanel);
+            new QuestRewardViewModel(user).Init();
+            Assert.Equal(coins + 500, user.UserData.UserCoin);
+
+            // Reopened, the panel lists the next quest and the completed page the finished one.
+            RunQueued();
+            panel.Init();
+            Assert.Equal(new[] { "Growing Up 0 of 1" }, panel.QuestList.Select(q => q.QuestTitle + " " + q.FinishedTask));
+            panel.ShowCompletedCommand.Execute(null);
+            Assert.Equal(new[] { "Grand Opening" }, panel.QuestCompletedList.Select(q => q.QuestTitle));
+        }
+
         /// <summary>What the furniture view model's place command does: a placeholder made owned, then the quest recount.</summary>
         static OmgFurniture Place(int furnitureId)
         {
