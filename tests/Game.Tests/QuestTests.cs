@@ -176,6 +176,32 @@ namespace Game.Tests
             Assert.Equal(new[] { "Grand Opening" }, panel.QuestCompletedList.Select(q => q.QuestTitle));
         }
 
+        /// <summary>The dress-up preview's figure of a character, less its art (which the tests lack):
+        /// its body is there already and its equipment controller records what it wears without
+        /// spawning the clothes.</summary>
+        class PreviewFigure : OmgCharacter
+        {
+            public PreviewFigure(Character c)
+            {
+                Init(CharacterType.Dialog, () =>
+                {
+                    var component = new GameObject(c.Name).AddComponent<EvdaFen.Solvavo.CharacterComponent>();
+                    component.Body = new GameObject("Body").AddComponent<SolvavoRootComponent>();
+                    return component;
+                }, c, null, new List<Item>());
+                EquipmentController.GameController = null;
+                EquipmentController.CharacterComponent = null;
+            }
+
+            /// <summary>What the dress-up screen's quest check does after the player dresses the figure.</summary>
+            public void Wear(params int[] itemIds)
+            {
+                UserDataService user = GameController.Instance.UserDataService;
+                EquipmentController.EquipAllItems(itemIds.Select(id => user.GetItem(id)));
+                GameController.Instance.QuestService.UpdateDressUp(this, EquipmentController.GetEquippedItems());
+            }
+        }
+
         /// <summary>What the furniture view model's place command does: a placeholder made owned, then the quest recount.</summary>
         static OmgFurniture Place(int furnitureId)
         {
@@ -215,6 +241,19 @@ namespace Game.Tests
             Place(1);
             Assert.True(racks.IsTaskFinish());
             Assert.False(style.IsFinished());
+
+            // Type 6 counts the City Style pieces (VariableY brand 2) that Anna (VariableZ 1) wears
+            // in the dress-up preview; another character's outfit does not count.
+            UserDataService user = quests.UserDataService;
+            new PreviewFigure(user.GetCharacter(2)).Wear(102, 103);
+            Assert.Equal(0, city.UserTask.FulfillCount);
+            var anna = new PreviewFigure(user.GetCharacter(1));
+            anna.Wear(101, 103);
+            Assert.Equal(1, city.UserTask.FulfillCount);
+            Assert.False(style.IsFinished());
+            anna.Wear(102);
+            Assert.True(city.IsTaskFinish());
+            Assert.True(style.IsFinished());
         }
 
         [Fact]
