@@ -42,7 +42,6 @@ public partial class GameController
             QuestService.OnQuestAdded += OmgGoogleAnalyticsService.Instance.OnQuestAdded;
             QuestService.OnQuestCompleted += OmgGoogleAnalyticsService.Instance.OnQuestCompleted;
         }
-        QuestService.Preload();
         FurnitureService = new FurnitureService(userDataService);
         CharacterService = new CharacterService(userDataService, AssetSolvavoService);
         if (ContestService == null)
@@ -55,6 +54,7 @@ public partial class GameController
         CloseUpCameraService = new CloseUpCameraService(userDataService, AssetSolvavoService);
         SettingService = new SettingService(userDataService);
         OmgGooglePlayGameServices = new OmgGooglePlayGameServices(userDataService, QuestService);
+        QuestService.Preload();
         Inited = true;
     }
 

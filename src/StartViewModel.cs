@@ -266,9 +266,6 @@ public class StartViewModel : BaseViewModel, IOmgBundleUpdateServiceCallback
         Subscribe<ResumeGameMessage>(ResumeGame);
 
         GameController.Instance.Init(UserDataService);
-        GameController.Instance.QuestService.OnQuestAdded += OmgGoogleAnalyticsService.Instance.OnQuestAdded;
-        GameController.Instance.QuestService.OnQuestCompleted += OmgGoogleAnalyticsService.Instance.OnQuestCompleted;
-        GameController.Instance.QuestService.Preload();
         CheckBoostTimer();
 
         // On first launch, the sign-out time is used as the current time, so no offline time is

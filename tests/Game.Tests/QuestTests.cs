@@ -73,13 +73,9 @@ namespace Game.Tests
             GameController.Instance.TileController = new GameObject("TileController").AddComponent<TileController>();
             GameController.Instance.OmgBundleUpdateService = new OmgBundleUpdateService();
             user.Init();
+            // Init makes the services, the quests preloaded with analytics listening.
             GameController.Instance.Init(user);
-            // What the start screen does next: the analytics handlers on the quest events, the preload.
-            QuestService quests = GameController.Instance.QuestService;
-            quests.OnQuestAdded += OmgGoogleAnalyticsService.Instance.OnQuestAdded;
-            quests.OnQuestCompleted += OmgGoogleAnalyticsService.Instance.OnQuestCompleted;
-            quests.Preload();
-            return quests;
+            return GameController.Instance.QuestService;
         }
 
         /// <summary>A signed-in player's game services, recording the achievements unlocked.</summary>
@@ -254,6 +250,30 @@ namespace Game.Tests
             anna.Wear(102);
             Assert.True(city.IsTaskFinish());
             Assert.True(style.IsFinished());
+        }
+
+        [Fact]
+        public void TheNextStartReloadsTheQuestsAndCountsATaskTheDataAddedSince()
+        {
+            QuestService quests = Start();
+            RunQueued();
+            quests.AddQuest(4004);
+            RunQueued();
+            // The rack task's row goes, as if the data had added the task after the quest began.
+            UserDataService user = quests.UserDataService;
+            user.Connection.Execute("DELETE FROM user_task WHERE task_id = ?", 5);
+
+            // The next start: a new game controller makes its services on the same user data.
+            TileController tiles = GameController.Instance.TileController;
+            OmgBundleUpdateService bundles = GameController.Instance.OmgBundleUpdateService;
+            new GameObject("GameController").AddComponent<GameController>();
+            GameController.Instance.TileController = tiles;
+            GameController.Instance.OmgBundleUpdateService = bundles;
+            GameController.Instance.Init(user);
+            RunQueued();
+            QuestService reloaded = GameController.Instance.QuestService;
+            Assert.Equal(new[] { QuestService.FirstQuestId, 4004 }, reloaded.AvailQuestIdList.OrderBy(id => id));
+            Assert.Equal(new[] { 1, 2, 0 }, reloaded.GetQuest(4004).TaskList.Select(t => t.UserTask.FulfillCount));
         }
 
         [Fact]
