@@ -69,8 +69,8 @@ namespace Game.Tests
                 Assert.Equal(10, c.Table<Item>().Count());
                 Assert.Equal(7, c.Table<Furniture>().Count());
                 Assert.Equal(9, c.Table<FurnitureColor>().Count());
-                Assert.Equal(4, c.Table<Quest>().Count());
-                Assert.Equal(7, c.Table<Task>().Count());
+                Assert.Equal(5, c.Table<Quest>().Count());
+                Assert.Equal(8, c.Table<Task>().Count());
                 Assert.Equal(8, c.Table<Slide>().Count());
                 Assert.Equal(4, c.Table<VIPLevelConfig>().Count());
                 Assert.Equal(5, c.Table<LevelConfig>().Count());

@@ -219,8 +219,10 @@ namespace Game.Tests
             Assert.True(GameController.Instance.FurnitureService.HasPlacedFurnitureType(1));
             RunQueued();
             quests.AddQuest(4004);
+            quests.AddQuest(4005);
             RunQueued();
             OmgQuest style = quests.GetQuest(4004);
+            OmgTask starterPack = quests.GetQuest(4005).TaskList[0];
             OmgTask racks = style.TaskList[0], glassline = style.TaskList[1], city = style.TaskList[2];
 
             // At creation the furniture tasks count what the shop already holds: one rack, two
@@ -232,6 +234,8 @@ namespace Game.Tests
             Assert.Equal(new[] { 1, 2, 0 }, style.TaskList.Select(t => t.UserTask.FulfillCount));
             Place(6);
             Assert.Equal(new[] { 1, 3, 0 }, style.TaskList.Select(t => t.UserTask.FulfillCount));
+            // Type 32 with a deal (VariableD) counts the deal's pieces: the glass table of the Starter Pack.
+            Assert.Equal(1, starterPack.UserTask.FulfillCount);
             Assert.True(glassline.IsTaskFinish());
             Assert.False(racks.IsTaskFinish());
             Place(1);

@@ -2235,7 +2235,7 @@ namespace SellaZo.Services
                                 }
                                 else
                                 {
-                                    t.UserTask.FulfillCount = GameController.Instance.FurnitureService.GetFurnitureCountByDealId(t.VariableY, t.VariableD,qEBId);
+                                    t.UserTask.FulfillCount = GameController.Instance.FurnitureService.GetFurnitureCountByDealId(t.VariableD, t.VariableX,qEBId);
                                 }
                             }
                             else if(t.VariableY > 0)
