@@ -71,6 +71,22 @@ namespace Game.Tests
                 new GameObject("GAv4").AddComponent<OmgGoogleAnalyticsService>();
             new GameObject("GameController").AddComponent<GameController>();
             GameController.Instance.TileController = new GameObject("TileController").AddComponent<TileController>();
+            // The boot scene's objects the dialogs use: the dialog cameras, the art service and the
+            // pools the dialog characters and their art are spawned into.
+            if (!EvdaFen.Diagnostics.EvdaFenCrashReporter.HasInstance)
+                new GameObject("CrashReporter").AddComponent<EvdaFen.Diagnostics.EvdaFenCrashReporter>();
+            GameController.Instance.DialogCamera = new GameObject("DialogCamera").AddComponent<Camera>();
+            GameController.Instance.AssetSolvavoService = new GameObject("AssetSolvavoService").AddComponent<AssetSolvavoService>();
+            var orthographic = new GameObject("OrthographicCameraSetup").AddComponent<OrthographicCameraSetup>();
+            orthographic.Camera = new GameObject("Camera").AddComponent<Camera>();
+            orthographic.CharacterRoot = new GameObject("CharacterRoot").transform;
+            GameController.Instance.OrthographicCameraSetup = orthographic;
+            new GameObject("SpawnPool (Asset)").AddComponent<PathologicalGames.SpawnPool>();
+            var characters = new GameObject("SpawnPool (Character)").AddComponent<PathologicalGames.SpawnPool>();
+            var dialogFigure = new GameObject("CharacterComponentDialog");
+            dialogFigure.SetActive(false);
+            dialogFigure.AddComponent<EvdaFen.Solvavo.CharacterComponent>();
+            characters.CreatePrefabPool(new PathologicalGames.PrefabPool(dialogFigure.transform));
             GameController.Instance.OmgBundleUpdateService = new OmgBundleUpdateService();
             user.Init();
             // Init makes the services, the quests preloaded with analytics listening.
@@ -97,25 +113,50 @@ namespace Game.Tests
             UIThreadDispatcher.Instance.Run();
         }
 
-        /// <summary>The screens the view models ask the view dispatcher for, in order; a dialog is
-        /// closed as the dialog view model's close does it, through its requester's callback.</summary>
+        /// <summary>The screens the view models ask the view dispatcher for, in order, and the view
+        /// models closed.</summary>
         public class Screens : Cirrious.MvvmCross.Views.IMvxViewDispatcher
         {
             public List<Cirrious.MvvmCross.ViewModels.MvxViewModelRequest> Shown = new List<Cirrious.MvvmCross.ViewModels.MvxViewModelRequest>();
             public bool ShowViewModel(Cirrious.MvvmCross.ViewModels.MvxViewModelRequest request) { Shown.Add(request); return true; }
-            public bool ChangePresentation(Cirrious.MvvmCross.ViewModels.MvxPresentationHint hint) { return true; }
+            public bool ChangePresentation(Cirrious.MvvmCross.ViewModels.MvxPresentationHint hint)
+            {
+                var close = hint as Cirrious.MvvmCross.ViewModels.MvxClosePresentationHint;
+                if (close != null)
+                    Closed.Add(close.ViewModelToClose);
+                return true;
+            }
             public bool RequestMainThreadAction(Action action) { action(); return true; }
 
-            /// <summary>The first line of the last dialog asked for, which is then closed.</summary>
-            public string CloseDialog()
+            /// <summary>Plays the last dialog asked for as its view would: its view model made from the
+            /// request, tapped on to its end, then disposed as the presenter does on its close.
+            /// Answers the speakers and lines shown.</summary>
+            public string[] PlayDialog()
             {
                 var request = Shown.Last();
                 Assert.Equal(typeof(SingleAvatarDialogViewModel), request.ViewModelType);
-                int slideshow = int.Parse(request.ParameterValues["SlideShowId"]);
-                if (request.RequestedBy.CallBack != null)
-                    request.RequestedBy.CallBack(null);
-                return GameController.Instance.UserDataService.GetSlideListBySlideshowId(slideshow).OrderBy(s => s.Order).First().Content;
+                var dialog = (SingleAvatarDialogViewModel)new Cirrious.MvvmCross.ViewModels.MvxViewModelLoader().LoadViewModel(request, null);
+                var lines = new List<string>();
+                for (int slide = 0; Closed.Count == 0 && slide < 20; slide++)
+                {
+                    lines.Add(dialog.CharacterName + ": " + dialog.DialogContent);
+                    // A prompt's answers come up after a moment; the first is taken and shown.
+                    if (dialog.SelectedType == Slide.SlideType.PROMPT)
+                    {
+                        EngineHost.RunFrames(15);
+                        dialog.LineList.First().ClickCommand.Execute(null);
+                        EngineHost.RunFrames(20);
+                        lines.Add(dialog.CharacterName + ": " + dialog.DialogContent);
+                    }
+                    dialog.NextMessageCommand.Execute(null);
+                }
+                Assert.Same(dialog, Closed.Single());
+                Closed.Clear();
+                dialog.Dispose();
+                return lines.ToArray();
             }
+
+            public List<Cirrious.MvvmCross.ViewModels.IMvxViewModel> Closed = new List<Cirrious.MvvmCross.ViewModels.IMvxViewModel>();
         }
 
         [Fact]
@@ -127,7 +168,7 @@ namespace Game.Tests
             var screens = new Screens();
             Mvx.RegisterSingleton<Cirrious.MvvmCross.Views.IMvxViewDispatcher>(screens);
             Mvx.RegisterSingleton(new OmgCrossPromoService(new EvdaFen.Diagnostics.StatisticsCollector(EvdaFen.ApplicationDetails.CurrentDetails)));
-            // The main menu's status bar, which the panel hides (the main menu itself needs the shop's art).
+            // The main menu's status bar, which the panel hides (the main menu itself is not made here).
             GameController.Instance.StatusBarViewModel = (StatusBarViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(StatusBarViewModel));
 
             var panel = new QuestPanelViewModel(user);
@@ -137,13 +178,19 @@ namespace Game.Tests
             // A new quest opens with its story; the task page lists the talk and the (locked) stocking.
             panel.QuestList[0].SelectQuestCommand.Execute(null);
             Assert.Equal(QuestPanelViewModel.QuestPanelState.Task, panel.State);
-            Assert.Equal("Welcome to Main Street! Let's open your boutique.", screens.CloseDialog());
+            Assert.Equal(new[]
+            {
+                "Mia Stone: [ffffff]Welcome to Main Street! Let's open your boutique.[-]",
+                ": Are you ready?",
+                ": [ffffff]Yes, let's go![-]",
+                "Mia Stone: [ffffff]Great, let's start![-]",
+            }, screens.PlayDialog());
             Assert.Equal(new[] { "Talk to Mia  False", "Stock 2 Basic Line products 0/2 True" },
                 panel.TaskList.Select(t => t.TaskDetail + " " + t.TaskFulFill + " " + t.IsLocked));
 
             // The talk plays its dialog; closing it finishes the talk and unlocks the stocking.
             panel.TaskList[0].SelectTaskCommand.Execute(null);
-            Assert.Equal("Put some Basic Line clothes on the rack.", screens.CloseDialog());
+            Assert.Equal(new[] { "Mia Stone: [ffffff]Put some Basic Line clothes on the rack.[-]" }, screens.PlayDialog());
             Assert.False(panel.TaskList[0].ShowGoBtn);
             Assert.False(panel.TaskList[1].IsLocked);
             Assert.Equal("1 of 2", panel.QuestList[0].FinishedTask);
@@ -159,7 +206,7 @@ namespace Game.Tests
             popup.Init();
             popup.ShowClosingDialog();
             Assert.False(popup.ShowRewardPanel);
-            Assert.Equal("Well done! Here is your reward.", screens.CloseDialog());
+            Assert.Equal(new[] { "Mia Stone: [ffffff]Well done! Here is your reward.[-]" }, screens.PlayDialog());
             Assert.True(popup.ShowRewardPanel);
             new QuestRewardViewModel(user).Init();
             Assert.Equal(coins + 500, user.UserData.UserCoin);
@@ -172,30 +219,16 @@ namespace Game.Tests
             Assert.Equal(new[] { "Grand Opening" }, panel.QuestCompletedList.Select(q => q.QuestTitle));
         }
 
-        /// <summary>The dress-up preview's figure of a character, less its art (which the tests lack):
-        /// its body is there already and its equipment controller records what it wears without
-        /// spawning the clothes.</summary>
-        class PreviewFigure : OmgCharacter
+        /// <summary>What the dress-up screen does: the figure of the character in the dress-up
+        /// camera wears each item picked, then its quest check hands the figure to the quests.</summary>
+        static DialogCharacter Dress(int characterId, params int[] itemIds)
         {
-            public PreviewFigure(Character c)
-            {
-                Init(CharacterType.Dialog, () =>
-                {
-                    var component = new GameObject(c.Name).AddComponent<EvdaFen.Solvavo.CharacterComponent>();
-                    component.Body = new GameObject("Body").AddComponent<SolvavoRootComponent>();
-                    return component;
-                }, c, null, new List<Item>());
-                EquipmentController.GameController = null;
-                EquipmentController.CharacterComponent = null;
-            }
-
-            /// <summary>What the dress-up screen's quest check does after the player dresses the figure.</summary>
-            public void Wear(params int[] itemIds)
-            {
-                UserDataService user = GameController.Instance.UserDataService;
-                EquipmentController.EquipAllItems(itemIds.Select(id => user.GetItem(id)));
-                GameController.Instance.QuestService.UpdateDressUp(this, EquipmentController.GetEquippedItems());
-            }
+            UserDataService user = GameController.Instance.UserDataService;
+            DialogCharacter figure = GameController.Instance.CharacterService.CreateDialogCharacter(characterId, DialogCharacter.DialogPosition.Dressup);
+            foreach (int itemId in itemIds)
+                figure.EquipmentController.EquipItemChecked(user.GetItem(itemId), null, false);
+            GameController.Instance.QuestService.UpdateDressUp(figure, figure.EquipmentController.GetEquippedItems());
+            return figure;
         }
 
         /// <summary>What the furniture view model's place command does: a placeholder made owned, then the quest recount.</summary>
@@ -244,14 +277,12 @@ namespace Game.Tests
 
             // Type 6 counts the City Style pieces (VariableY brand 2) that Anna (VariableZ 1) wears
             // in the dress-up preview; another character's outfit does not count.
-            UserDataService user = quests.UserDataService;
-            new PreviewFigure(user.GetCharacter(2)).Wear(102, 103);
+            Dress(2, 102, 103);
             Assert.Equal(0, city.UserTask.FulfillCount);
-            var anna = new PreviewFigure(user.GetCharacter(1));
-            anna.Wear(101, 103);
+            Dress(1, 101, 103);
             Assert.Equal(1, city.UserTask.FulfillCount);
             Assert.False(style.IsFinished());
-            anna.Wear(102);
+            Dress(1, 102, 103);
             Assert.True(city.IsTaskFinish());
             Assert.True(style.IsFinished());
         }
