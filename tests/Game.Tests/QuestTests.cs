@@ -31,6 +31,9 @@ namespace Game.Tests
         /// the user data on the connection, the game controller's services made on it.</summary>
         static QuestService Start()
         {
+            // What an earlier test left queued runs on its own databases first.
+            if (UIThreadDispatcher.Instantiated)
+                RunQueued();
             string data = Path.Combine(Path.GetTempPath(), "quest-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
@@ -68,7 +71,25 @@ namespace Game.Tests
                 new GameObject("GAv4").AddComponent<OmgGoogleAnalyticsService>();
             new GameObject("GameController").AddComponent<GameController>();
             GameController.Instance.TileController = new GameObject("TileController").AddComponent<TileController>();
+            // The boot scene's objects the dialogs use: the dialog cameras, the art service and the
+            // pools the dialog characters and their art are spawned into.
+            if (!EvdaFen.Diagnostics.EvdaFenCrashReporter.HasInstance)
+                new GameObject("CrashReporter").AddComponent<EvdaFen.Diagnostics.EvdaFenCrashReporter>();
+            GameController.Instance.DialogCamera = new GameObject("DialogCamera").AddComponent<Camera>();
+            GameController.Instance.AssetSolvavoService = new GameObject("AssetSolvavoService").AddComponent<AssetSolvavoService>();
+            var orthographic = new GameObject("OrthographicCameraSetup").AddComponent<OrthographicCameraSetup>();
+            orthographic.Camera = new GameObject("Camera").AddComponent<Camera>();
+            orthographic.CharacterRoot = new GameObject("CharacterRoot").transform;
+            GameController.Instance.OrthographicCameraSetup = orthographic;
+            new GameObject("SpawnPool (Asset)").AddComponent<PathologicalGames.SpawnPool>();
+            var characters = new GameObject("SpawnPool (Character)").AddComponent<PathologicalGames.SpawnPool>();
+            var dialogFigure = new GameObject("CharacterComponentDialog");
+            dialogFigure.SetActive(false);
+            dialogFigure.AddComponent<EvdaFen.Solvavo.CharacterComponent>();
+            characters.CreatePrefabPool(new PathologicalGames.PrefabPool(dialogFigure.transform));
             GameController.Instance.OmgBundleUpdateService = new OmgBundleUpdateService();
+            user.Init();
+            // Init makes the services, the quests preloaded with analytics listening.
             GameController.Instance.Init(user);
             return GameController.Instance.QuestService;
         }
@@ -90,6 +111,204 @@ namespace Game.Tests
         {
             UIThreadDispatcher.Instance.UseDispatchThreshold = false;
             UIThreadDispatcher.Instance.Run();
+        }
+
+        /// <summary>The screens the view models ask the view dispatcher for, in order, and the view
+        /// models closed.</summary>
+        public class Screens : Cirrious.MvvmCross.Views.IMvxViewDispatcher
+        {
+            public List<Cirrious.MvvmCross.ViewModels.MvxViewModelRequest> Shown = new List<Cirrious.MvvmCross.ViewModels.MvxViewModelRequest>();
+            public bool ShowViewModel(Cirrious.MvvmCross.ViewModels.MvxViewModelRequest request) { Shown.Add(request); return true; }
+            public bool ChangePresentation(Cirrious.MvvmCross.ViewModels.MvxPresentationHint hint)
+            {
+                var close = hint as Cirrious.MvvmCross.ViewModels.MvxClosePresentationHint;
+                if (close != null)
+                    Closed.Add(close.ViewModelToClose);
+                return true;
+            }
+            public bool RequestMainThreadAction(Action action) { action(); return true; }
+
+            /// <summary>Plays the last dialog asked for as its view would: its view model made from the
+            /// request, tapped on to its end, then disposed as the presenter does on its close.
+            /// Answers the speakers and lines shown.</summary>
+            public string[] PlayDialog()
+            {
+                var request = Shown.Last();
+                Assert.Equal(typeof(SingleAvatarDialogViewModel), request.ViewModelType);
+                var dialog = (SingleAvatarDialogViewModel)new Cirrious.MvvmCross.ViewModels.MvxViewModelLoader().LoadViewModel(request, null);
+                var lines = new List<string>();
+                for (int slide = 0; Closed.Count == 0 && slide < 20; slide++)
+                {
+                    lines.Add(dialog.CharacterName + ": " + dialog.DialogContent);
+                    // A prompt's answers come up after a moment; the first is taken and shown.
+                    if (dialog.SelectedType == Slide.SlideType.PROMPT)
+                    {
+                        EngineHost.RunFrames(15);
+                        dialog.LineList.First().ClickCommand.Execute(null);
+                        EngineHost.RunFrames(20);
+                        lines.Add(dialog.CharacterName + ": " + dialog.DialogContent);
+                    }
+                    dialog.NextMessageCommand.Execute(null);
+                }
+                Assert.Same(dialog, Closed.Single());
+                Closed.Clear();
+                dialog.Dispose();
+                return lines.ToArray();
+            }
+
+            public List<Cirrious.MvvmCross.ViewModels.IMvxViewModel> Closed = new List<Cirrious.MvvmCross.ViewModels.IMvxViewModel>();
+        }
+
+        [Fact]
+        public void QuestPanelListsTheQuestPlaysItsDialogsAndTheRewardPopupPaysOnce()
+        {
+            QuestService quests = Start();
+            RunQueued();
+            UserDataService user = quests.UserDataService;
+            var screens = new Screens();
+            Mvx.RegisterSingleton<Cirrious.MvvmCross.Views.IMvxViewDispatcher>(screens);
+            Mvx.RegisterSingleton(new OmgCrossPromoService(new EvdaFen.Diagnostics.StatisticsCollector(EvdaFen.ApplicationDetails.CurrentDetails)));
+            // The main menu's status bar, which the panel hides (the main menu itself is not made here).
+            GameController.Instance.StatusBarViewModel = (StatusBarViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(StatusBarViewModel));
+
+            var panel = new QuestPanelViewModel(user);
+            panel.Init();
+            Assert.Equal(new[] { "Grand Opening 0 of 2" }, panel.QuestList.Select(q => q.QuestTitle + " " + q.FinishedTask));
+
+            // A new quest opens with its story; the task page lists the talk and the (locked) stocking.
+            panel.QuestList[0].SelectQuestCommand.Execute(null);
+            Assert.Equal(QuestPanelViewModel.QuestPanelState.Task, panel.State);
+            Assert.Equal(new[]
+            {
+                "Mia Stone: [ffffff]Welcome to Main Street! Let's open your boutique.[-]",
+                ": Are you ready?",
+                ": [ffffff]Yes, let's go![-]",
+                "Mia Stone: [ffffff]Great, let's start![-]",
+            }, screens.PlayDialog());
+            Assert.Equal(new[] { "Talk to Mia  False", "Stock 2 Basic Line products 0/2 True" },
+                panel.TaskList.Select(t => t.TaskDetail + " " + t.TaskFulFill + " " + t.IsLocked));
+
+            // The talk plays its dialog; closing it finishes the talk and unlocks the stocking.
+            panel.TaskList[0].SelectTaskCommand.Execute(null);
+            Assert.Equal(new[] { "Mia Stone: [ffffff]Put some Basic Line clothes on the rack.[-]" }, screens.PlayDialog());
+            Assert.False(panel.TaskList[0].ShowGoBtn);
+            Assert.False(panel.TaskList[1].IsLocked);
+            Assert.Equal("1 of 2", panel.QuestList[0].FinishedTask);
+
+            // Stocking two Basic Line products completes the quest; the reward popup pays once,
+            // after the closing dialog.
+            Product basic = user.Connection.Table<Product>().Where(p => p.BrandId == 1).First();
+            quests.StockProduct(basic, 1);
+            quests.StockProduct(basic, 1);
+            Assert.True(quests.HaveFinishedQuest);
+            int coins = user.UserData.UserCoin;
+            var popup = new QuestRewardViewModel(user);
+            popup.Init();
+            popup.ShowClosingDialog();
+            Assert.False(popup.ShowRewardPanel);
+            Assert.Equal(new[] { "Mia Stone: [ffffff]Well done! Here is your reward.[-]" }, screens.PlayDialog());
+            Assert.True(popup.ShowRewardPanel);
+            new QuestRewardViewModel(user).Init();
+            Assert.Equal(coins + 500, user.UserData.UserCoin);
+
+            // Reopened, the panel lists the next quest and the completed page the finished one.
+            RunQueued();
+            panel.Init();
+            Assert.Equal(new[] { "Growing Up 0 of 1" }, panel.QuestList.Select(q => q.QuestTitle + " " + q.FinishedTask));
+            panel.ShowCompletedCommand.Execute(null);
+            Assert.Equal(new[] { "Grand Opening" }, panel.QuestCompletedList.Select(q => q.QuestTitle));
+        }
+
+        /// <summary>What the dress-up screen does: the figure of the character in the dress-up
+        /// camera wears each item picked, then its quest check hands the figure to the quests.</summary>
+        static DialogCharacter Dress(int characterId, params int[] itemIds)
+        {
+            UserDataService user = GameController.Instance.UserDataService;
+            DialogCharacter figure = GameController.Instance.CharacterService.CreateDialogCharacter(characterId, DialogCharacter.DialogPosition.Dressup);
+            foreach (int itemId in itemIds)
+                figure.EquipmentController.EquipItemChecked(user.GetItem(itemId), null, false);
+            GameController.Instance.QuestService.UpdateDressUp(figure, figure.EquipmentController.GetEquippedItems());
+            return figure;
+        }
+
+        /// <summary>What the furniture view model's place command does: a placeholder made owned, then the quest recount.</summary>
+        static OmgFurniture Place(int furnitureId)
+        {
+            FurnitureService shop = GameController.Instance.FurnitureService;
+            OmgFurniture f = shop.AddPlaceHolderFurniture(furnitureId, 0, 0, 0);
+            Assert.True(shop.HaveAvailableCapacity(f.FurnitureTypeId));
+            shop.PlaceFurniture(f);
+            GameController.Instance.QuestService.UpdatePlaceFurniture(f);
+            return f;
+        }
+
+        [Fact]
+        public void PlacedFurnitureAndTheDressUpPreviewAdvanceTheTasksThatCountThem()
+        {
+            QuestService quests = Start();
+            // The shop load's furniture, then the furniture view models' first read of the type counts.
+            GameController.Instance.SetCurrentBoutiqueId(1);
+            GameController.Instance.FurnitureService.AddFurnituresByBoutiqueId(1);
+            Assert.True(GameController.Instance.FurnitureService.HasPlacedFurnitureType(1));
+            RunQueued();
+            quests.AddQuest(4004);
+            quests.AddQuest(4005);
+            RunQueued();
+            OmgQuest style = quests.GetQuest(4004);
+            OmgTask starterPack = quests.GetQuest(4005).TaskList[0];
+            OmgTask racks = style.TaskList[0], glassline = style.TaskList[1], city = style.TaskList[2];
+
+            // At creation the furniture tasks count what the shop already holds: one rack, two
+            // Glassline plants; the dress task waits for Anna's staff figure.
+            Assert.Equal(new[] { 1, 2, 0 }, style.TaskList.Select(t => t.UserTask.FulfillCount));
+
+            // Type 3 counts by manufacturer (VariableY), type 4 by furniture type (VariableY).
+            Place(2);
+            Assert.Equal(new[] { 1, 2, 0 }, style.TaskList.Select(t => t.UserTask.FulfillCount));
+            Place(6);
+            Assert.Equal(new[] { 1, 3, 0 }, style.TaskList.Select(t => t.UserTask.FulfillCount));
+            // Type 32 with a deal (VariableD) counts the deal's pieces: the glass table of the Starter Pack.
+            Assert.Equal(1, starterPack.UserTask.FulfillCount);
+            Assert.True(glassline.IsTaskFinish());
+            Assert.False(racks.IsTaskFinish());
+            Place(1);
+            Assert.True(racks.IsTaskFinish());
+            Assert.False(style.IsFinished());
+
+            // Type 6 counts the City Style pieces (VariableY brand 2) that Anna (VariableZ 1) wears
+            // in the dress-up preview; another character's outfit does not count.
+            Dress(2, 102, 103);
+            Assert.Equal(0, city.UserTask.FulfillCount);
+            Dress(1, 101, 103);
+            Assert.Equal(1, city.UserTask.FulfillCount);
+            Assert.False(style.IsFinished());
+            Dress(1, 102, 103);
+            Assert.True(city.IsTaskFinish());
+            Assert.True(style.IsFinished());
+        }
+
+        [Fact]
+        public void TheNextStartReloadsTheQuestsAndCountsATaskTheDataAddedSince()
+        {
+            QuestService quests = Start();
+            RunQueued();
+            quests.AddQuest(4004);
+            RunQueued();
+            // The rack task's row goes, as if the data had added the task after the quest began.
+            UserDataService user = quests.UserDataService;
+            user.Connection.Execute("DELETE FROM user_task WHERE task_id = ?", 5);
+
+            // The next start: a new game controller makes its services on the same user data.
+            TileController tiles = GameController.Instance.TileController;
+            OmgBundleUpdateService bundles = GameController.Instance.OmgBundleUpdateService;
+            new GameObject("GameController").AddComponent<GameController>();
+            GameController.Instance.TileController = tiles;
+            GameController.Instance.OmgBundleUpdateService = bundles;
+            GameController.Instance.Init(user);
+            RunQueued();
+            QuestService reloaded = GameController.Instance.QuestService;
+            Assert.Equal(new[] { QuestService.FirstQuestId, 4004 }, reloaded.AvailQuestIdList.OrderBy(id => id));
+            Assert.Equal(new[] { 1, 2, 0 }, reloaded.GetQuest(4004).TaskList.Select(t => t.UserTask.FulfillCount));
         }
 
         [Fact]
