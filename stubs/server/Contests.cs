@@ -23,6 +23,8 @@ namespace GameServerStandIn
         /// <summary>Contests whose voting is over: their results stand and rewards can be collected.</summary>
         public static readonly HashSet<int> Finished = new HashSet<int>();
         static int finishedUpdate;
+        /// <summary>Seconds the server's clock runs ahead of the machine's: a test moves it on instead of waiting for a contest's entry to close.</summary>
+        public static int ClockAhead;
 
         static DomainModels.Action Act(Func<GameServer, Dictionary<string, JToken>, JToken> answer, params string[] names)
         {
@@ -31,7 +33,7 @@ namespace GameServerStandIn
 
         static string Str(JToken token) { return token == null || token.Type == JTokenType.Null ? string.Empty : token.ToString(); }
         static int Int(JToken token) { int i; return int.TryParse(Str(token), out i) ? i : 0; }
-        static int Now() { return (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
+        static int Now() { return (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + ClockAhead; }
         static JObject Fail(int code) { return new JObject { ["success"] = "0", ["error_code"] = code.ToString() }; }
 
         static JObject Record(Entry e)
@@ -77,6 +79,10 @@ namespace GameServerStandIn
                 {
                     ["success"] = "1", ["server_timestamp"] = Now().ToString(),
                     ["contest_data"] = new JObject { ["latest_update"] = finishedUpdate.ToString(), ["finished_list"] = new JArray(Finished.Select(id => id.ToString())) },
+                    // Contests with entries still open to votes, with the votes an entry has had on average.
+                    ["voting_contest_data"] = new JObject { ["voting_list"] = new JArray(Entries.Where(e => !Finished.Contains(e.ContestId)).GroupBy(e => e.ContestId).Select(g => new JObject {
+                        ["contest_id"] = g.Key.ToString(), ["final_round_started"] = "false",
+                        ["average_voted_count"] = g.Average(e => e.Wins + e.Losses).ToString(System.Globalization.CultureInfo.InvariantCulture) })) },
                     ["record_data"] = new JArray(Entries.Where(e => e.Device == device && e.LastUpdate > since).Select(Record))
                 };
             }, "device_unqiue_id", "record_id", "finishedContestlastUpdate", "userRecordLatestUpdate", "platform", "brand", "is_beta");
@@ -102,14 +108,14 @@ namespace GameServerStandIn
                 return new JObject { ["success"] = "1", ["data"] = Record(entry) };
             }, "contest_id", "device_unqiue_id", "record_id", "image_data", "platform", "brand", "is_beta", "meta");
 
-            // Voting: two entries of others in an open contest, those with the fewest votes first.
+            // Voting: two entries of others in an open contest, those with the fewest votes first; fewer than two: not ready (0).
             DomainModels.Actions[Contest + "actionGetVotingList"] = Act((server, args) =>
             {
                 int contestId = Int(args["contest_id"]);
                 var device = Str(args["device_unqiue_id"]);
                 if (Finished.Contains(contestId)) return Fail(2);
                 var pair = Entries.Where(e => e.ContestId == contestId && e.Device != device).OrderBy(e => e.Wins + e.Losses).ThenBy(e => e.RecordId).Take(2).ToList();
-                if (pair.Count < 2) return Fail(1);
+                if (pair.Count < 2) return Fail(0);
                 return new JObject
                 {
                     ["success"] = "1", ["final_round_started"] = "0",

@@ -13,6 +13,7 @@ using EvdaFen.Net.Datamodel;
 using EvdaFen.Threading;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.Messenger;
+using Cirrious.MvvmCross.Plugins.UserInteraction;
 using GameServerStandIn;
 using SellaZo.Models.DB;
 using SellaZo.Services;
@@ -54,14 +55,13 @@ namespace Game.Tests
             Assert.True(condition());
         }
 
-        // Job 13 through ContestService as the game joins it (app.db from the CSVs, user.db, the
-        // services of GameController.Init): the current contest's requirement (two Basic Line items
-        // worn) blocks entry until the outfit meets it; the player enters, votes on two others'
-        // entries, and once the contest has finished syncs, gets the results and collects the
-        // rewards into user.db, once.
-        [Fact]
-        public void PlayerEntersVotesAndCollectsTheRewardOnce()
+        /// <summary>
+        /// What the start sets up for the contest job: app.db from the CSVs, user.db, the services
+        /// of GameController.Init and a tested connection; the server stand-in holds no contest entries.
+        /// </summary>
+        static GameController Boot(out UserDataService userData, out DatabaseManager db)
         {
+            Server.WithState(() => { Contests.Entries.Clear(); Contests.Votes.Clear(); Contests.Finished.Clear(); Contests.ClockAhead = 0; return 0; });
             string data = Path.Combine(Path.GetTempPath(), "contest-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
@@ -88,14 +88,17 @@ namespace Game.Tests
             string logPath = StoragePath.Instance.GetSecureDocumentPath() + "/";
             AppDelegate.CoinLog = new AppDelegate.TransactionLog("CoinTransactionLog", logPath + "CoinTransactionLog.dk");
             AppDelegate.GemLog = new AppDelegate.TransactionLog("GemTransactionLog", logPath + "GemTransactionLog.dk");
-            var userData = new UserDataService { UserStatLogger = new UserStatLogger() };
+            AppDelegate.TimeLog = new AppDelegate.TransactionLog("TimeLog", logPath + "TimeLog.dk");
+            var user = userData = new UserDataService { UserStatLogger = new UserStatLogger() };
             Mvx.RegisterSingleton<UserDataService>(userData);
-            var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
-            db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; userData.Connection = c; };
+            db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
+            db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; user.Connection = c; };
             db.Connect();
             db.Upgrade(new List<int>());
             var game = new GameObject("GameController").AddComponent<GameController>();
             game.TileController = new GameObject("TileController").AddComponent<TileController>();
+            if (UnityEngine.Object.FindObjectOfType<CloseUpCameraController>() == null)
+                new GameObject("CloseUpCameraController").AddComponent<CloseUpCameraController>().Camera = new GameObject("Camera").AddComponent<Camera>();
             game.Init(userData);
             if (OmgGoogleAnalyticsService.Instance == null)
                 new GameObject("GoogleAnalytics").AddComponent<OmgGoogleAnalyticsService>();
@@ -103,6 +106,20 @@ namespace Game.Tests
             game.QuestService.Preload();
             HttpRequest.Init();
             WaitFor(() => HttpRequest.IsInternetConnectionTested && HttpRequest.IsInternetConnectionAvailable);
+            return game;
+        }
+
+        // Job 13 through ContestService as the game joins it (app.db from the CSVs, user.db, the
+        // services of GameController.Init): the current contest's requirement (two Basic Line items
+        // worn) blocks entry until the outfit meets it; the player enters, votes on two others'
+        // entries, and once the contest has finished syncs, gets the results and collects the
+        // rewards into user.db, once.
+        [Fact]
+        public void PlayerEntersVotesAndCollectsTheRewardOnce()
+        {
+            UserDataService userData;
+            DatabaseManager db;
+            var game = Boot(out userData, out db);
             var contests = game.ContestService;
             var contest = contests.ContestDictionary.Values.Single();
             Assert.Equal(30001, contest.ContestId);
@@ -186,6 +203,152 @@ namespace Game.Tests
                 Assert.Equal(rewardedCoins, saved.Table<UserData>().First().UserCoin);
                 Assert.Equal(1, saved.Table<UserContest>().First().Rewarded);
             }
+        }
+
+        /// <summary>The player's answers to alerts: each alert waits until the test taps its button.</summary>
+        class Alerts : IMvxUserInteraction
+        {
+            public readonly List<KeyValuePair<Alert, Action<Alert>>> Shown = new List<KeyValuePair<Alert, Action<Alert>>>();
+            public bool IsAlertExist { get { return Shown.Count > 0; } }
+            public void ShowAlert<TView>(Alert alert, Action<Alert> onClose) { Shown.Add(new KeyValuePair<Alert, Action<Alert>>(alert, onClose)); }
+            public string Tap()
+            {
+                var last = Shown[Shown.Count - 1];
+                Shown.RemoveAt(Shown.Count - 1);
+                last.Key.Confirmed = true;
+                last.Value(last.Key);
+                return last.Key.Title;
+            }
+        }
+
+        // Job 13 through the contest screen (ContestViewModel) as the main menu opens it: the
+        // current contest is listed with its requirement; entry needs a key and opens the dress-up,
+        // whose unmet requirement holds the entry back until the outfit meets it; after the entry
+        // closes the player votes on the others' entries to the voting cap and gets the voting
+        // reward; once the contest has finished the results show the player's entry as the winner
+        // and collecting grants the rewards into user.db, once.
+        [Fact]
+        public void ContestScreenShowsEntersVotesAndCollectsTheResult()
+        {
+            UserDataService userData;
+            DatabaseManager db;
+            var game = Boot(out userData, out db);
+            var contests = game.ContestService;
+            var contest = contests.ContestDictionary.Values.Single();
+            // The main menu's parts that the contest screen uses (its status bar, the state service,
+            // the alerts, the bundle service); the menu's own shop load needs the boot scene.
+            Mvx.RegisterSingleton<StateService>(new StateService());
+            var alerts = new Alerts();
+            Mvx.RegisterSingleton<IMvxUserInteraction>(alerts);
+            Setup.PreRegisterSocialMediaService();
+            game.OmgBundleUpdateService = new OmgBundleUpdateService();
+            game.MainMenuViewModel = (MainMenuViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(MainMenuViewModel));
+            new StatusBarViewModel(game.MainMenuViewModel);
+            var states = new List<ChangeStateBaseParameter>();
+            var token = Mvx.Resolve<IMvxMessenger>().Subscribe<ChangeStateMessage>(m => states.Add(m.Param));
+            // The contest's moodboard, where its bundle download leaves it.
+            string moodboard = StoragePath.Instance.GetStreamingAssetsPath(contest.MoodboardPath);
+            Directory.CreateDirectory(Path.GetDirectoryName(moodboard));
+            File.WriteAllBytes(moodboard, new Texture2D(4, 4).EncodeToPNG());
+            var screen = new ContestViewModel(userData);
+            screen.Init();
+
+            // The challenge shortcut opens the Enter tab on the contest with its requirement.
+            screen.OnEnter(contest.ContestId);
+            WaitFor(() => screen.State == ContestViewModel.ContestViewState.MainMenu);
+            Assert.Equal(ContestViewModel.MainMenuTag.Enter, screen.MainTag);
+            Assert.Equal("City Walk", screen.MainMenuContestList.Single().Contest.Title);
+            Assert.Equal(ContestViewModel.ContestStateIndex.CanFirstTimeEnter, screen.ContestState);
+            Assert.Single(screen.Collection);
+
+            // No key: the not-enough-keys panel; with one, entering opens the dress-up for the
+            // contest, whose requirement the starting outfit does not meet until a second item is worn.
+            screen.EnterContestCommand.Execute(null);
+            Assert.True(screen.ShowNotEnoughKeysAlert);
+            userData.EarnKey(1);
+            screen.EnterContestCommand.Execute(null);
+            var dressup = Assert.IsType<ChangeToDressUpStateParameter>(states.Last());
+            Assert.Equal(contest.ContestId, dressup.ContestId);
+            var requirements = game.ContestRequirementService;
+            Assert.False(requirements.CurrentContestRequirements.All(r => r.IsMetRequirement));
+            userData.AddUserUnlockItem("item", 109);
+            userData.AddUserWormItem(userData.GetUserCharacterByCharacterId(1).UserCharacterId, 109);
+            requirements.OnStaffDressupChanged();
+            Assert.True(requirements.CurrentContestRequirements.All(r => r.IsMetRequirement));
+            // The dress-up submits the snapshot (its ContestSubmitCommand's call).
+            bool? done = null;
+            Assert.True(contests.SubmitSnapshot(contest, new Texture2D(64, 64), true, (ok, code) => done = ok));
+            WaitFor(() => done != null);
+            Assert.True(done);
+            Assert.Equal(0, userData.UserData.UserKey);
+            int mine = contests.GetUserContest(contest.ContestId).ServerRecordId;
+            screen.OnEnter(contest.ContestId);
+            WaitFor(() => screen.State == ContestViewModel.ContestViewState.MainMenu);
+            Assert.Equal(ContestViewModel.ContestStateIndex.AlreadySubmit, screen.ContestState);
+
+            // Two others enter; the entry closes: the Vote tab lists the contest in voting.
+            Func<string, int> other = device => int.Parse((string)((Hashtable)Call((ws, h) => ws.ActionSubmitContest(contest.ContestId, device, 0,
+                Convert.ToBase64String(new Texture2D(8, 8).EncodeToJPG()), "Android", "evdafen", 0, "{\"json\":[],\"solvavo\":[Tops_1002],\"gem\":0,\"coin\":0}", h))["data"])["server_record_id"]);
+            int x = other("dev-x"), y = other("dev-y");
+            Server.WithState(() => Contests.ClockAhead = contest.EndTimestamp - (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600);
+            screen.OnEnter();
+            WaitFor(() => screen.State == ContestViewModel.ContestViewState.MainMenu);
+            Assert.Equal(ContestViewModel.MainMenuTag.Vote, screen.MainTag);
+            Assert.True(screen.CanVote);
+
+            // Voting to the cap: each round offers the others' two entries with their pictures.
+            int coins = userData.UserData.UserCoin;
+            screen.BeginVoteCommand.Execute(null);
+            while (true)
+            {
+                WaitFor(() => screen.State == ContestViewModel.ContestViewState.Vote && screen.Vot1RawData != null && screen.Vot2RawData != null);
+                screen.Vot1Command.Execute(null);
+                WaitFor(() => screen.VoteIndex == 1);
+                Assert.StartsWith("Score ", screen.Vote1ResultString);
+                if (screen.VotedCount == screen.MaxVotedCount) break;
+                screen.NextVote();
+            }
+            screen.NextVote();
+            Assert.True(screen.ShowVoteReward);
+            Assert.Equal(coins + screen.FinalVotingRewardCoin, userData.UserData.UserCoin);
+            Assert.Equal(contest.RewardKey, userData.UserData.UserKey);
+            screen.VoteRewardOkCommand.Execute(null);
+            for (int i = 0; i < 3; i++)
+            {
+                Call((ws, h) => ws.ActionVote(contest.ContestId, "dev-x", x, mine, y, "Android", "evdafen", 0, 0, h));
+                Call((ws, h) => ws.ActionVote(contest.ContestId, "dev-y", y, mine, x, "Android", "evdafen", 0, 0, h));
+            }
+
+            // The contest finishes: the results show the player's entry as the winner.
+            Server.WithState(() => { Contests.Finish(contest.ContestId); return 0; });
+            screen.OnEnter();
+            WaitFor(() => screen.State == ContestViewModel.ContestViewState.MainMenu);
+            alerts.Shown.Clear();
+            screen.ResultCommand.Execute(null);
+            WaitFor(() => screen.ResultSelectState == ContestViewModel.ResultSelectContestState.LoadImageFinish);
+            Assert.Equal(mine.ToString(), screen.RecordId);
+            Assert.Equal("Rank 1", screen.ResultRank);
+
+            // Collecting on the Joined tab: the participant's coins, the top tier's gems and the
+            // great result's item, once.
+            screen.JoinedResultCommand.Execute(null);
+            WaitFor(() => screen.ResultSelectState == ContestViewModel.ResultSelectContestState.LoadImageFinish);
+            Assert.True(screen.ShowCollectBtn);
+            coins = userData.UserData.UserCoin;
+            int gems = userData.UserData.UserGem;
+            screen.CollectCommand.Execute(null);
+            WaitFor(() => screen.ResultSelectState == ContestViewModel.ResultSelectContestState.FinishGetReward);
+            Assert.Equal("Reward!", alerts.Tap());
+            Assert.Equal(coins + contests.GetParticipantRewardBasedOnLevel(contest.RewardParticipantValue), userData.UserData.UserCoin);
+            Assert.Equal(gems + contest.TopHighGems, userData.UserData.UserGem);
+            Assert.True(userData.HasUserUnlockItem("item", contest.RewardGreatValue));
+            Assert.False(screen.ShowCollectBtn);
+            screen.CollectCommand.Execute(null);
+            Assert.Equal(gems + contest.TopHighGems, userData.UserData.UserGem);
+            db.Disconnect();
+            using (var saved = new SQLite.SQLiteConnection(StoragePath.Instance.GetSecureDocumentPath("user.db"), false))
+                Assert.Equal(gems + contest.TopHighGems, saved.Table<UserData>().First().UserGem);
+            token.Dispose();
         }
 
         class Asset : IAssetTag
