@@ -89,6 +89,8 @@ namespace Game.Tests
             AppDelegate.CoinLog = new AppDelegate.TransactionLog("CoinTransactionLog", logPath + "CoinTransactionLog.dk");
             AppDelegate.GemLog = new AppDelegate.TransactionLog("GemTransactionLog", logPath + "GemTransactionLog.dk");
             AppDelegate.TimeLog = new AppDelegate.TransactionLog("TimeLog", logPath + "TimeLog.dk");
+            foreach (var log in new[] { AppDelegate.CoinLog, AppDelegate.GemLog, AppDelegate.TimeLog })
+                log.Init();
             var user = userData = new UserDataService { UserStatLogger = new UserStatLogger() };
             Mvx.RegisterSingleton<UserDataService>(userData);
             db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
@@ -242,6 +244,7 @@ namespace Game.Tests
             Mvx.RegisterSingleton<IMvxUserInteraction>(alerts);
             Setup.PreRegisterSocialMediaService();
             game.OmgBundleUpdateService = new OmgBundleUpdateService();
+            game.OmgBundleUpdateService.Init();
             game.MainMenuViewModel = (MainMenuViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(MainMenuViewModel));
             new StatusBarViewModel(game.MainMenuViewModel);
             var states = new List<ChangeStateBaseParameter>();
@@ -349,6 +352,76 @@ namespace Game.Tests
             using (var saved = new SQLite.SQLiteConnection(StoragePath.Instance.GetSecureDocumentPath("user.db"), false))
                 Assert.Equal(gems + contest.TopHighGems, saved.Table<UserData>().First().UserGem);
             token.Dispose();
+        }
+
+        // The vote timer: the voting length grows with the time since the entry closed and shrinks
+        // as entries get votes, held between 12 and 48 hours (18 for a daily contest), in the early
+        // round while 40 hours or more remain, fixed from the first look on; the label shows up to
+        // three parts, "Soon" at zero.
+        [Fact]
+        public void VoteTimerRunsForTheLengthTheVotesSoFarGive()
+        {
+            const int end = 1000000;
+            var text = new ContestVoteTimerTextConverter();
+            Func<object, string> label = seconds => (string)text.Convert(seconds, typeof(string), 3, System.Globalization.CultureInfo.InvariantCulture);
+            Func<string, float, int, ContestElementViewModel> voting = (type, averageVotes, sinceEnd) =>
+            {
+                var row = new ContestElementViewModel(new Contest { ContestType = type, StartTimestamp = 0, EndTimestamp = end, AverageVotedCount = averageVotes }, null, null);
+                row.UpdateInEnter(end + sinceEnd);
+                row.UpdateInVote(end + sinceEnd);
+                return row;
+            };
+            var busy = voting("sn_fashion", 50, 3600);
+            Assert.Equal(ContestElementViewModel.ContestState.Voting, busy.ContestNowState);
+            Assert.Equal(11 * 3600, busy.RemainTime);
+            Assert.False(busy.InVotingEarlylRound);
+            Assert.Equal("11h0m0s", label(busy.RemainTime));
+            var quiet = voting("sn_fashion", 0, 7200);
+            Assert.Equal(46 * 3600, quiet.RemainTime);
+            Assert.True(quiet.InVotingEarlylRound);
+            Assert.Equal("1d22h0m", label(quiet.RemainTime));
+            quiet.UpdateInVote(end + 7200 + 60);
+            Assert.Equal("1d21h59m", label(quiet.RemainTime));
+            Assert.Equal(16 * 3600, voting(Contest.DailyContest, 0, 7200).RemainTime);
+            quiet.UpdateInVote(end + 49 * 3600);
+            Assert.Equal(0, quiet.RemainTime);
+            Assert.Equal("Soon", label(quiet.RemainTime));
+        }
+
+        // The reward grant by result: rank 1 scores 100; the participant's coins from the
+        // participant score up; gems of the first rank tier the rank falls in, else the good reward
+        // from the good score; the great item from the great score (once had, not again); nothing
+        // below the participant score; the result is marked rewarded.
+        [Fact]
+        public void RewardsFollowTheRankAndScore()
+        {
+            UserDataService userData;
+            DatabaseManager db;
+            var game = Boot(out userData, out db);
+            var contests = game.ContestService;
+            Assert.Equal(100, ContestService.GetScore(1, 10, 40));
+            Assert.Equal(94, ContestService.GetScore(5, 50, 40));
+            Assert.Equal(40, ContestService.GetScore(10, 10, 40));
+            int id = 39000;
+            Func<int, int, int[]> grant = (rank, total) =>
+            {
+                var c = new Contest { ContestId = ++id, ContestType = "sn_fashion", BasePercent = 40, ParticipantResultPercent = 50, GoodResultPercent = 70, GreatResultPercent = 90,
+                    RewardParticipantType = "coin", RewardParticipantValue = 100, RewardGoodType = "gem", RewardGoodValue = 2, RewardGreatType = "item", RewardGreatValue = 1006,
+                    TopHighValue = 1, TopMidValue = 3, TopLowValue = 5, TopHighGems = 30, TopMidGems = 20, TopLowGems = 10 };
+                // A result made on the device (no server record), granted as a collected one is.
+                contests.UserContestDictionary[c.ContestId] = new UserContest { ContestId = c.ContestId, ServerRecordId = -1000, Ranking = rank, TotalUser = total };
+                int coins = userData.UserData.UserCoin, gems = userData.UserData.UserGem;
+                bool item = userData.HasUserUnlockItem("item", 1006);
+                contests.GetReward(c, (ok, code) => Assert.True(ok));
+                return new[] { userData.UserData.UserCoin - coins, userData.UserData.UserGem - gems, !item && userData.HasUserUnlockItem("item", 1006) ? 1 : 0, contests.GetUserContest(c.ContestId).Rewarded };
+            };
+            int participant = contests.GetParticipantRewardBasedOnLevel(100);
+            Assert.Equal(new[] { 0, 0, 0, 1 }, grant(90, 100));            // score 46: nothing
+            Assert.Equal(new[] { participant, 2, 0, 1 }, grant(20, 100));  // score 88: participant and good
+            Assert.Equal(new[] { participant, 10, 0, 1 }, grant(5, 10));   // score 70, lowest tier
+            Assert.Equal(new[] { participant, 20, 1, 1 }, grant(3, 100));  // score 99, middle tier, great item
+            Assert.Equal(new[] { participant, 30, 0, 1 }, grant(1, 100));  // the item is had already
+            db.Disconnect();
         }
 
         class Asset : IAssetTag
