@@ -298,16 +298,23 @@ namespace Game.Tests
             WaitFor(() => screen.State == ContestViewModel.ContestViewState.MainMenu);
             Assert.Equal(ContestViewModel.MainMenuTag.Vote, screen.MainTag);
             Assert.True(screen.CanVote);
+            // The vote timer runs: no votes yet an hour after the entry closed, the longest voting (48 hours) is left.
+            var row = screen.MainMenuContestList.Single();
+            WaitFor(() => row.RemainTime > 0);
+            Assert.InRange(row.RemainTime, 46 * 3600, 48 * 3600);
 
-            // Voting to the cap: each round offers the others' two entries with their pictures.
+            // Voting to the cap: each round offers the others' two entries with their pictures; the
+            // first is skipped.
             int coins = userData.UserData.UserCoin;
             screen.BeginVoteCommand.Execute(null);
             while (true)
             {
                 WaitFor(() => screen.State == ContestViewModel.ContestViewState.Vote && screen.Vot1RawData != null && screen.Vot2RawData != null);
-                screen.Vot1Command.Execute(null);
-                WaitFor(() => screen.VoteIndex == 1);
-                Assert.StartsWith("Score ", screen.Vote1ResultString);
+                bool skip = screen.VotedCount == 0;
+                (skip ? screen.SkipVoteCommand : screen.Vot1Command).Execute(null);
+                WaitFor(() => screen.VoteIndex == (skip ? 2 : 1));
+                if (!skip)
+                    Assert.StartsWith("Score ", screen.Vote1ResultString);
                 if (screen.VotedCount == screen.MaxVotedCount) break;
                 screen.NextVote();
             }
@@ -331,6 +338,7 @@ namespace Game.Tests
             WaitFor(() => screen.ResultSelectState == ContestViewModel.ResultSelectContestState.LoadImageFinish);
             Assert.Equal(mine.ToString(), screen.RecordId);
             Assert.Equal("Rank 1", screen.ResultRank);
+            Assert.Contains("109", screen.ItemList.Split(','));
 
             // Collecting on the Joined tab: the participant's coins, the top tier's gems and the
             // great result's item, once.
