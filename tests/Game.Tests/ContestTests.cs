@@ -237,8 +237,10 @@ namespace Game.Tests
             var game = Boot(out userData, out db);
             var contests = game.ContestService;
             var contest = contests.ContestDictionary.Values.Single();
-            // The main menu's parts that the contest screen uses (its status bar, the state service,
-            // the alerts, the bundle service); the menu's own shop load needs the boot scene.
+            // The main menu's parts that the contest screen uses: the state service, the alerts, the
+            // bundle service and the status bar. The menu itself stays unbuilt: its constructor loads
+            // the shop, which needs the boot scene's objects (the player's part); the screen only
+            // hands it the voting ticket bonus.
             Mvx.RegisterSingleton<StateService>(new StateService());
             var alerts = new Alerts();
             Mvx.RegisterSingleton<IMvxUserInteraction>(alerts);
