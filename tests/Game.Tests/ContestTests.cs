@@ -61,7 +61,7 @@ namespace Game.Tests
         /// </summary>
         static GameController Boot(out UserDataService userData, out DatabaseManager db)
         {
-            Server.WithState(() => { Contests.Entries.Clear(); Contests.Votes.Clear(); Contests.Finished.Clear(); Contests.ClockAhead = 0; return 0; });
+            Server.WithState(() => { Contests.Entries.Clear(); Contests.Votes.Clear(); Contests.Finished.Clear(); return 0; });
             string data = Path.Combine(Path.GetTempPath(), "contest-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
@@ -108,6 +108,9 @@ namespace Game.Tests
             game.QuestService.Preload();
             HttpRequest.Init();
             WaitFor(() => HttpRequest.IsInternetConnectionTested && HttpRequest.IsInternetConnectionAvailable);
+            // The server's clock a day into the contest's entry, whatever the calendar says.
+            int start = game.ContestService.ContestDictionary.Values.Single().StartTimestamp;
+            Server.WithState(() => Contests.ClockAhead = start + 86400 - (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds());
             return game;
         }
 
