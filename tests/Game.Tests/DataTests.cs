@@ -175,5 +175,103 @@ namespace Game.Tests
                 Assert.Equal(0, c.Table<UserSlot>().Count());
             }
         }
+    
+        [Fact]
+        public void CheckUserDbReplacesADamagedUserDbWithACopyOfItsRowsAndUpgradeAddsWhatAnOlderOneLacks()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "user-db-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
+            StoragePath.Instantiate();
+            string path = StoragePath.Instance.GetSecureDocumentPath("user.db");
+            if (!EvdaFen.ApplicationDetails.Has(ApplicationSkin.Evnenor))
+                EvdaFen.ApplicationDetails.Add(ApplicationSkin.Evnenor, new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" });
+            EvdaFen.ApplicationDetails.CurrentSkin = ApplicationSkin.Evnenor;
+            if (!EvdaFen.Threading.UIThreadDispatcher.Instantiated)
+                EvdaFen.Threading.UIThreadDispatcher.Instantiate();
+            new DatabaseManager().CreateUserDb(path);
+
+            // A save of an older version (no mystery box table yet) whose unlock index no longer
+            // matches its rows: the index is declared on another column than the one it holds.
+            var signOut = new DateTime(2026, 3, 4, 5, 6, 7);
+            using (var c = new SQLiteConnection(path, true))
+            {
+                c.Execute("update user_data set user_coin = ?, device_id = ?, sign_out_time = ?", 250, "Mia's phone", signOut);
+                c.Insert(new UserUnlockItem { UnlockType = "item", UnlockId = 737 });
+                c.Execute("drop table if exists user_mystery_box");
+                c.Execute("PRAGMA writable_schema = ON");
+                c.Execute("update sqlite_master set sql = replace(sql, ?, ?) where name = ?", "(\"unlock_type\")", "(\"unlock_id\")", "user_unlock_item_unlock_type");
+            }
+            using (var c = new SQLiteConnection(path, true))
+                Assert.NotEqual("ok", c.ExecuteScalar<string>("PRAGMA integrity_check"));
+
+            new DatabaseManager().CheckUserDB();
+
+            Assert.True(File.Exists(StoragePath.Instance.GetSecureDocumentPath("user_crash.db")));
+            var db = new DatabaseManager { Name = "user.db" };
+            db.Connect();
+            db.Upgrade(new[] { 4, 34, 0 });
+            var c2 = db.Connection;
+            Assert.Equal("ok", c2.ExecuteScalar<string>("PRAGMA integrity_check"));
+            UserData user = c2.Find<UserData>(1);
+            Assert.Equal(250, user.UserCoin);
+            Assert.Equal("Mia's phone", c2.ExecuteScalar<string>("select device_id from user_data"));
+            Assert.Equal(signOut, user.SignOutTime);
+            Assert.Equal(737, c2.Table<UserUnlockItem>().First().UnlockId);
+            Assert.Equal(0, c2.Table<UserMysteryBox>().Count());
+            db.Disconnect();
+        }
+
+        /// <summary>
+        /// The start's order in StartViewModel.StartLoadDB: the user-db check, the manager on
+        /// user.db with app.db attached handing its connection to the service, then the start's
+        /// Upgrade step (private to the view model), which creates user.db when missing and reconnects.
+        /// </summary>
+        static UserDataService Boot(out DatabaseManager db)
+        {
+            var service = new UserDataService { UserStatLogger = new SellaZo.Services.UserStatLogger() };
+            new DatabaseManager().CheckUserDB();
+            db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
+            db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; service.Connection = c; };
+            db.Disconnected += () => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = null; service.Connection = null; };
+            typeof(StartViewModel).GetMethod("Upgrade", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .Invoke(null, new object[] { db });
+            return service;
+        }
+
+        [Fact]
+        public void TheUsersStateWrittenThroughTheServiceIsReadBackAfterARestart()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "restart-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
+            StoragePath.Instantiate();
+            StoragePath.Instance.SetupFolders();
+            if (!EvdaFen.ApplicationDetails.Has(ApplicationSkin.Evnenor))
+                EvdaFen.ApplicationDetails.Add(ApplicationSkin.Evnenor, new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" });
+            EvdaFen.ApplicationDetails.CurrentSkin = ApplicationSkin.Evnenor;
+            if (!EvdaFen.Threading.UIThreadDispatcher.Instantiated)
+                EvdaFen.Threading.UIThreadDispatcher.Instantiate();
+            Preferences.Instantiate(StoragePath.Instance, EvdaFen.ApplicationDetails.CurrentDetails);
+            string logs = StoragePath.Instance.GetSecureDocumentPath() + "/";
+            AppDelegate.CoinLog = new AppDelegate.TransactionLog("CoinTransactionLog", logs + "CoinTransactionLog.dk");
+            AppDelegate.CoinLog.Init();
+            // The start reads the contests of app.db; here the content database holds none.
+            using (var app = new SQLiteConnection(StoragePath.Instance.GetStreamingAssetsPath("app.db"), false))
+                app.CreateTable<Contest>();
+
+            DatabaseManager db;
+            UserDataService first = Boot(out db);
+            first.TimeDependentFirstLaunchSetup();
+            first.EarnCoin(120);
+            first.AddUserUnlockItem("item", 737);
+            db.Disconnect();
+
+            UserDataService second = Boot(out db);
+            Assert.Equal(120, second.UserData.UserCoin);
+            Assert.False(second.UserData.IsFirstLaunch);
+            Assert.True(second.HasUserUnlockItem("item", 737));
+            db.Disconnect();
+        }
     }
 }
