@@ -101,11 +101,10 @@ namespace Game.Tests
             game.TileController = new GameObject("TileController").AddComponent<TileController>();
             if (UnityEngine.Object.FindObjectOfType<CloseUpCameraController>() == null)
                 new GameObject("CloseUpCameraController").AddComponent<CloseUpCameraController>().Camera = new GameObject("Camera").AddComponent<Camera>();
-            game.Init(userData);
             if (OmgGoogleAnalyticsService.Instance == null)
                 new GameObject("GoogleAnalytics").AddComponent<OmgGoogleAnalyticsService>();
+            game.Init(userData);
             userData.Init();
-            game.QuestService.Preload();
             HttpRequest.Init();
             WaitFor(() => HttpRequest.IsInternetConnectionTested && HttpRequest.IsInternetConnectionAvailable);
             // The server's clock a day into the contest's entry, whatever the calendar says.
