@@ -23,7 +23,7 @@ namespace GameServerStandIn
         /// <summary>Contests whose voting is over: their results stand and rewards can be collected.</summary>
         public static readonly HashSet<int> Finished = new HashSet<int>();
         static int finishedUpdate;
-        /// <summary>Seconds the server's clock runs ahead of the machine's: a test moves it on instead of waiting for a contest's entry to close.</summary>
+        /// <summary>Seconds the contest server's clock stands ahead of the machine's (behind when negative): a test sets the contest's time instead of waiting for it.</summary>
         public static int ClockAhead;
 
         static DomainModels.Action Act(Func<GameServer, Dictionary<string, JToken>, JToken> answer, params string[] names)
