@@ -227,7 +227,8 @@ namespace Game.Tests
 
         // Job 13 through the contest screen (ContestViewModel) as the main menu opens it: the
         // current contest is listed with its requirement; entry needs a key and opens the dress-up,
-        // whose unmet requirement holds the entry back until the outfit meets it; after the entry
+        // whose unmet requirement (counted on the contest indicator) holds the entry back until the
+        // outfit meets it; the vote tab's timer runs; after the entry
         // closes the player votes on the others' entries to the voting cap and gets the voting
         // reward; once the contest has finished the results show the player's entry as the winner
         // and collecting grants the rewards into user.db, once.
@@ -277,10 +278,13 @@ namespace Game.Tests
             var dressup = Assert.IsType<ChangeToDressUpStateParameter>(states.Last());
             Assert.Equal(contest.ContestId, dressup.ContestId);
             var requirements = game.ContestRequirementService;
+            var indicator = game.StatusBarViewModel.ContestIndicatorViewModel;
+            WaitFor(() => indicator.StatusMessage == "0 of 1");
             Assert.False(requirements.CurrentContestRequirements.All(r => r.IsMetRequirement));
             userData.AddUserUnlockItem("item", 109);
             userData.AddUserWormItem(userData.GetUserCharacterByCharacterId(1).UserCharacterId, 109);
             requirements.OnStaffDressupChanged();
+            WaitFor(() => indicator.StatusMessage == "1 of 1" && indicator.ShowTick);
             Assert.True(requirements.CurrentContestRequirements.All(r => r.IsMetRequirement));
             // The dress-up submits the snapshot (its ContestSubmitCommand's call).
             bool? done = null;
