@@ -228,10 +228,10 @@ namespace Game.Tests
         // Job 13 through the contest screen (ContestViewModel) as the main menu opens it: the
         // current contest is listed with its requirement; entry needs a key and opens the dress-up,
         // whose unmet requirement (counted on the contest indicator) holds the entry back until the
-        // outfit meets it; the vote tab's timer runs; after the entry
-        // closes the player votes on the others' entries to the voting cap and gets the voting
-        // reward; once the contest has finished the results show the player's entry as the winner
-        // and collecting grants the rewards into user.db, once.
+        // outfit meets it; after the entry closes the vote tab's timer runs and the player votes on
+        // the others' entries (one round skipped) to the voting cap and gets the voting reward; once
+        // the contest has finished the results show the player's entry as the winner, with its
+        // outfit's items, and collecting grants the rewards into user.db, once.
         [Fact]
         public void ContestScreenShowsEntersVotesAndCollectsTheResult()
         {
