@@ -341,7 +341,7 @@ namespace Game.Tests
             Server.WithState(() => { Contests.Finish(contest.ContestId); return 0; });
             screen.OnEnter();
             WaitFor(() => screen.State == ContestViewModel.ContestViewState.MainMenu);
-            alerts.Shown.Clear();
+            Assert.Equal("Available Soon", alerts.Tap());
             screen.ResultCommand.Execute(null);
             WaitFor(() => screen.ResultSelectState == ContestViewModel.ResultSelectContestState.LoadImageFinish);
             Assert.Equal(mine.ToString(), screen.RecordId);
