@@ -28,4 +28,17 @@ public class FullScreenLoadingPanelViewModel : BaseViewModel
 		Id = p.Id;
 		Callback = p.Callback;
 	}
+
+	/// <summary>
+	/// Makes the boutique current and loads it, runs the callback, then closes.
+	/// </summary>
+	public override void Start()
+	{
+		base.Start();
+		GameController.Instance.SetCurrentBoutiqueId(Id);
+		GameController.Instance.LoadWholeShop();
+		if (Callback != null)
+			Callback();
+		Close(this);
+	}
 }

@@ -75,6 +75,13 @@ namespace Game.Tests
             db.Connect();
             db.Upgrade(new int[0]);
             service.Init();
+            // The scene's close-up camera, which alerts switch off while they show.
+            if (UnityEngine.Object.FindObjectOfType<CloseUpCameraController>() == null)
+            {
+                var closeUp = new UnityEngine.GameObject("CloseUpCameraController").AddComponent<CloseUpCameraController>();
+                closeUp.Camera = new UnityEngine.GameObject("Camera").AddComponent<UnityEngine.Camera>();
+                closeUp.Camera.transform.parent = closeUp.transform;
+            }
             // The start hands the service and the bundle updater to the game controller.
             var controller = new UnityEngine.GameObject("GameController").AddComponent<GameController>();
             controller.TileController = new UnityEngine.GameObject("TileController").AddComponent<TileController>();
@@ -208,5 +215,32 @@ namespace Game.Tests
             Assert.Equal(30, service.UserData.UserGem);
             Assert.Equal(600, service.TipsBoosterRemainTime);
         }
-    }
+    
+        [Fact]
+        public void ABoutiqueBoughtOnTheMapIsPaidOnceAndItsTileOpens()
+        {
+            UserDataService service = Start();
+            new Cirrious.MvvmCross.Plugins.UserInteraction.PluginLoader().EnsureLoaded();
+            // The harbor boutique opens at level 5 for 50 gems.
+            service.EarnXp(2600);
+            Assert.Equal(5, service.UserData.UserLevel);
+            service.EarnGem(50);
+            int gems = service.UserData.UserGem;
+            GameController.Instance.SetCurrentBoutiqueId(1);
+            var map = new MultiBoutiquesPanelViewModel(service);
+            map.Init();
+            MultiBoutiquesElementViewModel harbor = map.BoutiqueList.First(x => x.Boutique.BoutiqueId == 2);
+            Assert.True(harbor.IsBuyLocked);
+
+            // Bought; its level's bundle is not downloaded, so an alert says so and the tile opens.
+            harbor.SelectBoutiqueCommand.Execute(null);
+            Assert.Equal(gems - 50, service.UserData.UserGem);
+            Assert.NotNull(service.GetUserBoutiqueByBoutiqueId(2));
+            Assert.False(harbor.IsLocked);
+            Assert.Equal(1, GameController.Instance.CurrentBoutiqueId);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<AlertView>());
+            harbor.SelectBoutiqueCommand.Execute(null);
+            Assert.Equal(gems - 50, service.UserData.UserGem);
+        }
+}
 }
