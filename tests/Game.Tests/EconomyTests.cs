@@ -67,6 +67,9 @@ namespace Game.Tests
 
             // The setup's statistics service, here without collectors.
             Mvx.RegisterSingleton(new StatisticsService(new EvdaFen.Diagnostics.IStatisticsCollectable[0], new EvdaFen.Diagnostics.IEventLoggable[0]));
+            Mvx.RegisterSingleton(new StateService());
+            if (!Mvx.CanResolve<Cirrious.MvvmCross.Plugins.Messenger.IMvxMessenger>())
+                Mvx.RegisterSingleton<Cirrious.MvvmCross.Plugins.Messenger.IMvxMessenger>(new Cirrious.MvvmCross.Plugins.Messenger.MvxMessengerHub());
             var service = new UserDataService { UserStatLogger = new UserStatLogger() };
             Mvx.RegisterSingleton(service);
             var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
@@ -241,6 +244,73 @@ namespace Game.Tests
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<AlertView>());
             harbor.SelectBoutiqueCommand.Execute(null);
             Assert.Equal(gems - 50, service.UserData.UserGem);
+        }
+
+        /// <summary>The store as the setup prepares it, with the poll service it asks.</summary>
+        static OmgIapService Store(UserDataService service)
+        {
+            var polls = new EvdaFen.Services.Polljoy.PolljoyService();
+            polls.StartSession(EvdaFenApplicationDetails.CurrentDetails.PolljoyInfo.AppId);
+            Mvx.RegisterSingleton<EvdaFen.Services.Polljoy.IPolljoyService>(polls);
+            var store = new OmgIapService();
+            Mvx.RegisterSingleton(store);
+            store.PrepareForIap(service);
+            return store;
+        }
+
+        /// <summary>The first quest done and its reward taken, as the quest reward popup does.</summary>
+        static void RewardFirstQuest(UserDataService service)
+        {
+            QuestService quests = GameController.Instance.QuestService;
+            quests.Preload();
+            UIThreadDispatcher.Instance.UseDispatchThreshold = false;
+            UIThreadDispatcher.Instance.Run();
+            OmgQuest welcome = quests.GetQuest(QuestService.FirstQuestId);
+            quests.ShowText(welcome.TaskList[0]);
+            Product brand1 = service.Connection.Table<Product>().Where(p => p.BrandId == 1).First();
+            quests.StockProduct(brand1, 1);
+            quests.StockProduct(brand1, 1);
+            quests.RewardQuest(welcome);
+            GameController.Instance.SpecialDealService.OnQuestComplete(welcome.QuestId);
+        }
+
+        [Fact]
+        public void TheQuestsDealShowsForItsCountdownAnUnpaidBuyGrantsNothingAndTheDailySpecialListsTodaysItems()
+        {
+            UserDataService service = Start();
+            new Cirrious.MvvmCross.Plugins.UserInteraction.PluginLoader().EnsureLoaded();
+            OmgIapService store = Store(service);
+            SpecialDealService deals = GameController.Instance.SpecialDealService;
+            Assert.Empty(deals.ActiveDeals);
+            RewardFirstQuest(service);
+            // The starter pack follows the first quest and runs for its 48 hours.
+            OmgSpecialDeal starter = Assert.Single(deals.ActiveDeals);
+            Assert.Equal("pack.starter", starter.SpecialDealInfo.Sku);
+            double hours = (starter.UserSpecialDeal.StopDateTime - deals.GetCurrentTime()).TotalHours;
+            Assert.InRange(hours, 47.9, 48);
+
+            var popup = new SpecialDealViewModel(service);
+            popup.Init();
+            Assert.Same(starter, popup.CurrentDeal);
+            bool furniture = service.HasUserUnlockItem("furniture", 6);
+            popup.BuyCommand.Execute(null);
+            Assert.False(popup.IsPurchasing);
+            Assert.Equal(0, starter.UserSpecialDeal.BoughtQty);
+            Assert.Equal(furniture, service.HasUserUnlockItem("furniture", 6));
+            Assert.Contains(starter, deals.ActiveDeals);
+            store.Dispose();
+
+            // The daily special, open from its level, offers the items that app.db dates on the
+            // server's day.
+            GameController.Instance.DailySpecialUnlockLevel = 1;
+            DateTime day = service.ProductList.Values.First(p => p.ItemId == 101).DailyLimitedDate;
+            EvdaFen.GameTime.StartGameServerTime = day.AddHours(12);
+            var daily = new DailySpecialPanelViewModel(service);
+            Assert.True(daily.EnableDailySpecialTab);
+            daily.PanelTabCommand.Execute(DailySpecialPanelTab.DAILY_SPECIAL);
+            var dated = service.ProductList.Values.Where(p => p.DailyLimitedDate == day).Select(p => p.ItemId)
+                .Concat(service.YouCustomizationDict.Values.Where(y => y.DailyLimitedDate == day).Select(y => y.ItemId));
+            Assert.Equal(dated.OrderBy(x => x), daily.ItemList.Select(x => x.DressupObject.GetItemId()).OrderBy(x => x));
         }
 }
 }
