@@ -258,13 +258,20 @@ namespace Game.Tests
             return store;
         }
 
-        /// <summary>The first quest done and its reward taken, as the quest reward popup does.</summary>
-        static void RewardFirstQuest(UserDataService service)
+        /// <summary>The quests loaded at the start, the first one added on the main thread.</summary>
+        static QuestService PreloadQuests()
         {
             QuestService quests = GameController.Instance.QuestService;
             quests.Preload();
             UIThreadDispatcher.Instance.UseDispatchThreshold = false;
             UIThreadDispatcher.Instance.Run();
+            return quests;
+        }
+
+        /// <summary>The first quest done and its reward taken, as the quest reward popup does.</summary>
+        static void RewardFirstQuest(UserDataService service)
+        {
+            QuestService quests = PreloadQuests();
             OmgQuest welcome = quests.GetQuest(QuestService.FirstQuestId);
             quests.ShowText(welcome.TaskList[0]);
             Product brand1 = service.Connection.Table<Product>().Where(p => p.BrandId == 1).First();
@@ -311,6 +318,73 @@ namespace Game.Tests
             var dated = service.ProductList.Values.Where(p => p.DailyLimitedDate == day).Select(p => p.ItemId)
                 .Concat(service.YouCustomizationDict.Values.Where(y => y.DailyLimitedDate == day).Select(y => y.ItemId));
             Assert.Equal(dated.OrderBy(x => x), daily.ItemList.Select(x => x.DressupObject.GetItemId()).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void ADealsCountdownOutlastsARestartEndsAtItsStopTimeAndItIsShownOnlyItsNTimes()
+        {
+            UserDataService service = Start();
+            SpecialDealService deals = GameController.Instance.SpecialDealService;
+            RewardFirstQuest(service);
+            OmgSpecialDeal starter = Assert.Single(deals.ActiveDeals);
+            DateTime stop = starter.UserSpecialDeal.StopDateTime;
+            // A restart shows the running deal again with the same stop time.
+            var restarted = new SpecialDealService(service, GameController.Instance.QuestService);
+            Assert.Equal(stop, Assert.Single(restarted.ActiveDeals).UserSpecialDeal.StopDateTime);
+
+            // Past its stop time (here moved back) the deal leaves; shown its N = 1 times, the
+            // quest does not bring it back.
+            starter.UserSpecialDeal.StopDateTime = deals.GetCurrentTime().AddSeconds(-1);
+            deals.UpdateActiveDeals();
+            Assert.Empty(deals.ActiveDeals);
+            deals.OnQuestComplete(QuestService.FirstQuestId);
+            Assert.Empty(deals.ActiveDeals);
+            Assert.Equal(1, starter.UserSpecialDeal.TotalSeen);
+        }
+
+        [Fact]
+        public void ASeasonalDealIsOfferedOnlyInItsSeasonAndItsCountdownEndsWithTheSeason()
+        {
+            UserDataService service = Start();
+            SpecialDealService deals = GameController.Instance.SpecialDealService;
+            service.EarnXp(400);
+            PreloadQuests();
+            // The spring sale (from level 2) lies before the clock's day: a session start offers nothing.
+            deals.OnStartSession();
+            Assert.Empty(deals.ActiveDeals);
+            // Shown anyway (the review switch), its 72 hours are cut at the season's end.
+            deals.CheatUnlockAllDeal();
+            OmgSpecialDeal spring = deals.ActiveDeals.Single(x => x.IsSeasonalDeal);
+            Assert.Equal(new DateTime(2026, 3, 31, 23, 59, 59), spring.UserSpecialDeal.StopDateTime);
+            deals.UpdateActiveDeals();
+            Assert.DoesNotContain(spring, deals.ActiveDeals);
+        }
+
+        [Fact]
+        public void ABoughtDealLeavesTheActiveDealsAndTheCollectorsSetsAreRewardedInTheirOrder()
+        {
+            UserDataService service = Start();
+            OmgIapService store = Store(service);
+            SpecialDealService deals = GameController.Instance.SpecialDealService;
+            RewardFirstQuest(service);
+            Prime31.GoogleIAB.TestPurchasesSucceed = true;
+            try { store.Purchase("pack.starter", (ok, pack) => { }); }
+            finally { Prime31.GoogleIAB.TestPurchasesSucceed = false; }
+            store.Dispose();
+            deals.UpdateActiveDeals();
+            Assert.Empty(deals.ActiveDeals);
+
+            // The collector rewards its sets by their order, each once.
+            RewardDealSet first = service.GetNextRewardDeal();
+            Assert.Equal(1, first.RewardDealSetOrder);
+            Assert.DoesNotContain(service.GetRewardDealContent(first.RewardDealSetId), c => service.HasUserUnlockItem(c));
+            service.UnlockRewardDealContents(first);
+            Assert.All(service.GetRewardDealContent(first.RewardDealSetId), c => Assert.True(service.HasUserUnlockItem(c)));
+            RewardDealSet second = service.GetNextRewardDeal();
+            Assert.Equal(2, second.RewardDealSetOrder);
+            service.UnlockRewardDealContents(second);
+            Assert.All(service.GetRewardDealContent(second.RewardDealSetId), c => Assert.True(service.HasUserUnlockItem(c)));
+            Assert.Null(service.GetNextRewardDeal());
         }
 }
 }
