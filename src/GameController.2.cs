@@ -126,12 +126,12 @@ public partial class GameController
     /// </summary>
     public void ShowUnlockDressupItemPopup(IDressupObject dressupObject, Action closed)
     {
-        MainMenuViewModel.ShowUnlockPopup(dressupObject.GetName(), dressupObject.GetThumbnail(), string.Empty, dressupObject.IsProduct(), !dressupObject.IsProduct(), closed);
+        MainMenuViewModel.ShowUnlockPopup(dressupObject.GetName(), dressupObject.GetThumbnail(), null, dressupObject.IsProduct(), !dressupObject.IsProduct(), closed);
     }
 
     public void ShowUnlockOccasionPopup(IDressupObject dressupObject, Action closed)
     {
-        MainMenuViewModel.ShowUnlockPopup(dressupObject.GetName(), dressupObject.GetThumbnail(), string.Empty, false, true, closed);
+        MainMenuViewModel.ShowUnlockPopup(dressupObject.GetName(), dressupObject.GetThumbnail(), null, false, true, closed);
     }
 
     public void ShowUnlockDecorPopup(IDecorationElement decoration, Action closed)

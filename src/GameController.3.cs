@@ -355,6 +355,6 @@ public partial class GameController
 
     public void ShowUnlockOccasionPopup(Occasions occasion, Action closed)
     {
-        MainMenuViewModel.ShowUnlockPopup(occasion.OccasionName, occasion.Thumbnail, string.Empty, false, true, closed);
+        MainMenuViewModel.ShowUnlockPopup(occasion.OccasionName, occasion.Thumbnail, null, false, true, closed);
     }
 }

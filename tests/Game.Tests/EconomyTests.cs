@@ -386,5 +386,67 @@ namespace Game.Tests
             Assert.All(service.GetRewardDealContent(second.RewardDealSetId), c => Assert.True(service.HasUserUnlockItem(c)));
             Assert.Null(service.GetNextRewardDeal());
         }
+
+        [Fact]
+        public void ARackPlaceIsBoughtWithCoinsAndTheSmartAdsPanelGrantsNothingWithoutAVideo()
+        {
+            UserDataService service = Start();
+            GameController.Instance.SetCurrentBoutiqueId(1);
+            service.EarnCoin(10000);
+            var capacity = new BuyCapacityPopupViewModel(service);
+            capacity.Init(new BuyCapacityPopupViewModel.Parameters { FurnitureTypeId = (int)FurnitureType.TypeIds.rack });
+            // Boutique 1 starts with 20 racks; the 21st costs 100 + 21 x 2 x the master factor.
+            Assert.Equal(20, capacity.CurrentCapacity);
+            Assert.Equal(21, capacity.NextCapacity);
+            Assert.Equal(100 + 21 * 2 * FurnitureService.FurnitureCapacityMasterFactor, capacity.CoinUpgradeCost);
+            int coins = service.UserData.UserCoin;
+            capacity.BuyCommand.Execute(null);
+            Assert.Equal(coins - capacity.CoinUpgradeCost, service.UserData.UserCoin);
+            Assert.Equal(21, service.GetUserBoutiqueByBoutiqueId(1).RackCapacity);
+
+            // The ad network as the setup registers it: no zone has a video.
+            var ads = new EvdaFen.Services.Adcolony.AdColonyService();
+            ads.Init("4.34.0", "economy-test");
+            Mvx.RegisterSingleton<EvdaFen.Services.Adcolony.IAdColonyService>(ads);
+            // The panel offers gems and coins by turns, at the level's video rewards.
+            var gemOffer = new SmartAdsPanelViewModel(service);
+            gemOffer.Init();
+            Assert.True(gemOffer.IsGemsRewards);
+            Assert.Equal(service.GetLevelConfig(1).VideoGemReward, gemOffer.RewardGemAmount);
+            int gems = service.UserData.UserGem;
+            coins = service.UserData.UserCoin;
+            gemOffer.ShowVedioAdsCommand.Execute(null);
+            Assert.Equal(gems, service.UserData.UserGem);
+            Assert.Equal(coins, service.UserData.UserCoin);
+            var coinOffer = new SmartAdsPanelViewModel(service);
+            coinOffer.Init();
+            Assert.False(coinOffer.IsGemsRewards);
+            Assert.Equal(service.GetLevelConfig(1).VideoCashReward, coinOffer.RewardCoinsAmount);
+        }
+
+        [Fact]
+        public void AQuestUnlocksItsRewardByItsUnlockTypeAndTheUnlockPopupSaysWhatTheItemAllows()
+        {
+            UserDataService service = Start();
+            // The first quest unlocks furniture 5 (its unlock type), once however often it is granted.
+            RewardFirstQuest(service);
+            OmgQuest welcome = GameController.Instance.QuestService.GetQuest(QuestService.FirstQuestId);
+            Assert.True(welcome.HaveUnlockFurniture());
+            Assert.False(service.HasUserUnlockItem("furniture", 5));
+            GameController.Instance.QuestService.UnlockQuestReward(welcome);
+            GameController.Instance.QuestService.UnlockQuestReward(welcome);
+            Assert.True(service.HasUserUnlockItem("furniture", 5));
+            // Only the stored unlock types are taken; the balancing's "look" is not one.
+            Assert.False(service.AddUserUnlockItem("look", 2));
+            Assert.False(service.HasUserUnlockItem("look", 2));
+
+            // The popup for an unlocked product says it can be ordered, for a look that it can be worn.
+            var product = new UnlockPopupViewModel(service);
+            product.Init(new UnlockPopupViewModel.Parameters { Name = "Tee", CanOrderItem = true });
+            Assert.Equal("Can be now ordered.", product.UnlockDescription);
+            var look = new UnlockPopupViewModel(service);
+            look.Init(new UnlockPopupViewModel.Parameters { Name = "Bob", CanWearItem = true });
+            Assert.Equal("Can be now worn.", look.UnlockDescription);
+        }
 }
 }
