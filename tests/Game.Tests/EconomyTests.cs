@@ -220,16 +220,30 @@ namespace Game.Tests
         }
     
         [Fact]
-        public void ABoutiqueBoughtOnTheMapIsPaidOnceAndItsTileOpens()
+        public void TheBoutiqueGrowsByAPaidPlaceAndABoutiqueBoughtOnTheMapIsPaidOnce()
         {
             UserDataService service = Start();
             new Cirrious.MvvmCross.Plugins.UserInteraction.PluginLoader().EnsureLoaded();
+            GameController.Instance.SetCurrentBoutiqueId(1);
+            // The decorate panel's capacity of tables: selected, it shows the price; confirmed, it
+            // takes the coins, holds one place more and says so.
+            service.EarnCoin(10000);
+            FurnitureCapacityElementViewModel tables = new FurnitureCapacityViewModel(service).Elements
+                .Single(x => x.FurnitureTypeId == (int)FurnitureType.TypeIds.table);
+            Assert.Equal(20, tables.CurrentMaxCapacity);
+            tables.OnSelectCommand.Execute(null);
+            int price = tables.CoinPrice, coins = service.UserData.UserCoin;
+            Assert.True(price > 0);
+            tables.OnConfirmCoinCommand.Execute(null);
+            Assert.Equal(coins - price, service.UserData.UserCoin);
+            Assert.Equal(21, tables.CurrentMaxCapacity);
+            Assert.Equal("Capacity increased to 21", tables.ExpandBoutiqueCongratsMessage);
+
             // The harbor boutique opens at level 5 for 50 gems.
             service.EarnXp(2600);
             Assert.Equal(5, service.UserData.UserLevel);
             service.EarnGem(50);
             int gems = service.UserData.UserGem;
-            GameController.Instance.SetCurrentBoutiqueId(1);
             var map = new MultiBoutiquesPanelViewModel(service);
             map.Init();
             MultiBoutiquesElementViewModel harbor = map.BoutiqueList.First(x => x.Boutique.BoutiqueId == 2);
