@@ -302,13 +302,17 @@ namespace Game.Tests
             new Cirrious.MvvmCross.Plugins.UserInteraction.PluginLoader().EnsureLoaded();
             OmgIapService store = Store(service);
             SpecialDealService deals = GameController.Instance.SpecialDealService;
-            Assert.Empty(deals.ActiveDeals);
+            var indicator = new SpecialDealIndicatorViewModel(service);
+            indicator.Init();
+            Assert.False(indicator.IsShow);
             RewardFirstQuest(service);
-            // The starter pack follows the first quest and runs for its 48 hours.
+            // The starter pack follows the first quest; its indicator counts down its 48 hours.
             OmgSpecialDeal starter = Assert.Single(deals.ActiveDeals);
             Assert.Equal("pack.starter", starter.SpecialDealInfo.Sku);
-            double hours = (starter.UserSpecialDeal.StopDateTime - deals.GetCurrentTime()).TotalHours;
-            Assert.InRange(hours, 47.9, 48);
+            Assert.True(indicator.IsShow);
+            UnityEngine.EngineHost.RunFrame(1.1f);
+            UIThreadDispatcher.Instance.Run();
+            Assert.InRange(indicator.RemainingTime / 3600, 47.9, 48);
 
             var popup = new SpecialDealViewModel(service);
             popup.Init();
