@@ -41,8 +41,8 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", assets);
             StoragePath.Instantiate();
             StoragePath.Instance.SetupFolders();
-            if (!UIThreadDispatcher.Instantiated)
-                UIThreadDispatcher.Instantiate();
+            // A new start's main-thread queue (none of the last test's work left in it).
+            UIThreadDispatcher.Instantiate();
             if (!EvdaFen.ApplicationDetails.Has(ApplicationSkin.Evnenor))
                 EvdaFen.ApplicationDetails.Add(ApplicationSkin.Evnenor, new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" });
             EvdaFen.ApplicationDetails.CurrentSkin = ApplicationSkin.Evnenor;
@@ -223,7 +223,7 @@ namespace Game.Tests
         public void TheBoutiqueGrowsByAPaidPlaceAndABoutiqueBoughtOnTheMapIsPaidOnce()
         {
             UserDataService service = Start();
-            new Cirrious.MvvmCross.Plugins.UserInteraction.PluginLoader().EnsureLoaded();
+            Mvx.RegisterSingleton<Cirrious.MvvmCross.Plugins.UserInteraction.IMvxUserInteraction>(new EvdaFen.MvvmCross.Unity.Platform.MvxUnityUserInteraction());
             GameController.Instance.SetCurrentBoutiqueId(1);
             // The decorate panel's capacity of tables: selected, it shows the price; confirmed, it
             // takes the coins, holds one place more and says so.
@@ -272,11 +272,10 @@ namespace Game.Tests
             return store;
         }
 
-        /// <summary>The quests loaded at the start, the first one added on the main thread.</summary>
+        /// <summary>The quests that the start loads: the first one is added on the main thread.</summary>
         static QuestService PreloadQuests()
         {
             QuestService quests = GameController.Instance.QuestService;
-            quests.Preload();
             UIThreadDispatcher.Instance.UseDispatchThreshold = false;
             UIThreadDispatcher.Instance.Run();
             return quests;
@@ -299,7 +298,7 @@ namespace Game.Tests
         public void TheQuestsDealShowsForItsCountdownAnUnpaidBuyGrantsNothingAndTheDailySpecialListsTodaysItems()
         {
             UserDataService service = Start();
-            new Cirrious.MvvmCross.Plugins.UserInteraction.PluginLoader().EnsureLoaded();
+            Mvx.RegisterSingleton<Cirrious.MvvmCross.Plugins.UserInteraction.IMvxUserInteraction>(new EvdaFen.MvvmCross.Unity.Platform.MvxUnityUserInteraction());
             OmgIapService store = Store(service);
             SpecialDealService deals = GameController.Instance.SpecialDealService;
             var indicator = new SpecialDealIndicatorViewModel(service);

@@ -99,11 +99,10 @@ namespace Cirrious.MvvmCross.Platform
             return pluginManager;
         }
 
-        /// <summary>The messenger and user interaction plugins are registered here.</summary>
+        /// <summary>The messenger plugin is registered here.</summary>
         protected virtual void AddPluginsLoaders(MvxLoaderPluginRegistry registry)
         {
             registry.Register<Cirrious.MvvmCross.Plugins.Messenger.PluginLoader>();
-            registry.Register<Cirrious.MvvmCross.Plugins.UserInteraction.PluginLoader>();
         }
 
         protected virtual void LoadPlugins(IMvxPluginManager pluginManager)
