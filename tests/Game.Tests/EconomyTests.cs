@@ -65,9 +65,10 @@ namespace Game.Tests
             finally { Directory.SetCurrentDirectory(cwd); }
             new DatabaseManager().CreateUserDb(StoragePath.Instance.GetSecureDocumentPath("user.db"));
 
-            // The setup's statistics service, here without collectors.
+            // The setup's statistics, state and alert services, the statistics here without collectors.
             Mvx.RegisterSingleton(new StatisticsService(new EvdaFen.Diagnostics.IStatisticsCollectable[0], new EvdaFen.Diagnostics.IEventLoggable[0]));
             Mvx.RegisterSingleton(new StateService());
+            Mvx.RegisterSingleton<Cirrious.MvvmCross.Plugins.UserInteraction.IMvxUserInteraction>(new EvdaFen.MvvmCross.Unity.Platform.MvxUnityUserInteraction());
             if (!Mvx.CanResolve<Cirrious.MvvmCross.Plugins.Messenger.IMvxMessenger>())
                 Mvx.RegisterSingleton<Cirrious.MvvmCross.Plugins.Messenger.IMvxMessenger>(new Cirrious.MvvmCross.Plugins.Messenger.MvxMessengerHub());
             var service = new UserDataService { UserStatLogger = new UserStatLogger() };
@@ -218,12 +219,11 @@ namespace Game.Tests
             Assert.Equal(30, service.UserData.UserGem);
             Assert.Equal(600, service.TipsBoosterRemainTime);
         }
-    
+
         [Fact]
         public void TheBoutiqueGrowsByAPaidPlaceAndABoutiqueBoughtOnTheMapIsPaidOnce()
         {
             UserDataService service = Start();
-            Mvx.RegisterSingleton<Cirrious.MvvmCross.Plugins.UserInteraction.IMvxUserInteraction>(new EvdaFen.MvvmCross.Unity.Platform.MvxUnityUserInteraction());
             GameController.Instance.SetCurrentBoutiqueId(1);
             // The decorate panel's capacity of tables: selected, it shows the price; confirmed, it
             // takes the coins, holds one place more and says so.
@@ -298,7 +298,6 @@ namespace Game.Tests
         public void TheQuestsDealShowsForItsCountdownAnUnpaidBuyGrantsNothingAndTheDailySpecialListsTodaysItems()
         {
             UserDataService service = Start();
-            Mvx.RegisterSingleton<Cirrious.MvvmCross.Plugins.UserInteraction.IMvxUserInteraction>(new EvdaFen.MvvmCross.Unity.Platform.MvxUnityUserInteraction());
             OmgIapService store = Store(service);
             SpecialDealService deals = GameController.Instance.SpecialDealService;
             var indicator = new SpecialDealIndicatorViewModel(service);
@@ -465,5 +464,5 @@ namespace Game.Tests
             look.Init(new UnlockPopupViewModel.Parameters { Name = "Bob", CanWearItem = true });
             Assert.Equal("Can be now worn.", look.UnlockDescription);
         }
-}
+    }
 }
