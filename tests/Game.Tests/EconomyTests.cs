@@ -363,13 +363,16 @@ namespace Game.Tests
         {
             UserDataService service = Start();
             SpecialDealService deals = GameController.Instance.SpecialDealService;
-            service.EarnXp(400);
+            service.EarnXp(1100);
             PreloadQuests();
             // The spring sale (from level 2) lies before the clock's day: a session start offers nothing.
             deals.OnStartSession();
             Assert.Empty(deals.ActiveDeals);
-            // Shown anyway (the review switch), its 72 hours are cut at the season's end.
-            deals.CheatUnlockAllDeal();
+            // Shown anyway by the scene's review switch (from level 4, for the deals it names), its
+            // 72 hours are cut at the season's end.
+            GameController.Instance.ShowAllDealEarlyForReview = true;
+            GameController.Instance.UnlockEarlyDealIds = new[] { 2 };
+            deals.OnStartSession();
             OmgSpecialDeal spring = deals.ActiveDeals.Single(x => x.IsSeasonalDeal);
             Assert.Equal(new DateTime(2026, 3, 31, 23, 59, 59), spring.UserSpecialDeal.StopDateTime);
             deals.UpdateActiveDeals();
