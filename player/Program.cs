@@ -216,6 +216,7 @@ namespace Player
             furnitureList.CollectionView.CellPrefab = cell;
             // The character list's cells are character views, each standing for one character in the boutique.
             Resources.Load<CharacterListView>("Views/World/Characters/CharacterListView").CollectionView.CellPrefab = ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>();
+            AIPrefabs.Build();
         }
 
         /// <summary>
