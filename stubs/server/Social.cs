@@ -104,7 +104,21 @@ namespace GameServerStandIn
         {
             JObject profile;
             if (!Profiles.TryGetValue(userId, out profile))
+            {
+                // Every field the client reads, "none" where the player has set nothing yet.
                 Profiles[userId] = profile = new JObject { ["user_id"] = userId, ["user_display_name"] = "Player " + userId, ["club_id"] = "none", ["club_position"] = " " };
+                foreach (var field in new[] { "old_device_unique_id", "status_message", "facebook_id", "contact_info", "profile_picture_url", "club_title", "wearing_list",
+                    "wearing_assetid_list", "face_animation_asset_path", "body_animation_asset_path", "device_unique_id", "first_install_date", "best_sales_record",
+                    "best_fashion_ranking", "best_boutique_ranking", "best_makeup_ranking", "challenges_score", "staff_owned" })
+                    profile[field] = "none";
+                profile["user_level"] = "1";
+                profile["vip_level"] = profile["vip_point"] = "0";
+                profile["platform"] = profile["gameVersion"] = string.Empty;
+                profile["last_login_time"] = Now();
+            }
+            // The clubs the player has asked to join and not yet been answered.
+            var asked = JoinRequests.Where(r => r.Item2 == userId).Select(r => r.Item1).ToList();
+            profile["request_club_ids"] = asked.Count == 0 ? "none" : string.Join(",", asked);
             return profile;
         }
 
@@ -139,13 +153,15 @@ namespace GameServerStandIn
                     profile = Profile((Profiles.Count + 1).ToString());
                     profile["device_unique_id"] = Str(p["deviceUniqueId"]);
                 }
-                return profile.DeepClone();
+                profile["last_login_time"] = Now();
+                return Profile(Str(profile["user_id"])).DeepClone();
             }, "parms");
             DomainModels.Actions[Club + "actionUpdateUserProfile_1"] = Act((server, args) =>
             {
                 var p = Parms(args);
                 var profile = Profile(Str(p["userId"]));
-                foreach (var field in p.Properties().Where(f => f.Name != "gameName" && f.Name != "platform" && f.Name != "gameVersion" && f.Name != "clubId" && f.Name != "clubPosition"))
+                // An empty value leaves the field as it is (the client blanks what one update does not change).
+                foreach (var field in p.Properties().Where(f => f.Name != "gameName" && f.Name != "platform" && f.Name != "gameVersion" && f.Name != "clubId" && f.Name != "clubPosition" && Str(f.Value) != string.Empty))
                     profile[ProfileField(field.Name)] = Str(field.Value);
                 return new JObject { ["success"] = "updated" };
             }, "parms");
@@ -248,9 +264,16 @@ namespace GameServerStandIn
             {
                 var club = FindClub(args["clubId"]);
                 if (club == null) return new JObject { ["fail"] = "no club" };
-                club["club_display_name"] = Str(args["clubName"]);
-                club["description"] = Str(args["clubDescription"]);
-                club["point"] = Str(args["clubPoint"]);
+                // An empty name or description leaves it as it is (the description editor sends no name).
+                if (Str(args["clubName"]) != string.Empty)
+                {
+                    var name = Uri.UnescapeDataString(Str(args["clubName"]));
+                    if (Clubs.Any(c => c != club && Uri.UnescapeDataString(Str(c["club_display_name"])).Equals(name, StringComparison.OrdinalIgnoreCase)))
+                        return new JObject { ["fail"] = "This club name is taken." };
+                    club["club_display_name"] = Str(args["clubName"]);
+                }
+                if (Str(args["clubDescription"]) != string.Empty) club["description"] = Str(args["clubDescription"]);
+                if (Str(args["clubPoint"]) != string.Empty) club["point"] = Str(args["clubPoint"]);
                 return new JObject { ["success"] = "updated" };
             }, "gameName", "clubId", "clubName", "clubDescription", "clubPoint", "platform", "gameVersion");
             // The club's chat room: the messages sent on its channel through the chat endpoints.

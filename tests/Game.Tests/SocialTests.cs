@@ -120,3 +120,193 @@ namespace Game.Tests
         }
     }
 }
+
+namespace Game.Tests
+{
+    using System.Collections.Generic;
+    using Cirrious.CrossCore;
+    using Cirrious.MvvmCross.Plugins.Messenger;
+    using Cirrious.MvvmCross.Plugins.UserInteraction;
+    using EvdaFen.Data;
+    using EvdaFen.Diagnostics;
+    using EvdaFen.Net.Datamodel;
+    using EvdaFen.WebService.Social;
+    using SellaZo.Services;
+
+    /// <summary>The social jobs (15 to 19) through the game's services, on the game's databases as GameController.Init joins them.</summary>
+    public class SocialJobsTests
+    {
+        static readonly GameServer Server = TestServer.Instance;
+        static GameController game;
+        static UserDataService userData;
+        static readonly List<Alert> Alerts = new List<Alert>();
+
+        /// <summary>Records the alerts that view models show (the screen's part).</summary>
+        class AlertRecorder : IMvxUserInteraction
+        {
+            public bool IsAlertExist { get { return false; } }
+            public void ShowAlert<TView>(Alert alert, Action<Alert> onClose) { lock (Alerts) Alerts.Add(alert); }
+        }
+
+        public SocialJobsTests()
+        {
+            if (game != null) return;
+            if (!UIThreadDispatcher.Instantiated)
+                UIThreadDispatcher.Instantiate();
+            new GameObject("Dispatcher").AddComponent<UIThreadDispatcherRunner>();
+            string data = Path.Combine(Path.GetTempPath(), "social-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
+            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", AssetsDir());
+            StoragePath.Instantiate();
+            if (!ApplicationDetails.Has(ApplicationSkin.EvdaFen))
+                ApplicationDetails.Add(ApplicationSkin.EvdaFen, new EvdaFenApplicationDetails
+                {
+                    AppCode = "omg",
+                    ApplicationVersion = "1.4.2",
+                    AndroidInfo = new AndroidPlatformInfo { ApplicationName = "com.shop.game", DisplayName = "Shop", AppId = "42", FolderName = "shop" }
+                });
+            ApplicationDetails.CurrentSkin = ApplicationSkin.EvdaFen;
+            Preferences.Instantiate(StoragePath.Instance, ApplicationDetails.CurrentDetails);
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(data);
+            try { new DatabaseManager().CreateAppDb(StoragePath.Instance.GetStreamingAssetsPath("app.db")); }
+            finally { Directory.SetCurrentDirectory(cwd); }
+            new DatabaseManager().CreateUserDb(StoragePath.Instance.GetSecureDocumentPath("user.db"));
+
+            Mvx.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
+            Mvx.RegisterSingleton<IMvxUserInteraction>(new AlertRecorder());
+            Mvx.RegisterSingleton<StatisticsService>(new StatisticsService(new IStatisticsCollectable[0], new IEventLoggable[0], null));
+            string logPath = StoragePath.Instance.GetSecureDocumentPath() + "/";
+            AppDelegate.CoinLog = new AppDelegate.TransactionLog("CoinTransactionLog", logPath + "CoinTransactionLog.dk");
+            AppDelegate.GemLog = new AppDelegate.TransactionLog("GemTransactionLog", logPath + "GemTransactionLog.dk");
+            userData = new UserDataService { UserStatLogger = new UserStatLogger() };
+            Mvx.RegisterSingleton<UserDataService>(userData);
+            var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
+            db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; userData.Connection = c; };
+            db.Connect();
+            db.Upgrade(new List<int>());
+            new GameObject("CloseUpCamera").AddComponent<CloseUpCameraController>().Camera = new GameObject("CloseUp").AddComponent<Camera>();
+            game = new GameObject("GameController").AddComponent<GameController>();
+            game.TileController = new GameObject("TileController").AddComponent<TileController>();
+            game.Init(userData);
+            if (OmgGoogleAnalyticsService.Instance == null)
+                new GameObject("GoogleAnalytics").AddComponent<OmgGoogleAnalyticsService>();
+            userData.Init();
+            HttpRequest.Init();
+            WaitFor(() => HttpRequest.IsInternetConnectionTested && HttpRequest.IsInternetConnectionAvailable);
+            // What the start does once the server allows social features.
+            game.IsSocialFeatureEnabled = true;
+            Setup.PreRegisterSocialMediaService();
+        }
+
+        static void WaitFor(Func<bool> condition, int seconds = 20)
+        {
+            var until = DateTime.Now.AddSeconds(seconds);
+            while (!condition() && DateTime.Now < until)
+            {
+                EngineHost.RunFrame(0.02f);
+                Thread.Sleep(20);
+            }
+            Assert.True(condition());
+        }
+
+        static string AssetsDir()
+        {
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "src", "Assets", "Project", "CSV")))
+                    return Path.Combine(dir.FullName, "src", "Assets");
+            throw new DirectoryNotFoundException("src/Assets/Project/CSV");
+        }
+
+        /// <summary>Another player's profile, as that player's device gets it from the social service.</summary>
+        static UserProfile OtherPlayer(string device)
+        {
+            UserProfile profile = null;
+            new SocialWebService().ActionGetUserProfile_1(new Dictionary<string, string> { { "gameName", "omg" }, { "deviceUniqueId", device }, { "facebookId", string.Empty } },
+                (response, request) =>
+                {
+                    var fields = new Dictionary<string, string>();
+                    foreach (DictionaryEntry entry in response.GetJsonData()) fields[entry.Key.ToString()] = entry.Value.ToString();
+                    profile = new UserProfile(fields);
+                }).Commit();
+            WaitFor(() => profile != null);
+            return profile;
+        }
+
+        static UserProfile MyProfile()
+        {
+            UserProfile me = null;
+            DynamoDBService.GetUserProfile((status, profile) => me = profile);
+            WaitFor(() => me != null);
+            return me;
+        }
+
+        static T Wait<T>(Action<Action<T>> call) where T : class
+        {
+            T result = null;
+            call(r => result = r);
+            WaitFor(() => result != null);
+            return result;
+        }
+
+        // Job 15: the own profile founds a club through the create panel (an empty name is refused
+        // there, before the service is asked), a second player finds it by name, asks to join, the
+        // leader accepts; the leader edits the club's name and description, lists the members, and
+        // the second player leaves.
+        [Fact]
+        public void ClubIsCreatedFoundJoinedEditedAndLeft()
+        {
+            var clubs = Mvx.Resolve<ClubService>();
+            var me = MyProfile();
+            Assert.Equal(me.user_id, DynamoDBService.MyUserProfile.user_id);
+            Assert.Equal("none", me.club_id);
+            userData.EarnGem(100);
+
+            var create = new ClubCreatePanelViewModel(userData);
+            create.Init(new ClubCreatePanelViewModel.Params { FROM = "test" });
+            Alerts.Clear();
+            create.CreateClubCommand.Execute(string.Empty);
+            WaitFor(() => Alerts.Count == 1);
+            Assert.Equal("Please enter a club name.", Alerts[0].Content);
+            Assert.Equal(0, Server.WithState(() => GameServerStandIn.Social.Clubs.Count(c => c["club_display_name"].ToString().Contains("Tea"))));
+
+            create.CreateClubCommand.Execute("Tea Club");
+            WaitFor(() => clubs.ClubStatus == ClubStatus.JOINNED && clubs.MyClubInfo.ClubDisplayName == "Tea Club");
+            Assert.Equal("Leader", DynamoDBService.MyUserProfile.club_position);
+            var club = clubs.MyClubInfo;
+
+            var other = OtherPlayer("second-device");
+            var found = Wait<List<ClubInfo>>(done => clubs.GetClubByName("tea", (status, list) => done(list ?? new List<ClubInfo>())));
+            Assert.Equal(club.ClubId, found.Single().ClubId);
+            string asked = Wait<string>(done => clubs.RequestJoinClub(other, found[0], (status, profile, message) => done(status + " " + message)));
+            Assert.StartsWith("SUCCESS", asked);
+            var requests = Wait<List<UserProfile>>(done => clubs.GetClubRequestByClubId(club.ClubId, (status, list) => done(list)));
+            Assert.Equal(other.user_id, requests.Single().user_id);
+            string joined = Wait<string>(done => clubs.JoinClub(requests[0], (status, profile, message) => done(status.ToString())));
+            Assert.Equal("SUCCESS", joined);
+
+            var edited = club.Clone();
+            edited.ClubDisplayName = "Tea Room";
+            Assert.Equal("SUCCESS", Wait<string>(done => clubs.UpdateClubInfo(edited, (status, info) => done(status.ToString()))));
+            edited = club.Clone();
+            edited.ClubDisplayName = string.Empty;
+            edited.ClubDescription = "Green & black";
+            Assert.Equal("SUCCESS", Wait<string>(done => clubs.UpdateClubInfo(edited, (status, info) => done(status.ToString()))));
+            var info2 = Wait<List<ClubInfo>>(done => clubs.GetClubById(club.ClubId, (status, list) => done(list))).Single();
+            Assert.Equal("Tea Room", info2.ClubDisplayName);
+            Assert.Equal("Green & black", info2.ClubDescription);
+            Assert.Equal("2", info2.ClubMember);
+
+            var members = Wait<List<UserProfile>>(done => clubs.GetClubMemberByClubId(club.ClubId, (status, list) => done(list)));
+            Assert.Equal(new[] { me.user_id, other.user_id }.OrderBy(x => x), members.Select(m => m.user_id).OrderBy(x => x));
+            Assert.Equal("Leader", members.Single(m => m.user_id == me.user_id).club_position);
+
+            other = OtherPlayer("second-device");
+            Assert.Equal("SUCCESS", Wait<string>(done => clubs.LeaveClub(other, (status, profile) => done(status.ToString()))));
+            members = Wait<List<UserProfile>>(done => clubs.GetClubMemberByClubId(club.ClubId, (status, list) => done(list)));
+            Assert.Equal(me.user_id, members.Single().user_id);
+            Assert.Equal("none", OtherPlayer("second-device").club_id);
+        }
+    }
+}
