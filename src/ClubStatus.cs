@@ -6,5 +6,6 @@ public enum ClubStatus
     DISCONNECTED,
     NOCLUB,
     YESCLUB,
-    JOINNED
+    /// <summary>The club service sets JOINNED when it finds the player's club; the views ask for YESCLUB.</summary>
+    JOINNED = YESCLUB
 }

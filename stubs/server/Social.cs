@@ -276,11 +276,12 @@ namespace GameServerStandIn
                 if (Str(args["clubPoint"]) != string.Empty) club["point"] = Str(args["clubPoint"]);
                 return new JObject { ["success"] = "updated" };
             }, "gameName", "clubId", "clubName", "clubDescription", "clubPoint", "platform", "gameVersion");
-            // The club's chat room: the messages sent on its channel through the chat endpoints.
+            // The club's chat room: the messages sent on its channel ("<game>_<club id>") through the chat endpoints, as sent, oldest first.
             DomainModels.Actions[Club + "actionGetChatRoomHistory_1"] = Act((server, args) =>
             {
-                var clubId = Str(Parms(args)["clubId"]);
-                return new JObject { ["messages"] = new JArray(server.ChatMessages.Where(m => m.Item2 == clubId).Select(m => new JObject { ["id"] = m.Item1.ToString(), ["message"] = m.Item3 })) };
+                var p = Parms(args);
+                var channel = Str(p["gameName"]) + "_" + Str(p["clubId"]);
+                return new JObject { ["messages"] = new JArray(server.ChatMessages.Where(m => m.Item2 == channel).OrderBy(m => m.Item1).Select(m => m.Item3)) };
             }, "parms");
 
             // The newest announcement of the app that the client has not seen yet (ids above maxAnnouncementId).

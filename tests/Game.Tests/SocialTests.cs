@@ -307,6 +307,73 @@ namespace Game.Tests
             members = Wait<List<UserProfile>>(done => clubs.GetClubMemberByClubId(club.ClubId, (status, list) => done(list)));
             Assert.Equal(me.user_id, members.Single().user_id);
             Assert.Equal("none", OtherPlayer("second-device").club_id);
+            LeaveOwnClub();
+            Assert.Equal(0, Server.WithState(() => GameServerStandIn.Social.Clubs.Count(c => c["club_id"].ToString() == club.ClubId)));
+        }
+
+        /// <summary>The own player founds a club through the club service and the game loads it as the create panel does (social registration).</summary>
+        static ClubInfo FoundOwnClub(string name)
+        {
+            var clubs = Mvx.Resolve<ClubService>();
+            MyProfile();
+            Assert.Equal("SUCCESS", Wait<string>(done => clubs.CreateClub(DynamoDBService.MyUserProfile, name, (status, reason) => done(status + reason))));
+            LoadingStatus? loaded = null;
+            Setup.RegisterSocialMediaService(status => loaded = status);
+            WaitFor(() => loaded != null && clubs.ClubStatus == ClubStatus.YESCLUB);
+            Assert.Equal(name, clubs.MyClubInfo.ClubDisplayName);
+            return clubs.MyClubInfo;
+        }
+
+        /// <summary>The leader, the last member, leaves: the club closes.</summary>
+        static void LeaveOwnClub()
+        {
+            var clubs = Mvx.Resolve<ClubService>();
+            MyProfile();
+            Assert.Equal("SUCCESS", Wait<string>(done => clubs.LeaveClub(DynamoDBService.MyUserProfile, (status, profile) => done(status.ToString()))));
+            Assert.Equal("none", MyProfile().club_id);
+        }
+
+        static UserProfile Member(ClubInfo club, string device)
+        {
+            var clubs = Mvx.Resolve<ClubService>();
+            var other = OtherPlayer(device);
+            Assert.StartsWith("SUCCESS", Wait<string>(done => clubs.RequestJoinClub(other, club, (status, profile, message) => done(status + " " + message))));
+            Assert.Equal("SUCCESS", Wait<string>(done => clubs.JoinClub(other, (status, profile, message) => done(status.ToString()))));
+            return OtherPlayer(device);
+        }
+
+        // Job 16: a message sent in the club's chat reaches a second member's chat client, and the
+        // club's chat history gives the messages back in the order they were sent.
+        [Fact]
+        public void ClubChatMessageReachesAnotherMember()
+        {
+            var club = FoundOwnClub("Chat Club");
+            var chat = Mvx.Resolve<ChatService>();
+            WaitFor(() => chat.IsConnected);
+            var other = Member(club, "chat-device");
+            var theirs = new ChatService();
+            theirs.Connect(other.user_id);
+            WaitFor(() => theirs.IsConnected);
+            var received = new List<ChatInfo>();
+            theirs.SubscribeChannel(club.ClubId, info => received.Add(info));
+            chat.SubscribeClubChannel(info => { });
+            WaitFor(() => theirs.IsSubscribed(club.ClubId) && chat.IsSubscribed(club.ClubId));
+
+            chat.SendMessage(DynamoDBService.MyUserProfile, "Hello club & friends");
+            chat.SendMessage(DynamoDBService.MyUserProfile, "Second");
+            WaitFor(() => received.Count == 2);
+            Assert.Equal(ChatType.CHAT_MESSAGE, received[0].MessageType);
+            Assert.Equal("Hello club & friends", received[0].Message);
+            Assert.Equal(DynamoDBService.MyUserProfile.user_id, received[0].UserId);
+            Assert.True(received[0].IsLeader);
+            Assert.Equal("omg_" + club.ClubId, received[0].Channel);
+
+            var history = Wait<List<ChatInfo>>(done => Mvx.Resolve<ClubService>().GetClubChatHistory(club.ClubId, (status, list) => done(list)));
+            Assert.Equal(new[] { "Hello club & friends", "Second" }, history.Select(h => h.Message));
+
+            theirs.Disconnect();
+            Assert.Equal("SUCCESS", Wait<string>(done => Mvx.Resolve<ClubService>().LeaveClub(other, (status, profile) => done(status.ToString()))));
+            LeaveOwnClub();
         }
     }
 }
