@@ -405,7 +405,7 @@ namespace GameServerStandIn
                     var facebook = (string)args["facebook_id"];
                     return new JObject { ["backups"] = server.WithState(() => new JArray(Backups.Where(b =>
                         (!string.IsNullOrEmpty(device) && (string)b["device_unique_id"] == device) ||
-                        (!string.IsNullOrEmpty(facebook) && (string)b["facebook_id"] == facebook)).Select(b => b.DeepClone()))) };
+                        (!string.IsNullOrEmpty(facebook) && facebook != "none" && (string)b["facebook_id"] == facebook)).Select(b => b.DeepClone()))) };
                 }
             };
             GameServer.Routes["GET user_db_backup/"] = request =>

@@ -186,9 +186,17 @@ namespace Game.Tests
             db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; userData.Connection = c; };
             db.Connect();
             db.Upgrade(new List<int>());
+            // The scene's character pool with the dialog character's prefab (the profile shows one).
+            var pool = new GameObject("SpawnPool (Character)").AddComponent<PathologicalGames.SpawnPool>();
+            var prefab = new GameObject("CharacterComponentDialog");
+            prefab.SetActive(false);
+            prefab.transform.parent = pool.transform;
+            prefab.AddComponent<EvdaFen.Solvavo.CharacterComponent>();
+            pool.CreatePrefabPool(new PathologicalGames.PrefabPool(prefab.transform));
             new GameObject("CloseUpCamera").AddComponent<CloseUpCameraController>().Camera = new GameObject("CloseUp").AddComponent<Camera>();
             game = new GameObject("GameController").AddComponent<GameController>();
             game.TileController = new GameObject("TileController").AddComponent<TileController>();
+            game.DialogCamera = new GameObject("DialogCamera").AddComponent<Camera>();
             game.Init(userData);
             if (OmgGoogleAnalyticsService.Instance == null)
                 new GameObject("GoogleAnalytics").AddComponent<OmgGoogleAnalyticsService>();
@@ -340,6 +348,61 @@ namespace Game.Tests
             Assert.StartsWith("SUCCESS", Wait<string>(done => clubs.RequestJoinClub(other, club, (status, profile, message) => done(status + " " + message))));
             Assert.Equal("SUCCESS", Wait<string>(done => clubs.JoinClub(other, (status, profile, message) => done(status.ToString()))));
             return OtherPlayer(device);
+        }
+
+        // Job 17: the profile panel shows the own profile (from the local game, the name edited
+        // through the social service), and another player's profile with the portfolio read from
+        // that player's latest cloud backup (their user.db: a ranked fashion contest entry).
+        [Fact]
+        public void OwnAndAnotherPlayersProfileWithPortfolio()
+        {
+            // The panel opens while the profile is still on its way and fills in when it arrives.
+            // (Its dialog character needs the body art; without it the character's creation fails
+            // after the profile, status list and database are in place.)
+            DynamoDBService.SelectedProfile = null;
+            DynamoDBService.GetUserProfile((status, profile) => { });
+            Assert.Equal(LoadingStatus.LOADING, DynamoDBService.ProfileStatus);
+            var mine = new ProfilePanelViewModel();
+            mine.ShowProfile(new ProfilePanelViewModel.Params { PreviousState = string.Empty });
+            WaitFor(() => mine.UserProfile != null);
+            Assert.True(mine.IsMe);
+            Assert.Same(DynamoDBService.MyUserProfile, mine.UserProfile);
+            Assert.Same(userData.Connection, mine.Connection);
+            Assert.NotEmpty(mine.ProfileStatusList);
+            mine.EditNameFinishCommand.Execute("Rose");
+            WaitFor(() => MyProfile().user_display_name == "Rose");
+            Assert.Equal("Rose", DynamoDBService.MyUserProfile.user_display_name);
+
+            // The other player's device backed up a user.db that holds a ranked entry of the fashion contest.
+            var contest = game.ContestService.ContestDictionary.Values.First(c => c.IsFashionContest);
+            string folder = Path.Combine(Path.GetTempPath(), "portfolio-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            new DatabaseManager().CreateUserDb(Path.Combine(folder, "user.db"));
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "user.db"), false))
+                db.Insert(new SellaZo.Models.DB.UserContest { ContestId = contest.ContestId, Ranking = 1, TotalUser = 40, SubmittedPath = "contest/1.jpg" });
+            System.IO.Compression.ZipFile.CreateFromDirectory(folder, folder + ".zip");
+            var other = OtherPlayer("portfolio-device");
+            Server.WithState(() =>
+            {
+                Server.Uploads["user_db_backup/portfolio.zip"] = File.ReadAllBytes(folder + ".zip");
+                GameServerStandIn.Social.Backups.Add(new JObject { ["app"] = "42", ["device_unique_id"] = "portfolio-device", ["platform"] = "ggl", ["app_version"] = "1.4.2",
+                    ["user_level"] = "9", ["backup_path"] = "portfolio.zip", ["facebook_id"] = string.Empty, ["upload_time"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") });
+                return 0;
+            });
+
+            DynamoDBService.SelectedProfile = other;
+            var theirs = new ProfilePanelViewModel();
+            theirs.ShowProfile(new ProfilePanelViewModel.Params { PreviousState = string.Empty });
+            Assert.False(theirs.IsMe);
+            WaitFor(() => theirs.LoadStatus == LoadingStatus.SUCCESS && theirs.Connection != null);
+            Assert.Equal(other.user_id, theirs.UserProfile.user_id);
+            theirs.PortfolioDressupCommand.Execute(string.Empty);
+            theirs.UpdatePortfolioElement(theirs.PorfolioList);
+            var entry = theirs.PortfolioElementList.Single();
+            Assert.Equal("1", entry.Rank);
+            Assert.Equal(contest.Title, entry.Title);
+            Assert.Equal("contest/1.jpg", entry.URL);
+            DynamoDBService.SelectedProfile = null;
         }
 
         // Job 16: a message sent in the club's chat reaches a second member's chat client, and the
