@@ -412,6 +412,10 @@ namespace Game.Tests
         {
             var club = FoundOwnClub("Chat Club");
             var chat = Mvx.Resolve<ChatService>();
+            // The first social registration connects the chat only for a saved club; opening the
+            // chat unconnected registers again (the status bar's social command), which connects.
+            if (!chat.IsConnected)
+                Setup.RegisterSocialMediaService(null, true);
             WaitFor(() => chat.IsConnected);
             var other = Member(club, "chat-device");
             var theirs = new ChatService();

@@ -96,6 +96,7 @@ namespace Realtime.Ortc
 
         readonly Dictionary<string, OnMessageDelegate> channels = new Dictionary<string, OnMessageDelegate>();
         CancellationTokenSource running;
+        Task sending = Task.CompletedTask;
         long last;
 
         public string Url { get; set; }
@@ -233,7 +234,8 @@ namespace Realtime.Ortc
         {
             if (!IsConnected) { Fail(new InvalidOperationException("Not connected")); return; }
             var body = new JObject { ["channel"] = channel, ["message"] = message, ["metadata"] = ConnectionMetadata }.ToString();
-            Task.Run(async () =>
+            // One send after the other, so a client's messages arrive in the order it sent them.
+            lock (channels) sending = sending.ContinueWith(async _ =>
             {
                 try
                 {
@@ -241,7 +243,7 @@ namespace Realtime.Ortc
                     response.EnsureSuccessStatusCode();
                 }
                 catch (Exception ex) { Fail(ex); }
-            });
+            }).Unwrap();
         }
     }
 }
