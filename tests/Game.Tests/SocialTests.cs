@@ -405,6 +405,46 @@ namespace Game.Tests
             DynamoDBService.SelectedProfile = null;
         }
 
+        // Job 18: the device logs in (its profile is found by the device), links an account and
+        // a new device that logs in with that account gets the same profile; a friend request is
+        // sent, confirmed and its notification deleted. (Progress goes up and back down as the cloud
+        // backup: SocialTests.BackupIsUploadedListedAndRestored.)
+        [Fact]
+        public void DeviceLoginAccountTransferAndFriendRequest()
+        {
+            var me = MyProfile();
+            Assert.Equal(EvdaFen.SystemInfo.DeviceUniqueIdentifier, me.device_unique_id);
+            Assert.Equal(me.user_id, MyProfile().user_id);
+
+            DynamoDBService.MyUserProfile.facebook_id = "account-" + me.user_id;
+            string linked = null;
+            DynamoDBService.UpdateFacebookId(DynamoDBService.MyUserProfile, (status, message) => linked = status.ToString());
+            WaitFor(() => linked != null);
+            Assert.Equal("SUCCESS", linked);
+            UserProfile onNewPhone = null;
+            new SocialWebService().ActionGetUserProfile_1(new Dictionary<string, string> { { "gameName", "omg" }, { "deviceUniqueId", "new-phone" }, { "facebookId", "account-" + me.user_id } },
+                (response, request) =>
+                {
+                    var fields = new Dictionary<string, string>();
+                    foreach (DictionaryEntry entry in response.GetJsonData()) fields[entry.Key.ToString()] = entry.Value.ToString();
+                    onNewPhone = new UserProfile(fields);
+                }).Commit();
+            WaitFor(() => onNewPhone != null);
+            Assert.Equal(me.user_id, onNewPhone.user_id);
+            Assert.NotEqual(me.user_id, OtherPlayer("friend-device").user_id);
+
+            int from = int.Parse(me.user_id), to = int.Parse(OtherPlayer("friend-device").user_id);
+            var notification = new GameObject("Notification").AddComponent<EvdaFen.WebService.SelbeTia.Notification>();
+            Func<JObject> request = () => Server.WithState(() => GameServerStandIn.Social.Notifications.LastOrDefault(n => n["request_from_id"].ToString() == from.ToString() && n["request_to_id"].ToString() == to.ToString()));
+            notification.AddFriendNotification(from, to);
+            WaitFor(() => request() != null);
+            Assert.Equal("requested", request()["state"].ToString());
+            notification.ConfirmFriendRequest(from, to);
+            WaitFor(() => request()["state"].ToString() == "friends");
+            notification.DelFriendNotification(to, int.Parse(request()["selbetia_notification_id"].ToString()));
+            WaitFor(() => request() == null);
+        }
+
         // Job 16: a message sent in the club's chat reaches a second member's chat client, and the
         // club's chat history gives the messages back in the order they were sent.
         [Fact]
