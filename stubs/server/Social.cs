@@ -316,7 +316,7 @@ namespace GameServerStandIn
                         ["eid"] = eid, ["device"] = device,
                         ["user_id"] = known != null ? known["user_id"] : (JToken)(EventUsers.Select(u => Str(u["user_id"])).Distinct().Count() + 1).ToString(),
                         ["user_name"] = Str(args["userName"]), ["user_profile_pic"] = Str(args["userPic"]), ["pic"] = string.Empty,
-                        ["win"] = "0", ["lost"] = "0", ["rank_score"] = "0", ["user_data"] = Str(args["userData"]), ["last_update"] = (EventUsers.Count + 1).ToString()
+                        ["win"] = "0", ["lost"] = "0", ["rank_score"] = "0", ["user_data"] = Str(args["userData"]), ["last_update"] = (EventUsers.Select(u => Int(u["last_update"])).DefaultIfEmpty(0).Max() + 1).ToString()
                     });
                 }
                 var answer = UserRanks(device, 0);
@@ -331,6 +331,21 @@ namespace GameServerStandIn
                 user["user_data"] = Str(args["userData"]);
                 return new JObject { ["success"] = "1" };
             }, "eid", "platform", "deviceUniqueId", "userName", "userPic", "userData");
+            // A challenge's outcome: its "score" adds to the entrant's rank score, "win" (1 or true) counts a win, else a loss.
+            DomainModels.Actions[Events + "actionChallenge"] = Act((server, args) =>
+            {
+                var user = EventUsers.FirstOrDefault(u => Str(u["device"]) == Str(args["deviceUniqueId"]) && Str(u["eid"]) == Str(args["eid"]));
+                if (user == null) return new JObject { ["success"] = "0" };
+                var challenge = Str(args["challengeData"]).StartsWith("{") ? JObject.Parse(Str(args["challengeData"])) : new JObject();
+                var won = Str(challenge["win"]) == "1" || Str(challenge["win"]).Equals("true", StringComparison.OrdinalIgnoreCase);
+                user["rank_score"] = (Int(user["rank_score"]) + Int(challenge["score"])).ToString();
+                user[won ? "win" : "lost"] = (Int(user[won ? "win" : "lost"]) + 1).ToString();
+                user["last_update"] = (EventUsers.Max(u => Int(u["last_update"])) + 1).ToString();
+                var answer = UserRanks(Str(args["deviceUniqueId"]), 0);
+                answer["success"] = "1";
+                answer["result"] = new JObject { ["win"] = won ? "1" : "0", ["result_score"] = Str(challenge["score"]), ["rank_score"] = user["rank_score"] };
+                return answer;
+            }, "eid", "esid", "platform", "deviceUniqueId", "picData", "challengeData");
             DomainModels.Actions[Events + "actionGetTopUser"] = Act((server, args) =>
             {
                 var ranked = Ranked(Str(args["eid"]));

@@ -130,6 +130,7 @@ namespace Game.Tests
     using EvdaFen.Data;
     using EvdaFen.Diagnostics;
     using EvdaFen.Net.Datamodel;
+    using EvdaFen.SelbeTia.LoopEvent;
     using EvdaFen.WebService.Social;
     using SellaZo.Services;
 
@@ -443,6 +444,56 @@ namespace Game.Tests
             WaitFor(() => request()["state"].ToString() == "friends");
             notification.DelFriendNotification(to, int.Parse(request()["selbetia_notification_id"].ToString()));
             WaitFor(() => request() == null);
+        }
+
+        // Job 19 (loop events): an event and its schedule from the stand-in start; the device
+        // enters, scores in a challenge and the ranking shows it among the other entrants.
+        [Fact]
+        public void LoopEventStartsScoresAndRanks()
+        {
+            // The SelbeTia database, which the game opens through the cross promotion service.
+            new EvdaFen.SelbeTia.CrossPromoService().InitSelbetiaDB();
+            Server.WithState(() =>
+            {
+                GameServerStandIn.Social.EventInfos.Add(new JObject { ["e_id"] = "7", ["enable"] = "true", ["platform"] = "all", ["version_type"] = "version_all", ["e_title"] = "Spring Walk",
+                    ["e_content"] = "Walk in spring", ["e_desc"] = "none", ["app"] = "omg", ["e_info"] = "{}", ["version_info"] = "{}", ["condition"] = "{}", ["prize"] = "{}", ["last_update"] = "1" });
+                GameServerStandIn.Social.EventSchedules.Add(new JObject { ["es_id"] = "70", ["e_id"] = "7", ["start_date"] = DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd"),
+                    ["end_date"] = DateTime.Now.AddDays(7).ToString("yyyy-MM-dd"), ["enable"] = "true", ["period_type"] = "continue",
+                    ["period_info"] = "{\"start_hour\":\"0\",\"end_hour\":\"23\"}", ["reset_type"] = "none", ["last_update"] = "1" });
+                foreach (var rival in new[] { Tuple.Create("rival-a", "Ann", "30"), Tuple.Create("rival-b", "Bea", "80") })
+                    GameServerStandIn.Social.EventUsers.Add(new JObject { ["eid"] = "7", ["device"] = rival.Item1, ["user_id"] = rival.Item1, ["user_name"] = rival.Item2, ["user_profile_pic"] = string.Empty,
+                        ["pic"] = string.Empty, ["win"] = "1", ["lost"] = "0", ["rank_score"] = rival.Item3, ["user_data"] = "{}", ["last_update"] = "1" });
+                return 0;
+            });
+            LoopEventSystem.Instantiate("omg", "1.4.2");
+            var events = LoopEventSystem.Instance;
+            bool ready = false;
+            events.InitLoopEvent(() => ready = true);
+            WaitFor(() => ready);
+            var walk = events.GetAvailEvent().Single(e => e.EventInfoId == 7);
+
+            bool? entered = null;
+            events.RegEventUser(walk, "Rose", new Dictionary<string, object> { { "level", 3 } }, ok => entered = ok);
+            WaitFor(() => entered != null);
+            Assert.True(entered);
+            Hashtable result = null;
+            events.Challenge(walk, new Dictionary<string, object> { { "score", 50 }, { "win", 1 } }, (ok, r) => result = r);
+            WaitFor(() => result != null);
+            Assert.Equal("50", result["rank_score"]);
+
+            List<RankingInfo> top = null;
+            events.GetTopRankInfo(walk, 3, (ok, list) => top = list);
+            WaitFor(() => top != null);
+            Assert.Equal(new[] { "Bea", "Rose", "Ann" }, top.Select(r => r.UserName));
+            int mine = 0, all = 0;
+            events.CheckRating(walk, (ok, my, count) => { mine = my; all = count; });
+            WaitFor(() => all != 0);
+            Assert.Equal(2, mine);
+            Assert.Equal(3, all);
+            ready = false;
+            events.GetUserRankFromServer(() => ready = true);
+            WaitFor(() => ready);
+            Assert.Equal(50, events.GetUserRank(7).RankScore);
         }
 
         // Job 16: a message sent in the club's chat reaches a second member's chat client, and the
