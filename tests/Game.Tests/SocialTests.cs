@@ -496,6 +496,77 @@ namespace Game.Tests
             Assert.Equal(50, events.GetUserRank(7).RankScore);
         }
 
+        // Club membership rules: names are unique (whatever the case), a member of a club cannot
+        // ask to join another, a full club takes no one, a leader leaves only as the last member,
+        // no one rejects themselves out of their own club, a cancelled request waits out the
+        // configured time before it may be sent again, and making a member leader swaps the two.
+        [Fact]
+        public void ClubMembershipRules()
+        {
+            var clubs = Mvx.Resolve<ClubService>();
+            var club = FoundOwnClub("Rule Club");
+            Assert.StartsWith("FAIL", Wait<string>(done => clubs.CreateClub(OtherPlayer("rules-b"), "rule CLUB", (status, reason) => done(status + reason))));
+
+            var member = Member(club, "rules-a");
+            Assert.StartsWith("FAIL", Wait<string>(done => clubs.RequestJoinClub(member, club, (status, profile, message) => done(status + " " + message))));
+            Server.WithState(() => { GameServerStandIn.Social.Clubs.Single(c => c["club_id"].ToString() == club.ClubId)["member_limit"] = "2"; return 0; });
+            Assert.Equal("FAIL The club is full.", Wait<string>(done => clubs.RequestJoinClub(OtherPlayer("rules-b"), club, (status, profile, message) => done(status + " " + message))));
+
+            clubs.GetMyClub(MyProfile(), null);
+            WaitFor(() => clubs.MyClubInfo.ClubMember == "2");
+            Assert.Equal("FAIL", Wait<string>(done => clubs.LeaveClub(DynamoDBService.MyUserProfile, (status, profile) => done(status.ToString()))));
+            Assert.Equal("FAIL", Wait<string>(done => clubs.RejectJoinClub(DynamoDBService.MyUserProfile, club, (status, profile) => done(status.ToString()))));
+
+            var other = new ClubInfo { ClubId = "elsewhere" };
+            float now = userData.GameTime;
+            Assert.True(clubs.CanRequestJoinClub(other, now));
+            clubs.CancelJoinClub(other);
+            Assert.False(clubs.CanRequestJoinClub(other, now + 60));
+            Assert.True(other.CancelJoinClub);
+            Assert.True(clubs.CanRequestJoinClub(other, now + 3600));
+            Assert.False(other.CancelJoinClub);
+
+            Assert.Equal("SUCCESS", Wait<string>(done => clubs.MakeLeader(DynamoDBService.MyUserProfile, member, (status, message) => done(status.ToString()))));
+            var members = Wait<List<UserProfile>>(done => clubs.GetClubMemberByClubId(club.ClubId, (status, list) => done(list)));
+            Assert.Equal("Leader", members.Single(m => m.user_id == member.user_id).club_position);
+            Assert.Equal("member", members.Single(m => m.user_id == DynamoDBService.MyUserProfile.user_id).club_position);
+
+            // The new leader kicks the old one, then leaves as the last member: the club closes.
+            MyProfile();
+            Assert.Equal("SUCCESS", Wait<string>(done => clubs.LeaveClub(DynamoDBService.MyUserProfile, (status, profile) => done(status.ToString()))));
+            Assert.Equal("SUCCESS", Wait<string>(done => clubs.LeaveClub(OtherPlayer("rules-a"), (status, profile) => done(status.ToString()))));
+            Assert.Equal(0, Server.WithState(() => GameServerStandIn.Social.Clubs.Count(c => c["club_id"].ToString() == club.ClubId)));
+        }
+
+        // Chat message rules: a message travels as compressed JSON and reads back whole (its text
+        // unescaped, an empty like list as none); plain JSON reads too; a channel name that already
+        // carries the game's prefix is kept, a club id gets it.
+        [Fact]
+        public void ChatMessageRules()
+        {
+            var sent = new ChatInfo { MessageType = ChatType.OUTFIT_MESSAGE, UserId = "12", Name = "Rose", Message = Uri.EscapeDataString("50% off & more"),
+                LikeList = new List<string> { "3", "4" }, OutfitList = new List<string> { "101", "109" }, IsLeader = true, CanLike = true, Channel = "omg_club9", ZoomLevel = 2 };
+            Assert.DoesNotContain("Rose", sent.JsonData);
+            var read = new ChatInfo(sent.JsonData);
+            Assert.Equal(ChatType.OUTFIT_MESSAGE, read.MessageType);
+            Assert.Equal("50% off & more", read.Message);
+            Assert.Equal(new[] { "3", "4" }, read.LikeList);
+            Assert.Equal(new[] { "101", "109" }, read.OutfitList);
+            Assert.True(read.IsLeader && read.CanLike);
+            Assert.Equal("club9", read.ClubId);
+            Assert.Equal(2, read.ZoomLevel);
+
+            var plain = new ChatInfo("{\"MessageType\":\"JOIN_CLUB\",\"Message\":\"Ann%20joined\",\"LikeList\":\"none\",\"OutfitList\":\"\",\"Channel\":\"omg_c1\"}");
+            Assert.Equal(ChatType.JOIN_CLUB, plain.MessageType);
+            Assert.Equal("Ann joined", plain.Message);
+            Assert.Empty(plain.LikeList);
+            Assert.False(plain.CanLike);
+
+            var chat = Mvx.Resolve<ChatService>();
+            Assert.Equal("omg_club9", chat.ClubChannelName("club9"));
+            Assert.Equal("omg_club9", chat.ClubChannelName("omg_club9"));
+        }
+
         // Job 16: a message sent in the club's chat reaches a second member's chat client, and the
         // club's chat history gives the messages back in the order they were sent.
         [Fact]
