@@ -27,6 +27,8 @@ namespace GameServerStandIn
         public static readonly Dictionary<string, JObject> Profiles = new Dictionary<string, JObject>();
         /// <summary>Clubs: club_id, club_display_name, description, point, icon, member_limit, current_member, create_date.</summary>
         public static readonly List<JObject> Clubs = new List<JObject>();
+        /// <summary>Clubs founded so far: a club's id is never given again, even after it closes.</summary>
+        static int clubsFounded;
         /// <summary>Join requests waiting for the club's answer: club_id and user_id.</summary>
         public static readonly List<Tuple<string, string>> JoinRequests = new List<Tuple<string, string>>();
 
@@ -179,7 +181,7 @@ namespace GameServerStandIn
                     return new JObject { ["fail"] = "You are already in a club." };
                 var club = new JObject
                 {
-                    ["club_id"] = "club" + (Clubs.Count + 1), ["club_display_name"] = Uri.EscapeDataString(name), ["description"] = "none", ["point"] = "0",
+                    ["club_id"] = "club" + (++clubsFounded), ["club_display_name"] = Uri.EscapeDataString(name), ["description"] = "none", ["point"] = "0",
                     ["icon"] = "0", ["member_limit"] = "20", ["current_member"] = "0", ["create_date"] = Now()
                 };
                 Clubs.Add(club);
