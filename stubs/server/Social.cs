@@ -23,6 +23,11 @@ namespace GameServerStandIn
         /// <summary>Friend requests and event notifications: selbetia_notification_id, request_from_id, request_to_id, state.</summary>
         public static readonly List<JObject> Notifications = new List<JObject>();
 
+        /// <summary>Apps in the cross promotion: apps_id first, state, can_download, app_name, app_short_form, priority, ios_path, android_path, kindle_path, last_update.</summary>
+        public static readonly List<JObject> CrossPromoApps = new List<JObject>();
+        /// <summary>Cross promotion quests: quest_id first, belong_app, target_app, quest_seq, next_quest_id, the slide and button JSON columns, last_update.</summary>
+        public static readonly List<JObject> CrossPromoQuests = new List<JObject>();
+
         /// <summary>User profiles by user_id (the profile's own field names, values as strings).</summary>
         public static readonly Dictionary<string, JObject> Profiles = new Dictionary<string, JObject>();
         /// <summary>Clubs: club_id, club_display_name, description, point, icon, member_limit, current_member, create_date.</summary>
@@ -368,6 +373,23 @@ namespace GameServerStandIn
                 var mine = ranked.FindIndex(u => Str(u["device"]) == Str(args["deviceUniqueId"]));
                 return mine < 0 ? new JObject { ["success"] = "0" } : new JObject { ["success"] = "1", ["my_rank"] = (mine + 1).ToString(), ["all_rank"] = ranked.Count.ToString() };
             }, "eid", "platform", "deviceUniqueId");
+
+            // Cross promotion: the calling app (its short form or store path) learns its short name,
+            // and gets the apps and quests changed since its last update.
+            foreach (var first in new[] { "actionGetUpdateCrossPromoDataAtFirstTimeNew", "actionGetUpdatedCrossPromoDataNew" })
+                DomainModels.Actions["EvdaFen_SelbeTia_CrossPromoQuestSystem." + first] = Act((server, args) =>
+                {
+                    var app = Str(args["app"]);
+                    var mine = CrossPromoApps.FirstOrDefault(a => Str(a["app_short_form"]) == app || Str(a["android_path"]).Contains(app));
+                    return new JObject
+                    {
+                        ["app_short_name"] = mine == null ? app : Str(mine["app_short_form"]), ["cross_promo_enable"] = mine == null ? "0" : "1",
+                        ["server_time"] = DateTimeOffset.Now.ToUnixTimeSeconds().ToString(), ["apps_lift_time_value"] = "1",
+                        ["apps_priority"] = Table(CrossPromoApps.Where(a => Int(a["last_update"]) > Int(args["appsLastUpdate"]))),
+                        ["init_quest"] = Table(CrossPromoQuests.Where(q => Int(q["last_update"]) > Int(args["iqLastUpdate"])))
+                    };
+                }, "device_unique_id", "device_model", "device_name", "graphics_device_name", "graphics_memory_size", "operating_system", "processor_count", "processor_type",
+                   "system_memory_size", "screen_width", "screen_height", "version_name", "openudid", "macaddress", "appsLastUpdate", "iqLastUpdate", "app", "platform", "isBeta");
 
             // Friend requests: a request is a notification to its receiver until confirmed or deleted.
             DomainModels.Actions[Friends + "actionAdd"] = Act((server, args) =>

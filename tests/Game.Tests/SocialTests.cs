@@ -496,6 +496,39 @@ namespace Game.Tests
             Assert.Equal(50, events.GetUserRank(7).RankScore);
         }
 
+        // Job 19 (cross promotion): the stand-in promotes a second app with a quest of this app;
+        // the cross promotion service takes the apps and quests in, lists the quest with its opening
+        // slides, and the game's cross promotion service puts them into the slideshows.
+        [Fact]
+        public void CrossPromotionListsItsSlides()
+        {
+            Server.WithState(() =>
+            {
+                foreach (var app in new[] { Tuple.Create("1", "omg", "1", "market://details?id=com.shop.game"), Tuple.Create("2", "cook", "0", "market://details?id=com.cook.game") })
+                    GameServerStandIn.Social.CrossPromoApps.Add(new JObject { ["apps_id"] = app.Item1, ["state"] = "active", ["can_download"] = "true", ["app_name"] = app.Item2,
+                        ["app_short_form"] = app.Item2, ["priority"] = app.Item3, ["ios_path"] = string.Empty, ["android_path"] = app.Item4, ["kindle_path"] = string.Empty, ["last_update"] = "1" });
+                GameServerStandIn.Social.CrossPromoQuests.Add(new JObject { ["quest_id"] = "11", ["belong_app"] = "1", ["target_app"] = "2", ["can_download"] = "true",
+                    ["target_client_quest_id"] = "0", ["next_quest_id"] = "0", ["quest_seq"] = "1", ["button_json"] = "{}",
+                    ["opening_slide_json"] = "{\"slides\":[{\"title\":\"Cook with us\",\"content\":\"Try the kitchen game!\",\"avatar\":\"none\"},{\"title\":\"Rewards\",\"content\":\"Reach level 5 there for gems.\"}]}",
+                    ["closing_slide_json"] = "{}", ["greeting_slide_json"] = "{}", ["farewell_slide_json"] = "{}", ["reward_json"] = "{}", ["success_req_json"] = "{}", ["trigger_json"] = "{}", ["last_update"] = "1" });
+                return 0;
+            });
+            var promotion = new OmgCrossPromoService(new EvdaFen.Diagnostics.StatisticsCollector(ApplicationDetails.CurrentDetails));
+            promotion.Init();
+            var crossPromo = new EvdaFen.SelbeTia.CrossPromoService();
+            bool joined = false;
+            crossPromo.Init(EvdaFen.SystemInfo.DeviceUniqueIdentifier, "com.shop.game", false, () => joined = true);
+            WaitFor(() => joined);
+
+            var quest = promotion.GetInitialQuestList().Single();
+            Assert.Equal(11, quest.QuestId);
+            Assert.Equal(new[] { "Cook with us", "Rewards" }, quest.OpeningSlideList.Select(slide => slide.Title));
+            Assert.Equal("market://details?id=com.cook.game", promotion.GetTargetAppUrl("cook"));
+            promotion.CheckTargetQuestComeIn(game.QuestService);
+            promotion.AddSlideToNormalSystem(quest, "opening");
+            Assert.Equal(new[] { "Try the kitchen game!", "Reach level 5 there for gems." }, userData.GetSlideListBySlideshowId(OmgCrossPromoService.CrossPromoSlideShowId).Select(slide => slide.Content));
+        }
+
         // Club membership rules: names are unique (whatever the case), a member of a club cannot
         // ask to join another, a full club takes no one, a leader leaves only as the last member,
         // no one rejects themselves out of their own club, a cancelled request waits out the
