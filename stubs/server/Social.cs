@@ -161,6 +161,8 @@ namespace GameServerStandIn
                     profile["device_unique_id"] = Str(p["deviceUniqueId"]);
                 }
                 profile["last_login_time"] = Now();
+                // The version of the player's client, which other clients check before showing the profile.
+                if (Str(p["gameVersion"]) != string.Empty) profile["gameVersion"] = Str(p["gameVersion"]);
                 return Profile(Str(profile["user_id"])).DeepClone();
             }, "parms");
             DomainModels.Actions[Club + "actionUpdateUserProfile_1"] = Act((server, args) =>

@@ -188,6 +188,7 @@ namespace Game.Tests
             db.Connect();
             db.Upgrade(new List<int>());
             // The scene's character pool with the dialog character's prefab (the profile shows one).
+            new GameObject("SpawnPool (Asset)").AddComponent<PathologicalGames.SpawnPool>();
             var pool = new GameObject("SpawnPool (Character)").AddComponent<PathologicalGames.SpawnPool>();
             var prefab = new GameObject("CharacterComponentDialog");
             prefab.SetActive(false);
@@ -198,6 +199,9 @@ namespace Game.Tests
             game = new GameObject("GameController").AddComponent<GameController>();
             game.TileController = new GameObject("TileController").AddComponent<TileController>();
             game.DialogCamera = new GameObject("DialogCamera").AddComponent<Camera>();
+            game.AssetSolvavoService = new GameObject("AssetSolvavoService").AddComponent<AssetSolvavoService>();
+            var versions = new GameObject("VersionController") { tag = "VersionController" }.AddComponent<VersionController>();
+            versions.AndroidVersionControlObject = versions.AmazonVersionControlObject = versions.IOSVersionControlObject = new VersionControlObject();
             game.Init(userData);
             if (OmgGoogleAnalyticsService.Instance == null)
                 new GameObject("GoogleAnalytics").AddComponent<OmgGoogleAnalyticsService>();
@@ -358,8 +362,8 @@ namespace Game.Tests
         public void OwnAndAnotherPlayersProfileWithPortfolio()
         {
             // The panel opens while the profile is still on its way and fills in when it arrives.
-            // (Its dialog character needs the body art; without it the character's creation fails
-            // after the profile, status list and database are in place.)
+            // (Its dialog character needs the animation art (3DPackages/Animation); without it the
+            // character's creation fails after the profile, status list and database are in place.)
             DynamoDBService.SelectedProfile = null;
             DynamoDBService.GetUserProfile((status, profile) => { });
             Assert.Equal(LoadingStatus.LOADING, DynamoDBService.ProfileStatus);
