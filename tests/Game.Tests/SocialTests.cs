@@ -401,6 +401,7 @@ namespace Game.Tests
             Assert.False(theirs.IsMe);
             WaitFor(() => theirs.LoadStatus == LoadingStatus.SUCCESS && theirs.Connection != null);
             Assert.Equal(other.user_id, theirs.UserProfile.user_id);
+            WaitFor(() => theirs.ProfileStatusList.Count > 0);
             theirs.PortfolioDressupCommand.Execute(string.Empty);
             theirs.UpdatePortfolioElement(theirs.PorfolioList);
             var entry = theirs.PortfolioElementList.Single();
