@@ -744,7 +744,7 @@ namespace EvdaFen.Net.Datamodel
 		public const int RetryCount = 3;
 		
 		// static
-		private static MD5 md5;
+		[ThreadStatic] private static MD5 md5;
 		private static List<DataModelRequest> requestQueue = new List<DataModelRequest>();
 		private static Dictionary<string, DataMatrix> requestCache = new Dictionary<string, DataMatrix>();
 		

@@ -1,0 +1,165 @@
+// Tests of the developers' debugger components (job 32): DebugComponent's context-menu items on the
+// databases the game makes (user.db by DatabaseManager, playerPrefs.db by the preferences).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Debugging;
+using EvdaFen.IO;
+using SQLite;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class DevToolsTests
+    {
+        /// <summary>A fresh data folder with the user.db the game makes on its first start.</summary>
+        static string NewUserDb()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "devtools-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
+            StoragePath.Instantiate();
+            if (!EvdaFen.Threading.UIThreadDispatcher.Instantiated)
+                EvdaFen.Threading.UIThreadDispatcher.Instantiate();
+            if (!EvdaFen.ApplicationDetails.Has(ApplicationSkin.Evnenor))
+                EvdaFen.ApplicationDetails.Add(ApplicationSkin.Evnenor, new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" });
+            EvdaFen.ApplicationDetails.CurrentSkin = ApplicationSkin.Evnenor;
+            string userDb = StoragePath.Instance.GetSecureDocumentPath("user.db");
+            new DatabaseManager().CreateUserDb(userDb);
+            return userDb;
+        }
+
+        /// <summary>Every table of the file (less SQLite's own) with its rows, as text.</summary>
+        static Dictionary<string, List<string>> Dump(string path)
+        {
+            using (var conn = new SQLiteConnection(path, false))
+                return conn.Query("SELECT name FROM sqlite_master WHERE type='table' AND name<>'sqlite_sequence'")
+                    .Select(t => t[0].ToString())
+                    .ToDictionary(t => t, t => conn.Query("SELECT * FROM \"" + t + "\"")
+                        .Select(r => string.Join("|", r.Select(c => c == null ? "" : Convert.ToString(c, System.Globalization.CultureInfo.InvariantCulture))))
+                        .OrderBy(r => r, StringComparer.Ordinal).ToList());
+        }
+
+        static DebugComponent Debugger()
+        {
+            return new GameObject("DebugComponent").AddComponent<DebugComponent>();
+        }
+
+        [Fact]
+        public void DatabaseOpsClonesTheUserDbTheGameMade()
+        {
+            string userDb = NewUserDb();
+            Dictionary<string, List<string>> made = Dump(userDb);
+            Assert.Contains("user_data", made.Keys);
+            Assert.NotEmpty(made["user_data"]);
+
+            Debugger().DBOps();
+
+            Dictionary<string, List<string>> clone = Dump(StoragePath.Instance.GetSecureDocumentPath("user-clone.db"));
+            Assert.Equal(made.Keys.OrderBy(k => k), clone.Keys.OrderBy(k => k));
+            foreach (string table in made.Keys)
+                Assert.Equal(made[table], clone[table]);
+        }
+
+        // Database Ops: rows go over in INSERTs of at most 500 rows, text keeps its quotes, and a
+        // second run rebuilds the clone from an empty file.
+        [Fact]
+        public void DatabaseOpsCarriesEveryBatchAndQuotedTextAndRunsAgain()
+        {
+            string userDb = NewUserDb();
+            using (var conn = new SQLiteConnection(userDb, false))
+            {
+                conn.BeginTransaction();
+                for (int i = 0; i < 1203; i++)
+                    conn.Execute("INSERT INTO user_config (key, value) VALUES (?, ?)", "dev's key " + i, "it's " + i);
+                conn.Commit();
+            }
+            DebugComponent debugger = Debugger();
+            debugger.DBOps();
+            debugger.DBOps();
+
+            string clonePath = StoragePath.Instance.GetSecureDocumentPath("user-clone.db");
+            Assert.Equal(Dump(userDb)["user_config"], Dump(clonePath)["user_config"]);
+            using (var clone = new SQLiteConnection(clonePath, false))
+            {
+                Assert.Equal(1203, clone.ExecuteScalar<int>("SELECT count(*) FROM user_config WHERE key LIKE 'dev''s key %'"));
+                Assert.Equal("it's 1202", clone.ExecuteScalar<string>("SELECT value FROM user_config WHERE key = ?", "dev's key 1202"));
+            }
+        }
+
+        /// <summary>The game's preferences file with a few keys, copied to the name the repair reads.</summary>
+        static string BrokenPrefsCopy(bool damage)
+        {
+            NewUserDb();
+            string prefs = StoragePath.Instance.GetSecureDocumentPath("playerPrefs.db");
+            var db = new PreferencesDB();
+            db.OpenOrCreate(prefs);
+            for (int i = 0; i < 20; i++)
+                db.SetString("key" + i, "value " + i);
+            db.Close();
+            string broken = StoragePath.Instance.GetSecureDocumentPath("playerPrefs-broken.db");
+            File.Copy(prefs, broken);
+            if (damage)
+            {
+                // A page that the file counts but no table uses, as an interrupted write leaves it:
+                // the integrity check fails while every row still reads.
+                using (var f = new FileStream(broken, FileMode.Open))
+                {
+                    var size = new byte[4];
+                    f.Position = 28;
+                    f.ReadExactly(size, 0, 4);
+                    int pages = (size[0] << 24) | (size[1] << 16) | (size[2] << 8) | size[3];
+                    f.Position = 28;
+                    f.Write(new[] { (byte)((pages + 1) >> 24), (byte)((pages + 1) >> 16), (byte)((pages + 1) >> 8), (byte)(pages + 1) }, 0, 4);
+                    f.Position = (long)pages * (f.Length / pages);
+                    f.Write(new byte[f.Length / pages], 0, (int)(f.Length / pages));
+                }
+            }
+            return prefs;
+        }
+
+        // Test repair database: a damaged preferences file has its rows salvaged into
+        // playerPrefs-fix.db; a sound one is left alone.
+        [Fact]
+        public void RepairSalvagesTheRowsOfADamagedPreferencesFile()
+        {
+            string prefs = BrokenPrefsCopy(damage: true);
+            string broken = StoragePath.Instance.GetSecureDocumentPath("playerPrefs-broken.db");
+            using (var conn = new SQLiteConnection(broken, false))
+                Assert.NotEqual("ok", conn.Query("PRAGMA integrity_check")[0][0]);
+
+            Debugger().TestRepairDatabase();
+
+            string fix = StoragePath.Instance.GetSecureDocumentPath("playerPrefs-fix.db");
+            Assert.True(File.Exists(fix));
+            Assert.Equal(Dump(prefs)["prefs_key_value"], Dump(fix)["prefs_key_value"]);
+            Assert.Contains("key7|value 7", Dump(fix)["prefs_key_value"]);
+            using (var conn = new SQLiteConnection(fix, false))
+                Assert.Equal("ok", conn.Query("PRAGMA integrity_check")[0][0]);
+        }
+
+        [Fact]
+        public void RepairLeavesASoundPreferencesFileAlone()
+        {
+            BrokenPrefsCopy(damage: false);
+            Debugger().TestRepairDatabase();
+            Assert.False(File.Exists(StoragePath.Instance.GetSecureDocumentPath("playerPrefs-fix.db")));
+        }
+
+        // Test stats logging: the statistics requests are signed from the debugger's worker threads
+        // at once; each thread's signature is the one a lone call gives.
+        [Fact]
+        public void RequestSignaturesFromManyThreadsAtOnceMatchALoneCall()
+        {
+            string[] texts = Enumerable.Range(0, 64).Select(i => "action=stat&level=" + i).ToArray();
+            string[] lone = texts.Select(EvdaFen.Net.Datamodel.DataModelRequest.Md5Hash).ToArray();
+            var together = new string[texts.Length];
+            Parallel.For(0, texts.Length * 20, new ParallelOptions { MaxDegreeOfParallelism = 8 },
+                i => together[i % texts.Length] = EvdaFen.Net.Datamodel.DataModelRequest.Md5Hash(texts[i % texts.Length]));
+            Assert.Equal(lone, together);
+        }
+    }
+}
