@@ -1,7 +1,8 @@
 // The start: does the engine player's part and no more. It builds the boot scene (the objects and
 // components that the game's first scene holds, AppDelegate first), runs the frame loop, prints the
 // log, and reads typed lines that stand in for the screen and the touches:
-//   tree | click PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | frames N | quit
+//   tree | click PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE
+//   | inspect PATH | frames N | quit
 using System;
 using System.IO;
 using System.Linq;
@@ -38,7 +39,9 @@ namespace Player
                         case "type": Report(NGUIHost.Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""), line); RunFrames(2); break;
                         case "add": Add(parts[1], parts[2]); RunFrames(2); break;
                         case "menu": Menu(Find(parts[1]), parts[2]); RunFrames(2); break;
-                        default: Console.WriteLine("commands: tree | click PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | frames N | quit"); break;
+                        case "set": SetField(Find(parts[1]), parts[2]); RunFrames(2); break;
+                        case "inspect": Inspect(Find(parts[1])); break;
+                        default: Console.WriteLine("commands: tree | click PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE | inspect PATH | frames N | quit"); break;
                     }
                 }
                 catch (Exception e) { Console.WriteLine("player: " + e.Message); }
@@ -299,6 +302,45 @@ namespace Player
                 foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
                     if (m.GetCustomAttributes<ContextMenu>().Any(a => a.menuItem == item)) { Console.WriteLine("player: menu " + item); m.Invoke(c, BindingFlags.DoNotWrapExceptions, null, null, null); return; }
             throw new ArgumentException("no menu item " + item);
+        }
+
+        /// <summary>
+        /// A public field of a component of the object given a value, as the editor's inspector
+        /// does (the developers' testers take their settings and actions there): text, numbers,
+        /// booleans, enum names, or for an asset field a Resources path.
+        /// </summary>
+        static void SetField(GameObject go, string rest)
+        {
+            string[] a = rest.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            Component c = go.GetComponents(typeof(MonoBehaviour)).FirstOrDefault(x => x.GetType().Name == a[0] || x.GetType().FullName == a[0]);
+            FieldInfo f = c == null ? null : c.GetType().GetField(a[1], BindingFlags.Public | BindingFlags.Instance);
+            if (f == null) throw new ArgumentException("no field " + a[1] + " on " + a[0]);
+            string text = a.Length > 2 ? a[2] : "";
+            Type t = f.FieldType;
+            object value = t == typeof(string) ? text
+                : t.IsEnum ? Enum.Parse(t, text)
+                : typeof(UnityEngine.Object).IsAssignableFrom(t) ? Resources.Load(text, t)
+                : Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture);
+            f.SetValue(c, value);
+            Console.WriteLine("player: " + a[0] + "." + a[1] + " = " + Show(value));
+        }
+
+        /// <summary>The public fields of the object's components, as the editor's inspector shows them.</summary>
+        static void Inspect(GameObject go)
+        {
+            foreach (Component c in go.GetComponents(typeof(MonoBehaviour)))
+            {
+                Console.WriteLine(c.GetType().FullName);
+                foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+                    Console.WriteLine("  " + f.Name + " = " + Show(f.GetValue(c)));
+            }
+        }
+
+        static string Show(object value)
+        {
+            if (value is Array array) return "[" + string.Join(", ", array.Cast<object>().Select(Show)) + "]";
+            if (value == null || (value is UnityEngine.Object o && o == null)) return "null";
+            return value is UnityEngine.Object named ? named.name : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         static void Report(bool handled, string line)
