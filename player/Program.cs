@@ -307,7 +307,8 @@ namespace Player
         /// <summary>
         /// A public field of a component of the object given a value, as the editor's inspector
         /// does (the developers' testers take their settings and actions there): text, numbers,
-        /// booleans, enum names, or for an asset field a Resources path.
+        /// booleans, enum names, or for an asset field a Resources path (for a material field not
+        /// there, a new material with the shader of that name, as the editor's Create > Material).
         /// </summary>
         static void SetField(GameObject go, string rest)
         {
@@ -319,7 +320,7 @@ namespace Player
             Type t = f.FieldType;
             object value = t == typeof(string) ? text
                 : t.IsEnum ? Enum.Parse(t, text)
-                : typeof(UnityEngine.Object).IsAssignableFrom(t) ? Resources.Load(text, t)
+                : typeof(UnityEngine.Object).IsAssignableFrom(t) ? Resources.Load(text, t) ?? (t == typeof(Material) ? new Material(Shader.Find(text)) : null)
                 : Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture);
             f.SetValue(c, value);
             Console.WriteLine("player: " + a[0] + "." + a[1] + " = " + Show(value));
