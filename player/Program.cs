@@ -306,9 +306,7 @@ namespace Player
 
         /// <summary>
         /// A public field of a component of the object given a value, as the editor's inspector
-        /// does (the developers' testers take their settings and actions there): text, numbers,
-        /// booleans, enum names, or for an asset field a Resources path (for a material field not
-        /// there, a new material with the shader of that name, as the editor's Create > Material).
+        /// does (the developers' testers take their settings and actions there).
         /// </summary>
         static void SetField(GameObject go, string rest)
         {
@@ -316,14 +314,33 @@ namespace Player
             Component c = go.GetComponents(typeof(MonoBehaviour)).FirstOrDefault(x => x.GetType().Name == a[0] || x.GetType().FullName == a[0]);
             FieldInfo f = c == null ? null : c.GetType().GetField(a[1], BindingFlags.Public | BindingFlags.Instance);
             if (f == null) throw new ArgumentException("no field " + a[1] + " on " + a[0]);
-            string text = a.Length > 2 ? a[2] : "";
-            Type t = f.FieldType;
-            object value = t == typeof(string) ? text
-                : t.IsEnum ? Enum.Parse(t, text)
-                : typeof(UnityEngine.Object).IsAssignableFrom(t) ? Resources.Load(text, t) ?? (t == typeof(Material) ? new Material(Shader.Find(text)) : null)
-                : Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture);
+            object value = Value(a.Length > 2 ? a[2] : "", f.FieldType);
             f.SetValue(c, value);
             Console.WriteLine("player: " + a[0] + "." + a[1] + " = " + Show(value));
+        }
+
+        /// <summary>
+        /// A typed value: text, numbers, booleans, enum names, arrays as comma lists; for an object
+        /// or component field the scene object at that path, else the asset at that Resources path
+        /// (for a material not there, a new material with the shader of that name, as the editor's
+        /// Create > Material).
+        /// </summary>
+        static object Value(string text, Type t)
+        {
+            if (t == typeof(string)) return text;
+            if (t.IsEnum) return Enum.Parse(t, text);
+            if (t.IsArray)
+            {
+                string[] items = text.Length == 0 ? new string[0] : text.Split(',');
+                Array array = Array.CreateInstance(t.GetElementType(), items.Length);
+                for (int i = 0; i < items.Length; i++) array.SetValue(Value(items[i], t.GetElementType()), i);
+                return array;
+            }
+            if (!typeof(UnityEngine.Object).IsAssignableFrom(t)) return Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture);
+            GameObject go = EngineHost.RootObjects.Any(r => r.name == text.Split('/')[0]) ? Find(text) : null;
+            if (go != null && t == typeof(GameObject)) return go;
+            if (go != null && typeof(Component).IsAssignableFrom(t)) return go.GetComponent(t);
+            return Resources.Load(text, t) ?? (t == typeof(Material) ? new Material(Shader.Find(text)) : null);
         }
 
         /// <summary>The public fields of the object's components, as the editor's inspector shows them.</summary>
