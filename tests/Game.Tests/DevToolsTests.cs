@@ -4,9 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Debugging;
 using EvdaFen.IO;
+using EvdaFen.Threading;
 using SQLite;
 using UnityEngine;
 using Xunit;
@@ -160,6 +162,73 @@ namespace Game.Tests
             Parallel.For(0, texts.Length * 20, new ParallelOptions { MaxDegreeOfParallelism = 8 },
                 i => together[i % texts.Length] = EvdaFen.Net.Datamodel.DataModelRequest.Md5Hash(texts[i % texts.Length]));
             Assert.Equal(lone, together);
+        }
+
+        static void RunFramesUntil(Func<bool> condition, int seconds = 20)
+        {
+            var until = DateTime.Now.AddSeconds(seconds);
+            while (!condition() && DateTime.Now < until)
+            {
+                EngineHost.RunFrame(0.02f);
+                Thread.Sleep(20);
+            }
+            Assert.True(condition());
+        }
+
+        // BundleUpdateServiceTester with its debugger on one object, driven by its inspector
+        // switches as a developer does: each switch acts once, Tag is a comma list, the ready text
+        // names the tags; the debugger follows the tester's service.
+        [Fact]
+        public void BundleTesterChecksAndDownloadsTheTaggedBundlesAndTheDebuggerFollows()
+        {
+            GameServerStandIn.GameServer server = TestServer.Instance;
+            string bundles = server.BundleFolder;
+            server.BundleFolder = Directory.CreateTempSubdirectory("devtools-bundles-").FullName;
+            try
+            {
+                foreach (string name in new[] { "dev_a", "dev_b", "dev_c" })
+                    using (var zip = new Ionic.Zip.ZipFile())
+                    {
+                        zip.AddEntry(name + "/info.txt", "bundle " + name);
+                        zip.Save(Path.Combine(server.BundleFolder, name + ".zip"));
+                    }
+                NewUserDb();
+                Preferences.Instantiate(StoragePath.Instance, EvdaFen.ApplicationDetails.CurrentDetails);
+                FileRequestManager.Instantiate(StoragePath.Instance, PlatformFileUtilities.Instantiate());
+                EvdaFen.WebService.ParallelBundleUpdateServiceThreadManager.Instantiate();
+                if (UnityEngine.Object.FindObjectOfType<UIThreadDispatcherRunner>() == null)
+                    new GameObject("Dispatcher").AddComponent<UIThreadDispatcherRunner>();
+
+                var go = new GameObject("BundleTester");
+                var tester = go.AddComponent<BundleUpdateServiceTester>();
+                var debugger = go.AddComponent<BundleUpdateServiceDebugger>();
+                tester.BundleUpdateServiceDmName = "DevTools_UpdateService";
+                tester.Tag = "dev_a,dev_b";
+                debugger.Tag = "dev_a";
+                tester.Setup = true;
+                RunFramesUntil(() => debugger.BundleUpdateService != null && debugger.BundleUpdateService.IsSetupComplete);
+                Assert.False(tester.Setup);
+
+                tester.CheckForUpdate = true;
+                RunFramesUntil(() => tester.Results != null && tester.Results.Contains("dev_b"));
+                Assert.Equal("dev_a,dev_b is not ready", tester.IsBundleReady);
+                Assert.Contains("dev_c", tester.Results);
+
+                tester.DownloadUpdate = true;
+                RunFramesUntil(() => tester.IsBundleReady == "dev_a,dev_b is ready");
+                RunFramesUntil(() => debugger.IsTagReady == "Yes");
+                Assert.Equal("bundle dev_b", File.ReadAllText(StoragePath.Instance.GetStreamingAssetsPath("dev_b/info.txt")));
+                Assert.False(File.Exists(StoragePath.Instance.GetStreamingAssetsPath("dev_c/info.txt")));
+
+                tester.Tag = "dev_c";
+                tester.CheckTag = true;
+                RunFramesUntil(() => tester.IsBundleReady == "dev_c is not ready");
+                UnityEngine.Object.Destroy(go);
+            }
+            finally
+            {
+                server.BundleFolder = bundles;
+            }
         }
     }
 }
