@@ -541,7 +541,7 @@ namespace Debugging
 					
 					File.Delete(target);
 					
-					string URL = "http://assets.example:10001/Download/omg/bundles/2.40/06d2a142/item-thumbnails-2x-14.bun";
+					string URL = EvdaFen.Net.HttpRequest.ServerUrl + "bundles/2.40/06d2a142/item-thumbnails-2x-14.bun";
 					
 					var fd = FileDownloaderFactory.Create(URL,target,false);
 					
@@ -549,12 +549,12 @@ namespace Debugging
 						Debug.Log("Exception happened in downloading the file:" + arg2.Message);
 					};
 					fd.OnComplete += (IFileDownloader obj) => {
-						System.Threading.Monitor.Pulse(o);
+						lock(o) System.Threading.Monitor.Pulse(o);
 					};
 					
 					fd.Download();
 					
-					System.Threading.Monitor.Wait(o);
+					lock(o) if(fd.State > EvdaFen.Net.FileDownloader.States.Idle && fd.State < EvdaFen.Net.FileDownloader.States.Complete) System.Threading.Monitor.Wait(o);
 
 					while(fd.State != EvdaFen.Net.FileDownloader.States.Complete &&
 						fd.State != EvdaFen.Net.FileDownloader.States.Failed &&
@@ -585,7 +585,7 @@ namespace Debugging
 					File.Delete(target);
 				}
 					
-				string URL = "http://assets.example:10001/Download/omg/bundles/2.40/06d2a142/" + filename;
+				string URL = EvdaFen.Net.HttpRequest.ServerUrl + "bundles/2.40/06d2a142/" + filename;
 				
 				var fd = FileDownloaderFactory.Create(URL,target,false);
 				
@@ -725,7 +725,7 @@ namespace Debugging
 				var tguy = Path.GetFileName(bundleFiles[i]);
 				STP.QueueWorkItem(()=>{
 					var destdirfn = "TestDownload/" + tguy;
-					var thisURL = "http://assets.example:10001/Download/omg/bundles/2.40/06d2a142/" + tguy;
+					var thisURL = EvdaFen.Net.HttpRequest.ServerUrl + "bundles/2.40/06d2a142/" + tguy;
 					DownloadUrl(thisURL,destdirfn);
 				});
 			}
