@@ -164,6 +164,46 @@ namespace Game.Tests
             Assert.Equal(lone, together);
         }
 
+        // Test FileDownloader (Threaded): the bundle file comes from the server address in the
+        // setting into TestDownload/, and the worker's wait ends with the download.
+        [Fact]
+        public void FileDownloaderTestsFetchTheBundleFileFromTheServer()
+        {
+            GameServerStandIn.GameServer server = TestServer.Instance;
+            string bundles = server.BundleFolder;
+            string cwd = Directory.GetCurrentDirectory();
+            server.BundleFolder = Directory.CreateTempSubdirectory("devtools-bundles-").FullName;
+            var logged = new List<string>();
+            Application.LogCallback log = (text, stack, type) => { lock (logged) logged.Add(type + ":" + text); };
+            Application.logMessageReceivedThreaded += log;
+            try
+            {
+                byte[] bun = Enumerable.Range(0, 200000).Select(i => (byte)(i * 7)).ToArray();
+                File.WriteAllBytes(Path.Combine(server.BundleFolder, "item-thumbnails-2x-14.bun"), bun);
+                File.WriteAllBytes(Path.Combine(server.BundleFolder, "dev.bun"), bun.Take(5000).ToArray());
+                NewUserDb();
+                Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("devtools-cwd-").FullName);
+                Directory.CreateDirectory("TestDownload");
+                DebugComponent debugger = Debugger();
+                debugger.LoopCount = 1;
+
+                debugger.TestDownloaderThreaded();
+                RunFramesUntil(() => { lock (logged) return logged.Contains("Log:Done:Complete"); });
+                Assert.Equal(bun, File.ReadAllBytes("TestDownload/item-thumbnails-2x-14.bun"));
+
+                debugger.filename = "dev.bun";
+                debugger.TestDownloader();
+                Assert.Equal(bun.Take(5000), File.ReadAllBytes("TestDownload/dev.bun"));
+                lock (logged) Assert.DoesNotContain(logged, l => l.StartsWith("Exception:"));
+            }
+            finally
+            {
+                Application.logMessageReceivedThreaded -= log;
+                Directory.SetCurrentDirectory(cwd);
+                server.BundleFolder = bundles;
+            }
+        }
+
         static void RunFramesUntil(Func<bool> condition, int seconds = 20)
         {
             var until = DateTime.Now.AddSeconds(seconds);
