@@ -254,7 +254,7 @@ public class HttpTester : MonoBehaviour
         path = "http://ugc.evdafen.com/omg/contest_acp/20723/user_1035_.jpg";
         path = "http://bundles.evdafen.com/omg/bundles/2.63/05a4d1b0/animation-1.bun";
         // Only this last URL is used.
-        path = "http://acp.evdafen.com:10001/Download/omg/bundles/2.99/e26a7604/animation-1.bun";
+        path = EvdaFen.Net.HttpRequest.ServerUrl + "bundles/2.99/e26a7604/animation-1.bun";
 
         MemoryStream ms = new MemoryStream();
         bool TraceBreak = false;
@@ -333,14 +333,14 @@ public class HttpTester : MonoBehaviour
         for (int i = 1; i <= 8; i++)
         {
             string DynFile = "animation-" + i + ".bun";
-            path = "http://bundles.evdafen.com/omg/bundles/2.63/05a4d1b0/";
+            path = EvdaFen.Net.HttpRequest.ServerUrl + "bundles/2.63/05a4d1b0/";
             Paths.Add(path + DynFile);
         }
 
         for (int i = 1; i <= 6; i++)
         {
             string DynFile = "boutique-assetbundles-" + i + "-ggl.bun";
-            path = "http://bundles.evdafen.com/omg/bundles/2.63/05a4d1b0/";
+            path = EvdaFen.Net.HttpRequest.ServerUrl + "bundles/2.63/05a4d1b0/";
             Paths.Add(path + DynFile);
         }
         
@@ -415,7 +415,7 @@ public class HttpTester : MonoBehaviour
     {
         string path = "http://fractals.example/fractals/fractals/08/Fireworks.jpg";
         path = "http://ugc.evdafen.com/omg/contest_acp/20723/user_1035_.jpg";
-        path = "http://bundles.evdafen.com/omg/bundles/2.63/05a4d1b0/animation-1.bun";
+        path = EvdaFen.Net.HttpRequest.ServerUrl + "bundles/2.63/05a4d1b0/animation-1.bun";
 
         MemoryStream ms = new MemoryStream();
         bool TraceBreak = false;
@@ -502,14 +502,14 @@ public class HttpTester : MonoBehaviour
         for (int i = 1; i <= 8;i++)
         {
             string DynFile = "animation-" + i + ".bun";
-            path = "http://bundles.evdafen.com/omg/bundles/2.63/05a4d1b0/";
+            path = EvdaFen.Net.HttpRequest.ServerUrl + "bundles/2.63/05a4d1b0/";
             Paths.Add(path+DynFile);
         }
 
         for (int i = 1; i <= 6; i++)
         {
             string DynFile = "boutique-assetbundles-"+i+"-ggl.bun";
-            path = "http://bundles.evdafen.com/omg/bundles/2.63/05a4d1b0/";
+            path = EvdaFen.Net.HttpRequest.ServerUrl + "bundles/2.63/05a4d1b0/";
             Paths.Add(path + DynFile);
         }
 
@@ -601,7 +601,7 @@ public class HttpTester : MonoBehaviour
     {
         string path = String.Empty;
 
-        path = "http://bundles.evdafen.com/omg/bundles/2.63/05a4d1b0/animation-1.bun";
+        path = EvdaFen.Net.HttpRequest.ServerUrl + "bundles/2.63/05a4d1b0/animation-1.bun";
 
         MemoryStream ms = new MemoryStream();
 
@@ -638,7 +638,7 @@ public class HttpTester : MonoBehaviour
     {
         string path = String.Empty;
 
-        path = "http://bundles.evdafen.com/omg/bundles/2.63/05a4d1b0/animation-1.bun";
+        path = EvdaFen.Net.HttpRequest.ServerUrl + "bundles/2.63/05a4d1b0/animation-1.bun";
 
         MemoryStream ms = new MemoryStream();
 
