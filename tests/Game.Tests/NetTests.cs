@@ -14,6 +14,7 @@ using EvdaFen.Threading;
 using EvdaFen.WebService;
 using GameServerStandIn;
 using Ionic.Zip;
+using SellaZo.Services;
 using UnityEngine;
 using Xunit;
 
@@ -253,6 +254,86 @@ namespace Game.Tests
             var again = CheckedService(true).nbus;
             Assert.Equal(gets, BundleGets());
             Assert.True(again.IsBundleDownloadedByTag("room_b"));
+        }
+
+        /// <summary>The loading screen's part: it asks for the update check once setup is done.</summary>
+        class LoadingScreen : IOmgBundleUpdateServiceCallback
+        {
+            public OmgBundleUpdateService Service;
+            public readonly List<string> Calls = new List<string>();
+            public readonly List<float> DownloadProgress = new List<float>();
+            public void OnSetupStart() { Calls.Add("SetupStart"); }
+            public void OnSetupFailure() { Calls.Add("SetupFailure"); }
+            public void OnSetupComplete() { Calls.Add("SetupComplete"); Service.TryCheckForUpdate(); }
+            public void OnSetupUpdateProcess(float process) { }
+            public void OnCheckForUpdateStart() { Calls.Add("CheckStart"); }
+            public void OnCheckForUpdateFailure() { Calls.Add("CheckFailure"); }
+            public void OnCheckForUpdateComplete() { Calls.Add("CheckComplete"); }
+            public void OnCheckForUpdateProcess(float process) { }
+            public void OnInitialDownloadStart() { Calls.Add("DownloadStart"); }
+            public void OnInitialDownloadFailure() { Calls.Add("DownloadFailure"); }
+            public void OnInitialDownloadComplete() { Calls.Add("DownloadComplete"); }
+            public void OnInitialDownloadProcess(float process) { DownloadProgress.Add(process); }
+            public void OnNotEnoughContentToProceedAndNoInternetConnection() { Calls.Add("NoContentNoInternet"); }
+            public void OnEnterGame() { Calls.Add("EnterGame"); }
+        }
+
+        static OmgBundleUpdateService StartGameBundleService(LoadingScreen screen)
+        {
+            BundleUpdateService.Reset<ParallelBundleUpdateService>();
+            screen.Service = new OmgBundleUpdateService();
+            screen.Service.Init();
+            screen.Service.SetupBundleUpdateService(screen);
+            return screen.Service;
+        }
+
+        // Job 27 from the game's side, as the loading screen drives it: setup, check, initial
+        // download with progress. A bundle that fails to extract keeps the player out; at the next
+        // start only that bundle is fetched again, and the player enters the game.
+        [Fact]
+        public void GameBundleServiceDownloadsInitialBundlesBeforeEnteringTheGame()
+        {
+            foreach (var old in Directory.GetFiles(Server.BundleFolder)) File.Delete(old);
+            using (var zip = new ZipFile())
+            {
+                // art that does not compress, so the download takes a while and the loading screen sees it run
+                var art = new byte[4 << 20];
+                new System.Random(1).NextBytes(art);
+                zip.AddEntry("hall_a/door.txt", "door A");
+                zip.AddEntry("hall_a/wall.png", art);
+                zip.Save(Path.Combine(Server.BundleFolder, "hall_a.zip"));
+            }
+            File.WriteAllText(Path.Combine(Server.BundleFolder, "hall_b.zip"), "not a zip");
+            SetUpStorage();
+            foreach (var name in new[] { "hall_a/door.txt", "hall_b/door.txt" })
+                DeleteFile(StoragePath.Instance.GetStreamingAssetsPath(name));
+            BundleUpdateService.ClearHistory<ParallelBundleUpdateService>();
+            HttpRequest.Init();
+            // The progress is recomputed on every change, so the loading screen sees the download start.
+            BundleDownloadProgress.UpdateTimeoutInMilliseconds = 0;
+            try
+            {
+                var first = new LoadingScreen();
+                StartGameBundleService(first);
+                WaitFor(() => first.Calls.Contains("DownloadFailure") && first.DownloadProgress.Count > 0);
+                Assert.Equal(new[] { "SetupStart", "SetupComplete", "CheckStart", "CheckComplete", "DownloadStart", "DownloadFailure" }, first.Calls.Distinct().ToArray());
+                Assert.Equal("door A", File.ReadAllText(FileRequestManager.FilePath("hall_a/door.txt")));
+                Assert.All(first.DownloadProgress, p => Assert.InRange(p, 0f, 1f));
+                Assert.Contains(first.DownloadProgress, p => p > 0f && p < 1f);
+
+                WriteBundle("hall_b.zip", "hall_b/door.txt", "door B");
+                int calls = Server.WithState(() => Server.Log.Count);
+                var second = new LoadingScreen();
+                var service = StartGameBundleService(second);
+                WaitFor(() => second.Calls.Contains("EnterGame"));
+                Assert.Equal("door B", File.ReadAllText(FileRequestManager.FilePath("hall_b/door.txt")));
+                Assert.True(service.IsBundleExist("hall_a") && service.IsBundleExist("hall_b"));
+                Assert.Equal(new[] { "GET bundles/hall_b.zip" }, Server.WithState(() => Server.Log.Skip(calls).Where(l => l.StartsWith("GET bundles/")).ToArray()));
+            }
+            finally
+            {
+                BundleDownloadProgress.UpdateTimeoutInMilliseconds = 1000;
+            }
         }
     }
 }
