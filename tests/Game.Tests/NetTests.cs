@@ -256,6 +256,25 @@ namespace Game.Tests
             Assert.True(again.IsBundleDownloadedByTag("room_b"));
         }
 
+        // Bundle queue priority: bundles wait in the order they were queued, but one with a higher
+        // priority in the packing list goes ahead of them.
+        [Fact]
+        public void BundleQueueServesHigherPriorityFirst()
+        {
+            foreach (var old in Directory.GetFiles(Server.BundleFolder)) File.Delete(old);
+            foreach (var name in new[] { "shelf_a", "shelf_b", "shelf_c" })
+                WriteBundle(name + ".zip", name + "/label.txt", name);
+            SetUpStorage();
+            BundleUpdateService.ClearHistory<ParallelBundleUpdateService>();
+            var service = CheckedService();
+            foreach (var name in new[] { "shelf_c.zip", "shelf_a.zip", "shelf_b.zip" })
+                service.EnqueueBundleFile(name, false);
+            Assert.Equal(new[] { "shelf_c.zip", "shelf_a.zip", "shelf_b.zip" }, service.GetQueuedBundleFiles().Select(f => f.Name).ToArray());
+
+            BundleUpdateInfo.GetOrCreate(service, "general", null).GetBundleInfo("shelf_b.zip").Priority = 2;
+            Assert.Equal(new[] { "shelf_b.zip", "shelf_c.zip", "shelf_a.zip" }, service.GetQueuedBundleFiles().Select(f => f.Name).ToArray());
+        }
+
         /// <summary>The loading screen's part: it asks for the update check once setup is done.</summary>
         class LoadingScreen : IOmgBundleUpdateServiceCallback
         {
