@@ -216,6 +216,10 @@ namespace Player
             furnitureList.CollectionView.CellPrefab = cell;
             // The character list's cells are character views, each standing for one character in the boutique.
             Resources.Load<CharacterListView>("Views/World/Characters/CharacterListView").CollectionView.CellPrefab = ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>();
+            // The status bar makes its download progress view from its own prefab when it binds; its prefab holds none.
+            var statusBar = Resources.Load<SellaZo.Models.Document.UI.MainMenuView>("Views/UI/VIPMainMenuView").StatusBarView;
+            UnityEngine.Object.DestroyImmediate(statusBar.DownloadProgress.gameObject);
+            statusBar.DownloadProgress = null;
         }
 
         /// <summary>
@@ -330,6 +334,8 @@ namespace Player
             var sb = new StringBuilder(new string(' ', depth * 2)).Append(t.name);
             UILabel label = t.GetComponent<UILabel>();
             if (label != null) sb.Append(" \"").Append(label.text).Append('"');
+            UIToggle toggle = t.GetComponent<UIToggle>();
+            if (toggle != null) sb.Append(toggle.value ? " [on]" : " [off]");
             Console.WriteLine(sb.ToString());
             for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), depth + 1);
         }

@@ -38,6 +38,7 @@ namespace Cirrious.MvvmCross.Binding.Unity
             }
             registry.RegisterPropertyInfoBindingFactory(typeof(MvxUIInputTextTargetBinding), typeof(UIInput), "value");
             registry.RegisterPropertyInfoBindingFactory(typeof(MvxUIProgressBarValueTargetBinding), typeof(UIProgressBar), "value");
+            registry.RegisterPropertyInfoBindingFactory(typeof(MvxUIToggleValueTargetBinding), typeof(UIToggle), "value");
 
             base.FillTargetFactories(registry);
         }
