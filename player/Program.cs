@@ -190,6 +190,10 @@ namespace Player
                 controller.TileController = Child<TileController>(go, "TileController");
                 controller.AssetSolvavoService = Child<SellaZo.Services.AssetSolvavoService>(go, "AssetSolvavoService");
                 controller.OrthographicCameraSetup = Child<OrthographicCameraSetup>(go, "OrthographicCameraSetup");
+                // The dialog and dressing room camera, with the root the characters stand under.
+                controller.OrthographicCameraSetup.Camera = Child<Camera>(controller.OrthographicCameraSetup.gameObject, "Camera");
+                controller.OrthographicCameraSetup.CharacterRoot = new GameObject("CharacterRoot").transform;
+                controller.OrthographicCameraSetup.CharacterRoot.parent = controller.OrthographicCameraSetup.transform;
             });
             NewObject("SpawnPool (Asset)", "PathologicalGames.SpawnPool, Stubs", "Untagged");
             NewObject("SpawnPool (Baked)", "PathologicalGames.SpawnPool, Stubs", "Untagged");
