@@ -193,6 +193,10 @@ namespace Player
                 controller.TileController = Child<TileController>(go, "TileController");
                 controller.AssetSolvavoService = Child<SellaZo.Services.AssetSolvavoService>(go, "AssetSolvavoService");
                 controller.OrthographicCameraSetup = Child<OrthographicCameraSetup>(go, "OrthographicCameraSetup");
+                // The dialog and dressing room camera, with the root the characters stand under.
+                controller.OrthographicCameraSetup.Camera = Child<Camera>(controller.OrthographicCameraSetup.gameObject, "Camera");
+                controller.OrthographicCameraSetup.CharacterRoot = new GameObject("CharacterRoot").transform;
+                controller.OrthographicCameraSetup.CharacterRoot.parent = controller.OrthographicCameraSetup.transform;
             });
             NewObject("SpawnPool (Asset)", "PathologicalGames.SpawnPool, Stubs", "Untagged");
             NewObject("SpawnPool (Baked)", "PathologicalGames.SpawnPool, Stubs", "Untagged");
@@ -220,6 +224,10 @@ namespace Player
             // The character list's cells are character views, each standing for one character in the boutique.
             Resources.Load<CharacterListView>("Views/World/Characters/CharacterListView").CollectionView.CellPrefab = ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>();
             AIPrefabs.Build();
+            // The status bar makes its download progress view from its own prefab when it binds; its prefab holds none.
+            var statusBar = Resources.Load<SellaZo.Models.Document.UI.MainMenuView>("Views/UI/VIPMainMenuView").StatusBarView;
+            UnityEngine.Object.DestroyImmediate(statusBar.DownloadProgress.gameObject);
+            statusBar.DownloadProgress = null;
         }
 
         /// <summary>
@@ -391,6 +399,8 @@ namespace Player
             var sb = new StringBuilder(new string(' ', depth * 2)).Append(t.name);
             UILabel label = t.GetComponent<UILabel>();
             if (label != null) sb.Append(" \"").Append(label.text).Append('"');
+            UIToggle toggle = t.GetComponent<UIToggle>();
+            if (toggle != null) sb.Append(toggle.value ? " [on]" : " [off]");
             Console.WriteLine(sb.ToString());
             for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), depth + 1);
         }
