@@ -23,10 +23,17 @@ namespace GameServerStandIn
         /// <summary>Friend requests and event notifications: selbetia_notification_id, request_from_id, request_to_id, state.</summary>
         public static readonly List<JObject> Notifications = new List<JObject>();
 
+        /// <summary>Apps in the cross promotion: apps_id first, state, can_download, app_name, app_short_form, priority, ios_path, android_path, kindle_path, last_update.</summary>
+        public static readonly List<JObject> CrossPromoApps = new List<JObject>();
+        /// <summary>Cross promotion quests: quest_id first, belong_app, target_app, quest_seq, next_quest_id, the slide and button JSON columns, last_update.</summary>
+        public static readonly List<JObject> CrossPromoQuests = new List<JObject>();
+
         /// <summary>User profiles by user_id (the profile's own field names, values as strings).</summary>
         public static readonly Dictionary<string, JObject> Profiles = new Dictionary<string, JObject>();
         /// <summary>Clubs: club_id, club_display_name, description, point, icon, member_limit, current_member, create_date.</summary>
         public static readonly List<JObject> Clubs = new List<JObject>();
+        /// <summary>Clubs founded so far: a club's id is never given again, even after it closes.</summary>
+        static int clubsFounded;
         /// <summary>Join requests waiting for the club's answer: club_id and user_id.</summary>
         public static readonly List<Tuple<string, string>> JoinRequests = new List<Tuple<string, string>>();
 
@@ -104,7 +111,21 @@ namespace GameServerStandIn
         {
             JObject profile;
             if (!Profiles.TryGetValue(userId, out profile))
+            {
+                // Every field the client reads, "none" where the player has set nothing yet.
                 Profiles[userId] = profile = new JObject { ["user_id"] = userId, ["user_display_name"] = "Player " + userId, ["club_id"] = "none", ["club_position"] = " " };
+                foreach (var field in new[] { "old_device_unique_id", "status_message", "facebook_id", "contact_info", "profile_picture_url", "club_title", "wearing_list",
+                    "wearing_assetid_list", "face_animation_asset_path", "body_animation_asset_path", "device_unique_id", "first_install_date", "best_sales_record",
+                    "best_fashion_ranking", "best_boutique_ranking", "best_makeup_ranking", "challenges_score", "staff_owned" })
+                    profile[field] = "none";
+                profile["user_level"] = "1";
+                profile["vip_level"] = profile["vip_point"] = "0";
+                profile["platform"] = profile["gameVersion"] = string.Empty;
+                profile["last_login_time"] = Now();
+            }
+            // The clubs the player has asked to join and not yet been answered.
+            var asked = JoinRequests.Where(r => r.Item2 == userId).Select(r => r.Item1).ToList();
+            profile["request_club_ids"] = asked.Count == 0 ? "none" : string.Join(",", asked);
             return profile;
         }
 
@@ -139,13 +160,17 @@ namespace GameServerStandIn
                     profile = Profile((Profiles.Count + 1).ToString());
                     profile["device_unique_id"] = Str(p["deviceUniqueId"]);
                 }
-                return profile.DeepClone();
+                profile["last_login_time"] = Now();
+                // The version of the player's client, which other clients check before showing the profile.
+                if (Str(p["gameVersion"]) != string.Empty) profile["gameVersion"] = Str(p["gameVersion"]);
+                return Profile(Str(profile["user_id"])).DeepClone();
             }, "parms");
             DomainModels.Actions[Club + "actionUpdateUserProfile_1"] = Act((server, args) =>
             {
                 var p = Parms(args);
                 var profile = Profile(Str(p["userId"]));
-                foreach (var field in p.Properties().Where(f => f.Name != "gameName" && f.Name != "platform" && f.Name != "gameVersion" && f.Name != "clubId" && f.Name != "clubPosition"))
+                // An empty value leaves the field as it is (the client blanks what one update does not change).
+                foreach (var field in p.Properties().Where(f => f.Name != "gameName" && f.Name != "platform" && f.Name != "gameVersion" && f.Name != "clubId" && f.Name != "clubPosition" && Str(f.Value) != string.Empty))
                     profile[ProfileField(field.Name)] = Str(field.Value);
                 return new JObject { ["success"] = "updated" };
             }, "parms");
@@ -163,7 +188,7 @@ namespace GameServerStandIn
                     return new JObject { ["fail"] = "You are already in a club." };
                 var club = new JObject
                 {
-                    ["club_id"] = "club" + (Clubs.Count + 1), ["club_display_name"] = Uri.EscapeDataString(name), ["description"] = "none", ["point"] = "0",
+                    ["club_id"] = "club" + (++clubsFounded), ["club_display_name"] = Uri.EscapeDataString(name), ["description"] = "none", ["point"] = "0",
                     ["icon"] = "0", ["member_limit"] = "20", ["current_member"] = "0", ["create_date"] = Now()
                 };
                 Clubs.Add(club);
@@ -248,16 +273,24 @@ namespace GameServerStandIn
             {
                 var club = FindClub(args["clubId"]);
                 if (club == null) return new JObject { ["fail"] = "no club" };
-                club["club_display_name"] = Str(args["clubName"]);
-                club["description"] = Str(args["clubDescription"]);
-                club["point"] = Str(args["clubPoint"]);
+                // An empty name or description leaves it as it is (the description editor sends no name).
+                if (Str(args["clubName"]) != string.Empty)
+                {
+                    var name = Uri.UnescapeDataString(Str(args["clubName"]));
+                    if (Clubs.Any(c => c != club && Uri.UnescapeDataString(Str(c["club_display_name"])).Equals(name, StringComparison.OrdinalIgnoreCase)))
+                        return new JObject { ["fail"] = "This club name is taken." };
+                    club["club_display_name"] = Str(args["clubName"]);
+                }
+                if (Str(args["clubDescription"]) != string.Empty) club["description"] = Str(args["clubDescription"]);
+                if (Str(args["clubPoint"]) != string.Empty) club["point"] = Str(args["clubPoint"]);
                 return new JObject { ["success"] = "updated" };
             }, "gameName", "clubId", "clubName", "clubDescription", "clubPoint", "platform", "gameVersion");
-            // The club's chat room: the messages sent on its channel through the chat endpoints.
+            // The club's chat room: the messages sent on its channel ("<game>_<club id>") through the chat endpoints, as sent, oldest first.
             DomainModels.Actions[Club + "actionGetChatRoomHistory_1"] = Act((server, args) =>
             {
-                var clubId = Str(Parms(args)["clubId"]);
-                return new JObject { ["messages"] = new JArray(server.ChatMessages.Where(m => m.Item2 == clubId).Select(m => new JObject { ["id"] = m.Item1.ToString(), ["message"] = m.Item3 })) };
+                var p = Parms(args);
+                var channel = Str(p["gameName"]) + "_" + Str(p["clubId"]);
+                return new JObject { ["messages"] = new JArray(server.ChatMessages.Where(m => m.Item2 == channel).OrderBy(m => m.Item1).Select(m => m.Item3)) };
             }, "parms");
 
             // The newest announcement of the app that the client has not seen yet (ids above maxAnnouncementId).
@@ -292,7 +325,7 @@ namespace GameServerStandIn
                         ["eid"] = eid, ["device"] = device,
                         ["user_id"] = known != null ? known["user_id"] : (JToken)(EventUsers.Select(u => Str(u["user_id"])).Distinct().Count() + 1).ToString(),
                         ["user_name"] = Str(args["userName"]), ["user_profile_pic"] = Str(args["userPic"]), ["pic"] = string.Empty,
-                        ["win"] = "0", ["lost"] = "0", ["rank_score"] = "0", ["user_data"] = Str(args["userData"]), ["last_update"] = (EventUsers.Count + 1).ToString()
+                        ["win"] = "0", ["lost"] = "0", ["rank_score"] = "0", ["user_data"] = Str(args["userData"]), ["last_update"] = (EventUsers.Select(u => Int(u["last_update"])).DefaultIfEmpty(0).Max() + 1).ToString()
                     });
                 }
                 var answer = UserRanks(device, 0);
@@ -307,6 +340,21 @@ namespace GameServerStandIn
                 user["user_data"] = Str(args["userData"]);
                 return new JObject { ["success"] = "1" };
             }, "eid", "platform", "deviceUniqueId", "userName", "userPic", "userData");
+            // A challenge's outcome: its "score" adds to the entrant's rank score, "win" (1 or true) counts a win, else a loss.
+            DomainModels.Actions[Events + "actionChallenge"] = Act((server, args) =>
+            {
+                var user = EventUsers.FirstOrDefault(u => Str(u["device"]) == Str(args["deviceUniqueId"]) && Str(u["eid"]) == Str(args["eid"]));
+                if (user == null) return new JObject { ["success"] = "0" };
+                var challenge = Str(args["challengeData"]).StartsWith("{") ? JObject.Parse(Str(args["challengeData"])) : new JObject();
+                var won = Str(challenge["win"]) == "1" || Str(challenge["win"]).Equals("true", StringComparison.OrdinalIgnoreCase);
+                user["rank_score"] = (Int(user["rank_score"]) + Int(challenge["score"])).ToString();
+                user[won ? "win" : "lost"] = (Int(user[won ? "win" : "lost"]) + 1).ToString();
+                user["last_update"] = (EventUsers.Max(u => Int(u["last_update"])) + 1).ToString();
+                var answer = UserRanks(Str(args["deviceUniqueId"]), 0);
+                answer["success"] = "1";
+                answer["result"] = new JObject { ["win"] = won ? "1" : "0", ["result_score"] = Str(challenge["score"]), ["rank_score"] = user["rank_score"] };
+                return answer;
+            }, "eid", "esid", "platform", "deviceUniqueId", "picData", "challengeData");
             DomainModels.Actions[Events + "actionGetTopUser"] = Act((server, args) =>
             {
                 var ranked = Ranked(Str(args["eid"]));
@@ -327,6 +375,23 @@ namespace GameServerStandIn
                 var mine = ranked.FindIndex(u => Str(u["device"]) == Str(args["deviceUniqueId"]));
                 return mine < 0 ? new JObject { ["success"] = "0" } : new JObject { ["success"] = "1", ["my_rank"] = (mine + 1).ToString(), ["all_rank"] = ranked.Count.ToString() };
             }, "eid", "platform", "deviceUniqueId");
+
+            // Cross promotion: the calling app (its short form or store path) learns its short name,
+            // and gets the apps and quests changed since its last update.
+            foreach (var first in new[] { "actionGetUpdateCrossPromoDataAtFirstTimeNew", "actionGetUpdatedCrossPromoDataNew" })
+                DomainModels.Actions["EvdaFen_SelbeTia_CrossPromoQuestSystem." + first] = Act((server, args) =>
+                {
+                    var app = Str(args["app"]);
+                    var mine = CrossPromoApps.FirstOrDefault(a => Str(a["app_short_form"]) == app || Str(a["android_path"]).Contains(app));
+                    return new JObject
+                    {
+                        ["app_short_name"] = mine == null ? app : Str(mine["app_short_form"]), ["cross_promo_enable"] = mine == null ? "0" : "1",
+                        ["server_time"] = DateTimeOffset.Now.ToUnixTimeSeconds().ToString(), ["apps_lift_time_value"] = "1",
+                        ["apps_priority"] = Table(CrossPromoApps.Where(a => Int(a["last_update"]) > Int(args["appsLastUpdate"]))),
+                        ["init_quest"] = Table(CrossPromoQuests.Where(q => Int(q["last_update"]) > Int(args["iqLastUpdate"])))
+                    };
+                }, "device_unique_id", "device_model", "device_name", "graphics_device_name", "graphics_memory_size", "operating_system", "processor_count", "processor_type",
+                   "system_memory_size", "screen_width", "screen_height", "version_name", "openudid", "macaddress", "appsLastUpdate", "iqLastUpdate", "app", "platform", "isBeta");
 
             // Friend requests: a request is a notification to its receiver until confirmed or deleted.
             DomainModels.Actions[Friends + "actionAdd"] = Act((server, args) =>
@@ -381,7 +446,7 @@ namespace GameServerStandIn
                     var facebook = (string)args["facebook_id"];
                     return new JObject { ["backups"] = server.WithState(() => new JArray(Backups.Where(b =>
                         (!string.IsNullOrEmpty(device) && (string)b["device_unique_id"] == device) ||
-                        (!string.IsNullOrEmpty(facebook) && (string)b["facebook_id"] == facebook)).Select(b => b.DeepClone()))) };
+                        (!string.IsNullOrEmpty(facebook) && facebook != "none" && (string)b["facebook_id"] == facebook)).Select(b => b.DeepClone()))) };
                 }
             };
             GameServer.Routes["GET user_db_backup/"] = request =>

@@ -41,8 +41,8 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", assets);
             StoragePath.Instantiate();
             StoragePath.Instance.SetupFolders();
-            if (!UIThreadDispatcher.Instantiated)
-                UIThreadDispatcher.Instantiate();
+            // A new start's main-thread queue (none of the last test's work left in it).
+            UIThreadDispatcher.Instantiate();
             if (!EvdaFen.ApplicationDetails.Has(ApplicationSkin.Evnenor))
                 EvdaFen.ApplicationDetails.Add(ApplicationSkin.Evnenor, new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" });
             EvdaFen.ApplicationDetails.CurrentSkin = ApplicationSkin.Evnenor;
@@ -65,8 +65,12 @@ namespace Game.Tests
             finally { Directory.SetCurrentDirectory(cwd); }
             new DatabaseManager().CreateUserDb(StoragePath.Instance.GetSecureDocumentPath("user.db"));
 
-            // The setup's statistics service, here without collectors.
+            // The setup's statistics, state and alert services, the statistics here without collectors.
             Mvx.RegisterSingleton(new StatisticsService(new EvdaFen.Diagnostics.IStatisticsCollectable[0], new EvdaFen.Diagnostics.IEventLoggable[0]));
+            Mvx.RegisterSingleton(new StateService());
+            Mvx.RegisterSingleton<Cirrious.MvvmCross.Plugins.UserInteraction.IMvxUserInteraction>(new EvdaFen.MvvmCross.Unity.Platform.MvxUnityUserInteraction());
+            if (!Mvx.CanResolve<Cirrious.MvvmCross.Plugins.Messenger.IMvxMessenger>())
+                Mvx.RegisterSingleton<Cirrious.MvvmCross.Plugins.Messenger.IMvxMessenger>(new Cirrious.MvvmCross.Plugins.Messenger.MvxMessengerHub());
             var service = new UserDataService { UserStatLogger = new UserStatLogger() };
             Mvx.RegisterSingleton(service);
             var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
@@ -75,6 +79,13 @@ namespace Game.Tests
             db.Connect();
             db.Upgrade(new int[0]);
             service.Init();
+            // The scene's close-up camera, which alerts switch off while they show.
+            if (UnityEngine.Object.FindObjectOfType<CloseUpCameraController>() == null)
+            {
+                var closeUp = new UnityEngine.GameObject("CloseUpCameraController").AddComponent<CloseUpCameraController>();
+                closeUp.Camera = new UnityEngine.GameObject("Camera").AddComponent<UnityEngine.Camera>();
+                closeUp.Camera.transform.parent = closeUp.transform;
+            }
             // The start hands the service and the bundle updater to the game controller.
             var controller = new UnityEngine.GameObject("GameController").AddComponent<GameController>();
             controller.TileController = new UnityEngine.GameObject("TileController").AddComponent<TileController>();
@@ -207,6 +218,254 @@ namespace Game.Tests
             panel.BoostByGemCommand.Execute(null);
             Assert.Equal(30, service.UserData.UserGem);
             Assert.Equal(600, service.TipsBoosterRemainTime);
+        }
+
+        [Fact]
+        public void TheBoutiqueGrowsByAPaidPlaceAndABoutiqueBoughtOnTheMapIsPaidOnce()
+        {
+            UserDataService service = Start();
+            GameController.Instance.SetCurrentBoutiqueId(1);
+            // The decorate panel's capacity of tables: selected, it shows the price; confirmed, it
+            // takes the coins, holds one place more and says so.
+            service.EarnCoin(10000);
+            FurnitureCapacityElementViewModel tables = new FurnitureCapacityViewModel(service).Elements
+                .Single(x => x.FurnitureTypeId == (int)FurnitureType.TypeIds.table);
+            Assert.Equal(20, tables.CurrentMaxCapacity);
+            tables.OnSelectCommand.Execute(null);
+            int price = tables.CoinPrice, coins = service.UserData.UserCoin;
+            Assert.True(price > 0);
+            tables.OnConfirmCoinCommand.Execute(null);
+            Assert.Equal(coins - price, service.UserData.UserCoin);
+            Assert.Equal(21, tables.CurrentMaxCapacity);
+            Assert.Equal("Capacity increased to 21", tables.ExpandBoutiqueCongratsMessage);
+
+            // The harbor boutique opens at level 5 for 50 gems.
+            service.EarnXp(2600);
+            Assert.Equal(5, service.UserData.UserLevel);
+            service.EarnGem(50);
+            int gems = service.UserData.UserGem;
+            var map = new MultiBoutiquesPanelViewModel(service);
+            map.Init();
+            MultiBoutiquesElementViewModel harbor = map.BoutiqueList.First(x => x.Boutique.BoutiqueId == 2);
+            Assert.True(harbor.IsBuyLocked);
+
+            // Bought; its level's bundle is not downloaded, so an alert says so and the tile opens.
+            harbor.SelectBoutiqueCommand.Execute(null);
+            Assert.Equal(gems - 50, service.UserData.UserGem);
+            Assert.NotNull(service.GetUserBoutiqueByBoutiqueId(2));
+            Assert.False(harbor.IsLocked);
+            Assert.Equal(1, GameController.Instance.CurrentBoutiqueId);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<AlertView>());
+            harbor.SelectBoutiqueCommand.Execute(null);
+            Assert.Equal(gems - 50, service.UserData.UserGem);
+        }
+
+        /// <summary>The store as the setup prepares it, with the poll service it asks.</summary>
+        static OmgIapService Store(UserDataService service)
+        {
+            var polls = new EvdaFen.Services.Polljoy.PolljoyService();
+            polls.StartSession(EvdaFenApplicationDetails.CurrentDetails.PolljoyInfo.AppId);
+            Mvx.RegisterSingleton<EvdaFen.Services.Polljoy.IPolljoyService>(polls);
+            var store = new OmgIapService();
+            Mvx.RegisterSingleton(store);
+            store.PrepareForIap(service);
+            return store;
+        }
+
+        /// <summary>The quests that the start loads: the first one is added on the main thread.</summary>
+        static QuestService PreloadQuests()
+        {
+            QuestService quests = GameController.Instance.QuestService;
+            UIThreadDispatcher.Instance.UseDispatchThreshold = false;
+            UIThreadDispatcher.Instance.Run();
+            return quests;
+        }
+
+        /// <summary>The first quest done and its reward taken, as the quest reward popup does.</summary>
+        static void RewardFirstQuest(UserDataService service)
+        {
+            QuestService quests = PreloadQuests();
+            OmgQuest welcome = quests.GetQuest(QuestService.FirstQuestId);
+            quests.ShowText(welcome.TaskList[0]);
+            Product brand1 = service.Connection.Table<Product>().Where(p => p.BrandId == 1).First();
+            quests.StockProduct(brand1, 1);
+            quests.StockProduct(brand1, 1);
+            quests.RewardQuest(welcome);
+            GameController.Instance.SpecialDealService.OnQuestComplete(welcome.QuestId);
+        }
+
+        [Fact]
+        public void TheQuestsDealShowsForItsCountdownAnUnpaidBuyGrantsNothingAndTheDailySpecialListsTodaysItems()
+        {
+            UserDataService service = Start();
+            OmgIapService store = Store(service);
+            SpecialDealService deals = GameController.Instance.SpecialDealService;
+            var indicator = new SpecialDealIndicatorViewModel(service);
+            indicator.Init();
+            Assert.False(indicator.IsShow);
+            RewardFirstQuest(service);
+            // The starter pack follows the first quest; its indicator counts down its 48 hours.
+            OmgSpecialDeal starter = Assert.Single(deals.ActiveDeals);
+            Assert.Equal("pack.starter", starter.SpecialDealInfo.Sku);
+            Assert.True(indicator.IsShow);
+            UnityEngine.EngineHost.RunFrame(1.1f);
+            UIThreadDispatcher.Instance.Run();
+            Assert.InRange(indicator.RemainingTime / 3600, 47.9, 48);
+
+            var popup = new SpecialDealViewModel(service);
+            popup.Init();
+            Assert.Same(starter, popup.CurrentDeal);
+            bool furniture = service.HasUserUnlockItem("furniture", 6);
+            popup.BuyCommand.Execute(null);
+            Assert.False(popup.IsPurchasing);
+            Assert.Equal(0, starter.UserSpecialDeal.BoughtQty);
+            Assert.Equal(furniture, service.HasUserUnlockItem("furniture", 6));
+            Assert.Contains(starter, deals.ActiveDeals);
+            store.Dispose();
+
+            // The daily special, open from its level, offers the items that app.db dates on the
+            // server's day.
+            GameController.Instance.DailySpecialUnlockLevel = 1;
+            DateTime day = service.ProductList.Values.First(p => p.ItemId == 101).DailyLimitedDate;
+            EvdaFen.GameTime.StartGameServerTime = day.AddHours(12);
+            var daily = new DailySpecialPanelViewModel(service);
+            Assert.True(daily.EnableDailySpecialTab);
+            daily.PanelTabCommand.Execute(DailySpecialPanelTab.DAILY_SPECIAL);
+            var dated = service.ProductList.Values.Where(p => p.DailyLimitedDate == day).Select(p => p.ItemId)
+                .Concat(service.YouCustomizationDict.Values.Where(y => y.DailyLimitedDate == day).Select(y => y.ItemId));
+            Assert.Equal(dated.OrderBy(x => x), daily.ItemList.Select(x => x.DressupObject.GetItemId()).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void ADealsCountdownOutlastsARestartEndsAtItsStopTimeAndItIsShownOnlyItsNTimes()
+        {
+            UserDataService service = Start();
+            SpecialDealService deals = GameController.Instance.SpecialDealService;
+            RewardFirstQuest(service);
+            OmgSpecialDeal starter = Assert.Single(deals.ActiveDeals);
+            DateTime stop = starter.UserSpecialDeal.StopDateTime;
+            // A restart shows the running deal again with the same stop time.
+            var restarted = new SpecialDealService(service, GameController.Instance.QuestService);
+            Assert.Equal(stop, Assert.Single(restarted.ActiveDeals).UserSpecialDeal.StopDateTime);
+
+            // Past its stop time (here moved back) the deal leaves; shown its N = 1 times, the
+            // quest does not bring it back.
+            starter.UserSpecialDeal.StopDateTime = deals.GetCurrentTime().AddSeconds(-1);
+            deals.UpdateActiveDeals();
+            Assert.Empty(deals.ActiveDeals);
+            deals.OnQuestComplete(QuestService.FirstQuestId);
+            Assert.Empty(deals.ActiveDeals);
+            Assert.Equal(1, starter.UserSpecialDeal.TotalSeen);
+        }
+
+        [Fact]
+        public void ASeasonalDealIsOfferedOnlyInItsSeasonAndItsCountdownEndsWithTheSeason()
+        {
+            UserDataService service = Start();
+            SpecialDealService deals = GameController.Instance.SpecialDealService;
+            service.EarnXp(1100);
+            PreloadQuests();
+            // The spring sale (from level 2) lies before the clock's day: a session start offers nothing.
+            deals.OnStartSession();
+            Assert.Empty(deals.ActiveDeals);
+            // Shown anyway by the scene's review switch (from level 4, for the deals it names), its
+            // 72 hours are cut at the season's end.
+            GameController.Instance.ShowAllDealEarlyForReview = true;
+            GameController.Instance.UnlockEarlyDealIds = new[] { 2 };
+            deals.OnStartSession();
+            OmgSpecialDeal spring = deals.ActiveDeals.Single(x => x.IsSeasonalDeal);
+            Assert.Equal(new DateTime(2026, 3, 31, 23, 59, 59), spring.UserSpecialDeal.StopDateTime);
+            deals.UpdateActiveDeals();
+            Assert.DoesNotContain(spring, deals.ActiveDeals);
+        }
+
+        [Fact]
+        public void ABoughtDealLeavesTheActiveDealsAndTheCollectorsSetsAreRewardedInTheirOrder()
+        {
+            UserDataService service = Start();
+            OmgIapService store = Store(service);
+            SpecialDealService deals = GameController.Instance.SpecialDealService;
+            RewardFirstQuest(service);
+            Prime31.GoogleIAB.TestPurchasesSucceed = true;
+            try { store.Purchase("pack.starter", (ok, pack) => { }); }
+            finally { Prime31.GoogleIAB.TestPurchasesSucceed = false; }
+            store.Dispose();
+            deals.UpdateActiveDeals();
+            Assert.Empty(deals.ActiveDeals);
+
+            // The collector rewards its sets by their order, each once.
+            RewardDealSet first = service.GetNextRewardDeal();
+            Assert.Equal(1, first.RewardDealSetOrder);
+            Assert.DoesNotContain(service.GetRewardDealContent(first.RewardDealSetId), c => service.HasUserUnlockItem(c));
+            service.UnlockRewardDealContents(first);
+            Assert.All(service.GetRewardDealContent(first.RewardDealSetId), c => Assert.True(service.HasUserUnlockItem(c)));
+            RewardDealSet second = service.GetNextRewardDeal();
+            Assert.Equal(2, second.RewardDealSetOrder);
+            service.UnlockRewardDealContents(second);
+            Assert.All(service.GetRewardDealContent(second.RewardDealSetId), c => Assert.True(service.HasUserUnlockItem(c)));
+            Assert.Null(service.GetNextRewardDeal());
+        }
+
+        [Fact]
+        public void ARackPlaceIsBoughtWithCoinsAndTheSmartAdsPanelGrantsNothingWithoutAVideo()
+        {
+            UserDataService service = Start();
+            GameController.Instance.SetCurrentBoutiqueId(1);
+            service.EarnCoin(10000);
+            var capacity = new BuyCapacityPopupViewModel(service);
+            capacity.Init(new BuyCapacityPopupViewModel.Parameters { FurnitureTypeId = (int)FurnitureType.TypeIds.rack });
+            // Boutique 1 starts with 20 racks; the 21st costs 100 + 21 x 2 x the master factor.
+            Assert.Equal(20, capacity.CurrentCapacity);
+            Assert.Equal(21, capacity.NextCapacity);
+            Assert.Equal(100 + 21 * 2 * FurnitureService.FurnitureCapacityMasterFactor, capacity.CoinUpgradeCost);
+            int coins = service.UserData.UserCoin;
+            capacity.BuyCommand.Execute(null);
+            Assert.Equal(coins - capacity.CoinUpgradeCost, service.UserData.UserCoin);
+            Assert.Equal(21, service.GetUserBoutiqueByBoutiqueId(1).RackCapacity);
+
+            // The ad network as the setup registers it: no zone has a video.
+            var ads = new EvdaFen.Services.Adcolony.AdColonyService();
+            ads.Init("4.34.0", "economy-test");
+            Mvx.RegisterSingleton<EvdaFen.Services.Adcolony.IAdColonyService>(ads);
+            // The panel offers gems and coins by turns, at the level's video rewards.
+            var gemOffer = new SmartAdsPanelViewModel(service);
+            gemOffer.Init();
+            Assert.True(gemOffer.IsGemsRewards);
+            Assert.Equal(service.GetLevelConfig(1).VideoGemReward, gemOffer.RewardGemAmount);
+            int gems = service.UserData.UserGem;
+            coins = service.UserData.UserCoin;
+            gemOffer.ShowVedioAdsCommand.Execute(null);
+            Assert.Equal(gems, service.UserData.UserGem);
+            Assert.Equal(coins, service.UserData.UserCoin);
+            var coinOffer = new SmartAdsPanelViewModel(service);
+            coinOffer.Init();
+            Assert.False(coinOffer.IsGemsRewards);
+            Assert.Equal(service.GetLevelConfig(1).VideoCashReward, coinOffer.RewardCoinsAmount);
+        }
+
+        [Fact]
+        public void AQuestUnlocksItsRewardByItsUnlockTypeAndTheUnlockPopupSaysWhatTheItemAllows()
+        {
+            UserDataService service = Start();
+            // The first quest unlocks furniture 5 (its unlock type), once however often it is granted.
+            RewardFirstQuest(service);
+            OmgQuest welcome = GameController.Instance.QuestService.GetQuest(QuestService.FirstQuestId);
+            Assert.True(welcome.HaveUnlockFurniture());
+            Assert.False(service.HasUserUnlockItem("furniture", 5));
+            GameController.Instance.QuestService.UnlockQuestReward(welcome);
+            GameController.Instance.QuestService.UnlockQuestReward(welcome);
+            Assert.True(service.HasUserUnlockItem("furniture", 5));
+            // Only the stored unlock types are taken; the balancing's "look" is not one.
+            Assert.False(service.AddUserUnlockItem("look", 2));
+            Assert.False(service.HasUserUnlockItem("look", 2));
+
+            // The popup for an unlocked product says it can be ordered, for a look that it can be worn.
+            var product = new UnlockPopupViewModel(service);
+            product.Init(new UnlockPopupViewModel.Parameters { Name = "Tee", CanOrderItem = true });
+            Assert.Equal("Can be now ordered.", product.UnlockDescription);
+            var look = new UnlockPopupViewModel(service);
+            look.Init(new UnlockPopupViewModel.Parameters { Name = "Bob", CanWearItem = true });
+            Assert.Equal("Can be now worn.", look.UnlockDescription);
         }
     }
 }
