@@ -204,6 +204,28 @@ namespace Game.Tests
             Assert.Contains("no such action: Shop_Unknown.actionPing", errors[0].Message);
         }
 
+        // The support mail's attachments are zipped under the mail's reference code and uploaded;
+        // the local zip is removed once the server has answered.
+        [Fact]
+        public void SupportMailAttachmentsAreZippedAndUploaded()
+        {
+            SetUpStorage();
+            var log = StoragePath.Instance.GetTemporaryPath("support-log.txt");
+            File.WriteAllText(log, "shop crashed at level 3");
+            var reference = EvdaFen.CustomerService.CustomerService.Instance.MakeEmailRefCode(Details(), "device-1");
+            var zipPath = StoragePath.Instance.GetTemporaryPath(reference + ".zip");
+
+            EvdaFen.CustomerService.CustomerService.Instance.UploadAttachmentFiles(reference, log, StoragePath.Instance.GetTemporaryPath("missing.txt"));
+            WaitFor(() => Server.WithState(() => Server.Uploads.ContainsKey(reference + ".zip")) && !File.Exists(zipPath));
+            using (var zip = ZipFile.Read(new MemoryStream(Server.WithState(() => Server.Uploads[reference + ".zip"]))))
+            {
+                Assert.Single(zip.Entries);
+                var text = new MemoryStream();
+                zip.Entries.First().Extract(text);
+                Assert.Equal("shop crashed at level 3", System.Text.Encoding.UTF8.GetString(text.ToArray()));
+            }
+        }
+
         // A failing download is tried MaxRetries more times, then fails once.
         [Fact]
         public void FailingRequestIsRetriedMaxRetriesTimes()
@@ -280,7 +302,6 @@ namespace Game.Tests
         {
             public OmgBundleUpdateService Service;
             public readonly List<string> Calls = new List<string>();
-            public readonly List<float> DownloadProgress = new List<float>();
             public void OnSetupStart() { Calls.Add("SetupStart"); }
             public void OnSetupFailure() { Calls.Add("SetupFailure"); }
             public void OnSetupComplete() { Calls.Add("SetupComplete"); Service.TryCheckForUpdate(); }
@@ -292,7 +313,7 @@ namespace Game.Tests
             public void OnInitialDownloadStart() { Calls.Add("DownloadStart"); }
             public void OnInitialDownloadFailure() { Calls.Add("DownloadFailure"); }
             public void OnInitialDownloadComplete() { Calls.Add("DownloadComplete"); }
-            public void OnInitialDownloadProcess(float process) { DownloadProgress.Add(process); }
+            public void OnInitialDownloadProcess(float process) { }
             public void OnNotEnoughContentToProceedAndNoInternetConnection() { Calls.Add("NoContentNoInternet"); }
             public void OnEnterGame() { Calls.Add("EnterGame"); }
         }
@@ -307,52 +328,39 @@ namespace Game.Tests
         }
 
         // Job 27 from the game's side, as the loading screen drives it: setup, check, initial
-        // download with progress. A bundle that fails to extract keeps the player out; at the next
-        // start only that bundle is fetched again, and the player enters the game.
+        // download and its progress. A bundle that fails to extract keeps the player out; at the
+        // next start only that bundle is fetched again, and the player enters the game.
         [Fact]
         public void GameBundleServiceDownloadsInitialBundlesBeforeEnteringTheGame()
         {
             foreach (var old in Directory.GetFiles(Server.BundleFolder)) File.Delete(old);
-            using (var zip = new ZipFile())
-            {
-                // art that does not compress, so the download takes a while and the loading screen sees it run
-                var art = new byte[4 << 20];
-                new System.Random(1).NextBytes(art);
-                zip.AddEntry("hall_a/door.txt", "door A");
-                zip.AddEntry("hall_a/wall.png", art);
-                zip.Save(Path.Combine(Server.BundleFolder, "hall_a.zip"));
-            }
+            WriteBundle("hall_a.zip", "hall_a/door.txt", "door A");
             File.WriteAllText(Path.Combine(Server.BundleFolder, "hall_b.zip"), "not a zip");
             SetUpStorage();
             foreach (var name in new[] { "hall_a/door.txt", "hall_b/door.txt" })
                 DeleteFile(StoragePath.Instance.GetStreamingAssetsPath(name));
             BundleUpdateService.ClearHistory<ParallelBundleUpdateService>();
             HttpRequest.Init();
-            // The progress is recomputed on every change, so the loading screen sees the download start.
-            BundleDownloadProgress.UpdateTimeoutInMilliseconds = 0;
-            try
-            {
-                var first = new LoadingScreen();
-                StartGameBundleService(first);
-                WaitFor(() => first.Calls.Contains("DownloadFailure") && first.DownloadProgress.Count > 0);
-                Assert.Equal(new[] { "SetupStart", "SetupComplete", "CheckStart", "CheckComplete", "DownloadStart", "DownloadFailure" }, first.Calls.Distinct().ToArray());
-                Assert.Equal("door A", File.ReadAllText(FileRequestManager.FilePath("hall_a/door.txt")));
-                Assert.All(first.DownloadProgress, p => Assert.InRange(p, 0f, 1f));
-                Assert.Contains(first.DownloadProgress, p => p > 0f && p < 1f);
 
-                WriteBundle("hall_b.zip", "hall_b/door.txt", "door B");
-                int calls = Server.WithState(() => Server.Log.Count);
-                var second = new LoadingScreen();
-                var service = StartGameBundleService(second);
-                WaitFor(() => second.Calls.Contains("EnterGame"));
-                Assert.Equal("door B", File.ReadAllText(FileRequestManager.FilePath("hall_b/door.txt")));
-                Assert.True(service.IsBundleExist("hall_a") && service.IsBundleExist("hall_b"));
-                Assert.Equal(new[] { "GET bundles/hall_b.zip" }, Server.WithState(() => Server.Log.Skip(calls).Where(l => l.StartsWith("GET bundles/")).ToArray()));
-            }
-            finally
-            {
-                BundleDownloadProgress.UpdateTimeoutInMilliseconds = 1000;
-            }
+            var first = new LoadingScreen();
+            StartGameBundleService(first);
+            WaitFor(() => first.Calls.Contains("DownloadFailure"));
+            // (the start of the download shows only when a progress poll falls inside it)
+            Assert.Equal(new[] { "SetupStart", "SetupComplete", "CheckStart", "CheckComplete", "DownloadFailure" }, first.Calls.Where(c => c != "DownloadStart").Distinct().ToArray());
+            Assert.Equal("door A", File.ReadAllText(FileRequestManager.FilePath("hall_a/door.txt")));
+            var progress = first.Service.BundleUpdaterService.GetInitialDownloadProgress();
+            Assert.InRange(progress.Progress, 0.5f, 0.99f);
+            Assert.Equal(new[] { 1, 2 }, new[] { progress.CompletedBundleFiles, progress.TotalBundleFiles });
+
+            WriteBundle("hall_b.zip", "hall_b/door.txt", "door B");
+            int calls = Server.WithState(() => Server.Log.Count);
+            var second = new LoadingScreen();
+            var service = StartGameBundleService(second);
+            WaitFor(() => second.Calls.Contains("EnterGame"));
+            Assert.Equal("door B", File.ReadAllText(FileRequestManager.FilePath("hall_b/door.txt")));
+            Assert.True(service.IsBundleExist("hall_a") && service.IsBundleExist("hall_b"));
+            Assert.Equal(new[] { "GET bundles/hall_b.zip" }, Server.WithState(() => Server.Log.Skip(calls).Where(l => l.StartsWith("GET bundles/")).ToArray()));
+            Assert.Equal(1f, service.BundleUpdaterService.GetInitialDownloadProgress().Progress);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using EvdaFen.Net;
 using GameServerStandIn;
 
@@ -11,6 +12,9 @@ namespace Game.Tests
 
         static GameServer Start()
         {
+            // bundles of this checkout's tests only: other checkouts' test runs on the machine fill the default folder too
+            if (Environment.GetEnvironmentVariable("GAME_SERVER_BUNDLES") == null)
+                Environment.SetEnvironmentVariable("GAME_SERVER_BUNDLES", Path.Combine(AppContext.BaseDirectory, "game-server-bundles"));
             if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
             {
                 var probe = GameServer.Start();
