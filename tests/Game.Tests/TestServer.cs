@@ -27,8 +27,6 @@ namespace Game.Tests
             {
                 Environment.SetEnvironmentVariable("GAME_SERVER_URL", FreeUrl());
             }
-            if (Environment.GetEnvironmentVariable("GAME_SERVER_BUNDLES") == null)   // this run's own bundles
-                Environment.SetEnvironmentVariable("GAME_SERVER_BUNDLES", System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-server-bundles-" + Guid.NewGuid().ToString("N"))).FullName);
             var server = GameServer.Start(new Uri(HttpRequest.ServerUrl).Port);
             NetworkStatus.NetworkReachability = NetworkStatus.AdapterConnectivity.ReachableViaLocalAreaNetwork;
             return server;
