@@ -260,6 +260,45 @@ namespace Game.Tests
             Assert.Equal(CustomerAIModel.Behaviour.EXIT, customer.GetBehaviour(body.transform));
         }
 
+        /// <summary>
+        /// A staff member works her tasks in the order they came: the first one at once, the next
+        /// only when the first has ended (with its success or failure action); then, back from a
+        /// register, she goes back to register duty.
+        /// </summary>
+        [Fact]
+        public void StaffWorksTasksInArrivalOrderAndReturnsToTheRegister()
+        {
+            UserDataService service = Start();
+            GameController game = GameController.Instance;
+            game.CharacterService.HideCharacters();
+            game.SetCurrentBoutiqueId(1);
+            List<UserFurniture> furniture = service.GetUserFurnitureListByBoutiqueId(1).ToList();
+            UserFurniture rack = furniture.First(x => x.Furniture.FurnitureTypeId != (int)FurnitureType.TypeIds.register);
+            UserFurniture register = furniture.First(x => x.Furniture.FurnitureTypeId == (int)FurnitureType.TypeIds.register);
+            var body = new GameObject("staff");
+            var ai = new AI { Body = body };
+            var staff = new StaffAIModel();
+            ai.AddCustomElement(staff);
+            staff.RegisterStaffManager(new StaffTaskManager());
+            var done = new List<string>();
+
+            staff.AssignStaffTask(StaffTask.Create(HandleActionType.Stock, rack.UserFurnitureId).AddSuccessAction(() => done.Add("stock")));
+            staff.AssignStaffTask(StaffTask.Create(HandleActionType.WorkRegister, register.UserFurnitureId).AddFailureAction(() => done.Add("register failed")));
+            Assert.Equal(StaffAIModel.Behaviour.HANDLE, staff.GetBehaviour(body.transform));
+            Assert.Same(rack, staff.FindFurnitureToHandle());
+            Assert.Equal(HandleActionType.Stock, staff.HandleActionType);
+
+            staff.HandleActionSuccess();
+            Assert.Equal(new[] { "stock" }, done);
+            Assert.Same(register, staff.FindFurnitureToHandle());
+            Assert.Equal(HandleActionType.WorkRegister, staff.HandleActionType);
+
+            staff.HandleActionFailed();
+            Assert.Equal(new[] { "stock", "register failed" }, done);
+            Assert.True(staff.AvailableForBoth);
+            Assert.Equal(StaffAIModel.Behaviour.REGISTER, staff.GetBehaviour(body.transform));
+        }
+
         // A 6 x 6 boutique grid with a row of furniture across it at x = 3 (the right side walled off).
         static void BoutiqueWithShelf()
         {
