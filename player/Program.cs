@@ -71,7 +71,7 @@ namespace Player
         /// (GAME_SERVER_URL, this machine by default, where the game-server stand-in is started
         /// when nothing listens there yet).
         /// </summary>
-        static void Configure()
+        internal static void Configure()
         {
             if (Environment.GetEnvironmentVariable("GAME_ASSETS_DIR") == null)
             {
@@ -93,7 +93,7 @@ namespace Player
         /// The content database ships in the streaming assets; as the editor did, it is built from
         /// the balancing CSV files when it is not there.
         /// </summary>
-        static void BuildAppDb()
+        internal static void BuildAppDb()
         {
             string appDb = Path.Combine(Application.streamingAssetsPath, "app.db");
             if (File.Exists(appDb)) return;
@@ -114,7 +114,7 @@ namespace Player
         /// The boot scene as the game's first scene holds it: AppDelegate first, with its settings,
         /// then the objects the code finds by name, tag or type.
         /// </summary>
-        static void BuildBootScene()
+        internal static void BuildBootScene()
         {
             GameObject app = NewObject("AppDelegate", "AppDelegate", "Untagged", go =>
             {

@@ -1,17 +1,23 @@
 // Job 1 from the program's start: the player (its own process, as a user runs it) builds the boot
 // scene, and AppDelegate goes through Setup, App and StartViewModel (content check against the server
 // stand-in, app.db, user.db created) to the main menu, whose status bar shows the user's values; the
-// next start opens the same user.db.
+// next start opens the same user.db; with the servers out of reach it takes its no-connection path.
+// Job 2: the restart message quits the running game, and the start that follows comes back to the
+// main menu with what the user had.
 using System;
 using System.Diagnostics;
 using System.IO;
+using Cirrious.CrossCore;
+using Cirrious.MvvmCross.Plugins.Messenger;
+using SellaZo.Models.Document.UI;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
     public class BootTests
     {
-        static string Play(string data, string commands)
+        static string Play(string data, string commands, string server = null)
         {
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Player.dll"))
             {
@@ -19,7 +25,7 @@ namespace Game.Tests
             };
             start.Environment["GAME_DATA_DIR"] = data;
             start.Environment["GAME_SERVER_BUNDLES"] = Directory.CreateDirectory(Path.Combine(data, "bundles")).FullName;
-            start.Environment["GAME_SERVER_URL"] = TestServer.FreeUrl();
+            start.Environment["GAME_SERVER_URL"] = server ?? TestServer.FreeUrl();
             start.Environment.Remove("GAME_ASSETS_DIR");
             using (var player = Process.Start(start))
             {
@@ -48,6 +54,62 @@ namespace Game.Tests
             Assert.DoesNotContain("Creating userdb", second);
             Assert.Contains("Showing ViewModel MainMenuViewModel", second);
             Assert.Contains("LevelLabel \"Lv1\"", second);
+
+            // With no server to reach, the start takes the code's own way in without the update check.
+            string offline = Play(data + "-offline", "frames 150\ntree\nquit\n", "http://server.invalid/");
+            Assert.Contains("Check for Update Exception Handler", offline);
+            Assert.Contains("Showing ViewModel MainMenuViewModel", offline);
+            Assert.Contains("LevelLabel \"Lv1\"", offline);
+        }
+    
+        [Fact]
+        public void TheRestartMessageQuitsTheGameAndTheNextStartComesBackToTheMainMenu()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "boot-tests-" + Guid.NewGuid().ToString("N"));
+            string bundles = TestServer.Instance.BundleFolder;
+            TestServer.Instance.BundleFolder = Directory.CreateDirectory(Path.Combine(data, "bundles")).FullName;
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
+            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", null);
+            Player.Program.Configure();
+            // The skins' details are the boot scene's own, as in a new process.
+            var skins = (System.Collections.IDictionary)typeof(EvdaFen.ApplicationDetails).GetField("registered", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            var registeredBefore = new System.Collections.Hashtable(skins);
+            var skinBefore = EvdaFen.ApplicationDetails.CurrentSkin;
+            skins.Clear();
+            try
+            {
+                EngineHost.Reset();
+                Player.Program.BuildAppDb();
+                Player.Program.BuildBootScene();
+                MainMenuView menu = null;
+                for (int frame = 0; frame < 1500 && (menu == null || menu.ViewModel == null); frame++)
+                {
+                    EngineHost.RunFrame(1f / 30f);
+                    menu = UnityEngine.Object.FindObjectOfType<MainMenuView>();
+                    System.Threading.Thread.Sleep(5);
+                }
+                menu.ViewModel.UserDataService.EarnCoin(120);
+                EngineHost.RunFrames(2, 1f / 30f);
+                Assert.Equal("120", menu.StatusBarView.CoinContainer.CoinLabel.text);
+
+                Mvx.Resolve<IMvxMessenger>().Publish(new RestartGameMessage(this));
+                for (int frame = 0; frame < 30 && !EngineHost.QuitRequested; frame++)
+                    EngineHost.RunFrame(1f / 30f);
+                Assert.True(EngineHost.QuitRequested);
+            }
+            finally
+            {
+                EngineHost.Reset();
+                TestServer.Instance.BundleFolder = bundles;
+                skins.Clear();
+                foreach (System.Collections.DictionaryEntry skin in registeredBefore) skins.Add(skin.Key, skin.Value);
+                EvdaFen.ApplicationDetails.CurrentSkin = skinBefore;
+            }
+
+            string next = Play(data, "frames 150\ntree\nquit\n");
+            Assert.DoesNotContain("Creating userdb", next);
+            Assert.Contains("Showing ViewModel MainMenuViewModel", next);
+            Assert.Contains("CoinLabel \"120\"", next);
         }
     }
 }
