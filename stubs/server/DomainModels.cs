@@ -150,7 +150,8 @@ namespace GameServerStandIn
             {
                 ["version_hash"] = versionHash,
                 ["base_url"] = server.BaseUrl + "bundles/",
-                ["size"] = size
+                ["size"] = size,
+                ["configs"] = server.WithState(() => Social.Configs.DeepClone())
             };
             if (args["quick_check"].Type != JTokenType.Boolean || !(bool)args["quick_check"])
                 data["files"] = files;

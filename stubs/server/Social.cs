@@ -23,6 +23,15 @@ namespace GameServerStandIn
         /// <summary>Friend requests and event notifications: selbetia_notification_id, request_from_id, request_to_id, state.</summary>
         public static readonly List<JObject> Notifications = new List<JObject>();
 
+        /// <summary>
+        /// The feature configuration that the bundle update check hands the client ("configs"):
+        /// social features on unless the setting GAME_SERVER_SOCIAL is "off".
+        /// </summary>
+        public static readonly JObject Configs = new JObject
+        {
+            ["social"] = new JObject { ["enabled"] = Environment.GetEnvironmentVariable("GAME_SERVER_SOCIAL") != "off", ["is_maintain"] = false }
+        };
+
         /// <summary>Apps in the cross promotion: apps_id first, state, can_download, app_name, app_short_form, priority, ios_path, android_path, kindle_path, last_update.</summary>
         public static readonly List<JObject> CrossPromoApps = new List<JObject>();
         /// <summary>Cross promotion quests: quest_id first, belong_app, target_app, quest_seq, next_quest_id, the slide and button JSON columns, last_update.</summary>
