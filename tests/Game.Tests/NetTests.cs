@@ -14,6 +14,7 @@ using EvdaFen.Threading;
 using EvdaFen.WebService;
 using GameServerStandIn;
 using Ionic.Zip;
+using SellaZo.Services;
 using UnityEngine;
 using Xunit;
 
@@ -203,6 +204,28 @@ namespace Game.Tests
             Assert.Contains("no such action: Shop_Unknown.actionPing", errors[0].Message);
         }
 
+        // The support mail's attachments are zipped under the mail's reference code and uploaded;
+        // the local zip is removed once the server has answered.
+        [Fact]
+        public void SupportMailAttachmentsAreZippedAndUploaded()
+        {
+            SetUpStorage();
+            var log = StoragePath.Instance.GetTemporaryPath("support-log.txt");
+            File.WriteAllText(log, "shop crashed at level 3");
+            var reference = EvdaFen.CustomerService.CustomerService.Instance.MakeEmailRefCode(Details(), "device-1");
+            var zipPath = StoragePath.Instance.GetTemporaryPath(reference + ".zip");
+
+            EvdaFen.CustomerService.CustomerService.Instance.UploadAttachmentFiles(reference, log, StoragePath.Instance.GetTemporaryPath("missing.txt"));
+            WaitFor(() => Server.WithState(() => Server.Uploads.ContainsKey(reference + ".zip")) && !File.Exists(zipPath));
+            using (var zip = ZipFile.Read(new MemoryStream(Server.WithState(() => Server.Uploads[reference + ".zip"]))))
+            {
+                Assert.Single(zip.Entries);
+                var text = new MemoryStream();
+                zip.Entries.First().Extract(text);
+                Assert.Equal("shop crashed at level 3", System.Text.Encoding.UTF8.GetString(text.ToArray()));
+            }
+        }
+
         // A failing download is tried MaxRetries more times, then fails once.
         [Fact]
         public void FailingRequestIsRetriedMaxRetriesTimes()
@@ -253,6 +276,91 @@ namespace Game.Tests
             var again = CheckedService(true).nbus;
             Assert.Equal(gets, BundleGets());
             Assert.True(again.IsBundleDownloadedByTag("room_b"));
+        }
+
+        // Bundle queue priority: bundles wait in the order they were queued, but one with a higher
+        // priority in the packing list goes ahead of them.
+        [Fact]
+        public void BundleQueueServesHigherPriorityFirst()
+        {
+            foreach (var old in Directory.GetFiles(Server.BundleFolder)) File.Delete(old);
+            foreach (var name in new[] { "shelf_a", "shelf_b", "shelf_c" })
+                WriteBundle(name + ".zip", name + "/label.txt", name);
+            SetUpStorage();
+            BundleUpdateService.ClearHistory<ParallelBundleUpdateService>();
+            var service = CheckedService();
+            foreach (var name in new[] { "shelf_c.zip", "shelf_a.zip", "shelf_b.zip" })
+                service.EnqueueBundleFile(name, false);
+            Assert.Equal(new[] { "shelf_c.zip", "shelf_a.zip", "shelf_b.zip" }, service.GetQueuedBundleFiles().Select(f => f.Name).ToArray());
+
+            BundleUpdateInfo.GetOrCreate(service, "general", null).GetBundleInfo("shelf_b.zip").Priority = 2;
+            Assert.Equal(new[] { "shelf_b.zip", "shelf_c.zip", "shelf_a.zip" }, service.GetQueuedBundleFiles().Select(f => f.Name).ToArray());
+        }
+
+        /// <summary>The loading screen's part: it asks for the update check once setup is done.</summary>
+        class LoadingScreen : IOmgBundleUpdateServiceCallback
+        {
+            public OmgBundleUpdateService Service;
+            public readonly List<string> Calls = new List<string>();
+            public void OnSetupStart() { Calls.Add("SetupStart"); }
+            public void OnSetupFailure() { Calls.Add("SetupFailure"); }
+            public void OnSetupComplete() { Calls.Add("SetupComplete"); Service.TryCheckForUpdate(); }
+            public void OnSetupUpdateProcess(float process) { }
+            public void OnCheckForUpdateStart() { Calls.Add("CheckStart"); }
+            public void OnCheckForUpdateFailure() { Calls.Add("CheckFailure"); }
+            public void OnCheckForUpdateComplete() { Calls.Add("CheckComplete"); }
+            public void OnCheckForUpdateProcess(float process) { }
+            public void OnInitialDownloadStart() { Calls.Add("DownloadStart"); }
+            public void OnInitialDownloadFailure() { Calls.Add("DownloadFailure"); }
+            public void OnInitialDownloadComplete() { Calls.Add("DownloadComplete"); }
+            public void OnInitialDownloadProcess(float process) { }
+            public void OnNotEnoughContentToProceedAndNoInternetConnection() { Calls.Add("NoContentNoInternet"); }
+            public void OnEnterGame() { Calls.Add("EnterGame"); }
+        }
+
+        static OmgBundleUpdateService StartGameBundleService(LoadingScreen screen)
+        {
+            BundleUpdateService.Reset<ParallelBundleUpdateService>();
+            screen.Service = new OmgBundleUpdateService();
+            screen.Service.Init();
+            screen.Service.SetupBundleUpdateService(screen);
+            return screen.Service;
+        }
+
+        // Job 27 from the game's side, as the loading screen drives it: setup, check, initial
+        // download and its progress. A bundle that fails to extract keeps the player out; at the
+        // next start only that bundle is fetched again, and the player enters the game.
+        [Fact]
+        public void GameBundleServiceDownloadsInitialBundlesBeforeEnteringTheGame()
+        {
+            foreach (var old in Directory.GetFiles(Server.BundleFolder)) File.Delete(old);
+            WriteBundle("hall_a.zip", "hall_a/door.txt", "door A");
+            File.WriteAllText(Path.Combine(Server.BundleFolder, "hall_b.zip"), "not a zip");
+            SetUpStorage();
+            foreach (var name in new[] { "hall_a/door.txt", "hall_b/door.txt" })
+                DeleteFile(StoragePath.Instance.GetStreamingAssetsPath(name));
+            BundleUpdateService.ClearHistory<ParallelBundleUpdateService>();
+            HttpRequest.Init();
+
+            var first = new LoadingScreen();
+            StartGameBundleService(first);
+            WaitFor(() => first.Calls.Contains("DownloadFailure"));
+            // (the start of the download shows only when a progress poll falls inside it)
+            Assert.Equal(new[] { "SetupStart", "SetupComplete", "CheckStart", "CheckComplete", "DownloadFailure" }, first.Calls.Where(c => c != "DownloadStart").Distinct().ToArray());
+            Assert.Equal("door A", File.ReadAllText(FileRequestManager.FilePath("hall_a/door.txt")));
+            var progress = first.Service.BundleUpdaterService.GetInitialDownloadProgress();
+            Assert.InRange(progress.Progress, 0.5f, 0.99f);
+            Assert.Equal(new[] { 1, 2 }, new[] { progress.CompletedBundleFiles, progress.TotalBundleFiles });
+
+            WriteBundle("hall_b.zip", "hall_b/door.txt", "door B");
+            int calls = Server.WithState(() => Server.Log.Count);
+            var second = new LoadingScreen();
+            var service = StartGameBundleService(second);
+            WaitFor(() => second.Calls.Contains("EnterGame"));
+            Assert.Equal("door B", File.ReadAllText(FileRequestManager.FilePath("hall_b/door.txt")));
+            Assert.True(service.IsBundleExist("hall_a") && service.IsBundleExist("hall_b"));
+            Assert.Equal(new[] { "GET bundles/hall_b.zip" }, Server.WithState(() => Server.Log.Skip(calls).Where(l => l.StartsWith("GET bundles/")).ToArray()));
+            Assert.Equal(1f, service.BundleUpdaterService.GetInitialDownloadProgress().Progress);
         }
     }
 }
