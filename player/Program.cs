@@ -190,6 +190,9 @@ namespace Player
                 controller.Entrance = new GameObject("Entrance").transform;
                 controller.SpawnPoint = new GameObject("SpawnPoint").transform;
                 controller.Entrance.parent = controller.SpawnPoint.parent = go.transform;
+                // Customers come from the street in front of the grid and walk in through the door of its front row.
+                controller.SpawnPoint.position = new Vector3(5f, 0f, -2.5f);
+                controller.Entrance.position = new Vector3(5f, 0f, 0.5f);
                 controller.TileController = Child<TileController>(go, "TileController");
                 controller.AssetSolvavoService = Child<SellaZo.Services.AssetSolvavoService>(go, "AssetSolvavoService");
                 controller.OrthographicCameraSetup = Child<OrthographicCameraSetup>(go, "OrthographicCameraSetup");
