@@ -223,10 +223,39 @@ namespace Player
             UnityEngine.Object.DestroyImmediate(cell.MannequinComponent.gameObject);
             cell.EquipmentController = null;
             cell.MannequinComponent = null;
+            // The furniture's art sits on the cell's content view, which holds the art loader and the
+            // furniture controller: the loaded art (or, when it fails to load, the placeholder) becomes
+            // its first child, and the loader's events set the furniture up from it.
+            Transform content = cell.FurnitureController.transform;
+            foreach (Transform part in new[] { cell.FurnitureController.ArtRoot, cell.FurnitureController.ArtModel, cell.ContentView, cell.ArtLoader.transform })
+                UnityEngine.Object.DestroyImmediate(part.gameObject);
+            foreach (Transform part in content.Cast<Transform>().ToArray()) part.parent = cell.transform;
+            content.name = "ContentView";
+            cell.ContentView = content;
+            cell.ArtLoader = content.gameObject.AddComponent<ArtLoader>();
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(cell.ArtLoader.Loaded, cell.OnArtLoaded);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(cell.ArtLoader.LoadError, cell.OnArtLoadError);
+            FootprintSpots.BuildPlaceholder();
             furnitureList.CollectionView.CellPrefab = cell;
             // The character list's cells are character views, each standing for one character in the boutique.
             Resources.Load<CharacterListView>("Views/World/Characters/CharacterListView").CollectionView.CellPrefab = ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>();
             AIPrefabs.Build();
+            // The views' lists that wrap their cells are grids that stand in a scroll view (a clipping panel).
+            foreach (Type view in typeof(GameController).Assembly.GetTypes())
+            {
+                var url = view.GetCustomAttribute<Cirrious.MvvmCross.Unity.Views.MvxUnityViewAttribute>();
+                if (url == null || !view.GetFields().Any(f => f.FieldType == typeof(UIWrapGridContent) || f.FieldType.GetFields().Any(g => g.FieldType == typeof(UIWrapGridContent)))) continue;
+                foreach (UIWrapGridContent wrap in ((Component)Resources.Load(url.Url, view)).GetComponentsInChildren<UIWrapGridContent>(true))
+                {
+                    var scrollView = new GameObject("ScrollView");
+                    scrollView.transform.SetParent(wrap.transform.parent, false);
+                    scrollView.AddComponent<UIPanel>();
+                    scrollView.AddComponent<UIScrollView>();
+                    wrap.transform.SetParent(scrollView.transform, false);
+                    UnityEngine.Object.DestroyImmediate(wrap.mGrid.gameObject);
+                    wrap.mGrid = wrap.gameObject.AddComponent<UIGrid>();
+                }
+            }
             // The status bar makes its download progress view from its own prefab when it binds; its prefab holds none.
             var statusBar = Resources.Load<SellaZo.Models.Document.UI.MainMenuView>("Views/UI/VIPMainMenuView").StatusBarView;
             UnityEngine.Object.DestroyImmediate(statusBar.DownloadProgress.gameObject);

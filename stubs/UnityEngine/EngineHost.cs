@@ -189,6 +189,14 @@ namespace UnityEngine
             bool now = go.activeInHierarchy;
             if (wasActive && !now) { go.m_activeSelf = true; Deactivate(go); }
             else if (!wasActive && now) Activate(go);
+            if (!go.m_isAsset) SendParentChanged(go);
+        }
+
+        // The engine's OnTransformParentChanged: to the moved object and everything under it.
+        static void SendParentChanged(GameObject go)
+        {
+            Send(go, "OnTransformParentChanged", null);
+            foreach (Transform child in go.transform.m_children.ToArray()) SendParentChanged(child.gameObject);
         }
 
         internal static void EnabledChanged(Behaviour b)
