@@ -35,12 +35,12 @@ namespace Player
                         case "quit": return 0;
                         case "tree": PrintTree(); break;
                         case "frames": RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
-                        case "click": Report(NGUIHost.Click(Find(parts[1])), line); RunFrames(2); break;
+                        case "click": Report(NGUIHost.Click(Find(line.Substring(parts[0].Length).Trim())), line); RunFrames(2); break;
                         case "type": Report(NGUIHost.Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""), line); RunFrames(2); break;
                         case "add": Add(parts[1], parts[2]); RunFrames(2); break;
                         case "menu": Menu(Find(parts[1]), parts[2]); RunFrames(2); break;
                         case "set": SetField(Find(parts[1]), parts[2]); RunFrames(2); break;
-                        case "inspect": Inspect(Find(parts[1])); break;
+                        case "inspect": Inspect(Find(line.Substring(parts[0].Length).Trim())); break;
                         default: Console.WriteLine("commands: tree | click PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE | inspect PATH | frames N | quit"); break;
                     }
                 }
@@ -256,10 +256,40 @@ namespace Player
                     wrap.mGrid = wrap.gameObject.AddComponent<UIGrid>();
                 }
             }
+            // The order view's tabs: a toggle a category group in its tab grid, among the asset groups' widgets.
+            var orderView = Resources.Load<OrderView>("Views/UI/NewOrderView");
+            orderView.ToggleGrid.transform.SetParent(orderView.AssetGroups.UIContainer.transform, false);
+            foreach (string tab in new[] { "ToggleFashion", "ToggleAccessory", "ToggleBeauty", "ToggleSpecial" })
+            {
+                var toggle = new GameObject(tab);
+                toggle.transform.SetParent(orderView.ToggleGrid.transform, false);
+                toggle.AddComponent<UIWidget>();
+                toggle.AddComponent<UIToggle>().group = 1;
+            }
+            // Its lists' cells: a product, a category, a brand each; the category and the brand lists each in a panel of their own.
+            SetCellPrefab(orderView.AssetList.AssetCollectionView, ((GameObject)Resources.Load("ProductElementView")).GetComponent<ProductElementView>());
+            SetCellPrefab(orderView.AssetGroups.CategoryCollectionView, ((GameObject)Resources.Load("CategoryElementView")).GetComponent<CategoryElementView>());
+            SetCellPrefab(orderView.AssetGroups.BrandCollectionView, ((GameObject)Resources.Load("BrandElementView")).GetComponent<Assets.Project.Views.UI.BrandElementView>());
+            // The product cells are the wrapped list's items (the view's wrap content lays them out).
+            UnityEngine.Object.DestroyImmediate(orderView.AssetList.AssetCollectionView.Grid.gameObject);
+            orderView.AssetList.AssetCollectionView.Grid = orderView.WrapContent.mGrid;
+            foreach (UIKit.UICollectionView list in new[] { orderView.AssetGroups.CategoryCollectionView, orderView.AssetGroups.BrandCollectionView })
+            {
+                var panel = new GameObject(list.name.Replace("CollectionView", "Panel"));
+                panel.transform.SetParent(list.transform.parent, false);
+                list.transform.SetParent(panel.transform, false);
+            }
             // The status bar makes its download progress view from its own prefab when it binds; its prefab holds none.
             var statusBar = Resources.Load<SellaZo.Models.Document.UI.MainMenuView>("Views/UI/VIPMainMenuView").StatusBarView;
             UnityEngine.Object.DestroyImmediate(statusBar.DownloadProgress.gameObject);
             statusBar.DownloadProgress = null;
+        }
+
+        /// <summary>A list's cell prefab (a prefab of its own in place of the blank cell the list's prefab held).</summary>
+        static void SetCellPrefab(UIKit.UICollectionView list, UIKit.UICollectionViewCell cell)
+        {
+            if (list.CellPrefab != null && list.CellPrefab.transform.IsChildOf(list.transform)) UnityEngine.Object.DestroyImmediate(list.CellPrefab.gameObject);
+            list.CellPrefab = cell;
         }
 
         /// <summary>

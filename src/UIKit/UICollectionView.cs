@@ -55,12 +55,17 @@ namespace UIKit {
 		}
 
 		/// <summary>
-		/// A new cell made from CellPrefab, placed under the grid; the data source fills it.
+		/// A new cell made from CellPrefab, placed under the grid, switched off; the data source fills it
+		/// and the reload switches it on.
 		/// </summary>
 		public UICollectionViewCell DequeueReusableCell(IndexPath indexPath) {
 			GameObject cellObject;
 			if (CellPrefab != null) {
+				// The copy stays switched off (not awake) until the data source has given it its data.
+				bool prefabActive = CellPrefab.gameObject.activeSelf;
+				CellPrefab.gameObject.SetActive(false);
 				cellObject = (GameObject)Object.Instantiate(CellPrefab.gameObject);
+				CellPrefab.gameObject.SetActive(prefabActive);
 			} else {
 				cellObject = new GameObject(typeof(UICollectionViewCell).Name);
 				cellObject.AddComponent<UICollectionViewCell>();
@@ -72,7 +77,6 @@ namespace UIKit {
 			cellObject.transform.localRotation = Quaternion.identity;
 			cellObject.transform.localScale = Vector3.one;
 			cellObject.layer = gameObject.layer;
-			cellObject.SetActive(true);
 			var cell = cellObject.GetComponent<UICollectionViewCell>();
 			cell.CollectionView = this;
 			return cell;
@@ -90,6 +94,7 @@ namespace UIKit {
 				if (cell == null)
 					continue;
 				cell.CollectionView = this;
+				cell.gameObject.SetActive(true);
 				_childList.Add(cell.gameObject);
 				UIEventListener.Get(cell.gameObject).onClick += OnCellClick;
 				if (Delegate != null)

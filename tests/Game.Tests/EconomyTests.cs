@@ -214,9 +214,10 @@ namespace Game.Tests
             GameController.Instance.TipsGems = 20;
             GameController.Instance.TipsTimePeriodN = 600;
             service.EarnGem(50);
+            int gems = service.UserData.UserGem;
             var panel = new BoostUpPanelViewModel(service) { CurrentPanelBoostMode = BoostUpPanelViewModel.BoostMode.TipsBoost };
             panel.BoostByGemCommand.Execute(null);
-            Assert.Equal(30, service.UserData.UserGem);
+            Assert.Equal(gems - 20, service.UserData.UserGem);
             Assert.Equal(600, service.TipsBoosterRemainTime);
         }
 

@@ -12,7 +12,8 @@ namespace Cirrious.MvvmCross.Binding.Unity.Views
           , IMvxBindingContextOwner
           , IMvxDataConsumer
     {
-        public IMvxBindingContext BindingContext { get; set; }
+        // Made with the cell, as a cell is given its data before it wakes.
+        public IMvxBindingContext BindingContext { get; set; } = new MvxBindingContext();
 
         public object DataContext
         {
@@ -28,7 +29,6 @@ namespace Cirrious.MvvmCross.Binding.Unity.Views
 
         protected override void Awake()
         {
-            BindingContext = new MvxBindingContext();
             base.Awake();
         }
 
