@@ -266,10 +266,11 @@ namespace Player
                 toggle.AddComponent<UIWidget>();
                 toggle.AddComponent<UIToggle>().group = 1;
             }
-            // Its lists' cells: a product, a category, a brand each; the category and the brand lists each in a panel of their own.
+            // Its lists' cells: a product each, a category or a brand (an element) each; the category and the brand lists each in a panel of their own.
             SetCellPrefab(orderView.AssetList.AssetCollectionView, ((GameObject)Resources.Load("ProductElementView")).GetComponent<ProductElementView>());
-            SetCellPrefab(orderView.AssetGroups.CategoryCollectionView, ((GameObject)Resources.Load("CategoryElementView")).GetComponent<CategoryElementView>());
-            SetCellPrefab(orderView.AssetGroups.BrandCollectionView, ((GameObject)Resources.Load("BrandElementView")).GetComponent<Assets.Project.Views.UI.BrandElementView>());
+            var element = ((GameObject)Resources.Load("ElementView")).GetComponent<Assets.Project.Views.UI.ElementView>();
+            SetCellPrefab(orderView.AssetGroups.CategoryCollectionView, element);
+            SetCellPrefab(orderView.AssetGroups.BrandCollectionView, element);
             // The product cells are the wrapped list's items (the view's wrap content lays them out).
             UnityEngine.Object.DestroyImmediate(orderView.AssetList.AssetCollectionView.Grid.gameObject);
             orderView.AssetList.AssetCollectionView.Grid = orderView.WrapContent.mGrid;
