@@ -281,7 +281,10 @@ namespace Player
                 list.transform.SetParent(panel.transform, false);
             }
             // The status bar makes its download progress view from its own prefab when it binds; its prefab holds none.
-            var statusBar = Resources.Load<SellaZo.Models.Document.UI.MainMenuView>("Views/UI/VIPMainMenuView").StatusBarView;
+            var mainMenu = Resources.Load<SellaZo.Models.Document.UI.MainMenuView>("Views/UI/VIPMainMenuView");
+            // Its slot panel's cells: a slot each.
+            SetCellPrefab(mainMenu.SlotPanel.CollectionView, ((GameObject)Resources.Load("SlotElementView")).GetComponent<SlotElementView>());
+            var statusBar = mainMenu.StatusBarView;
             UnityEngine.Object.DestroyImmediate(statusBar.DownloadProgress.gameObject);
             statusBar.DownloadProgress = null;
         }

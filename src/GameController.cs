@@ -172,7 +172,8 @@ public partial class GameController : MonoBehaviour
     }
 
     /// <summary>
-    /// Once every second of game time, each registered tick action gets the game time.
+    /// Once every second of game time, the user's game ticks (from the first tick the start gives
+    /// it: slots, customers, online sales, boosters) and each registered tick action gets the game time.
     /// </summary>
     void Update()
     {
@@ -180,6 +181,8 @@ public partial class GameController : MonoBehaviour
         if (!_gameTickEnabled || second == _lastTickSecond)
             return;
         _lastTickSecond = second;
+        if (UserDataService != null && UserDataService.IsInitedGameTime)
+            UserDataService.GameTick(GameTime.CurrentGameTime);
         foreach (var action in new List<Action<float>>(_gameTickActions.Values))
             action(GameTime.Time);
     }
