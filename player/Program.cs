@@ -236,9 +236,16 @@ namespace Player
             UnityEditor.Events.UnityEventTools.AddPersistentListener(cell.ArtLoader.Loaded, cell.OnArtLoaded);
             UnityEditor.Events.UnityEventTools.AddPersistentListener(cell.ArtLoader.LoadError, cell.OnArtLoadError);
             FootprintSpots.BuildPlaceholder();
-            furnitureList.CollectionView.CellPrefab = cell;
+            SetCellPrefab(furnitureList.CollectionView, cell);
             // The character list's cells are character views, each standing for one character in the boutique.
-            Resources.Load<CharacterListView>("Views/World/Characters/CharacterListView").CollectionView.CellPrefab = ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>();
+            var characterList = Resources.Load<CharacterListView>("Views/World/Characters/CharacterListView");
+            SetCellPrefab(characterList.CollectionView, ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>());
+            // The world's lists place their cells where their items stand in the boutique: no grid lays them out.
+            foreach (UIKit.UICollectionView list in new[] { furnitureList.CollectionView, characterList.CollectionView })
+            {
+                UnityEngine.Object.DestroyImmediate(list.Grid.gameObject);
+                list.Grid = null;
+            }
             AIPrefabs.Build();
             // The views' lists that wrap their cells are grids that stand in a scroll view (a clipping panel).
             foreach (Type view in typeof(GameController).Assembly.GetTypes())
