@@ -1,6 +1,7 @@
 // The furniture placeholder (Resources "FurniturePlaceHolder"), which the furniture shows when its art
-// does not load: blank art, a model, and spot markers around the furniture's footprint, as the art's
-// own spots stand where customers and staff stand to use it.
+// does not load: blank art, a model, and spot markers on the squares around the furniture's footprint,
+// as the art's own spots stand where customers and staff stand to use it.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -18,27 +19,26 @@ namespace Player
         }
 
         /// <summary>
-        /// Put under a furniture, the spots: one on each square around its footprint (SizeX by SizeZ
-        /// squares, centred as the furniture centres its model), named Spot_01.. and facing it.
+        /// Put under a furniture, the spots: one on each square beside the squares its footprint
+        /// takes on the boutique grid (as the grid registers it), named Spot_01.. and facing it.
         /// </summary>
         void OnTransformParentChanged()
         {
             FurnitureView view = GetComponentInParent<FurnitureView>();
-            if (view == null || transform.Cast<Transform>().Any(t => t.name.StartsWith("Spot_"))) return;
-            int sizeX = view.Furniture.SizeX, sizeZ = view.Furniture.SizeZ;
-            // The model's centre: half a square along the even side of a footprint with one even and one odd side.
-            float centreX = (sizeX + sizeZ) % 2 != 0 && sizeX % 2 == 0 ? 0.5f : 0f;
-            float centreZ = (sizeX + sizeZ) % 2 != 0 && sizeZ % 2 == 0 ? 0.5f : 0f;
+            if (view == null || view.GridController.GridSystem == null || transform.Cast<Transform>().Any(t => t.name.StartsWith("Spot_"))) return;
+            var footprint = new HashSet<(int x, int z)>(view.GridController.GridSystem.BreakUpObstacle(view.GridController.Position, view.GridController.Scale).Select(s => (s[0], s[1])));
+            var sides = new[] { (x: 0, z: -1), (x: -1, z: 0), (x: 1, z: 0), (x: 0, z: 1) };
+            var spots = new HashSet<(int x, int z)>();
             int n = 1;
-            for (int z = -1; z <= sizeZ; z++)
-                for (int x = -1; x <= sizeX; x++)
+            foreach (var square in footprint.OrderBy(s => s.z).ThenBy(s => s.x))
+                foreach (var side in sides)
                 {
-                    bool outsideX = x < 0 || x == sizeX, outsideZ = z < 0 || z == sizeZ;
-                    if (outsideX == outsideZ) continue;   // the footprint itself and the corners
+                    var beside = (x: square.x + side.x, z: square.z + side.z);
+                    if (footprint.Contains(beside) || !spots.Add(beside)) continue;
                     var spot = new GameObject(string.Format("Spot_{0:00}", n++)).transform;
                     spot.SetParent(transform, false);
-                    spot.localPosition = new Vector3(centreX + x - (sizeX - 1) / 2f, 0f, centreZ + z - (sizeZ - 1) / 2f);
-                    spot.localRotation = Quaternion.LookRotation(outsideX ? new Vector3(x < 0 ? 1f : -1f, 0f, 0f) : new Vector3(0f, 0f, z < 0 ? 1f : -1f));
+                    spot.position = new Vector3(beside.x + 0.5f, transform.position.y, beside.z + 0.5f);
+                    spot.rotation = Quaternion.LookRotation(new Vector3(-side.x, 0f, -side.z));
                 }
         }
     }
