@@ -1,7 +1,7 @@
 // The start: does the engine player's part and no more. It builds the boot scene (the objects and
 // components that the game's first scene holds, AppDelegate first), runs the frame loop, prints the
 // log, and reads typed lines that stand in for the screen and the touches:
-//   tree | click PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE
+//   tree | click PATH | tap PATH (a touch on a scene object) | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE
 //   | inspect PATH | frames N | quit
 using System;
 using System.IO;
@@ -35,13 +35,14 @@ namespace Player
                         case "quit": return 0;
                         case "tree": PrintTree(); break;
                         case "frames": RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
-                        case "click": Report(NGUIHost.Click(Find(parts[1])), line); RunFrames(2); break;
+                        case "click": Report(NGUIHost.Click(Find(line.Substring(6).Trim())), line); RunFrames(2); break;
+                        case "tap": Report(FingerGestures.Tap(Find(line.Substring(4).Trim()), Vector2.zero), line); RunFrames(2); break;
                         case "type": Report(NGUIHost.Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""), line); RunFrames(2); break;
                         case "add": Add(parts[1], parts[2]); RunFrames(2); break;
                         case "menu": Menu(Find(parts[1]), parts[2]); RunFrames(2); break;
                         case "set": SetField(Find(parts[1]), parts[2]); RunFrames(2); break;
                         case "inspect": Inspect(Find(parts[1])); break;
-                        default: Console.WriteLine("commands: tree | click PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE | inspect PATH | frames N | quit"); break;
+                        default: Console.WriteLine("commands: tree | click PATH | tap PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE | inspect PATH | frames N | quit"); break;
                     }
                 }
                 catch (Exception e) { Console.WriteLine("player: " + e.Message); }

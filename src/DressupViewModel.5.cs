@@ -206,7 +206,7 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel
 		// gives 50 cells, and 8 objects gives 8 cells.
 		int numberOfCells = Math.Min(_dressupObjects.Count, ContainerMaxSize);
 
-		if(_dressupObjectList == null || numberOfCells != _dressupObjectList.Count)
+		if(DressupObjectList == null || numberOfCells != _dressupObjectList.Count)
 		{
 			// The grid shrinks from the end, so the cells that remain keep their indices. It grows
 			// by creating cells for indices Count..numberOfCells-1. For example, with Count 10 and
