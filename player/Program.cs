@@ -198,6 +198,11 @@ namespace Player
                 controller.OrthographicCameraSetup.Camera = Child<Camera>(controller.OrthographicCameraSetup.gameObject, "Camera");
                 controller.OrthographicCameraSetup.CharacterRoot = new GameObject("CharacterRoot").transform;
                 controller.OrthographicCameraSetup.CharacterRoot.parent = controller.OrthographicCameraSetup.transform;
+                // The scene's advice dialog; the main menu gives it its view model when it binds.
+                var advice = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("AskForAdviceView"));
+                advice.name = "AskForAdviceView";
+                advice.transform.parent = go.transform;
+                controller.AskForAdviceViewObject = advice.GetComponent<AskForAdviceView>();
             });
             NewObject("SpawnPool (Asset)", "PathologicalGames.SpawnPool, Stubs", "Untagged");
             NewObject("SpawnPool (Baked)", "PathologicalGames.SpawnPool, Stubs", "Untagged");
@@ -224,6 +229,20 @@ namespace Player
             furnitureList.CollectionView.CellPrefab = cell;
             // The character list's cells are character views, each standing for one character in the boutique.
             Resources.Load<CharacterListView>("Views/World/Characters/CharacterListView").CollectionView.CellPrefab = ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>();
+            // The dress-up screen's lists: category and brand buttons, the catalogue's items, the daily specials.
+            var dressup = Resources.Load<DressupView>("Views/UI/DressupView");
+            dressup.CategoryCollectionView.CellPrefab = ((GameObject)Resources.Load("DressupCategoryElementView")).GetComponent<DressupCategoryElementView>();
+            dressup.BrandCollectionView.CellPrefab = ((GameObject)Resources.Load("DressupBrandElementView")).GetComponent<DressupBrandElementView>();
+            dressup.ProductCollectionView.CellPrefab = ((GameObject)Resources.Load("DressupAssetElementView")).GetComponent<DressupAssetElementView>();
+            dressup.TodaySpecialCollectionView.CellPrefab = dressup.OnSaleCollectionView.CellPrefab = ((GameObject)Resources.Load("DailySpecialElementView")).GetComponent<DailySpecialElementView>();
+            foreach (TabButton tab in new[] { dressup.FashionTab, dressup.DailySpecialTab, dressup.BeautyTab, dressup.BrandTab, dressup.WornTab, dressup.ContestTab, dressup.VipShopTab })
+            {
+                tab.transform.parent = dressup.TabGrid.transform;
+                tab.gameObject.AddComponent<UIWidget>();
+            }
+            // The advice dialog is the scene's, on the game controller (the main menu gives it its view model); the dress-up prefab holds none.
+            UnityEngine.Object.DestroyImmediate(dressup.AskForAdviceView.gameObject);
+            dressup.AskForAdviceView = null;
             AIPrefabs.Build();
             // The status bar makes its download progress view from its own prefab when it binds; its prefab holds none.
             var statusBar = Resources.Load<SellaZo.Models.Document.UI.MainMenuView>("Views/UI/VIPMainMenuView").StatusBarView;

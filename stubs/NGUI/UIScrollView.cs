@@ -1,6 +1,7 @@
 // Stand-in for NGUI's UIScrollView (moves a clipped panel over its content; nothing is dragged on screen here).
 using UnityEngine;
 
+[RequireComponent(typeof(UIPanel))]
 public class UIScrollView : MonoBehaviour
 {
     public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
