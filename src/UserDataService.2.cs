@@ -602,6 +602,9 @@ public partial class UserDataService : IDataAccessObject, System.ComponentModel.
             {
                 removeItem.Remove();
             }
+            // Add the items of the new outfit that aren't saved yet
+            foreach (var addItem in newOutfit.Where(y => currentSavedOutfit.All(x => x.ItemId != y.ItemId)).ToArray())
+                AddUserWormItem(userCharacter.UserCharacterId, addItem.ItemId);
         });
     }
 

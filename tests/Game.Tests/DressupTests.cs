@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
+using SellaZo.Models.DB;
+using SellaZo.Services;
 using UnityEngine;
 using Xunit;
 
@@ -89,6 +92,84 @@ namespace Game.Tests
         {
             Assert.True(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(Item(10, "json"), Item(10)));
             Assert.False(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(Item(10, "json"), Item(11)));
+        }
+
+        /// <summary>The dress-up figure of a character, as the dress-up screen makes it in the dress-up camera.</summary>
+        static DialogCharacter Figure(int characterId)
+        {
+            return GameController.Instance.CharacterService.CreateDialogCharacter(characterId, DialogCharacter.DialogPosition.Dressup);
+        }
+
+        static int[] Worn(UserDataService user, int characterId)
+        {
+            return user.GetUserCharacterWornItemList(user.GetUserCharacterByCharacterId(characterId)).Select(w => w.ItemId).OrderBy(i => i).ToArray();
+        }
+
+        [Fact]
+        public void Job10_ATopTriedOnTakesOffTheJacketAndSavingTheOutfitKeepsWhatIsWorn()
+        {
+            UserDataService user = QuestTests.Start().UserDataService;
+            // Anna (character 1, the player's avatar) starts in her outfit: the blue shirt (101) and black trousers (103).
+            Assert.Equal(new[] { 101, 103 }, Worn(user, 1));
+            DialogCharacter figure = Figure(1);
+            foreach (int itemId in Worn(user, 1))
+                figure.EquipmentController.EquipItemChecked(user.GetItem(itemId), null, false);
+
+            // The jacket (108: upper body and outer layers) goes on over the shirt; the blouse
+            // (102, upper body) then takes the jacket off, as upper body conflicts with outer.
+            figure.EquipmentController.EquipItemChecked(user.GetItem(108), null, false);
+            Assert.Equal(new[] { 101, 103, 108 }, figure.EquipmentController.GetEquippedItems().Select(i => i.ItemId).OrderBy(i => i));
+            figure.EquipmentController.EquipItemChecked(user.GetItem(102), null, false);
+            Assert.Equal(new[] { 101, 102, 103 }, figure.EquipmentController.GetEquippedItems().Select(i => i.ItemId).OrderBy(i => i));
+
+            // Saved, the outfit is what she wears, the blouse included.
+            user.SaveUserCharacterWornItems(user.GetUserCharacterByCharacterId(1), figure.EquipmentController.GetEquippedItems());
+            Assert.Equal(new[] { 101, 102, 103 }, Worn(user, 1));
+        }
+
+        [Fact]
+        public void Job11_ALookBoughtWithCoinsIsTheUsersAndWornAfterTheSave()
+        {
+            UserDataService user = QuestTests.Start().UserDataService;
+            EvdaFen.Diagnostics.StatisticsCollector.Instantiate(EvdaFen.ApplicationDetails.CurrentDetails);
+            var screens = new QuestTests.Screens();
+            Cirrious.CrossCore.Mvx.RegisterSingleton<Cirrious.MvvmCross.Views.IMvxViewDispatcher>(screens);
+            // The main menu, which shows the unlock popup (the main menu itself is not made here).
+            GameController.Instance.MainMenuViewModel = (MainMenuViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(MainMenuViewModel));
+            var dressup = new DressupViewModel(user);
+            YouCustomization shortHair = user.YouCustomizationDict.Values.Single(y => y.Name == "Short Hair");
+            user.EarnCoin(500);
+            int coins = user.UserData.UserCoin;
+            Assert.False(user.HasUserUnlockItem(shortHair));
+
+            bool? bought = null;
+            dressup.UnlockOrBuy(shortHair, ok => bought = ok, TransactionPlace.DRESSUP);
+
+            Assert.True(bought);
+            Assert.Equal(coins - 100, user.UserData.UserCoin);
+            Assert.True(user.HasUserUnlockItem(shortHair));
+            Assert.Equal(typeof(UnlockPopupViewModel), screens.Shown.Last().ViewModelType);
+            // The hair goes on the player's figure and the look is saved with the outfit.
+            DialogCharacter figure = Figure(1);
+            figure.EquipmentController.EquipItemChecked(user.GetItem(shortHair.GetItemId()), null, false);
+            user.SaveUserCharacterWornItems(user.GetUserCharacterByCharacterId(1), figure.EquipmentController.GetEquippedItems());
+            Assert.Contains(shortHair.GetItemId(), Worn(user, 1));
+        }
+
+        [Fact]
+        public void Job12_TheAdviceDialogHandsOnTheTypedMessageAndAnEmptyOne()
+        {
+            var advice = new AskForAdviceViewModel();
+            var sent = new List<string>();
+            advice.OnSendAdvice = sent.Add;
+            advice.SetEnableCommand.Execute(true);
+            Assert.True(advice.Enabled);
+
+            advice.SendAdviceCommand.Execute("Like this look?");
+            advice.SendAdviceCommand.Execute("");
+
+            Assert.Equal(new[] { "Like this look?", "" }, sent);
+            Assert.Equal("", advice.FinalText);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Game.Tests
 
         /// <summary>The game's start, reduced to what the quests need: both databases joined,
         /// the user data on the connection, the game controller's services made on it.</summary>
-        static QuestService Start()
+        internal static QuestService Start()
         {
             // What an earlier test left queued runs on its own databases first.
             if (UIThreadDispatcher.Instantiated)
