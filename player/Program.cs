@@ -240,6 +240,13 @@ namespace Player
                 tab.transform.parent = dressup.TabGrid.transform;
                 tab.gameObject.AddComponent<UIWidget>();
             }
+            // The catalogue's cells sit in the scroll view on a wrapping grid, which hands each cell its item as the list scrolls.
+            dressup.ProductCollectionView.transform.parent = dressup.ScrollView.transform;
+            UnityEngine.Object.DestroyImmediate(dressup.WrapContent.gameObject);
+            UnityEngine.Object.DestroyImmediate(dressup.Grid.gameObject);
+            dressup.Grid = dressup.ProductCollectionView.Grid;
+            dressup.WrapContent = dressup.Grid.gameObject.AddComponent<UIWrapGridContent>();
+            dressup.WrapContent.itemSize = (int)dressup.Grid.cellWidth;
             // The advice dialog is the scene's, on the game controller (the main menu gives it its view model); the dress-up prefab holds none.
             UnityEngine.Object.DestroyImmediate(dressup.AskForAdviceView.gameObject);
             dressup.AskForAdviceView = null;
