@@ -171,5 +171,38 @@ namespace Game.Tests
             Assert.Equal(new[] { "Like this look?", "" }, sent);
             Assert.Equal("", advice.FinalText);
         }
+
+        // Rules beside the jobs, on the shipped content.
+
+        [Fact]
+        public void LayerConflictsTakeOffTheItemOnTheLayerTheRecordNamesSecond()
+        {
+            UserDataService user = QuestTests.Start().UserDataService;
+            Item shirt = user.GetItem(101), blouse = user.GetItem(102), jacket = user.GetItem(108);
+            // The record (upper body, outer): a top on the upper body conflicts with the jacket's
+            // outer layer; the jacket, on both layers, does not take off a plain top.
+            Assert.True(IEquipmentControllerExtensions.IsItemConflictedFull(blouse, jacket));
+            Assert.False(IEquipmentControllerExtensions.IsItemConflictedFull(jacket, blouse));
+            Assert.False(IEquipmentControllerExtensions.IsItemConflictedFull(blouse, shirt));
+        }
+
+        [Fact]
+        public void ItemsAboveTheLevelCostGemsByTheLevelGapAndLooksTheirOwnPrice()
+        {
+            UserDataService user = QuestTests.Start().UserDataService;
+            bool gems;
+            Assert.Equal(1, user.UserData.UserLevel);
+            // One level short (the boots, level 2): ceil(200 / 60) = 4 gems above the base; two
+            // levels short (the sneakers, level 3): ceil(400 / 60) = 7.
+            int boots = user.GetUnlockItemCost(user.ProductList[4], out gems);
+            Assert.True(gems);
+            Assert.Equal(UserDataService.HideAssetLevel + 4, boots);
+            Assert.Equal(UserDataService.HideAssetLevel + 7, user.GetUnlockItemCost(user.ProductList[5], out gems));
+            // Looks at the player's level cost their coin price, or their gem price when they have one.
+            Assert.Equal(100, user.GetUnlockItemCost(user.YouCustomizationDict.Values.Single(y => y.Name == "Short Hair"), out gems));
+            Assert.False(gems);
+            Assert.Equal(2, user.GetUnlockItemCost(user.YouCustomizationDict.Values.Single(y => y.Name == "Red Lipstick"), out gems));
+            Assert.True(gems);
+        }
     }
 }
