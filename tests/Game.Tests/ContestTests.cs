@@ -59,7 +59,7 @@ namespace Game.Tests
         /// What the start sets up for the contest job: app.db from the CSVs, user.db, the services
         /// of GameController.Init and a tested connection; the server stand-in holds no contest entries.
         /// </summary>
-        static GameController Boot(out UserDataService userData, out DatabaseManager db)
+        internal static GameController Boot(out UserDataService userData, out DatabaseManager db)
         {
             Server.WithState(() => { Contests.Entries.Clear(); Contests.Votes.Clear(); Contests.Finished.Clear(); return 0; });
             string data = Path.Combine(Path.GetTempPath(), "contest-" + Guid.NewGuid().ToString("N"));

@@ -100,6 +100,17 @@ namespace Game.Tests
             return GameController.Instance.CharacterService.CreateDialogCharacter(characterId, DialogCharacter.DialogPosition.Dressup);
         }
 
+        static void WaitFor(System.Func<bool> condition)
+        {
+            var until = System.DateTime.Now.AddSeconds(20);
+            while (!condition() && System.DateTime.Now < until)
+            {
+                EngineHost.RunFrame(0.02f);
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.True(condition());
+        }
+
         static int[] Worn(UserDataService user, int characterId)
         {
             return user.GetUserCharacterWornItemList(user.GetUserCharacterByCharacterId(characterId)).Select(w => w.ItemId).OrderBy(i => i).ToArray();
@@ -157,19 +168,64 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job12_TheAdviceDialogHandsOnTheTypedMessageAndAnEmptyOne()
+        public void Job12_AdviceAskedFromDressUpSendsTheOutfitPictureToTheServerEvenWithAnEmptyMessage()
         {
-            var advice = new AskForAdviceViewModel();
-            var sent = new List<string>();
-            advice.OnSendAdvice = sent.Add;
-            advice.SetEnableCommand.Execute(true);
-            Assert.True(advice.Enabled);
+            if (!EvdaFen.Threading.UIThreadDispatcher.Instantiated)
+                EvdaFen.Threading.UIThreadDispatcher.Instantiate();
+            if (Object.FindObjectOfType<EvdaFen.Threading.UIThreadDispatcherRunner>() == null)
+                new GameObject("Dispatcher").AddComponent<EvdaFen.Threading.UIThreadDispatcherRunner>();
+            UserDataService user;
+            DatabaseManager db;
+            GameController game = ContestTests.Boot(out user, out db);
+            // The main menu's parts that dress up uses: its advice dialog and the status bar (the menu itself is not made here).
+            Cirrious.CrossCore.Mvx.RegisterSingleton(new StateService());
+            Setup.PreRegisterSocialMediaService();
+            game.OmgBundleUpdateService = new OmgBundleUpdateService();
+            game.OmgBundleUpdateService.Init();
+            game.MainMenuViewModel = (MainMenuViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(MainMenuViewModel));
+            game.MainMenuViewModel.AskForAdvice = new AskForAdviceViewModel();
+            new StatusBarViewModel(game.MainMenuViewModel).Init();
+            // The player's club, whose chat the outfit is shared in, and a friend in the club listening to it.
+            var clubs = Cirrious.CrossCore.Mvx.Resolve<ClubService>();
+            clubs.MyClubInfo = new ClubInfo { ClubId = "club7", ClubDisplayName = "Tea Club" };
+            clubs.ClubStatus = ClubStatus.YESCLUB;
+            var chat = Cirrious.CrossCore.Mvx.Resolve<ChatService>();
+            chat.Connect("dressup-player");
+            var friend = new ChatService();
+            friend.Connect("dressup-friend");
+            var received = new List<ChatInfo>();
+            WaitFor(() => chat.IsConnected && friend.IsConnected);
+            friend.SubscribeChannel("club7", received.Add);
+            WaitFor(() => friend.IsSubscribed("club7"));
+            var dressup = new DressupViewModel(user);
+            game.MainMenuViewModel.DressupViewModel = dressup;
+            dressup.Init();
+            dressup.OnEnter();
+            AskForAdviceViewModel advice = dressup.AskForAdvice;
+            Assert.Equal("Like this look?", advice.DefaultText);
+            Assert.Equal("Share to Tea Club", advice.DefaultBtnText);
 
-            advice.SendAdviceCommand.Execute("Like this look?");
-            advice.SendAdviceCommand.Execute("");
-
-            Assert.Equal(new[] { "Like this look?", "" }, sent);
-            Assert.Equal("", advice.FinalText);
+            int uploads = TestServer.Instance.WithState(() => TestServer.Instance.Uploads.Count);
+            foreach (string message in new[] { "Like this look?", "" })
+            {
+                // The snapshot taken for the share opens the dialog; sending uploads the picture and closes it.
+                dressup.SnapshotTex = new Texture2D(8, 8);
+                dressup.ShareSnapshotCommand.Execute(null);
+                Assert.True(advice.Enabled);
+                advice.SendAdviceCommand.Execute(message);
+                Assert.False(advice.Enabled);
+                Assert.Null(dressup.SnapshotTex);
+                Assert.Equal(message, advice.FinalText);
+            }
+            // Each picture reaches the server, and each message reaches the club's chat with the
+            // picture's address as its outfit.
+            WaitFor(() => received.Count == 2);
+            Assert.Equal(uploads + 2, TestServer.Instance.WithState(() => TestServer.Instance.Uploads.Count));
+            Assert.Equal(new[] { "", "Like this look?" }, received.Select(c => c.Message).OrderBy(m => m));
+            Assert.All(received, c => Assert.Equal(ChatType.OUTFIT_MESSAGE, c.MessageType));
+            Assert.All(received, c => Assert.StartsWith(TestServer.Instance.BaseUrl + "share/", c.OutfitList.Single()));
+            friend.Disconnect();
+            chat.Disconnect();
         }
 
         // Rules beside the jobs, on the shipped content.
