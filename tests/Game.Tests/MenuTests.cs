@@ -1,5 +1,14 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Cirrious.CrossCore;
+using Cirrious.MvvmCross.ViewModels;
+using EvdaFen.IO;
+using EvdaFen.Threading;
+using SellaZo.Models.DB;
 using SellaZo.Services;
+using UnityEngine;
 using Xunit;
 using PopupState = SellaZo.Services.QueuePopupService.QueuePopupState;
 
@@ -14,6 +23,176 @@ namespace Game.Tests
             public Action OnCloseAction { get; set; }
             public int Closed;
             public void OnUIClosed() { Closed++; }
+        }
+
+        /// <summary>
+        /// The game's start reduced to what the menu needs: the MVVM setup that makes the game's
+        /// views from their prefabs, both databases joined, the game controller's services made on
+        /// the user data, the scene's notification controller, and the servers' stand-in.
+        /// </summary>
+        static UserDataService StartMenu()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "menu-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
+            var assets = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(assets.FullName, "src", "Assets", "Project", "CSV")))
+                assets = assets.Parent;
+            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", Path.Combine(assets.FullName, "src", "Assets"));
+            StoragePath.Instantiate();
+            EngineHost.Reset();
+            _ = TestServer.Instance;
+            new GameObject("UIThreadDispatcher").AddComponent<UIThreadDispatcherRunner>();
+            new MenuSetup().Initialize();
+            if (!UIThreadDispatcher.Instantiated)
+                UIThreadDispatcher.Instantiate();
+            if (!EvdaFen.ApplicationDetails.Has(ApplicationSkin.Evnenor))
+                EvdaFen.ApplicationDetails.Add(ApplicationSkin.Evnenor, new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" });
+            EvdaFen.ApplicationDetails.CurrentSkin = ApplicationSkin.Evnenor;
+            var app = EvdaFen.ApplicationDetails.CurrentDetails;
+            app.AndroidInfo = app.AndroidInfo ?? new EvdaFen.AndroidPlatformInfo { DisplayName = "Boutique", ApplicationName = "org.example.boutique", AppId = "org.example.boutique", FolderName = "Boutique" };
+            app.EmailInfo = app.EmailInfo ?? new EvdaFen.CustomerService.EmailInfo();
+            Preferences.Instantiate(StoragePath.Instance, app);
+            string logPath = StoragePath.Instance.GetSecureDocumentPath() + "/";
+            AppDelegate.CoinLog = new AppDelegate.TransactionLog("CoinTransactionLog", logPath + "CoinTransactionLog.dk");
+            AppDelegate.GemLog = new AppDelegate.TransactionLog("GemTransactionLog", logPath + "GemTransactionLog.dk");
+            AppDelegate.DebugLog = new AppDelegate.TransactionLog("DebugLog", logPath + "DebugLog.dk");
+            AppDelegate.TimeLog = new AppDelegate.TransactionLog("TimeLog", logPath + "TimeLog.dk");
+            AppDelegate.PurchaseLog = new AppDelegate.TransactionLog("PurchaseLog", logPath + "PurchaseLog.dk");
+            AppDelegate.OldPurchaseLog = new AppDelegate.TransactionLog("OldPurchaseLog", logPath + "OldPurchaseLog.dk");
+            AppDelegate.VipPointLog = new AppDelegate.TransactionLog("VipPointLog", logPath + "VipPointLog.dk");
+            AppDelegate.CoinLog.Init();
+            AppDelegate.GemLog.Init();
+
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(data);
+            try { new DatabaseManager().CreateAppDb(StoragePath.Instance.GetStreamingAssetsPath("app.db")); }
+            finally { Directory.SetCurrentDirectory(cwd); }
+            new DatabaseManager().CreateUserDb(StoragePath.Instance.GetSecureDocumentPath("user.db"));
+
+            Mvx.RegisterSingleton(new StatisticsService(new List<EvdaFen.Diagnostics.IStatisticsCollectable>(), new List<EvdaFen.Diagnostics.IEventLoggable>()));
+            Mvx.RegisterSingleton<Cirrious.MvvmCross.Plugins.Messenger.IMvxMessenger>(new Cirrious.MvvmCross.Plugins.Messenger.MvxMessengerHub());
+            Mvx.RegisterSingleton(new StateService());
+            Mvx.RegisterSingleton(new FacebookService());
+            Mvx.RegisterSingleton(System.Reflection.DispatchProxy.Create<EvdaFen.Services.GooglePlayGameServices.IGooglePlayGameServices, QuestTests.GameServices>());
+            var user = new UserDataService { UserStatLogger = new UserStatLogger() };
+            Mvx.RegisterSingleton(user);
+            var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
+            db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; user.Connection = c; };
+            db.Connect();
+            db.Upgrade(app.GetApplicationVersion());
+
+            new GameObject("GAv4").AddComponent<OmgGoogleAnalyticsService>();
+            new GameObject("NotificationController") { tag = "NotificationController" }.AddComponent<NotificationController>();
+            new GameObject("GameController").AddComponent<GameController>();
+            GameController.Instance.TileController = new GameObject("TileController").AddComponent<TileController>();
+            GameController.Instance.OmgBundleUpdateService = new OmgBundleUpdateService();
+            GameController.Instance.Init(user);
+            Mvx.Resolve<Cirrious.MvvmCross.Views.IMvxViewDispatcher>().ShowViewModel(new MvxViewModelRequest(typeof(GreetingViewModel), null, null, null));
+            EngineHost.RunFrames(3);
+            return user;
+        }
+
+        /// <summary>The game's views are in the game's assembly; the root screen under the menu's panels is the framework tests' greeting.</summary>
+        public class MenuSetup : FrameworkTestSetup
+        {
+            protected override System.Reflection.Assembly[] GetViewAssemblies() { return new[] { typeof(SettingsView).Assembly, typeof(MenuTests).Assembly }; }
+        }
+
+        /// <summary>A screen that shows panels as the main menu does, each with its close callback.</summary>
+        class Menu : BaseViewModel
+        {
+            public void Show<T>(object parameters, Action<object> closed) where T : IMvxViewModel { ShowViewModel<T>(parameters, null, closed); }
+        }
+
+        static T Shown<T>() where T : Component
+        {
+            EngineHost.RunFrames(30);
+            return UnityEngine.Object.FindObjectOfType<T>();
+        }
+
+        static UserData Saved()
+        {
+            using (var saved = new SQLite.SQLiteConnection(StoragePath.Instance.GetSecureDocumentPath("user.db"), false))
+                return saved.Table<UserData>().First();
+        }
+
+        [Fact]
+        public void XpRaisesTheLevelThePanelShowsTheRewardsAddedAndCollectedCurrencyAndQueuedPopupsFollow()
+        {
+            UserDataService user = StartMenu();
+            var menu = new Menu();
+            var closed = new List<string>();
+
+            // Enough XP for level 1 raises the level; level 2's rewards are added and saved.
+            user.EarnXp(user.GetLevelConfig(1).RequireXp);
+            UserData saved = Saved();
+            Assert.Equal((2, 0, 500, 5), (saved.UserLevel, saved.UserXp, saved.UserCoin, saved.UserGem));
+            menu.Show<LevelUpPanelViewModel>(null, _ => closed.Add("level up"));
+            var levelUp = Shown<LevelUpPanelView>();
+            Assert.Equal("You Reached Level 2!", levelUp.TitleLabel.text);
+            Assert.Equal(("500", "5"), (levelUp.CoinLabel.text, levelUp.GemLabel.text));
+            Assert.Equal("Level 2: more customers!", levelUp.LevelUpMessageLabel.text);
+            Assert.Equal(3, levelUp.ViewModel.UnlockList.Count); // the products that unlock at level 2
+            Assert.True(NGUIHost.Click(levelUp.CollectButton.gameObject));
+            Assert.Null(Shown<LevelUpPanelView>());
+
+            // A ticket collected shows its panel, which slides away and closes by itself.
+            user.EarnTicket(1, TransactionPlace.CLEAN_UP);
+            menu.Show<CollectCurrencyViewModel>(new CollectCurrencyViewModel.Params { CurrencyType = CurrencyType.CURRENCY_TICKET.ToString(), Amount = 1 }, _ => closed.Add("ticket"));
+            var collect = Shown<CollectCurrencyView>();
+            Assert.Equal(("1 ticket", "ticket"), (collect.InfoLabel.text, collect.IconSprite.spriteName));
+            Assert.Equal(1, Saved().UserTicket);
+            EngineHost.RunFrames(6 * 30);
+            Assert.Null(Shown<CollectCurrencyView>());
+
+            // Queued simple popups: the next shows when the one before closes.
+            SimplePopupViewModel.Params = new SimplePopupViewModel.Parameter { Title = "Joined Club!", Done = "Okay" };
+            menu.Show<SimplePopupViewModel>(null, _ =>
+            {
+                closed.Add("joined");
+                SimplePopupViewModel.Params = new SimplePopupViewModel.Parameter { Title = "Leader Change!", Done = "Okay" };
+                menu.Show<SimplePopupViewModel>(null, __ => closed.Add("leader"));
+            });
+            Assert.Equal("Joined Club!", Shown<SimplePopupView>().Title.text);
+            Assert.True(NGUIHost.Click(UnityEngine.Object.FindObjectOfType<SimplePopupView>().BtnOK.gameObject));
+            Assert.Equal("Leader Change!", Shown<SimplePopupView>().Title.text);
+            Assert.True(NGUIHost.Click(UnityEngine.Object.FindObjectOfType<SimplePopupView>().BtnClose.gameObject));
+            Assert.Null(Shown<SimplePopupView>());
+            Assert.Equal(new[] { "level up", "ticket", "joined", "leader" }, closed);
+        }
+
+        [Fact]
+        public void SettingsSwitchesPersistAndTheSupportMailSendsItsFilesToTheServer()
+        {
+            UserDataService user = StartMenu();
+            new Menu().Show<SettingsViewModel>(null, null);
+            var settings = Shown<SettingsView>();
+            Assert.True(settings.MusicToggle.value);
+
+            // Switches: sound and music in the sound settings, first stock and all stock
+            // notifications exclude each other; all read back as the next run reads them.
+            Assert.True(NGUIHost.Click(settings.MusicToggle.gameObject));
+            Assert.True(NGUIHost.Click(settings.SoundToggle.gameObject));
+            Assert.True(NGUIHost.Click(settings.FirstStockNoticationToggle.gameObject));
+            Assert.False(settings.FirstStockNoticationToggle.Toggle.value);
+            Assert.True(NGUIHost.Click(settings.FirstStockNoticationToggle.gameObject));
+            Assert.False(settings.AllStockNoticationToggle.Toggle.value);
+            var nextRun = new SoundService();
+            Assert.False(nextRun.MusicOn || nextRun.SFXOn);
+            Assert.True(PlayerPrefs.GetInt("IsScheduleFirstStockNotification") == 1 && PlayerPrefs.GetInt("IsScheduleAllStockNotification") == 0);
+            nextRun.MusicOn = nextRun.SFXOn = true;
+
+            // Support mail: its files, a copy of user.db among them, reach the server zipped
+            // under the reference code that the mail carries.
+            var uploads = TestServer.Instance.Uploads;
+            int before = uploads.Count;
+            Assert.True(NGUIHost.Click(settings.EmailUsButton.gameObject));
+            for (int i = 0; i < 200 && uploads.Count == before; i++)
+                System.Threading.Thread.Sleep(25);
+            string zip = uploads.Keys.Single(k => k.EndsWith(".zip") && k.Length == 36);
+            using (var archive = Ionic.Zip.ZipFile.Read(new MemoryStream(uploads[zip])))
+                Assert.Contains(archive.EntryFileNames, n => n.EndsWith("ref_data"));
         }
 
         [Fact]
