@@ -195,6 +195,48 @@ namespace Game.Tests
                 Assert.Contains(archive.EntryFileNames, n => n.EndsWith("ref_data"));
         }
 
+        // Rules beside the jobs.
+
+        [Fact]
+        public void LevelsRiseByTheLevelConfigsThresholdsWithEachLevelsRewardsAndStopAtTheLast()
+        {
+            UserDataService user = StartMenu();
+            // From level 1: 100 XP to level 2 and 300 more to level 3 leave 50; the rewards are
+            // level 2's and level 3's.
+            user.EarnXp(450);
+            Assert.Equal((3, 50), (user.UserData.UserLevel, user.UserData.UserXp));
+            Assert.Equal((500 + 800, 5 + 5), (user.UserData.UserCoin, user.UserData.UserGem));
+            // At the last configured level the XP stays at its requirement.
+            user.EarnXp(100000);
+            Assert.Equal((5, 3000), (user.UserData.UserLevel, user.UserData.UserXp));
+            Assert.Equal((5, 3000), (Saved().UserLevel, Saved().UserXp));
+        }
+
+        [Fact]
+        public void TheFurnitureListSwitchesBetweenNormalBuildStockAndMoveModesOnTheMenusMessages()
+        {
+            UserDataService user = StartMenu();
+            var list = new FurnitureListViewModel(user);
+            list.Init();
+            var messenger = Mvx.Resolve<Cirrious.MvvmCross.Plugins.Messenger.IMvxMessenger>();
+            var service = GameController.Instance.FurnitureService;
+            Assert.True(list.Mode == FurnitureCollectionViewMode.Normal && list.CanDoNormalAction);
+
+            // Build and move block the normal actions (collecting, cleaning up); stock keeps them.
+            messenger.Publish(FurnitureCollectionViewChangeModeMessage.ChangeToBuildMode(this, null));
+            Assert.True(list.Mode == FurnitureCollectionViewMode.Build && !list.CanDoNormalAction);
+            Assert.Equal(FurnitureCollectionViewMode.Build, service.FurnitureCollectionViewMode);
+            var slot = new UserSlot();
+            messenger.Publish(FurnitureCollectionViewChangeModeMessage.ChangeToStockMode(this, slot, new OmgFurniture[0]));
+            Assert.True(list.Mode == FurnitureCollectionViewMode.Stock && list.CanDoNormalAction);
+            Assert.Same(slot, list.UserSlot);
+            messenger.Publish(FurnitureCollectionViewChangeModeMessage.ChangeToMoveMode(this, null));
+            Assert.True(list.Mode == FurnitureCollectionViewMode.Move && !list.CanDoNormalAction);
+            messenger.Publish(FurnitureCollectionViewChangeModeMessage.ChangeToNormalMode(this));
+            Assert.True(list.Mode == FurnitureCollectionViewMode.Normal && list.CanDoNormalAction);
+            Assert.Equal(FurnitureCollectionViewMode.Normal, service.FurnitureCollectionViewMode);
+        }
+
         [Fact]
         public void PopupStatesLeaveTheQueueInTheOrderTheyCameAndNoneWhenEmpty()
         {
