@@ -42,7 +42,6 @@ public partial class GameController
             QuestService.OnQuestAdded += OmgGoogleAnalyticsService.Instance.OnQuestAdded;
             QuestService.OnQuestCompleted += OmgGoogleAnalyticsService.Instance.OnQuestCompleted;
         }
-        QuestService.Preload();
         FurnitureService = new FurnitureService(userDataService);
         CharacterService = new CharacterService(userDataService, AssetSolvavoService);
         if (ContestService == null)
@@ -55,6 +54,7 @@ public partial class GameController
         CloseUpCameraService = new CloseUpCameraService(userDataService, AssetSolvavoService);
         SettingService = new SettingService(userDataService);
         OmgGooglePlayGameServices = new OmgGooglePlayGameServices(userDataService, QuestService);
+        QuestService.Preload();
         Inited = true;
     }
 
@@ -133,12 +133,12 @@ public partial class GameController
     /// </summary>
     public void ShowUnlockDressupItemPopup(IDressupObject dressupObject, Action closed)
     {
-        MainMenuViewModel.ShowUnlockPopup(dressupObject.GetName(), dressupObject.GetThumbnail(), string.Empty, dressupObject.IsProduct(), !dressupObject.IsProduct(), closed);
+        MainMenuViewModel.ShowUnlockPopup(dressupObject.GetName(), dressupObject.GetThumbnail(), null, dressupObject.IsProduct(), !dressupObject.IsProduct(), closed);
     }
 
     public void ShowUnlockOccasionPopup(IDressupObject dressupObject, Action closed)
     {
-        MainMenuViewModel.ShowUnlockPopup(dressupObject.GetName(), dressupObject.GetThumbnail(), string.Empty, false, true, closed);
+        MainMenuViewModel.ShowUnlockPopup(dressupObject.GetName(), dressupObject.GetThumbnail(), null, false, true, closed);
     }
 
     public void ShowUnlockDecorPopup(IDecorationElement decoration, Action closed)

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using EvdaFen.Net;
 using GameServerStandIn;
 
@@ -9,13 +10,22 @@ namespace Game.Tests
     {
         public static readonly GameServer Instance = Start();
 
+        /// <summary>An address on this machine where nothing listens yet.</summary>
+        public static string FreeUrl()
+        {
+            var probe = GameServer.Start();
+            probe.Dispose();
+            return probe.BaseUrl;
+        }
+
         static GameServer Start()
         {
+            // bundles of this checkout's tests only: other checkouts' test runs on the machine fill the default folder too
+            if (Environment.GetEnvironmentVariable("GAME_SERVER_BUNDLES") == null)
+                Environment.SetEnvironmentVariable("GAME_SERVER_BUNDLES", Path.Combine(AppContext.BaseDirectory, "game-server-bundles"));
             if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
             {
-                var probe = GameServer.Start();
-                probe.Dispose();
-                Environment.SetEnvironmentVariable("GAME_SERVER_URL", probe.BaseUrl);
+                Environment.SetEnvironmentVariable("GAME_SERVER_URL", FreeUrl());
             }
             var server = GameServer.Start(new Uri(HttpRequest.ServerUrl).Port);
             NetworkStatus.NetworkReachability = NetworkStatus.AdapterConnectivity.ReachableViaLocalAreaNetwork;
