@@ -35,7 +35,7 @@ namespace Player
                         case "quit": return 0;
                         case "tree": PrintTree(); break;
                         case "frames": RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
-                        case "click": Report(NGUIHost.Click(Find(parts[1])), line); RunFrames(2); break;
+                        case "click": Report(NGUIHost.Click(Find(line.Substring(6).Trim())), line); RunFrames(2); break;
                         case "type": Report(NGUIHost.Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""), line); RunFrames(2); break;
                         case "add": Add(parts[1], parts[2]); RunFrames(2); break;
                         case "menu": Menu(Find(parts[1]), parts[2]); RunFrames(2); break;
