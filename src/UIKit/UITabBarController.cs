@@ -53,6 +53,12 @@ namespace UIKit {
 				if (next != null && previous != next) {
 					next.gameObject.SetActive(true);
 					next.View.Hidden = false;
+					// A navigation tab shows the controller on top of its stack with it.
+					var top = next is UINavigationController ? ((UINavigationController)next).VisibleViewController : null;
+					if (top != null) {
+						top.gameObject.SetActive(true);
+						top.View.Hidden = false;
+					}
 					next.ViewWillAppear(false);
 					next.ViewDidAppear(false);
 				}
