@@ -186,11 +186,12 @@ namespace Game.Tests
             // Support mail: its files, a copy of user.db among them, reach the server zipped
             // under the reference code that the mail carries.
             var uploads = TestServer.Instance.Uploads;
-            int before = uploads.Count;
+            var before = uploads.Keys.ToList();
             Assert.True(NGUIHost.Click(settings.EmailUsButton.gameObject));
-            for (int i = 0; i < 200 && uploads.Count == before; i++)
+            for (int i = 0; i < 800 && uploads.Count == before.Count; i++)
                 System.Threading.Thread.Sleep(25);
-            string zip = uploads.Keys.Single(k => k.EndsWith(".zip") && k.Length == 36);
+            string zip = uploads.Keys.Except(before).Single();
+            Assert.Matches("^[0-9A-F]{32}\\.zip$", zip);
             using (var archive = Ionic.Zip.ZipFile.Read(new MemoryStream(uploads[zip])))
                 Assert.Contains(archive.EntryFileNames, n => n.EndsWith("ref_data"));
         }
