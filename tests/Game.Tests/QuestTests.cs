@@ -73,8 +73,6 @@ namespace Game.Tests
             GameController.Instance.TileController = new GameObject("TileController").AddComponent<TileController>();
             // The boot scene's objects the dialogs use: the dialog cameras, the art service and the
             // pools the dialog characters and their art are spawned into.
-            if (!EvdaFen.Diagnostics.EvdaFenCrashReporter.HasInstance)
-                new GameObject("CrashReporter").AddComponent<EvdaFen.Diagnostics.EvdaFenCrashReporter>();
             GameController.Instance.DialogCamera = new GameObject("DialogCamera").AddComponent<Camera>();
             GameController.Instance.AssetSolvavoService = new GameObject("AssetSolvavoService").AddComponent<AssetSolvavoService>();
             var orthographic = new GameObject("OrthographicCameraSetup").AddComponent<OrthographicCameraSetup>();
@@ -168,7 +166,9 @@ namespace Game.Tests
             var screens = new Screens();
             Mvx.RegisterSingleton<Cirrious.MvvmCross.Views.IMvxViewDispatcher>(screens);
             Mvx.RegisterSingleton(new OmgCrossPromoService(new EvdaFen.Diagnostics.StatisticsCollector(EvdaFen.ApplicationDetails.CurrentDetails)));
-            // The main menu's status bar, which the panel hides (the main menu itself is not made here).
+            // The crash reporter, which the dialogs leave their steps with, and the main menu's status
+            // bar, which the panel hides (the main menu itself is not made here).
+            var reporter = new GameObject("CrashReporter").AddComponent<EvdaFen.Diagnostics.EvdaFenCrashReporter>();
             GameController.Instance.StatusBarViewModel = (StatusBarViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(StatusBarViewModel));
 
             var panel = new QuestPanelViewModel(user);
@@ -217,6 +217,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "Growing Up 0 of 1" }, panel.QuestList.Select(q => q.QuestTitle + " " + q.FinishedTask));
             panel.ShowCompletedCommand.Execute(null);
             Assert.Equal(new[] { "Grand Opening" }, panel.QuestCompletedList.Select(q => q.QuestTitle));
+            UnityEngine.Object.Destroy(reporter.gameObject);
         }
 
         /// <summary>What the dress-up screen does: the figure of the character in the dress-up
