@@ -190,6 +190,10 @@ namespace Player
                 controller.TileController = Child<TileController>(go, "TileController");
                 controller.AssetSolvavoService = Child<SellaZo.Services.AssetSolvavoService>(go, "AssetSolvavoService");
                 controller.OrthographicCameraSetup = Child<OrthographicCameraSetup>(go, "OrthographicCameraSetup");
+                // Its camera and the root the dialog characters stand under.
+                controller.OrthographicCameraSetup.Camera = Child<Camera>(controller.OrthographicCameraSetup.gameObject, "Camera");
+                controller.OrthographicCameraSetup.CharacterRoot = new GameObject("CharacterRoot").transform;
+                controller.OrthographicCameraSetup.CharacterRoot.parent = controller.OrthographicCameraSetup.transform;
             });
             NewObject("SpawnPool (Asset)", "PathologicalGames.SpawnPool, Stubs", "Untagged");
             NewObject("SpawnPool (Baked)", "PathologicalGames.SpawnPool, Stubs", "Untagged");
@@ -216,6 +220,11 @@ namespace Player
             furnitureList.CollectionView.CellPrefab = cell;
             // The character list's cells are character views, each standing for one character in the boutique.
             Resources.Load<CharacterListView>("Views/World/Characters/CharacterListView").CollectionView.CellPrefab = ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>();
+            // The quest panel's quest and completed-quest lists, and the dialog's answer lines, have their cells.
+            var questPanel = Resources.Load<QuestPanelView>("Views/UI/NewQuestPanelView");
+            questPanel.QuestList.CellPrefab = ((GameObject)Resources.Load("QuestElementView")).GetComponent<QuestElementView>();
+            questPanel.QuestCompletedList.CellPrefab = ((GameObject)Resources.Load("QuestCompletedElementView")).GetComponent<QuestCompletedElementView>();
+            Resources.Load<SingleAvatarDialogView>("Views/UI/SingleAvatarDialogView").CollectionView.CellPrefab = ((GameObject)Resources.Load("DialogLineElementView")).GetComponent<DialogLineElementView>();
             AIPrefabs.Build();
         }
 
