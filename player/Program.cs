@@ -34,7 +34,7 @@ namespace Player
                         case "quit": return 0;
                         case "tree": PrintTree(); break;
                         case "frames": RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
-                        case "click": Report(NGUIHost.Click(Find(parts[1])), line); RunFrames(2); break;
+                        case "click": Report(NGUIHost.Click(Find(line.Substring(5).Trim())), line); RunFrames(2); break;
                         case "type": Report(NGUIHost.Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""), line); RunFrames(2); break;
                         case "add": Add(parts[1], parts[2]); RunFrames(2); break;
                         case "menu": Menu(Find(parts[1]), parts[2]); RunFrames(2); break;
@@ -220,9 +220,10 @@ namespace Player
             furnitureList.CollectionView.CellPrefab = cell;
             // The character list's cells are character views, each standing for one character in the boutique.
             Resources.Load<CharacterListView>("Views/World/Characters/CharacterListView").CollectionView.CellPrefab = ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>();
-            // The quest panel's quest and completed-quest lists, and the dialog's answer lines, have their cells.
+            // The quest panel's quest, task and completed-quest lists, and the dialog's answer lines, have their cells.
             var questPanel = Resources.Load<QuestPanelView>("Views/UI/NewQuestPanelView");
             questPanel.QuestList.CellPrefab = ((GameObject)Resources.Load("QuestElementView")).GetComponent<QuestElementView>();
+            questPanel.TaskList.CellPrefab = ((GameObject)Resources.Load("TaskElementView")).GetComponent<TaskElementView>();
             questPanel.QuestCompletedList.CellPrefab = ((GameObject)Resources.Load("QuestCompletedElementView")).GetComponent<QuestCompletedElementView>();
             Resources.Load<SingleAvatarDialogView>("Views/UI/SingleAvatarDialogView").CollectionView.CellPrefab = ((GameObject)Resources.Load("DialogLineElementView")).GetComponent<DialogLineElementView>();
             AIPrefabs.Build();
