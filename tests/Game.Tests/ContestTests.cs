@@ -13,6 +13,7 @@ using EvdaFen.Net.Datamodel;
 using EvdaFen.Threading;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.Messenger;
+using Cirrious.MvvmCross.Plugins.UserInteraction;
 using GameServerStandIn;
 using SellaZo.Models.DB;
 using SellaZo.Services;
@@ -54,14 +55,13 @@ namespace Game.Tests
             Assert.True(condition());
         }
 
-        // Job 13 through ContestService as the game joins it (app.db from the CSVs, user.db, the
-        // services of GameController.Init): the current contest's requirement (two Basic Line items
-        // worn) blocks entry until the outfit meets it; the player enters, votes on two others'
-        // entries, and once the contest has finished syncs, gets the results and collects the
-        // rewards into user.db, once.
-        [Fact]
-        public void PlayerEntersVotesAndCollectsTheRewardOnce()
+        /// <summary>
+        /// What the start sets up for the contest job: app.db from the CSVs, user.db, the services
+        /// of GameController.Init and a tested connection; the server stand-in holds no contest entries.
+        /// </summary>
+        static GameController Boot(out UserDataService userData, out DatabaseManager db)
         {
+            Server.WithState(() => { Contests.Entries.Clear(); Contests.Votes.Clear(); Contests.Finished.Clear(); return 0; });
             string data = Path.Combine(Path.GetTempPath(), "contest-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
@@ -88,21 +88,42 @@ namespace Game.Tests
             string logPath = StoragePath.Instance.GetSecureDocumentPath() + "/";
             AppDelegate.CoinLog = new AppDelegate.TransactionLog("CoinTransactionLog", logPath + "CoinTransactionLog.dk");
             AppDelegate.GemLog = new AppDelegate.TransactionLog("GemTransactionLog", logPath + "GemTransactionLog.dk");
-            var userData = new UserDataService { UserStatLogger = new UserStatLogger() };
+            AppDelegate.TimeLog = new AppDelegate.TransactionLog("TimeLog", logPath + "TimeLog.dk");
+            foreach (var log in new[] { AppDelegate.CoinLog, AppDelegate.GemLog, AppDelegate.TimeLog })
+                log.Init();
+            var user = userData = new UserDataService { UserStatLogger = new UserStatLogger() };
             Mvx.RegisterSingleton<UserDataService>(userData);
-            var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
-            db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; userData.Connection = c; };
+            db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
+            db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; user.Connection = c; };
             db.Connect();
             db.Upgrade(new List<int>());
             var game = new GameObject("GameController").AddComponent<GameController>();
             game.TileController = new GameObject("TileController").AddComponent<TileController>();
-            game.Init(userData);
+            if (UnityEngine.Object.FindObjectOfType<CloseUpCameraController>() == null)
+                new GameObject("CloseUpCameraController").AddComponent<CloseUpCameraController>().Camera = new GameObject("Camera").AddComponent<Camera>();
             if (OmgGoogleAnalyticsService.Instance == null)
                 new GameObject("GoogleAnalytics").AddComponent<OmgGoogleAnalyticsService>();
+            game.Init(userData);
             userData.Init();
-            game.QuestService.Preload();
             HttpRequest.Init();
             WaitFor(() => HttpRequest.IsInternetConnectionTested && HttpRequest.IsInternetConnectionAvailable);
+            // The server's clock a day into the contest's entry, whatever the calendar says.
+            int start = game.ContestService.ContestDictionary.Values.Single().StartTimestamp;
+            Server.WithState(() => Contests.ClockAhead = start + 86400 - (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+            return game;
+        }
+
+        // Job 13 through ContestService as the game joins it (app.db from the CSVs, user.db, the
+        // services of GameController.Init): the current contest's requirement (two Basic Line items
+        // worn) blocks entry until the outfit meets it; the player enters, votes on two others'
+        // entries, and once the contest has finished syncs, gets the results and collects the
+        // rewards into user.db, once.
+        [Fact]
+        public void PlayerEntersVotesAndCollectsTheRewardOnce()
+        {
+            UserDataService userData;
+            DatabaseManager db;
+            var game = Boot(out userData, out db);
             var contests = game.ContestService;
             var contest = contests.ContestDictionary.Values.Single();
             Assert.Equal(30001, contest.ContestId);
@@ -186,6 +207,237 @@ namespace Game.Tests
                 Assert.Equal(rewardedCoins, saved.Table<UserData>().First().UserCoin);
                 Assert.Equal(1, saved.Table<UserContest>().First().Rewarded);
             }
+        }
+
+        /// <summary>The player's answers to alerts: each alert waits until the test taps its button.</summary>
+        class Alerts : IMvxUserInteraction
+        {
+            public readonly List<KeyValuePair<Alert, Action<Alert>>> Shown = new List<KeyValuePair<Alert, Action<Alert>>>();
+            public bool IsAlertExist { get { return Shown.Count > 0; } }
+            public void ShowAlert<TView>(Alert alert, Action<Alert> onClose) { Shown.Add(new KeyValuePair<Alert, Action<Alert>>(alert, onClose)); }
+            public string Tap()
+            {
+                var last = Shown[Shown.Count - 1];
+                Shown.RemoveAt(Shown.Count - 1);
+                last.Key.Confirmed = true;
+                last.Value(last.Key);
+                return last.Key.Title;
+            }
+        }
+
+        // Job 13 through the contest screen (ContestViewModel) as the main menu opens it: the
+        // current contest is listed with its requirement; entry needs a key and opens the dress-up,
+        // whose unmet requirement (counted on the contest indicator) holds the entry back until the
+        // outfit meets it; after the entry closes the vote tab's timer runs and the player votes on
+        // the others' entries (one round skipped) to the voting cap and gets the voting reward; once
+        // the contest has finished the results show the player's entry as the winner, with its
+        // outfit's items, and collecting grants the rewards into user.db, once.
+        [Fact]
+        public void ContestScreenShowsEntersVotesAndCollectsTheResult()
+        {
+            UserDataService userData;
+            DatabaseManager db;
+            var game = Boot(out userData, out db);
+            var contests = game.ContestService;
+            var contest = contests.ContestDictionary.Values.Single();
+            // The main menu's parts that the contest screen uses: the state service, the alerts, the
+            // bundle service and the status bar. The menu itself stays unbuilt: its constructor loads
+            // the shop, which needs the boot scene's objects (the player's part); the screen only
+            // hands it the voting ticket bonus.
+            Mvx.RegisterSingleton<StateService>(new StateService());
+            var alerts = new Alerts();
+            Mvx.RegisterSingleton<IMvxUserInteraction>(alerts);
+            Setup.PreRegisterSocialMediaService();
+            game.OmgBundleUpdateService = new OmgBundleUpdateService();
+            game.OmgBundleUpdateService.Init();
+            game.MainMenuViewModel = (MainMenuViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(MainMenuViewModel));
+            new StatusBarViewModel(game.MainMenuViewModel);
+            var states = new List<ChangeStateBaseParameter>();
+            var token = Mvx.Resolve<IMvxMessenger>().Subscribe<ChangeStateMessage>(m => states.Add(m.Param));
+            // The contest's moodboard, where its bundle download leaves it.
+            string moodboard = StoragePath.Instance.GetStreamingAssetsPath(contest.MoodboardPath);
+            Directory.CreateDirectory(Path.GetDirectoryName(moodboard));
+            File.WriteAllBytes(moodboard, new Texture2D(4, 4).EncodeToPNG());
+            var screen = new ContestViewModel(userData);
+            screen.Init();
+
+            // The challenge shortcut opens the Enter tab on the contest with its requirement.
+            screen.OnEnter(contest.ContestId);
+            WaitFor(() => screen.State == ContestViewModel.ContestViewState.MainMenu);
+            Assert.Equal(ContestViewModel.MainMenuTag.Enter, screen.MainTag);
+            Assert.Equal("City Walk", screen.MainMenuContestList.Single().Contest.Title);
+            Assert.Equal(ContestViewModel.ContestStateIndex.CanFirstTimeEnter, screen.ContestState);
+            Assert.Single(screen.Collection);
+
+            // No key: the not-enough-keys panel; with one, entering opens the dress-up for the
+            // contest, whose requirement the starting outfit does not meet until a second item is worn.
+            screen.EnterContestCommand.Execute(null);
+            Assert.True(screen.ShowNotEnoughKeysAlert);
+            userData.EarnKey(1);
+            screen.EnterContestCommand.Execute(null);
+            var dressup = Assert.IsType<ChangeToDressUpStateParameter>(states.Last());
+            Assert.Equal(contest.ContestId, dressup.ContestId);
+            var requirements = game.ContestRequirementService;
+            var indicator = game.StatusBarViewModel.ContestIndicatorViewModel;
+            WaitFor(() => indicator.StatusMessage == "0 of 1");
+            Assert.False(requirements.CurrentContestRequirements.All(r => r.IsMetRequirement));
+            userData.AddUserUnlockItem("item", 109);
+            userData.AddUserWormItem(userData.GetUserCharacterByCharacterId(1).UserCharacterId, 109);
+            requirements.OnStaffDressupChanged();
+            WaitFor(() => indicator.StatusMessage == "1 of 1" && indicator.ShowTick);
+            Assert.True(requirements.CurrentContestRequirements.All(r => r.IsMetRequirement));
+            // The dress-up submits the snapshot (its ContestSubmitCommand's call).
+            bool? done = null;
+            Assert.True(contests.SubmitSnapshot(contest, new Texture2D(64, 64), true, (ok, code) => done = ok));
+            WaitFor(() => done != null);
+            Assert.True(done);
+            Assert.Equal(0, userData.UserData.UserKey);
+            int mine = contests.GetUserContest(contest.ContestId).ServerRecordId;
+            screen.OnEnter(contest.ContestId);
+            WaitFor(() => screen.State == ContestViewModel.ContestViewState.MainMenu);
+            Assert.Equal(ContestViewModel.ContestStateIndex.AlreadySubmit, screen.ContestState);
+
+            // Two others enter; the entry closes: the Vote tab lists the contest in voting.
+            Func<string, int> other = device => int.Parse((string)((Hashtable)Call((ws, h) => ws.ActionSubmitContest(contest.ContestId, device, 0,
+                Convert.ToBase64String(new Texture2D(8, 8).EncodeToJPG()), "Android", "evdafen", 0, "{\"json\":[],\"solvavo\":[Tops_1002],\"gem\":0,\"coin\":0}", h))["data"])["server_record_id"]);
+            int x = other("dev-x"), y = other("dev-y");
+            Server.WithState(() => Contests.ClockAhead = contest.EndTimestamp - (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600);
+            screen.OnEnter();
+            WaitFor(() => screen.State == ContestViewModel.ContestViewState.MainMenu);
+            Assert.Equal(ContestViewModel.MainMenuTag.Vote, screen.MainTag);
+            Assert.True(screen.CanVote);
+            // The vote timer runs: no votes yet an hour after the entry closed, the longest voting (48 hours) is left.
+            var row = screen.MainMenuContestList.Single();
+            WaitFor(() => row.RemainTime > 0);
+            Assert.InRange(row.RemainTime, 46 * 3600, 48 * 3600);
+
+            // Voting to the cap: each round offers the others' two entries with their pictures; the
+            // first is skipped.
+            int coins = userData.UserData.UserCoin;
+            screen.BeginVoteCommand.Execute(null);
+            while (true)
+            {
+                WaitFor(() => screen.State == ContestViewModel.ContestViewState.Vote && screen.Vot1RawData != null && screen.Vot2RawData != null);
+                bool skip = screen.VotedCount == 0;
+                (skip ? screen.SkipVoteCommand : screen.Vot1Command).Execute(null);
+                WaitFor(() => screen.VoteIndex == (skip ? 2 : 1));
+                if (!skip)
+                    Assert.StartsWith("Score ", screen.Vote1ResultString);
+                if (screen.VotedCount == screen.MaxVotedCount) break;
+                screen.NextVote();
+            }
+            screen.NextVote();
+            Assert.True(screen.ShowVoteReward);
+            Assert.Equal(coins + screen.FinalVotingRewardCoin, userData.UserData.UserCoin);
+            Assert.Equal(contest.RewardKey, userData.UserData.UserKey);
+            screen.VoteRewardOkCommand.Execute(null);
+            for (int i = 0; i < 3; i++)
+            {
+                Call((ws, h) => ws.ActionVote(contest.ContestId, "dev-x", x, mine, y, "Android", "evdafen", 0, 0, h));
+                Call((ws, h) => ws.ActionVote(contest.ContestId, "dev-y", y, mine, x, "Android", "evdafen", 0, 0, h));
+            }
+
+            // The contest finishes: the results show the player's entry as the winner.
+            Server.WithState(() => { Contests.Finish(contest.ContestId); return 0; });
+            screen.OnEnter();
+            WaitFor(() => screen.State == ContestViewModel.ContestViewState.MainMenu);
+            Assert.Equal("Available Soon", alerts.Tap());
+            screen.ResultCommand.Execute(null);
+            WaitFor(() => screen.ResultSelectState == ContestViewModel.ResultSelectContestState.LoadImageFinish);
+            Assert.Equal(mine.ToString(), screen.RecordId);
+            Assert.Equal("Rank 1", screen.ResultRank);
+            Assert.Contains("109", screen.ItemList.Split(','));
+
+            // Collecting on the Joined tab: the participant's coins, the top tier's gems and the
+            // great result's item, once.
+            screen.JoinedResultCommand.Execute(null);
+            WaitFor(() => screen.ResultSelectState == ContestViewModel.ResultSelectContestState.LoadImageFinish);
+            Assert.True(screen.ShowCollectBtn);
+            coins = userData.UserData.UserCoin;
+            int gems = userData.UserData.UserGem;
+            screen.CollectCommand.Execute(null);
+            WaitFor(() => screen.ResultSelectState == ContestViewModel.ResultSelectContestState.FinishGetReward);
+            Assert.Equal("Reward!", alerts.Tap());
+            Assert.Equal(coins + contests.GetParticipantRewardBasedOnLevel(contest.RewardParticipantValue), userData.UserData.UserCoin);
+            Assert.Equal(gems + contest.TopHighGems, userData.UserData.UserGem);
+            Assert.True(userData.HasUserUnlockItem("item", contest.RewardGreatValue));
+            Assert.False(screen.ShowCollectBtn);
+            screen.CollectCommand.Execute(null);
+            Assert.Equal(gems + contest.TopHighGems, userData.UserData.UserGem);
+            db.Disconnect();
+            using (var saved = new SQLite.SQLiteConnection(StoragePath.Instance.GetSecureDocumentPath("user.db"), false))
+                Assert.Equal(gems + contest.TopHighGems, saved.Table<UserData>().First().UserGem);
+            token.Dispose();
+        }
+
+        // The vote timer: the voting length grows with the time since the entry closed and shrinks
+        // as entries get votes, held between 12 and 48 hours (18 for a daily contest), in the early
+        // round while 40 hours or more remain, fixed from the first look on; the label shows up to
+        // three parts, "Soon" at zero.
+        [Fact]
+        public void VoteTimerRunsForTheLengthTheVotesSoFarGive()
+        {
+            const int end = 1000000;
+            var text = new ContestVoteTimerTextConverter();
+            Func<object, string> label = seconds => (string)text.Convert(seconds, typeof(string), 3, System.Globalization.CultureInfo.InvariantCulture);
+            Func<string, float, int, ContestElementViewModel> voting = (type, averageVotes, sinceEnd) =>
+            {
+                var row = new ContestElementViewModel(new Contest { ContestType = type, StartTimestamp = 0, EndTimestamp = end, AverageVotedCount = averageVotes }, null, null);
+                row.UpdateInEnter(end + sinceEnd);
+                row.UpdateInVote(end + sinceEnd);
+                return row;
+            };
+            var busy = voting("sn_fashion", 50, 3600);
+            Assert.Equal(ContestElementViewModel.ContestState.Voting, busy.ContestNowState);
+            Assert.Equal(11 * 3600, busy.RemainTime);
+            Assert.False(busy.InVotingEarlylRound);
+            Assert.Equal("11h0m0s", label(busy.RemainTime));
+            var quiet = voting("sn_fashion", 0, 7200);
+            Assert.Equal(46 * 3600, quiet.RemainTime);
+            Assert.True(quiet.InVotingEarlylRound);
+            Assert.Equal("1d22h0m", label(quiet.RemainTime));
+            quiet.UpdateInVote(end + 7200 + 60);
+            Assert.Equal("1d21h59m", label(quiet.RemainTime));
+            Assert.Equal(16 * 3600, voting(Contest.DailyContest, 0, 7200).RemainTime);
+            quiet.UpdateInVote(end + 49 * 3600);
+            Assert.Equal(0, quiet.RemainTime);
+            Assert.Equal("Soon", label(quiet.RemainTime));
+        }
+
+        // The reward grant by result: rank 1 scores 100; the participant's coins from the
+        // participant score up; gems of the first rank tier the rank falls in, else the good reward
+        // from the good score; the great item from the great score (once had, not again); nothing
+        // below the participant score; the result is marked rewarded.
+        [Fact]
+        public void RewardsFollowTheRankAndScore()
+        {
+            UserDataService userData;
+            DatabaseManager db;
+            var game = Boot(out userData, out db);
+            var contests = game.ContestService;
+            Assert.Equal(100, ContestService.GetScore(1, 10, 40));
+            Assert.Equal(94, ContestService.GetScore(5, 50, 40));
+            Assert.Equal(40, ContestService.GetScore(10, 10, 40));
+            int id = 39000;
+            Func<int, int, int[]> grant = (rank, total) =>
+            {
+                var c = new Contest { ContestId = ++id, ContestType = "sn_fashion", BasePercent = 40, ParticipantResultPercent = 50, GoodResultPercent = 70, GreatResultPercent = 90,
+                    RewardParticipantType = "coin", RewardParticipantValue = 100, RewardGoodType = "gem", RewardGoodValue = 2, RewardGreatType = "item", RewardGreatValue = 1006,
+                    TopHighValue = 1, TopMidValue = 3, TopLowValue = 5, TopHighGems = 30, TopMidGems = 20, TopLowGems = 10 };
+                // A result made on the device (no server record), granted as a collected one is.
+                contests.UserContestDictionary[c.ContestId] = new UserContest { ContestId = c.ContestId, ServerRecordId = -1000, Ranking = rank, TotalUser = total };
+                int coins = userData.UserData.UserCoin, gems = userData.UserData.UserGem;
+                bool item = userData.HasUserUnlockItem("item", 1006);
+                contests.GetReward(c, (ok, code) => Assert.True(ok));
+                return new[] { userData.UserData.UserCoin - coins, userData.UserData.UserGem - gems, !item && userData.HasUserUnlockItem("item", 1006) ? 1 : 0, contests.GetUserContest(c.ContestId).Rewarded };
+            };
+            int participant = contests.GetParticipantRewardBasedOnLevel(100);
+            Assert.Equal(new[] { 0, 0, 0, 1 }, grant(90, 100));            // score 46: nothing
+            Assert.Equal(new[] { participant, 2, 0, 1 }, grant(20, 100));  // score 88: participant and good
+            Assert.Equal(new[] { participant, 10, 0, 1 }, grant(5, 10));   // score 70, lowest tier
+            Assert.Equal(new[] { participant, 20, 1, 1 }, grant(3, 100));  // score 99, middle tier, great item
+            Assert.Equal(new[] { participant, 30, 0, 1 }, grant(1, 100));  // the item is had already
+            db.Disconnect();
         }
 
         class Asset : IAssetTag
