@@ -11,6 +11,9 @@ namespace Cirrious.MvvmCross.Binding.Unity.Target
     public class MvxUIToggleValueTargetBinding : MvxPropertyInfoTargetBinding<UIToggle>
     {
 		private bool _subscribed;
+		// The value the toggle last showed, from the source or the user: a start or a set that leaves it
+		// there is no change to report.
+		private bool _value;
 
         public MvxUIToggleValueTargetBinding(object target, PropertyInfo targetPropertyInfo)
             : base(target, targetPropertyInfo)
@@ -25,14 +28,16 @@ namespace Cirrious.MvvmCross.Binding.Unity.Target
 				return;
 			}
 
-			uiToggle.value = (bool)value;
+			_value = (bool)value;
+			uiToggle.value = _value;
         }
 
 		private void OnValueChanged()
         {
 			var uiToggle = View;
-			if (uiToggle != null)
+			if (uiToggle != null && uiToggle.value != _value)
 			{
+				_value = uiToggle.value;
 				FireValueChanged((object)uiToggle.value);
 			}
         }
