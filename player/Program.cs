@@ -71,7 +71,7 @@ namespace Player
         /// (GAME_SERVER_URL, this machine by default, where the game-server stand-in is started
         /// when nothing listens there yet).
         /// </summary>
-        static void Configure()
+        internal static void Configure()
         {
             if (Environment.GetEnvironmentVariable("GAME_ASSETS_DIR") == null)
             {
@@ -93,7 +93,7 @@ namespace Player
         /// The content database ships in the streaming assets; as the editor did, it is built from
         /// the balancing CSV files when it is not there.
         /// </summary>
-        static void BuildAppDb()
+        internal static void BuildAppDb()
         {
             string appDb = Path.Combine(Application.streamingAssetsPath, "app.db");
             if (File.Exists(appDb)) return;
@@ -114,7 +114,7 @@ namespace Player
         /// The boot scene as the game's first scene holds it: AppDelegate first, with its settings,
         /// then the objects the code finds by name, tag or type.
         /// </summary>
-        static void BuildBootScene()
+        internal static void BuildBootScene()
         {
             GameObject app = NewObject("AppDelegate", "AppDelegate", "Untagged", go =>
             {
@@ -190,6 +190,9 @@ namespace Player
                 controller.Entrance = new GameObject("Entrance").transform;
                 controller.SpawnPoint = new GameObject("SpawnPoint").transform;
                 controller.Entrance.parent = controller.SpawnPoint.parent = go.transform;
+                // Customers come from the street in front of the grid and walk in through the door of its front row.
+                controller.SpawnPoint.position = new Vector3(5f, 0f, -2.5f);
+                controller.Entrance.position = new Vector3(5f, 0f, 0.5f);
                 controller.TileController = Child<TileController>(go, "TileController");
                 controller.AssetSolvavoService = Child<SellaZo.Services.AssetSolvavoService>(go, "AssetSolvavoService");
                 controller.OrthographicCameraSetup = Child<OrthographicCameraSetup>(go, "OrthographicCameraSetup");
