@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using EvdaFen.Net;
 using GameServerStandIn;
 
@@ -19,12 +20,13 @@ namespace Game.Tests
 
         static GameServer Start()
         {
+            // bundles of this checkout's tests only: other checkouts' test runs on the machine fill the default folder too
+            if (Environment.GetEnvironmentVariable("GAME_SERVER_BUNDLES") == null)
+                Environment.SetEnvironmentVariable("GAME_SERVER_BUNDLES", Path.Combine(AppContext.BaseDirectory, "game-server-bundles"));
             if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
             {
                 Environment.SetEnvironmentVariable("GAME_SERVER_URL", FreeUrl());
             }
-            if (Environment.GetEnvironmentVariable("GAME_SERVER_BUNDLES") == null)   // this run's own bundles
-                Environment.SetEnvironmentVariable("GAME_SERVER_BUNDLES", System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-server-bundles-" + Guid.NewGuid().ToString("N"))).FullName);
             var server = GameServer.Start(new Uri(HttpRequest.ServerUrl).Port);
             NetworkStatus.NetworkReachability = NetworkStatus.AdapterConnectivity.ReachableViaLocalAreaNetwork;
             return server;
