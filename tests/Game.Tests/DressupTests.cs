@@ -190,42 +190,51 @@ namespace Game.Tests
             clubs.MyClubInfo = new ClubInfo { ClubId = "club7", ClubDisplayName = "Tea Club" };
             clubs.ClubStatus = ClubStatus.YESCLUB;
             var chat = Cirrious.CrossCore.Mvx.Resolve<ChatService>();
-            chat.Connect("dressup-player");
             var friend = new ChatService();
-            friend.Connect("dressup-friend");
-            var received = new List<ChatInfo>();
-            WaitFor(() => chat.IsConnected && friend.IsConnected);
-            friend.SubscribeChannel("club7", received.Add);
-            WaitFor(() => friend.IsSubscribed("club7"));
-            var dressup = new DressupViewModel(user);
-            game.MainMenuViewModel.DressupViewModel = dressup;
-            dressup.Init();
-            dressup.OnEnter();
-            AskForAdviceViewModel advice = dressup.AskForAdvice;
-            Assert.Equal("Like this look?", advice.DefaultText);
-            Assert.Equal("Share to Tea Club", advice.DefaultBtnText);
-
-            int uploads = TestServer.Instance.WithState(() => TestServer.Instance.Uploads.Count);
-            foreach (string message in new[] { "Like this look?", "" })
+            try
             {
-                // The snapshot taken for the share opens the dialog; sending uploads the picture and closes it.
-                dressup.SnapshotTex = new Texture2D(8, 8);
-                dressup.ShareSnapshotCommand.Execute(null);
-                Assert.True(advice.Enabled);
-                advice.SendAdviceCommand.Execute(message);
-                Assert.False(advice.Enabled);
-                Assert.Null(dressup.SnapshotTex);
-                Assert.Equal(message, advice.FinalText);
+                chat.Connect("dressup-player");
+                friend.Connect("dressup-friend");
+                var received = new List<ChatInfo>();
+                WaitFor(() => chat.IsConnected && friend.IsConnected);
+                friend.SubscribeChannel("club7", received.Add);
+                WaitFor(() => friend.IsSubscribed("club7"));
+                var dressup = new DressupViewModel(user);
+                game.MainMenuViewModel.DressupViewModel = dressup;
+                dressup.Init();
+                dressup.OnEnter();
+                AskForAdviceViewModel advice = dressup.AskForAdvice;
+                Assert.Equal("Like this look?", advice.DefaultText);
+                Assert.Equal("Share to Tea Club", advice.DefaultBtnText);
+
+                int uploads = TestServer.Instance.WithState(() => TestServer.Instance.Uploads.Count);
+                foreach (string message in new[] { "Like this look?", "" })
+                {
+                    // The snapshot taken for the share opens the dialog; sending uploads the picture and closes it.
+                    dressup.SnapshotTex = new Texture2D(8, 8);
+                    dressup.ShareSnapshotCommand.Execute(null);
+                    Assert.True(advice.Enabled);
+                    advice.SendAdviceCommand.Execute(message);
+                    Assert.False(advice.Enabled);
+                    Assert.Null(dressup.SnapshotTex);
+                    Assert.Equal(message, advice.FinalText);
+                }
+                // Each picture reaches the server, and each message reaches the club's chat with the
+                // picture's address as its outfit.
+                WaitFor(() => received.Count == 2);
+                Assert.Equal(uploads + 2, TestServer.Instance.WithState(() => TestServer.Instance.Uploads.Count));
+                Assert.Equal(new[] { "", "Like this look?" }, received.Select(c => c.Message).OrderBy(m => m));
+                Assert.All(received, c => Assert.Equal(ChatType.OUTFIT_MESSAGE, c.MessageType));
+                Assert.All(received, c => Assert.StartsWith(TestServer.Instance.BaseUrl + "share/", c.OutfitList.Single()));
             }
-            // Each picture reaches the server, and each message reaches the club's chat with the
-            // picture's address as its outfit.
-            WaitFor(() => received.Count == 2);
-            Assert.Equal(uploads + 2, TestServer.Instance.WithState(() => TestServer.Instance.Uploads.Count));
-            Assert.Equal(new[] { "", "Like this look?" }, received.Select(c => c.Message).OrderBy(m => m));
-            Assert.All(received, c => Assert.Equal(ChatType.OUTFIT_MESSAGE, c.MessageType));
-            Assert.All(received, c => Assert.StartsWith(TestServer.Instance.BaseUrl + "share/", c.OutfitList.Single()));
-            friend.Disconnect();
-            chat.Disconnect();
+            finally
+            {
+                friend.Disconnect();
+                chat.Disconnect();
+                clubs.ClubStatus = ClubStatus.DISCONNECTED;
+                // The contest boot set the server's clock into the contest; it goes back.
+                TestServer.Instance.WithState(() => GameServerStandIn.Contests.ClockAhead = 0);
+            }
         }
 
         // Rules beside the jobs, on the shipped content.
