@@ -256,6 +256,11 @@ namespace Player
             dressup.Grid = dressup.ProductCollectionView.Grid;
             dressup.WrapContent = dressup.Grid.gameObject.AddComponent<UIWrapGridContent>();
             dressup.WrapContent.itemSize = (int)dressup.Grid.cellWidth;
+            // The back button is a sprite the screen anchors; the coin and gem labels sit in a group the screen hides.
+            dressup.BackButton.gameObject.AddComponent<UISprite>();
+            var currencies = new GameObject("CurrencyGroup").transform;
+            currencies.parent = dressup.transform;
+            dressup.LabelCoin.transform.parent = dressup.LabelGem.transform.parent = currencies;
             // The advice dialog is the scene's, on the game controller (the main menu gives it its view model); the dress-up prefab holds none.
             UnityEngine.Object.DestroyImmediate(dressup.AskForAdviceView.gameObject);
             dressup.AskForAdviceView = null;
