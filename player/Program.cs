@@ -35,12 +35,12 @@ namespace Player
                         case "quit": return 0;
                         case "tree": PrintTree(); break;
                         case "frames": RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
-                        case "click": Report(NGUIHost.Click(Find(parts[1])), line); RunFrames(2); break;
+                        case "click": Report(NGUIHost.Click(Find(line.Substring(6).Trim())), line); RunFrames(2); break;
                         case "type": Report(NGUIHost.Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""), line); RunFrames(2); break;
                         case "add": Add(parts[1], parts[2]); RunFrames(2); break;
                         case "menu": Menu(Find(parts[1]), parts[2]); RunFrames(2); break;
                         case "set": SetField(Find(parts[1]), parts[2]); RunFrames(2); break;
-                        case "inspect": Inspect(Find(parts[1])); break;
+                        case "inspect": Inspect(Find(line.Substring(8).Trim())); break;
                         default: Console.WriteLine("commands: tree | click PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE | inspect PATH | frames N | quit"); break;
                     }
                 }
@@ -224,6 +224,28 @@ namespace Player
             // The character list's cells are character views, each standing for one character in the boutique.
             Resources.Load<CharacterListView>("Views/World/Characters/CharacterListView").CollectionView.CellPrefab = ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>();
             AIPrefabs.Build();
+            // The decorate screen's category and brand lists are lists of element cells, its build
+            // list one of decorate element cells; its sort toggles carry their sort buttons.
+            var decorate = Resources.Load<DecorateView>("Views/UI/NewDecorateView");
+            var element = ((GameObject)Resources.Load("ElementView")).GetComponent<Assets.Project.Views.UI.ElementView>();
+            decorate.FurnitureGroups.CategoryCollectionView.CellPrefab = element;
+            decorate.FurnitureGroups.BrandCollectionView.CellPrefab = element;
+            decorate.BuildView.ElementCollectionView.CellPrefab = ((GameObject)Resources.Load("DecorateElementView")).GetComponent<DecorateElementView>();
+            // The build list's wrap content lies in its clipped scroll view.
+            decorate.BuildView.ScrollView.gameObject.AddComponent<UIPanel>();
+            decorate.BuildView.WrapContent.transform.parent = decorate.BuildView.ScrollView.transform;
+            foreach (UIToggle toggle in new[] { decorate.SortByRecentButton, decorate.SortByAreaButton, decorate.SortByCostButton, decorate.SortByLevelButton })
+                toggle.gameObject.AddComponent<SortButton>();
+            // The furniture edit view holds a colour button (a toggle) and swatch for each of the four colours a furniture view model offers.
+            var edit = Resources.Load<GameObject>("Views/WorldOverlay/FurnitureEditView").GetComponent<FurnitureEditView>();
+            edit.ColorVariationButtons = new UIButton[4];
+            edit.ColorVariations = new UISprite[4];
+            for (int i = 0; i < 4; i++)
+            {
+                edit.ColorVariationButtons[i] = Child<UIButton>(edit.ColorVariationView, "ColorVariationButton" + i);
+                edit.ColorVariationButtons[i].gameObject.AddComponent<UIToggle>();
+                edit.ColorVariations[i] = Child<UISprite>(edit.ColorVariationButtons[i].gameObject, "ColorVariation" + i);
+            }
             // The status bar makes its download progress view from its own prefab when it binds; its prefab holds none.
             var statusBar = Resources.Load<SellaZo.Models.Document.UI.MainMenuView>("Views/UI/VIPMainMenuView").StatusBarView;
             UnityEngine.Object.DestroyImmediate(statusBar.DownloadProgress.gameObject);

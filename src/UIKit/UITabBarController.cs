@@ -53,6 +53,12 @@ namespace UIKit {
 				if (next != null && previous != next) {
 					next.gameObject.SetActive(true);
 					next.View.Hidden = false;
+					// A navigation controller's tab shows the controller on top of its stack.
+					var nav = next as UINavigationController;
+					if (nav != null && nav.VisibleViewController != null) {
+						nav.VisibleViewController.gameObject.SetActive(true);
+						nav.VisibleViewController.View.Hidden = false;
+					}
 					next.ViewWillAppear(false);
 					next.ViewDidAppear(false);
 				}

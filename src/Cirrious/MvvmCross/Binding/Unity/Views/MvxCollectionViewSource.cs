@@ -41,10 +41,31 @@ namespace Cirrious.MvvmCross.Binding.Unity.Views
                 if (Equals(_selectedItem, value))
                     return;
                 _selectedItem = value;
+                SelectCellOf(value);
                 var handler = SelectedItemChanged;
                 if (handler != null)
                     handler(this, EventArgs.Empty);
             }
+        }
+
+        /// <summary>
+        /// An item selected from the bound side selects its cell, as a tap would; null clears the
+        /// selection.
+        /// </summary>
+        private void SelectCellOf(object item)
+        {
+            if (_collectionView == null)
+                return;
+            if (item == null)
+            {
+                foreach (var selected in _collectionView.IndexPathsForSelectedItems)
+                    _collectionView.DeselectItem(selected, true, true);
+                return;
+            }
+            var list = _itemsSource as IList;
+            var index = list != null ? list.IndexOf(item) : -1;
+            if (index >= 0)
+                _collectionView.SelectItem(new IndexPath { Index = index, Row = index }, true, UnityEngine.Vector2.zero, true);
         }
 
         public virtual IEnumerable ItemsSource
