@@ -126,6 +126,7 @@ public partial class GameController
         CurrentShop = LoadShop(CurrentBoutiqueId, CurrentBoutiqueLevel, false);
         WallpaperService.Init(CurrentBoutiqueId);
         FloorTileService.Init(CurrentBoutiqueId);
+        FloorTileService.PreloadTiles(loaded => { });
         FurnitureService.AddFurnituresByBoutiqueId(CurrentBoutiqueId);
         CharacterService.LoadStaffByBoutiqueId(CurrentBoutiqueId);
         ShopLoading = false;

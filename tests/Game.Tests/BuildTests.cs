@@ -1,14 +1,214 @@
+using System;
+using System.IO;
 using System.Linq;
+using Cirrious.CrossCore;
+using Cirrious.MvvmCross.Plugins.Messenger;
+using EvdaFen.IO;
 using EvdaFen.Simulation;
+using EvdaFen.Threading;
 using Rotorz.Tile;
+using SellaZo.Models.DB;
+using SellaZo.Services;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    public class BuildTests
+    public class BuildTests : IDisposable
     {
         public BuildTests() { EngineHost.Reset(); GridSystem.Instance = null; }
+
+        /// <summary>The game controller left running would go on with its delayed work in later test classes.</summary>
+        public void Dispose()
+        {
+            if (GameController.Instance != null)
+                UnityEngine.Object.DestroyImmediate(GameController.Instance.gameObject);
+        }
+
+        const int WallLayer = 9;
+
+        /// <summary>
+        /// The start as the game joins it for the boutique: app.db from the CSVs, a new user.db
+        /// (or the one of an earlier start in the same data folder), the scene's boutique grid,
+        /// walls, floor and overlay camera, the game controller's services on the user data, and
+        /// the first boutique loaded.
+        /// </summary>
+        static UserDataService Start(string data = null)
+        {
+            bool restart = data != null;
+            data = data ?? Path.Combine(Path.GetTempPath(), "build-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "src", "Assets", "Project", "CSV")))
+                { Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", Path.Combine(dir.FullName, "src", "Assets")); break; }
+            StoragePath.Instantiate();
+            StoragePath.Instance.SetupFolders();
+            UIThreadDispatcher.Instantiate();
+            if (!EvdaFen.ApplicationDetails.Has(ApplicationSkin.Evnenor))
+                EvdaFen.ApplicationDetails.Add(ApplicationSkin.Evnenor, new EvdaFenApplicationDetails { ApplicationVersion = "4.34.0" });
+            EvdaFen.ApplicationDetails.CurrentSkin = ApplicationSkin.Evnenor;
+            Preferences.Instantiate(StoragePath.Instance, EvdaFen.ApplicationDetails.CurrentDetails);
+            string logs = StoragePath.Instance.GetSecureDocumentPath() + "/";
+            AppDelegate.CoinLog = new AppDelegate.TransactionLog("CoinTransactionLog", logs + "CoinTransactionLog.dk");
+            AppDelegate.GemLog = new AppDelegate.TransactionLog("GemTransactionLog", logs + "GemTransactionLog.dk");
+            AppDelegate.TimeLog = new AppDelegate.TransactionLog("TimeLog", logs + "TimeLog.dk");
+            if (!restart)
+            {
+                string cwd = Directory.GetCurrentDirectory();
+                Directory.SetCurrentDirectory(data);
+                try { new DatabaseManager().CreateAppDb(StoragePath.Instance.GetStreamingAssetsPath("app.db")); }
+                finally { Directory.SetCurrentDirectory(cwd); }
+                new DatabaseManager().CreateUserDb(StoragePath.Instance.GetSecureDocumentPath("user.db"));
+            }
+
+            Mvx.RegisterSingleton(new StatisticsService(new EvdaFen.Diagnostics.IStatisticsCollectable[0], new EvdaFen.Diagnostics.IEventLoggable[0]));
+            Mvx.RegisterSingleton(new StateService());
+            Mvx.RegisterSingleton<Cirrious.MvvmCross.Plugins.UserInteraction.IMvxUserInteraction>(new EvdaFen.MvvmCross.Unity.Platform.MvxUnityUserInteraction());
+            Mvx.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
+            var user = new UserDataService { UserStatLogger = new UserStatLogger() };
+            Mvx.RegisterSingleton(user);
+            var db = new DatabaseManager { Name = "user.db", AttachmentNames = new[] { "app.db" } };
+            db.Connected += c => { EvdaFen.Data.IDataAccessObjectExtensionMethods.Connection = c; user.Connection = c; };
+            db.Connect();
+            db.Upgrade(new int[0]);
+            user.Init();
+
+            // The scene: the boutique's grid of 10 x 10 squares, a tile system a layer; its four
+            // walls (a tappable collider each); the floor the tiles are painted on; the cameras.
+            var grid = new GameObject("GridSystem");
+            var boutiqueGrid = grid.AddComponent<BaseGridSystem>();
+            boutiqueGrid.Grid = grid.AddComponent<GFRectGrid>();
+            foreach (string layer in new[] { "OccupiedMatrix", "RugMatrix", "DecorationMatrix", "ContainerMatrix", "WallDecorationMatrix", "PersonMatrix" })
+            {
+                var tiles = new GameObject(layer).AddComponent<TileSystem>();
+                tiles.CreateSystem(10, 10);
+                typeof(BaseGridSystem).GetField(layer).SetValue(boutiqueGrid, tiles);
+            }
+            var boutique = new GameObject("Boutique").AddComponent<BoutiqueIndexer>();
+            boutique.Walls = Enumerable.Range(0, 4).Select(i =>
+            {
+                var wall = new GameObject("Wall" + i).AddComponent<Wall>();
+                wall.WallIndex = i;
+                wall.transform.parent = boutique.transform;
+                var face = new GameObject("Face");
+                face.layer = WallLayer;
+                face.AddComponent<BoxCollider>();
+                face.transform.parent = wall.transform;
+                return wall;
+            }).ToArray();
+            var wallpapers = new GameObject("WallpaperController");
+            wallpapers.AddComponent<WallpaperMaterialChanger>();
+            var wallpaperController = wallpapers.AddComponent<WallpaperController>();
+            wallpaperController.BoutiqueIndexer = boutique;
+            wallpaperController.CullingMask = 1 << WallLayer;
+            var overlay = new GameObject("WorldOverlayCamera") { tag = "WorldOverlayCamera" };
+            overlay.AddComponent<Camera>();
+            if (UnityEngine.Object.FindObjectOfType<CloseUpCameraController>() == null)
+            {
+                var closeUp = new GameObject("CloseUpCameraController").AddComponent<CloseUpCameraController>();
+                closeUp.Camera = new GameObject("Camera").AddComponent<Camera>();
+            }
+            if (OmgGoogleAnalyticsService.Instance == null)
+                new GameObject("GAv4").AddComponent<OmgGoogleAnalyticsService>();
+            var controller = new GameObject("GameController").AddComponent<GameController>();
+            controller.TileController = new GameObject("TileController").AddComponent<TileController>();
+            controller.TileController.Floor = new GameObject("Floor").AddComponent<TileSystem>();
+            controller.TileController.Floor.CreateSystem(10, 10);
+            controller.OmgBundleUpdateService = new OmgBundleUpdateService();
+            controller.Init(user);
+            controller.SetCurrentBoutiqueId(1);
+            // The shop's load (LoadWholeShop) less its staff: walls, floor and furniture.
+            controller.WallpaperService.Init(1);
+            controller.FloorTileService.Init(1);
+            controller.FloorTileService.PreloadTiles(loaded => { });
+            controller.FurnitureService.AddFurnituresByBoutiqueId(1);
+            RunQueued();
+            return user;
+        }
+
+        static void RunQueued()
+        {
+            UIThreadDispatcher.Instance.UseDispatchThreshold = false;
+            for (int i = 0; i < 10; i++) { UIThreadDispatcher.Instance.Run(); EngineHost.RunFrames(1, 0.1f); }
+        }
+
+        static int Scalar(UserDataService user, string sql, params object[] args)
+        {
+            return user.Connection.ExecuteScalar<int>(sql, args);
+        }
+
+        /// <summary>
+        /// What a tap on a furniture row of the build list does: a placeholder on free squares
+        /// near the camera's target, turned when only the turned footprint fits, and build mode
+        /// with it selected.
+        /// </summary>
+        static FurnitureViewModel Choose(FurnitureListViewModel list, int furnitureId, Vector3 near)
+        {
+            FurnitureService shop = GameController.Instance.FurnitureService;
+            Furniture info = GameController.Instance.UserDataService.GetFurniture(furnitureId);
+            Vector3 free;
+            bool rotate;
+            Assert.True(shop.SearchForEmptyLocations(near, info, out free, out rotate));
+            OmgFurniture f = shop.AddPlaceHolderFurniture(furnitureId, free.x, free.z, rotate ? 90 : 0);
+            Mvx.Resolve<IMvxMessenger>().Publish(FurnitureCollectionViewChangeModeMessage.ChangeToBuildMode(list, f));
+            Assert.Equal(FurnitureCollectionViewMode.Build, list.Mode);
+            Assert.Same(f, list.SelectedItem.FurnitureNew);
+            return list.SelectedItem;
+        }
+
+        /// <summary>What the furniture view does once a piece stands on the grid: its footprint's squares count as occupied.</summary>
+        static void Occupy(FurnitureViewModel f)
+        {
+            Furniture info = f.FurnitureNew.FurnitureInfo;
+            Vector3 scale = f.FurnitureNew.UserFurniture.RotationY % 180 == 0 ? new Vector3(info.SizeX, 0, info.SizeZ) : new Vector3(info.SizeZ, 0, info.SizeX);
+            BaseGridSystem.Instance.AddOccupied(new Vector3(f.FurnitureNew.UserFurniture.PositionX, 0, f.FurnitureNew.UserFurniture.PositionZ), scale, info.OccupiedLayer, 1);
+        }
+
+        [Fact]
+        public void BuildModeBuysTwoPiecesOnFreeSquaresThenMovesTurnsStoresAndPlacesOneFromStock()
+        {
+            UserDataService user = Start();
+            var list = new FurnitureListViewModel(user);
+            list.Init();
+            int startPieces = Scalar(user, "select count(*) from user_furniture");
+
+            // With coins: an Oak Rack (a second one: 500 x 1.5^2) and a Potted Fern (a third: 100 x 1.5^3, cut to 337).
+            user.EarnCoin(3000);
+            FurnitureViewModel rack = Choose(list, 1, new Vector3(5, 0, 5));
+            rack.BuyFurnitureCommand.Execute(null);
+            Assert.True(rack.FurnitureNew.IsOwnedFurniture);
+            Assert.Equal(FurnitureCollectionViewMode.Normal, list.Mode);
+            Assert.Equal(3000 - 1125, Scalar(user, "select user_coin from user_data"));
+            Occupy(rack);
+            FurnitureViewModel fern = Choose(list, 3, new Vector3(rack.FurnitureNew.UserFurniture.PositionX, 0, rack.FurnitureNew.UserFurniture.PositionZ));
+            Assert.False(BaseGridSystem.Instance.IsOccupied(new Vector3(fern.FurnitureNew.UserFurniture.PositionX, 0, fern.FurnitureNew.UserFurniture.PositionZ), new Vector3(1, 0, 1), 1));
+            fern.BuyFurnitureCommand.Execute(null);
+            Assert.Equal(3000 - 1125 - 337, user.UserData.UserCoin);
+            Assert.Equal(startPieces + 2, Scalar(user, "select count(*) from user_furniture"));
+            Assert.Equal(2, Scalar(user, "select quantity from user_furniture_inventory where furniture_id = 1"));
+
+            // Moved and turned: the row keeps the new place and the turn snapped to a quarter.
+            int id = rack.FurnitureNew.UserFurniture.UserFurnitureId;
+            rack = list.List.First(x => x.FurnitureNew.UserFurniture.UserFurnitureId == id);
+            rack.Position = new Vector3(7.5f, 0, 6f);
+            rack.Rotation = new Vector3(0, 100, 0);
+            rack.SaveFurnitureLocationCommand.Execute(null);
+            Assert.Equal(7.5f, user.Connection.ExecuteScalar<float>("select position_x from user_furniture where user_furniture_id = ?", id));
+            Assert.Equal(90, Scalar(user, "select rotation_y from user_furniture where user_furniture_id = ?", id));
+
+            // Stored: the piece leaves the boutique, the inventory keeps it, and placing it again costs nothing.
+            rack.RemoveFurniture();
+            Assert.Equal(0, Scalar(user, "select count(*) from user_furniture where user_furniture_id = ?", id));
+            Assert.Equal(2, Scalar(user, "select quantity from user_furniture_inventory where furniture_id = 1"));
+            int coins = user.UserData.UserCoin;
+            FurnitureViewModel again = Choose(list, 1, new Vector3(2, 0, 7));
+            Assert.True(again.FurnitureNew.CanTakeFromStock);
+            again.PlaceFurnitureCommand.Execute(null);
+            Assert.True(again.FurnitureNew.IsOwnedFurniture);
+            Assert.Equal(coins, user.UserData.UserCoin);
+            Assert.Equal(startPieces + 2, Scalar(user, "select count(*) from user_furniture"));
+        }
 
         // A boutique grid of rows x columns squares of one unit, its origin at the object's position.
         static BasicGridSystem MakeGrid(int rows, int columns, Vector3 origin)
