@@ -229,6 +229,79 @@ namespace Game.Tests
             return string.Join(" ", grid.BreakUpObstacle(position, scale).Select(s => s[0] + "," + s[1]));
         }
 
+        /// <summary>The decorate catalogue's row of the element with that id, bought (unlocked) from the row as the player does.</summary>
+        static DecorateElementViewModel Buy(DecorateViewModel decorate, int id)
+        {
+            DecorateElementViewModel row = decorate.BuildViewModel.Elements.First(e => e.displayObject.Id == id);
+            Assert.Equal(DecorateElementState.NotDesigned, row.State);
+            row.OnSelectedCommand.Execute(null);
+            Assert.True(row.ShowUnlockButton);
+            row.UnlockCommand.Execute(null);
+            // The unlock popup's close updates the row.
+            row.UpdateElement();
+            Assert.Equal(DecorateElementState.Designed, row.State);
+            return row;
+        }
+
+        static TileApplierViewModel Popover()
+        {
+            return (TileApplierViewModel)UnityEngine.Object.FindObjectsOfType<TileApplierPopover>().Single().DataContext;
+        }
+
+        [Fact]
+        public void AFloorTileAndAWallpaperBoughtFromTheDecorateCatalogueAreAppliedAndStayAfterARestart()
+        {
+            UserDataService user = Start();
+            // The main menu's popups are recorded; the menu itself stays unbuilt (its constructor loads the staff's AI).
+            var screens = new QuestTests.Screens();
+            Mvx.RegisterSingleton<Cirrious.MvvmCross.Views.IMvxViewDispatcher>(screens);
+            GameController.Instance.MainMenuViewModel = (MainMenuViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(MainMenuViewModel));
+            string data = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+            Assert.NotEqual("", user.Connection.ExecuteScalar<string>("select floor_tile_id_grid from user_boutique where boutique_id = 1") ?? "");
+            user.UserData.UserLevel = 2;
+            user.EarnCoin(500);
+            var decorate = new DecorateViewModel(user);
+            decorate.Init();
+
+            // The wallpaper catalogue: the Blue Stripes Wall (60 coins) bought, then put on two of the four walls.
+            decorate.OnFurnitureTypeSelected(10);
+            DecorateElementViewModel stripes = Buy(decorate, 2);
+            Assert.Equal(440, user.UserData.UserCoin);
+            Assert.Equal(typeof(UnlockPopupViewModel), screens.Shown.Last().ViewModelType);
+            stripes.OnSelectedCommand.Execute(null);
+            Wall[] walls = UnityEngine.Object.FindObjectOfType<BoutiqueIndexer>().Walls;
+            FingerGestures.Tap(walls[0].transform.GetChild(0).gameObject, Vector2.zero);
+            FingerGestures.Tap(walls[1].transform.GetChild(0).gameObject, Vector2.zero);
+            Assert.Equal(2, GameController.Instance.WallpaperService.GetWallPaperCount(2));
+            Popover().ApplyCommand.Execute(null);
+            Assert.Equal("[2,2,1,1]", user.Connection.ExecuteScalar<string>("select wallpaper_id_grid from user_boutique where boutique_id = 1"));
+            EngineHost.RunFrames(1, 0.1f);
+
+            // The floor tile catalogue: the Marble Floor (50 coins) bought, then painted on two squares.
+            decorate.OnFurnitureTypeSelected(9);
+            DecorateElementViewModel marble = Buy(decorate, 2);
+            Assert.Equal(390, user.UserData.UserCoin);
+            marble.OnSelectedCommand.Execute(null);
+            GameController.Instance.FloorTileService.OnTileSelected(3, 4, new Vector3(3.5f, 0, 4.5f));
+            GameController.Instance.FloorTileService.OnTileSelected(4, 4, new Vector3(4.5f, 0, 4.5f));
+            Popover().ApplyCommand.Execute(null);
+            Assert.Equal(1, GameController.Instance.TileController.Floor.GetTile(3, 4).tilesetIndex);
+            Assert.Equal(390, user.UserData.UserCoin);
+
+            // The next start loads both from the user's boutique.
+            Dispose();
+            EngineHost.Reset();
+            GridSystem.Instance = null;
+            user = Start(data);
+            Assert.True(user.HasUserUnlockItem(GameController.Instance.WallpaperService.GetOmgWallpaper(2)));
+            walls = UnityEngine.Object.FindObjectOfType<BoutiqueIndexer>().Walls;
+            Assert.Equal(new[] { 2, 2, 1, 1 }, walls.Select(w => w.OmgWallpaper.Wallpaper.WallpaperId));
+            TileSystem floor = GameController.Instance.TileController.Floor;
+            Assert.Equal(1, floor.GetTile(3, 4).tilesetIndex);
+            Assert.Equal(1, floor.GetTile(4, 4).tilesetIndex);
+            Assert.Equal(0, floor.GetTile(5, 4).tilesetIndex);
+        }
+
         [Fact]
         public void WorldPositionsAlignToWholeSquaresAndBreakUpIntoGridSquares()
         {

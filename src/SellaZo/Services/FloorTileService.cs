@@ -877,7 +877,7 @@ namespace SellaZo.Services
                 yield return new WaitForEndOfFrame();
             }
 
-            BrushHolder holder = TileLoader.Prefab.GetComponent<BrushHolder>();
+            BrushHolder holder = TileLoader.Prefab != null ? TileLoader.Prefab.GetComponent<BrushHolder>() : null;
             if(holder != null)
             {
                 Tiles = holder.Brushes;
