@@ -1,7 +1,7 @@
 // The start: does the engine player's part and no more. It builds the boot scene (the objects and
 // components that the game's first scene holds, AppDelegate first), runs the frame loop, prints the
 // log, and reads typed lines that stand in for the screen and the touches:
-//   tree | click PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE
+//   tree | click PATH | tap PATH | hold PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE
 //   | inspect PATH | frames N | quit
 using System;
 using System.IO;
@@ -35,13 +35,15 @@ namespace Player
                         case "quit": return 0;
                         case "tree": PrintTree(); break;
                         case "frames": RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
+                        case "tap": Report(FingerGestures.Tap(Find(line.Substring(4).Trim()), Vector2.zero), line); RunFrames(2); break;
+                        case "hold": { GameObject held = Find(line.Substring(5).Trim()); Report(FingerGestures.LongPress(held, Vector2.zero) & FingerGestures.HoldPress(held, Vector2.zero, 3f), line); RunFrames(2); break; }
                         case "click": Report(NGUIHost.Click(Find(line.Substring(6).Trim())), line); RunFrames(2); break;
                         case "type": Report(NGUIHost.Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""), line); RunFrames(2); break;
                         case "add": Add(parts[1], parts[2]); RunFrames(2); break;
                         case "menu": Menu(Find(parts[1]), parts[2]); RunFrames(2); break;
                         case "set": SetField(Find(parts[1]), parts[2]); RunFrames(2); break;
                         case "inspect": Inspect(Find(line.Substring(8).Trim())); break;
-                        default: Console.WriteLine("commands: tree | click PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE | inspect PATH | frames N | quit"); break;
+                        default: Console.WriteLine("commands: tree | click PATH | tap PATH | hold PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE | inspect PATH | frames N | quit"); break;
                     }
                 }
                 catch (Exception e) { Console.WriteLine("player: " + e.Message); }
@@ -157,7 +159,14 @@ namespace Player
             GameObject ui = NewObject("UI Root", "UIRoot, Stubs", "Untagged");
             GameObject uiCamera = NewObject("Camera", "UICamera, Stubs", "Untagged", go => go.AddComponent<Camera>());
             uiCamera.transform.parent = ui.transform;
-            NewObject("Main Camera", "UnityEngine.Camera, Stubs", "MainCamera", go => go.AddComponent<CameraController>());
+            // The main camera's controller, with the screen raycaster that its touches go through and its long and hold press recognizers.
+            NewObject("Main Camera", "UnityEngine.Camera, Stubs", "MainCamera", go =>
+            {
+                go.AddComponent<ScreenRaycaster>();
+                go.AddComponent<LongPressRecognizer>();
+                go.AddComponent<HoldPressRecognizer>();
+                go.AddComponent<CameraController>();
+            });
             NewObject("WorldOverlayCamera", "UnityEngine.Camera, Stubs", "WorldOverlayCamera");
             GameObject dialogCamera = NewObject("DialogCamera", "UnityEngine.Camera, Stubs", "DialogCamera");
             GameObject capturer = NewObject("ScreenCapturer", "EvdaFen.ScreenCapturer, Game", "Untagged", go => go.AddComponent<Camera>());
@@ -174,11 +183,20 @@ namespace Player
                     typeof(BaseGridSystem).GetField(layer).SetValue(grid, tiles);
                 }
             });
-            GameObject boutique = NewObject("Boutique", "BoutiqueIndexer", "Untagged", go => go.GetComponent<BoutiqueIndexer>().Walls = new Wall[0]);
+            // Its four walls, each a wall face that a tap selects (on the walls' layer, which the wallpaper controller takes taps from).
+            int wallLayer = LayerMask.NameToLayer("Wall");
+            GameObject boutique = NewObject("Boutique", "BoutiqueIndexer", "Untagged", go => go.GetComponent<BoutiqueIndexer>().Walls = Enumerable.Range(0, 4).Select(i =>
+            {
+                var wall = Child<Wall>(go, "Wall" + i);
+                wall.WallIndex = i;
+                Child<BoxCollider>(wall.gameObject, "Face").gameObject.layer = wallLayer;
+                return wall;
+            }).ToArray());
             NewObject("WallpaperController", "WallpaperController", "Untagged", go =>
             {
                 go.AddComponent<WallpaperMaterialChanger>();
                 go.GetComponent<WallpaperController>().BoutiqueIndexer = boutique.GetComponent<BoutiqueIndexer>();
+                go.GetComponent<WallpaperController>().CullingMask = 1 << wallLayer;
             });
             NewObject("CloseUpCameraController", "CloseUpCameraController", "Untagged", go => go.GetComponent<CloseUpCameraController>().Camera = Child<Camera>(go, "Camera"));
             NewObject("GameController", "GameController", "Untagged", go =>
@@ -191,6 +209,9 @@ namespace Player
                 controller.SpawnPoint = new GameObject("SpawnPoint").transform;
                 controller.Entrance.parent = controller.SpawnPoint.parent = go.transform;
                 controller.TileController = Child<TileController>(go, "TileController");
+                // The boutique's floor of 10 by 10 squares that the floor tiles are painted on.
+                controller.TileController.Floor = Child<Rotorz.Tile.TileSystem>(controller.TileController.gameObject, "Floor");
+                controller.TileController.Floor.CreateSystem(10, 10);
                 controller.AssetSolvavoService = Child<SellaZo.Services.AssetSolvavoService>(go, "AssetSolvavoService");
                 controller.OrthographicCameraSetup = Child<OrthographicCameraSetup>(go, "OrthographicCameraSetup");
                 // The dialog and dressing room camera, with the root the characters stand under.
@@ -220,6 +241,9 @@ namespace Player
             UnityEngine.Object.DestroyImmediate(cell.MannequinComponent.gameObject);
             cell.EquipmentController = null;
             cell.MannequinComponent = null;
+            cell.gameObject.AddComponent<FurnitureViewEvents>();
+            // Its furniture controller's art root holds the (blank) model.
+            new GameObject("Model").transform.parent = cell.FurnitureController.transform.GetChild(0);
             furnitureList.CollectionView.CellPrefab = cell;
             // The character list's cells are character views, each standing for one character in the boutique.
             Resources.Load<CharacterListView>("Views/World/Characters/CharacterListView").CollectionView.CellPrefab = ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>();
@@ -231,9 +255,24 @@ namespace Player
             decorate.FurnitureGroups.CategoryCollectionView.CellPrefab = element;
             decorate.FurnitureGroups.BrandCollectionView.CellPrefab = element;
             decorate.BuildView.ElementCollectionView.CellPrefab = ((GameObject)Resources.Load("DecorateElementView")).GetComponent<DecorateElementView>();
+            // The category and brand lists each lie in their own panel, which the groups switch.
+            decorate.FurnitureGroups.CategoryCollectionView.transform.parent = Child<UIPanel>(decorate.FurnitureGroups.gameObject, "CategoryPanel").transform;
+            decorate.FurnitureGroups.BrandCollectionView.transform.parent = Child<UIPanel>(decorate.FurnitureGroups.gameObject, "BrandPanel").transform;
+            // Its three group toggles (furniture, walls and floors, displays), one radio group, tell the groups which was chosen.
+            foreach (string name in new[] { "ToggleFurniture", "ToggleWallFloor", "ToggleDisplays" })
+            {
+                var toggle = Child<UIToggle>(decorate.FurnitureGroups.gameObject, name);
+                toggle.group = 15;
+                toggle.value = name == "ToggleFurniture";
+                toggle.gameObject.AddComponent<AssetGroupToggle>();
+            }
             // The build list's wrap content lies in its clipped scroll view.
             decorate.BuildView.ScrollView.gameObject.AddComponent<UIPanel>();
             decorate.BuildView.WrapContent.transform.parent = decorate.BuildView.ScrollView.transform;
+            // Its grid (a row of cells) is on the wrap content's own object.
+            UnityEngine.Object.DestroyImmediate(decorate.BuildView.WrapContent.mGrid.gameObject);
+            decorate.BuildView.WrapContent.mGrid = decorate.BuildView.WrapContent.gameObject.AddComponent<UIGrid>();
+            decorate.BuildView.WrapContent.mGrid.arrangement = UIGrid.Arrangement.Horizontal;
             foreach (UIToggle toggle in new[] { decorate.SortByRecentButton, decorate.SortByAreaButton, decorate.SortByCostButton, decorate.SortByLevelButton })
                 toggle.gameObject.AddComponent<SortButton>();
             // The furniture edit view holds a colour button (a toggle) and swatch for each of the four colours a furniture view model offers.

@@ -4,7 +4,8 @@ using Rotorz.Tile;
 
 /// <summary>
 /// A grid system that keeps its occupied squares as tiles of a tile system, one tile system a layer;
-/// the tile's index holds the occupied type.
+/// the tile's index holds the occupied type (the sum of the marks on the square: 1 for a piece being
+/// edited, 2 for a placed one), and a square is solid from 2 up.
 /// </summary>
 public class BasicGridSystem : GridSystem {
 
@@ -44,6 +45,7 @@ public class BasicGridSystem : GridSystem {
 		}
 		var brushes = GetOccupiedBrushes(layer);
 		var brush = brushes != null && occupiedType >= 0 && occupiedType < brushes.Count ? brushes[occupiedType] : null;
-		matrix.SetTile(x, z, new TileData { brush = brush, tilesetIndex = occupiedType, solidFlag = true });
+		// A square held only by the piece being edited (its free mark, 1) or by nothing is not solid.
+		matrix.SetTile(x, z, new TileData { brush = brush, tilesetIndex = occupiedType, solidFlag = occupiedType > 1 });
 	}
 }

@@ -26,6 +26,8 @@ namespace Game.Tests
         }
 
         const int WallLayer = 9;
+        // The occupied marks of a furniture view: a piece being edited marks its squares free (1), a placed piece registered (2).
+        const int Editing = 1, Placed = 2;
 
         /// <summary>
         /// The start as the game joins it for the boutique: app.db from the CSVs, a new user.db
@@ -162,7 +164,7 @@ namespace Game.Tests
         {
             Furniture info = f.FurnitureNew.FurnitureInfo;
             Vector3 scale = f.FurnitureNew.UserFurniture.RotationY % 180 == 0 ? new Vector3(info.SizeX, 0, info.SizeZ) : new Vector3(info.SizeZ, 0, info.SizeX);
-            BaseGridSystem.Instance.AddOccupied(new Vector3(f.FurnitureNew.UserFurniture.PositionX, 0, f.FurnitureNew.UserFurniture.PositionZ), scale, info.OccupiedLayer, 1);
+            BaseGridSystem.Instance.AddOccupied(new Vector3(f.FurnitureNew.UserFurniture.PositionX, 0, f.FurnitureNew.UserFurniture.PositionZ), scale, info.OccupiedLayer, Placed);
         }
 
         [Fact]
@@ -324,7 +326,7 @@ namespace Game.Tests
             // A 1 x 3 piece turned a quarter covers 3 x 1 (what FurnitureService does for a rotated piece).
             var rotated = new Vector3(3, 0, 1);
             Assert.False(grid.IsOccupied(position, rotated));
-            grid.SetOccupied(position, rotated, true);
+            grid.SetOccupied(position, rotated, true, Placed);
 
             Assert.True(grid.IsOccupied(1, 2) && grid.IsOccupied(2, 2) && grid.IsOccupied(3, 2));
             Assert.False(grid.IsOccupied(2, 1));
@@ -343,10 +345,10 @@ namespace Game.Tests
             var scale = new Vector3(2, 0, 2);
             var from = new Vector3(2, 0, 2);
             var to = new Vector3(3, 0, 2);
-            grid.SetOccupied(from, scale, true);
+            grid.SetOccupied(from, scale, true, Placed);
 
             grid.SetOccupied(from, scale, false);
-            grid.SetOccupied(to, scale, true);
+            grid.SetOccupied(to, scale, true, Placed);
 
             Assert.False(grid.IsOccupied(1, 1));
             Assert.False(grid.IsOccupied(1, 2));
@@ -368,16 +370,16 @@ namespace Game.Tests
             var position = new Vector3(1, 0, 1);
             var scale = new Vector3(2, 0, 2);
 
-            grid.AddOccupied(position, scale, BaseGridSystem.RugLayer, 1);
+            grid.AddOccupied(position, scale, BaseGridSystem.RugLayer, Placed);
             Assert.True(grid.IsOccupied(position, scale, BaseGridSystem.GridLayerForRug));
             // A rug leaves the furniture layer free; a layer without tiles counts as occupied.
             Assert.False(grid.IsOccupied(position, scale, BaseGridSystem.OccupiedLayer));
             Assert.True(grid.IsOccupied(0, 0, BaseGridSystem.ContainerLayer));
 
-            grid.AddOccupied(position, scale, BaseGridSystem.RugLayer, 1);
-            Assert.Equal(2, grid.RugMatrix.GetTile(0, 1).tilesetIndex);
-            grid.SubtractOccupied(position, scale, BaseGridSystem.RugLayer, 1);
-            Assert.Equal(1, grid.RugMatrix.GetTile(1, 1).tilesetIndex);
+            grid.AddOccupied(position, scale, BaseGridSystem.RugLayer, Placed);
+            Assert.Equal(4, grid.RugMatrix.GetTile(0, 1).tilesetIndex);
+            grid.SubtractOccupied(position, scale, BaseGridSystem.RugLayer, Placed);
+            Assert.Equal(2, grid.RugMatrix.GetTile(1, 1).tilesetIndex);
         }
     }
 }

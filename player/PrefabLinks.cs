@@ -1,0 +1,36 @@
+// Event links that the engine keeps in prefabs (an object's event calling a method of another):
+// here a part of the prefab makes them when the object wakes.
+//
+// The furniture view prefab's links: its art loader's end
+// (loaded or failed) and its grid controller's changes of intersection, place and turn go to the
+// furniture view (its set-up, its view model and the squares it occupies).
+using UnityEngine;
+
+namespace Player
+{
+    public class FurnitureViewEvents : MonoBehaviour
+    {
+        void Awake()
+        {
+            var view = GetComponent<FurnitureView>();
+            view.ArtLoader.Loaded.AddListener(view.OnArtLoaded);
+            view.ArtLoader.LoadError.AddListener(view.OnArtLoadError);
+            var grid = view.GridController;
+            grid.IsIntersectChanged.AddListener(view.UpdateViewModelIsIntersect);
+            grid.PositionChanged.AddListener(view.UpdateOccupiedOnPositionChanged);
+            grid.PositionChanged.AddListener(view.UpdateViewModelPosition);
+            grid.RotationChanged.AddListener(view.UpdateOccupiedOnRotationChanged);
+            grid.RotationChanged.AddListener(view.UpdateViewModelRotation);
+        }
+    }
+
+    /// <summary>A group toggle of the decorate screen: its change tells the screen's groups which toggle it is.</summary>
+    public class AssetGroupToggle : MonoBehaviour
+    {
+        void Awake()
+        {
+            var toggle = GetComponent<UIToggle>();
+            EventDelegate.Add(toggle.onChange, () => GetComponentInParent<AssetGroups>().OnTapSelected(null, gameObject, toggle.value));
+        }
+    }
+}
