@@ -226,6 +226,17 @@ namespace Game.Tests
             return grid;
         }
 
+        // The boutique's grid: its furniture layer of rows x columns squares at the origin.
+        static BaseGridSystem MakeBoutiqueGrid(int rows, int columns)
+        {
+            var go = new GameObject("BoutiqueGrid");
+            var grid = go.AddComponent<BaseGridSystem>();
+            grid.Grid = go.AddComponent<GFRectGrid>();
+            grid.OccupiedMatrix = new GameObject("OccupiedMatrix").AddComponent<TileSystem>();
+            grid.OccupiedMatrix.CreateSystem(rows, columns);
+            return grid;
+        }
+
         static string Squares(GridSystem grid, Vector3 position, Vector3 scale)
         {
             return string.Join(" ", grid.BreakUpObstacle(position, scale).Select(s => s[0] + "," + s[1]));
@@ -302,6 +313,104 @@ namespace Game.Tests
             Assert.Equal(1, floor.GetTile(3, 4).tilesetIndex);
             Assert.Equal(1, floor.GetTile(4, 4).tilesetIndex);
             Assert.Equal(0, floor.GetTile(5, 4).tilesetIndex);
+        }
+
+        // Rules: placement validity.
+
+        [Fact]
+        public void APieceBeingEditedMeetsOnlyOtherPiecesAndTheSearchFindsTheNearestFreeOrTurnedPlace()
+        {
+            var grid = MakeBoutiqueGrid(6, 6);
+            var square = new Vector3(1, 0, 1);
+            // A placed piece (2) blocks; the edited piece's own free mark (1) does not, until it overlaps a placed one.
+            grid.AddOccupied(new Vector3(2.5f, 0, 2.5f), square, 0, Placed);
+            grid.AddOccupied(new Vector3(3.5f, 0, 2.5f), square, 0, Editing);
+            Assert.True(grid.IsOccupied(new Vector3(2.5f, 0, 2.5f), square, 0));
+            Assert.False(grid.IsOccupied(new Vector3(3.5f, 0, 2.5f), square, 0));
+            grid.AddOccupied(new Vector3(2.5f, 0, 2.5f), square, 0, Editing);
+            Assert.Equal(3, grid.OccupiedMatrix.GetTile(2, 2).tilesetIndex);
+            // Its removal frees the square again (the count back to 0).
+            grid.SubtractOccupied(new Vector3(2.5f, 0, 2.5f), square, 0, Placed + Editing);
+            Assert.False(grid.IsOccupied(new Vector3(2.5f, 0, 2.5f), square, 0));
+
+            // The build list's search: the nearest free place in the 5 x 5 around the camera's target.
+            var shop = new FurnitureService(null);
+            var fern = new Furniture { SizeX = 1, SizeZ = 1, OccupiedLayer = 0 };
+            grid.AddOccupied(new Vector3(3.5f, 0, 3.5f), square, 0, Placed);
+            Vector3 place;
+            bool turned;
+            Assert.True(shop.SearchForEmptyLocations(new Vector3(3.5f, 0, 3.5f), fern, out place, out turned));
+            Assert.False(turned);
+            Assert.False(grid.IsOccupied(place, square, 0));
+            Assert.True(Mathf.Abs(place.x - 3.5f) <= 1 && Mathf.Abs(place.z - 3.5f) <= 1);
+
+            // A 3 x 1 piece on a 6 x 1 strip fits only turned along it.
+            EngineHost.Reset(); GridSystem.Instance = null;
+            var strip = MakeBoutiqueGrid(1, 6);
+            var bench = new Furniture { SizeX = 3, SizeZ = 1, OccupiedLayer = 0 };
+            Assert.True(shop.SearchForEmptyLocations(new Vector3(0.5f, 0, 3f), bench, out place, out turned));
+            Assert.True(turned);
+            Assert.Equal("0,2 0,3 0,4", Squares(strip, place, new Vector3(1, 0, 3)));
+            // With every square taken nothing is found.
+            strip.AddOccupied(new Vector3(0.5f, 0, 3f), new Vector3(1, 0, 6), 0, Placed);
+            Assert.False(shop.SearchForEmptyLocations(new Vector3(0.5f, 0, 3f), bench, out place, out turned));
+        }
+
+        // Rules: the buy price (the code sells no furniture back: a stored piece stays in the
+        // inventory, and places again for nothing).
+
+        [Fact]
+        public void EachPieceOwnedRaisesTheNextPriceAndFromTheCapTheNextCostsGems()
+        {
+            UserDataService user = Start();
+            bool gems;
+            // Oak Rack: 500 coins, factor 1.5, cap 10, 5 gems past the cap; the new boutique holds one.
+            Assert.Equal(1125, user.GetFurniturePrice(1, out gems));
+            Assert.False(gems);
+            user.IncrementUserFurnitureInventory(1);
+            Assert.Equal(1687, user.GetFurniturePrice(1, out gems));
+            while (user.GetUserFurnitureInventory(1).Quantity < 10)
+                user.IncrementUserFurnitureInventory(1);
+            Assert.Equal(5, user.GetFurniturePrice(1, out gems));
+            Assert.True(gems);
+        }
+
+        // Rules: floor tile and wallpaper counts.
+
+        [Fact]
+        public void PaintingCountsOnlyChangedSquaresAndASecondTapOnAWallOrSquareUndoesIt()
+        {
+            UserDataService user = Start();
+            FloorTileService floor = GameController.Instance.FloorTileService;
+            WallpaperService walls = GameController.Instance.WallpaperService;
+            // The Marble Floor (50 a piece): two squares painted, one tapped again (undone), one already oak left alone.
+            floor.SelectBrush(floor.GetOmgFloorTile(2), null);
+            floor.OnTileSelected(1, 1, Vector3.zero);
+            floor.OnTileSelected(2, 1, Vector3.zero);
+            floor.OnTileSelected(2, 1, Vector3.zero);
+            FloorTileDecorateCost cost = floor.CalculateCost();
+            Assert.Equal(50, cost.TotalCoinCost);
+            Assert.Equal(1, GameController.Instance.TileController.Floor.GetTile(1, 1).tilesetIndex);
+            Assert.Equal(0, GameController.Instance.TileController.Floor.GetTile(2, 1).tilesetIndex);
+            // Painting oak on oak costs nothing and changes nothing.
+            floor.CancelBrush();
+            floor.SelectBrush(floor.GetOmgFloorTile(1), null);
+            floor.OnTileSelected(3, 3, Vector3.zero);
+            Assert.Equal(0, floor.CalculateCost().TotalCoinCost);
+            floor.CancelBrush();
+            Assert.Equal(0, GameController.Instance.TileController.Floor.GetTile(1, 1).tilesetIndex);
+
+            // Wallpaper: a wall tapped twice goes back to the default; only changed walls count.
+            walls.StartChangeWallpaper(2, ok => { }, () => { });
+            Wall[] faces = UnityEngine.Object.FindObjectOfType<BoutiqueIndexer>().Walls;
+            FingerGestures.Tap(faces[2].transform.GetChild(0).gameObject, Vector2.zero);
+            FingerGestures.Tap(faces[3].transform.GetChild(0).gameObject, Vector2.zero);
+            FingerGestures.Tap(faces[3].transform.GetChild(0).gameObject, Vector2.zero);
+            Assert.Equal(1, walls.GetWallPaperCount(2));
+            Assert.Equal(1, faces[3].OmgWallpaper.Wallpaper.WallpaperId);
+            walls.Cancel();
+            Assert.Equal(0, walls.GetWallPaperCount(2));
+            Assert.Equal(0, walls.GetWallPaperCount(1, 0));
         }
 
         [Fact]
