@@ -1,12 +1,12 @@
 using System;
 using Cirrious.CrossCore.Platform;
 using Cirrious.MvvmCross.Binding.Bindings.Target;
-using UnityEngine;
+using EvdaFen.Loader;
 
 namespace Cirrious.MvvmCross.Binding.EvdaFen.Target
 {
     /// <summary>
-    /// One-way: the widget's texture follows the source texture.
+    /// One-way: the widget shows the texture that the source names, loaded by its UITextureLoader.
     /// </summary>
     public class MvxUITextureMainTextureTargetBinding : MvxConvertingTargetBinding
     {
@@ -23,7 +23,7 @@ namespace Cirrious.MvvmCross.Binding.EvdaFen.Target
 
         public override Type TargetType
         {
-            get { return typeof(Texture); }
+            get { return typeof(string); }
         }
 
         protected override void SetValueImpl(object target, object value)
@@ -31,7 +31,9 @@ namespace Cirrious.MvvmCross.Binding.EvdaFen.Target
             var texture = (UITexture)target;
             if (texture == null)
                 return;
-            texture.mainTexture = (Texture)value;
+            var loader = UITextureLoader.Get(texture.gameObject);
+            loader.TextureLoaded = tex => texture.mainTexture = tex;
+            loader.FileName = (string)value;
         }
     }
 }
