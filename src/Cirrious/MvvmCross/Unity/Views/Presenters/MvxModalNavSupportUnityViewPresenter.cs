@@ -86,8 +86,8 @@ namespace Cirrious.MvvmCross.Unity.Views.Presenters
         }
 
         /// <summary>
-        /// The view model must be the one on top, of the modal layer when one is open, else of the
-        /// master; any other is left alone with a warning.
+        /// The top of the modal layer when one is open, else of the master, is popped; one lower in
+        /// the master is taken out of it; any other is left alone with a warning.
         /// </summary>
         public virtual void Close(IMvxViewModel toClose)
         {
@@ -107,6 +107,16 @@ namespace Cirrious.MvvmCross.Unity.Views.Presenters
             if (MasterNavigationController != null && ViewModelOf(MasterNavigationController.TopViewController) == toClose)
             {
                 MasterNavigationController.PopViewController(true);
+                return;
+            }
+
+            // One under the top (the start view under the world's lists that it showed) leaves the stack with its view.
+            var below = MasterNavigationController == null ? null : MasterNavigationController.ViewControllers.Find(vc => ViewModelOf(vc) == toClose);
+            if (below != null)
+            {
+                MasterNavigationController.ViewControllers.Remove(below);
+                below.RemoveFromParentViewController();
+                Object.Destroy(below.gameObject);
                 return;
             }
 
