@@ -1,4 +1,5 @@
 using Cirrious.CrossCore.WeakSubscription;
+using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.ViewModels;
 using UnityEngine;
 
@@ -10,9 +11,13 @@ public abstract class BaseNetworkViewController<TViewModel> : BaseViewController
 	protected override void ViewDidLoad()
 	{
 		base.ViewDidLoad();
-		AddDisposable(ViewModel.WeakSubscribe(() => ViewModel.LoadStatus, (s, e) => OnLoadStatusChanged(ViewModel.LoadStatus)));
-		if (CanRegisterClubPanel)
-			GameController.Instance.RegisterClubPanel(ViewModel);
+		// One held outside the presenter gets its view model from its owner later.
+		this.DelayBind(() =>
+		{
+			AddDisposable(ViewModel.WeakSubscribe(() => ViewModel.LoadStatus, (s, e) => OnLoadStatusChanged(ViewModel.LoadStatus)));
+			if (CanRegisterClubPanel)
+				GameController.Instance.RegisterClubPanel(ViewModel);
+		});
 	}
 
 	protected override void Dispose(bool disposing)

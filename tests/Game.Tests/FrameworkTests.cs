@@ -1,13 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using Cirrious.CrossCore;
-using Cirrious.MvvmCross.Binding.BindingContext;
+using Cirrious.MvvmCross.Binding.Unity;
 using Cirrious.MvvmCross.Binding.Unity.Views;
 using Cirrious.MvvmCross.Unity.Views;
 using Cirrious.MvvmCross.Unity.Views.Presenters;
+using EvdaFen.MvvmCross.Unity.Platform;
 using Cirrious.MvvmCross.ViewModels;
 using Cirrious.MvvmCross.Views;
+using EvdaFen.IO;
 using EvdaFen.Threading;
 using UIKit;
 using UnityEngine;
@@ -63,104 +68,113 @@ namespace Game.Tests
             return collectionView.ChildList.Select(cell => (string)cell.GetComponent<MvxCollectionViewCell>().DataContext).ToArray();
         }
 
-        [Fact]
-        public void ShownViewModelGetsItsViewMadeBoundShownAndClosedByThePresenter()
+        /// <summary>The game's Setup with the MVVM part only (its services and server calls stay out):
+        /// the views container, dispatcher, presenter and target bindings are the game's own.</summary>
+        static BaseViewPresenter StartGameSetup()
         {
+            string data = Path.Combine(Path.GetTempPath(), "framework-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
+            StoragePath.Instantiate();
             new GameObject("UIThreadDispatcher").AddComponent<UIThreadDispatcherRunner>();
-            var setup = new FrameworkTestSetup();
+            var appDelegate = new GameObject("AppDelegate");
+            appDelegate.SetActive(false);
+            var setup = new FrameworkTestSetup(appDelegate.AddComponent<AppDelegate>());
             setup.Initialize();
-            var dispatcher = Mvx.Resolve<IMvxViewDispatcher>();
-            var presenter = setup.CreatedPresenter;
+            return setup.ShownBy;
+        }
 
-            dispatcher.ShowViewModel(new MvxViewModelRequest(typeof(GreetingViewModel), null, null, null));
-            EngineHost.RunFrames(3);
-            var greeting = Object.FindObjectOfType<GreetingView>();
-            // Made from its (blank) prefab, bound once its view loaded, and shown as the root.
-            Assert.Equal("Hello shop", greeting.Label.text);
-            Assert.Same(greeting.ViewModel, presenter.GetVisibleViewModel());
+        static void RunUntil(Func<bool> done)
+        {
+            for (int frame = 0; frame < 300 && !done(); frame++)
+            {
+                EngineHost.RunFrame(1f / 30f);
+                Thread.Sleep(5);
+            }
+        }
 
-            dispatcher.ShowViewModel(new MvxViewModelRequest(typeof(NoticeViewModel), null, null, null));
+        [Fact]
+        public void TheGamesTipPopupIsMadeBoundShownAndClosedByTheGamesPresenter()
+        {
+            var presenter = StartGameSetup();
+            string image = "Images/2x/contest_tip.png";
+            string file = StoragePath.Instance.GetStreamingAssetsPath(image);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllBytes(file, new Texture2D(8, 4).EncodeToPNG());
+
+            // As the main menu shows it: the tip's parameters, and the caller's callback for its close.
+            var parameters = new MvxBundle();
+            parameters.Write(new ContestTipViewModel.Parameters { Title = "Spring Gala", TipImagePath = image });
+            object closed = null;
+            Mvx.Resolve<IMvxViewDispatcher>().ShowViewModel(new MvxViewModelRequest(typeof(ContestTipViewModel), parameters, null, new MvxRequestedBy { CallBack = a => closed = "closed" }));
+            ContestTipView tip = null;
+            RunUntil(() => (tip = Object.FindObjectOfType<ContestTipView>()) != null && tip.TipImage.mainTexture != null);
             EngineHost.RunFrames(30);
-            var notice = Object.FindObjectOfType<NoticeView>();
-            var noticeViewModel = notice.ViewModel;
-            Assert.Same(noticeViewModel, presenter.GetVisibleViewModel());
-            Assert.True(notice.gameObject.activeInHierarchy);
 
-            // Its close button runs the view model's CloseCommand: the presenter takes the modal
-            // down, the view goes and disposes the view model it was made for.
-            Assert.True(NGUIHost.Click(notice.CloseButton.gameObject));
+            // Made from its (blank) prefab, bound: the title label, and the image it names loaded into the texture.
+            Assert.Equal("Spring Gala", tip.Title.text);
+            Assert.Equal(8, tip.TipImage.mainTexture.width);
+            Assert.Same(tip.ViewModel, presenter.GetVisibleViewModel());
+            Assert.True(tip.gameObject.activeInHierarchy);
+
+            // Its close button closes the view model: the presenter takes the modal down, the view goes
+            // and disposes the view model, which answers its caller.
+            Assert.True(NGUIHost.Click(tip.CloseButton.gameObject));
             EngineHost.RunFrames(30);
-            Assert.Null(Object.FindObjectOfType<NoticeView>());
-            Assert.True(noticeViewModel.IsDisposed);
-            Assert.Same(greeting.ViewModel, presenter.GetVisibleViewModel());
+            Assert.Null(Object.FindObjectOfType<ContestTipView>());
+            Assert.Equal("closed", closed);
+            Assert.Null(presenter.GetVisibleViewModel());
+        }
+
+        [Fact]
+        public void AViewControllerHeldOutsideThePresenterTakesItsViewModelFromItsOwner()
+        {
+            StartGameSetup();
+            var errors = new List<string>();
+            Application.LogCallback log = (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
+            Application.logMessageReceived += log;
+            try
+            {
+                // As the scene holds the advice dialog for the main menu, which binds its data context.
+                new GameObject("GameController").AddComponent<GameController>();
+                var advice = (GameObject)Object.Instantiate(Resources.Load("AskForAdviceView"));
+                EngineHost.RunFrames(3);
+                Assert.Empty(errors);
+
+                var view = advice.GetComponent<AskForAdviceView>();
+                view.DataContext = new AskForAdviceViewModel { DefaultTitle = "ASK A FRIEND" };
+                Assert.Equal("ASK A FRIEND", view.Title.text);
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+            }
         }
     }
 
-    public class FrameworkTestApp : MvxApplication
+    public class FrameworkTestSetup : Setup
     {
-    }
-
-    public class FrameworkTestSetup : EvdaFen.MvvmCross.Unity.Platform.BaseSetup
-    {
-        public BaseViewPresenter CreatedPresenter;
-
-        public FrameworkTestSetup() : base(null)
+        public FrameworkTestSetup(AppDelegate appDelegate) : base(appDelegate)
         {
         }
 
-        protected override IMvxApplication CreateApp()
+        public BaseViewPresenter ShownBy
         {
-            return new FrameworkTestApp();
+            get { return (BaseViewPresenter)Presenter; }
         }
 
-        protected override IMvxUnityViewPresenter CreatePresenter()
+        protected override System.Reflection.Assembly[] GetViewAssemblies()
         {
-            CreatedPresenter = new BaseViewPresenter(ApplicationDelegate);
-            return CreatedPresenter;
+            return new[] { typeof(Setup).Assembly };
         }
-    }
 
-    public class GreetingViewModel : EvdaFen.MvvmCross.ViewModels.BaseViewModel
-    {
-        public string Greeting { get { return "Hello shop"; } }
-    }
-
-    [MvxUnityView("Views/UI/GreetingView")]
-    public class GreetingView : BaseViewController<GreetingViewModel>
-    {
-        public UILabel Label;
-
-        protected override void ViewDidLoad()
+        protected override void InitializeFirstChance()
         {
-            base.ViewDidLoad();
-            var set = this.CreateBindingSet<GreetingView, GreetingViewModel>();
-            set.Bind(Label).To(vm => vm.Greeting);
-            set.Apply();
         }
-    }
 
-    public class NoticeViewModel : EvdaFen.MvvmCross.ViewModels.BaseViewModel
-    {
-        public bool IsDisposed;
-
-        protected override void Dispose(bool disposing)
+        protected override void InitializeLastChance()
         {
-            IsDisposed = true;
-            base.Dispose(disposing);
-        }
-    }
-
-    [MvxUnityView("Views/UI/NoticeView")]
-    public class NoticeView : BaseViewController<NoticeViewModel>, IMvxModalUnityView
-    {
-        public UIButton CloseButton;
-
-        protected override void ViewDidLoad()
-        {
-            base.ViewDidLoad();
-            var set = this.CreateBindingSet<NoticeView, NoticeViewModel>();
-            set.Bind(CloseButton).To(vm => vm.CloseCommand);
-            set.Apply();
+            new MvxUnityBindingBuilder(FillTargetFactories, FillBindingNames).DoRegistration();
+            Mvx.RegisterSingleton<Cirrious.MvvmCross.Plugins.UserInteraction.IMvxUserInteraction>(new MvxUnityUserInteraction());
         }
     }
 }

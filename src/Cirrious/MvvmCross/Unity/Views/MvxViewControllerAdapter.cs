@@ -1,10 +1,11 @@
 using System;
+using Cirrious.CrossCore;
 using Cirrious.CrossCore.Unity.Views;
 
 namespace Cirrious.MvvmCross.Unity.Views
 {
     /// <summary>
-    /// Loads the view model of an IMvxUnityView once its view has loaded.
+    /// Loads the view model of an IMvxUnityView that was made for a request once its view has loaded.
     /// </summary>
     public class MvxViewControllerAdapter : MvxBaseViewControllerAdapter
     {
@@ -22,7 +23,10 @@ namespace Cirrious.MvvmCross.Unity.Views
 
         public override void HandleViewDidLoadCalled(object sender, EventArgs e)
         {
-            UnityView.OnViewCreate();
+            // One made outside the views container (held by the scene or by another view's prefab) has no
+            // request to load from: its owner gives it its data context.
+            if (UnityView.Request != null || Mvx.Resolve<IMvxCurrentRequest>().CurrentRequest != null)
+                UnityView.OnViewCreate();
             base.HandleViewDidLoadCalled(sender, e);
         }
     }
