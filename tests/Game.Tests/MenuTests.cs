@@ -88,16 +88,26 @@ namespace Game.Tests
             GameController.Instance.TileController = new GameObject("TileController").AddComponent<TileController>();
             GameController.Instance.OmgBundleUpdateService = new OmgBundleUpdateService();
             GameController.Instance.Init(user);
-            Mvx.Resolve<Cirrious.MvvmCross.Views.IMvxViewDispatcher>().ShowViewModel(new MvxViewModelRequest(typeof(GreetingViewModel), null, null, null));
+            Mvx.Resolve<Cirrious.MvvmCross.Views.IMvxViewDispatcher>().ShowViewModel(new MvxViewModelRequest(typeof(MenuRootViewModel), null, null, null));
             EngineHost.RunFrames(3);
             return user;
         }
 
-        /// <summary>The game's views are in the game's assembly; the root screen under the menu's panels is the framework tests' greeting.</summary>
-        public class MenuSetup : FrameworkTestSetup
+        /// <summary>The engine's setup with the game's presenter; the game's views are in the game's assembly, the root screen under the menu's panels is the test's own.</summary>
+        public class MenuSetup : EvdaFen.MvvmCross.Unity.Platform.BaseSetup
         {
+            public MenuSetup() : base(null) { }
+            protected override IMvxApplication CreateApp() { return new MenuApp(); }
+            protected override Cirrious.MvvmCross.Unity.Views.Presenters.IMvxUnityViewPresenter CreatePresenter() { return new BaseViewPresenter(ApplicationDelegate); }
             protected override System.Reflection.Assembly[] GetViewAssemblies() { return new[] { typeof(SettingsView).Assembly, typeof(MenuTests).Assembly }; }
         }
+
+        public class MenuApp : MvxApplication { }
+
+        public class MenuRootViewModel : EvdaFen.MvvmCross.ViewModels.BaseViewModel { }
+
+        [Cirrious.MvvmCross.Unity.Views.MvxUnityView("Views/UI/MenuRootView")]
+        public class MenuRootView : BaseViewController<MenuRootViewModel> { }
 
         /// <summary>A screen that shows panels as the main menu does, each with its close callback.</summary>
         class Menu : BaseViewModel
