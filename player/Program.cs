@@ -261,6 +261,12 @@ namespace Player
             questPanel.TaskList.CellPrefab = ((GameObject)Resources.Load("TaskElementView")).GetComponent<TaskElementView>();
             questPanel.QuestCompletedList.CellPrefab = ((GameObject)Resources.Load("QuestCompletedElementView")).GetComponent<QuestCompletedElementView>();
             Resources.Load<SingleAvatarDialogView>("Views/UI/SingleAvatarDialogView").CollectionView.CellPrefab = ((GameObject)Resources.Load("DialogLineElementView")).GetComponent<DialogLineElementView>();
+            // The completed quests' and the contest entries' wrapped lists lie in clipped scroll panels.
+            questPanel.QuestCompletedWrapContent.transform.parent = Child<UIPanel>(questPanel.gameObject, "CompletedPanel").transform;
+            var contest = Resources.Load<ContestView>("Views/UI/ContestView");
+            contest.ScrollView.gameObject.AddComponent<UIPanel>();
+            contest.WrapContent.transform.parent = contest.ScrollView.transform;
+            (contest.WrapContent.GetComponent<UIGrid>() ?? contest.WrapContent.gameObject.AddComponent<UIGrid>()).arrangement = UIGrid.Arrangement.Horizontal;   // its grid, a row
             // The dress-up screen's lists: category and brand buttons, the catalogue's items, the daily specials.
             var dressup = Resources.Load<DressupView>("Views/UI/DressupView");
             dressup.CategoryCollectionView.CellPrefab = ((GameObject)Resources.Load("DressupCategoryElementView")).GetComponent<DressupCategoryElementView>();
