@@ -37,7 +37,7 @@ namespace Player
                         case "frames": RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
                         case "tap": Report(FingerGestures.Tap(Find(line.Substring(4).Trim()), Vector2.zero), line); RunFrames(2); break;
                         case "hold": { GameObject held = Find(line.Substring(5).Trim()); Report(FingerGestures.LongPress(held, Vector2.zero) & FingerGestures.HoldPress(held, Vector2.zero, 3f), line); RunFrames(2); break; }
-                        case "click": Report(NGUIHost.Click(Find(line.Substring(6).Trim())), line); RunFrames(2); break;
+                        case "click": Report(NGUIHost.Click(Find(line.Substring(5).Trim())), line); RunFrames(2); break;
                         case "type": Report(NGUIHost.Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""), line); RunFrames(2); break;
                         case "add": Add(parts[1], parts[2]); RunFrames(2); break;
                         case "menu": Menu(Find(parts[1]), parts[2]); RunFrames(2); break;
@@ -73,7 +73,7 @@ namespace Player
         /// (GAME_SERVER_URL, this machine by default, where the game-server stand-in is started
         /// when nothing listens there yet).
         /// </summary>
-        static void Configure()
+        internal static void Configure()
         {
             if (Environment.GetEnvironmentVariable("GAME_ASSETS_DIR") == null)
             {
@@ -95,7 +95,7 @@ namespace Player
         /// The content database ships in the streaming assets; as the editor did, it is built from
         /// the balancing CSV files when it is not there.
         /// </summary>
-        static void BuildAppDb()
+        internal static void BuildAppDb()
         {
             string appDb = Path.Combine(Application.streamingAssetsPath, "app.db");
             if (File.Exists(appDb)) return;
@@ -116,7 +116,7 @@ namespace Player
         /// The boot scene as the game's first scene holds it: AppDelegate first, with its settings,
         /// then the objects the code finds by name, tag or type.
         /// </summary>
-        static void BuildBootScene()
+        internal static void BuildBootScene()
         {
             GameObject app = NewObject("AppDelegate", "AppDelegate", "Untagged", go =>
             {
@@ -208,6 +208,9 @@ namespace Player
                 controller.Entrance = new GameObject("Entrance").transform;
                 controller.SpawnPoint = new GameObject("SpawnPoint").transform;
                 controller.Entrance.parent = controller.SpawnPoint.parent = go.transform;
+                // Customers come from the street in front of the grid and walk in through the door of its front row.
+                controller.SpawnPoint.position = new Vector3(5f, 0f, -2.5f);
+                controller.Entrance.position = new Vector3(5f, 0f, 0.5f);
                 controller.TileController = Child<TileController>(go, "TileController");
                 // The boutique's floor of 10 by 10 squares that the floor tiles are painted on.
                 controller.TileController.Floor = Child<Rotorz.Tile.TileSystem>(controller.TileController.gameObject, "Floor");
@@ -247,6 +250,12 @@ namespace Player
             furnitureList.CollectionView.CellPrefab = cell;
             // The character list's cells are character views, each standing for one character in the boutique.
             Resources.Load<CharacterListView>("Views/World/Characters/CharacterListView").CollectionView.CellPrefab = ((GameObject)Resources.Load("CharacterView")).GetComponent<CharacterView>();
+            // The quest panel's quest, task and completed-quest lists, and the dialog's answer lines, have their cells.
+            var questPanel = Resources.Load<QuestPanelView>("Views/UI/NewQuestPanelView");
+            questPanel.QuestList.CellPrefab = ((GameObject)Resources.Load("QuestElementView")).GetComponent<QuestElementView>();
+            questPanel.TaskList.CellPrefab = ((GameObject)Resources.Load("TaskElementView")).GetComponent<TaskElementView>();
+            questPanel.QuestCompletedList.CellPrefab = ((GameObject)Resources.Load("QuestCompletedElementView")).GetComponent<QuestCompletedElementView>();
+            Resources.Load<SingleAvatarDialogView>("Views/UI/SingleAvatarDialogView").CollectionView.CellPrefab = ((GameObject)Resources.Load("DialogLineElementView")).GetComponent<DialogLineElementView>();
             AIPrefabs.Build();
             // The decorate screen's category and brand lists are lists of element cells, its build
             // list one of decorate element cells; its sort toggles carry their sort buttons.
