@@ -1,7 +1,7 @@
 // The start: does the engine player's part and no more. It builds the boot scene (the objects and
 // components that the game's first scene holds, AppDelegate first), runs the frame loop, prints the
 // log, and reads typed lines that stand in for the screen and the touches:
-//   tree | click PATH | tap PATH | hold PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE
+//   tree | click PATH | tap PATH | tapat X Y | hold PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE
 //   | inspect PATH | frames N | quit
 using System;
 using System.IO;
@@ -36,6 +36,7 @@ namespace Player
                         case "tree": PrintTree(); break;
                         case "frames": RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
                         case "tap": Report(FingerGestures.Tap(Find(line.Substring(4).Trim()), Vector2.zero), line); RunFrames(2); break;
+                        case "tapat": { string[] xy = line.Substring(6).Trim().Split(' '); Report(FingerGestures.Tap(null, new Vector2(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture))), line); RunFrames(2); break; }
                         case "hold": { GameObject held = Find(line.Substring(5).Trim()); Report(FingerGestures.LongPress(held, Vector2.zero) & FingerGestures.HoldPress(held, Vector2.zero, 3f), line); RunFrames(2); break; }
                         case "click": Report(NGUIHost.Click(Find(line.Substring(5).Trim())), line); RunFrames(2); break;
                         case "type": Report(NGUIHost.Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""), line); RunFrames(2); break;
@@ -43,7 +44,7 @@ namespace Player
                         case "menu": Menu(Find(parts[1]), parts[2]); RunFrames(2); break;
                         case "set": SetField(Find(parts[1]), parts[2]); RunFrames(2); break;
                         case "inspect": Inspect(Find(line.Substring(8).Trim())); break;
-                        default: Console.WriteLine("commands: tree | click PATH | tap PATH | hold PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE | inspect PATH | frames N | quit"); break;
+                        default: Console.WriteLine("commands: tree | click PATH | tap PATH | tapat X Y | hold PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE | inspect PATH | frames N | quit"); break;
                     }
                 }
                 catch (Exception e) { Console.WriteLine("player: " + e.Message); }
@@ -166,6 +167,9 @@ namespace Player
                 go.AddComponent<LongPressRecognizer>();
                 go.AddComponent<HoldPressRecognizer>();
                 go.AddComponent<CameraController>();
+                // It looks straight down on the boutique's floor from 12 units above its middle.
+                go.transform.position = new Vector3(5f, 12f, 5f);
+                go.transform.eulerAngles = new Vector3(90f, 0f, 0f);
             });
             NewObject("WorldOverlayCamera", "UnityEngine.Camera, Stubs", "WorldOverlayCamera");
             GameObject dialogCamera = NewObject("DialogCamera", "UnityEngine.Camera, Stubs", "DialogCamera");
