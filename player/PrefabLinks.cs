@@ -3,7 +3,8 @@
 //
 // The furniture view prefab's links: its art loader's end
 // (loaded or failed) and its grid controller's changes of intersection, place and turn go to the
-// furniture view (its set-up, its view model and the squares it occupies).
+// furniture view (its set-up, its view model and the squares it occupies); a finger dragging it
+// moves its grid controller to the floor point under the finger.
 using UnityEngine;
 
 namespace Player
@@ -21,6 +22,7 @@ namespace Player
             grid.PositionChanged.AddListener(view.UpdateViewModelPosition);
             grid.RotationChanged.AddListener(view.UpdateOccupiedOnRotationChanged);
             grid.RotationChanged.AddListener(view.UpdateViewModelRotation);
+            grid.FingerDragged.AddListener(grid.OnFingerDragged);
         }
     }
 

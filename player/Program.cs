@@ -1,7 +1,7 @@
 // The start: does the engine player's part and no more. It builds the boot scene (the objects and
 // components that the game's first scene holds, AppDelegate first), runs the frame loop, prints the
 // log, and reads typed lines that stand in for the screen and the touches:
-//   tree | click PATH | tap PATH | tapat X Y | hold PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE
+//   tree | click PATH | tap PATH | tapat X Y | hold PATH | drag PATH X1 Y1 X2 Y2 | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE
 //   | inspect PATH | frames N | quit
 using System;
 using System.IO;
@@ -37,6 +37,7 @@ namespace Player
                         case "frames": RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
                         case "tap": Report(FingerGestures.Tap(Find(line.Substring(4).Trim()), Vector2.zero), line); RunFrames(2); break;
                         case "tapat": { string[] xy = line.Substring(6).Trim().Split(' '); Report(FingerGestures.Tap(null, new Vector2(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture))), line); RunFrames(2); break; }
+                        case "drag": { string[] a = line.Substring(5).Trim().Split(' '); float[] n = a.Skip(a.Length - 4).Select(x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray(); Report(FingerGestures.Drag(Find(string.Join(" ", a.Take(a.Length - 4))), new Vector2(n[0], n[1]), new Vector2(n[2], n[3])), line); RunFrames(2); break; }
                         case "hold": { GameObject held = Find(line.Substring(5).Trim()); Report(FingerGestures.LongPress(held, Vector2.zero) & FingerGestures.HoldPress(held, Vector2.zero, 3f), line); RunFrames(2); break; }
                         case "click": Report(NGUIHost.Click(Find(line.Substring(5).Trim())), line); RunFrames(2); break;
                         case "type": Report(NGUIHost.Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""), line); RunFrames(2); break;
@@ -44,7 +45,7 @@ namespace Player
                         case "menu": Menu(Find(parts[1]), parts[2]); RunFrames(2); break;
                         case "set": SetField(Find(parts[1]), parts[2]); RunFrames(2); break;
                         case "inspect": Inspect(Find(line.Substring(8).Trim())); break;
-                        default: Console.WriteLine("commands: tree | click PATH | tap PATH | tapat X Y | hold PATH | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE | inspect PATH | frames N | quit"); break;
+                        default: Console.WriteLine("commands: tree | click PATH | tap PATH | tapat X Y | hold PATH | drag PATH X1 Y1 X2 Y2 | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE | inspect PATH | frames N | quit"); break;
                     }
                 }
                 catch (Exception e) { Console.WriteLine("player: " + e.Message); }
@@ -186,6 +187,11 @@ namespace Player
                     tiles.CreateSystem(10, 10);
                     typeof(BaseGridSystem).GetField(layer).SetValue(grid, tiles);
                 }
+                // Its floor, which a dragged piece's ray meets (on the grid's own layer).
+                go.layer = LayerMask.NameToLayer("Grid");
+                var floor = go.AddComponent<BoxCollider>();
+                floor.center = new Vector3(5f, 0f, 5f);
+                floor.size = new Vector3(10f, 0.01f, 10f);
             });
             // Its four walls, each a wall face that a tap selects (on the walls' layer, which the wallpaper controller takes taps from).
             int wallLayer = LayerMask.NameToLayer("Wall");
