@@ -39,7 +39,7 @@ namespace Player
                         case "tapat": { string[] xy = line.Substring(6).Trim().Split(' '); Report(FingerGestures.Tap(null, new Vector2(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture))), line); RunFrames(2); break; }
                         case "drag": { string[] a = line.Substring(5).Trim().Split(' '); float[] n = a.Skip(a.Length - 4).Select(x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray(); Report(FingerGestures.Drag(Find(string.Join(" ", a.Take(a.Length - 4))), new Vector2(n[0], n[1]), new Vector2(n[2], n[3])), line); RunFrames(2); break; }
                         case "hold": { GameObject held = Find(line.Substring(5).Trim()); Report(FingerGestures.LongPress(held, Vector2.zero) & FingerGestures.HoldPress(held, Vector2.zero, 3f), line); RunFrames(2); break; }
-                        case "click": Report(NGUIHost.Click(Find(line.Substring(5).Trim())), line); RunFrames(2); break;
+                        case "click": Report(NGUIHost.Click(Find(line.Substring(6).Trim())), line); RunFrames(2); break;
                         case "type": Report(NGUIHost.Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""), line); RunFrames(2); break;
                         case "add": Add(parts[1], parts[2]); RunFrames(2); break;
                         case "menu": Menu(Find(parts[1]), parts[2]); RunFrames(2); break;
@@ -231,6 +231,11 @@ namespace Player
                 controller.OrthographicCameraSetup.Camera = Child<Camera>(controller.OrthographicCameraSetup.gameObject, "Camera");
                 controller.OrthographicCameraSetup.CharacterRoot = new GameObject("CharacterRoot").transform;
                 controller.OrthographicCameraSetup.CharacterRoot.parent = controller.OrthographicCameraSetup.transform;
+                // The scene's advice dialog; the main menu gives it its view model when it binds.
+                var advice = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("AskForAdviceView"));
+                advice.name = "AskForAdviceView";
+                advice.transform.parent = go.transform;
+                controller.AskForAdviceViewObject = advice.GetComponent<AskForAdviceView>();
             });
             NewObject("SpawnPool (Asset)", "PathologicalGames.SpawnPool, Stubs", "Untagged");
             NewObject("SpawnPool (Baked)", "PathologicalGames.SpawnPool, Stubs", "Untagged");
@@ -266,6 +271,27 @@ namespace Player
             questPanel.TaskList.CellPrefab = ((GameObject)Resources.Load("TaskElementView")).GetComponent<TaskElementView>();
             questPanel.QuestCompletedList.CellPrefab = ((GameObject)Resources.Load("QuestCompletedElementView")).GetComponent<QuestCompletedElementView>();
             Resources.Load<SingleAvatarDialogView>("Views/UI/SingleAvatarDialogView").CollectionView.CellPrefab = ((GameObject)Resources.Load("DialogLineElementView")).GetComponent<DialogLineElementView>();
+            // The dress-up screen's lists: category and brand buttons, the catalogue's items, the daily specials.
+            var dressup = Resources.Load<DressupView>("Views/UI/DressupView");
+            dressup.CategoryCollectionView.CellPrefab = ((GameObject)Resources.Load("DressupCategoryElementView")).GetComponent<DressupCategoryElementView>();
+            dressup.BrandCollectionView.CellPrefab = ((GameObject)Resources.Load("DressupBrandElementView")).GetComponent<DressupBrandElementView>();
+            dressup.ProductCollectionView.CellPrefab = ((GameObject)Resources.Load("DressupAssetElementView")).GetComponent<DressupAssetElementView>();
+            dressup.TodaySpecialCollectionView.CellPrefab = dressup.OnSaleCollectionView.CellPrefab = ((GameObject)Resources.Load("DailySpecialElementView")).GetComponent<DailySpecialElementView>();
+            foreach (TabButton tab in new[] { dressup.FashionTab, dressup.DailySpecialTab, dressup.BeautyTab, dressup.BrandTab, dressup.WornTab, dressup.ContestTab, dressup.VipShopTab })
+            {
+                tab.transform.parent = dressup.TabGrid.transform;
+                tab.gameObject.AddComponent<UIWidget>();
+            }
+            // The catalogue's cells sit in the scroll view on a wrapping grid, which hands each cell its item as the list scrolls.
+            dressup.ProductCollectionView.transform.parent = dressup.ScrollView.transform;
+            UnityEngine.Object.DestroyImmediate(dressup.WrapContent.gameObject);
+            UnityEngine.Object.DestroyImmediate(dressup.Grid.gameObject);
+            dressup.Grid = dressup.ProductCollectionView.Grid;
+            dressup.WrapContent = dressup.Grid.gameObject.AddComponent<UIWrapGridContent>();
+            dressup.WrapContent.itemSize = (int)dressup.Grid.cellWidth;
+            // The advice dialog is the scene's, on the game controller (the main menu gives it its view model); the dress-up prefab holds none.
+            UnityEngine.Object.DestroyImmediate(dressup.AskForAdviceView.gameObject);
+            dressup.AskForAdviceView = null;
             AIPrefabs.Build();
             // The decorate screen's category and brand lists are lists of element cells, its build
             // list one of decorate element cells; its sort toggles carry their sort buttons.
