@@ -47,7 +47,7 @@ namespace Game.Tests
             Assert.Contains("Creating userdb:" + Path.Combine(data, "persistent", "user.db"), first);
             Assert.Contains("\n    MainMenuView", first);
             Assert.Contains("LevelLabel \"Lv1\"", first);
-            Assert.Contains("CoinLabel \"0\"", first);
+            Assert.Contains("CoinLabel \"2000\"", first);
             Assert.DoesNotContain("constructor init failed", first);
 
             string second = Play(data, "frames 150\ntree\nquit\n");
@@ -90,7 +90,7 @@ namespace Game.Tests
                 }
                 menu.ViewModel.UserDataService.EarnCoin(120);
                 EngineHost.RunFrames(2, 1f / 30f);
-                Assert.Equal("120", menu.StatusBarView.CoinContainer.CoinLabel.text);
+                Assert.Equal("2120", menu.StatusBarView.CoinContainer.CoinLabel.text);
 
                 Mvx.Resolve<IMvxMessenger>().Publish(new RestartGameMessage(this));
                 for (int frame = 0; frame < 30 && !EngineHost.QuitRequested; frame++)
@@ -109,7 +109,7 @@ namespace Game.Tests
             string next = Play(data, "frames 150\ntree\nquit\n");
             Assert.DoesNotContain("Creating userdb", next);
             Assert.Contains("Showing ViewModel MainMenuViewModel", next);
-            Assert.Contains("CoinLabel \"120\"", next);
+            Assert.Contains("CoinLabel \"2120\"", next);
         }
     }
 }

@@ -176,6 +176,7 @@ namespace Game.Tests
             int startPieces = Scalar(user, "select count(*) from user_furniture");
 
             // With coins: an Oak Rack (a second one: 500 x 1.5^2) and a Potted Fern (a third: 100 x 1.5^3, cut to 337).
+            user.UserData.UserCoin = 0;   // (past the opening balance)
             user.EarnCoin(3000);
             FurnitureViewModel rack = Choose(list, 1, new Vector3(5, 0, 5));
             rack.BuyFurnitureCommand.Execute(null);
@@ -272,6 +273,7 @@ namespace Game.Tests
             string data = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
             Assert.NotEqual("", user.Connection.ExecuteScalar<string>("select floor_tile_id_grid from user_boutique where boutique_id = 1") ?? "");
             user.UserData.UserLevel = 2;
+            user.UserData.UserCoin = 0;   // (past the opening balance)
             user.EarnCoin(500);
             var decorate = new DecorateViewModel(user);
             decorate.Init();

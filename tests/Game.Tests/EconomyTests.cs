@@ -213,6 +213,7 @@ namespace Game.Tests
             // The boost prices and period are the game controller's scene settings.
             GameController.Instance.TipsGems = 20;
             GameController.Instance.TipsTimePeriodN = 600;
+            service.UserData.UserGem = 0;   // (past the opening balance)
             service.EarnGem(50);
             var panel = new BoostUpPanelViewModel(service) { CurrentPanelBoostMode = BoostUpPanelViewModel.BoostMode.TipsBoost };
             panel.BoostByGemCommand.Execute(null);
