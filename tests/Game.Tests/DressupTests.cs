@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
+using SellaZo.Models.DB;
+using SellaZo.Services;
 using UnityEngine;
 using Xunit;
 
@@ -89,6 +92,182 @@ namespace Game.Tests
         {
             Assert.True(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(Item(10, "json"), Item(10)));
             Assert.False(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(Item(10, "json"), Item(11)));
+        }
+
+        /// <summary>The dress-up figure of a character, as the dress-up screen makes it in the dress-up camera.</summary>
+        static DialogCharacter Figure(int characterId)
+        {
+            return GameController.Instance.CharacterService.CreateDialogCharacter(characterId, DialogCharacter.DialogPosition.Dressup);
+        }
+
+        static void WaitFor(System.Func<bool> condition)
+        {
+            var until = System.DateTime.Now.AddSeconds(20);
+            while (!condition() && System.DateTime.Now < until)
+            {
+                EngineHost.RunFrame(0.02f);
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.True(condition());
+        }
+
+        static int[] Worn(UserDataService user, int characterId)
+        {
+            return user.GetUserCharacterWornItemList(user.GetUserCharacterByCharacterId(characterId)).Select(w => w.ItemId).OrderBy(i => i).ToArray();
+        }
+
+        [Fact]
+        public void Job10_ATopTriedOnTakesOffTheJacketAndSavingTheOutfitKeepsWhatIsWorn()
+        {
+            UserDataService user = QuestTests.Start().UserDataService;
+            // Anna (character 1, the player's avatar) starts in her outfit: the blue shirt (101) and black trousers (103).
+            Assert.Equal(new[] { 101, 103 }, Worn(user, 1));
+            DialogCharacter figure = Figure(1);
+            foreach (int itemId in Worn(user, 1))
+                figure.EquipmentController.EquipItemChecked(user.GetItem(itemId), null, false);
+
+            // The jacket (108: upper body and outer layers) goes on over the shirt; the blouse
+            // (102, upper body) then takes the jacket off, as upper body conflicts with outer.
+            figure.EquipmentController.EquipItemChecked(user.GetItem(108), null, false);
+            Assert.Equal(new[] { 101, 103, 108 }, figure.EquipmentController.GetEquippedItems().Select(i => i.ItemId).OrderBy(i => i));
+            figure.EquipmentController.EquipItemChecked(user.GetItem(102), null, false);
+            Assert.Equal(new[] { 101, 102, 103 }, figure.EquipmentController.GetEquippedItems().Select(i => i.ItemId).OrderBy(i => i));
+
+            // Saved, the outfit is what she wears, the blouse included.
+            user.SaveUserCharacterWornItems(user.GetUserCharacterByCharacterId(1), figure.EquipmentController.GetEquippedItems());
+            Assert.Equal(new[] { 101, 102, 103 }, Worn(user, 1));
+        }
+
+        [Fact]
+        public void Job11_ALookBoughtWithCoinsIsTheUsersAndWornAfterTheSave()
+        {
+            UserDataService user = QuestTests.Start().UserDataService;
+            EvdaFen.Diagnostics.StatisticsCollector.Instantiate(EvdaFen.ApplicationDetails.CurrentDetails);
+            var screens = new QuestTests.Screens();
+            Cirrious.CrossCore.Mvx.RegisterSingleton<Cirrious.MvvmCross.Views.IMvxViewDispatcher>(screens);
+            // The main menu, which shows the unlock popup (the main menu itself is not made here).
+            GameController.Instance.MainMenuViewModel = (MainMenuViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(MainMenuViewModel));
+            var dressup = new DressupViewModel(user);
+            YouCustomization shortHair = user.YouCustomizationDict.Values.Single(y => y.Name == "Short Hair");
+            user.EarnCoin(500);
+            int coins = user.UserData.UserCoin;
+            Assert.False(user.HasUserUnlockItem(shortHair));
+
+            bool? bought = null;
+            dressup.UnlockOrBuy(shortHair, ok => bought = ok, TransactionPlace.DRESSUP);
+
+            Assert.True(bought);
+            Assert.Equal(coins - 100, user.UserData.UserCoin);
+            Assert.True(user.HasUserUnlockItem(shortHair));
+            Assert.Equal(typeof(UnlockPopupViewModel), screens.Shown.Last().ViewModelType);
+            // The hair goes on the player's figure and the look is saved with the outfit.
+            DialogCharacter figure = Figure(1);
+            figure.EquipmentController.EquipItemChecked(user.GetItem(shortHair.GetItemId()), null, false);
+            user.SaveUserCharacterWornItems(user.GetUserCharacterByCharacterId(1), figure.EquipmentController.GetEquippedItems());
+            Assert.Contains(shortHair.GetItemId(), Worn(user, 1));
+        }
+
+        [Fact]
+        public void Job12_AdviceAskedFromDressUpSendsTheOutfitPictureToTheServerEvenWithAnEmptyMessage()
+        {
+            if (!EvdaFen.Threading.UIThreadDispatcher.Instantiated)
+                EvdaFen.Threading.UIThreadDispatcher.Instantiate();
+            if (Object.FindObjectOfType<EvdaFen.Threading.UIThreadDispatcherRunner>() == null)
+                new GameObject("Dispatcher").AddComponent<EvdaFen.Threading.UIThreadDispatcherRunner>();
+            UserDataService user;
+            DatabaseManager db;
+            GameController game = ContestTests.Boot(out user, out db);
+            // The main menu's parts that dress up uses: its advice dialog and the status bar (the menu itself is not made here).
+            Cirrious.CrossCore.Mvx.RegisterSingleton(new StateService());
+            Setup.PreRegisterSocialMediaService();
+            game.OmgBundleUpdateService = new OmgBundleUpdateService();
+            game.OmgBundleUpdateService.Init();
+            game.MainMenuViewModel = (MainMenuViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(MainMenuViewModel));
+            game.MainMenuViewModel.AskForAdvice = new AskForAdviceViewModel();
+            new StatusBarViewModel(game.MainMenuViewModel).Init();
+            // The player's club, whose chat the outfit is shared in, and a friend in the club listening to it.
+            var clubs = Cirrious.CrossCore.Mvx.Resolve<ClubService>();
+            clubs.MyClubInfo = new ClubInfo { ClubId = "club7", ClubDisplayName = "Tea Club" };
+            clubs.ClubStatus = ClubStatus.YESCLUB;
+            var chat = Cirrious.CrossCore.Mvx.Resolve<ChatService>();
+            var friend = new ChatService();
+            try
+            {
+                chat.Connect("dressup-player");
+                friend.Connect("dressup-friend");
+                var received = new List<ChatInfo>();
+                WaitFor(() => chat.IsConnected && friend.IsConnected);
+                friend.SubscribeChannel("club7", received.Add);
+                WaitFor(() => friend.IsSubscribed("club7"));
+                var dressup = new DressupViewModel(user);
+                game.MainMenuViewModel.DressupViewModel = dressup;
+                dressup.Init();
+                dressup.OnEnter();
+                AskForAdviceViewModel advice = dressup.AskForAdvice;
+                Assert.Equal("Like this look?", advice.DefaultText);
+                Assert.Equal("Share to Tea Club", advice.DefaultBtnText);
+
+                int uploads = TestServer.Instance.WithState(() => TestServer.Instance.Uploads.Count);
+                foreach (string message in new[] { "Like this look?", "" })
+                {
+                    // The snapshot taken for the share opens the dialog; sending uploads the picture and closes it.
+                    dressup.SnapshotTex = new Texture2D(8, 8);
+                    dressup.ShareSnapshotCommand.Execute(null);
+                    Assert.True(advice.Enabled);
+                    advice.SendAdviceCommand.Execute(message);
+                    Assert.False(advice.Enabled);
+                    Assert.Null(dressup.SnapshotTex);
+                    Assert.Equal(message, advice.FinalText);
+                }
+                // Each picture reaches the server, and each message reaches the club's chat with the
+                // picture's address as its outfit.
+                WaitFor(() => received.Count == 2);
+                Assert.Equal(uploads + 2, TestServer.Instance.WithState(() => TestServer.Instance.Uploads.Count));
+                Assert.Equal(new[] { "", "Like this look?" }, received.Select(c => c.Message).OrderBy(m => m));
+                Assert.All(received, c => Assert.Equal(ChatType.OUTFIT_MESSAGE, c.MessageType));
+                Assert.All(received, c => Assert.StartsWith(TestServer.Instance.BaseUrl + "share/", c.OutfitList.Single()));
+            }
+            finally
+            {
+                friend.Disconnect();
+                chat.Disconnect();
+                clubs.ClubStatus = ClubStatus.DISCONNECTED;
+                // The contest boot set the server's clock into the contest; it goes back.
+                TestServer.Instance.WithState(() => GameServerStandIn.Contests.ClockAhead = 0);
+            }
+        }
+
+        // Rules beside the jobs, on the shipped content.
+
+        [Fact]
+        public void LayerConflictsTakeOffTheItemOnTheLayerTheRecordNamesSecond()
+        {
+            UserDataService user = QuestTests.Start().UserDataService;
+            Item shirt = user.GetItem(101), blouse = user.GetItem(102), jacket = user.GetItem(108);
+            // The record (upper body, outer): a top on the upper body conflicts with the jacket's
+            // outer layer; the jacket, on both layers, does not take off a plain top.
+            Assert.True(IEquipmentControllerExtensions.IsItemConflictedFull(blouse, jacket));
+            Assert.False(IEquipmentControllerExtensions.IsItemConflictedFull(jacket, blouse));
+            Assert.False(IEquipmentControllerExtensions.IsItemConflictedFull(blouse, shirt));
+        }
+
+        [Fact]
+        public void ItemsAboveTheLevelCostGemsByTheLevelGapAndLooksTheirOwnPrice()
+        {
+            UserDataService user = QuestTests.Start().UserDataService;
+            bool gems;
+            Assert.Equal(1, user.UserData.UserLevel);
+            // One level short (the boots, level 2): ceil(200 / 60) = 4 gems above the base; two
+            // levels short (the sneakers, level 3): ceil(400 / 60) = 7.
+            int boots = user.GetUnlockItemCost(user.ProductList[4], out gems);
+            Assert.True(gems);
+            Assert.Equal(UserDataService.HideAssetLevel + 4, boots);
+            Assert.Equal(UserDataService.HideAssetLevel + 7, user.GetUnlockItemCost(user.ProductList[5], out gems));
+            // Looks at the player's level cost their coin price, or their gem price when they have one.
+            Assert.Equal(100, user.GetUnlockItemCost(user.YouCustomizationDict.Values.Single(y => y.Name == "Short Hair"), out gems));
+            Assert.False(gems);
+            Assert.Equal(2, user.GetUnlockItemCost(user.YouCustomizationDict.Values.Single(y => y.Name == "Red Lipstick"), out gems));
+            Assert.True(gems);
         }
     }
 }

@@ -213,11 +213,11 @@ namespace Game.Tests
             // The boost prices and period are the game controller's scene settings.
             GameController.Instance.TipsGems = 20;
             GameController.Instance.TipsTimePeriodN = 600;
+            service.UserData.UserGem = 0;   // (past the opening balance)
             service.EarnGem(50);
-            int gems = service.UserData.UserGem;
             var panel = new BoostUpPanelViewModel(service) { CurrentPanelBoostMode = BoostUpPanelViewModel.BoostMode.TipsBoost };
             panel.BoostByGemCommand.Execute(null);
-            Assert.Equal(gems - 20, service.UserData.UserGem);
+            Assert.Equal(30, service.UserData.UserGem);
             Assert.Equal(600, service.TipsBoosterRemainTime);
         }
 
