@@ -14,8 +14,6 @@ namespace Player
         void Awake()
         {
             var view = GetComponent<FurnitureView>();
-            view.ArtLoader.Loaded.AddListener(view.OnArtLoaded);
-            view.ArtLoader.LoadError.AddListener(view.OnArtLoadError);
             var grid = view.GridController;
             grid.IsIntersectChanged.AddListener(view.UpdateViewModelIsIntersect);
             grid.PositionChanged.AddListener(view.UpdateOccupiedOnPositionChanged);

@@ -269,6 +269,9 @@ namespace Player
             content.name = "ContentView";
             cell.ContentView = content;
             cell.ArtLoader = content.gameObject.AddComponent<ArtLoader>();
+            // The loader's events are the prefab's own (kept with it): a cell may load before it wakes.
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(cell.ArtLoader.Loaded, cell.OnArtLoaded);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(cell.ArtLoader.LoadError, cell.OnArtLoadError);
             FootprintSpots.BuildPlaceholder();
             cell.gameObject.AddComponent<FurnitureViewEvents>();
             SetCellPrefab(furnitureList.CollectionView, cell);
