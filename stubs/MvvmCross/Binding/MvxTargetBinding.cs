@@ -236,7 +236,8 @@ namespace Cirrious.MvvmCross.Binding.Bindings.Target
     {
         /// <summary>
         /// Null gives the type's default; a value of the type is kept; a string target gets the value's
-        /// text; enums and convertible values are converted; anything else is passed as is.
+        /// text, a bool target the value's truth; enums and convertible values are converted; anything
+        /// else is passed as is.
         /// </summary>
         public static object MakeSafe(object value, Type targetType)
         {
@@ -250,6 +251,8 @@ namespace Cirrious.MvvmCross.Binding.Bindings.Target
             if (targetType == typeof(string))
                 return Convert.ToString(value, CultureInfo.CurrentCulture);
             var type = underlying ?? targetType;
+            if (type == typeof(bool))   // a value's truth: a non-empty string, a value type's non-default value, any other object
+                return value is string ? ((string)value).Length > 0 : value.GetType().IsValueType ? !value.Equals(Activator.CreateInstance(value.GetType())) : true;
             try
             {
                 if (type.IsEnum)
