@@ -41,9 +41,7 @@ namespace Game.Tests
             data = data ?? Path.Combine(Path.GetTempPath(), "build-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-                if (Directory.Exists(Path.Combine(dir.FullName, "src", "Assets", "Project", "CSV")))
-                { Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", Path.Combine(dir.FullName, "src", "Assets")); break; }
+            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", TestAssets.Dir());
             StoragePath.Instantiate();
             StoragePath.Instance.SetupFolders();
             UIThreadDispatcher.Instantiate();

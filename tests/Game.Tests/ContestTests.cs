@@ -65,7 +65,7 @@ namespace Game.Tests
             string data = Path.Combine(Path.GetTempPath(), "contest-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
-            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", AssetsDir());
+            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", TestAssets.Dir());
             StoragePath.Instantiate();
             if (!EvdaFen.ApplicationDetails.Has(ApplicationSkin.EvdaFen))
                 EvdaFen.ApplicationDetails.Add(ApplicationSkin.EvdaFen, new EvdaFenApplicationDetails
@@ -511,12 +511,5 @@ namespace Game.Tests
             Assert.True(rules.IsMeetRequirement(fresh, new IAssetTag[] { dress }));
         }
 
-        static string AssetsDir()
-        {
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-                if (Directory.Exists(Path.Combine(dir.FullName, "src", "Assets", "Project", "CSV")))
-                    return Path.Combine(dir.FullName, "src", "Assets");
-            throw new DirectoryNotFoundException("src/Assets/Project/CSV");
-        }
     }
 }

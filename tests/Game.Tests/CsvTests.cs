@@ -36,13 +36,7 @@ namespace Game.Tests
             string set = Environment.GetEnvironmentVariable("GAME_ASSETS_DIR");
             if (set != null && Directory.Exists(Path.Combine(set, "Project", "CSV")))
                 return set;
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-            {
-                string assets = Path.Combine(dir.FullName, "src", "Assets");
-                if (Directory.Exists(Path.Combine(assets, "Project", "CSV")))
-                    return assets;
-            }
-            throw new DirectoryNotFoundException("src/Assets/Project/CSV");
+            return TestAssets.Dir();
         }
 
         /// <summary>

@@ -35,10 +35,7 @@ namespace Game.Tests
             string data = Path.Combine(Path.GetTempPath(), "menu-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
-            var assets = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(assets.FullName, "src", "Assets", "Project", "CSV")))
-                assets = assets.Parent;
-            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", Path.Combine(assets.FullName, "src", "Assets"));
+            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", TestAssets.Dir());
             StoragePath.Instantiate();
             EngineHost.Reset();
             _ = TestServer.Instance;

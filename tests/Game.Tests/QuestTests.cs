@@ -16,16 +16,6 @@ namespace Game.Tests
 {
     public class QuestTests
     {
-        static string AssetsDir()
-        {
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-            {
-                string assets = Path.Combine(dir.FullName, "src", "Assets");
-                if (Directory.Exists(Path.Combine(assets, "Project", "CSV")))
-                    return assets;
-            }
-            throw new DirectoryNotFoundException("src/Assets/Project/CSV");
-        }
 
         /// <summary>The game's start, reduced to what the quests need: both databases joined,
         /// the user data on the connection, the game controller's services made on it.</summary>
@@ -37,7 +27,7 @@ namespace Game.Tests
             string data = Path.Combine(Path.GetTempPath(), "quest-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
-            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", AssetsDir());
+            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", TestAssets.Dir());
             StoragePath.Instantiate();
             if (!UIThreadDispatcher.Instantiated)
                 UIThreadDispatcher.Instantiate();

@@ -44,11 +44,7 @@ namespace Game.Tests
             string data = Path.Combine(Path.GetTempPath(), "shop-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
-            string assets = AppContext.BaseDirectory;
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-                if (Directory.Exists(Path.Combine(dir.FullName, "src", "Assets", "Project", "CSV")))
-                { assets = Path.Combine(dir.FullName, "src", "Assets"); break; }
-            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", assets);
+            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", TestAssets.Dir());
             StoragePath.Instantiate();
             StoragePath.Instance.SetupFolders();
             if (!UIThreadDispatcher.Instantiated)

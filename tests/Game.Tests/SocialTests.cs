@@ -158,7 +158,7 @@ namespace Game.Tests
             string data = Path.Combine(Path.GetTempPath(), "social-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
-            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", AssetsDir());
+            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", TestAssets.Dir());
             StoragePath.Instantiate();
             if (!ApplicationDetails.Has(ApplicationSkin.EvdaFen))
                 ApplicationDetails.Add(ApplicationSkin.EvdaFen, new EvdaFenApplicationDetails
@@ -224,13 +224,6 @@ namespace Game.Tests
             Assert.True(condition());
         }
 
-        static string AssetsDir()
-        {
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-                if (Directory.Exists(Path.Combine(dir.FullName, "src", "Assets", "Project", "CSV")))
-                    return Path.Combine(dir.FullName, "src", "Assets");
-            throw new DirectoryNotFoundException("src/Assets/Project/CSV");
-        }
 
         /// <summary>Another player's profile, as that player's device gets it from the social service.</summary>
         static UserProfile OtherPlayer(string device)
