@@ -269,5 +269,27 @@ namespace Game.Tests
             Assert.Equal(2, user.GetUnlockItemCost(user.YouCustomizationDict.Values.Single(y => y.Name == "Red Lipstick"), out gems));
             Assert.True(gems);
         }
+
+        [Fact]
+        public void TheFilterPanelOpenedFromDressUpShowsTheDressUpFilter()
+        {
+            UserDataService user = QuestTests.Start().UserDataService;
+            var dressup = (DressupViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(DressupViewModel));
+            dressup.FilterColorDict = new Dictionary<int, string> { { 3, "White" } };
+            dressup.FilterFeatureDict = new Dictionary<int, string> { { 1, "Casual" }, { 2, "Formal" } };
+            dressup.FilterCategoryList = new List<int>();
+            dressup.FilterBrandList = new List<int>();
+            GameController.Instance.MainMenuViewModel = (MainMenuViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(MainMenuViewModel));
+            GameController.Instance.MainMenuViewModel.DressupViewModel = dressup;
+            user.DressupFilterParm = new FilterParm(FilterParm.FilterTypeEnum.DRESS_UP);
+            user.DressupFilterParm.featureIdDict.Add(2, "Formal");
+            // Opened as the dress-up screen opens it (its position Dressup): the panel marks the
+            // dress-up filter's feature and its Formal tag, which it lists first.
+            var filter = new FilterViewModel();
+            filter.Init(new FilterViewModel.Parameters { PositionType = FilterPosition.Dressup, ListType = FilterListType.Look });
+            Assert.True(filter.Collection.Single(e => e.FilterDetail == "Feature").FilterEnabled);
+            Assert.Equal(new[] { "Formal", "Casual" }, filter.SubElementCollection.Select(t => t.FilterName));
+            Assert.True(filter.SubElementCollection[0].FilterEnabled);
+        }
     }
 }
