@@ -33,4 +33,13 @@ namespace Player
             EventDelegate.Add(toggle.onChange, () => GetComponentInParent<AssetGroups>().OnTapSelected(null, gameObject, toggle.value));
         }
     }
+
+    /// <summary>A sort button's toggle: its change tells the button (turned off, it forgets its order).</summary>
+    public class SortButtonToggle : MonoBehaviour
+    {
+        void Awake()
+        {
+            EventDelegate.Add(GetComponent<UIToggle>().onChange, GetComponent<SortButton>().OnValueChange);
+        }
+    }
 }

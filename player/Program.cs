@@ -322,6 +322,25 @@ namespace Player
             // The advice dialog is the scene's, on the game controller (the main menu gives it its view model); the dress-up prefab holds none.
             UnityEngine.Object.DestroyImmediate(dressup.AskForAdviceView.gameObject);
             dressup.AskForAdviceView = null;
+            // Its sort buttons (level, cost, recent): the options of one radio group, each with its arrow.
+            dressup.SortButtons = new[] { SortType.Level, SortType.Cost, SortType.Recent }.Select(type =>
+            {
+                var sort = Child<SortButton>(dressup.gameObject, "Sort" + type);
+                sort.SortType = type;
+                sort.GetComponent<UIToggle>().group = 21;
+                sort.DownArrow = Child<UISprite>(sort.gameObject, "DownArrow");
+                sort.DownArrow.gameObject.SetActive(false);   // shown with an order
+                sort.gameObject.AddComponent<SortButtonToggle>();
+                return sort;
+            }).ToArray();
+            // The filter panel's lists: its filter types, and the chosen type's tags in a scroll view.
+            var filter = Resources.Load<FilterView>("Views/UI/FilterView");
+            filter.ElementCollectionView.CellPrefab = ((GameObject)Resources.Load("FilterElementView")).GetComponent<FilterElementView>();
+            var tag = ((GameObject)Resources.Load("FilterSubElementView")).GetComponent<FilterSubElementView>();
+            tag.Input.transform.parent = tag.NameContainer.transform;   // the name search's input shows with the name tag only
+            filter.SubElementCollectionView.CellPrefab = tag;
+            filter.SubElementScrollView.gameObject.AddComponent<UIPanel>();
+            filter.SubElementCollectionView.transform.parent = filter.SubElementScrollView.transform;
             AIPrefabs.Build();
             // The decorate screen's category and brand lists are lists of element cells, its build
             // list one of decorate element cells; its sort toggles carry their sort buttons.
