@@ -34,10 +34,13 @@ namespace Player
         }
     }
 
-    /// <summary>A sort button's toggle: its change tells the button (turned off, it forgets its order).</summary>
+    /// <summary>
+    /// A sort button's toggle: its changes tell the button (turned off, it forgets its order); from
+    /// when both have started (the toggle reports its first value on its start, before the button has its toggle).
+    /// </summary>
     public class SortButtonToggle : MonoBehaviour
     {
-        void Awake()
+        void Start()
         {
             EventDelegate.Add(GetComponent<UIToggle>().onChange, GetComponent<SortButton>().OnValueChange);
         }
