@@ -17,7 +17,7 @@ namespace Game.Tests
 {
     public class BootTests
     {
-        static string Play(string data, string commands, string server = null)
+        internal static string Play(string data, string commands, string server = null)
         {
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Player.dll"))
             {

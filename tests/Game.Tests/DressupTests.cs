@@ -29,6 +29,28 @@ namespace Game.Tests
             return list;
         }
 
+        // Job 10 from the player: dress up for Anna, tops, two items tried on, the blouse designed (its
+        // coins spent) and worn, Back saves; reopened, the blouse is worn.
+        [Fact]
+        public void Job10_FromThePlayerADesignedTopIsWornSavedAndWornAgainWhenDressUpReopens()
+        {
+            const string dressup = "UINavigationController/ContentView/MainMenuView/UINavigationController/ContentView/DressupView/";
+            const string cells = dressup + "ScrollView/ProductCollectionView/Grid/DressupAssetElementView ";
+            string open = "tap UINavigationController/ContentView/CharacterListView/CollectionView/CharacterView 0/ContentView\nframes 60\n"
+                + "click " + dressup + "TabGrid/FashionTab/Button\nframes 40\nclick " + dressup + "CategoryCollectionView/Grid/DressupCategoryElementView 1/Button\nframes 40\n";
+            string next = "click UINavigationController/ContentView/SingleAvatarDialogView/BtnNextMessage\nframes 20\n";
+            string output = BootTests.Play(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dressup-" + System.Guid.NewGuid().ToString("N")),
+                "frames 150\n" + next + next + next + "click UINavigationController/ContentView/QuestPanelView/BtnClose\nframes 150\n" + open
+                + "click " + cells + "1/AssetButton\nframes 40\nclick " + cells + "0/AssetButton\nframes 40\nclick " + cells + "0/UnlockButton\nframes 300\n"
+                + "click " + dressup + "BackButton\nframes 60\n" + open + "tree\nquit\n");
+            string tree = output.Substring(output.LastIndexOf("\nAppDelegate\n"));
+            Assert.Contains("CoinLabel \"1982\"", tree);
+            string blouse = tree.Substring(tree.IndexOf("DressupAssetElementView 0"));
+            blouse = blouse.Substring(0, blouse.IndexOf("DressupAssetElementView 1"));
+            Assert.Contains("AssetNameLabel \"White Blouse\"", blouse);
+            Assert.Contains("WornSprite", blouse);
+        }
+
         [Fact]
         public void SortButtonsToggleTheirOrderAndTheListReportsTheMatchingAssetSortOrder()
         {
@@ -117,7 +139,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job10_ATopTriedOnTakesOffTheJacketAndSavingTheOutfitKeepsWhatIsWorn()
+        public void ATopTriedOnTakesOffTheJacketAndSavingTheOutfitKeepsWhatIsWorn()
         {
             UserDataService user = QuestTests.Start().UserDataService;
             // Anna (character 1, the player's avatar) starts in her outfit: the blue shirt (101) and black trousers (103).
