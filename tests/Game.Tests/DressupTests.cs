@@ -269,5 +269,16 @@ namespace Game.Tests
             Assert.Equal(2, user.GetUnlockItemCost(user.YouCustomizationDict.Values.Single(y => y.Name == "Red Lipstick"), out gems));
             Assert.True(gems);
         }
+
+        [Fact]
+        public void Job11_DressUpHidesPastDailyLooksSoTheShippedHairHasOneForSaleAnyDay()
+        {
+            UserDataService user = QuestTests.Start().UserDataService;
+            EvdaFen.GameTime.StartGameServerTime = new System.DateTime(2026, 3, 1);
+            var hair = user.GetYouCustomizationListByCategory(10).ToList();
+            // Short Hair is a daily look of Jan 5, which dress up's filter drops on other days; Long Hair is sold every day.
+            Assert.Contains(hair, y => y.Name == "Short Hair" && user.IsOutDatedDailyTItem(y));
+            Assert.Contains(hair, y => y.CoinCost > 0 && !user.IsOutDatedDailyTItem(y));
+        }
     }
 }
