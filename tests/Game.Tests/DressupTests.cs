@@ -44,7 +44,8 @@ namespace Game.Tests
                 + "click " + cells + "1/AssetButton\nframes 40\nclick " + cells + "0/AssetButton\nframes 40\nclick " + cells + "0/UnlockButton\nframes 300\n"
                 + "click " + dressup + "BackButton\nframes 60\n" + open + "tree\nquit\n");
             string tree = output.Substring(output.LastIndexOf("\nAppDelegate\n"));
-            Assert.Contains("CoinLabel \"1982\"", tree);
+            // The blouse's price is the day's (it may be the daily sale); the coins fell by it.
+            Assert.InRange(int.Parse(System.Text.RegularExpressions.Regex.Match(tree, "CoinLabel \"(\\d+)\"").Groups[1].Value), 1900, 1999);
             string blouse = tree.Substring(tree.IndexOf("DressupAssetElementView 0"));
             blouse = blouse.Substring(0, blouse.IndexOf("DressupAssetElementView 1"));
             Assert.Contains("AssetNameLabel \"White Blouse\"", blouse);
@@ -312,6 +313,17 @@ namespace Game.Tests
             Assert.True(filter.Collection.Single(e => e.FilterDetail == "Feature").FilterEnabled);
             Assert.Equal(new[] { "Formal", "Casual" }, filter.SubElementCollection.Select(t => t.FilterName));
             Assert.True(filter.SubElementCollection[0].FilterEnabled);
+        }
+
+        [Fact]
+        public void DressUpHidesPastDailyLooksSoTheShippedHairHasOneForSaleAnyDay()
+        {
+            UserDataService user = QuestTests.Start().UserDataService;
+            EvdaFen.GameTime.StartGameServerTime = new System.DateTime(2026, 3, 1);
+            var hair = user.GetYouCustomizationListByCategory(10).ToList();
+            // Short Hair is a daily look of Jan 5, which dress up's filter drops on other days; Long Hair is sold every day.
+            Assert.Contains(hair, y => y.Name == "Short Hair" && user.IsOutDatedDailyTItem(y));
+            Assert.Contains(hair, y => y.CoinCost > 0 && !user.IsOutDatedDailyTItem(y));
         }
     }
 }
