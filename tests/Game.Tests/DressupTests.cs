@@ -30,7 +30,7 @@ namespace Game.Tests
         }
 
         // Job 10 from the player: dress up for Anna, tops, two items tried on, the blouse designed (its
-        // coins spent) and worn, Back saves; reopened, the blouse is worn.
+        // coins spent) and worn, Back saves and leaves; reopened, the blouse is worn.
         [Fact]
         public void Job10_FromThePlayerADesignedTopIsWornSavedAndWornAgainWhenDressUpReopens()
         {
@@ -42,8 +42,11 @@ namespace Game.Tests
             string output = BootTests.Play(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dressup-" + System.Guid.NewGuid().ToString("N")),
                 "frames 150\n" + next + next + next + "click UINavigationController/ContentView/QuestPanelView/BtnClose\nframes 150\n" + open
                 + "click " + cells + "1/AssetButton\nframes 40\nclick " + cells + "0/AssetButton\nframes 40\nclick " + cells + "0/UnlockButton\nframes 300\n"
-                + "click " + dressup + "BackButton\nframes 60\n" + open + "tree\nquit\n");
+                + "click " + dressup + "BackButton\nframes 60\ntree\n" + open + "tree\nquit\n");
             string tree = output.Substring(output.LastIndexOf("\nAppDelegate\n"));
+            // Back leaves the dress-up tab: the main menu shows no dress up until it is opened again.
+            Assert.DoesNotContain(" DressupView\n", output.Substring(output.IndexOf("\nAppDelegate\n"), output.Length - tree.Length - output.IndexOf("\nAppDelegate\n")));
+            Assert.Contains(" DressupView\n", tree);
             // The blouse's price is the day's (it may be the daily sale); the coins fell by it.
             Assert.InRange(int.Parse(System.Text.RegularExpressions.Regex.Match(tree, "CoinLabel \"(\\d+)\"").Groups[1].Value), 1900, 1999);
             string blouse = tree.Substring(tree.IndexOf("DressupAssetElementView 0"));

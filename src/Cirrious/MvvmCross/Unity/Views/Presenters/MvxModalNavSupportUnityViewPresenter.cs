@@ -87,7 +87,8 @@ namespace Cirrious.MvvmCross.Unity.Views.Presenters
 
         /// <summary>
         /// The top of the modal layer when one is open, else of the master, is popped; one lower in
-        /// the master is taken out of it; any other is left alone with a warning.
+        /// the master is taken out of it; a selected tab's view leaves its tab; any other is left
+        /// alone with a warning.
         /// </summary>
         public virtual void Close(IMvxViewModel toClose)
         {
@@ -117,6 +118,19 @@ namespace Cirrious.MvvmCross.Unity.Views.Presenters
                 MasterNavigationController.ViewControllers.Remove(below);
                 below.RemoveFromParentViewController();
                 Object.Destroy(below.gameObject);
+                return;
+            }
+
+            // A tab's view (the main menu's order, decorate, dress-up screens) closes as the tab
+            // presenter closes it when the tab bar is the master's root: its tab goes back to its
+            // root and the tab bar shows none.
+            var tabBar = MasterNavigationController == null ? null : MasterNavigationController.ViewControllers.Find(vc =>
+                vc is UITabBarController && ((UITabBarController)vc).SelectedViewController is UINavigationController
+                && ((UINavigationController)((UITabBarController)vc).SelectedViewController).ViewControllers.Exists(tabView => ViewModelOf(tabView) == toClose)) as UITabBarController;
+            if (tabBar != null)
+            {
+                ((UINavigationController)tabBar.SelectedViewController).PopToRootViewController(false);
+                tabBar.SelectedIndex = -1;
                 return;
             }
 
