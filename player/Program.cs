@@ -236,6 +236,10 @@ namespace Player
                 advice.name = "AskForAdviceView";
                 advice.transform.parent = go.transform;
                 controller.AskForAdviceViewObject = advice.GetComponent<AskForAdviceView>();
+                // The dialog's picture, message, buttons and labels sit in its container, which the view shows while the dialog is enabled.
+                var dialog = controller.AskForAdviceViewObject;
+                foreach (Component part in new Component[] { dialog.NameInput, dialog.CloseBtn, dialog.SendBtn, dialog.EditNameBtn, dialog.Title, dialog.SendBtnText, dialog.Texture })
+                    part.transform.parent = dialog.SelfContainer.transform;
             });
             NewObject("SpawnPool (Asset)", "PathologicalGames.SpawnPool, Stubs", "Untagged");
             NewObject("SpawnPool (Baked)", "PathologicalGames.SpawnPool, Stubs", "Untagged");
@@ -322,6 +326,8 @@ namespace Player
             // The advice dialog is the scene's, on the game controller (the main menu gives it its view model); the dress-up prefab holds none.
             UnityEngine.Object.DestroyImmediate(dressup.AskForAdviceView.gameObject);
             dressup.AskForAdviceView = null;
+            // The share button belongs to the snapshot's preview panel, which the screen shows only while a snapshot is held.
+            dressup.BtnShare.transform.parent = dressup.PreviewPanel.transform;
             AIPrefabs.Build();
             // The decorate screen's category and brand lists are lists of element cells, its build
             // list one of decorate element cells; its sort toggles carry their sort buttons.
