@@ -2169,6 +2169,7 @@ public class StartViewModel : BaseViewModel, IOmgBundleUpdateServiceCallback
 
             GameController.Instance.UserDataService = UserDataService;
             GameController.Instance.OmgBundleUpdateService = _bus;
+            _bus.GameController = GameController.Instance;
             if( GameController.Instance.ContestService == null )
             {
                 GameController.Instance.ContestService = new ContestService(UserDataService );
