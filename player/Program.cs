@@ -295,7 +295,11 @@ namespace Player
             questPanel.QuestCompletedList.CellPrefab = ((GameObject)Resources.Load("QuestCompletedElementView")).GetComponent<QuestCompletedElementView>();
             Resources.Load<SingleAvatarDialogView>("Views/UI/SingleAvatarDialogView").CollectionView.CellPrefab = ((GameObject)Resources.Load("DialogLineElementView")).GetComponent<DialogLineElementView>();
             // The completed quests' and the contest entries' wrapped lists lie in clipped scroll panels.
-            questPanel.QuestCompletedWrapContent.transform.parent = Child<UIPanel>(questPanel.gameObject, "CompletedPanel").transform;
+            var completedPanel = Child<UIPanel>(questPanel.gameObject, "CompletedPanel");
+            questPanel.QuestCompletedWrapContent.transform.parent = completedPanel.transform;
+            // One column that the panel scrolls up and down, its cells wrapped as it scrolls.
+            completedPanel.gameObject.AddComponent<UIScrollView>().movement = UIScrollView.Movement.Vertical;
+            questPanel.QuestCompletedWrapContent.gameObject.AddComponent<UIGrid>().maxPerLine = 1;
             var contest = Resources.Load<ContestView>("Views/UI/ContestView");
             contest.ScrollView.gameObject.AddComponent<UIPanel>();
             contest.WrapContent.transform.parent = contest.ScrollView.transform;
