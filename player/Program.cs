@@ -304,6 +304,12 @@ namespace Player
             contest.ScrollView.gameObject.AddComponent<UIPanel>();
             contest.WrapContent.transform.parent = contest.ScrollView.transform;
             (contest.WrapContent.GetComponent<UIGrid>() ?? contest.WrapContent.gameObject.AddComponent<UIGrid>()).arrangement = UIGrid.Arrangement.Horizontal;   // its grid, a row
+            // The contest lists' cells: the contests (main menu and results) and the requirements' preview lines.
+            contest.MainMenuContestList.CellPrefab = contest.ResultContestList.CellPrefab = ((GameObject)Resources.Load("ContestElementView")).GetComponent<ContestElementView>();
+            contest.previewRequirement.CellPrefab = ((GameObject)Resources.Load("ContestRequirementPreviewElementView")).GetComponent<ContestRequirementPreviewElementView>();
+            // The back buttons are sprites the screen anchors to its inner view.
+            contest.BtnBack.gameObject.AddComponent<UISprite>();
+            contest.BtnResultBack.gameObject.AddComponent<UISprite>();
             // The dress-up screen's lists: category and brand buttons, the catalogue's items, the daily specials.
             var dressup = Resources.Load<DressupView>("Views/UI/DressupView");
             dressup.CategoryCollectionView.CellPrefab = ((GameObject)Resources.Load("DressupCategoryElementView")).GetComponent<DressupCategoryElementView>();
