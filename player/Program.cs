@@ -305,8 +305,10 @@ namespace Player
             contest.WrapContent.transform.parent = contest.ScrollView.transform;
             (contest.WrapContent.GetComponent<UIGrid>() ?? contest.WrapContent.gameObject.AddComponent<UIGrid>()).arrangement = UIGrid.Arrangement.Horizontal;   // its grid, a row
             // The contest lists' cells: the contests (main menu and results) and the requirements' preview lines.
-            contest.MainMenuContestList.CellPrefab = contest.ResultContestList.CellPrefab = ((GameObject)Resources.Load("ContestElementView")).GetComponent<ContestElementView>();
-            contest.previewRequirement.CellPrefab = ((GameObject)Resources.Load("ContestRequirementPreviewElementView")).GetComponent<ContestRequirementPreviewElementView>();
+            var contestCell = ((GameObject)Resources.Load("ContestElementView")).GetComponent<ContestElementView>();
+            SetCellPrefab(contest.MainMenuContestList, contestCell);
+            SetCellPrefab(contest.ResultContestList, contestCell);
+            SetCellPrefab(contest.previewRequirement, ((GameObject)Resources.Load("ContestRequirementPreviewElementView")).GetComponent<ContestRequirementPreviewElementView>());
             // The back buttons are sprites the screen anchors to its inner view.
             contest.BtnBack.gameObject.AddComponent<UISprite>();
             contest.BtnResultBack.gameObject.AddComponent<UISprite>();
