@@ -128,7 +128,8 @@ namespace UnityEngine
         {
             if (v == null || v is string || v.GetType().IsPrimitive || v.GetType().IsEnum) return v;
             if (v is Object o) return map.TryGetValue(o, out object mapped) ? mapped : o;
-            if (v.GetType().IsValueType) return v;
+            // A game's serializable struct (a list's item holding the hierarchy's objects) is copied field by field, its references mapped.
+            if (v.GetType().IsValueType && !(v.GetType().IsSerializable && v.GetType().Assembly != typeof(Object).Assembly && v.GetType().Assembly != typeof(object).Assembly)) return v;
             if (depth > 7) return null;
             if (v is Array a)
             {
