@@ -428,6 +428,41 @@ namespace Player
             var statusBar = mainMenu.StatusBarView;
             UnityEngine.Object.DestroyImmediate(statusBar.DownloadProgress.gameObject);
             statusBar.DownloadProgress = null;
+            // The profile panel makes its progress view from its own prefab when it binds; its prefab holds none.
+            var profile = Resources.Load<ProfilePanelView>("Views/UI/ProfilePanelView");
+            UnityEngine.Object.DestroyImmediate(profile.DownloadProgress.gameObject);
+            profile.DownloadProgress = null;
+            // Its lists' cells: the status lines and the portfolio's entries.
+            var statusCell = ((GameObject)Resources.Load("ProfileStatusElementView")).GetComponent<ProfileStatusElementView>();
+            SetCellPrefab(profile.ProfileStatusList, statusCell);
+            // A multi-row status line's rows are copies of its row prefab (a MultiStatusBehaviour with its parts).
+            UnityEngine.Object.DestroyImmediate(statusCell.InfomationTemplete);
+            statusCell.InfomationTemplete = (GameObject)Resources.Load("MultiStatusBehaviour");
+            SetCellPrefab(profile.PorfolioList, ((GameObject)Resources.Load("PortfolioElementView")).GetComponent<PortfolioElementView>());
+            // Its toggles: the two tabs (Profile: the status lines; Portfolio: the entry types and their pages), the
+            // portfolio's entry types, and what the portfolio shows (the entries, or each type's note that there are none).
+            Toggle(profile.MainToggles, "Profile", true, profile.gameObject, profile.ProfileStatusList.gameObject, profile.ProfileStatusTable.gameObject);
+            var portfolioTab = Toggle(profile.MainToggles, "Portfolio", true, profile.gameObject, profile.PorfolioTypeToggles.gameObject, profile.PorfolioContainerToggles.gameObject, profile.PageContainer.gameObject);
+            foreach (string type in new[] { "Dress", "Shop", "Makeup", "Daily" })
+                Toggle(profile.PorfolioTypeToggles, type, true, portfolioTab);
+            Toggle(profile.PorfolioContainerToggles, "HasPorfolio", false, portfolioTab, profile.PorfolioList.gameObject, profile.HasPorfolioGrid.gameObject);
+            foreach (string note in new[] { "NoFashion", "NoBoutique", "NoMakeup", "NoDaily" })
+                Toggle(profile.PorfolioContainerToggles, note, false, portfolioTab);
+        }
+
+        /// <summary>
+        /// A toggle manager's item: its container under PARENT holding the given parts, and either its button (NAME,
+        /// with its label) under the manager or, for a toggle the code switches, its label in the container.
+        /// Returns the container.
+        /// </summary>
+        static GameObject Toggle(ToggleManager toggles, string name, bool button, GameObject parent, params GameObject[] parts)
+        {
+            var container = new GameObject(name + "Container");
+            container.transform.parent = parent.transform;
+            foreach (GameObject part in parts) part.transform.parent = container.transform;
+            var tap = button ? Child<UIButton>(toggles.gameObject, name) : null;
+            toggles.ToggleItemList.Add(new ToggleItem { Name = name, Button = tap, Container = container, Label = Child<UILabel>(button ? tap.gameObject : container, "Label") });
+            return container;
         }
 
         /// <summary>A list's cell prefab (a prefab of its own in place of the blank cell the list's prefab held).</summary>
