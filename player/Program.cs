@@ -312,6 +312,9 @@ namespace Player
             // The back buttons are sprites the screen anchors to its inner view.
             contest.BtnBack.gameObject.AddComponent<UISprite>();
             contest.BtnResultBack.gameObject.AddComponent<UISprite>();
+            // The voting and result tab buttons have their colliders (the screen switches them on and off).
+            foreach (UIButton vote in new[] { contest.BtnVote1, contest.BtnVote2, contest.BtnSkipVote, contest.BtnAll, contest.BtnJoined })
+                vote.gameObject.AddComponent<BoxCollider>();
             // The dress-up screen's lists: category and brand buttons, the catalogue's items, the daily specials.
             var dressup = Resources.Load<DressupView>("Views/UI/DressupView");
             dressup.CategoryCollectionView.CellPrefab = ((GameObject)Resources.Load("DressupCategoryElementView")).GetComponent<DressupCategoryElementView>();
