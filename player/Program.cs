@@ -567,6 +567,7 @@ namespace Player
         /// <summary>The public fields of the object's components, as the editor's inspector shows them.</summary>
         static void Inspect(GameObject go)
         {
+            Console.WriteLine("Transform\n  position = " + go.transform.position + "\n  localPosition = " + go.transform.localPosition);
             foreach (Component c in go.GetComponents(typeof(MonoBehaviour)))
             {
                 Console.WriteLine(c.GetType().FullName);
