@@ -312,7 +312,7 @@ namespace UIKit {
 			AddChildViewController(destination);
 
 			if (source != null && source.gameObject.activeInHierarchy) source.ViewWillDisappear(animated);
-			if (destination != null && destination.gameObject.activeInHierarchy) destination.ViewWillAppear(animated);
+			if (destination != null && destination.gameObject.activeInHierarchy) { destination.Start(); destination.ViewWillAppear(animated); }
 			animationController.AnimateTransition(_currentAnimationContext);
 		}
 
