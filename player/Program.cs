@@ -420,6 +420,17 @@ namespace Player
             var statusBar = mainMenu.StatusBarView;
             UnityEngine.Object.DestroyImmediate(statusBar.DownloadProgress.gameObject);
             statusBar.DownloadProgress = null;
+            // The club search panel's cells: a club each. Its search bar has two states, one shown at a time: the
+            // plain bar with its search button (shown first), and the name input with its edit and cancel buttons.
+            var clubFind = Resources.Load<ClubFindPanelView>("Views/UI/ClubFindPanelView");
+            SetCellPrefab(clubFind.ClubList, ((GameObject)Resources.Load("ClubElementView")).GetComponent<ClubElementView>());
+            var searchBar = new GameObject("SearchBar");
+            var searchInput = new GameObject("SearchInput");
+            searchBar.transform.parent = searchInput.transform.parent = clubFind.transform;
+            clubFind.SearchBtn.transform.parent = searchBar.transform;
+            foreach (Component part in new Component[] { clubFind.Input, clubFind.SearchEditButton, clubFind.SearchSendButton, clubFind.CancelButton })
+                part.transform.parent = searchInput.transform;
+            clubFind.SearchToggleList = new System.Collections.Generic.List<GameObject> { searchBar, searchInput };
         }
 
         /// <summary>A list's cell prefab (a prefab of its own in place of the blank cell the list's prefab held).</summary>
