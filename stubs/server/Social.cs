@@ -166,7 +166,8 @@ namespace GameServerStandIn
                     ?? Profiles.Values.FirstOrDefault(x => Str(x["device_unique_id"]) == Str(p["deviceUniqueId"]));
                 if (profile == null)
                 {
-                    profile = Profile((Profiles.Count + 1).ToString());
+                    // Numbers of three digits or more: the club create panel names a new club after the id's first three characters.
+                    profile = Profile((Profiles.Count + 101).ToString());
                     profile["device_unique_id"] = Str(p["deviceUniqueId"]);
                 }
                 profile["last_login_time"] = Now();
