@@ -420,6 +420,10 @@ namespace Player
             var statusBar = mainMenu.StatusBarView;
             UnityEngine.Object.DestroyImmediate(statusBar.DownloadProgress.gameObject);
             statusBar.DownloadProgress = null;
+            // Its club chat's cells: a message each, whose delete button (shown by a leader's swipe) has its touch area.
+            var chatCell = ((GameObject)Resources.Load("ChatElementView")).GetComponent<ChatElementView>();
+            chatCell.DeleteButton.gameObject.AddComponent<BoxCollider>();
+            SetCellPrefab(statusBar.ChatList, chatCell);
             // The club search panel's cells: a club each. Its search bar has two states, one shown at a time: the
             // plain bar with its search button (shown first), and the name input with its edit and cancel buttons.
             var clubFind = Resources.Load<ClubFindPanelView>("Views/UI/ClubFindPanelView");
