@@ -435,6 +435,11 @@ namespace Player
             foreach (Component part in new Component[] { clubFind.Input, clubFind.SearchEditButton, clubFind.SearchSendButton, clubFind.CancelButton })
                 part.transform.parent = searchInput.transform;
             clubFind.SearchToggleList = new System.Collections.Generic.List<GameObject> { searchBar, searchInput };
+            // The club info panel's member and join-request lists: a player's profile each.
+            var clubInfo = Resources.Load<ClubInfoPanelView>("Views/UI/ClubInfoPanelView");
+            var profileCell = ((GameObject)Resources.Load("ProfileElementView")).GetComponent<ProfileElementView>();
+            SetCellPrefab(clubInfo.MemberList, profileCell);
+            SetCellPrefab(clubInfo.RequestList, profileCell);
         }
 
         /// <summary>A list's cell prefab (a prefab of its own in place of the blank cell the list's prefab held).</summary>
