@@ -198,7 +198,8 @@ namespace GameServerStandIn
                     return new JObject { ["fail"] = "You are already in a club." };
                 var club = new JObject
                 {
-                    ["club_id"] = "club" + (++clubsFounded), ["club_display_name"] = Uri.EscapeDataString(name), ["description"] = "none", ["point"] = "0",
+                    ["club_id"] = (++clubsFounded).ToString(),   // a number: the statistics read it as one
+                    ["club_display_name"] = Uri.EscapeDataString(name), ["description"] = "none", ["point"] = "0",
                     ["icon"] = "0", ["member_limit"] = "20", ["current_member"] = "0", ["create_date"] = Now()
                 };
                 Clubs.Add(club);
