@@ -428,6 +428,26 @@ namespace Player
             var statusBar = mainMenu.StatusBarView;
             UnityEngine.Object.DestroyImmediate(statusBar.DownloadProgress.gameObject);
             statusBar.DownloadProgress = null;
+            // Its club chat's cells: a message each, whose delete button (shown by a leader's swipe) has its touch area.
+            var chatCell = ((GameObject)Resources.Load("ChatElementView")).GetComponent<ChatElementView>();
+            chatCell.DeleteButton.gameObject.AddComponent<BoxCollider>();
+            SetCellPrefab(statusBar.ChatList, chatCell);
+            // The club search panel's cells: a club each. Its search bar has two states, one shown at a time: the
+            // plain bar with its search button (shown first), and the name input with its edit and cancel buttons.
+            var clubFind = Resources.Load<ClubFindPanelView>("Views/UI/ClubFindPanelView");
+            SetCellPrefab(clubFind.ClubList, ((GameObject)Resources.Load("ClubElementView")).GetComponent<ClubElementView>());
+            var searchBar = new GameObject("SearchBar");
+            var searchInput = new GameObject("SearchInput");
+            searchBar.transform.parent = searchInput.transform.parent = clubFind.transform;
+            clubFind.SearchBtn.transform.parent = searchBar.transform;
+            foreach (Component part in new Component[] { clubFind.Input, clubFind.SearchEditButton, clubFind.SearchSendButton, clubFind.CancelButton })
+                part.transform.parent = searchInput.transform;
+            clubFind.SearchToggleList = new System.Collections.Generic.List<GameObject> { searchBar, searchInput };
+            // The club info panel's member and join-request lists: a player's profile each.
+            var clubInfo = Resources.Load<ClubInfoPanelView>("Views/UI/ClubInfoPanelView");
+            var profileCell = ((GameObject)Resources.Load("ProfileElementView")).GetComponent<ProfileElementView>();
+            SetCellPrefab(clubInfo.MemberList, profileCell);
+            SetCellPrefab(clubInfo.RequestList, profileCell);
             // The profile panel makes its progress view from its own prefab when it binds; its prefab holds none.
             var profile = Resources.Load<ProfilePanelView>("Views/UI/ProfilePanelView");
             UnityEngine.Object.DestroyImmediate(profile.DownloadProgress.gameObject);
