@@ -379,6 +379,8 @@ namespace Player
             decorate.BuildView.WrapContent.mGrid.arrangement = UIGrid.Arrangement.Horizontal;
             foreach (UIToggle toggle in new[] { decorate.SortByRecentButton, decorate.SortByAreaButton, decorate.SortByCostButton, decorate.SortByLevelButton })
                 toggle.gameObject.AddComponent<SortButton>();
+            // Its capacity list: a capacity cell (racks, tables) each.
+            SetCellPrefab(decorate.FurnitureCapacityView.CollectionView, ((GameObject)Resources.Load("FurnitureCapacityElementView")).GetComponent<FurnitureCapacityElementView>());
             // The furniture edit view holds a colour button (a toggle) and swatch for each of the four colours a furniture view model offers.
             var edit = Resources.Load<GameObject>("Views/WorldOverlay/FurnitureEditView").GetComponent<FurnitureEditView>();
             edit.ColorVariationButtons = new UIButton[4];
@@ -420,6 +422,26 @@ namespace Player
             var statusBar = mainMenu.StatusBarView;
             UnityEngine.Object.DestroyImmediate(statusBar.DownloadProgress.gameObject);
             statusBar.DownloadProgress = null;
+            // The store's packages: a package cell each.
+            SetCellPrefab(Resources.Load<IapPanelView>("Views/UI/VIPIapPanelView").CollectionView, ((GameObject)Resources.Load("IapElementView")).GetComponent<IapElementView>());
+            // The VIP panel's lists: a level cell each, a bonus cell each.
+            var vip = Resources.Load<VIPPanelView>("Views/UI/NewVIPPanelView");
+            SetCellPrefab(vip.VIPLevelList, ((GameObject)Resources.Load("VIPLevelElementView")).GetComponent<VIPLevelElementView>());
+            SetCellPrefab(vip.VIPBonusList, ((GameObject)Resources.Load("VIPBonusElementView")).GetComponent<VIPBonusElementView>());
+            // The mystery panel's lists (boxes, sets, a set's contents) have their cells; its two tabs
+            // (BOX, COLLECTION) are toggle items, each with its button, label and the container of its list.
+            var mystery = Resources.Load<MysteryPanelView>("Views/UI/MysteryPanelView");
+            SetCellPrefab(mystery.MysteryBoxList, ((GameObject)Resources.Load("MysteryBoxElementView")).GetComponent<MysteryBoxElementView>());
+            SetCellPrefab(mystery.MysterySetList, ((GameObject)Resources.Load("MysterySetElementView")).GetComponent<MysterySetElementView>());
+            SetCellPrefab(mystery.MysterySetContentList, ((GameObject)Resources.Load("MysteryContentElementView")).GetComponent<MysteryContentElementView>());
+            foreach (var tab in new[] { ("BOX", (Component)mystery.MysteryBoxList), ("COLLECTION", mystery.MysterySetList) })
+            {
+                var container = new GameObject(tab.Item1 + "Container");
+                container.transform.parent = mystery.transform;
+                tab.Item2.transform.parent = container.transform;
+                var button = Child<UIButton>(mystery.ToggleManager.gameObject, tab.Item1 + "Toggle");
+                mystery.ToggleManager.ToggleItemList.Add(new ToggleItem { Name = tab.Item1, Button = button, Container = container, Label = Child<UILabel>(button.gameObject, "Label") });
+            }
         }
 
         /// <summary>A list's cell prefab (a prefab of its own in place of the blank cell the list's prefab held).</summary>
