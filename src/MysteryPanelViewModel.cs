@@ -653,7 +653,7 @@ public class MysteryPanelViewModel : BaseViewModel
                 // of the player's boxes.
                 var mb = new UserMysteryBox();
 				mb.UserMysteryBoxId = 99;
-				mb.ContentTypeName = UserUnlockItem.GetUnlockType(UnlockTypeEnum.Item);
+				mb.ContentTypeName = temp.MysterySetContent.ContentTypeName;
                 mb.ContentId = temp.MysterySetContent.ContentId;
 
                 // Goes through the public setter so the reward popup is notified.

@@ -464,5 +464,19 @@ namespace Game.Tests
             look.Init(new UnlockPopupViewModel.Parameters { Name = "Bob", CanWearItem = true });
             Assert.Equal("Can be now worn.", look.UnlockDescription);
         }
+
+        [Fact]
+        public void ASetContentBoughtWithGemsIsShownAsWhatItIs()
+        {
+            UserDataService service = Start();
+            // Set 1's wallpaper (ticket cost 3, at 2 gems a ticket) bought from its content list.
+            MysterySetContent wallpaper = GameController.Instance.MysteryService.FullMysterySetDict.SelectMany(x => x.Value).First(c => c.ContentTypeName == "wallpaper");
+            int gems = service.UserData.UserGem;
+            var panel = new MysteryPanelViewModel { SelectedMysterySetContentVM = new MysteryContentElementViewModel { MysterySetContent = wallpaper } };
+            panel.BuySelectedMysterySetContent(CurrencyType.CURRENCY_GEM);
+            Assert.Equal(gems - 6, service.UserData.UserGem);
+            Assert.True(service.HasUserUnlockItem("wallpaper", wallpaper.ContentId));
+            Assert.Equal(MysteryBoxTypeEnum.Wallpaper, panel.RewardUserMysteryBox.RewardType);
+        }
     }
 }
