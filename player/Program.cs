@@ -390,6 +390,8 @@ namespace Player
             decorate.BuildView.WrapContent.mGrid.arrangement = UIGrid.Arrangement.Horizontal;
             foreach (UIToggle toggle in new[] { decorate.SortByRecentButton, decorate.SortByAreaButton, decorate.SortByCostButton, decorate.SortByLevelButton })
                 toggle.gameObject.AddComponent<SortButton>();
+            // Its capacity list: a capacity cell (racks, tables) each.
+            SetCellPrefab(decorate.FurnitureCapacityView.CollectionView, ((GameObject)Resources.Load("FurnitureCapacityElementView")).GetComponent<FurnitureCapacityElementView>());
             // The furniture edit view holds a colour button (a toggle) and swatch for each of the four colours a furniture view model offers.
             var edit = Resources.Load<GameObject>("Views/WorldOverlay/FurnitureEditView").GetComponent<FurnitureEditView>();
             edit.ColorVariationButtons = new UIButton[4];
@@ -431,6 +433,46 @@ namespace Player
             var statusBar = mainMenu.StatusBarView;
             UnityEngine.Object.DestroyImmediate(statusBar.DownloadProgress.gameObject);
             statusBar.DownloadProgress = null;
+            // The store's packages: a package cell each.
+            SetCellPrefab(Resources.Load<IapPanelView>("Views/UI/VIPIapPanelView").CollectionView, ((GameObject)Resources.Load("IapElementView")).GetComponent<IapElementView>());
+            // The VIP panel's lists: a level cell each, a bonus cell each.
+            var vip = Resources.Load<VIPPanelView>("Views/UI/NewVIPPanelView");
+            SetCellPrefab(vip.VIPLevelList, ((GameObject)Resources.Load("VIPLevelElementView")).GetComponent<VIPLevelElementView>());
+            SetCellPrefab(vip.VIPBonusList, ((GameObject)Resources.Load("VIPBonusElementView")).GetComponent<VIPBonusElementView>());
+            // The mystery panel's lists (boxes, sets, a set's contents) have their cells; its two tabs
+            // (BOX, COLLECTION) are toggle items, each with its button, label and the container of its list.
+            var mystery = Resources.Load<MysteryPanelView>("Views/UI/MysteryPanelView");
+            SetCellPrefab(mystery.MysteryBoxList, ((GameObject)Resources.Load("MysteryBoxElementView")).GetComponent<MysteryBoxElementView>());
+            SetCellPrefab(mystery.MysterySetList, ((GameObject)Resources.Load("MysterySetElementView")).GetComponent<MysterySetElementView>());
+            SetCellPrefab(mystery.MysterySetContentList, ((GameObject)Resources.Load("MysteryContentElementView")).GetComponent<MysteryContentElementView>());
+            foreach (var tab in new[] { ("BOX", (Component)mystery.MysteryBoxList), ("COLLECTION", mystery.MysterySetList) })
+            {
+                var container = new GameObject(tab.Item1 + "Container");
+                container.transform.parent = mystery.transform;
+                tab.Item2.transform.parent = container.transform;
+                var button = Child<UIButton>(mystery.ToggleManager.gameObject, tab.Item1 + "Toggle");
+                mystery.ToggleManager.ToggleItemList.Add(new ToggleItem { Name = tab.Item1, Button = button, Container = container, Label = Child<UILabel>(button.gameObject, "Label") });
+            }
+            // Its club chat's cells: a message each, whose delete button (shown by a leader's swipe) has its touch area.
+            var chatCell = ((GameObject)Resources.Load("ChatElementView")).GetComponent<ChatElementView>();
+            chatCell.DeleteButton.gameObject.AddComponent<BoxCollider>();
+            SetCellPrefab(statusBar.ChatList, chatCell);
+            // The club search panel's cells: a club each. Its search bar has two states, one shown at a time: the
+            // plain bar with its search button (shown first), and the name input with its edit and cancel buttons.
+            var clubFind = Resources.Load<ClubFindPanelView>("Views/UI/ClubFindPanelView");
+            SetCellPrefab(clubFind.ClubList, ((GameObject)Resources.Load("ClubElementView")).GetComponent<ClubElementView>());
+            var searchBar = new GameObject("SearchBar");
+            var searchInput = new GameObject("SearchInput");
+            searchBar.transform.parent = searchInput.transform.parent = clubFind.transform;
+            clubFind.SearchBtn.transform.parent = searchBar.transform;
+            foreach (Component part in new Component[] { clubFind.Input, clubFind.SearchEditButton, clubFind.SearchSendButton, clubFind.CancelButton })
+                part.transform.parent = searchInput.transform;
+            clubFind.SearchToggleList = new System.Collections.Generic.List<GameObject> { searchBar, searchInput };
+            // The club info panel's member and join-request lists: a player's profile each.
+            var clubInfo = Resources.Load<ClubInfoPanelView>("Views/UI/ClubInfoPanelView");
+            var profileCell = ((GameObject)Resources.Load("ProfileElementView")).GetComponent<ProfileElementView>();
+            SetCellPrefab(clubInfo.MemberList, profileCell);
+            SetCellPrefab(clubInfo.RequestList, profileCell);
             // The profile panel makes its progress view from its own prefab when it binds; its prefab holds none.
             var profile = Resources.Load<ProfilePanelView>("Views/UI/ProfilePanelView");
             UnityEngine.Object.DestroyImmediate(profile.DownloadProgress.gameObject);
@@ -613,6 +655,7 @@ namespace Player
         /// <summary>The public fields of the object's components, as the editor's inspector shows them.</summary>
         static void Inspect(GameObject go)
         {
+            Console.WriteLine("Transform\n  position = " + go.transform.position + "\n  localPosition = " + go.transform.localPosition);
             foreach (Component c in go.GetComponents(typeof(MonoBehaviour)))
             {
                 Console.WriteLine(c.GetType().FullName);
