@@ -118,6 +118,23 @@ namespace Game.Tests
             WaitFor(() => answers == 3);
             Assert.Equal("Summer sale", shown.Title);
         }
+
+        // A pushed panel loads its view (and so its view model) before it is told it will appear: the club panels read it there.
+        [Fact]
+        public void PushedPanelLoadsBeforeItAppears()
+        {
+            var nav = UIKit.UINavigationController.Create().InitWithRootViewController(null);
+            var panel = new GameObject("Panel").AddComponent<OrderRecorder>();
+            nav.PushViewController(panel, false);
+            Assert.Equal("load appear ", panel.Order);
+        }
+
+        class OrderRecorder : UIKit.UIViewController
+        {
+            public string Order = string.Empty;
+            protected override void ViewDidLoad() { Order += "load "; }
+            public override void ViewWillAppear(bool animated) { Order += "appear "; }
+        }
     }
 }
 
