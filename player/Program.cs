@@ -304,6 +304,14 @@ namespace Player
             contest.ScrollView.gameObject.AddComponent<UIPanel>();
             contest.WrapContent.transform.parent = contest.ScrollView.transform;
             (contest.WrapContent.GetComponent<UIGrid>() ?? contest.WrapContent.gameObject.AddComponent<UIGrid>()).arrangement = UIGrid.Arrangement.Horizontal;   // its grid, a row
+            // The contest lists' cells: the contests (main menu and results) and the requirements' preview lines.
+            var contestCell = ((GameObject)Resources.Load("ContestElementView")).GetComponent<ContestElementView>();
+            SetCellPrefab(contest.MainMenuContestList, contestCell);
+            SetCellPrefab(contest.ResultContestList, contestCell);
+            SetCellPrefab(contest.previewRequirement, ((GameObject)Resources.Load("ContestRequirementPreviewElementView")).GetComponent<ContestRequirementPreviewElementView>());
+            // The back buttons are sprites the screen anchors to its inner view.
+            contest.BtnBack.gameObject.AddComponent<UISprite>();
+            contest.BtnResultBack.gameObject.AddComponent<UISprite>();
             // The dress-up screen's lists: category and brand buttons, the catalogue's items, the daily specials.
             var dressup = Resources.Load<DressupView>("Views/UI/DressupView");
             dressup.CategoryCollectionView.CellPrefab = ((GameObject)Resources.Load("DressupCategoryElementView")).GetComponent<DressupCategoryElementView>();
@@ -379,6 +387,8 @@ namespace Player
             decorate.BuildView.WrapContent.mGrid.arrangement = UIGrid.Arrangement.Horizontal;
             foreach (UIToggle toggle in new[] { decorate.SortByRecentButton, decorate.SortByAreaButton, decorate.SortByCostButton, decorate.SortByLevelButton })
                 toggle.gameObject.AddComponent<SortButton>();
+            // Its capacity list: a capacity cell (racks, tables) each.
+            SetCellPrefab(decorate.FurnitureCapacityView.CollectionView, ((GameObject)Resources.Load("FurnitureCapacityElementView")).GetComponent<FurnitureCapacityElementView>());
             // The furniture edit view holds a colour button (a toggle) and swatch for each of the four colours a furniture view model offers.
             var edit = Resources.Load<GameObject>("Views/WorldOverlay/FurnitureEditView").GetComponent<FurnitureEditView>();
             edit.ColorVariationButtons = new UIButton[4];
@@ -420,6 +430,26 @@ namespace Player
             var statusBar = mainMenu.StatusBarView;
             UnityEngine.Object.DestroyImmediate(statusBar.DownloadProgress.gameObject);
             statusBar.DownloadProgress = null;
+            // The store's packages: a package cell each.
+            SetCellPrefab(Resources.Load<IapPanelView>("Views/UI/VIPIapPanelView").CollectionView, ((GameObject)Resources.Load("IapElementView")).GetComponent<IapElementView>());
+            // The VIP panel's lists: a level cell each, a bonus cell each.
+            var vip = Resources.Load<VIPPanelView>("Views/UI/NewVIPPanelView");
+            SetCellPrefab(vip.VIPLevelList, ((GameObject)Resources.Load("VIPLevelElementView")).GetComponent<VIPLevelElementView>());
+            SetCellPrefab(vip.VIPBonusList, ((GameObject)Resources.Load("VIPBonusElementView")).GetComponent<VIPBonusElementView>());
+            // The mystery panel's lists (boxes, sets, a set's contents) have their cells; its two tabs
+            // (BOX, COLLECTION) are toggle items, each with its button, label and the container of its list.
+            var mystery = Resources.Load<MysteryPanelView>("Views/UI/MysteryPanelView");
+            SetCellPrefab(mystery.MysteryBoxList, ((GameObject)Resources.Load("MysteryBoxElementView")).GetComponent<MysteryBoxElementView>());
+            SetCellPrefab(mystery.MysterySetList, ((GameObject)Resources.Load("MysterySetElementView")).GetComponent<MysterySetElementView>());
+            SetCellPrefab(mystery.MysterySetContentList, ((GameObject)Resources.Load("MysteryContentElementView")).GetComponent<MysteryContentElementView>());
+            foreach (var tab in new[] { ("BOX", (Component)mystery.MysteryBoxList), ("COLLECTION", mystery.MysterySetList) })
+            {
+                var container = new GameObject(tab.Item1 + "Container");
+                container.transform.parent = mystery.transform;
+                tab.Item2.transform.parent = container.transform;
+                var button = Child<UIButton>(mystery.ToggleManager.gameObject, tab.Item1 + "Toggle");
+                mystery.ToggleManager.ToggleItemList.Add(new ToggleItem { Name = tab.Item1, Button = button, Container = container, Label = Child<UILabel>(button.gameObject, "Label") });
+            }
             // Its club chat's cells: a message each, whose delete button (shown by a leader's swipe) has its touch area.
             var chatCell = ((GameObject)Resources.Load("ChatElementView")).GetComponent<ChatElementView>();
             chatCell.DeleteButton.gameObject.AddComponent<BoxCollider>();
@@ -440,6 +470,41 @@ namespace Player
             var profileCell = ((GameObject)Resources.Load("ProfileElementView")).GetComponent<ProfileElementView>();
             SetCellPrefab(clubInfo.MemberList, profileCell);
             SetCellPrefab(clubInfo.RequestList, profileCell);
+            // The profile panel makes its progress view from its own prefab when it binds; its prefab holds none.
+            var profile = Resources.Load<ProfilePanelView>("Views/UI/ProfilePanelView");
+            UnityEngine.Object.DestroyImmediate(profile.DownloadProgress.gameObject);
+            profile.DownloadProgress = null;
+            // Its lists' cells: the status lines and the portfolio's entries.
+            var statusCell = ((GameObject)Resources.Load("ProfileStatusElementView")).GetComponent<ProfileStatusElementView>();
+            SetCellPrefab(profile.ProfileStatusList, statusCell);
+            // A multi-row status line's rows are copies of its row prefab (a MultiStatusBehaviour with its parts).
+            UnityEngine.Object.DestroyImmediate(statusCell.InfomationTemplete);
+            statusCell.InfomationTemplete = (GameObject)Resources.Load("MultiStatusBehaviour");
+            SetCellPrefab(profile.PorfolioList, ((GameObject)Resources.Load("PortfolioElementView")).GetComponent<PortfolioElementView>());
+            // Its toggles: the two tabs (Profile: the status lines; Portfolio: the entry types and their pages), the
+            // portfolio's entry types, and what the portfolio shows (the entries, or each type's note that there are none).
+            Toggle(profile.MainToggles, "Profile", true, profile.gameObject, profile.ProfileStatusList.gameObject, profile.ProfileStatusTable.gameObject);
+            var portfolioTab = Toggle(profile.MainToggles, "Portfolio", true, profile.gameObject, profile.PorfolioTypeToggles.gameObject, profile.PorfolioContainerToggles.gameObject, profile.PageContainer.gameObject);
+            foreach (string type in new[] { "Dress", "Shop", "Makeup", "Daily" })
+                Toggle(profile.PorfolioTypeToggles, type, true, portfolioTab);
+            Toggle(profile.PorfolioContainerToggles, "HasPorfolio", false, portfolioTab, profile.PorfolioList.gameObject, profile.HasPorfolioGrid.gameObject);
+            foreach (string note in new[] { "NoFashion", "NoBoutique", "NoMakeup", "NoDaily" })
+                Toggle(profile.PorfolioContainerToggles, note, false, portfolioTab);
+        }
+
+        /// <summary>
+        /// A toggle manager's item: its container under PARENT holding the given parts, and either its button (NAME,
+        /// with its label) under the manager or, for a toggle the code switches, its label in the container.
+        /// Returns the container.
+        /// </summary>
+        static GameObject Toggle(ToggleManager toggles, string name, bool button, GameObject parent, params GameObject[] parts)
+        {
+            var container = new GameObject(name + "Container");
+            container.transform.parent = parent.transform;
+            foreach (GameObject part in parts) part.transform.parent = container.transform;
+            var tap = button ? Child<UIButton>(toggles.gameObject, name) : null;
+            toggles.ToggleItemList.Add(new ToggleItem { Name = name, Button = tap, Container = container, Label = Child<UILabel>(button ? tap.gameObject : container, "Label") });
+            return container;
         }
 
         /// <summary>A list's cell prefab (a prefab of its own in place of the blank cell the list's prefab held).</summary>
@@ -587,6 +652,7 @@ namespace Player
         /// <summary>The public fields of the object's components, as the editor's inspector shows them.</summary>
         static void Inspect(GameObject go)
         {
+            Console.WriteLine("Transform\n  position = " + go.transform.position + "\n  localPosition = " + go.transform.localPosition);
             foreach (Component c in go.GetComponents(typeof(MonoBehaviour)))
             {
                 Console.WriteLine(c.GetType().FullName);
