@@ -41,7 +41,7 @@ namespace Game.Tests
             string next = "click UINavigationController/ContentView/SingleAvatarDialogView/BtnNextMessage\nframes 20\n";
             string output = BootTests.Play(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dressup-" + System.Guid.NewGuid().ToString("N")),
                 "frames 150\n" + next + next + next + "click UINavigationController/ContentView/QuestPanelView/BtnClose\nframes 150\n" + open
-                + "click " + cells + "1/AssetButton\nframes 40\nclick " + cells + "0/AssetButton\nframes 40\nclick " + cells + "0/UnlockButton\nframes 300\n"
+                + "click " + cells + "2/AssetButton\nframes 40\nclick " + cells + "1/AssetButton\nframes 40\nclick " + cells + "1/UnlockButton\nframes 300\n"
                 + "click " + dressup + "BackButton\nframes 60\n" + open + "tree\nquit\n");
             string tree = output.Substring(output.LastIndexOf("\nAppDelegate\n"));
             Assert.Contains("CoinLabel \"1982\"", tree);

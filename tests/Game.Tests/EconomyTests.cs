@@ -323,7 +323,7 @@ namespace Game.Tests
             // The daily special, open from its level, offers the items that app.db dates on the
             // server's day.
             GameController.Instance.DailySpecialUnlockLevel = 1;
-            DateTime day = service.ProductList.Values.First(p => p.ItemId == 101).DailyLimitedDate;
+            DateTime day = service.ProductList.Values.First(p => p.ItemId == 109).DailyLimitedDate;
             EvdaFen.GameTime.StartGameServerTime = day.AddHours(12);
             var daily = new DailySpecialPanelViewModel(service);
             Assert.True(daily.EnableDailySpecialTab);
