@@ -19,9 +19,10 @@ namespace Cirrious.MvvmCross.Unity.Views.Presenters
 
         public UITabBarController CurrentTabBarController
         {
-            // Null when the root is not a tab bar controller. Callers test
-            // MasterNavigationController first, because this getter dereferences it.
-            get { return MasterNavigationController.RootViewController as UITabBarController; }
+            // Null when neither the root nor the top is a tab bar controller (the game's main menu
+            // stands on top of the world's lists). Callers test MasterNavigationController first,
+            // because this getter dereferences it.
+            get { return MasterNavigationController.RootViewController as UITabBarController ?? MasterNavigationController.TopViewController as UITabBarController; }
         }
 
         /// <summary>
