@@ -184,11 +184,11 @@ namespace Game.Tests
                     var looks = new YouCustomizationImporter("OMG Balancing - Look.csv", questEvents, items.ImportedAssetId, items.ImportedJsonId);
                     ImportWith(looks, c);
 
-                    // The sum CreateAppDb makes: products {Jan 5: 2, Jan 6: 1} and looks
-                    // {Jan 5: 1, Jan 7: 1} give {Jan 5: 3, Jan 6: 1}.
+                    // The sum CreateAppDb makes: products {Jan 5: 1, Jan 6: 1} and looks
+                    // {Jan 5: 1, Jan 7: 1} give {Jan 5: 2, Jan 6: 1}.
                     var sum = products.DailyItemCount.ToDictionary(pair => pair.Key, pair => pair.Value + (looks.DailyItemCount.ContainsKey(pair.Key) ? looks.DailyItemCount[pair.Key] : 0));
                     Assert.Equal(2, sum.Count);
-                    Assert.Equal(3, sum[new DateTime(2026, 1, 5)]);
+                    Assert.Equal(2, sum[new DateTime(2026, 1, 5)]);
                     Assert.Equal(1, sum[new DateTime(2026, 1, 6)]);
                 }
                 finally

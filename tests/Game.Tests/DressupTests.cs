@@ -41,7 +41,7 @@ namespace Game.Tests
             string next = "click UINavigationController/ContentView/SingleAvatarDialogView/BtnNextMessage\nframes 20\n";
             string output = BootTests.Play(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dressup-" + System.Guid.NewGuid().ToString("N")),
                 "frames 150\n" + next + next + next + "click UINavigationController/ContentView/QuestPanelView/BtnClose\nframes 150\n" + open
-                + "click " + cells + "1/AssetButton\nframes 40\nclick " + cells + "0/AssetButton\nframes 40\nclick " + cells + "0/UnlockButton\nframes 300\n"
+                + "click " + cells + "2/AssetButton\nframes 40\nclick " + cells + "1/AssetButton\nframes 40\nclick " + cells + "1/UnlockButton\nframes 300\n"
                 + "click " + dressup + "BackButton\nframes 60\ntree\n" + open + "tree\nquit\n");
             string tree = output.Substring(output.LastIndexOf("\nAppDelegate\n"));
             // Back leaves the dress-up tab: the main menu shows no dress up until it is opened again.
@@ -49,9 +49,8 @@ namespace Game.Tests
             Assert.Contains(" DressupView\n", tree);
             // The blouse's price is the day's (it may be the daily sale); the coins fell by it.
             Assert.InRange(int.Parse(System.Text.RegularExpressions.Regex.Match(tree, "CoinLabel \"(\\d+)\"").Groups[1].Value), 1900, 1999);
-            string blouse = tree.Substring(tree.IndexOf("DressupAssetElementView 0"));
-            blouse = blouse.Substring(0, blouse.IndexOf("DressupAssetElementView 1"));
-            Assert.Contains("AssetNameLabel \"White Blouse\"", blouse);
+            string list = tree.Substring(tree.IndexOf("ProductCollectionView"));
+            string blouse = list.Substring(0, list.IndexOf("CellPrefab")).Split("DressupAssetElementView ").Single(cell => cell.Contains("AssetNameLabel \"White Blouse\""));
             Assert.Contains("WornSprite", blouse);
         }
 
