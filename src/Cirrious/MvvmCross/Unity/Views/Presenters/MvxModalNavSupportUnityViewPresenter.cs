@@ -1,3 +1,4 @@
+using System.Linq;
 using Cirrious.CrossCore;
 using Cirrious.CrossCore.Exceptions;
 using Cirrious.CrossCore.Platform;
@@ -124,14 +125,18 @@ namespace Cirrious.MvvmCross.Unity.Views.Presenters
             // A tab's view (the main menu's order, decorate, dress-up screens) closes as the tab
             // presenter closes it when the tab bar is the master's root: its tab goes back to its
             // root and the tab bar shows none.
-            var tabBar = MasterNavigationController == null ? null : MasterNavigationController.ViewControllers.Find(vc =>
-                vc is UITabBarController && ((UITabBarController)vc).SelectedViewController is UINavigationController
-                && ((UINavigationController)((UITabBarController)vc).SelectedViewController).ViewControllers.Exists(tabView => ViewModelOf(tabView) == toClose)) as UITabBarController;
-            if (tabBar != null)
+            if (MasterNavigationController != null)
             {
-                ((UINavigationController)tabBar.SelectedViewController).PopToRootViewController(false);
-                tabBar.SelectedIndex = -1;
-                return;
+                foreach (var tabBar in MasterNavigationController.ViewControllers.OfType<UITabBarController>())
+                {
+                    var tab = tabBar.SelectedViewController as UINavigationController;
+                    if (tab != null && tab.ViewControllers.Exists(tabView => ViewModelOf(tabView) == toClose))
+                    {
+                        tab.PopToRootViewController(false);
+                        tabBar.SelectedIndex = -1;
+                        return;
+                    }
+                }
             }
 
             MvxTrace.Warning("Don't know how to close this viewmodel - topmost view does not present this viewmodel");
