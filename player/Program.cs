@@ -440,26 +440,15 @@ namespace Player
             SetCellPrefab(vip.VIPLevelList, ((GameObject)Resources.Load("VIPLevelElementView")).GetComponent<VIPLevelElementView>());
             SetCellPrefab(vip.VIPBonusList, ((GameObject)Resources.Load("VIPBonusElementView")).GetComponent<VIPBonusElementView>());
             // The mystery panel's lists (boxes, sets, a set's contents) have their cells; its tabs are toggle
-            // items, each with the container of its list: BOX and COLLECTION with their buttons and labels, and
-            // a set's contents (COLLECTION_CONTENT, which the panel turns to itself) with its back button.
+            // items, each with the container of its list: BOX and COLLECTION with their buttons, and a set's
+            // contents (COLLECTION_CONTENT, which the panel turns to itself) with its back button.
             var mystery = Resources.Load<MysteryPanelView>("Views/UI/MysteryPanelView");
             SetCellPrefab(mystery.MysteryBoxList, ((GameObject)Resources.Load("MysteryBoxElementView")).GetComponent<MysteryBoxElementView>());
             SetCellPrefab(mystery.MysterySetList, ((GameObject)Resources.Load("MysterySetElementView")).GetComponent<MysterySetElementView>());
             SetCellPrefab(mystery.MysterySetContentList, ((GameObject)Resources.Load("MysteryContentElementView")).GetComponent<MysteryContentElementView>());
-            foreach (var tab in new[] { ("BOX", (Component)mystery.MysteryBoxList), ("COLLECTION", mystery.MysterySetList), ("COLLECTION_CONTENT", mystery.MysterySetContentList) })
-            {
-                var container = new GameObject(tab.Item1 + "Container");
-                container.transform.parent = mystery.transform;
-                tab.Item2.transform.parent = container.transform;
-                var item = new ToggleItem { Name = tab.Item1, Container = container };
-                if (tab.Item1 != "COLLECTION_CONTENT")
-                {
-                    item.Button = Child<UIButton>(mystery.ToggleManager.gameObject, tab.Item1 + "Toggle");
-                    item.Label = Child<UILabel>(item.Button.gameObject, "Label");
-                }
-                else mystery.ContentBackBtn.transform.parent = container.transform;
-                mystery.ToggleManager.ToggleItemList.Add(item);
-            }
+            Toggle(mystery.ToggleManager, "BOX", true, mystery.gameObject, mystery.MysteryBoxList.gameObject);
+            Toggle(mystery.ToggleManager, "COLLECTION", true, mystery.gameObject, mystery.MysterySetList.gameObject);
+            Toggle(mystery.ToggleManager, "COLLECTION_CONTENT", false, mystery.gameObject, mystery.MysterySetContentList.gameObject, mystery.ContentBackBtn.gameObject);
             // Its club chat's cells: a message each, whose delete button (shown by a leader's swipe) has its touch area.
             var chatCell = ((GameObject)Resources.Load("ChatElementView")).GetComponent<ChatElementView>();
             chatCell.DeleteButton.gameObject.AddComponent<BoxCollider>();
