@@ -20,6 +20,7 @@ using SellaZo.Services;
 using SellaZo.WebService;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.FrameLoop;
 
 namespace Game.Tests
 {
@@ -42,17 +43,6 @@ namespace Game.Tests
             action(new ContestSystemWebService(), (response, request) => answer = response.GetData("data") as Hashtable).Commit();
             WaitFor(() => answer != null);
             return answer;
-        }
-
-        static void WaitFor(Func<bool> condition)
-        {
-            var until = DateTime.Now.AddSeconds(20);
-            while (!condition() && DateTime.Now < until)
-            {
-                EngineHost.RunFrame(0.02f);
-                Thread.Sleep(20);
-            }
-            Assert.True(condition());
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using SellaZo.Models.DB;
 using SellaZo.Services;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.FrameLoop;
 
 namespace Game.Tests
 {
@@ -45,7 +46,8 @@ namespace Game.Tests
                 + "click " + dressup + "BackButton\nframes 60\ntree\n" + open + "tree\nquit\n");
             string tree = output.Substring(output.LastIndexOf("\nAppDelegate\n"));
             // Back leaves the dress-up tab: the main menu shows no dress up until it is opened again.
-            Assert.DoesNotContain(" DressupView\n", output.Substring(output.IndexOf("\nAppDelegate\n"), output.Length - tree.Length - output.IndexOf("\nAppDelegate\n")));
+            string afterBack = output.Substring(0, output.Length - tree.Length);
+            Assert.DoesNotContain(" DressupView\n", afterBack.Substring(afterBack.IndexOf("\nAppDelegate\n")));
             Assert.Contains(" DressupView\n", tree);
             // The blouse's price is the day's (it may be the daily sale); the coins fell by it.
             Assert.InRange(int.Parse(System.Text.RegularExpressions.Regex.Match(tree, "CoinLabel \"(\\d+)\"").Groups[1].Value), 1900, 1999);
@@ -123,17 +125,6 @@ namespace Game.Tests
         static DialogCharacter Figure(int characterId)
         {
             return GameController.Instance.CharacterService.CreateDialogCharacter(characterId, DialogCharacter.DialogPosition.Dressup);
-        }
-
-        static void WaitFor(System.Func<bool> condition)
-        {
-            var until = System.DateTime.Now.AddSeconds(20);
-            while (!condition() && System.DateTime.Now < until)
-            {
-                EngineHost.RunFrame(0.02f);
-                System.Threading.Thread.Sleep(20);
-            }
-            Assert.True(condition());
         }
 
         static int[] Worn(UserDataService user, int characterId)

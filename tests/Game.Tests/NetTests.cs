@@ -17,6 +17,7 @@ using Ionic.Zip;
 using SellaZo.Services;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.FrameLoop;
 
 namespace Game.Tests
 {
@@ -39,17 +40,6 @@ namespace Game.Tests
         /// <summary>
         /// The game reads the server address once (GAME_SERVER_URL); the stand-in starts where it points.
         /// </summary>
-
-        static void WaitFor(Func<bool> condition, int seconds = 20)
-        {
-            var until = DateTime.Now.AddSeconds(seconds);
-            while (!condition() && DateTime.Now < until)
-            {
-                EngineHost.RunFrame(0.02f);
-                Thread.Sleep(20);
-            }
-            Assert.True(condition());
-        }
 
         static List<Dictionary<string, object>> Events(string eventType)
         {

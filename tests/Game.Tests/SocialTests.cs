@@ -13,6 +13,7 @@ using GameServerStandIn;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.FrameLoop;
 
 namespace Game.Tests
 {
@@ -39,17 +40,6 @@ namespace Game.Tests
             Preferences.Instantiate(StoragePath.Instance, ApplicationDetails.CurrentDetails);
         }
 
-
-        static void WaitFor(Func<bool> condition, int seconds = 20)
-        {
-            var until = DateTime.Now.AddSeconds(seconds);
-            while (!condition() && DateTime.Now < until)
-            {
-                EngineHost.RunFrame(0.02f);
-                Thread.Sleep(20);
-            }
-            Assert.True(condition());
-        }
 
         // Cloud backup: the user's files are zipped, uploaded and recorded with the level; the list
         // names the newest and the highest-level backup, and the newest comes back unpacked.
@@ -228,17 +218,6 @@ namespace Game.Tests
             // What the start does once the server allows social features.
             game.IsSocialFeatureEnabled = true;
             Setup.PreRegisterSocialMediaService();
-        }
-
-        static void WaitFor(Func<bool> condition, int seconds = 20)
-        {
-            var until = DateTime.Now.AddSeconds(seconds);
-            while (!condition() && DateTime.Now < until)
-            {
-                EngineHost.RunFrame(0.02f);
-                Thread.Sleep(20);
-            }
-            Assert.True(condition());
         }
 
 
