@@ -1,8 +1,9 @@
 // The furniture placeholder (Resources "FurniturePlaceHolder"), which the furniture shows when its art
-// does not load: blank art, a model, and spot markers on the squares around the furniture's footprint,
-// as the art's own spots stand where customers and staff stand to use it.
+// does not load: blank art, a model (a mannequin's holds a skeleton), and spot markers on the squares
+// around the furniture's footprint, as the art's own spots stand where customers and staff stand to use it.
 using System.Collections.Generic;
 using System.Linq;
+using SellaZo.Models.DB;
 using UnityEngine;
 
 namespace Player
@@ -26,6 +27,15 @@ namespace Player
         {
             FurnitureView view = GetComponentInParent<FurnitureView>();
             if (view == null || view.GridController.GridSystem == null || transform.Cast<Transform>().Any(t => t.name.StartsWith("Spot_"))) return;
+            // A mannequin's model is rigged for the clothes that go on it: the blank body template stands
+            // in its skeleton, whose root bone the furniture looks for by its name, Bip01.
+            if (view.FurnitureTypeId == FurnitureType.TypeIds.mannequin || view.FurnitureTypeId == FurnitureType.TypeIds.display_hosieries || view.FurnitureTypeId == FurnitureType.TypeIds.model_show)
+            {
+                SolvavoRootComponent skeleton = view.GameController.AssetSolvavoService.SpawnBody(Debug.LogError);
+                skeleton.name = "Bip01";
+                skeleton.transform.SetParent(transform.Find("Model"), false);
+                skeleton.gameObject.SetActive(true);
+            }
             var footprint = new HashSet<(int x, int z)>(view.GridController.GridSystem.BreakUpObstacle(view.GridController.Position, view.GridController.Scale).Select(s => (s[0], s[1])));
             var sides = new[] { (x: 0, z: -1), (x: -1, z: 0), (x: 1, z: 0), (x: 0, z: 1) };
             var spots = new HashSet<(int x, int z)>();

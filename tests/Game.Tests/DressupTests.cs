@@ -56,6 +56,42 @@ namespace Game.Tests
             Assert.Contains("WornSprite", blouse);
         }
 
+        // Job 10's mannequin from the player: bought (level 2 and a ready order of Blue Shirts stand in
+        // for the play before it), stocked, dressed in the top designed in its dress up, saved by Back;
+        // reopened, the top is worn.
+        [Fact]
+        public void Job10_FromThePlayerAMannequinIsDressedAndItsOutfitSavedAndWornWhenReopened()
+        {
+            const string menu = "UINavigationController/ContentView/MainMenuView/UINavigationController/ContentView/";
+            const string cell = menu + "DressupView/ScrollView/ProductCollectionView/Grid/DressupAssetElementView 0/";
+            const string mannequin = "tap UINavigationController/ContentView/FurnitureListView/CollectionView/FurnitureView 5/ContentView\n";
+            string next = "click UINavigationController/ContentView/SingleAvatarDialogView/BtnNextMessage\nframes 20\n";
+            string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mannequin-" + System.Guid.NewGuid().ToString("N"));
+            BootTests.Play(data, "frames 200\nquit\n");
+            string userDb = System.IO.Path.Combine(data, "persistent", "user.db");
+            using (var saved = new SQLite.SQLiteConnection(userDb, false))
+            {
+                saved.Execute("update user_data set user_level = ?, user_coin = ?", 2, 5000);
+                saved.Execute("update user_slot set product_id = ?, receive_time = ? where slot_id = ?", 1, 0, 1);
+            }
+            string output = BootTests.Play(data, "frames 150\n" + next + next + next + "click UINavigationController/ContentView/QuestPanelView/BtnClose\nframes 150\n"
+                + "click MenuBarContainerPrefabB(Clone)/DecorateButton\nframes 60\nclick " + menu + "DecorateView/FurnitureGroups/ToggleFurniture\nframes 60\n"
+                + "click " + menu + "DecorateView/FurnitureGroups/CategoryPanel/CategoryCollectionView/Grid/ElementView 5/Button\nframes 60\n"
+                + "click " + menu + "DecorateView/BuildView/ElementCollectionView/Grid/DecorateElementView 0/FurnitureButton\nframes 60\n"
+                + "click WorldOverlayCamera/FurnitureEditView(Clone)/BuyButton\nframes 90\ntapat 20 20\nframes 90\n"
+                + "click UINavigationController/ContentView/MainMenuView/SlotPanel/CollectionView/Grid/SlotElementView 0/AnimatedSlot/Button\nframes 30\n"
+                + mannequin + "frames 600\n" + mannequin + "frames 90\nclick " + cell + "AssetButton\nframes 40\nclick " + cell + "UnlockButton\nframes 300\n"
+                + "click " + menu + "DressupView/BackButton\nframes 90\ntapat 20 20\nframes 30\n" + mannequin + "frames 90\ntree\nquit\n");
+            Assert.Contains("event Unlock/BuyFurniture/White Mannequin", output);
+            Assert.Contains("event GameAction/Dressup_Mannequin", output);
+            using (var saved = new SQLite.SQLiteConnection(userDb, false))
+                Assert.Equal(101, saved.ExecuteScalar<int>("select w.item_id from user_mannequin_worn_item w join user_furniture f on f.user_furniture_id = w.user_furniture_id where f.furniture_id = ?", 7));
+            string tree = output.Substring(output.LastIndexOf("\nAppDelegate\n"));
+            Assert.Contains("CharacterNameLabel \"White Mannequin\"", tree);
+            string shirt = tree.Substring(tree.IndexOf("DressupAssetElementView 0\n"));
+            Assert.Contains("WornSprite", shirt.Substring(0, shirt.IndexOf("AssetNameLabel \"Blue Shirt\"")));
+        }
+
         [Fact]
         public void SortButtonsToggleTheirOrderAndTheListReportsTheMatchingAssetSortOrder()
         {
