@@ -79,8 +79,8 @@ namespace Game.Tests
             try
             {
                 EngineHost.Reset();
-                Player.Program.BuildAppDb();
                 Player.Program.BuildBootScene();
+                Player.Program.BuildAppDb();
                 MainMenuView menu = null;
                 for (int frame = 0; frame < 1500 && (menu == null || menu.ViewModel == null); frame++)
                 {
