@@ -30,6 +30,10 @@ namespace Game.Tests
             return list;
         }
 
+        // A new player's first start, past the welcome dialog and the quest panel it opens.
+        const string Next = "click UINavigationController/ContentView/SingleAvatarDialogView/BtnNextMessage\nframes 20\n";
+        const string Welcome = "frames 150\n" + Next + Next + Next + "click UINavigationController/ContentView/QuestPanelView/BtnClose\nframes 150\n";
+
         // Job 10 from the player: dress up for Anna, tops, two items tried on, the blouse designed (its
         // coins spent) and worn, Back saves and leaves; reopened, the blouse is worn.
         [Fact]
@@ -39,9 +43,8 @@ namespace Game.Tests
             const string cells = dressup + "ScrollView/ProductCollectionView/Grid/DressupAssetElementView ";
             string open = "tap UINavigationController/ContentView/CharacterListView/CollectionView/CharacterView 0/ContentView\nframes 60\n"
                 + "click " + dressup + "TabGrid/FashionTab/Button\nframes 40\nclick " + dressup + "CategoryCollectionView/Grid/DressupCategoryElementView 1/Button\nframes 40\n";
-            string next = "click UINavigationController/ContentView/SingleAvatarDialogView/BtnNextMessage\nframes 20\n";
             string output = BootTests.Play(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dressup-" + System.Guid.NewGuid().ToString("N")),
-                "frames 150\n" + next + next + next + "click UINavigationController/ContentView/QuestPanelView/BtnClose\nframes 150\n" + open
+                Welcome + open
                 + "click " + cells + "2/AssetButton\nframes 40\nclick " + cells + "1/AssetButton\nframes 40\nclick " + cells + "1/UnlockButton\nframes 300\n"
                 + "click " + dressup + "BackButton\nframes 60\ntree\n" + open + "tree\nquit\n");
             string tree = output.Substring(output.LastIndexOf("\nAppDelegate\n"));
@@ -65,7 +68,6 @@ namespace Game.Tests
             const string menu = "UINavigationController/ContentView/MainMenuView/UINavigationController/ContentView/";
             const string cell = menu + "DressupView/ScrollView/ProductCollectionView/Grid/DressupAssetElementView 0/";
             const string mannequin = "tap UINavigationController/ContentView/FurnitureListView/CollectionView/FurnitureView 5/ContentView\n";
-            string next = "click UINavigationController/ContentView/SingleAvatarDialogView/BtnNextMessage\nframes 20\n";
             string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mannequin-" + System.Guid.NewGuid().ToString("N"));
             BootTests.Play(data, "frames 200\nquit\n");
             string userDb = System.IO.Path.Combine(data, "persistent", "user.db");
@@ -74,7 +76,7 @@ namespace Game.Tests
                 saved.Execute("update user_data set user_level = ?, user_coin = ?", 2, 5000);
                 saved.Execute("update user_slot set product_id = ?, receive_time = ? where slot_id = ?", 1, 0, 1);
             }
-            string output = BootTests.Play(data, "frames 150\n" + next + next + next + "click UINavigationController/ContentView/QuestPanelView/BtnClose\nframes 150\n"
+            string output = BootTests.Play(data, Welcome
                 + "click MenuBarContainerPrefabB(Clone)/DecorateButton\nframes 60\nclick " + menu + "DecorateView/FurnitureGroups/ToggleFurniture\nframes 60\n"
                 + "click " + menu + "DecorateView/FurnitureGroups/CategoryPanel/CategoryCollectionView/Grid/ElementView 5/Button\nframes 60\n"
                 + "click " + menu + "DecorateView/BuildView/ElementCollectionView/Grid/DecorateElementView 0/FurnitureButton\nframes 60\n"
