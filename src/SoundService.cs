@@ -6,8 +6,8 @@ using UnityEngine;
 /// </summary>
 public class SoundService
 {
-	const string MusicOnKey = "MusicOn";
-	const string SFXOnKey = "SFXOn";
+	static readonly string MusicOnKey = UserConfigKey.MusicOn;
+	static readonly string SFXOnKey = UserConfigKey.SfxOn;
 
 	public bool MusicOn
 	{

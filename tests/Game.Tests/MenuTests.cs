@@ -178,7 +178,8 @@ namespace Game.Tests
             Assert.True(settings.MusicToggle.value);
 
             // Switches: sound and music in the sound settings, first stock and all stock
-            // notifications exclude each other; all read back as the next run reads them.
+            // notifications exclude each other; all read back as the next run reads them, the sound
+            // switches under the game's user config keys.
             Assert.True(NGUIHost.Click(settings.MusicToggle.gameObject));
             Assert.True(NGUIHost.Click(settings.SoundToggle.gameObject));
             Assert.True(NGUIHost.Click(settings.FirstStockNoticationToggle.gameObject));
@@ -187,6 +188,7 @@ namespace Game.Tests
             Assert.False(settings.AllStockNoticationToggle.Toggle.value);
             var nextRun = new SoundService();
             Assert.False(nextRun.MusicOn || nextRun.SFXOn);
+            Assert.Equal((0, 0), (PlayerPrefs.GetInt(UserConfigKey.MusicOn, 1), PlayerPrefs.GetInt(UserConfigKey.SfxOn, 1)));
             Assert.True(PlayerPrefs.GetInt("IsScheduleFirstStockNotification") == 1 && PlayerPrefs.GetInt("IsScheduleAllStockNotification") == 0);
             nextRun.MusicOn = nextRun.SFXOn = true;
 
