@@ -2,7 +2,7 @@
 // components that the game's first scene holds, AppDelegate first), runs the frame loop, prints the
 // log, and reads typed lines that stand in for the screen and the touches:
 //   tree | click PATH | tap PATH | tapat X Y | hold PATH | drag PATH X1 Y1 X2 Y2 | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE
-//   | inspect PATH | frames N | quit
+//   | inspect PATH | gui [TEXT | LABEL = TEXT] | frames N | quit
 using System;
 using System.IO;
 using System.Linq;
@@ -45,7 +45,8 @@ namespace Player
                         case "menu": Menu(Find(parts[1]), parts[2]); RunFrames(2); break;
                         case "set": SetField(Find(parts[1]), parts[2]); RunFrames(2); break;
                         case "inspect": Inspect(Find(line.Substring(8).Trim())); break;
-                        default: Console.WriteLine("commands: tree | click PATH | tap PATH | tapat X Y | hold PATH | drag PATH X1 Y1 X2 Y2 | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE | inspect PATH | frames N | quit"); break;
+                        case "gui": Gui(line.Substring(3).Trim(), line); RunFrames(2); break;
+                        default: Console.WriteLine("commands: tree | click PATH | tap PATH | tapat X Y | hold PATH | drag PATH X1 Y1 X2 Y2 | type PATH TEXT | add PATH COMPONENT | menu PATH ITEM | set PATH COMPONENT FIELD VALUE | inspect PATH | gui [TEXT | LABEL = TEXT] | frames N | quit"); break;
                     }
                 }
                 catch (Exception e) { Console.WriteLine("player: " + e.Message); }
@@ -670,6 +671,14 @@ namespace Player
         static void Report(bool handled, string line)
         {
             Console.WriteLine(handled ? "player: " + line : "player: nothing took " + line);
+        }
+
+        /// <summary>gui: the controls of the last OnGUI pass; gui TEXT presses the button with that text; gui LABEL = TEXT types into the field under that label.</summary>
+        static void Gui(string rest, string line)
+        {
+            int eq = rest.IndexOf(" = ", StringComparison.Ordinal);
+            if (rest.Length == 0) foreach (string control in EngineHost.GUIControls) Console.WriteLine(control);
+            else Report(eq < 0 ? EngineHost.PressGUIButton(rest) : EngineHost.TypeGUIField(rest.Substring(0, eq), rest.Substring(eq + 3)), line);
         }
 
         static void PrintTree()

@@ -26,7 +26,7 @@ namespace UnityEngine
         /// <summary>The active scene's root objects (objects without a parent), in creation order.</summary>
         public static GameObject[] RootObjects { get { return AllSceneObjects().Where(g => g.transform.parent == null).ToArray(); } }
 
-        /// <summary>Runs one frame: Start of new behaviours, Update, Invokes, coroutines, LateUpdate, end-of-frame coroutines, destroys, scene loads.</summary>
+        /// <summary>Runs one frame: Start of new behaviours, Update, Invokes, coroutines, LateUpdate, OnGUI, end-of-frame coroutines, destroys, scene loads.</summary>
         public static void RunFrame(float deltaTime)
         {
             Time.Advance(deltaTime);
@@ -53,6 +53,7 @@ namespace UnityEngine
             }
             RunCoroutines(all, false);
             foreach (MonoBehaviour mb in all) if (Object.Alive(mb) && mb.m_started && mb.isActiveAndEnabled) Call(mb, "LateUpdate");
+            RunGUIPass(null, null, null);
             RunCoroutines(s_behaviours.ToArray(), true);
             foreach (var kv in s_timedDestroy.ToArray())
                 if (kv.Value <= Time.time) { s_timedDestroy.Remove(kv); QueueDestroy(kv.Key); }
@@ -74,6 +75,22 @@ namespace UnityEngine
         public static void SetMouse(Vector3 position, bool leftButtonDown) { Input.mousePosition = position; SetKey(KeyCode.Mouse0, leftButtonDown); }
 
         public static void RunFrames(int n, float deltaTime = 1f / 30f) { for (int i = 0; i < n; i++) RunFrame(deltaTime); }
+
+        /// <summary>The controls that the last OnGUI pass laid out (windows, scroll views, labels, buttons, text fields), a line each, indented by nesting.</summary>
+        public static IReadOnlyList<string> GUIControls { get { return GUI.s_lastPass; } }
+
+        /// <summary>A click on the GUI button with this text: an OnGUI pass in which the first such button answers true, once. False when none took it.</summary>
+        public static bool PressGUIButton(string text) { return RunGUIPass(text, null, null); }
+
+        /// <summary>Typing into the GUI text field laid out right after the label with this text: an OnGUI pass in which it answers the text. False when none took it.</summary>
+        public static bool TypeGUIField(string label, string text) { return RunGUIPass(null, label, text); }
+
+        static bool RunGUIPass(string press, string fieldLabel, string typed)
+        {
+            GUI.BeginPass(press, fieldLabel, typed);
+            foreach (MonoBehaviour mb in s_behaviours.ToArray()) if (Object.Alive(mb) && mb.m_started && mb.isActiveAndEnabled) Call(mb, "OnGUI");
+            return GUI.EndPass();
+        }
 
         /// <summary>Destroys every object (also the ones kept across scene loads) and starts the clock again.</summary>
         public static void Reset()

@@ -1,5 +1,6 @@
-// Tests of the developers' debugger components (job 32): DebugComponent's context-menu items on the
-// databases the game makes (user.db by DatabaseManager, playerPrefs.db by the preferences).
+// Tests of the developers' testers and debuggers (job 32): the developer windows from the program's
+// start; DebugComponent's context-menu items on the databases the game makes (user.db by
+// DatabaseManager, playerPrefs.db by the preferences).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +18,21 @@ namespace Game.Tests
 {
     public class DevToolsTests
     {
+        // The developer windows from the player: shown (with the player's set) they list the main
+        // menu's testers, and the Game Dev Tester finishes the quest typed into its field.
+        [Fact]
+        public void TheDeveloperWindowsListTheTestersAndTheGameDevTesterFinishesAQuest()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "devtools-tests-" + Guid.NewGuid().ToString("N"));
+            string output = BootTests.Play(data, "frames 200\nset DevManager DevManager visible true\ngui\n"
+                + "gui Game Dev Tester\ngui CheatQuestId = 4001\ngui cheat quest finish\nquit\n");
+            foreach (string tester in new[] { "Game Dev Tester", "Contest Requirement Tester", "Customer Tester", "Staff Tester", "Dialog Tester" })
+                Assert.Contains("\nbutton \"" + tester + "\"", output);
+            Assert.Contains("player: gui cheat quest finish", output);
+            using (var conn = new SQLiteConnection(Path.Combine(data, "persistent", "user.db"), false))
+                Assert.Equal("rewarded", conn.ExecuteScalar<string>("SELECT state FROM user_quest WHERE quest_id = 4001"));
+        }
+
         /// <summary>A fresh data folder with the user.db the game makes on its first start.</summary>
         static string NewUserDb()
         {
