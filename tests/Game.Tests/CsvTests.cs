@@ -60,7 +60,7 @@ namespace Game.Tests
             using (var c = new SQLiteConnection(path, false))
             {
                 Assert.Equal(8, c.Table<Product>().Count());
-                Assert.Equal(11, c.Table<Item>().Count());
+                Assert.Equal(13, c.Table<Item>().Count());
                 Assert.Equal(7, c.Table<Furniture>().Count());
                 Assert.Equal(9, c.Table<FurnitureColor>().Count());
                 Assert.Equal(5, c.Table<Quest>().Count());
@@ -94,6 +94,10 @@ namespace Game.Tests
                 Assert.Equal(4001, talk.QuestId);
                 Assert.Equal(talkDialog, talk.VariableX);
                 Assert.Equal(4001, c.Table<QuestPrerequisite>().Where(x => x.QuestId == 4002).First().PreValue);
+
+                // Dress up lists the bag category's products as wearables: the bag has its item there.
+                int bag = c.Table<Product>().Where(x => x.CategoryId == 6).First().ItemId;
+                Assert.Equal(6, c.Table<Item>().Where(x => x.ItemId == bag).First().CategoryId);
 
                 // The deal's product content is stored as its item.
                 Assert.Equal(110, c.Table<SpecialDealContent>().Where(x => x.ContentDealId == 1 && x.UnlockType == "item").First().UnlockId);

@@ -140,23 +140,24 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnOptionalTopTakesOffDefaultBottomsButDefaultItemsWearTogether()
+        public void ADressTakesOffDefaultBottomsButDefaultItemsWearTogether()
         {
+            // The code's category ids: 1 a dress, 2 bottoms, 3 a top.
             var defaultBottoms = Item(2);
-            var defaultShoes = Item(3);
-            var top = Item(1);
-            var defaults = new[] { defaultBottoms, defaultShoes };
+            var defaultTop = Item(3);
+            var dress = Item(1);
+            var defaults = new[] { defaultBottoms, defaultTop };
 
-            Assert.True(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(top, defaultBottoms, defaults));
-            Assert.True(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(defaultShoes, Item(3), defaults));
-            Assert.False(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(defaultBottoms, defaultShoes, defaults));
+            Assert.True(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(dress, defaultBottoms, defaults));
+            Assert.True(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(defaultTop, Item(3), defaults));
+            Assert.False(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(defaultBottoms, defaultTop, defaults));
         }
 
         [Fact]
         public void JsonAssetsConflictOnlyWithinTheirCategory()
         {
-            Assert.True(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(Item(10, "json"), Item(10)));
-            Assert.False(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(Item(10, "json"), Item(11)));
+            Assert.True(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(Item(16, "json"), Item(16)));
+            Assert.False(SellaZo.Services.IEquipmentControllerExtensions.IsItemConflictedFull(Item(16, "json"), Item(18)));
         }
 
         /// <summary>The dress-up figure of a character, as the dress-up screen makes it in the dress-up camera.</summary>
@@ -171,25 +172,28 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ATopTriedOnTakesOffTheJacketAndSavingTheOutfitKeepsWhatIsWorn()
+        public void ATopTriedOnReplacesTheDefaultTopKeepsTheDefaultTrousersAndSavingKeepsWhatIsWorn()
         {
             UserDataService user = QuestTests.Start().UserDataService;
             // Anna (character 1, the player's avatar) starts in her outfit: the blue shirt (101) and black trousers (103).
             Assert.Equal(new[] { 101, 103 }, Worn(user, 1));
             DialogCharacter figure = Figure(1);
+            // Her default items, which dress up hands to every try-on.
+            var defaults = user.GetItemListForCharacter(1).ToList();
             foreach (int itemId in Worn(user, 1))
-                figure.EquipmentController.EquipItemChecked(user.GetItem(itemId), null, false);
+                figure.EquipmentController.EquipItemChecked(user.GetItem(itemId), defaults, false);
 
-            // The jacket (108: upper body and outer layers) goes on over the shirt; the blouse
-            // (102, upper body) then takes the jacket off, as upper body conflicts with outer.
-            figure.EquipmentController.EquipItemChecked(user.GetItem(108), null, false);
-            Assert.Equal(new[] { 101, 103, 108 }, figure.EquipmentController.GetEquippedItems().Select(i => i.ItemId).OrderBy(i => i));
-            figure.EquipmentController.EquipItemChecked(user.GetItem(102), null, false);
-            Assert.Equal(new[] { 101, 102, 103 }, figure.EquipmentController.GetEquippedItems().Select(i => i.ItemId).OrderBy(i => i));
+            // The jacket (108, a top: upper body and outer layers) takes off the default shirt and
+            // leaves the default trousers; the blouse (102, upper body) then takes the jacket off,
+            // as upper body conflicts with outer.
+            figure.EquipmentController.EquipItemChecked(user.GetItem(108), defaults, false);
+            Assert.Equal(new[] { 103, 108 }, figure.EquipmentController.GetEquippedItems().Select(i => i.ItemId).OrderBy(i => i));
+            figure.EquipmentController.EquipItemChecked(user.GetItem(102), defaults, false);
+            Assert.Equal(new[] { 102, 103 }, figure.EquipmentController.GetEquippedItems().Select(i => i.ItemId).OrderBy(i => i));
 
-            // Saved, the outfit is what she wears, the blouse included.
+            // Saved, the outfit is what she wears: the blouse and the trousers.
             user.SaveUserCharacterWornItems(user.GetUserCharacterByCharacterId(1), figure.EquipmentController.GetEquippedItems());
-            Assert.Equal(new[] { 101, 102, 103 }, Worn(user, 1));
+            Assert.Equal(new[] { 102, 103 }, Worn(user, 1));
         }
 
         [Fact]
@@ -347,14 +351,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DressUpHidesPastDailyLooksSoTheShippedHairHasOneForSaleAnyDay()
+        public void DressUpHidesPastDailyLooksSoEachShippedKindOfLookHasOneForSaleAnyDay()
         {
             UserDataService user = QuestTests.Start().UserDataService;
             EvdaFen.GameTime.StartGameServerTime = new System.DateTime(2026, 3, 1);
-            var hair = user.GetYouCustomizationListByCategory(10).ToList();
-            // Short Hair is a daily look of Jan 5, which dress up's filter drops on other days; Long Hair is sold every day.
-            Assert.Contains(hair, y => y.Name == "Short Hair" && user.IsOutDatedDailyTItem(y));
-            Assert.Contains(hair, y => y.CoinCost > 0 && !user.IsOutDatedDailyTItem(y));
+            // Short Hair is a daily look of Jan 5, which dress up's filter drops on other days.
+            Assert.Contains(user.GetYouCustomizationListByCategory(16), y => y.Name == "Short Hair" && user.IsOutDatedDailyTItem(y));
+            // Each kind of look (the categories only the player's look has: hair, make-up) has one sold every day.
+            Assert.All(user.CategoryList.Values.Where(c => c.OnlyForYou), c =>
+                Assert.Contains(user.GetYouCustomizationListByCategory(c.CategoryId), y => y.CoinCost > 0 && !user.IsOutDatedDailyTItem(y)));
         }
     }
 }
