@@ -65,8 +65,8 @@ public class ClubCreatePanelViewModel : BaseNetworkViewModel
 	}
 
 	/// <summary>
-	/// Gems are spent first and the name is checked only inside the success callback, so an empty,
-	/// invalid or too long name is rejected after the spend call has already gone through.
+	/// The gems are only checked (and confirmed) first; the name is checked inside the callback, and
+	/// the gems are spent once the club is created and registered.
 	/// </summary>
 	private void DoCreateClub(string name)
 	{

@@ -59,12 +59,12 @@ public partial class GameController
     }
 
     /// <summary>
-    /// Spends the amount when the player has it and answers true. Gems and coins are first
-    /// confirmed in a popup when the player's settings ask so (and the caller does not skip it);
-    /// a refused popup answers false. Without enough of the currency the store opens on it and
-    /// the answer is false.
+    /// Spends the amount when the player has it and answers true; with checkOnly it only checks
+    /// and confirms, and the caller spends. Gems and coins are first confirmed in a popup when the
+    /// player's settings ask so; a refused popup answers false. Without enough of the currency the
+    /// store opens on it and the answer is false.
     /// </summary>
-    public void SpendCurrency(CurrencyType currencyType, int amount, Action<bool> callback, TransactionPlace tp = TransactionPlace.NONE, bool askToConfirm = true)
+    public void SpendCurrency(CurrencyType currencyType, int amount, Action<bool> callback, TransactionPlace tp = TransactionPlace.NONE, bool checkOnly = false)
     {
         bool canSpend;
         switch (currencyType)
@@ -84,6 +84,7 @@ public partial class GameController
 
         Action spend = () =>
         {
+            if (!checkOnly)
             switch (currencyType)
             {
 #pragma warning disable 618
@@ -98,7 +99,7 @@ public partial class GameController
         };
         bool confirmGem = currencyType == CurrencyType.CURRENCY_GEM && ConfirmGemSpend;
         bool confirmCoin = currencyType == CurrencyType.CURRENCY_COIN && ConfirmCoinSpend;
-        if (askToConfirm && (confirmGem || confirmCoin))
+        if (confirmGem || confirmCoin)
             MainMenuViewModel.ShowAlert(confirmGem ? AlertFactory.CreateConfirmGemSpendAlert() : AlertFactory.CreateConfirmCoinSpendAlert(), spend, () =>
             {
                 if (callback != null)

@@ -97,7 +97,9 @@ namespace GameServerStandIn
             var args = new Dictionary<string, JToken>();
             for (int i = 0; i < action.ArgumentNames.Length; i++)
                 args[action.ArgumentNames[i]] = i < values.Count ? values[i] : JValue.CreateNull();
-            answer["data"] = action.Answer(server, args);
+            var data = action.Answer(server, args);
+            // A find's header, data and total stand beside the request id, where the client reads them.
+            if (((string)parameters["funcName"]).StartsWith("find")) answer.Merge(data); else answer["data"] = data;
             return answer;
         }
 

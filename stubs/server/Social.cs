@@ -22,6 +22,8 @@ namespace GameServerStandIn
         public static readonly List<JObject> EventUsers = new List<JObject>();
         /// <summary>Friend requests and event notifications: selbetia_notification_id, request_from_id, request_to_id, state.</summary>
         public static readonly List<JObject> Notifications = new List<JObject>();
+        /// <summary>Notifications made so far: a notification's id is never given again, even after it is deleted.</summary>
+        static int notificationsMade;
 
         /// <summary>
         /// The feature configuration that the bundle update check hands the client ("configs"):
@@ -36,6 +38,15 @@ namespace GameServerStandIn
         public static readonly List<JObject> CrossPromoApps = new List<JObject>();
         /// <summary>Cross promotion quests: quest_id first, belong_app, target_app, quest_seq, next_quest_id, the slide and button JSON columns, last_update.</summary>
         public static readonly List<JObject> CrossPromoQuests = new List<JObject>();
+
+        /// <summary>Devices in the cross promotion, numbered in the order they first call (their device_id).</summary>
+        static readonly List<string> PromoDevices = new List<string>();
+        /// <summary>Quest states: quest_state_record_id first, device_id, selbetia_user_id, quest_id, state, is_completed_by_right_iq, last_update.</summary>
+        public static readonly List<JObject> QuestStates = new List<JObject>();
+        /// <summary>Player states, one a device and app: psr_id first, device_id, selbetia_user_id, belong_app, level, tutorial_finish, extra_parameter, last_update.</summary>
+        public static readonly List<JObject> PlayerStates = new List<JObject>();
+        /// <summary>Quest and player states made and their changes so far: ids and last_update are never given again.</summary>
+        static int questStatesMade, playerStatesMade, promoUpdates;
 
         /// <summary>User profiles by user_id (the profile's own field names, values as strings).</summary>
         public static readonly Dictionary<string, JObject> Profiles = new Dictionary<string, JObject>();
@@ -101,6 +112,13 @@ namespace GameServerStandIn
             return answer;
         }
 
+        /// <summary>A device's number in the cross promotion, given at its first call.</summary>
+        static string PromoDevice(JToken deviceId)
+        {
+            if (!PromoDevices.Contains(Str(deviceId))) PromoDevices.Add(Str(deviceId));
+            return (PromoDevices.IndexOf(Str(deviceId)) + 1).ToString();
+        }
+
         /// <summary>The club calls send their fields as one "parms" object.</summary>
         static JObject Parms(Dictionary<string, JToken> args)
         {
@@ -153,6 +171,15 @@ namespace GameServerStandIn
                 var club = FindClub(id);
                 if (club != null) club["current_member"] = MembersOf(id).Count.ToString();
             }
+        }
+
+        /// <summary>An uploaded file by its path.</summary>
+        static ServerResponse Upload(ServerRequest request, string contentType)
+        {
+            var server = GameServer.Current;
+            byte[] bytes = null;
+            server.WithState(() => server.Uploads.TryGetValue(request.Path, out bytes));
+            return bytes == null ? ServerResponse.NotFound(request.Path) : new ServerResponse { ContentType = contentType, Body = bytes };
         }
 
         public static void Register()
@@ -386,6 +413,17 @@ namespace GameServerStandIn
                 var mine = ranked.FindIndex(u => Str(u["device"]) == Str(args["deviceUniqueId"]));
                 return mine < 0 ? new JObject { ["success"] = "0" } : new JObject { ["success"] = "1", ["my_rank"] = (mine + 1).ToString(), ["all_rank"] = ranked.Count.ToString() };
             }, "eid", "platform", "deviceUniqueId");
+            // An entrant's challenge picture: kept with the uploads under event/<eid>/<user id>.jpg, the entrant's pic its address.
+            DomainModels.Actions[Events + "actionUploadChallengePic"] = Act((server, args) =>
+            {
+                var user = EventUsers.FirstOrDefault(u => Str(u["device"]) == Str(args["deviceUniqueId"]) && Str(u["eid"]) == Str(args["eid"]));
+                if (user == null) return new JObject { ["success"] = "0" };
+                var name = "event/" + Str(user["eid"]) + "/" + Str(user["user_id"]) + ".jpg";
+                server.Uploads[name] = Convert.FromBase64String(Str(args["pic"]));
+                user["pic"] = server.BaseUrl + name;
+                user["last_update"] = (EventUsers.Max(u => Int(u["last_update"])) + 1).ToString();
+                return new JObject { ["success"] = "1", ["pic"] = user["pic"] };
+            }, "eid", "platform", "deviceUniqueId", "pic");
 
             // Cross promotion: the calling app (its short form or store path) learns its short name,
             // and gets the apps and quests changed since its last update.
@@ -403,11 +441,62 @@ namespace GameServerStandIn
                     };
                 }, "device_unique_id", "device_model", "device_name", "graphics_device_name", "graphics_memory_size", "operating_system", "processor_count", "processor_type",
                    "system_memory_size", "screen_width", "screen_height", "version_name", "openudid", "macaddress", "appsLastUpdate", "iqLastUpdate", "app", "platform", "isBeta");
+            // A device accepts a quest (one open state a quest), lists its quest and player states changed since
+            // its last update, finishes events (tutorial, level, a target quest) and is reset to nothing.
+            const string Promo = "EvdaFen_SelbeTia_CrossPromoQuestSystem.";
+            DomainModels.Actions[Promo + "actionAcceptQuestNew"] = Act((server, args) =>
+            {
+                var device = PromoDevice(args["deviceId"]);
+                var quest = Str(args["initialQuestId"]);
+                if (!CrossPromoQuests.Any(q => Str(q["quest_id"]) == quest)) return new JObject { ["success"] = "0" };
+                if (!QuestStates.Any(q => Str(q["device_id"]) == device && Str(q["quest_id"]) == quest && Str(q["state"]) != "rewarded"))
+                    QuestStates.Add(new JObject { ["quest_state_record_id"] = (++questStatesMade).ToString(), ["device_id"] = device,
+                        ["selbetia_user_id"] = Str(args["selbeTiaUserId"]), ["quest_id"] = quest, ["state"] = "accepted", ["is_completed_by_right_iq"] = "0", ["last_update"] = (++promoUpdates).ToString() });
+                return new JObject { ["success"] = "1", ["quest_state_record"] = Table(QuestStates.Where(q => Str(q["device_id"]) == device && Int(q["last_update"]) > Int(args["qsLastUpdate"]))) };
+            }, "deviceId", "selbeTiaUserId", "initialQuestId", "qsLastUpdate", "isBeta");
+            DomainModels.Actions[Promo + "actionGetUpdatedQuestState"] = Act((server, args) =>
+            {
+                var device = PromoDevice(args["deviceId"]);
+                return new JObject
+                {
+                    ["quest_state_record"] = Table(QuestStates.Where(q => Str(q["device_id"]) == device && Int(q["last_update"]) > Int(args["qStateLastUpdate"]))),
+                    ["player_state_record"] = Table(PlayerStates.Where(p => Str(p["device_id"]) == device && Int(p["last_update"]) > Int(args["psrLastUpdate"])))
+                };
+            }, "deviceId", "meScoialId", "qStateLastUpdate", "app", "psrLastUpdate", "isBeta");
+            // Event 0 finishes the tutorial, 1 reaches the level event_value, 2 finishes the target quest event_value; the state is the device's in the app.
+            DomainModels.Actions[Promo + "actionFinishEvent"] = Act((server, args) =>
+            {
+                var device = PromoDevice(args["deviceId"]);
+                var state = PlayerStates.FirstOrDefault(p => Str(p["device_id"]) == device && Str(p["belong_app"]) == Str(args["apps"]));
+                if (state == null)
+                    PlayerStates.Add(state = new JObject { ["psr_id"] = (++playerStatesMade).ToString(), ["device_id"] = device,
+                        ["selbetia_user_id"] = Str(args["selbeTiaUserId"]), ["belong_app"] = Str(args["apps"]), ["level"] = "0", ["tutorial_finish"] = "0", ["extra_parameter"] = "{\"target_quest\":[]}", ["last_update"] = "0" });
+                var value = Str(args["event_value"]);
+                switch (Int(args["eventId"]))
+                {
+                    case 0: state["tutorial_finish"] = "1"; break;
+                    case 1: state["level"] = value; break;
+                    case 2:
+                        var extra = JObject.Parse(Str(state["extra_parameter"]));
+                        ((JArray)extra["target_quest"]).Add(value);
+                        state["extra_parameter"] = extra.ToString(Newtonsoft.Json.Formatting.None);
+                        break;
+                    default: return new JObject { ["success"] = "0" };
+                }
+                state["last_update"] = (++promoUpdates).ToString();
+                return new JObject { ["success"] = "1", ["player_state_record"] = Table(PlayerStates.Where(p => Str(p["device_id"]) == device && Int(p["last_update"]) > Int(args["psrLastUpdate"]))) };
+            }, "deviceId", "selbeTiaUserId", "apps", "eventId", "event_value", "psrLastUpdate", "isBeta");
+            DomainModels.Actions[Promo + "actionResetCrossPromoQuestForClient"] = Act((server, args) =>
+            {
+                var device = PromoDevice(args["deviceId"]);
+                var removed = QuestStates.RemoveAll(q => Str(q["device_id"]) == device) + PlayerStates.RemoveAll(p => Str(p["device_id"]) == device);
+                return new JObject { ["success"] = "1", ["removed"] = removed.ToString() };
+            }, "deviceId", "meScoialId", "isBeta");
 
             // Friend requests: a request is a notification to its receiver until confirmed or deleted.
             DomainModels.Actions[Friends + "actionAdd"] = Act((server, args) =>
             {
-                var id = (Notifications.Count + 1).ToString();
+                var id = (++notificationsMade).ToString();
                 Notifications.Add(new JObject { ["selbetia_notification_id"] = id, ["request_from_id"] = Str(args["request_from_id"]), ["request_to_id"] = Str(args["request_to_id"]), ["state"] = "requested" });
                 return new JObject { ["selbetia_notification_id"] = id };
             }, "request_from_id", "request_to_id");
@@ -460,13 +549,9 @@ namespace GameServerStandIn
                         (!string.IsNullOrEmpty(facebook) && facebook != "none" && (string)b["facebook_id"] == facebook)).Select(b => b.DeepClone()))) };
                 }
             };
-            GameServer.Routes["GET user_db_backup/"] = request =>
-            {
-                var server = GameServer.Current;
-                byte[] bytes = null;
-                server.WithState(() => server.Uploads.TryGetValue(request.Path, out bytes));
-                return bytes == null ? ServerResponse.NotFound(request.Path) : new ServerResponse { ContentType = "application/zip", Body = bytes };
-            };
+            GameServer.Routes["GET user_db_backup/"] = request => Upload(request, "application/zip");
+            GameServer.Routes["GET event/"] = request => Upload(request, "image/jpeg");
+            GameServerStandIn.Friends.Register();
         }
     }
 }

@@ -236,6 +236,30 @@ namespace Game.Tests
             return profile;
         }
 
+        /// <summary>Sends an action of one of the studio's social clients (classes internal to the game) with its handler.</summary>
+        static void Send(string client, string action, Delegate handler, params object[] args)
+        {
+            var service = Activator.CreateInstance(typeof(DataModel).Assembly.GetType("EvdaFen.WebService.SelbeTia." + client), true);
+            var types = args.Select(a => typeof(object)).Concat(new[] { handler.GetType() }).ToArray();
+            ((DataModelRequest)service.GetType().GetMethod(action, types).Invoke(service, args.Concat(new object[] { handler }).ToArray())).Commit();
+        }
+
+        static Hashtable Ask(string client, string action, params object[] args)
+        {
+            Hashtable answer = null;
+            Send(client, action, new DataModel.JsonResponseHandler((response, request) => answer = response.GetJsonData()), args);
+            WaitFor(() => answer != null);
+            return answer;
+        }
+
+        static DataMatrix FriendList(string client, object user)
+        {
+            DataMatrix rows = null;
+            Send(client, "FindGetFriendList", new DataModel.DataMatrixHandler((matrix, request) => rows = matrix), user);
+            WaitFor(() => rows != null);
+            return rows;
+        }
+
         static UserProfile MyProfile()
         {
             UserProfile me = null;
@@ -253,9 +277,9 @@ namespace Game.Tests
         }
 
         // Job 15: the own profile founds a club through the create panel (an empty name is refused
-        // there, before the service is asked), a second player finds it by name, asks to join, the
-        // leader accepts; the leader edits the club's name and description, lists the members, and
-        // the second player leaves.
+        // there, before the service is asked, and costs nothing; the club costs its price once), a
+        // second player finds it by name, asks to join, the leader accepts; the leader edits the
+        // club's name and description, lists the members, and the second player leaves.
         [Fact]
         public void ClubIsCreatedFoundJoinedEditedAndLeft()
         {
@@ -264,6 +288,7 @@ namespace Game.Tests
             Assert.Equal(me.user_id, DynamoDBService.MyUserProfile.user_id);
             Assert.Equal("none", me.club_id);
             userData.EarnGem(100);
+            int gems = userData.UserData.UserGem;
 
             var create = new ClubCreatePanelViewModel(userData);
             create.Init(new ClubCreatePanelViewModel.Params { FROM = "test" });
@@ -272,9 +297,12 @@ namespace Game.Tests
             WaitFor(() => Alerts.Count == 1);
             Assert.Equal("Please enter a club name.", Alerts[0].Content);
             Assert.Equal(0, Server.WithState(() => GameServerStandIn.Social.Clubs.Count(c => c["club_display_name"].ToString().Contains("Tea"))));
+            Assert.Equal(gems, userData.UserData.UserGem);
 
             create.CreateClubCommand.Execute("Tea Club");
             WaitFor(() => clubs.ClubStatus == ClubStatus.JOINNED && clubs.MyClubInfo.ClubDisplayName == "Tea Club");
+            WaitFor(() => Alerts.Count == 2);
+            Assert.Equal(gems - create.Gem, userData.UserData.UserGem);
             Assert.Equal("Leader", DynamoDBService.MyUserProfile.club_position);
             var club = clubs.MyClubInfo;
 
@@ -346,7 +374,8 @@ namespace Game.Tests
 
         // Job 17: the profile panel shows the own profile (from the local game, the name edited
         // through the social service), and another player's profile with the portfolio read from
-        // that player's latest cloud backup (their user.db: a ranked fashion contest entry).
+        // that player's latest cloud backup (their user.db: a ranked fashion contest entry, not the
+        // preferences database beside it).
         [Fact]
         public void OwnAndAnotherPlayersProfileWithPortfolio()
         {
@@ -367,18 +396,16 @@ namespace Game.Tests
             WaitFor(() => MyProfile().user_display_name == "Rose");
             Assert.Equal("Rose", DynamoDBService.MyUserProfile.user_display_name);
 
-            // The other player's device backed up a user.db that holds a ranked entry of the fashion contest.
+            // The other player's device backed up its user.db, which holds a ranked entry of the
+            // fashion contest, beside the preferences database: here this device's files, as the backup zips them.
             var contest = game.ContestService.ContestDictionary.Values.First(c => c.IsFashionContest);
-            string folder = Path.Combine(Path.GetTempPath(), "portfolio-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            new DatabaseManager().CreateUserDb(Path.Combine(folder, "user.db"));
-            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "user.db"), false))
-                db.Insert(new SellaZo.Models.DB.UserContest { ContestId = contest.ContestId, Ranking = 1, TotalUser = 40, SubmittedPath = "contest/1.jpg" });
-            System.IO.Compression.ZipFile.CreateFromDirectory(folder, folder + ".zip");
+            userData.Connection.Insert(new SellaZo.Models.DB.UserContest { ContestId = contest.ContestId, Ranking = 1, TotalUser = 40, SubmittedPath = "contest/1.jpg" });
+            Assert.True(File.Exists(StandardCloudBackupManager.PlayerPreferenceDBFileNamePath));
+            var zip = StandardCloudBackupManager.ZipBackup();
             var other = OtherPlayer("portfolio-device");
             Server.WithState(() =>
             {
-                Server.Uploads["user_db_backup/portfolio.zip"] = File.ReadAllBytes(folder + ".zip");
+                Server.Uploads["user_db_backup/portfolio.zip"] = File.ReadAllBytes(zip);
                 GameServerStandIn.Social.Backups.Add(new JObject { ["app"] = "42", ["device_unique_id"] = "portfolio-device", ["platform"] = "ggl", ["app_version"] = "1.4.2",
                     ["user_level"] = "9", ["backup_path"] = "portfolio.zip", ["facebook_id"] = string.Empty, ["upload_time"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") });
                 return 0;
@@ -402,8 +429,9 @@ namespace Game.Tests
 
         // Job 18: the device logs in (its profile is found by the device), links an account and
         // a new device that logs in with that account gets the same profile; a friend request is
-        // sent, confirmed and its notification deleted. (Progress goes up and back down as the cloud
-        // backup: SocialTests.BackupIsUploadedListedAndRestored.)
+        // sent, confirmed and its notification deleted; friends, mentorship and progress sync go
+        // through the studio's social clients. (Progress goes up and back down as the cloud backup:
+        // SocialTests.BackupIsUploadedListedAndRestored.)
         [Fact]
         public void DeviceLoginAccountTransferAndFriendRequest()
         {
@@ -438,10 +466,31 @@ namespace Game.Tests
             WaitFor(() => request()["state"].ToString() == "friends");
             notification.DelFriendNotification(to, int.Parse(request()["selbetia_notification_id"].ToString()));
             WaitFor(() => request() == null);
+
+            // The studio's social clients: a third player asks the friend, who accepts, and asks the
+            // account's player, found by the account's id, who declines; the third player's list
+            // shows the friend, who is then removed; the friend asks the third player to be their
+            // mentor, who accepts; the friend's progress is kept.
+            const string Friends = "SelbeTiaFriendSystemWebService", Mentors = "SelbeTiaMentorshipSystemWebService";
+            string third = OtherPlayer("third-device").user_id;
+            Assert.Equal("requested", Ask(Friends, "ActionAddFriend", third, to)["status"]);
+            Assert.Equal("accepted", Ask(Friends, "ActionAcceptFriend", third, to)["status"]);
+            Assert.Equal(me.user_id, Ask(Friends, "ActionAddFriendByFacebook", third, "account-" + me.user_id)["user_id"]);
+            Assert.Equal("1", Ask(Friends, "ActionDeclineFriend", third, from)["success"]);
+            var friend = FriendList(Friends, third).Single();
+            Assert.Equal(new[] { to.ToString(), "accepted" }, new[] { friend.GetValueAsString("selbetia_user_id"), friend.GetValueAsString("status") });
+            Assert.Equal("1", Ask(Friends, "ActionRemoveFriend", to, third)["success"]);
+            Assert.Empty(FriendList(Friends, third));
+            Assert.Equal("requested", Ask(Mentors, "ActionAddFriend", to, third)["status"]);
+            Assert.Equal("accepted", Ask(Mentors, "ActionAcceptFriend", to, third)["status"]);
+            var mentorship = FriendList(Mentors, third).Single();
+            Assert.Equal(new[] { third, to.ToString() }, new[] { mentorship.GetValueAsString("mentor_id"), mentorship.GetValueAsString("user_id") });
+            Assert.Equal("progress/" + to + ".zip", Ask("SelbeTiaProgressSyncWebService", "ActionUpdateProgress", to, "omg", "progress/" + to + ".zip")["source_path"]);
         }
 
         // Job 19 (loop events): an event and its schedule from the stand-in start; the device
-        // enters, scores in a challenge and the ranking shows it among the other entrants.
+        // enters, scores in a challenge, uploads its picture and the ranking shows it among the
+        // other entrants.
         [Fact]
         public void LoopEventStartsScoresAndRanks()
         {
@@ -474,11 +523,18 @@ namespace Game.Tests
             events.Challenge(walk, new Dictionary<string, object> { { "score", 50 }, { "win", 1 } }, (ok, r) => result = r);
             WaitFor(() => result != null);
             Assert.Equal("50", result["rank_score"]);
+            var picture = new byte[] { 0xFF, 0xD8, 7, 0xFF, 0xD9 };
+            bool? uploaded = null;
+            events.UploadChallengeImage(walk, picture, ok => uploaded = ok);
+            WaitFor(() => uploaded != null);
+            Assert.True(uploaded);
 
             List<RankingInfo> top = null;
             events.GetTopRankInfo(walk, 3, (ok, list) => top = list);
             WaitFor(() => top != null);
             Assert.Equal(new[] { "Bea", "Rose", "Ann" }, top.Select(r => r.UserName));
+            using (var client = new System.Net.Http.HttpClient())
+                Assert.Equal(picture, client.GetByteArrayAsync(top[1].PicPath).Result);
             int mine = 0, all = 0;
             events.CheckRating(walk, (ok, my, count) => { mine = my; all = count; });
             WaitFor(() => all != 0);
@@ -492,7 +548,8 @@ namespace Game.Tests
 
         // Job 19 (cross promotion): the stand-in promotes a second app with a quest of this app;
         // the cross promotion service takes the apps and quests in, lists the quest with its opening
-        // slides, and the game's cross promotion service puts them into the slideshows.
+        // slides, and the game's cross promotion service puts them into the slideshows; the quest is
+        // accepted, a level reached, and all reset.
         [Fact]
         public void CrossPromotionListsItsSlides()
         {
@@ -521,6 +578,28 @@ namespace Game.Tests
             promotion.CheckTargetQuestComeIn(game.QuestService);
             promotion.AddSlideToNormalSystem(quest, "opening");
             Assert.Equal(new[] { "Try the kitchen game!", "Reach level 5 there for gems." }, userData.GetSlideListBySlideshowId(OmgCrossPromoService.CrossPromoSlideShowId).Select(slide => slide.Content));
+
+            bool? accepted = null, finished = null;
+            crossPromo.AcceptQuest(11, ok => accepted = ok);
+            WaitFor(() => accepted != null);
+            Assert.True(accepted);
+            Assert.Equal("accepted", crossPromo.GetInitialQuestList().Single().QuestState);
+            crossPromo.FinishEvent(EvdaFen.SelbeTia.CrossPromoService.CrossPromoEventState.EVENT_LEVEL_UP, 5, ok => finished = ok);
+            WaitFor(() => finished != null);
+            Assert.True(finished);
+            using (var db = new SQLite.SQLiteConnection(StoragePath.Instance.GetSecureDocumentPath("selbetia.db"), false))
+                Assert.Equal(5, db.Table<SelbeTia.Models.DB.PlayerStateRecord>().Single().Level);
+            // Reset (a developer's tool), the device's states are gone here and at the stand-in: after
+            // the next start, listed again, the quest is not accepted.
+            bool reset = false, listed = false;
+            crossPromo.ResetCrossPromoQuest(() => reset = true);
+            WaitFor(() => reset);
+            joined = false;
+            crossPromo.Init(EvdaFen.SystemInfo.DeviceUniqueIdentifier, "com.shop.game", false, () => joined = true);
+            WaitFor(() => joined);
+            crossPromo.SetupFullQuestList(() => listed = true);
+            WaitFor(() => listed);
+            Assert.Equal("not_accepted", crossPromo.GetInitialQuestList().Single().QuestState);
         }
 
         // Club membership rules: names are unique (whatever the case), a member of a club cannot

@@ -32,10 +32,11 @@ namespace EvdaFen.UserService
         public static string PlayerPreferenceFileNamePath { get { return StoragePath.Instance.GetSecureDocumentPath("playerPrefs.txt"); } }
         public static string PlayerPreferenceDBFileNamePath { get { return StoragePath.Instance.GetSecureDocumentPath("playerPrefs.db"); } }
 
+        /// <summary>user.db and the preferences file; user.db is the only .db, as a profile reads each .db of a backup as the user database.</summary>
         static string[] BackupFiles()
         {
             var files = new ArrayList();
-            foreach (var path in new[] { StoragePath.Instance.GetSecureDocumentPath("user.db"), PlayerPreferenceFileNamePath, PlayerPreferenceDBFileNamePath })
+            foreach (var path in new[] { StoragePath.Instance.GetSecureDocumentPath("user.db"), PlayerPreferenceFileNamePath })
                 if (File.Exists(path))
                     files.Add(path);
             return (string[])files.ToArray(typeof(string));

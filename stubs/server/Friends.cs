@@ -1,0 +1,122 @@
+// Stand-in for the game's servers: the studio's friend system, mentorship and progress sync.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace GameServerStandIn
+{
+    public static class Friends
+    {
+        /// <summary>
+        /// Friend and mentorship pairs: id, from (who asked), to (who was asked; a mentorship's
+        /// mentor), status ("requested" until accepted, then "accepted").
+        /// </summary>
+        public static readonly List<JObject> Friendships = new List<JObject>();
+        public static readonly List<JObject> Mentorships = new List<JObject>();
+        /// <summary>Pairs asked for so far: a pair's id is never given again.</summary>
+        static int pairsAsked;
+        /// <summary>The progress each user keeps of each app: user_id, app, source_path, update_time.</summary>
+        public static readonly List<JObject> Progress = new List<JObject>();
+
+        const string FriendSystem = "EvdaFen_SelbeTia_SelbeTiaFriendSystem.";
+        const string Mentorship = "EvdaFen_SelbeTia_SelbeTiaMentorship.";
+
+        static DomainModels.Action Act(Func<GameServer, Dictionary<string, JToken>, JToken> answer, params string[] names)
+        {
+            return new DomainModels.Action { ArgumentNames = names, Answer = (server, args) => server.WithState(() => answer(server, args)) };
+        }
+
+        static string Str(JToken token) { return token == null || token.Type == JTokenType.Null ? string.Empty : token.ToString(); }
+
+        /// <summary>The pair of two users, whoever asked.</summary>
+        static JObject Pair(List<JObject> pairs, string a, string b)
+        {
+            return pairs.FirstOrDefault(p => (Str(p["from"]) == a && Str(p["to"]) == b) || (Str(p["from"]) == b && Str(p["to"]) == a));
+        }
+
+        /// <summary>A request from one user to another, unless the two already have one (or are one user).</summary>
+        static JObject Ask(List<JObject> pairs, string from, string to)
+        {
+            var pair = Pair(pairs, from, to);
+            if (from == to || from == string.Empty || to == string.Empty || pair != null)
+                return new JObject { ["success"] = "0", ["status"] = pair == null ? "none" : Str(pair["status"]) };
+            pair = new JObject { ["id"] = (++pairsAsked).ToString(), ["from"] = from, ["to"] = to, ["status"] = "requested" };
+            pairs.Add(pair);
+            return new JObject { ["success"] = "1", ["id"] = pair["id"], ["status"] = "requested" };
+        }
+
+        /// <summary>Accept makes the requested pair; decline ends a request, remove an accepted pair.</summary>
+        static DomainModels.Action Answer(List<JObject> pairs, string from, string to)
+        {
+            return Act((server, args) =>
+            {
+                var pair = Pair(pairs, Str(args["userA_id"]), Str(args["userB_id"]));
+                if (pair == null || Str(pair["status"]) != from) return new JObject { ["success"] = "0" };
+                if (to == null) pairs.Remove(pair); else pair["status"] = to;
+                return new JObject { ["success"] = "1", ["status"] = to ?? "none" };
+            }, "userA_id", "userB_id");
+        }
+
+        /// <summary>A find's answer as the client reads it: the column names, the rows (values as strings) and their count.</summary>
+        static JObject Found(string[] header, List<string[]> rows)
+        {
+            return new JObject { ["header"] = new JArray(header), ["data"] = new JArray(rows.Select(r => new JArray(r))), ["total"] = rows.Count };
+        }
+
+        public static void Register()
+        {
+            foreach (var pairs in new[] { Friendships, Mentorships })
+            {
+                var model = pairs == Friendships ? FriendSystem : Mentorship;
+                DomainModels.Actions[model + "actionAcceptFriend"] = Answer(pairs, "requested", "accepted");
+                DomainModels.Actions[model + "actionDeclineFriend"] = Answer(pairs, "requested", null);
+                DomainModels.Actions[model + "actionRemoveFriend"] = Answer(pairs, "accepted", null);
+                // The user asks the player whose profile holds the facebook id.
+                DomainModels.Actions[model + "actionAddFriendByFacebook"] = Act((server, args) =>
+                {
+                    var facebookId = Str(args["facebook_id"]);
+                    var profile = Social.Profiles.Values.FirstOrDefault(p => facebookId != string.Empty && facebookId != "none" && Str(p["facebook_id"]) == facebookId);
+                    if (profile == null) return new JObject { ["success"] = "0", ["status"] = "none" };
+                    var answer = Ask(pairs, Str(args["user_id"]), Str(profile["user_id"]));
+                    answer["user_id"] = profile["user_id"];
+                    return answer;
+                }, "user_id", "facebook_id");
+            }
+            DomainModels.Actions[FriendSystem + "actionAddFriend"] = Act((server, args) => Ask(Friendships, Str(args["userA_id"]), Str(args["userB_id"])), "userA_id", "userB_id");
+            // Friends of a user, asked or accepted: the other user of each pair, with the name of their profile.
+            DomainModels.Actions[FriendSystem + "findGetFriendList"] = Act((server, args) =>
+            {
+                var user = Str(args["user_id"]);
+                return Found(new[] { "selbetia_user_id", "username", "email", "status" }, Friendships.Where(p => Str(p["from"]) == user || Str(p["to"]) == user).Select(p =>
+                {
+                    var other = Str(p["from"]) == user ? Str(p["to"]) : Str(p["from"]);
+                    JObject profile;
+                    return new[] { other, Social.Profiles.TryGetValue(other, out profile) ? Str(profile["user_display_name"]) : string.Empty, string.Empty, Str(p["status"]) };
+                }).ToList());
+            }, "user_id");
+            // A user asks the one whose id they typed to be their mentor.
+            DomainModels.Actions[Mentorship + "actionAddFriend"] = Act((server, args) => Ask(Mentorships, Str(args["user_id"]), Str(args["user_input"])), "user_id", "user_input");
+            // The user's mentorships, as mentor or as the one who asked.
+            DomainModels.Actions[Mentorship + "findGetFriendList"] = Act((server, args) =>
+            {
+                var user = Str(args["user_id"]);
+                return Found(new[] { "mentorship_id", "mentor_id", "user_id", "status" }, Mentorships.Where(p => Str(p["from"]) == user || Str(p["to"]) == user)
+                    .Select(p => new[] { Str(p["id"]), Str(p["to"]), Str(p["from"]), Str(p["status"]) }).ToList());
+            }, "user_id");
+
+            // Progress sync: the newest progress (where it is kept) of a user's app replaces the one before.
+            DomainModels.Actions["EvdaFen_SelbeTia_SelbeTiaProgressSync.actionUpdateProgress"] = Act((server, args) =>
+            {
+                var user = Str(args["user_id"]);
+                var app = Str(args["app"]);
+                Progress.RemoveAll(p => Str(p["user_id"]) == user && Str(p["app"]) == app);
+                var progress = new JObject { ["user_id"] = user, ["app"] = app, ["source_path"] = Str(args["source_path"]), ["update_time"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
+                Progress.Add(progress);
+                var answer = (JObject)progress.DeepClone();
+                answer["success"] = "1";
+                return answer;
+            }, "user_id", "app", "source_path");
+        }
+    }
+}
