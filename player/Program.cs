@@ -374,9 +374,11 @@ namespace Player
             decorate.FurnitureGroups.CategoryCollectionView.transform.parent = Child<UIPanel>(decorate.FurnitureGroups.gameObject, "CategoryPanel").transform;
             decorate.FurnitureGroups.BrandCollectionView.transform.parent = Child<UIPanel>(decorate.FurnitureGroups.gameObject, "BrandPanel").transform;
             // Its three group toggles (furniture, walls and floors, displays), one radio group, tell the groups which was chosen.
+            // They are parts of the prefab (made as assets, so that they start, and report their first value, only in the copy on screen).
             foreach (string name in new[] { "ToggleFurniture", "ToggleWallFloor", "ToggleDisplays" })
             {
-                var toggle = Child<UIToggle>(decorate.FurnitureGroups.gameObject, name);
+                var toggle = Resources.Load<GameObject>(name).AddComponent<UIToggle>();
+                toggle.transform.parent = decorate.FurnitureGroups.transform;
                 toggle.group = 15;
                 toggle.value = name == "ToggleFurniture";
                 toggle.gameObject.AddComponent<AssetGroupToggle>();
@@ -388,6 +390,9 @@ namespace Player
             UnityEngine.Object.DestroyImmediate(decorate.BuildView.WrapContent.mGrid.gameObject);
             decorate.BuildView.WrapContent.mGrid = decorate.BuildView.WrapContent.gameObject.AddComponent<UIGrid>();
             decorate.BuildView.WrapContent.mGrid.arrangement = UIGrid.Arrangement.Horizontal;
+            // The build list's cells are the wrap content's items (on its grid), which it hands their elements as the list scrolls.
+            UnityEngine.Object.DestroyImmediate(decorate.BuildView.ElementCollectionView.Grid.gameObject);
+            decorate.BuildView.ElementCollectionView.Grid = decorate.BuildView.WrapContent.mGrid;
             foreach (UIToggle toggle in new[] { decorate.SortByRecentButton, decorate.SortByAreaButton, decorate.SortByCostButton, decorate.SortByLevelButton })
                 toggle.gameObject.AddComponent<SortButton>();
             // Its capacity list: a capacity cell (racks, tables) each.
@@ -435,6 +440,8 @@ namespace Player
             statusBar.DownloadProgress = null;
             // The store's packages: a package cell each.
             SetCellPrefab(Resources.Load<IapPanelView>("Views/UI/VIPIapPanelView").CollectionView, ((GameObject)Resources.Load("IapElementView")).GetComponent<IapElementView>());
+            // The boutiques map's list: a boutique cell each.
+            SetCellPrefab(Resources.Load<MultiBoutiquesPanelView>("Views/UI/MultiBoutiquesPanelView").BoutiqueCollectionView, ((GameObject)Resources.Load("MultiBoutiquesElementView")).GetComponent<MultiBoutiquesElementView>());
             // The VIP panel's lists: a level cell each, a bonus cell each.
             var vip = Resources.Load<VIPPanelView>("Views/UI/NewVIPPanelView");
             SetCellPrefab(vip.VIPLevelList, ((GameObject)Resources.Load("VIPLevelElementView")).GetComponent<VIPLevelElementView>());

@@ -67,7 +67,7 @@ namespace Game.Tests
                 Assert.Equal(8, c.Table<Task>().Count());
                 Assert.Equal(8, c.Table<Slide>().Count());
                 Assert.Equal(4, c.Table<VIPLevelConfig>().Count());
-                Assert.Equal(5, c.Table<LevelConfig>().Count());
+                Assert.Equal(12, c.Table<LevelConfig>().Count());
                 Assert.Equal(1, c.Table<Contest>().Count());
                 Assert.Equal(5, c.Table<BoutiqueDefaultFurniture>().Count());
 

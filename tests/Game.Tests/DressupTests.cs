@@ -79,7 +79,7 @@ namespace Game.Tests
             string output = BootTests.Play(data, Welcome
                 + "click MenuBarContainerPrefabB(Clone)/DecorateButton\nframes 60\nclick " + menu + "DecorateView/FurnitureGroups/ToggleFurniture\nframes 60\n"
                 + "click " + menu + "DecorateView/FurnitureGroups/CategoryPanel/CategoryCollectionView/Grid/ElementView 5/Button\nframes 60\n"
-                + "click " + menu + "DecorateView/BuildView/ElementCollectionView/Grid/DecorateElementView 0/FurnitureButton\nframes 60\n"
+                + "click " + menu + "DecorateView/BuildView/ScrollView/WrapContent/000/FurnitureButton\nframes 60\n"
                 + "click WorldOverlayCamera/FurnitureEditView(Clone)/BuyButton\nframes 90\ntapat 20 20\nframes 90\n"
                 + "click UINavigationController/ContentView/MainMenuView/SlotPanel/CollectionView/Grid/SlotElementView 0/AnimatedSlot/Button\nframes 30\n"
                 + mannequin + "frames 600\n" + mannequin + "frames 90\nclick " + cell + "AssetButton\nframes 40\nclick " + cell + "UnlockButton\nframes 300\n"

@@ -236,9 +236,10 @@ namespace Game.Tests
             Assert.Equal(21, tables.CurrentMaxCapacity);
             Assert.Equal("Capacity increased to 21", tables.ExpandBoutiqueCongratsMessage);
 
-            // The harbor boutique opens at level 5 for 50 gems.
-            service.EarnXp(2600);
-            Assert.Equal(5, service.UserData.UserLevel);
+            // The map opens at its unlock level, reached by XP through the content's levels; there
+            // the harbor boutique (from level 5) costs 50 gems.
+            service.EarnXp(Enumerable.Range(1, service.MapUnlockLevel - 1).Sum(level => service.GetLevelConfig(level).RequireXp));
+            Assert.Equal(service.MapUnlockLevel, service.UserData.UserLevel);
             service.EarnGem(50);
             int gems = service.UserData.UserGem;
             var map = new MultiBoutiquesPanelViewModel(service);

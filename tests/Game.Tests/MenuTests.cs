@@ -216,8 +216,8 @@ namespace Game.Tests
             Assert.Equal((500 + 800, 5 + 5), (user.UserData.UserCoin, user.UserData.UserGem));
             // At the last configured level the XP stays at its requirement.
             user.EarnXp(100000);
-            Assert.Equal((5, 3000), (user.UserData.UserLevel, user.UserData.UserXp));
-            Assert.Equal((5, 3000), (Saved().UserLevel, Saved().UserXp));
+            Assert.Equal((12, 25000), (user.UserData.UserLevel, user.UserData.UserXp));
+            Assert.Equal((12, 25000), (Saved().UserLevel, Saved().UserXp));
         }
 
         [Fact]
