@@ -59,8 +59,8 @@ namespace Game.Tests
             string path = BuildAppDb(Setup());
             using (var c = new SQLiteConnection(path, false))
             {
-                Assert.Equal(8, c.Table<Product>().Count());
-                Assert.Equal(11, c.Table<Item>().Count());
+                Assert.Equal(9, c.Table<Product>().Count());
+                Assert.Equal(12, c.Table<Item>().Count());
                 Assert.Equal(7, c.Table<Furniture>().Count());
                 Assert.Equal(9, c.Table<FurnitureColor>().Count());
                 Assert.Equal(5, c.Table<Quest>().Count());

@@ -140,7 +140,7 @@ namespace Game.Tests
             Assert.Equal("You Reached Level 2!", levelUp.TitleLabel.text);
             Assert.Equal(("500", "5"), (levelUp.CoinLabel.text, levelUp.GemLabel.text));
             Assert.Equal("Level 2: more customers!", levelUp.LevelUpMessageLabel.text);
-            Assert.Equal(3, levelUp.ViewModel.UnlockList.Count); // the products that unlock at level 2
+            Assert.Equal(4, levelUp.ViewModel.UnlockList.Count); // the products that unlock at level 2
             Assert.True(NGUIHost.Click(levelUp.CollectButton.gameObject));
             Assert.Null(Shown<LevelUpPanelView>());
 
