@@ -10,11 +10,13 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        // A stable id for this machine and user (the engine gives one a device).
+        // The device's id: the setting GAME_DEVICE_ID when given, else a stable id for this machine and user (the engine gives one a device).
         public static string deviceUniqueIdentifier
         {
             get
             {
+                if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_DEVICE_ID")))
+                    return Environment.GetEnvironmentVariable("GAME_DEVICE_ID");
                 using (var sha = System.Security.Cryptography.SHA1.Create())
                     return BitConverter.ToString(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName))).Replace("-", "").ToLowerInvariant();
             }

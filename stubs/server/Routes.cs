@@ -17,7 +17,7 @@ namespace GameServerStandIn
             GameServer.Routes["POST request-unity.php"] = ProtocolBatch;
             GameServer.Routes["GET bundles/"] = BundleFile;
             GameServer.Routes["GET share/"] = SharedImage;
-            GameServer.Routes["GET contest/"] = SharedImage;
+            GameServer.Routes["GET contest/"] = Contests.Picture;
             GameServer.Routes["GET connection_testing.txt"] = r => ServerResponse.Text("1", "text/plain");
             GameServer.Routes["GET geo/json"] = r => ServerResponse.Text(new JObject { ["countryCode"] = GameServer.Current.CountryCode }.ToString(Formatting.None));
             GameServer.Routes["POST ortc/send"] = OrtcSend;
@@ -111,7 +111,7 @@ namespace GameServerStandIn
         /// A file, or its rest from the offset of a "Range: bytes=N-" request (206; 416 when N is
         /// past the end), as the downloader resumes a partial file.
         /// </summary>
-        private static ServerResponse FileAnswer(ServerRequest request, byte[] bytes)
+        internal static ServerResponse FileAnswer(ServerRequest request, byte[] bytes)
         {
             string range;
             long from;

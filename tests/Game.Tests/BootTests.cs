@@ -25,6 +25,7 @@ namespace Game.Tests
             };
             start.Environment["GAME_DATA_DIR"] = data;
             start.Environment["GAME_SERVER_BUNDLES"] = Directory.CreateDirectory(Path.Combine(data, "bundles")).FullName;
+            start.Environment["GAME_SERVER_DATA"] = Path.Combine(data, "server");
             start.Environment["GAME_SERVER_URL"] = server ?? TestServer.FreeUrl();
             start.Environment.Remove("GAME_ASSETS_DIR");
             using (var player = Process.Start(start))

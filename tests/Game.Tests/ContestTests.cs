@@ -45,15 +45,22 @@ namespace Game.Tests
             return answer;
         }
 
+        /// <summary>The server stand-in's clock set to the given time (its setting, read on each call).</summary>
+        internal static void ServerClockAt(int time)
+        {
+            Environment.SetEnvironmentVariable("GAME_SERVER_CLOCK", (time - (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds()).ToString());
+        }
+
         /// <summary>
         /// What the start sets up for the contest job: app.db from the CSVs, user.db, the services
-        /// of GameController.Init and a tested connection; the server stand-in holds no contest entries.
+        /// of GameController.Init and a tested connection; the server stand-in keeps its contest
+        /// entries in a new folder.
         /// </summary>
         internal static GameController Boot(out UserDataService userData, out DatabaseManager db)
         {
-            Server.WithState(() => { Contests.Entries.Clear(); Contests.Votes.Clear(); Contests.Finished.Clear(); return 0; });
             string data = Path.Combine(Path.GetTempPath(), "contest-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
+            Server.WithState(() => { Environment.SetEnvironmentVariable("GAME_SERVER_DATA", Path.Combine(data, "server")); return 0; });
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
             Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", TestAssets.Dir());
             StoragePath.Instantiate();
@@ -98,16 +105,15 @@ namespace Game.Tests
             HttpRequest.Init();
             WaitFor(() => HttpRequest.IsInternetConnectionTested && HttpRequest.IsInternetConnectionAvailable);
             // The server's clock a day into the contest's entry, whatever the calendar says.
-            int start = game.ContestService.ContestDictionary.Values.Single().StartTimestamp;
-            Server.WithState(() => Contests.ClockAhead = start + 86400 - (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+            ServerClockAt(game.ContestService.ContestDictionary.Values.Single().StartTimestamp + 86400);
             return game;
         }
 
         // Job 13 through ContestService as the game joins it (app.db from the CSVs, user.db, the
         // services of GameController.Init): the current contest's requirement (two Basic Line items
         // worn) blocks entry until the outfit meets it; the player enters, votes on two others'
-        // entries, and once the contest has finished syncs, gets the results and collects the
-        // rewards into user.db, once.
+        // entries once the server's clock has passed the entry's end, and once it has passed the
+        // voting's too syncs, gets the results and collects the rewards into user.db, once.
         [Fact]
         public void PlayerEntersVotesAndCollectsTheRewardOnce()
         {
@@ -146,7 +152,9 @@ namespace Game.Tests
             Assert.Equal(keys - contest.ReqKey, userData.UserData.UserKey);
             int mine = contests.GetUserContest(contest.ContestId).ServerRecordId;
 
-            // The player votes on the pair offered, the others' entries with their pictures.
+            // An hour after the entry closed the player votes on the pair offered, the others'
+            // entries with their pictures.
+            ServerClockAt(contest.EndTimestamp + 3600);
             int first = 0, second = 0;
             byte[] picture = null;
             contests.GetVotingList(contest, (id1, raw1, id2, raw2) => { first = id1; second = id2; picture = raw1; }, code => first = -1, final => { }, false, false);
@@ -160,8 +168,9 @@ namespace Game.Tests
             Call((ws, h) => ws.ActionVote(contest.ContestId, "dev-x", x, mine, y, "Android", "evdafen", 0, 0, h));
             Call((ws, h) => ws.ActionVote(contest.ContestId, "dev-y", y, mine, x, "Android", "evdafen", 0, 0, h));
 
-            // The contest ends: the sync lists it finished, the results rank the player first.
-            Server.WithState(() => { Contests.Finish(contest.ContestId); return 0; });
+            // The voting ends (48 hours after the entry): the sync lists it finished, the results
+            // rank the player first.
+            ServerClockAt(contest.EndTimestamp + 48 * 3600);
             done = null;
             contests.InitUpdate((ok, code) => done = ok);
             WaitFor(() => done != null);
@@ -244,10 +253,6 @@ namespace Game.Tests
             new StatusBarViewModel(game.MainMenuViewModel);
             var states = new List<ChangeStateBaseParameter>();
             var token = Mvx.Resolve<IMvxMessenger>().Subscribe<ChangeStateMessage>(m => states.Add(m.Param));
-            // The contest's moodboard, where its bundle download leaves it.
-            string moodboard = StoragePath.Instance.GetStreamingAssetsPath(contest.MoodboardPath);
-            Directory.CreateDirectory(Path.GetDirectoryName(moodboard));
-            File.WriteAllBytes(moodboard, new Texture2D(4, 4).EncodeToPNG());
             var screen = new ContestViewModel(userData);
             screen.Init();
 
@@ -291,7 +296,7 @@ namespace Game.Tests
             Func<string, int> other = device => int.Parse((string)((Hashtable)Call((ws, h) => ws.ActionSubmitContest(contest.ContestId, device, 0,
                 Convert.ToBase64String(new Texture2D(8, 8).EncodeToJPG()), "Android", "evdafen", 0, "{\"json\":[],\"solvavo\":[Tops_1002],\"gem\":0,\"coin\":0}", h))["data"])["server_record_id"]);
             int x = other("dev-x"), y = other("dev-y");
-            Server.WithState(() => Contests.ClockAhead = contest.EndTimestamp - (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600);
+            ServerClockAt(contest.EndTimestamp + 3600);
             screen.OnEnter();
             WaitFor(() => screen.State == ContestViewModel.ContestViewState.MainMenu);
             Assert.Equal(ContestViewModel.MainMenuTag.Vote, screen.MainTag);
@@ -327,8 +332,8 @@ namespace Game.Tests
                 Call((ws, h) => ws.ActionVote(contest.ContestId, "dev-y", y, mine, x, "Android", "evdafen", 0, 0, h));
             }
 
-            // The contest finishes: the results show the player's entry as the winner.
-            Server.WithState(() => { Contests.Finish(contest.ContestId); return 0; });
+            // The voting ends: the results show the player's entry as the winner.
+            ServerClockAt(contest.EndTimestamp + 48 * 3600);
             screen.OnEnter();
             WaitFor(() => screen.State == ContestViewModel.ContestViewState.MainMenu);
             Assert.Equal("Available Soon", alerts.Tap());

@@ -287,7 +287,7 @@ namespace Game.Tests
                 chat.Disconnect();
                 clubs.ClubStatus = ClubStatus.DISCONNECTED;
                 // The contest boot set the server's clock into the contest; it goes back.
-                TestServer.Instance.WithState(() => GameServerStandIn.Contests.ClockAhead = 0);
+                System.Environment.SetEnvironmentVariable("GAME_SERVER_CLOCK", null);
             }
         }
 

@@ -20,9 +20,11 @@ namespace Game.Tests
 
         static GameServer Start()
         {
-            // bundles of this checkout's tests only: other checkouts' test runs on the machine fill the default folder too
+            // bundles and contest entries of this checkout's tests only: other checkouts' test runs on the machine fill the default folders too
             if (Environment.GetEnvironmentVariable("GAME_SERVER_BUNDLES") == null)
                 Environment.SetEnvironmentVariable("GAME_SERVER_BUNDLES", Path.Combine(AppContext.BaseDirectory, "game-server-bundles"));
+            if (Environment.GetEnvironmentVariable("GAME_SERVER_DATA") == null)
+                Environment.SetEnvironmentVariable("GAME_SERVER_DATA", Path.Combine(AppContext.BaseDirectory, "game-server-data"));
             if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
             {
                 Environment.SetEnvironmentVariable("GAME_SERVER_URL", FreeUrl());
