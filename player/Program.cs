@@ -208,7 +208,14 @@ namespace Player
                 go.GetComponent<WallpaperController>().BoutiqueIndexer = boutique.GetComponent<BoutiqueIndexer>();
                 go.GetComponent<WallpaperController>().CullingMask = 1 << wallLayer;
             });
-            NewObject("CloseUpCameraController", "CloseUpCameraController", "Untagged", go => go.GetComponent<CloseUpCameraController>().Camera = Child<Camera>(go, "Camera"));
+            // The close-up camera and the stage that a product shown in close-up turns on.
+            NewObject("CloseUpCameraController", "CloseUpCameraController", "Untagged", go =>
+            {
+                var closeUp = go.GetComponent<CloseUpCameraController>();
+                closeUp.Camera = Child<Camera>(go, "Camera");
+                closeUp.Stage = new GameObject("Stage");
+                closeUp.Stage.transform.parent = go.transform;
+            });
             NewObject("GameController", "GameController", "Untagged", go =>
             {
                 var controller = go.GetComponent<GameController>();

@@ -118,6 +118,14 @@ namespace Game.Tests
             Assert.Equal(SlotState.IsFilled, first.SlotState);
             Assert.Equal(product.OrderTime, service.GetSlotRemainingTime(first));
 
+            // The order view shows the product in close-up: its item's shipped art spawned on the stage.
+            var closeUp = new GameObject("CloseUpCameraController").AddComponent<CloseUpCameraController>();
+            closeUp.Camera = new GameObject("Camera").AddComponent<Camera>();
+            closeUp.Stage = new GameObject("Stage");
+            new GameObject("SpawnPool (Baked)").AddComponent<PathologicalGames.SpawnPool>();
+            new CloseUpCameraService(service, new GameObject("AssetSolvavoService").AddComponent<AssetSolvavoService>()).ShowAsset(product);
+            Assert.Equal(1, closeUp.Stage.transform.childCount);
+
             service.GameTick(1000f + product.OrderTime - 1);
             service.UpdateSlotState(first);
             Assert.Equal(SlotState.IsFilled, first.SlotState);
