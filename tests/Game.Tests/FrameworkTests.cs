@@ -40,8 +40,24 @@ namespace Game.Tests
             EngineHost.Reset();
         }
 
+        /// <summary>A list's source that counts the selections its collection view reports to it.</summary>
+        class CountingSource : MvxCollectionViewSource
+        {
+            public int Selections;
+
+            public CountingSource(UICollectionView collectionView) : base(collectionView)
+            {
+            }
+
+            public override void ItemSelected(UICollectionView collectionView, IndexPath indexPath)
+            {
+                Selections++;
+                base.ItemSelected(collectionView, indexPath);
+            }
+        }
+
         [Fact]
-        public void CollectionViewShowsOneCellPerItemAndRefillsWhenTheListChanges()
+        public void CollectionViewShowsOneCellPerItemRefillsWhenTheListChangesAndReportsATapOnce()
         {
             var template = new GameObject("ItemCell");
             template.AddComponent<MvxCollectionViewCell>();
@@ -49,11 +65,16 @@ namespace Game.Tests
             collectionView.CellPrefab = template.GetComponent<UICollectionViewCell>();
 
             var items = new ObservableCollection<string> { "coat", "hat", "shoes" };
-            var source = new MvxCollectionViewSource(collectionView);
+            var source = new CountingSource(collectionView);
             collectionView.Source = source;
             source.ItemsSource = items;
 
             Assert.Equal(new[] { "coat", "hat", "shoes" }, Contexts(collectionView));
+
+            // A tapped cell's item becomes the selected item; the list hears of the tap once.
+            collectionView.SelectItem(new IndexPath { Index = 1, Row = 1 }, true, Vector2.zero, true);
+            Assert.Equal("hat", source.SelectedItem);
+            Assert.Equal(1, source.Selections);
 
             items.Add("scarf");
             items.RemoveAt(0);

@@ -49,8 +49,9 @@ namespace Cirrious.MvvmCross.Binding.Unity.Views
         }
 
         /// <summary>
-        /// An item selected from the bound side selects its cell, as a tap would; null clears the
-        /// selection.
+        /// An item selected from the bound side selects its cell, as a tap would, unless the cell is
+        /// selected already (the tap or the delegate's own selection that set the item): the
+        /// delegate hears of each selection once. Null clears the selection.
         /// </summary>
         private void SelectCellOf(object item)
         {
@@ -64,8 +65,9 @@ namespace Cirrious.MvvmCross.Binding.Unity.Views
             }
             var list = _itemsSource as IList;
             var index = list != null ? list.IndexOf(item) : -1;
-            if (index >= 0)
-                _collectionView.SelectItem(new IndexPath { Index = index, Row = index }, true, UnityEngine.Vector2.zero, true);
+            var indexPath = new IndexPath { Index = index, Row = index };
+            if (index >= 0 && Array.IndexOf(_collectionView.IndexPathsForSelectedItems, indexPath) < 0)
+                _collectionView.SelectItem(indexPath, true, UnityEngine.Vector2.zero, true);
         }
 
         public virtual IEnumerable ItemsSource
