@@ -209,7 +209,8 @@ namespace Game.Tests
         /// <summary>
         /// Job 9, the customer's rules through the game's customer model on the boutique's
         /// furniture: a stocked shelf is interesting, so the customer examines it and picks its
-        /// product up; carrying it she goes to try it on; having decided to buy she pays at a
+        /// product up; carrying it she goes to try it on, where the try action plays the product
+        /// behaviour's try sequence; having decided to buy she pays at a
         /// register: coins rise by the product's price and the shelf loses one piece; with nothing
         /// left to buy or see she leaves.
         /// </summary>
@@ -236,6 +237,7 @@ namespace Game.Tests
             game.FurnitureService.AddProduct(rack, product);
 
             var body = new GameObject("customer");
+            body.AddComponent<EvdaFen.Solvavo.CharacterComponent>().gameObject.AddComponent<EquipmentController>();
             var ai = new AI { Body = body };
             var customer = new CustomerAIModel();
             ai.AddCustomElement(customer);
@@ -249,6 +251,9 @@ namespace Game.Tests
             Assert.Equal(CustomerAIModel.Behaviour.TRY, customer.GetBehaviour(body.transform));
             FurnitureView fitting = customer.FindTryingFurniture();
             Assert.Equal(service.GetTryingFurnitureTypeId(product), (int)fitting.FurnitureTypeId);
+            var trying = new AnimateTryingAction();
+            trying.Start(ai);
+            Assert.Equal(RAIN.Action.RAINAction.ActionResult.RUNNING, trying.Execute(ai));
             // She buys what she tried on with the code's chance (0.8): a seed whose first draw buys.
             UnityEngine.Random.seed = 1;
             Assert.True(UnityEngine.Random.value < 0.8f);
