@@ -572,18 +572,22 @@ namespace Player
             return o;
         }
 
+        /// <summary>The active object at PATH, under the first active root of its first name through which the whole path resolves.</summary>
         static GameObject Find(string path)
         {
             string[] names = path.Split('/');
-            GameObject go = EngineHost.RootObjects.FirstOrDefault(g => g.name == names[0] && g.activeInHierarchy);
-            for (int i = 1; go != null && i < names.Length; i++)
+            foreach (GameObject root in EngineHost.RootObjects.Where(g => g.name == names[0] && g.activeInHierarchy).ToArray())
             {
-                Transform child = Enumerable.Range(0, go.transform.childCount).Select(go.transform.GetChild)
-                    .FirstOrDefault(t => t.name == names[i] && t.gameObject.activeInHierarchy);
-                go = child == null ? null : child.gameObject;
+                GameObject go = root;
+                for (int i = 1; go != null && i < names.Length; i++)
+                {
+                    Transform child = Enumerable.Range(0, go.transform.childCount).Select(go.transform.GetChild)
+                        .FirstOrDefault(t => t.name == names[i] && t.gameObject.activeInHierarchy);
+                    go = child == null ? null : child.gameObject;
+                }
+                if (go != null) return go;
             }
-            if (go == null) throw new ArgumentException("no active object at " + path);
-            return go;
+            throw new ArgumentException("no active object at " + path);
         }
 
         /// <summary>
