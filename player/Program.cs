@@ -446,6 +446,8 @@ namespace Player
             var vip = Resources.Load<VIPPanelView>("Views/UI/NewVIPPanelView");
             SetCellPrefab(vip.VIPLevelList, ((GameObject)Resources.Load("VIPLevelElementView")).GetComponent<VIPLevelElementView>());
             SetCellPrefab(vip.VIPBonusList, ((GameObject)Resources.Load("VIPBonusElementView")).GetComponent<VIPBonusElementView>());
+            // The daily special panel's items: a daily special cell each.
+            SetCellPrefab(Resources.Load<DailySpecialPanelView>("Views/UI/DailySpecialPanelView").CollectionView, ((GameObject)Resources.Load("DailySpecialElementView")).GetComponent<DailySpecialElementView>());
             // The mystery panel's lists (boxes, sets, a set's contents) have their cells; its tabs are toggle
             // items, each with the container of its list: BOX and COLLECTION with their buttons, and a set's
             // contents (COLLECTION_CONTENT, which the panel turns to itself) with its back button.
