@@ -209,7 +209,14 @@ namespace Player
                 go.GetComponent<WallpaperController>().BoutiqueIndexer = boutique.GetComponent<BoutiqueIndexer>();
                 go.GetComponent<WallpaperController>().CullingMask = 1 << wallLayer;
             });
-            NewObject("CloseUpCameraController", "CloseUpCameraController", "Untagged", go => go.GetComponent<CloseUpCameraController>().Camera = Child<Camera>(go, "Camera"));
+            // The close-up camera and the stage that a product shown in close-up turns on.
+            NewObject("CloseUpCameraController", "CloseUpCameraController", "Untagged", go =>
+            {
+                var closeUp = go.GetComponent<CloseUpCameraController>();
+                closeUp.Camera = Child<Camera>(go, "Camera");
+                closeUp.Stage = new GameObject("Stage");
+                closeUp.Stage.transform.parent = go.transform;
+            });
             NewObject("GameController", "GameController", "Untagged", go =>
             {
                 var controller = go.GetComponent<GameController>();
@@ -447,6 +454,8 @@ namespace Player
             var vip = Resources.Load<VIPPanelView>("Views/UI/NewVIPPanelView");
             SetCellPrefab(vip.VIPLevelList, ((GameObject)Resources.Load("VIPLevelElementView")).GetComponent<VIPLevelElementView>());
             SetCellPrefab(vip.VIPBonusList, ((GameObject)Resources.Load("VIPBonusElementView")).GetComponent<VIPBonusElementView>());
+            // The daily special panel's items: a daily special cell each.
+            SetCellPrefab(Resources.Load<DailySpecialPanelView>("Views/UI/DailySpecialPanelView").CollectionView, ((GameObject)Resources.Load("DailySpecialElementView")).GetComponent<DailySpecialElementView>());
             // The mystery panel's lists (boxes, sets, a set's contents) have their cells; its tabs are toggle
             // items, each with the container of its list: BOX and COLLECTION with their buttons, and a set's
             // contents (COLLECTION_CONTENT, which the panel turns to itself) with its back button.
@@ -573,18 +582,22 @@ namespace Player
             return o;
         }
 
+        /// <summary>The active object at PATH, under the first active root of its first name through which the whole path resolves.</summary>
         static GameObject Find(string path)
         {
             string[] names = path.Split('/');
-            GameObject go = EngineHost.RootObjects.FirstOrDefault(g => g.name == names[0] && g.activeInHierarchy);
-            for (int i = 1; go != null && i < names.Length; i++)
+            foreach (GameObject root in EngineHost.RootObjects.Where(g => g.name == names[0] && g.activeInHierarchy).ToArray())
             {
-                Transform child = Enumerable.Range(0, go.transform.childCount).Select(go.transform.GetChild)
-                    .FirstOrDefault(t => t.name == names[i] && t.gameObject.activeInHierarchy);
-                go = child == null ? null : child.gameObject;
+                GameObject go = root;
+                for (int i = 1; go != null && i < names.Length; i++)
+                {
+                    Transform child = Enumerable.Range(0, go.transform.childCount).Select(go.transform.GetChild)
+                        .FirstOrDefault(t => t.name == names[i] && t.gameObject.activeInHierarchy);
+                    go = child == null ? null : child.gameObject;
+                }
+                if (go != null) return go;
             }
-            if (go == null) throw new ArgumentException("no active object at " + path);
-            return go;
+            throw new ArgumentException("no active object at " + path);
         }
 
         /// <summary>

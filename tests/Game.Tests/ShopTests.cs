@@ -118,6 +118,14 @@ namespace Game.Tests
             Assert.Equal(SlotState.IsFilled, first.SlotState);
             Assert.Equal(product.OrderTime, service.GetSlotRemainingTime(first));
 
+            // The order view shows the product in close-up: its item's shipped art spawned on the stage.
+            var closeUp = new GameObject("CloseUpCameraController").AddComponent<CloseUpCameraController>();
+            closeUp.Camera = new GameObject("Camera").AddComponent<Camera>();
+            closeUp.Stage = new GameObject("Stage");
+            new GameObject("SpawnPool (Baked)").AddComponent<PathologicalGames.SpawnPool>();
+            new CloseUpCameraService(service, new GameObject("AssetSolvavoService").AddComponent<AssetSolvavoService>()).ShowAsset(product);
+            Assert.Equal(1, closeUp.Stage.transform.childCount);
+
             service.GameTick(1000f + product.OrderTime - 1);
             service.UpdateSlotState(first);
             Assert.Equal(SlotState.IsFilled, first.SlotState);
@@ -201,7 +209,8 @@ namespace Game.Tests
         /// <summary>
         /// Job 9, the customer's rules through the game's customer model on the boutique's
         /// furniture: a stocked shelf is interesting, so the customer examines it and picks its
-        /// product up; carrying it she goes to try it on; having decided to buy she pays at a
+        /// product up; carrying it she goes to try it on, where the try action plays the product
+        /// behaviour's try sequence; having decided to buy she pays at a
         /// register: coins rise by the product's price and the shelf loses one piece; with nothing
         /// left to buy or see she leaves.
         /// </summary>
@@ -228,6 +237,7 @@ namespace Game.Tests
             game.FurnitureService.AddProduct(rack, product);
 
             var body = new GameObject("customer");
+            body.AddComponent<EvdaFen.Solvavo.CharacterComponent>().gameObject.AddComponent<EquipmentController>();
             var ai = new AI { Body = body };
             var customer = new CustomerAIModel();
             ai.AddCustomElement(customer);
@@ -241,6 +251,9 @@ namespace Game.Tests
             Assert.Equal(CustomerAIModel.Behaviour.TRY, customer.GetBehaviour(body.transform));
             FurnitureView fitting = customer.FindTryingFurniture();
             Assert.Equal(service.GetTryingFurnitureTypeId(product), (int)fitting.FurnitureTypeId);
+            var trying = new AnimateTryingAction();
+            trying.Start(ai);
+            Assert.Equal(RAIN.Action.RAINAction.ActionResult.RUNNING, trying.Execute(ai));
             // She buys what she tried on with the code's chance (0.8): a seed whose first draw buys.
             UnityEngine.Random.seed = 1;
             Assert.True(UnityEngine.Random.value < 0.8f);
