@@ -52,7 +52,7 @@ namespace GameServerStandIn
             return new DomainModels.Action { ArgumentNames = names, Answer = (server, args) => server.WithState(() =>
             {
                 var file = Path.Combine(Folder, "contests.json");
-                schedule = Schedule();
+                schedule = schedule ?? Schedule();
                 store = File.Exists(file) ? JsonConvert.DeserializeObject<Store>(File.ReadAllText(file)) : new Store();
                 var result = answer(server, args);
                 Directory.CreateDirectory(Folder);

@@ -22,17 +22,10 @@ namespace GameServerStandIn
         const string FriendSystem = "EvdaFen_SelbeTia_SelbeTiaFriendSystem.";
         const string Mentorship = "EvdaFen_SelbeTia_SelbeTiaMentorship.";
 
-        static DomainModels.Action Act(Func<GameServer, Dictionary<string, JToken>, JToken> answer, params string[] names)
-        {
-            return new DomainModels.Action { ArgumentNames = names, Answer = (server, args) => server.WithState(() => answer(server, args)) };
-        }
-
-        static string Str(JToken token) { return token == null || token.Type == JTokenType.Null ? string.Empty : token.ToString(); }
-
         /// <summary>The pair of two users, whoever asked.</summary>
         static JObject Pair(List<JObject> pairs, string a, string b)
         {
-            return pairs.FirstOrDefault(p => (Str(p["from"]) == a && Str(p["to"]) == b) || (Str(p["from"]) == b && Str(p["to"]) == a));
+            return pairs.FirstOrDefault(p => (Social.Str(p["from"]) == a && Social.Str(p["to"]) == b) || (Social.Str(p["from"]) == b && Social.Str(p["to"]) == a));
         }
 
         /// <summary>A request from one user to another, unless the two already have one (or are one user).</summary>
@@ -40,7 +33,7 @@ namespace GameServerStandIn
         {
             var pair = Pair(pairs, from, to);
             if (from == to || from == string.Empty || to == string.Empty || pair != null)
-                return new JObject { ["success"] = "0", ["status"] = pair == null ? "none" : Str(pair["status"]) };
+                return new JObject { ["success"] = "0", ["status"] = pair == null ? "none" : Social.Str(pair["status"]) };
             pair = new JObject { ["id"] = (++pairsAsked).ToString(), ["from"] = from, ["to"] = to, ["status"] = "requested" };
             pairs.Add(pair);
             return new JObject { ["success"] = "1", ["id"] = pair["id"], ["status"] = "requested" };
@@ -49,10 +42,10 @@ namespace GameServerStandIn
         /// <summary>Accept makes the requested pair; decline ends a request, remove an accepted pair.</summary>
         static DomainModels.Action Answer(List<JObject> pairs, string from, string to)
         {
-            return Act((server, args) =>
+            return Social.Act((server, args) =>
             {
-                var pair = Pair(pairs, Str(args["userA_id"]), Str(args["userB_id"]));
-                if (pair == null || Str(pair["status"]) != from) return new JObject { ["success"] = "0" };
+                var pair = Pair(pairs, Social.Str(args["userA_id"]), Social.Str(args["userB_id"]));
+                if (pair == null || Social.Str(pair["status"]) != from) return new JObject { ["success"] = "0" };
                 if (to == null) pairs.Remove(pair); else pair["status"] = to;
                 return new JObject { ["success"] = "1", ["status"] = to ?? "none" };
             }, "userA_id", "userB_id");
@@ -73,45 +66,45 @@ namespace GameServerStandIn
                 DomainModels.Actions[model + "actionDeclineFriend"] = Answer(pairs, "requested", null);
                 DomainModels.Actions[model + "actionRemoveFriend"] = Answer(pairs, "accepted", null);
                 // The user asks the player whose profile holds the facebook id.
-                DomainModels.Actions[model + "actionAddFriendByFacebook"] = Act((server, args) =>
+                DomainModels.Actions[model + "actionAddFriendByFacebook"] = Social.Act((server, args) =>
                 {
-                    var facebookId = Str(args["facebook_id"]);
-                    var profile = Social.Profiles.Values.FirstOrDefault(p => facebookId != string.Empty && facebookId != "none" && Str(p["facebook_id"]) == facebookId);
+                    var facebookId = Social.Str(args["facebook_id"]);
+                    var profile = Social.Profiles.Values.FirstOrDefault(p => facebookId != string.Empty && facebookId != "none" && Social.Str(p["facebook_id"]) == facebookId);
                     if (profile == null) return new JObject { ["success"] = "0", ["status"] = "none" };
-                    var answer = Ask(pairs, Str(args["user_id"]), Str(profile["user_id"]));
+                    var answer = Ask(pairs, Social.Str(args["user_id"]), Social.Str(profile["user_id"]));
                     answer["user_id"] = profile["user_id"];
                     return answer;
                 }, "user_id", "facebook_id");
             }
-            DomainModels.Actions[FriendSystem + "actionAddFriend"] = Act((server, args) => Ask(Friendships, Str(args["userA_id"]), Str(args["userB_id"])), "userA_id", "userB_id");
+            DomainModels.Actions[FriendSystem + "actionAddFriend"] = Social.Act((server, args) => Ask(Friendships, Social.Str(args["userA_id"]), Social.Str(args["userB_id"])), "userA_id", "userB_id");
             // Friends of a user, asked or accepted: the other user of each pair, with the name of their profile.
-            DomainModels.Actions[FriendSystem + "findGetFriendList"] = Act((server, args) =>
+            DomainModels.Actions[FriendSystem + "findGetFriendList"] = Social.Act((server, args) =>
             {
-                var user = Str(args["user_id"]);
-                return Found(new[] { "selbetia_user_id", "username", "email", "status" }, Friendships.Where(p => Str(p["from"]) == user || Str(p["to"]) == user).Select(p =>
+                var user = Social.Str(args["user_id"]);
+                return Found(new[] { "selbetia_user_id", "username", "email", "status" }, Friendships.Where(p => Social.Str(p["from"]) == user || Social.Str(p["to"]) == user).Select(p =>
                 {
-                    var other = Str(p["from"]) == user ? Str(p["to"]) : Str(p["from"]);
+                    var other = Social.Str(p["from"]) == user ? Social.Str(p["to"]) : Social.Str(p["from"]);
                     JObject profile;
-                    return new[] { other, Social.Profiles.TryGetValue(other, out profile) ? Str(profile["user_display_name"]) : string.Empty, string.Empty, Str(p["status"]) };
+                    return new[] { other, Social.Profiles.TryGetValue(other, out profile) ? Social.Str(profile["user_display_name"]) : string.Empty, string.Empty, Social.Str(p["status"]) };
                 }).ToList());
             }, "user_id");
             // A user asks the one whose id they typed to be their mentor.
-            DomainModels.Actions[Mentorship + "actionAddFriend"] = Act((server, args) => Ask(Mentorships, Str(args["user_id"]), Str(args["user_input"])), "user_id", "user_input");
+            DomainModels.Actions[Mentorship + "actionAddFriend"] = Social.Act((server, args) => Ask(Mentorships, Social.Str(args["user_id"]), Social.Str(args["user_input"])), "user_id", "user_input");
             // The user's mentorships, as mentor or as the one who asked.
-            DomainModels.Actions[Mentorship + "findGetFriendList"] = Act((server, args) =>
+            DomainModels.Actions[Mentorship + "findGetFriendList"] = Social.Act((server, args) =>
             {
-                var user = Str(args["user_id"]);
-                return Found(new[] { "mentorship_id", "mentor_id", "user_id", "status" }, Mentorships.Where(p => Str(p["from"]) == user || Str(p["to"]) == user)
-                    .Select(p => new[] { Str(p["id"]), Str(p["to"]), Str(p["from"]), Str(p["status"]) }).ToList());
+                var user = Social.Str(args["user_id"]);
+                return Found(new[] { "mentorship_id", "mentor_id", "user_id", "status" }, Mentorships.Where(p => Social.Str(p["from"]) == user || Social.Str(p["to"]) == user)
+                    .Select(p => new[] { Social.Str(p["id"]), Social.Str(p["to"]), Social.Str(p["from"]), Social.Str(p["status"]) }).ToList());
             }, "user_id");
 
             // Progress sync: the newest progress (where it is kept) of a user's app replaces the one before.
-            DomainModels.Actions["EvdaFen_SelbeTia_SelbeTiaProgressSync.actionUpdateProgress"] = Act((server, args) =>
+            DomainModels.Actions["EvdaFen_SelbeTia_SelbeTiaProgressSync.actionUpdateProgress"] = Social.Act((server, args) =>
             {
-                var user = Str(args["user_id"]);
-                var app = Str(args["app"]);
-                Progress.RemoveAll(p => Str(p["user_id"]) == user && Str(p["app"]) == app);
-                var progress = new JObject { ["user_id"] = user, ["app"] = app, ["source_path"] = Str(args["source_path"]), ["update_time"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
+                var user = Social.Str(args["user_id"]);
+                var app = Social.Str(args["app"]);
+                Progress.RemoveAll(p => Social.Str(p["user_id"]) == user && Social.Str(p["app"]) == app);
+                var progress = new JObject { ["user_id"] = user, ["app"] = app, ["source_path"] = Social.Str(args["source_path"]), ["update_time"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
                 Progress.Add(progress);
                 var answer = (JObject)progress.DeepClone();
                 answer["success"] = "1";

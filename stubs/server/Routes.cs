@@ -17,6 +17,7 @@ namespace GameServerStandIn
             GameServer.Routes["POST request-unity.php"] = ProtocolBatch;
             GameServer.Routes["GET bundles/"] = BundleFile;
             GameServer.Routes["GET share/"] = SharedImage;
+            GameServer.Routes["GET event/"] = SharedImage;
             GameServer.Routes["GET contest/"] = Contests.Picture;
             GameServer.Routes["GET connection_testing.txt"] = r => ServerResponse.Text("1", "text/plain");
             GameServer.Routes["GET geo/json"] = r => ServerResponse.Text(new JObject { ["countryCode"] = GameServer.Current.CountryCode }.ToString(Formatting.None));
@@ -24,6 +25,7 @@ namespace GameServerStandIn
             GameServer.Routes["GET ortc/poll"] = OrtcPoll;
             Social.Register();
             Contests.Register();
+            Friends.Register();
         }
 
         /// <summary>
@@ -98,7 +100,7 @@ namespace GameServerStandIn
             return FileAnswer(request, File.ReadAllBytes(path));
         }
 
-        /// <summary>An outfit image shared through the contest system, by the path its upload answered.</summary>
+        /// <summary>An outfit image shared through the contest system, or a loop event's challenge picture, by the path its upload answered.</summary>
         private static ServerResponse SharedImage(ServerRequest request)
         {
             var server = GameServer.Current;

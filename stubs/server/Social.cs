@@ -62,13 +62,13 @@ namespace GameServerStandIn
         const string Schedule = "EvdaFen_SelbeTia_EventScheduleSystem.";
         const string Friends = "EvdaFen_SelbeTia_SelbeTiaNotification_MakeFriendManager.";
 
-        static DomainModels.Action Act(Func<GameServer, Dictionary<string, JToken>, JToken> answer, params string[] names)
+        internal static DomainModels.Action Act(Func<GameServer, Dictionary<string, JToken>, JToken> answer, params string[] names)
         {
             // Every answer is built under the server's lock, so the lists above stay consistent.
             return new DomainModels.Action { ArgumentNames = names, Answer = (server, args) => server.WithState(() => answer(server, args)) };
         }
 
-        static string Str(JToken token) { return token == null || token.Type == JTokenType.Null ? string.Empty : token.ToString(); }
+        internal static string Str(JToken token) { return token == null || token.Type == JTokenType.Null ? string.Empty : token.ToString(); }
         static string Now() { return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"); }
 
         /// <summary>Rows as the client reads them: {title: [column names], data: [[values as strings]]}.</summary>
@@ -171,15 +171,6 @@ namespace GameServerStandIn
                 var club = FindClub(id);
                 if (club != null) club["current_member"] = MembersOf(id).Count.ToString();
             }
-        }
-
-        /// <summary>An uploaded file by its path.</summary>
-        static ServerResponse Upload(ServerRequest request, string contentType)
-        {
-            var server = GameServer.Current;
-            byte[] bytes = null;
-            server.WithState(() => server.Uploads.TryGetValue(request.Path, out bytes));
-            return bytes == null ? ServerResponse.NotFound(request.Path) : new ServerResponse { ContentType = contentType, Body = bytes };
         }
 
         public static void Register()
@@ -549,9 +540,13 @@ namespace GameServerStandIn
                         (!string.IsNullOrEmpty(facebook) && facebook != "none" && (string)b["facebook_id"] == facebook)).Select(b => b.DeepClone()))) };
                 }
             };
-            GameServer.Routes["GET user_db_backup/"] = request => Upload(request, "application/zip");
-            GameServer.Routes["GET event/"] = request => Upload(request, "image/jpeg");
-            GameServerStandIn.Friends.Register();
+            GameServer.Routes["GET user_db_backup/"] = request =>
+            {
+                var server = GameServer.Current;
+                byte[] bytes = null;
+                server.WithState(() => server.Uploads.TryGetValue(request.Path, out bytes));
+                return bytes == null ? ServerResponse.NotFound(request.Path) : new ServerResponse { ContentType = "application/zip", Body = bytes };
+            };
         }
     }
 }
