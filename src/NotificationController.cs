@@ -9,44 +9,44 @@ public class NotificationController : MonoBehaviour
 {
 	public bool IsAskedNotification
 	{
-		get { return GetFlag("IsAskedNotification", false); }
-		set { SetFlag("IsAskedNotification", value); }
+		get { return GetFlag(UserConfigKey.IsAskedNotication, false); }
+		set { SetFlag(UserConfigKey.IsAskedNotication, value); }
 	}
 
 	public bool IsAllowNotification
 	{
-		get { return GetFlag("IsAllowNotification", false); }
-		set { SetFlag("IsAllowNotification", value); }
+		get { return GetFlag(UserConfigKey.IsAllowNotification, false); }
+		set { SetFlag(UserConfigKey.IsAllowNotification, value); }
 	}
 
 	public bool IsScheduleMysteryBoxNotication
 	{
-		get { return GetFlag("IsScheduleMysteryBoxNotication", true); }
-		set { SetFlag("IsScheduleMysteryBoxNotication", value); }
+		get { return GetFlag(UserConfigKey.IsScheduleMysteryBoxNotication, true); }
+		set { SetFlag(UserConfigKey.IsScheduleMysteryBoxNotication, value); }
 	}
 
 	public bool IsScheduleFirstStockNotification
 	{
-		get { return GetFlag("IsScheduleFirstStockNotification", true); }
-		set { SetFlag("IsScheduleFirstStockNotification", value); }
+		get { return GetFlag(UserConfigKey.IsScheduleFirstStockNotication, true); }
+		set { SetFlag(UserConfigKey.IsScheduleFirstStockNotication, value); }
 	}
 
 	public bool IsScheduleAllStockNotification
 	{
-		get { return GetFlag("IsScheduleAllStockNotification", true); }
-		set { SetFlag("IsScheduleAllStockNotification", value); }
+		get { return GetFlag(UserConfigKey.IsScheduleAllStockNotication, true); }
+		set { SetFlag(UserConfigKey.IsScheduleAllStockNotication, value); }
 	}
 
 	public bool IsScheduleChallengeResultNotification
 	{
-		get { return GetFlag("IsScheduleChallengeResultNotification", true); }
-		set { SetFlag("IsScheduleChallengeResultNotification", value); }
+		get { return GetFlag(UserConfigKey.IsScheduleChallengeResultNotication, true); }
+		set { SetFlag(UserConfigKey.IsScheduleChallengeResultNotication, value); }
 	}
 
 	public bool IsScheduleChallengeStartNotification
 	{
-		get { return GetFlag("IsScheduleChallengeStartNotification", true); }
-		set { SetFlag("IsScheduleChallengeStartNotification", value); }
+		get { return GetFlag(UserConfigKey.IsScheduleChallengeStartNotication, true); }
+		set { SetFlag(UserConfigKey.IsScheduleChallengeStartNotication, value); }
 	}
 
 	public void ScheduleNotifications()

@@ -1009,10 +1009,14 @@ public class OrderViewModel
     
     /// <summary>
     /// The signature matches a property-changed handler, so this can run on user level changes
-    /// through the weak subscription in Init, as well as by a direct call.
+    /// through the weak subscription in Init, as well as by a direct call. Until InitCategoryType
+    /// builds the panel's lists (the order screen's first load) there is nothing to lock yet, and
+    /// InitCategoryType runs this then.
     /// </summary>
     public void UpdateLockedState(object sender = null, PropertyChangedEventArgs args = null)
     {
+        if (!Inited)
+            return;
         // Brands are never locked here. Every run clears their lock flag.
         foreach( var brand in AssetPanel.BrandList )
         {

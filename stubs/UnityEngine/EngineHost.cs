@@ -79,7 +79,7 @@ namespace UnityEngine
         /// <summary>The controls that the last OnGUI pass laid out (windows, scroll views, labels, buttons, text fields), a line each, indented by nesting.</summary>
         public static IReadOnlyList<string> GUIControls { get { return GUI.s_lastPass; } }
 
-        /// <summary>A click on the GUI button with this text: an OnGUI pass in which the first such button answers true, once. False when none took it.</summary>
+        /// <summary>A click on the GUI button with this text (surrounding spaces aside): an OnGUI pass in which the first such button answers true, once. False when none took it.</summary>
         public static bool PressGUIButton(string text) { return RunGUIPass(text, null, null); }
 
         /// <summary>Typing into the GUI text field laid out right after the label with this text: an OnGUI pass in which it answers the text. False when none took it.</summary>

@@ -60,7 +60,7 @@ namespace UnityEngine
         internal static bool Button(string text)
         {
             LayOut("button", text);
-            if (s_taken || text != s_press) return false;
+            if (s_taken || text?.Trim() != s_press?.Trim()) return false;
             return s_taken = true;
         }
 

@@ -19,18 +19,24 @@ namespace Game.Tests
     public class DevToolsTests
     {
         // The developer windows from the player: shown (with the player's set) they list the main
-        // menu's testers, and the Game Dev Tester finishes the quest typed into its field.
+        // menu's testers, and the Game Dev Tester finishes the quest typed into its field, adds the
+        // animation quests and unlocks the product typed (its button's text ends in a space).
         [Fact]
         public void TheDeveloperWindowsListTheTestersAndTheGameDevTesterFinishesAQuest()
         {
             string data = Path.Combine(Path.GetTempPath(), "devtools-tests-" + Guid.NewGuid().ToString("N"));
             string output = BootTests.Play(data, "frames 200\nset DevManager DevManager visible true\ngui\n"
-                + "gui Game Dev Tester\ngui CheatQuestId = 4001\ngui cheat quest finish\nquit\n");
+                + "gui Game Dev Tester\ngui CheatQuestId = 4001\ngui cheat quest finish\ngui Add Animation Quest:\n"
+                + "gui Product Id = 10\ngui Unlock Product by product id\nquit\n");
             foreach (string tester in new[] { "Game Dev Tester", "Contest Requirement Tester", "Customer Tester", "Staff Tester", "Dialog Tester" })
                 Assert.Contains("\nbutton \"" + tester + "\"", output);
             Assert.Contains("player: gui cheat quest finish", output);
             using (var conn = new SQLiteConnection(Path.Combine(data, "persistent", "user.db"), false))
+            {
                 Assert.Equal("rewarded", conn.ExecuteScalar<string>("SELECT state FROM user_quest WHERE quest_id = 4001"));
+                Assert.Equal(2, conn.ExecuteScalar<int>("SELECT count(*) FROM user_quest WHERE quest_id IN (4151, 4152)"));
+                Assert.Equal(1, conn.ExecuteScalar<int>("SELECT count(*) FROM user_unlock_item WHERE unlock_type = 'item' AND unlock_id = 115"));
+            }
         }
 
         /// <summary>A fresh data folder with the user.db the game makes on its first start.</summary>

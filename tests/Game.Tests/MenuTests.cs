@@ -131,10 +131,16 @@ namespace Game.Tests
             var menu = new Menu();
             var closed = new List<string>();
 
-            // Enough XP for level 1 raises the level; level 2's rewards are added and saved.
+            // Enough XP for level 1 raises the level; level 2's rewards are added and saved. The
+            // main menu's order view model is inited before its screen first loads, and the order
+            // screen shows level 2's category (Small Bag) unlocked.
+            var order = new OrderViewModel(user);
+            order.Init();
             user.EarnXp(user.GetLevelConfig(1).RequireXp);
             UserData saved = Saved();
             Assert.Equal((2, 0, 500, 5), (saved.UserLevel, saved.UserXp, saved.UserCoin, saved.UserGem));
+            order.InitCategoryType(CategoryUITabGroupEnum.SPECIAL);
+            Assert.False(order.AssetPanel.CategoryList.Single(c => c.Index == 6).IsLocked);
             menu.Show<LevelUpPanelViewModel>(null, _ => closed.Add("level up"));
             var levelUp = Shown<LevelUpPanelView>();
             Assert.Equal("You Reached Level 2!", levelUp.TitleLabel.text);
@@ -178,8 +184,8 @@ namespace Game.Tests
             Assert.True(settings.MusicToggle.value);
 
             // Switches: sound and music in the sound settings, first stock and all stock
-            // notifications exclude each other; all read back as the next run reads them, the sound
-            // switches under the game's user config keys.
+            // notifications exclude each other; all read back as the next run reads them, under the
+            // game's user config keys.
             Assert.True(NGUIHost.Click(settings.MusicToggle.gameObject));
             Assert.True(NGUIHost.Click(settings.SoundToggle.gameObject));
             Assert.True(NGUIHost.Click(settings.FirstStockNoticationToggle.gameObject));
@@ -189,7 +195,7 @@ namespace Game.Tests
             var nextRun = new SoundService();
             Assert.False(nextRun.MusicOn || nextRun.SFXOn);
             Assert.Equal((0, 0), (PlayerPrefs.GetInt(UserConfigKey.MusicOn, 1), PlayerPrefs.GetInt(UserConfigKey.SfxOn, 1)));
-            Assert.True(PlayerPrefs.GetInt("IsScheduleFirstStockNotification") == 1 && PlayerPrefs.GetInt("IsScheduleAllStockNotification") == 0);
+            Assert.True(PlayerPrefs.GetInt(UserConfigKey.IsScheduleFirstStockNotication) == 1 && PlayerPrefs.GetInt(UserConfigKey.IsScheduleAllStockNotication) == 0);
             nextRun.MusicOn = nextRun.SFXOn = true;
 
             // Support mail: its files, a copy of user.db among them, reach the server zipped
