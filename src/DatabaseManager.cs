@@ -1315,6 +1315,28 @@ public class DatabaseManager : SQLiteDatabaseManager
 							fur.FurnitureColorId = connection.Table<FurnitureColor>()
 								.Where(x => x.FurnitureId == Deco1PlantId).First().FurnitureColorId;
 							fur.Create();
+
+							// The harbor boutique (2) starts with its own rack, counter, palm and
+							// fitting room, placed as the main street's.
+							var harborDefaults = new[] {
+								new { Name = "Rack20", X = 1.5f, Z = 3.5f, Rotation = 90 },
+								new { Name = "Register5", X = 5.5f, Z = 3.5f, Rotation = 450 },
+								new { Name = "Deco2Palm", X = 1.5f, Z = 1.5f, Rotation = 0 },
+								new { Name = "Fitting2", X = 1.5f, Z = 7.5f, Rotation = 450 } };
+							foreach (var harbor in harborDefaults)
+							{
+								string name = harbor.Name;
+								int furnitureId = connection.Table<Furniture>().Where(x => x.FurnitureName == name).First().FurnitureId;
+								fur = new BoutiqueDefaultFurniture();
+								fur.BoutiqueId = 2;
+								fur.FurnitureId = furnitureId;
+								fur.PositionX = harbor.X;
+								fur.PositionZ = harbor.Z;
+								fur.RotationY = harbor.Rotation;
+								fur.FurnitureColorId = connection.Table<FurnitureColor>()
+									.Where(x => x.FurnitureId == furnitureId).First().FurnitureColorId;
+								fur.Create();
+							}
 						}
 						catch (Exception ex)
 						{

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SellaZo.Models.DB;
 using UnityEngine;
 using Cirrious.CrossCore;
@@ -116,13 +117,22 @@ public partial class GameController
     }
 
     /// <summary>
-    /// Loads the current boutique: its wallpapers, floor tiles, furniture and staff.
+    /// Loads the current boutique: its wallpapers, floor tiles, furniture and staff, once the
+    /// boutique shown before has taken out its furniture (with their views and registers) and
+    /// characters.
     /// </summary>
     public void LoadWholeShop()
     {
         ShopLoading = true;
         if (CurrentShop != null)
             Unload(CurrentShop);
+        foreach (var furniture in FurnitureService.FurnitureList.ToArray())
+        {
+            FurnitureService.FurnitureList.Remove(furniture);
+            FurnitureService.RemoveFromRegisterList(furniture);
+        }
+        FurnitureService.ResetCurrentFurnitureTypeCountDict();
+        CharacterService.RemoveAllCharacters();
         CurrentShop = LoadShop(CurrentBoutiqueId, CurrentBoutiqueLevel, false);
         WallpaperService.Init(CurrentBoutiqueId);
         FloorTileService.Init(CurrentBoutiqueId);

@@ -382,6 +382,8 @@ public class MultiBoutiquesPanelViewModel : BaseViewModel
 
         ReloadBoutiqueList();
         CheckForReadyOrders(null, null);
+        // The tiles are built again whenever a boutique becomes current (bought ones included).
+        GameController.Instance.CurrentBoutiqueChanged.AddListener(ReloadBoutiqueList);
     }
 
     // === METHODS ===
@@ -606,6 +608,8 @@ public class MultiBoutiquesPanelViewModel : BaseViewModel
     {
         checkOrderTimer.Stop();
         checkOrderTimer.Close();
+        if (GameController.Instance)
+            GameController.Instance.CurrentBoutiqueChanged.RemoveListener(ReloadBoutiqueList);
         base.Dispose(disposing);
     }
 }

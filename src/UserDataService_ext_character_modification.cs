@@ -377,6 +377,12 @@ public partial class UserDataService : IDataAccessObject
         // Each new boutique adds its rack and table capacity to the running total. For example, a
         // StartingCapacity of 4 adds 8.
         UserStatLogger.TotalRackTablesCapacity += userBoutique.RackCapacity + userBoutique.TableCapacity;
+
+        // The boutique starts with its default furniture, in the user's inventory as well, as the
+        // first boutique does.
+        foreach (var df in Connection.Table<BoutiqueDefaultFurniture>().Where(x => x.BoutiqueId == boutiqueId).ToList())
+            BuyFurniture(new UserFurniture { FurnitureId = df.FurnitureId, Furniture = GetFurniture(df.FurnitureId), PositionX = df.PositionX,
+                PositionZ = df.PositionZ, RotationY = df.RotationY, FurnitureColorId = df.FurnitureColorId, UserBoutiqueId = boutiqueId });
     }
 
     public void BoutiqueLevelUp(int boutiqueId, int to = 0)

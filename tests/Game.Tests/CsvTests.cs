@@ -61,15 +61,15 @@ namespace Game.Tests
             {
                 Assert.Equal(9, c.Table<Product>().Count());
                 Assert.Equal(14, c.Table<Item>().Count());
-                Assert.Equal(7, c.Table<Furniture>().Count());
-                Assert.Equal(9, c.Table<FurnitureColor>().Count());
+                Assert.Equal(11, c.Table<Furniture>().Count());
+                Assert.Equal(14, c.Table<FurnitureColor>().Count());
                 Assert.Equal(5, c.Table<Quest>().Count());
                 Assert.Equal(8, c.Table<Task>().Count());
                 Assert.Equal(8, c.Table<Slide>().Count());
                 Assert.Equal(4, c.Table<VIPLevelConfig>().Count());
                 Assert.Equal(12, c.Table<LevelConfig>().Count());
                 Assert.Equal(1, c.Table<Contest>().Count());
-                Assert.Equal(5, c.Table<BoutiqueDefaultFurniture>().Count());
+                Assert.Equal(9, c.Table<BoutiqueDefaultFurniture>().Count());
 
                 // The denim skirt: product 7 of brand 1 in category 2 (meta 1), the first content
                 // of mystery set 1, template 3002 whose layer 2 renders at 3002.

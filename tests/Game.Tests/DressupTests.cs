@@ -32,7 +32,7 @@ namespace Game.Tests
 
         // A new player's first start, past the welcome dialog and the quest panel it opens.
         const string Next = "click UINavigationController/ContentView/SingleAvatarDialogView/BtnNextMessage\nframes 20\n";
-        const string Welcome = "frames 150\n" + Next + Next + Next + "click UINavigationController/ContentView/QuestPanelView/BtnClose\nframes 150\n";
+        internal const string Welcome = "frames 150\n" + Next + Next + Next + "click UINavigationController/ContentView/QuestPanelView/BtnClose\nframes 150\n";
 
         // Job 10 from the player: dress up for Anna, tops, two items tried on, the blouse designed (its
         // coins spent) and worn, Back saves and leaves; reopened, the blouse is worn.

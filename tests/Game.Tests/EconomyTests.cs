@@ -258,6 +258,44 @@ namespace Game.Tests
             Assert.Equal(gems - 50, service.UserData.UserGem);
         }
 
+        /// <summary>
+        /// Job 7 from the player, with the harbor's level bundle on offer: the harbor bought on the
+        /// map starts with its own default furniture and none of the main street's furniture or
+        /// staff; a tap on it while current loads nothing; the main street shows its own again.
+        /// </summary>
+        [Fact]
+        public void FromThePlayerEachBoutiqueShowsOnlyItsOwnFurnitureAndStaffAndTheCurrentOneIsNotReloaded()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "boutiques-" + Guid.NewGuid().ToString("N"));
+            BootTests.Play(data, "frames 200\nquit\n");
+            string userDb = Path.Combine(data, "persistent", "user.db");
+            using (var saved = new SQLite.SQLiteConnection(userDb, false))
+                saved.Execute("update user_data set user_level = ?, user_gem = ?", 11, 80);
+            using (var zip = new Ionic.Zip.ZipFile())
+            {
+                zip.AddEntry("level-5/readme.txt", "level 5");
+                zip.Save(Path.Combine(data, "bundles", "level-5.zip"));
+            }
+            const string map = "click MenuBarContainerPrefabB(Clone)/MapButtonContainer/Button\nframes 60\n";
+            const string tile = "click UINavigationController/ContentView/MainMenuView/UINavigationController/ContentView/MultiBoutiquesPanelView/BoutiqueCollectionView/Grid/MultiBoutiquesElementView ";
+            string output = BootTests.Play(data, DressupTests.Welcome + map + tile + "1/BtnSelectBoutique\nframes 150\ntree\n"
+                + map + tile + "1/BtnSelectBoutique\nframes 30\n" + tile + "0/BtnSelectBoutique\nframes 150\ntree\nquit\n");
+
+            string[] trees = output.Split("\nAppDelegate\n");
+            Func<string, string, int> count = (tree, pattern) => System.Text.RegularExpressions.Regex.Matches(tree, pattern, System.Text.RegularExpressions.RegexOptions.Multiline).Count;
+            Assert.Equal(3, trees.Length);
+            Assert.Equal(4, count(trees[1], @"^        FurnitureView \d+$"));
+            Assert.Equal(0, count(trees[1], @"^\s+Anna \d+$"));
+            Assert.Equal(5, count(trees[2], @"^        FurnitureView \d+$"));
+            Assert.Equal(1, count(trees[2], @"^\s+Anna \d+$"));
+            Assert.Equal(2, count(output, "Showing ViewModel FullScreenLoadingPanelViewModel"));
+            using (var saved = new SQLite.SQLiteConnection(userDb, false))
+            {
+                Assert.Equal(30, saved.ExecuteScalar<int>("select user_gem from user_data"));
+                Assert.Equal(4, saved.ExecuteScalar<int>("select count(*) from user_furniture where user_boutique_id = ?", 2));
+            }
+        }
+
         /// <summary>The store as the setup prepares it, with the poll service it asks.</summary>
         static OmgIapService Store(UserDataService service)
         {

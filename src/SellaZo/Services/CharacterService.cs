@@ -372,11 +372,16 @@ namespace SellaZo.Services
 
         /// <summary>
         /// Each character goes back through the pool matching its type. The list and the staff
-        /// manager are cleared together so they stay in step.
+        /// manager are cleared together so they stay in step, and first, as RemoveCustomer does:
+        /// the list's views rebuild their cells from the characters left, which must not be
+        /// despawned yet.
         /// </summary>
         public void RemoveAllCharacters()
         {
-            foreach (OmgCharacter c in _characterList)
+            var characters = _characterList.ToList();
+            _characterList.Clear();
+            _staffManager.ClearAll();
+            foreach (OmgCharacter c in characters)
             {
                 var ai = c.GetAI<CharacterAIModel>();
                 ai.ClearCharacterEquipmentGroup();
@@ -388,8 +393,6 @@ namespace SellaZo.Services
                 else
                     c.Despawn(DespawnCustomer);
             }
-            _characterList.Clear();
-            _staffManager.ClearAll();
         }
 
         #region Staff Management
