@@ -312,11 +312,14 @@ namespace Player
             contest.ScrollView.gameObject.AddComponent<UIPanel>();
             contest.WrapContent.transform.parent = contest.ScrollView.transform;
             (contest.WrapContent.GetComponent<UIGrid>() ?? contest.WrapContent.gameObject.AddComponent<UIGrid>()).arrangement = UIGrid.Arrangement.Horizontal;   // its grid, a row
-            // The contest lists' cells: the contests (main menu and results) and the requirements' preview lines.
+            // The contest lists' cells: the contests (main menu and results), the requirements' preview lines and the requirement panel's lines (their go button with its collider).
             var contestCell = ((GameObject)Resources.Load("ContestElementView")).GetComponent<ContestElementView>();
             SetCellPrefab(contest.MainMenuContestList, contestCell);
             SetCellPrefab(contest.ResultContestList, contestCell);
             SetCellPrefab(contest.previewRequirement, ((GameObject)Resources.Load("ContestRequirementPreviewElementView")).GetComponent<ContestRequirementPreviewElementView>());
+            var requirementLine = ((GameObject)Resources.Load("ContestRequirementElementView")).GetComponent<ContestRequirementElementView>();
+            requirementLine.BtnGo.gameObject.AddComponent<BoxCollider>();
+            SetCellPrefab(Resources.Load<ContestRequirementPanelView>("Views/UI/ContestRequirementPanelView").CollectionView, requirementLine);
             // The back buttons are sprites the screen anchors to its inner view.
             contest.BtnBack.gameObject.AddComponent<UISprite>();
             contest.BtnResultBack.gameObject.AddComponent<UISprite>();

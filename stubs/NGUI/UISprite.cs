@@ -14,7 +14,7 @@ public class UISprite : UIBasicSprite
 
     public string spriteName
     {
-        get { return mSpriteName; }
+        get { return mSpriteName ?? string.Empty; }   // no sprite: an empty name
         set { mSpriteName = value; }
     }
 

@@ -117,7 +117,13 @@ namespace GameServerStandIn
 
         static Entry Find(JToken recordId) { int id = Int(recordId); return id > 0 && id <= Entries.Count ? Entries[id - 1] : null; }
 
-        static JObject Ratio(Entry e) { return new JObject { ["record_id"] = e.RecordId.ToString(), ["ratio"] = (e.Wins * 100 / Math.Max(1, e.Wins + e.Losses)).ToString() }; }
+        /// <summary>An entry's standing as the client reads it: its rank among the contest's entries, and that rank x 100 / their number (lower is better).</summary>
+        static JObject Ratio(Entry e)
+        {
+            var ranked = Ranked(e.ContestId);
+            int rank = ranked.IndexOf(e) + 1;
+            return new JObject { ["record_id"] = e.RecordId.ToString(), ["ratio"] = (rank * 100 / ranked.Count).ToString(), ["rank"] = rank.ToString() };
+        }
 
         /// <summary>A vote or a skip: the pair must be two other entries of a contest in voting; a vote counts a win and a loss.</summary>
         static JToken Vote(Dictionary<string, JToken> args, bool counts)
@@ -178,15 +184,20 @@ namespace GameServerStandIn
                 return new JObject { ["success"] = "1", ["data"] = Record(server, entry) };
             }, "contest_id", "device_unqiue_id", "record_id", "image_data", "platform", "brand", "is_beta", "meta");
 
-            // Voting: two entries of others in a contest in voting, those with the fewest votes first; before the voting or with fewer than two: not ready (0).
+            // Voting: two entries of others in a contest in voting that the device has not voted on, those with the fewest votes first;
+            // before the voting or with fewer than two: not ready (0); every pair voted on: done (2).
             DomainModels.Actions[Contest + "actionGetVotingList"] = Act((server, args) =>
             {
                 int contestId = Int(args["contest_id"]);
                 var device = Str(args["device_unqiue_id"]);
                 if (StageOf(contestId) == Stage.Finished) return Fail(2);
                 if (StageOf(contestId) != Stage.Voting) return Fail(0);
-                var pair = Entries.Where(e => e.ContestId == contestId && e.Device != device).OrderBy(e => e.Wins + e.Losses).ThenBy(e => e.RecordId).Take(2).ToList();
-                if (pair.Count < 2) return Fail(0);
+                var others = Entries.Where(e => e.ContestId == contestId && e.Device != device).OrderBy(e => e.Wins + e.Losses).ThenBy(e => e.RecordId).ToList();
+                if (others.Count < 2) return Fail(0);
+                var voted = store.Votes.Where(v => v.Item1 == contestId && v.Item2 == device).ToList();
+                var pair = others.SelectMany((a, i) => others.Skip(i + 1).Select(b => new List<Entry> { a, b }))
+                    .FirstOrDefault(p => !voted.Any(v => p.Any(e => e.RecordId == v.Item3) && p.Any(e => e.RecordId == v.Item4)));
+                if (pair == null) return Fail(2);
                 return new JObject
                 {
                     ["success"] = "1", ["final_round_started"] = "0",

@@ -445,6 +445,17 @@ namespace GameServerStandIn
                         ["selbetia_user_id"] = Str(args["selbeTiaUserId"]), ["quest_id"] = quest, ["state"] = "accepted", ["is_completed_by_right_iq"] = "0", ["last_update"] = (++promoUpdates).ToString() });
                 return new JObject { ["success"] = "1", ["quest_state_record"] = Table(QuestStates.Where(q => Str(q["device_id"]) == device && Int(q["last_update"]) > Int(args["qsLastUpdate"]))) };
             }, "deviceId", "selbeTiaUserId", "initialQuestId", "qsLastUpdate", "isBeta");
+            // The device's accepted quest state is completed, its completed one rewarded; any other is refused.
+            foreach (var step in new[] { Tuple.Create("actionCompleteQuestNew", "accepted", "completed"), Tuple.Create("actionRewardQuest", "completed", "rewarded") })
+                DomainModels.Actions[Promo + step.Item1] = Act((server, args) =>
+                {
+                    var device = PromoDevice(args["deviceId"]);
+                    var state = QuestStates.FirstOrDefault(q => Str(q["device_id"]) == device && Str(q["quest_state_record_id"]) == Str(args["questStateId"]));
+                    if (state == null || Str(state["state"]) != step.Item2) return new JObject { ["success"] = "0" };
+                    state["state"] = step.Item3;
+                    state["last_update"] = (++promoUpdates).ToString();
+                    return new JObject { ["success"] = "1", ["quest_state_record"] = Table(QuestStates.Where(q => Str(q["device_id"]) == device && Int(q["last_update"]) > Int(args["qsLastUpdate"]))) };
+                }, "deviceId", "selbeTiaUserId", "questStateId", "qsLastUpdate", "isBeta");
             DomainModels.Actions[Promo + "actionGetUpdatedQuestState"] = Act((server, args) =>
             {
                 var device = PromoDevice(args["deviceId"]);

@@ -306,22 +306,21 @@ namespace Game.Tests
             WaitFor(() => row.RemainTime > 0);
             Assert.InRange(row.RemainTime, 46 * 3600, 48 * 3600);
 
-            // Voting to the cap: each round offers the others' two entries with their pictures; the
-            // first is skipped.
+            // Voting: the round offers the others' two entries with their pictures; skipped, the pair
+            // is offered again, voted on, the chosen one scores above the other; with no pair left
+            // the player is told that voting is complete and gets the voting reward.
             int coins = userData.UserData.UserCoin;
             screen.BeginVoteCommand.Execute(null);
-            while (true)
+            foreach (bool skip in new[] { true, false })
             {
                 WaitFor(() => screen.State == ContestViewModel.ContestViewState.Vote && screen.Vot1RawData != null && screen.Vot2RawData != null);
-                bool skip = screen.VotedCount == 0;
                 (skip ? screen.SkipVoteCommand : screen.Vot1Command).Execute(null);
                 WaitFor(() => screen.VoteIndex == (skip ? 2 : 1));
-                if (!skip)
-                    Assert.StartsWith("Score ", screen.Vote1ResultString);
-                if (screen.VotedCount == screen.MaxVotedCount) break;
                 screen.NextVote();
             }
-            screen.NextVote();
+            Assert.Equal(new[] { "Score 83%", "Score 50%" }, new[] { screen.Vote1ResultString, screen.Vote2ResultString });
+            WaitFor(() => alerts.IsAlertExist);
+            Assert.Equal("Voting completed", alerts.Tap());
             Assert.True(screen.ShowVoteReward);
             Assert.Equal(coins + screen.FinalVotingRewardCoin, userData.UserData.UserCoin);
             Assert.Equal(contest.RewardKey, userData.UserData.UserKey);

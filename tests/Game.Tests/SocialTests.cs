@@ -549,7 +549,7 @@ namespace Game.Tests
         // Job 19 (cross promotion): the stand-in promotes a second app with a quest of this app;
         // the cross promotion service takes the apps and quests in, lists the quest with its opening
         // slides, and the game's cross promotion service puts them into the slideshows; the quest is
-        // accepted, a level reached, and all reset.
+        // accepted, a level reached, the quest completed and rewarded (once), and all reset.
         [Fact]
         public void CrossPromotionListsItsSlides()
         {
@@ -589,6 +589,25 @@ namespace Game.Tests
             Assert.True(finished);
             using (var db = new SQLite.SQLiteConnection(StoragePath.Instance.GetSecureDocumentPath("selbetia.db"), false))
                 Assert.Equal(5, db.Table<SelbeTia.Models.DB.PlayerStateRecord>().Single().Level);
+            // The target app (the device in the cook game) completes the quest; back here, listed
+            // completed, it is rewarded, once.
+            foreach (var app in new[] { "com.cook.game", "com.shop.game" })
+            {
+                bool ready = false;
+                bool? ok = null;
+                crossPromo.Init(EvdaFen.SystemInfo.DeviceUniqueIdentifier, app, true, () => ready = true);
+                WaitFor(() => ready);
+                Assert.Equal(app == "com.cook.game" ? "accepted" : "completed", crossPromo.GetFullQuestList().Single().QuestState);
+                if (app == "com.cook.game") crossPromo.FinishQuest(11, done => ok = done); else crossPromo.RewardQuest(11, done => ok = done);
+                WaitFor(() => ok != null);
+                Assert.True(ok);
+            }
+            using (var db = new SQLite.SQLiteConnection(StoragePath.Instance.GetSecureDocumentPath("selbetia.db"), false))
+                Assert.Equal("rewarded", db.Table<SelbeTia.Models.DB.NewQuestStateRecord>().Single().State);
+            bool? again = null;
+            crossPromo.RewardQuest(11, ok => again = ok);
+            WaitFor(() => again != null);
+            Assert.False(again);
             // Reset (a developer's tool), the device's states are gone here and at the stand-in: after
             // the next start, listed again, the quest is not accepted.
             bool reset = false, listed = false;
