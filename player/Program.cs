@@ -456,6 +456,13 @@ namespace Player
             SetCellPrefab(vip.VIPBonusList, ((GameObject)Resources.Load("VIPBonusElementView")).GetComponent<VIPBonusElementView>());
             // The daily special panel's items: a daily special cell each.
             SetCellPrefab(Resources.Load<DailySpecialPanelView>("Views/UI/DailySpecialPanelView").CollectionView, ((GameObject)Resources.Load("DailySpecialElementView")).GetComponent<DailySpecialElementView>());
+            // The special deal popup's contents: a content cell each.
+            SetCellPrefab(Resources.Load<SpecialDealView>("Views/UI/SpecialDealView").SpecialDealItemList, ((GameObject)Resources.Load("SpecialDealElementView")).GetComponent<SpecialDealElementView>());
+            // The sales report's income list: a boutique's income cell each; its graph: a bar (its tag, bar
+            // and crown) for each of the seven days.
+            var sales = Resources.Load<SalesReportPanelView>("Views/UI/SalesReportPanelView");
+            SetCellPrefab(sales.CollectionView, ((GameObject)Resources.Load("BoutiqueIncomeElementView")).GetComponent<BoutiqueIncomeElementView>());
+            sales.SalesGraphContainer.SalesGraphBars = Enumerable.Range(0, 7).Select(day => UnityEngine.Object.Instantiate(Resources.Load<SalesGraphBar>("SalesGraphBar"), sales.SalesGraphContainer.transform)).ToArray();
             // The mystery panel's lists (boxes, sets, a set's contents) have their cells; its tabs are toggle
             // items, each with the container of its list: BOX and COLLECTION with their buttons, and a set's
             // contents (COLLECTION_CONTENT, which the panel turns to itself) with its back button.

@@ -63,16 +63,17 @@ namespace Game.Tests
             Assert.Contains("LevelLabel \"Lv1\"", offline);
         }
     
-        [Fact]
-        public void TheRestartMessageQuitsTheGameAndTheNextStartComesBackToTheMainMenu()
+        /// <summary>
+        /// The player's start run in this process until the main menu is bound, then PLAY on it; the
+        /// skins' details are the boot scene's own, as in a new process, and go back after.
+        /// </summary>
+        internal static void InProcess(string data, Action<MainMenuView> play)
         {
-            string data = Path.Combine(Path.GetTempPath(), "boot-tests-" + Guid.NewGuid().ToString("N"));
             string bundles = TestServer.Instance.BundleFolder;
             TestServer.Instance.BundleFolder = Directory.CreateDirectory(Path.Combine(data, "bundles")).FullName;
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
             Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", null);
             Player.Program.Configure();
-            // The skins' details are the boot scene's own, as in a new process.
             var skins = (System.Collections.IDictionary)typeof(EvdaFen.ApplicationDetails).GetField("registered", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
             var registeredBefore = new System.Collections.Hashtable(skins);
             var skinBefore = EvdaFen.ApplicationDetails.CurrentSkin;
@@ -89,14 +90,7 @@ namespace Game.Tests
                     menu = UnityEngine.Object.FindObjectOfType<MainMenuView>();
                     System.Threading.Thread.Sleep(5);
                 }
-                menu.ViewModel.UserDataService.EarnCoin(120);
-                EngineHost.RunFrames(2, 1f / 30f);
-                Assert.Equal("2120", menu.StatusBarView.CoinContainer.CoinLabel.text);
-
-                Mvx.Resolve<IMvxMessenger>().Publish(new RestartGameMessage(this));
-                for (int frame = 0; frame < 30 && !EngineHost.QuitRequested; frame++)
-                    EngineHost.RunFrame(1f / 30f);
-                Assert.True(EngineHost.QuitRequested);
+                play(menu);
             }
             finally
             {
@@ -106,6 +100,23 @@ namespace Game.Tests
                 foreach (System.Collections.DictionaryEntry skin in registeredBefore) skins.Add(skin.Key, skin.Value);
                 EvdaFen.ApplicationDetails.CurrentSkin = skinBefore;
             }
+        }
+
+        [Fact]
+        public void TheRestartMessageQuitsTheGameAndTheNextStartComesBackToTheMainMenu()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "boot-tests-" + Guid.NewGuid().ToString("N"));
+            InProcess(data, menu =>
+            {
+                menu.ViewModel.UserDataService.EarnCoin(120);
+                EngineHost.RunFrames(2, 1f / 30f);
+                Assert.Equal("2120", menu.StatusBarView.CoinContainer.CoinLabel.text);
+
+                Mvx.Resolve<IMvxMessenger>().Publish(new RestartGameMessage(this));
+                for (int frame = 0; frame < 30 && !EngineHost.QuitRequested; frame++)
+                    EngineHost.RunFrame(1f / 30f);
+                Assert.True(EngineHost.QuitRequested);
+            });
 
             string next = Play(data, "frames 150\ntree\nquit\n");
             Assert.DoesNotContain("Creating userdb", next);

@@ -301,12 +301,12 @@ namespace Game.Tests
         public void LayerConflictsTakeOffTheItemOnTheLayerTheRecordNamesSecond()
         {
             UserDataService user = QuestTests.Start().UserDataService;
-            Item shirt = user.GetItem(101), blouse = user.GetItem(102), jacket = user.GetItem(108);
-            // The record (upper body, outer): a top on the upper body conflicts with the jacket's
-            // outer layer; the jacket, on both layers, does not take off a plain top.
+            Item trousers = user.GetItem(103), blouse = user.GetItem(102), jacket = user.GetItem(108), striped = user.GetItem(110);
+            // The records (upper body, outer) and each layer against itself: a top on the upper body
+            // conflicts with the jacket's outer layer and with another top; not with the trousers.
             Assert.True(IEquipmentControllerExtensions.IsItemConflictedFull(blouse, jacket));
-            Assert.False(IEquipmentControllerExtensions.IsItemConflictedFull(jacket, blouse));
-            Assert.False(IEquipmentControllerExtensions.IsItemConflictedFull(blouse, shirt));
+            Assert.True(IEquipmentControllerExtensions.IsItemConflictedFull(striped, blouse));
+            Assert.False(IEquipmentControllerExtensions.IsItemConflictedFull(striped, trousers));
         }
 
         [Fact]

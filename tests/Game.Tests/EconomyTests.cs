@@ -404,6 +404,48 @@ namespace Game.Tests
             Assert.Null(service.GetNextRewardDeal());
         }
 
+        /// <summary>
+        /// Job 22 from the main menu: the servers' general settings turn the deal collector on; each
+        /// deal bought from the deal popup (the billing made to pay by the test) shows the collector's
+        /// button in the status bar, and the fourth unlocks the first reward set.
+        /// </summary>
+        [Fact]
+        public void DealsBoughtFromThePopupShowTheCollectorButtonAndTheFourthUnlocksTheFirstRewardSet()
+        {
+            BootTests.InProcess(Path.Combine(Path.GetTempPath(), "deals-" + Guid.NewGuid().ToString("N")), menu =>
+            {
+                UserDataService service = menu.ViewModel.UserDataService;
+                SpecialDealService deals = GameController.Instance.SpecialDealService;
+                Assert.True(GameController.Instance.EnableDealCollector);
+                Assert.False(menu.StatusBarView.DealCollectorBtn.gameObject.activeSelf);
+                // The content's deals that follow quests, all on offer at once.
+                deals.CheatUnlockAllDeal(false, new[] { 1, 3, 4, 5 });
+                Assert.Equal(4, deals.ActiveDeals.Count);
+                Prime31.GoogleIAB.TestPurchasesSucceed = true;
+                try
+                {
+                    foreach (OmgSpecialDeal deal in deals.ActiveDeals.ToList())
+                    {
+                        Assert.DoesNotContain(1, service.UserRewardDealList);
+                        var popup = new SpecialDealViewModel(service);
+                        popup.Init();
+                        popup.CurrentDeal = deal;
+                        popup.BuyCommand.Execute(null);
+                        UnityEngine.EngineHost.RunFrames(2);
+                        Assert.True(menu.StatusBarView.DealCollectorBtn.gameObject.activeSelf);
+                    }
+                }
+                finally
+                {
+                    Prime31.GoogleIAB.TestPurchasesSucceed = false;
+                    Mvx.Resolve<OmgIapService>().Dispose();   // (the billing plugin's events are static)
+                }
+                Assert.Contains(1, service.UserRewardDealList);
+                Assert.All(service.GetRewardDealContent(1), c => Assert.True(service.HasUserUnlockItem(c)));
+                Assert.Equal(2, service.GetNextRewardDeal().RewardDealSetOrder);
+            });
+        }
+
         [Fact]
         public void ARackPlaceIsBoughtWithCoinsAndTheSmartAdsPanelGrantsNothingWithoutAVideo()
         {

@@ -274,6 +274,36 @@ namespace Game.Tests
         /// only when the first has ended (with its success or failure action); then, back from a
         /// register, she goes back to register duty.
         /// </summary>
+        /// <summary>
+        /// Job 9's sales report, shown from the main menu: a cell for each boutique's income, and a
+        /// bar for each of the last seven days, as high against the tallest as its sales against the best day's.
+        /// </summary>
+        [Fact]
+        public void TheSalesReportListsEachBoutiquesIncomeAndDrawsTheWeeksSalesAsBars()
+        {
+            BootTests.InProcess(Path.Combine(Path.GetTempPath(), "sales-" + Guid.NewGuid().ToString("N")), menu =>
+            {
+                Preferences.Instance.SetInt("user_sell_earn_" + DateTime.Now.AddDays(-1).ToString("M_d_yyyy"), 300);
+                Preferences.Instance.SetInt("user_sell_earn_" + DateTime.Now.AddDays(-3).ToString("M_d_yyyy"), 100);
+                GameController.Instance.QueuePopupService.EnqueuePopupState(QueuePopupService.QueuePopupState.SalesReport);
+                menu.ViewModel.DoPopup();
+                SalesReportPanelView report = null;
+                for (int frame = 0; frame < 300 && report == null; frame++)
+                {
+                    EngineHost.RunFrame(1f / 30f);
+                    report = UnityEngine.Object.FindObjectOfType<SalesReportPanelView>();
+                }
+                Assert.Equal(report.ViewModel.BoutiqueIncomeList.Count, report.CollectionView.GetComponentsInChildren<BoutiqueIncomeElementView>().Length);
+                SalesGraphBar[] bars = report.SalesGraphContainer.SalesGraphBars;
+                Assert.Equal(report.ViewModel.GraphTags, bars.Select(b => b.LabelTag.text));
+                int[] values = report.ViewModel.GraphValues;
+                int tallest = bars.Max(b => b.ImageBar.height);
+                Assert.True(tallest > 0);
+                // (A widget's least height is 2.)
+                Assert.Equal(values.Select(v => Math.Max(2, v * tallest / values.Max())), bars.Select(b => b.ImageBar.height));
+            });
+        }
+
         [Fact]
         public void StaffWorksTasksInArrivalOrderAndReturnsToTheRegister()
         {
