@@ -120,6 +120,12 @@ namespace GameServerStandIn
             return (PromoDevices.IndexOf(Str(deviceId)) + 1).ToString();
         }
 
+        /// <summary>The device's quest states changed after the update number it names.</summary>
+        static JObject QuestStatesSince(string device, JToken lastUpdate)
+        {
+            return Table(QuestStates.Where(q => Str(q["device_id"]) == device && Int(q["last_update"]) > Int(lastUpdate)));
+        }
+
         /// <summary>The club calls send their fields as one "parms" object.</summary>
         static JObject Parms(Dictionary<string, JToken> args)
         {
@@ -444,7 +450,7 @@ namespace GameServerStandIn
                 if (!QuestStates.Any(q => Str(q["device_id"]) == device && Str(q["quest_id"]) == quest && Str(q["state"]) != "rewarded"))
                     QuestStates.Add(new JObject { ["quest_state_record_id"] = (++questStatesMade).ToString(), ["device_id"] = device,
                         ["selbetia_user_id"] = Str(args["selbeTiaUserId"]), ["quest_id"] = quest, ["state"] = "accepted", ["is_completed_by_right_iq"] = "0", ["last_update"] = (++promoUpdates).ToString() });
-                return new JObject { ["success"] = "1", ["quest_state_record"] = Table(QuestStates.Where(q => Str(q["device_id"]) == device && Int(q["last_update"]) > Int(args["qsLastUpdate"]))) };
+                return new JObject { ["success"] = "1", ["quest_state_record"] = QuestStatesSince(device, args["qsLastUpdate"]) };
             }, "deviceId", "selbeTiaUserId", "initialQuestId", "qsLastUpdate", "isBeta");
             // The device's accepted quest state is completed, its completed one rewarded; any other is refused.
             foreach (var step in new[] { Tuple.Create("actionCompleteQuestNew", "accepted", "completed"), Tuple.Create("actionRewardQuest", "completed", "rewarded") })
@@ -455,14 +461,14 @@ namespace GameServerStandIn
                     if (state == null || Str(state["state"]) != step.Item2) return new JObject { ["success"] = "0" };
                     state["state"] = step.Item3;
                     state["last_update"] = (++promoUpdates).ToString();
-                    return new JObject { ["success"] = "1", ["quest_state_record"] = Table(QuestStates.Where(q => Str(q["device_id"]) == device && Int(q["last_update"]) > Int(args["qsLastUpdate"]))) };
+                    return new JObject { ["success"] = "1", ["quest_state_record"] = QuestStatesSince(device, args["qsLastUpdate"]) };
                 }, "deviceId", "selbeTiaUserId", "questStateId", "qsLastUpdate", "isBeta");
             DomainModels.Actions[Promo + "actionGetUpdatedQuestState"] = Act((server, args) =>
             {
                 var device = PromoDevice(args["deviceId"]);
                 return new JObject
                 {
-                    ["quest_state_record"] = Table(QuestStates.Where(q => Str(q["device_id"]) == device && Int(q["last_update"]) > Int(args["qStateLastUpdate"]))),
+                    ["quest_state_record"] = QuestStatesSince(device, args["qStateLastUpdate"]),
                     ["player_state_record"] = Table(PlayerStates.Where(p => Str(p["device_id"]) == device && Int(p["last_update"]) > Int(args["psrLastUpdate"])))
                 };
             }, "deviceId", "meScoialId", "qStateLastUpdate", "app", "psrLastUpdate", "isBeta");

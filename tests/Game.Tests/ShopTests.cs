@@ -270,11 +270,6 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A staff member works her tasks in the order they came: the first one at once, the next
-        /// only when the first has ended (with its success or failure action); then, back from a
-        /// register, she goes back to register duty.
-        /// </summary>
-        /// <summary>
         /// Job 9's sales report, shown from the main menu: a cell for each boutique's income, and a
         /// bar for each of the last seven days, as high against the tallest as its sales against the best day's.
         /// </summary>
@@ -304,6 +299,11 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>
+        /// A staff member works her tasks in the order they came: the first one at once, the next
+        /// only when the first has ended (with its success or failure action); then, back from a
+        /// register, she goes back to register duty.
+        /// </summary>
         [Fact]
         public void StaffWorksTasksInArrivalOrderAndReturnsToTheRegister()
         {
