@@ -461,6 +461,11 @@ namespace Player
             SetCellPrefab(Resources.Load<DailySpecialPanelView>("Views/UI/DailySpecialPanelView").CollectionView, ((GameObject)Resources.Load("DailySpecialElementView")).GetComponent<DailySpecialElementView>());
             // The special deal popup's contents: a content cell each.
             SetCellPrefab(Resources.Load<SpecialDealView>("Views/UI/SpecialDealView").SpecialDealItemList, ((GameObject)Resources.Load("SpecialDealElementView")).GetComponent<SpecialDealElementView>());
+            // The deal collector's pages and their indicators: a page cell and an indicator each; the deal review's contents: a content cell each.
+            var collector = Resources.Load<DealCollectorPanelView>("Views/UI/DealCollectorPanelView");
+            SetCellPrefab(collector.DealCollectorCollection, ((GameObject)Resources.Load("DealCollectorElementView")).GetComponent<Assets.Project.Views.UI.DealCollectorElementView>());
+            SetCellPrefab(collector.DealIndicatorCollection, ((GameObject)Resources.Load("DealCollectorIndicatorView")).GetComponent<Assets.Project.Views.UI.DealCollectorIndicatorView>());
+            SetCellPrefab(Resources.Load<DealReviewPanelView>("Views/UI/DealReviewPanelView").SpecialDealItemList, ((GameObject)Resources.Load("SpecialDealElementView")).GetComponent<SpecialDealElementView>());
             // The sales report's income list: a boutique's income cell each; its graph: a bar (its tag, bar
             // and crown) for each of the seven days.
             var sales = Resources.Load<SalesReportPanelView>("Views/UI/SalesReportPanelView");

@@ -2,6 +2,7 @@
 // description, the source path observer (a dotted property path, each step watched through
 // INotifyPropertyChanged) and MvxFullBinding, which moves values both ways through the converter.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
@@ -34,8 +35,9 @@ namespace Cirrious.MvvmCross.Binding.Bindings
     }
 
     /// <summary>
-    /// Follows "A.B.C" from a root object. Each object on the way that raises PropertyChanged is
-    /// watched for the next step's name (or an empty name); a change re-follows the path and calls back.
+    /// Follows "A.B.C" from a root object; a step "A[0]" goes on with the item at that index of A's list. Each
+    /// object on the way that raises PropertyChanged is watched for the next step's name (or an empty name); a
+    /// change re-follows the path and calls back.
     /// </summary>
     internal sealed class MvxSourcePathObserver : IDisposable
     {
@@ -116,6 +118,13 @@ namespace Cirrious.MvvmCross.Binding.Bindings
                 if (current == null)
                     return;
                 var name = _parts[i];
+                var index = -1;
+                var bracket = name.IndexOf('[');
+                if (bracket >= 0)
+                {
+                    index = int.Parse(name.Substring(bracket + 1, name.Length - bracket - 2), CultureInfo.InvariantCulture);
+                    name = name.Substring(0, bracket);
+                }
                 var notifier = current as INotifyPropertyChanged;
                 if (_observe && notifier != null)
                 {
@@ -148,10 +157,24 @@ namespace Cirrious.MvvmCross.Binding.Bindings
                     MvxBindingTrace.Trace(MvxTraceLevel.Warning, "Source property '{0}' of {1} threw: {2}", name, current.GetType().Name, inner.Message);
                     return;
                 }
+                if (index >= 0)
+                {
+                    var list = value as IList;
+                    if (list == null || index >= list.Count)
+                    {
+                        MvxBindingTrace.Trace(MvxTraceLevel.Warning, "Source property '{0}' of {1} has no item {2}", name, current.GetType().Name, index);
+                        return;
+                    }
+                    value = list[index];
+                }
                 if (i == _parts.Length - 1)
                 {
-                    _leafOwner = current;
-                    _leafMember = member;
+                    // (a list's item is read only: it has no member to set)
+                    if (index < 0)
+                    {
+                        _leafOwner = current;
+                        _leafMember = member;
+                    }
                     _value = value;
                     _resolved = true;
                     return;

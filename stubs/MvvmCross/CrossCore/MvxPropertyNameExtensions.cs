@@ -17,15 +17,31 @@ namespace Cirrious.CrossCore
             return member.Member.Name;
         }
 
-        /// <summary>The dotted member path below the lambda's parameter: x => x.A.B gives "A.B".</summary>
+        /// <summary>
+        /// The dotted member path below the lambda's parameter: x => x.A.B gives "A.B"; a member's list item at a
+        /// constant index is written after its name: x => x.A[0] gives "A[0]".
+        /// </summary>
         public static string GetPropertyPathFromExpression(LambdaExpression expression)
         {
             var names = new List<string>();
             var current = StripConvert(expression.Body);
-            while (current is MemberExpression)
+            while (true)
             {
-                var member = (MemberExpression)current;
-                names.Insert(0, member.Member.Name);
+                var index = string.Empty;
+                var indexer = current as MethodCallExpression;
+                if (indexer != null && indexer.Method.Name == "get_Item" && indexer.Arguments.Count == 1 && indexer.Arguments[0] is ConstantExpression)
+                {
+                    index = "[" + ((ConstantExpression)indexer.Arguments[0]).Value + "]";
+                    current = StripConvert(indexer.Object);
+                }
+                var member = current as MemberExpression;
+                if (member == null)
+                {
+                    if (index.Length > 0)
+                        current = null;
+                    break;
+                }
+                names.Insert(0, member.Member.Name + index);
                 current = StripConvert(member.Expression);
             }
             if (!(current is ParameterExpression))
