@@ -481,6 +481,22 @@ namespace Game.Tests
                 Assert.Contains(1, service.UserRewardDealList);
                 Assert.All(service.GetRewardDealContent(1), c => Assert.True(service.HasUserUnlockItem(c)));
                 Assert.Equal(2, service.GetNextRewardDeal().RewardDealSetOrder);
+
+                // The collector's first page names the four in the order bought (its list items by index), with an indicator a page;
+                // a deal's button opens its review, listing the deal's contents.
+                UnityEngine.EngineHost.RunFrames(30);
+                Assert.True(NGUIHost.Click(menu.StatusBarView.DealCollectorBtn.gameObject));
+                UnityEngine.EngineHost.RunFrames(30);
+                var collector = UnityEngine.Object.FindObjectOfType<DealCollectorPanelView>();
+                var pages = collector.DealCollectorCollection.GetComponentsInChildren<Assets.Project.Views.UI.DealCollectorElementView>();
+                Assert.Equal(pages.Length, collector.DealIndicatorCollection.GetComponentsInChildren<Assets.Project.Views.UI.DealCollectorIndicatorView>().Length);
+                Assert.Equal(new[] { "Style Pack", "Contest Pack", "Growth Pack", "Starter Pack" },
+                    new[] { pages[0].SpecialDealNameLabel1, pages[0].SpecialDealNameLabel2, pages[0].SpecialDealNameLabel3, pages[0].SpecialDealNameLabel4 }.Select(l => l.text));
+                NGUIHost.Click(pages[0].BtnDeal4.gameObject);
+                UnityEngine.EngineHost.RunFrames(30);
+                var review = UnityEngine.Object.FindObjectOfType<DealReviewPanelView>();
+                Assert.Equal("Starter Pack", review.SpecialDealName.text);
+                Assert.Equal(new[] { "Striped Top", "Glass Table" }, review.SpecialDealItemList.GetComponentsInChildren<SpecialDealElementView>().Select(c => c.InfoName.text));
             });
         }
 
