@@ -24,7 +24,7 @@ namespace Player
         }
     }
 
-    /// <summary>A group toggle of the decorate screen: its change tells the screen's groups which toggle it is.</summary>
+    /// <summary>A group toggle of the decorate screen or a tab of the order screen: its change tells the screen's groups which toggle it is.</summary>
     public class AssetGroupToggle : MonoBehaviour
     {
         void Awake()

@@ -418,7 +418,7 @@ namespace Player
                 edit.ColorVariationButtons[i].gameObject.AddComponent<UIToggle>();
                 edit.ColorVariations[i] = Child<UISprite>(edit.ColorVariationButtons[i].gameObject, "ColorVariation" + i);
             }
-            // The order view's tabs: a toggle a category group in its tab grid, among the asset groups' widgets.
+            // The order view's tabs: a toggle a category group in its tab grid, among the asset groups' widgets; each tells the groups when chosen.
             var orderView = Resources.Load<OrderView>("Views/UI/NewOrderView");
             orderView.ToggleGrid.transform.SetParent(orderView.AssetGroups.UIContainer.transform, false);
             foreach (string tab in new[] { "ToggleFashion", "ToggleAccessory", "ToggleBeauty", "ToggleSpecial" })
@@ -427,6 +427,7 @@ namespace Player
                 toggle.transform.SetParent(orderView.ToggleGrid.transform, false);
                 toggle.AddComponent<UIWidget>();
                 toggle.AddComponent<UIToggle>().group = 1;
+                toggle.AddComponent<AssetGroupToggle>();
             }
             // Its lists' cells: a product each, a category or a brand (an element) each; the category and the brand lists each in a panel of their own.
             SetCellPrefab(orderView.AssetList.AssetCollectionView, ((GameObject)Resources.Load("ProductElementView")).GetComponent<ProductElementView>());
@@ -461,6 +462,10 @@ namespace Player
             SetCellPrefab(Resources.Load<DailySpecialPanelView>("Views/UI/DailySpecialPanelView").CollectionView, ((GameObject)Resources.Load("DailySpecialElementView")).GetComponent<DailySpecialElementView>());
             // The special deal popup's contents: a content cell each.
             SetCellPrefab(Resources.Load<SpecialDealView>("Views/UI/SpecialDealView").SpecialDealItemList, ((GameObject)Resources.Load("SpecialDealElementView")).GetComponent<SpecialDealElementView>());
+            // The level-up panel's unlocked products: an unlock cell each.
+            SetCellPrefab(Resources.Load<LevelUpPanelView>("Views/UI/NewLevelUpPanelView").CollectionView, ((GameObject)Resources.Load("UnlockElementView")).GetComponent<UnlockElementView>());
+            // The settings' style groups: a style group cell each.
+            SetCellPrefab(Resources.Load<SettingsView>("Views/UI/NewSettingsView").StyleGroupCollectionView, ((GameObject)Resources.Load("StyleGroupElementView")).GetComponent<StyleGroupElementView>());
             // The sales report's income list: a boutique's income cell each; its graph: a bar (its tag, bar
             // and crown) for each of the seven days.
             var sales = Resources.Load<SalesReportPanelView>("Views/UI/SalesReportPanelView");
