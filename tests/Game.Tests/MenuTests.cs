@@ -211,6 +211,38 @@ namespace Game.Tests
                 Assert.Contains(archive.EntryFileNames, n => n.EndsWith("ref_data"));
         }
 
+        /// <summary>
+        /// From the main menu (the player's scene): the level-up panel lists the products the new level
+        /// unlocks by name and brand; the settings' style groups list each group by name, its link
+        /// button opening the group's link.
+        /// </summary>
+        [Fact]
+        public void TheLevelUpPanelNamesTheUnlockedProductsAndEachStyleGroupOpensItsLink()
+        {
+            BootTests.InProcess(Path.Combine(Path.GetTempPath(), "menu-lists-" + Guid.NewGuid().ToString("N")), menu =>
+            {
+                UserDataService user = menu.ViewModel.UserDataService;
+                user.EarnXp(user.GetLevelConfig(1).RequireXp);
+                menu.ViewModel.DoPopup();
+                LevelUpPanelView levelUp = Shown<LevelUpPanelView>();
+                Assert.Equal(new[] { "Black Trousers, City Style", "Brown Boots, Sunny Days", "Denim Skirt, Basic Line", "Khaki Shorts, Basic Line" },
+                    levelUp.CollectionView.GetComponentsInChildren<UnlockElementView>().Select(c => c.ProductNameLabel.text + ", " + c.BrandNameLabel.text));
+
+                menu.ViewModel.ShowSettingsCommand.Execute(null);
+                SettingsView settings = Shown<SettingsView>();
+                Assert.True(NGUIHost.Click(settings.StyleGroupsButton.gameObject));
+                StyleGroupElementView[] groups = settings.StyleGroupCollectionView.GetComponentsInChildren<StyleGroupElementView>();
+                Assert.Equal(new[] { "Street Style", "Office Chic" }, groups.Select(g => g.GroupNameLabel.text));
+                var opened = new List<string>();
+                Application.LogCallback logged = (message, trace, type) => opened.Add(message);
+                Application.logMessageReceived += logged;
+                foreach (StyleGroupElementView group in groups)
+                    Assert.True(NGUIHost.Click(group.LinkButton.gameObject));
+                Application.logMessageReceived -= logged;
+                Assert.Equal(new[] { "Application.OpenURL https://example.com/groups/street", "Application.OpenURL https://example.com/groups/office" }, opened);
+            });
+        }
+
         // Rules beside the jobs.
 
         [Fact]

@@ -300,6 +300,22 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Job 8's order screen from the player, opened from slot 0: each tab lists its group's categories.
+        /// </summary>
+        [Fact]
+        public void TheOrderScreensTabsListTheirGroupsCategories()
+        {
+            const string tab = "click UINavigationController/ContentView/MainMenuView/UINavigationController/ContentView/OrderView/AssetGroups/UIContainer/ToggleGrid/";
+            string output = BootTests.Play(Path.Combine(Path.GetTempPath(), "order-tabs-" + Guid.NewGuid().ToString("N")), DressupTests.Welcome
+                + "click UINavigationController/ContentView/MainMenuView/SlotPanel/CollectionView/Grid/SlotElementView 0/AnimatedSlot/Button\nframes 60\n"
+                + tab + "ToggleAccessory\nframes 30\ntree\n" + tab + "ToggleSpecial\nframes 30\ntree\n" + tab + "ToggleFashion\nframes 30\ntree\nquit\n");
+            // The category list's labels in each tree ("all", a picture, first in Fashion).
+            var lists = output.Split("\nAppDelegate\n").Skip(1).Select(tree => tree.Substring(tree.IndexOf("\n              CategoryPanel\n")))
+                .Select(list => System.Text.RegularExpressions.Regex.Matches(list.Substring(0, list.IndexOf("\n            AssetList\n")), "DisplayTextLabel \"(.*)\"").Select(m => m.Groups[1].Value));
+            Assert.Equal(new[] { "Shoes", "Small Bag", ", Tops, Bottoms" }, lists.Select(labels => string.Join(", ", labels)));
+        }
+
+        /// <summary>
         /// A staff member works her tasks in the order they came: the first one at once, the next
         /// only when the first has ended (with its success or failure action); then, back from a
         /// register, she goes back to register duty.
