@@ -466,6 +466,12 @@ namespace Player
             var sales = Resources.Load<SalesReportPanelView>("Views/UI/SalesReportPanelView");
             SetCellPrefab(sales.CollectionView, ((GameObject)Resources.Load("BoutiqueIncomeElementView")).GetComponent<BoutiqueIncomeElementView>());
             sales.SalesGraphContainer.SalesGraphBars = Enumerable.Range(0, 7).Select(day => UnityEngine.Object.Instantiate(Resources.Load<SalesGraphBar>("SalesGraphBar"), sales.SalesGraphContainer.transform)).ToArray();
+            // The returning sales report's the same; the contest winner items' list: an item cell each; the VIP level-up's: a bonus cell each.
+            var returning = Resources.Load<ReturningSalesReportPanelView>("Views/UI/ReturningSalesReportPanelView");
+            SetCellPrefab(returning.CollectionView, ((GameObject)Resources.Load("BoutiqueIncomeElementView")).GetComponent<BoutiqueIncomeElementView>());
+            returning.SalesGraphContainer.SalesGraphBars = Enumerable.Range(0, 7).Select(day => UnityEngine.Object.Instantiate(Resources.Load<SalesGraphBar>("SalesGraphBar"), returning.SalesGraphContainer.transform)).ToArray();
+            SetCellPrefab(Resources.Load<WinnerItemsPanelView>("Views/UI/WinnerItemsPanelView").CollectionView, ((GameObject)Resources.Load("WinnerItemsElementView")).GetComponent<WinnerItemsElementView>());
+            SetCellPrefab(Resources.Load<VIPLevelUpPanelView>("Views/UI/NewVIPLevelUpPanelView").CollectionView, ((GameObject)Resources.Load("VipLevelUpElementView")).GetComponent<VipLevelUpElementView>());
             // The mystery panel's lists (boxes, sets, a set's contents) have their cells; its tabs are toggle
             // items, each with the container of its list: BOX and COLLECTION with their buttons, and a set's
             // contents (COLLECTION_CONTENT, which the panel turns to itself) with its back button.

@@ -27,12 +27,12 @@ namespace GameServerStandIn
 
         /// <summary>
         /// The feature configuration that the bundle update check hands the client ("configs"):
-        /// social features on unless the setting GAME_SERVER_SOCIAL is "off"; the general settings, the deal collector on.
+        /// social features on unless the setting GAME_SERVER_SOCIAL is "off"; the general settings, the deal collector and the contest winner items on.
         /// </summary>
         public static readonly JObject Configs = new JObject
         {
             ["social"] = new JObject { ["enabled"] = Environment.GetEnvironmentVariable("GAME_SERVER_SOCIAL") != "off", ["is_maintain"] = false },
-            ["general_setting"] = new JObject { ["enable_deal_collector"] = true }
+            ["general_setting"] = new JObject { ["enable_deal_collector"] = true, ["enable_contest_winner_item"] = true }
         };
 
         /// <summary>Apps in the cross promotion: apps_id first, state, can_download, app_name, app_short_form, priority, ios_path, android_path, kindle_path, last_update.</summary>
