@@ -364,6 +364,28 @@ namespace Game.Tests
             token.Dispose();
         }
 
+        // Job 13 from the main menu: the servers' configuration offers the winner items; the winning
+        // entry's items (a top and a skirt) are listed, each with its price.
+        [Fact]
+        public void TheWinnerItemsPanelListsTheWinningEntrysItemsWithTheirPrices()
+        {
+            BootTests.InProcess(Path.Combine(Path.GetTempPath(), "winner-" + Guid.NewGuid().ToString("N")), menu =>
+            {
+                Assert.True(GameController.Instance.EnableContestWinnerItem);
+                menu.ViewModel.ContestViewModel.ItemList = "102,109";
+                menu.ViewModel.ContestViewModel.ShowWinnerItemsPanelCommand.Execute(null);
+                WinnerItemsPanelView panel = null;
+                for (int frame = 0; frame < 300 && panel == null; frame++)
+                {
+                    EngineHost.RunFrame(1f / 30f);
+                    panel = UnityEngine.Object.FindObjectOfType<WinnerItemsPanelView>();
+                }
+                var cells = panel.CollectionView.GetComponentsInChildren<WinnerItemsElementView>();
+                Assert.Equal(new[] { "White Blouse", "Denim Skirt" }, cells.Select(c => c.InfoName.text));
+                Assert.Equal(new[] { "18", "19" }, cells.Select(c => c.PriceLabel.text));
+            });
+        }
+
         // The vote timer: the voting length grows with the time since the entry closed and shrinks
         // as entries get votes, held between 12 and 48 hours (18 for a daily contest), in the early
         // round while 40 hours or more remain, fixed from the first look on; the label shows up to

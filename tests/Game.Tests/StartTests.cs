@@ -1,4 +1,8 @@
+using System;
+using System.IO;
+using System.Linq;
 using EvdaFen;
+using SellaZo.Services;
 using UnityEngine;
 using Xunit;
 
@@ -82,6 +86,27 @@ namespace Game.Tests
             Assert.Equal("24-01-01 00:00:05", log.Init(3));
             log.LogToTransactionFile("24-01-01 00:00:09", false);
             Assert.Equal(new[] { "24-01-01 00:00:09", "24-01-01 00:00:06", "24-01-01 00:00:07", "24-01-01 00:00:08" }, System.IO.File.ReadAllLines(path));
+        }
+
+        /// <summary>Job 9 at a returning start: the returning sales report, a cell for each boutique's income while away, a bar for each of the seven days.</summary>
+        [Fact]
+        public void TheReturningSalesReportListsTheIncomeWhileAwayAndDrawsTheWeeksBars()
+        {
+            BootTests.InProcess(Path.Combine(Path.GetTempPath(), "returning-" + Guid.NewGuid().ToString("N")), menu =>
+            {
+                GameController.Instance.FurnitureService.OfflineSellBoutiqueCoins[1] = 450;
+                GameController.Instance.QueuePopupService.EnqueuePopupState(QueuePopupService.QueuePopupState.ReturningSalesReport);
+                menu.ViewModel.DoPopup();
+                ReturningSalesReportPanelView report = null;
+                for (int frame = 0; frame < 300 && report == null; frame++)
+                {
+                    EngineHost.RunFrame(1f / 30f);
+                    report = UnityEngine.Object.FindObjectOfType<ReturningSalesReportPanelView>();
+                }
+                Assert.Equal("450", report.CollectionView.GetComponentsInChildren<BoutiqueIncomeElementView>()[0].IncomeLabel.text);
+                Assert.Equal(report.ViewModel.BoutiqueIncomeList.Count, report.CollectionView.GetComponentsInChildren<BoutiqueIncomeElementView>().Length);
+                Assert.Equal(report.ViewModel.GraphTags, report.SalesGraphContainer.SalesGraphBars.Select(b => b.LabelTag.text));
+            });
         }
     }
 }
