@@ -212,12 +212,13 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// From the main menu (the player's scene): the level-up panel lists the products the new level
-        /// unlocks by name and brand; the settings' style groups list each group by name, its link
-        /// button opening the group's link.
+        /// From the main menu (the player's scene; one start a test class): the level-up panel lists the
+        /// products the new level unlocks by name and brand; the settings' style groups list each group by
+        /// name, its link button opening the group's link; (job 23) points reaching VIP1 open its level-up
+        /// panel, which lists the level's bonuses, a cell each.
         /// </summary>
         [Fact]
-        public void TheLevelUpPanelNamesTheUnlockedProductsAndEachStyleGroupOpensItsLink()
+        public void TheLevelUpPanelsListTheUnlockedProductsAndTheVipBonusesAndEachStyleGroupOpensItsLink()
         {
             BootTests.InProcess(Path.Combine(Path.GetTempPath(), "menu-lists-" + Guid.NewGuid().ToString("N")), menu =>
             {
@@ -240,6 +241,19 @@ namespace Game.Tests
                     Assert.True(NGUIHost.Click(group.LinkButton.gameObject));
                 Application.logMessageReceived -= logged;
                 Assert.Equal(new[] { "Application.OpenURL https://example.com/groups/street", "Application.OpenURL https://example.com/groups/office" }, opened);
+
+                menu.ViewModel.UserDataService.EarnVIP_Pt(100);
+                GameController.Instance.StatusBarViewModel.ShowViewModel(3);
+                VIPLevelUpPanelView panel = null;
+                for (int frame = 0; frame < 300 && panel == null; frame++)
+                {
+                    EngineHost.RunFrame(1f / 30f);
+                    panel = UnityEngine.Object.FindObjectOfType<VIPLevelUpPanelView>();
+                }
+                Assert.Equal("You Reached VIP1!", panel.TitleLabel.text);
+                var cells = panel.CollectionView.GetComponentsInChildren<VipLevelUpElementView>();
+                Assert.Equal(panel.ViewModel.VIPBonusList.Select(b => b.Name), cells.Select(c => c.BenefitNameLabel.text));
+                Assert.Contains(cells, c => c.BenefitNameLabel.text == "Faster orders" && c.BenefitValueLabel.text == "5%");
             });
         }
 
@@ -361,27 +375,6 @@ namespace Game.Tests
             Assert.Equal(true, Converters.GreaterThanOrEqualTo.Convert(5, typeof(bool), 5, culture));
             Assert.Equal(false, Converters.GreaterThan.Convert(5, typeof(bool), 5, culture));
             Assert.Equal("12,500", new Converters.DecimalFormat().Convert(12500, typeof(string), "N0", culture));
-        }
-
-        /// <summary>Job 23 from the status bar: points reaching VIP1 open its level-up panel, which lists the level's bonuses, a cell each.</summary>
-        [Fact]
-        public void TheVipLevelUpPanelListsTheLevelsBonuses()
-        {
-            BootTests.InProcess(Path.Combine(Path.GetTempPath(), "vip-" + Guid.NewGuid().ToString("N")), menu =>
-            {
-                menu.ViewModel.UserDataService.EarnVIP_Pt(100);
-                GameController.Instance.StatusBarViewModel.ShowViewModel(3);
-                VIPLevelUpPanelView panel = null;
-                for (int frame = 0; frame < 300 && panel == null; frame++)
-                {
-                    EngineHost.RunFrame(1f / 30f);
-                    panel = UnityEngine.Object.FindObjectOfType<VIPLevelUpPanelView>();
-                }
-                Assert.Equal("You Reached VIP1!", panel.TitleLabel.text);
-                var cells = panel.CollectionView.GetComponentsInChildren<VipLevelUpElementView>();
-                Assert.Equal(panel.ViewModel.VIPBonusList.Select(b => b.Name), cells.Select(c => c.BenefitNameLabel.text));
-                Assert.Contains(cells, c => c.BenefitNameLabel.text == "Faster orders" && c.BenefitValueLabel.text == "5%");
-            });
         }
     }
 }
