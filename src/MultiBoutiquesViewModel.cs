@@ -481,6 +481,7 @@ public class MultiBoutiquesPanelViewModel : BaseViewModel
                                 // The user boutique is created before logging and loading, since
                                 // _loadBoutique refuses boutiques the user does not own.
                                 UserDataService.CreateUserBoutique(boutique.BoutiqueId);
+                                GameController.Instance.QuestService.UnlockBoutique(boutique.BoutiqueId);
                                 boutiqueUnlocked = true;
                                 Mvx.Resolve<StatisticsService>().LogTransaction(StatisticsService.TransactionType.gems_out, 
                                     StatisticsService.TransactionSubType.boutique_unlocked,
@@ -508,6 +509,7 @@ public class MultiBoutiquesPanelViewModel : BaseViewModel
                             if (success)
                             {
                                 UserDataService.CreateUserBoutique(boutique.BoutiqueId);
+                                GameController.Instance.QuestService.UnlockBoutique(boutique.BoutiqueId);
                                 boutiqueUnlocked = true;
                                 Mvx.Resolve<StatisticsService>().LogTransaction(StatisticsService.TransactionType.coins_out, 
                                     StatisticsService.TransactionSubType.boutique_unlocked,
