@@ -63,8 +63,8 @@ namespace Game.Tests
                 Assert.Equal(14, c.Table<Item>().Count());
                 Assert.Equal(11, c.Table<Furniture>().Count());
                 Assert.Equal(14, c.Table<FurnitureColor>().Count());
-                Assert.Equal(15, c.Table<Quest>().Count());
-                Assert.Equal(18, c.Table<Task>().Count());
+                Assert.Equal(16, c.Table<Quest>().Count());
+                Assert.Equal(19, c.Table<Task>().Count());
                 Assert.Equal(8, c.Table<Slide>().Count());
                 Assert.Equal(4, c.Table<VIPLevelConfig>().Count());
                 Assert.Equal(12, c.Table<LevelConfig>().Count());

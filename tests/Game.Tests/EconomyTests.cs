@@ -261,7 +261,8 @@ namespace Game.Tests
         /// <summary>
         /// Job 7 from the player, with the harbor's level bundle on offer: the harbor bought on the
         /// map starts with its own default furniture and none of the main street's furniture or
-        /// staff; a tap on it while current loads nothing; the main street shows its own again.
+        /// staff, and the Harbor Staff quest, done by the purchase, gives it Nina; a tap on it while
+        /// current loads nothing; the main street shows its own again.
         /// </summary>
         [Fact]
         public void FromThePlayerEachBoutiqueShowsOnlyItsOwnFurnitureAndStaffAndTheCurrentOneIsNotReloaded()
@@ -279,19 +280,22 @@ namespace Game.Tests
             const string map = "click MenuBarContainerPrefabB(Clone)/MapButtonContainer/Button\nframes 60\n";
             const string tile = "click UINavigationController/ContentView/MainMenuView/UINavigationController/ContentView/MultiBoutiquesPanelView/BoutiqueCollectionView/Grid/MultiBoutiquesElementView ";
             string output = BootTests.Play(data, DressupTests.Welcome + map + tile + "1/BtnSelectBoutique\nframes 150\ntree\n"
-                + map + tile + "1/BtnSelectBoutique\nframes 30\n" + tile + "0/BtnSelectBoutique\nframes 150\ntree\nquit\n");
+                + "click UINavigationController/ContentView/QuestRewardView/BtnCollect\nframes 60\n" + map + tile + "1/BtnSelectBoutique\nframes 30\n" + tile + "0/BtnSelectBoutique\nframes 150\ntree\nquit\n");
 
             string[] trees = output.Split("\nAppDelegate\n");
             Func<string, string, int> count = (tree, pattern) => System.Text.RegularExpressions.Regex.Matches(tree, pattern, System.Text.RegularExpressions.RegexOptions.Multiline).Count;
             Assert.Equal(3, trees.Length);
             Assert.Equal(4, count(trees[1], @"^        FurnitureView \d+$"));
             Assert.Equal(0, count(trees[1], @"^\s+Anna \d+$"));
+            Assert.Equal(1, count(trees[1], @"^\s+Nina \d+$"));
             Assert.Equal(5, count(trees[2], @"^        FurnitureView \d+$"));
             Assert.Equal(1, count(trees[2], @"^\s+Anna \d+$"));
+            Assert.Equal(0, count(trees[2], @"^\s+Nina \d+$"));
             Assert.Equal(2, count(output, "Showing ViewModel FullScreenLoadingPanelViewModel"));
             using (var saved = new SQLite.SQLiteConnection(userDb, false))
             {
-                Assert.Equal(30, saved.ExecuteScalar<int>("select user_gem from user_data"));
+                Assert.Equal(35, saved.ExecuteScalar<int>("select user_gem from user_data"));
+                Assert.Equal("rewarded", saved.ExecuteScalar<string>("select state from user_quest where quest_id = ?", 4006));
                 Assert.Equal(4, saved.ExecuteScalar<int>("select count(*) from user_furniture where user_boutique_id = ?", 2));
             }
         }
