@@ -429,6 +429,8 @@ namespace Player
                 toggle.AddComponent<UIToggle>().group = 1;
                 toggle.AddComponent<AssetGroupToggle>();
             }
+            // Its design popup's info button is a toggle (the popup turns it off for each product, from level 4 when tag info shows).
+            orderView.DesignPopupView.InfoButton.gameObject.AddComponent<UIToggle>();
             // Its lists' cells: a product each, a category or a brand (an element) each; the category and the brand lists each in a panel of their own.
             SetCellPrefab(orderView.AssetList.AssetCollectionView, ((GameObject)Resources.Load("ProductElementView")).GetComponent<ProductElementView>());
             SetCellPrefab(orderView.AssetGroups.CategoryCollectionView, element);
