@@ -473,15 +473,16 @@ namespace Player
             SetCellPrefab(Resources.Load<LevelUpPanelView>("Views/UI/NewLevelUpPanelView").CollectionView, ((GameObject)Resources.Load("UnlockElementView")).GetComponent<UnlockElementView>());
             // The settings' style groups: a style group cell each.
             SetCellPrefab(Resources.Load<SettingsView>("Views/UI/NewSettingsView").StyleGroupCollectionView, ((GameObject)Resources.Load("StyleGroupElementView")).GetComponent<StyleGroupElementView>());
-            // The sales report's income list: a boutique's income cell each; its graph: a bar (its tag, bar
-            // and crown) for each of the seven days.
+            // The sales report's and the returning sales report's income lists: a boutique's income cell each; their
+            // graphs: a bar (its tag, bar and crown) for each of the seven days.
             var sales = Resources.Load<SalesReportPanelView>("Views/UI/SalesReportPanelView");
-            SetCellPrefab(sales.CollectionView, ((GameObject)Resources.Load("BoutiqueIncomeElementView")).GetComponent<BoutiqueIncomeElementView>());
-            sales.SalesGraphContainer.SalesGraphBars = Enumerable.Range(0, 7).Select(day => UnityEngine.Object.Instantiate(Resources.Load<SalesGraphBar>("SalesGraphBar"), sales.SalesGraphContainer.transform)).ToArray();
-            // The returning sales report's the same; the contest winner items' list: an item cell each; the VIP level-up's: a bonus cell each.
             var returning = Resources.Load<ReturningSalesReportPanelView>("Views/UI/ReturningSalesReportPanelView");
-            SetCellPrefab(returning.CollectionView, ((GameObject)Resources.Load("BoutiqueIncomeElementView")).GetComponent<BoutiqueIncomeElementView>());
-            returning.SalesGraphContainer.SalesGraphBars = Enumerable.Range(0, 7).Select(day => UnityEngine.Object.Instantiate(Resources.Load<SalesGraphBar>("SalesGraphBar"), returning.SalesGraphContainer.transform)).ToArray();
+            foreach (var (incomeList, graph) in new[] { (sales.CollectionView, sales.SalesGraphContainer), (returning.CollectionView, returning.SalesGraphContainer) })
+            {
+                SetCellPrefab(incomeList, ((GameObject)Resources.Load("BoutiqueIncomeElementView")).GetComponent<BoutiqueIncomeElementView>());
+                graph.SalesGraphBars = Enumerable.Range(0, 7).Select(day => UnityEngine.Object.Instantiate(Resources.Load<SalesGraphBar>("SalesGraphBar"), graph.transform)).ToArray();
+            }
+            // The contest winner items' list: an item cell each; the VIP level-up's: a bonus cell each.
             SetCellPrefab(Resources.Load<WinnerItemsPanelView>("Views/UI/WinnerItemsPanelView").CollectionView, ((GameObject)Resources.Load("WinnerItemsElementView")).GetComponent<WinnerItemsElementView>());
             SetCellPrefab(Resources.Load<VIPLevelUpPanelView>("Views/UI/NewVIPLevelUpPanelView").CollectionView, ((GameObject)Resources.Load("VipLevelUpElementView")).GetComponent<VipLevelUpElementView>());
             // The mystery panel's lists (boxes, sets, a set's contents) have their cells; its tabs are toggle

@@ -63,6 +63,18 @@ namespace Game.Tests
             Assert.Contains("LevelLabel \"Lv1\"", offline);
         }
     
+        /// <summary>The view of this type once it is shown (up to 300 frames of the frame loop), else null.</summary>
+        internal static T Shown<T>() where T : UnityEngine.Object
+        {
+            T view = null;
+            for (int frame = 0; frame < 300 && view == null; frame++)
+            {
+                EngineHost.RunFrame(1f / 30f);
+                view = UnityEngine.Object.FindObjectOfType<T>();
+            }
+            return view;
+        }
+
         /// <summary>
         /// The player's start run in this process until the main menu is bound, then PLAY on it; the
         /// skins' details are the boot scene's own, as in a new process, and go back after.

@@ -374,12 +374,7 @@ namespace Game.Tests
                 Assert.True(GameController.Instance.EnableContestWinnerItem);
                 menu.ViewModel.ContestViewModel.ItemList = "102,109";
                 menu.ViewModel.ContestViewModel.ShowWinnerItemsPanelCommand.Execute(null);
-                WinnerItemsPanelView panel = null;
-                for (int frame = 0; frame < 300 && panel == null; frame++)
-                {
-                    EngineHost.RunFrame(1f / 30f);
-                    panel = UnityEngine.Object.FindObjectOfType<WinnerItemsPanelView>();
-                }
+                WinnerItemsPanelView panel = BootTests.Shown<WinnerItemsPanelView>();
                 var cells = panel.CollectionView.GetComponentsInChildren<WinnerItemsElementView>();
                 Assert.Equal(new[] { "White Blouse", "Denim Skirt" }, cells.Select(c => c.InfoName.text));
                 Assert.Equal(new[] { "18", "19" }, cells.Select(c => c.PriceLabel.text));

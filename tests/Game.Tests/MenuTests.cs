@@ -244,12 +244,7 @@ namespace Game.Tests
 
                 menu.ViewModel.UserDataService.EarnVIP_Pt(100);
                 GameController.Instance.StatusBarViewModel.ShowViewModel(3);
-                VIPLevelUpPanelView panel = null;
-                for (int frame = 0; frame < 300 && panel == null; frame++)
-                {
-                    EngineHost.RunFrame(1f / 30f);
-                    panel = UnityEngine.Object.FindObjectOfType<VIPLevelUpPanelView>();
-                }
+                VIPLevelUpPanelView panel = BootTests.Shown<VIPLevelUpPanelView>();
                 Assert.Equal("You Reached VIP1!", panel.TitleLabel.text);
                 var cells = panel.CollectionView.GetComponentsInChildren<VipLevelUpElementView>();
                 Assert.Equal(panel.ViewModel.VIPBonusList.Select(b => b.Name), cells.Select(c => c.BenefitNameLabel.text));

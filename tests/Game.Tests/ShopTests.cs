@@ -282,12 +282,7 @@ namespace Game.Tests
                 Preferences.Instance.SetInt("user_sell_earn_" + DateTime.Now.AddDays(-3).ToString("M_d_yyyy"), 100);
                 GameController.Instance.QueuePopupService.EnqueuePopupState(QueuePopupService.QueuePopupState.SalesReport);
                 menu.ViewModel.DoPopup();
-                SalesReportPanelView report = null;
-                for (int frame = 0; frame < 300 && report == null; frame++)
-                {
-                    EngineHost.RunFrame(1f / 30f);
-                    report = UnityEngine.Object.FindObjectOfType<SalesReportPanelView>();
-                }
+                SalesReportPanelView report = BootTests.Shown<SalesReportPanelView>();
                 Assert.Equal(report.ViewModel.BoutiqueIncomeList.Count, report.CollectionView.GetComponentsInChildren<BoutiqueIncomeElementView>().Length);
                 SalesGraphBar[] bars = report.SalesGraphContainer.SalesGraphBars;
                 Assert.Equal(report.ViewModel.GraphTags, bars.Select(b => b.LabelTag.text));

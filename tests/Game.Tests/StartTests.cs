@@ -97,12 +97,7 @@ namespace Game.Tests
                 GameController.Instance.FurnitureService.OfflineSellBoutiqueCoins[1] = 450;
                 GameController.Instance.QueuePopupService.EnqueuePopupState(QueuePopupService.QueuePopupState.ReturningSalesReport);
                 menu.ViewModel.DoPopup();
-                ReturningSalesReportPanelView report = null;
-                for (int frame = 0; frame < 300 && report == null; frame++)
-                {
-                    EngineHost.RunFrame(1f / 30f);
-                    report = UnityEngine.Object.FindObjectOfType<ReturningSalesReportPanelView>();
-                }
+                ReturningSalesReportPanelView report = BootTests.Shown<ReturningSalesReportPanelView>();
                 Assert.Equal("450", report.CollectionView.GetComponentsInChildren<BoutiqueIncomeElementView>()[0].IncomeLabel.text);
                 Assert.Equal(report.ViewModel.BoutiqueIncomeList.Count, report.CollectionView.GetComponentsInChildren<BoutiqueIncomeElementView>().Length);
                 Assert.Equal(report.ViewModel.GraphTags, report.SalesGraphContainer.SalesGraphBars.Select(b => b.LabelTag.text));
