@@ -302,6 +302,15 @@ namespace Player
             questPanel.TaskList.CellPrefab = ((GameObject)Resources.Load("TaskElementView")).GetComponent<TaskElementView>();
             questPanel.QuestCompletedList.CellPrefab = ((GameObject)Resources.Load("QuestCompletedElementView")).GetComponent<QuestCompletedElementView>();
             Resources.Load<SingleAvatarDialogView>("Views/UI/SingleAvatarDialogView").CollectionView.CellPrefab = ((GameObject)Resources.Load("DialogLineElementView")).GetComponent<DialogLineElementView>();
+            // The quest panel's pages: the quest list on the quest page, the task list and the reward grid on the task page. That grid, and the quest
+            // reward popup's, holds a row a reward (coins, XP, gems, tickets), which the views hide when the reward is 0.
+            questPanel.QuestList.transform.parent = questPanel.QuestPanel.transform;
+            questPanel.TaskList.transform.parent = questPanel.Grid.transform.parent = questPanel.TaskPanel.transform;
+            var questReward = Resources.Load<QuestRewardView>("Views/UI/NewQuestRewardView");
+            foreach (var (grid, rewards) in new[] { (questPanel.Grid, new[] { questPanel.LabelQuestRewardCoins, questPanel.LabelQuestRewardExp, questPanel.LabelQuestRewardGems, questPanel.LabelQuestRewardTickets }),
+                (questReward.Grid, new[] { questReward.LabelQuestRewardCoins, questReward.LabelQuestRewardExp, questReward.LabelQuestRewardGems, questReward.LabelQuestRewardTickets }) })
+                foreach (UILabel reward in rewards)
+                    reward.transform.parent = Child<UIWidget>(grid.gameObject, reward.name.Replace("LabelQuestReward", "") + "Row").transform;
             // The completed quests' and the contest entries' wrapped lists lie in clipped scroll panels.
             var completedPanel = Child<UIPanel>(questPanel.gameObject, "CompletedPanel");
             questPanel.QuestCompletedWrapContent.transform.parent = completedPanel.transform;

@@ -364,5 +364,33 @@ namespace Game.Tests
             quests.EnterContest(user.Connection.Table<Contest>().First());
             Assert.Equal(new[] { QuestService.FirstQuestId, 4002, 4003 }, completed);
         }
+
+        /// <summary>
+        /// Job 14 from the player's scene (one start a test class), Grand Opening rewarded: Growing Up's task page lists its
+        /// task, with the quest list hidden and only its coins and XP rows; its reward popup shows those two rows only.
+        /// </summary>
+        [Fact]
+        public void GrowingUpsTaskPageAndRewardPopupShowOnlyItsCoinsAndXpRows()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "quest-rows-" + Guid.NewGuid().ToString("N"));
+            BootTests.Play(data, "frames 200\nquit\n");
+            using (var saved = new SQLite.SQLiteConnection(Path.Combine(data, "persistent", "user.db"), false))
+                saved.Execute("update user_quest set state = 'rewarded' where quest_id = ?", QuestService.FirstQuestId);
+            BootTests.InProcess(data, menu =>
+            {
+                Func<UIGrid, string[]> rows = grid => grid.GetComponentsInChildren<UILabel>().Select(l => l.text).ToArray();
+                menu.ViewModel.ShowQuestCommand.Execute(null);
+                QuestPanelView panel = BootTests.Shown<QuestPanelView>();
+                panel.ViewModel.QuestList.Single().SelectQuestCommand.Execute(null);
+                Assert.False(panel.QuestList.gameObject.activeInHierarchy);
+                Assert.Equal(new[] { "Reach level 2" }, panel.TaskList.GetComponentsInChildren<TaskElementView>().Select(t => t.LabelTaskDetail.text));
+                Assert.Equal(new[] { "1000", "80" }, rows(panel.Grid));
+                // Finished while the panel shows, its reward popup follows the panel and the day's specials (queued at the start).
+                GameController.Instance.QuestService.ForceFinishQuest(4002);
+                panel.ViewModel.CloseCommand.Execute(null);
+                BootTests.Shown<DailySpecialPanelView>().ViewModel.CloseCommand.Execute(null);
+                Assert.Equal(new[] { "1000", "80" }, rows(BootTests.Shown<QuestRewardView>().Grid));
+            });
+        }
     }
 }
