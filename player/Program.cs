@@ -471,8 +471,10 @@ namespace Player
             SetCellPrefab(Resources.Load<DealReviewPanelView>("Views/UI/DealReviewPanelView").SpecialDealItemList, ((GameObject)Resources.Load("SpecialDealElementView")).GetComponent<SpecialDealElementView>());
             // The level-up panel's unlocked products: an unlock cell each.
             SetCellPrefab(Resources.Load<LevelUpPanelView>("Views/UI/NewLevelUpPanelView").CollectionView, ((GameObject)Resources.Load("UnlockElementView")).GetComponent<UnlockElementView>());
-            // The settings' style groups: a style group cell each.
-            SetCellPrefab(Resources.Load<SettingsView>("Views/UI/NewSettingsView").StyleGroupCollectionView, ((GameObject)Resources.Load("StyleGroupElementView")).GetComponent<StyleGroupElementView>());
+            // The settings' style groups: a style group cell each; the list and its back button lie in the style groups' panel.
+            var settingsView = Resources.Load<SettingsView>("Views/UI/NewSettingsView");
+            SetCellPrefab(settingsView.StyleGroupCollectionView, ((GameObject)Resources.Load("StyleGroupElementView")).GetComponent<StyleGroupElementView>());
+            settingsView.StyleGroupCollectionView.transform.parent = settingsView.StyleGroupsBackButton.transform.parent = settingsView.StyleGroupsPanel.transform;
             // The sales report's and the returning sales report's income lists: a boutique's income cell each; their
             // graphs: a bar (its tag, bar and crown) for each of the seven days.
             var sales = Resources.Load<SalesReportPanelView>("Views/UI/SalesReportPanelView");

@@ -231,6 +231,7 @@ namespace Game.Tests
 
                 menu.ViewModel.ShowSettingsCommand.Execute(null);
                 SettingsView settings = Shown<SettingsView>();
+                Assert.False(settings.StyleGroupCollectionView.gameObject.activeInHierarchy);
                 Assert.True(NGUIHost.Click(settings.StyleGroupsButton.gameObject));
                 StyleGroupElementView[] groups = settings.StyleGroupCollectionView.GetComponentsInChildren<StyleGroupElementView>();
                 Assert.Equal(new[] { "Street Style", "Office Chic" }, groups.Select(g => g.GroupNameLabel.text));
