@@ -34,6 +34,18 @@ namespace Player
         }
     }
 
+    /// <summary>The info button's toggle of the order view or of its design popup: its change shows or hides that view's tag info.</summary>
+    public class InfoButtonToggle : MonoBehaviour
+    {
+        void Awake()
+        {
+            var toggle = GetComponent<UIToggle>();
+            var popup = GetComponentInParent<DesignPopupView>();
+            System.Action<bool> clicked = popup != null ? popup.OnInfoButtonClicked : GetComponentInParent<OrderView>().OnInfoButtonClicked;
+            EventDelegate.Add(toggle.onChange, () => clicked(toggle.value));
+        }
+    }
+
     /// <summary>
     /// A sort button's toggle: its changes tell the button (turned off, it forgets its order); from
     /// when both have started (the toggle reports its first value on its start, before the button has its toggle).

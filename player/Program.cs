@@ -429,8 +429,15 @@ namespace Player
                 toggle.AddComponent<UIToggle>().group = 1;
                 toggle.AddComponent<AssetGroupToggle>();
             }
-            // Its design popup's info button is a toggle (the popup turns it off for each product, from level 4 when tag info shows).
-            orderView.DesignPopupView.InfoButton.gameObject.AddComponent<UIToggle>();
+            // Its own and its design popup's info buttons are toggles (each view turns its off for each product, from level 4 when tag info shows),
+            // whose changes show or hide the view's tag info: its info text, in its info container.
+            foreach (UIButton info in new[] { orderView.InfoButton, orderView.DesignPopupView.InfoButton })
+            {
+                info.gameObject.AddComponent<UIToggle>();
+                info.gameObject.AddComponent<InfoButtonToggle>();
+            }
+            orderView.InfoText.transform.parent = orderView.InfoContainer.transform;
+            orderView.DesignPopupView.InfoText.transform.parent = orderView.DesignPopupView.InfoContainer.transform;
             // Its lists' cells: a product each, a category or a brand (an element) each; the category and the brand lists each in a panel of their own.
             SetCellPrefab(orderView.AssetList.AssetCollectionView, ((GameObject)Resources.Load("ProductElementView")).GetComponent<ProductElementView>());
             SetCellPrefab(orderView.AssetGroups.CategoryCollectionView, element);
