@@ -63,6 +63,16 @@ namespace Game.Tests
             Assert.Contains("LevelLabel \"Lv1\"", offline);
         }
     
+        /// <summary>A new user's data folder (NAME and a new id under the temp folder) after a first start, its saved user database then changed by CHANGE.</summary>
+        internal static string SavedUser(string name, Action<SQLite.SQLiteConnection> change)
+        {
+            string data = Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N"));
+            Play(data, "frames 200\nquit\n");
+            using (var saved = new SQLite.SQLiteConnection(Path.Combine(data, "persistent", "user.db"), false))
+                change(saved);
+            return data;
+        }
+
         /// <summary>The view of this type once it is shown (up to 300 frames of the frame loop), else null.</summary>
         internal static T Shown<T>() where T : UnityEngine.Object
         {

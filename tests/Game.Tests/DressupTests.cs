@@ -68,14 +68,12 @@ namespace Game.Tests
             const string menu = "UINavigationController/ContentView/MainMenuView/UINavigationController/ContentView/";
             const string cell = menu + "DressupView/ScrollView/ProductCollectionView/Grid/DressupAssetElementView 0/";
             const string mannequin = "tap UINavigationController/ContentView/FurnitureListView/CollectionView/FurnitureView 5/ContentView\n";
-            string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mannequin-" + System.Guid.NewGuid().ToString("N"));
-            BootTests.Play(data, "frames 200\nquit\n");
-            string userDb = System.IO.Path.Combine(data, "persistent", "user.db");
-            using (var saved = new SQLite.SQLiteConnection(userDb, false))
+            string data = BootTests.SavedUser("mannequin", saved =>
             {
                 saved.Execute("update user_data set user_level = ?, user_coin = ?", 2, 5000);
                 saved.Execute("update user_slot set product_id = ?, receive_time = ? where slot_id = ?", 1, 0, 1);
-            }
+            });
+            string userDb = System.IO.Path.Combine(data, "persistent", "user.db");
             string output = BootTests.Play(data, Welcome
                 + "click MenuBarContainerPrefabB(Clone)/DecorateButton\nframes 60\nclick " + menu + "DecorateView/FurnitureGroups/ToggleFurniture\nframes 60\n"
                 + "click " + menu + "DecorateView/FurnitureGroups/CategoryPanel/CategoryCollectionView/Grid/ElementView 5/Button\nframes 60\n"

@@ -267,11 +267,8 @@ namespace Game.Tests
         [Fact]
         public void FromThePlayerEachBoutiqueShowsOnlyItsOwnFurnitureAndStaffAndTheCurrentOneIsNotReloaded()
         {
-            string data = Path.Combine(Path.GetTempPath(), "boutiques-" + Guid.NewGuid().ToString("N"));
-            BootTests.Play(data, "frames 200\nquit\n");
+            string data = BootTests.SavedUser("boutiques", saved => saved.Execute("update user_data set user_level = ?, user_gem = ?", 11, 80));
             string userDb = Path.Combine(data, "persistent", "user.db");
-            using (var saved = new SQLite.SQLiteConnection(userDb, false))
-                saved.Execute("update user_data set user_level = ?, user_gem = ?", 11, 80);
             using (var zip = new Ionic.Zip.ZipFile())
             {
                 zip.AddEntry("level-5/readme.txt", "level 5");

@@ -372,10 +372,7 @@ namespace Game.Tests
         [Fact]
         public void GrowingUpsTaskPageAndRewardPopupShowOnlyItsCoinsAndXpRows()
         {
-            string data = Path.Combine(Path.GetTempPath(), "quest-rows-" + Guid.NewGuid().ToString("N"));
-            BootTests.Play(data, "frames 200\nquit\n");
-            using (var saved = new SQLite.SQLiteConnection(Path.Combine(data, "persistent", "user.db"), false))
-                saved.Execute("update user_quest set state = 'rewarded' where quest_id = ?", QuestService.FirstQuestId);
+            string data = BootTests.SavedUser("quest-rows", saved => saved.Execute("update user_quest set state = 'rewarded' where quest_id = ?", QuestService.FirstQuestId));
             BootTests.InProcess(data, menu =>
             {
                 Func<UIGrid, string[]> rows = grid => grid.GetComponentsInChildren<UILabel>().Select(l => l.text).ToArray();

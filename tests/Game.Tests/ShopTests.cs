@@ -317,10 +317,7 @@ namespace Game.Tests
         [Fact]
         public void FromLevel4TheOrderScreensTagsShowOnlyWhenTheirInfoButtonIsTapped()
         {
-            string data = Path.Combine(Path.GetTempPath(), "order-tags-" + Guid.NewGuid().ToString("N"));
-            BootTests.Play(data, "frames 200\nquit\n");
-            using (var saved = new SQLite.SQLiteConnection(Path.Combine(data, "persistent", "user.db"), false))
-                saved.Execute("update user_data set user_level = ?", 4);
+            string data = BootTests.SavedUser("order-tags", saved => saved.Execute("update user_data set user_level = ?", 4));
             const string order = "click UINavigationController/ContentView/MainMenuView/UINavigationController/ContentView/OrderView/";
             const string product = order + "ScrollView/WrapContent/000/ButtonSelect\nframes 60\n";
             string output = BootTests.Play(data, DressupTests.Welcome
@@ -329,14 +326,15 @@ namespace Game.Tests
                 + order + "DesignPopupView/InfoButton\nframes 5\ntree\n" + order + "DesignPopupView/DesignButton\nframes 300\n"
                 + product + "tree\n" + order + "InfoButton\nframes 5\ntree\nquit\n");
             // Each tree's popup and the order view's own info (its widgets before the top bar).
-            string[] views = output.Split("\nAppDelegate\n").Skip(1).Select(tree => tree.Substring(tree.IndexOf("\n            DesignPopupView\n")))
+            string[] trees = output.Split("\nAppDelegate\n");
+            string[] views = trees.Skip(1).Select(tree => tree.Substring(tree.IndexOf("\n            DesignPopupView\n")))
                 .Select(view => view.Substring(0, view.IndexOf("\n            TopBarWidget\n"))).ToArray();
             Assert.DoesNotContain("InfoText", views[0]);
             Assert.Contains("\n              InfoContainer\n                InfoText \"#", views[1]);
             Assert.DoesNotContain("\n            InfoContainer\n", views[2]);
             Assert.Contains("\n            InfoButton [on]\n              tweenTarget\n            InfoContainer\n              InfoText \"#", views[3]);
             Assert.DoesNotContain("OrderView.OnUpdateInfoChanged", output);
-            Assert.Matches("ProductTitleLabel \"[^\"]+\"", output.Split("\nAppDelegate\n")[3]);
+            Assert.Matches("ProductTitleLabel \"[^\"]+\"", trees[3]);
         }
 
         /// <summary>
