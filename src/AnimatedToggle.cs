@@ -80,7 +80,7 @@ public class AnimatedToggle : MonoBehaviour
         sq.Append(DOTween.To(() => Dot.transform.localScale, x => Dot.transform.localScale = x, new Vector3(1, 1, 1), 0.1f));
         // Inserted at time zero, so the slide runs alongside the 0.05 s scale up and 0.1 s scale
         // down, and the whole sequence lasts 0.4 s.
-        sq.Insert(0, DOTween.To(() => Dot.transform.localPosition, x => Dot.transform.localPosition = x, Off.localPosition, 0.4f).SetEase(Ease.OutBack));
+        sq.Insert(0, DOTween.To(() => Dot.transform.localPosition, x => Dot.transform.localPosition = x, On.localPosition, 0.4f).SetEase(Ease.OutBack));
         Box.spriteName = BoxOnSpriteName;
         Dot.spriteName = DotOnSpriteName;
     }
@@ -88,7 +88,7 @@ public class AnimatedToggle : MonoBehaviour
     private void AnimateOff()
     {
         // Only the position is tweened here; there is no scale pop when switching off.
-        DOTween.To(() => Dot.transform.localPosition, x => Dot.transform.localPosition = x, On.localPosition, 0.4f).SetEase(Ease.OutBack);
+        DOTween.To(() => Dot.transform.localPosition, x => Dot.transform.localPosition = x, Off.localPosition, 0.4f).SetEase(Ease.OutBack);
         Box.spriteName = BoxOffSpriteName;
         Dot.spriteName = DotOffSpriteName;
     }
