@@ -67,6 +67,9 @@ public partial class AppDelegate : ApplicationDelegate, IMvxApplicationDelegate
 		
 		public int MAXLINE = 1000;
 
+		[ThreadStatic]
+		static bool reportingFailure;
+
 		public TransactionLog(string path){
 			this.LogFilePath = path;
 		}
@@ -147,7 +150,15 @@ public partial class AppDelegate : ApplicationDelegate, IMvxApplicationDelegate
 				}
 			}
 			catch (System.Exception ex) {
-				UnityEngine.Debug.LogException (ex);
+				if(!reportingFailure){
+					reportingFailure = true;
+					try{
+						UnityEngine.Debug.LogException (ex);
+					}
+					finally{
+						reportingFailure = false;
+					}
+				}
 			}
 		}
 		
