@@ -235,18 +235,18 @@ namespace Assets.Project.Views.UI
                 if (!scrollView.canMoveHorizontally)
                 {
                     Vector3 constraint = panel.cachedTransform.localPosition;
-                    offset.x = constraint.x;
+                    adaptedOffset.x = constraint.x;
                 }
                 
                 // Restrict the drag to be vertical only
                 if (!scrollView.canMoveVertically)
                 {
-                    offset.y = panel.cachedTransform.localPosition.y;
+                    adaptedOffset.y = panel.cachedTransform.localPosition.y;
                 }
 
 
-                // adaptedOffset is taken before the axis restrictions below, which change only
-                // offset, so they do not affect the spring target.
+                // The axis restrictions above change adaptedOffset, so the spring target keeps the
+                // panel's current position on a locked axis.
                 SpringPanel.Begin(panel.cachedGameObject, adaptedOffset, 6f).onFinished = ()=>{                
                     UIScrollView _scrollView = panel.gameObject.GetComponent<UIScrollView>();
                     _scrollView.RestrictWithinBounds(true, _scrollView.canMoveHorizontally, _scrollView.canMoveVertically);
