@@ -240,10 +240,10 @@ public class BalancingExporter
 				}
 				else
 				{
-					// A backslash followed by a quote is split by a space first. Then each single
-					// quote is doubled. For example, O'Neil becomes O''Neil. This order keeps a
-					// backslash from escaping the quote that closes the value.
-					text = obj.ToString().Replace(@"\'","\\ '");
+					// Each backslash is doubled first. Then each single quote is doubled. For
+					// example, O'Neil becomes O''Neil. This order keeps a backslash from escaping
+					// the quote that closes the value.
+					text = obj.ToString().Replace(@"\",@"\\");
 		            text = text.Replace("'","''");
 				}
 	            value += "'" + text + "'";
@@ -295,6 +295,11 @@ public class BalancingExporter
 
 		List<object[]> list = connection.Query(string.Format("SELECT * from {0}",mapping.TableName));
 
+		if(list.Count == 0)
+		{
+			return string.Empty;
+		}
+
 		foreach(object[] objects in list)
 		{
 			string value = string.Empty;
@@ -308,9 +313,9 @@ public class BalancingExporter
 				}
 				else
 				{
-					// Same escaping as the contest export: split a backslash-quote pair, then
+					// Same escaping as the contest export: double each backslash, then
 					// double the single quotes.
-					text = obj.ToString().Replace(@"\'","\\ '");
+					text = obj.ToString().Replace(@"\",@"\\");
 		            text = text.Replace("'","''");
 				}
 	            value += "'" + text + "'";
