@@ -326,7 +326,7 @@ public class BaseGridSystem : BasicGridSystem {
 	}
 
 	public void ReleaseSquareForWaiting(AI ai) {
-		if (IsOccupyingSquare(ai) && HasLockedForWaiting(ai)) {
+		if (IsOccupyingSquare(ai) && !HasLockedForWaiting(ai)) {
 			throw new CharacterAIException("ReleaseSquareForWaiting", "Cannot release square that you did not lock.");
 		}
 		
