@@ -119,6 +119,7 @@ public abstract class BaseViewModel : EvdaFen.MvvmCross.ViewModels.BaseViewModel
         if (GameController.Instance && GameController.Instance.CloseUpCameraService != null)
         {
             GameController.Instance.CloseUpCameraService.SetEnabled(true);
+            GameController.Instance.IsAlertViewShowing = false;
         }
 
         if (alert.Confirmed)
