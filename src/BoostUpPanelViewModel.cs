@@ -85,12 +85,14 @@ public class BoostUpPanelViewModel: BaseViewModel
 		if(!V4VCEventRegistered){
 			// The reward is applied here rather than on ad close, because the video can finish and
 			// grant before the user taps anything.
-			Prime31.AdMob.rewardBasedAdRewardedUserEvent += (currency,amount)=>{
-				// fire v4vc event manually since the video might complete before user taps the award (for interstitials that play and grant an award right away)
-				OnV4VCResult(true, "Booster", 1);	
-			};
+			Prime31.AdMob.rewardBasedAdRewardedUserEvent += OnRewardedUser;
 			V4VCEventRegistered = true;
 		}
+	}
+
+	private void OnRewardedUser(string currency, double amount){
+		// fire v4vc event manually since the video might complete before user taps the award (for interstitials that play and grant an award right away)
+		OnV4VCResult(true, "Booster", 1);
 	}
 	
 	public void ChnageToTipsBoostMode(){
@@ -231,6 +233,10 @@ public class BoostUpPanelViewModel: BaseViewModel
 		// obtained.
 		if (RequestedBy != null && RequestedBy.CallBack != null) {
 			RequestedBy.CallBack( null ); 
+		}
+		if (V4VCEventRegistered) {
+			Prime31.AdMob.rewardBasedAdRewardedUserEvent -= OnRewardedUser;
+			V4VCEventRegistered = false;
 		}
 		base.Dispose (disposing);
 	}
