@@ -76,7 +76,7 @@ public class BuildModeViewDelegate : FurnitureListViewDelegate
     }
 
     /// <summary>
-    /// Unhighlight also removes the edit view, tearing down the same listener as deselection.
+    /// Unhighlight also removes the edit view of an item no longer selected, tearing down the same listener as deselection.
     /// </summary>
     public override void ItemUnhighlighted(UICollectionView collectionView, IndexPath indexPath)
     {
@@ -84,9 +84,10 @@ public class BuildModeViewDelegate : FurnitureListViewDelegate
 
         FurnitureView furnitureView = this.GetFurnitureViewByIndexPath(collectionView, indexPath);
 
-        if (this.CurrentEditView)
+        if (this.CurrentEditView && !(this.CurrentEditView.FurnitureView && this.CurrentEditView.FurnitureView.Selected))
         {
-            furnitureView.BoundsCenterChanged.RemoveListener(OnBoundsCenterChanged);
+            if (this.CurrentEditView.FurnitureView)
+                this.CurrentEditView.FurnitureView.BoundsCenterChanged.RemoveListener(OnBoundsCenterChanged);
             this.CurrentEditView.Follow.Target = null;
             this.CurrentEditView.DataContext = null;
             this.DespawnView(this.CurrentEditView.gameObject);
