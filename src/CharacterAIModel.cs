@@ -370,9 +370,8 @@ public class CharacterAIModel : CustomAIElement
 
     public virtual void Despawn()
     {
-        // The queue reference is dropped without calling Leave, so the queue itself still holds
-        // this character unless StopQueueing ran first.
-        _currentQueue = null;
+        // Leaves any queue this character is still in, so the characters behind it can move up.
+        StopQueueing();
         ClearTargetFurniture();
         ClearCharacterEquipmentGroup();
     }
