@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Collections.Generic;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Binding.Unity.Views;
 using EvdaFen.Solvavo;
@@ -14,6 +15,7 @@ public class CharacterListViewSource : MvxCollectionViewSource
     /// </summary>
     protected Camera WorldOverlayCamera;
     private CharacterTypePopover characterTypePopover;
+    private Dictionary<CharacterView, CharacterTypePopover> characterTypePopovers = new Dictionary<CharacterView, CharacterTypePopover>();
     private CharacterActionPopover characterActionPopover;
     private CharacterInfoView CurrentInfoView;
 
@@ -44,10 +46,11 @@ public class CharacterListViewSource : MvxCollectionViewSource
         base.WillDisplayCell(collectionView, cell, indexPath);
         // Every cell here is assumed to be a CharacterView; the cast throws otherwise.
         var characterView = (CharacterView) cell;
-        // Staff get a type popover and customers an action popover; only the action popover is
-        // stored on the cell, for removal when the cell goes away.
+        // Staff get a type popover, kept in characterTypePopovers, and customers an action popover,
+        // stored on the cell; each is removed when the cell goes away.
         if (characterView.Character.IsStaff()) {
             characterTypePopover = SpawnView<CharacterTypePopover>();
+            characterTypePopovers[characterView] = characterTypePopover;
             characterTypePopover.Follow.Offset = new Vector3(0, 0, 0);
             characterTypePopover.Follow.Target = characterView.BoundsTop;
             characterTypePopover.DataContext = characterView.ViewModel;
@@ -77,6 +80,15 @@ public class CharacterListViewSource : MvxCollectionViewSource
             view.DataContext = null;
             DespawnView(view.gameObject);
             view = null;
+        }
+        CharacterTypePopover typeView;
+        if (characterTypePopovers.TryGetValue(characterView, out typeView)) {
+            characterTypePopovers.Remove(characterView);
+            if (typeView) {
+                typeView.Follow.Target = null;
+                typeView.DataContext = null;
+                DespawnView(typeView.gameObject);
+            }
         }
         characterView.CellDisplayingEnded();
     }
