@@ -168,7 +168,8 @@ public class CharacterViewModel : BaseViewModel
         }
         else if (State == PopoverState.Advice)
         {
-            HelpShopper();
+            Character.Adviced = true;
+            State = PopoverState.None;
         }
     }
     private void RequestHelpShopper()
