@@ -240,7 +240,11 @@ private void OnChatInfoChanged()
 
     Name.text = string.Empty;
     LikeContainer.gameObject.SetActive(ViewModel.ChatInfo.CanLike);
-    LevelContainer.SetActive(false);
+    SetDisplay(ProfilePicContainer.gameObject, true);
+    SetDisplay(LeaderIcon.gameObject, true);
+    ProfilePic.mainTexture = null;
+    LevelContainer.SetActive(true);
+    SetDisplay(LevelContainer, false);
     // Hiding is done through scale zero, not deactivation, so the grid and table still keep a slot
     // for the hidden widget.
     SetDisplay(GotoContainer.gameObject, false);
@@ -274,9 +278,11 @@ private void OnChatInfoChanged()
 
             if (!string.IsNullOrEmpty(ViewModel.ChatInfo.ProfilePic))
             {
-                WWWTextureLoader.Instance.Load(ViewModel.ChatInfo.ProfilePic, (tex) =>
+                var picUrl = ViewModel.ChatInfo.ProfilePic;
+                WWWTextureLoader.Instance.Load(picUrl, (tex) =>
                 {
-                    ProfilePic.mainTexture = tex;
+                    if (ViewModel.ChatInfo.ProfilePic == picUrl)
+                        ProfilePic.mainTexture = tex;
                 });
             }
 
@@ -335,8 +341,10 @@ private void OnChatInfoChanged()
                 LeaderIcon.gameObject.SetActive(ViewModel.ChatInfo.IsLeader);
 
                 if (!string.IsNullOrEmpty(ViewModel.ChatInfo.ProfilePic)) {
-                    WWWTextureLoader.Instance.Load(ViewModel.ChatInfo.ProfilePic, (tex) => {
-                        ProfilePic.mainTexture = tex;
+                    var picUrl = ViewModel.ChatInfo.ProfilePic;
+                    WWWTextureLoader.Instance.Load(picUrl, (tex) => {
+                        if (ViewModel.ChatInfo.ProfilePic == picUrl)
+                            ProfilePic.mainTexture = tex;
                     });
                 }
             }            
