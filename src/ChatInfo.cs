@@ -167,9 +167,9 @@ public class ChatInfo : LambdaJsonConverter
                 json.Add(this.GetMemberName(() => BoutiqueThumbnailImage), BoutiqueThumbnailImage);
                 json.Add(this.GetMemberName(() => IsRejectJoinClub), IsRejectJoinClub);
             
-                // Written in UTC with the current culture's default format, while reading uses the
-                // invariant culture.
-                json.Add(this.GetMemberName(() => Date), Date.ToUniversalTime().ToString());
+                // Written in UTC with the invariant culture's default format, matching the
+                // invariant culture used when reading.
+                json.Add(this.GetMemberName(() => Date), Date.ToUniversalTime().ToString(CultureInfo.InvariantCulture));
             
             }
             catch (Exception e)
@@ -194,7 +194,7 @@ public class ChatInfo : LambdaJsonConverter
             
             // A decoded value that is not a non-empty object is kept as the raw message text and
             // reported as not parsed, so the caller can retry.
-            if (json.Count == 0)
+            if (json == null || json.Count == 0)
             {
                 Message = jsonStr;
                 return false;
@@ -233,7 +233,7 @@ public class ChatInfo : LambdaJsonConverter
             
             
                 // On failure TryParse sets Date to DateTime.MinValue.
-                DateTime.TryParse(GetHashData(json, this.GetMemberName(() => Date)), CultureInfo.InvariantCulture, DateTimeStyles.None, out Date);
+                DateTime.TryParse(GetHashData(json, this.GetMemberName(() => Date)), CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out Date);
                 bool isLeader = false;
                 // Missing or unparseable flags become false. CanLike defaults to true on a new
                 // object but to false after parsing.
