@@ -54,7 +54,7 @@ public class ChatService : IDataAccessObject, INotifyPropertyChanged
 
     public Action NoConnectionCallBack;
 
-    private bool _UseSSL;
+    private bool _UseSSL = true;
     // Properties
     public IOrtcClient _Ortc;
 
@@ -147,8 +147,8 @@ public class ChatService : IDataAccessObject, INotifyPropertyChanged
             _Ortc.ConnectionMetadata = userId;
             if (ClientIsCluster)
             {
-                // _UseSSL starts false and nothing here sets it true, so this picks the plain URL
-                // unless it is set elsewhere.
+                // _UseSSL starts true and is cleared only by an SSL exception, so this picks the SSL
+                // URL unless that fallback has happened.
                 _Ortc.ClusterUrl = this._UseSSL ? URLSSL : URL;
                 GameController.Instance.LogWarning("USING URL: " + _Ortc.ClusterUrl);
             }
@@ -541,6 +541,8 @@ public class ChatService : IDataAccessObject, INotifyPropertyChanged
 
     private void ortc_OnReconnected()
         {
+            this.RaisePropertyChanged(() => this.IsConnected, this.PropertyChanged);
+            _ReconnectTimes = 0;
         }
 
     private int _ReconnectTimes = 0;
