@@ -18,8 +18,8 @@ public class CheckFurnitureSpotAvailableAction : RAINAction
 
     public override void Start(RAIN.Core.AI ai)
     {
-        // Any exception here is swallowed, which leaves _pathfindingModule null or from an earlier
-        // run when Execute calls it.
+        // Any exception here is logged and leaves _pathfindingModule null, so Execute reports
+        // failure.
         try
         {
             base.Start(ai);
@@ -42,14 +42,17 @@ public class CheckFurnitureSpotAvailableAction : RAINAction
             // character does not walk onto an occupied square.
             _pathfindingModule.IsFinalValidSpot = spot => _gridQueueModule.IsSquareEmpty(spot.position);
         }
-        catch (Exception)
+        catch (Exception e)
         {
-            
+            _pathfindingModule = null;
+            Debug.LogException(e);
         }
     }
 
     public override ActionResult Execute(RAIN.Core.AI ai)
     {
+        if (_pathfindingModule == null)
+            return ActionResult.FAILURE;
         return _pathfindingModule.Execute();
     }
 
