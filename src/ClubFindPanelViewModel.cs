@@ -118,6 +118,11 @@ public class ClubFindPanelViewModel : BaseNetworkViewModel
 
 	private void OnClubLoaded(LoadingStatus status, List<ClubInfo> clubInfoList) {
 		LoadStatus = status;
+		TotalClubs = new List<ClubElementViewModel>();
+		CurrentPage = 0;
+		TotalPage = 0;
+		IsPreviousButtonEnable = false;
+		IsNextButtonEnable = false;
 		if (status == LoadingStatus.SUCCESS) {
 			// Page is set to zero only so the loop below takes items 0 to 4; it becomes 1 right
 			// after.
@@ -133,7 +138,7 @@ public class ClubFindPanelViewModel : BaseNetworkViewModel
 			ObservableCollection<ClubElementViewModel> finalNewList = newList;
 			ClubList = finalNewList;
 			// Only the first page is cached, not TotalClubs, so later pages are lost on return.
-			_CachedClubList = finalNewList;
+			_CachedClubList = new ObservableCollection<ClubElementViewModel>(finalNewList);
 			CurrentPage += 1;
 			// Ceiling division: 12 clubs gives 12/5 = 2 plus 1 for the remainder, so 3 pages; 10
 			// clubs gives exactly 2.
