@@ -395,7 +395,7 @@ public class ClubService : IDataAccessObject, INotifyPropertyChanged
                 return;
             }
             ClubInfo clubInfo = this.GetClubInfo(msg);
-            this._ClubList.Add(clubInfo.ClubId, clubInfo);
+            this._ClubList[clubInfo.ClubId] = clubInfo;
             tempCallBack(LoadingStatus.SUCCESS, this._ClubList.Select<KeyValuePair<string, ClubInfo>, ClubInfo>(x => x.Value).ToList<ClubInfo>());
         };
         Dictionary<string, string> parameters = new Dictionary<string, string>();
