@@ -401,9 +401,10 @@ public class ContestElementViewModel : BaseViewModel
 		this.VoteRewardAmount = cevm.VoteRewardAmount;
 		this._canCollect = cevm.CanCollect;
 		this.RemainTime = cevm.RemainTime;
-		// This copy is ignored once this element is already Finished, so the next line forces a
-		// refresh of the state either way.
-		this.ContestNowState = cevm.ContestNowState;
+		// The state is copied straight into the field so it also replaces a Finished state, and
+		// the next line forces a refresh of the state either way.
+		this._contestState = cevm.ContestNowState;
+		this.VotedTime = cevm.VotedTime;
 		base.RaisePropertyChanged(() => this.ContestNowState);
 		base.RaisePropertyChanged(() => this.IsSelected);
 	}
@@ -416,6 +417,7 @@ public class ContestElementViewModel : BaseViewModel
 		this.TargetContest = c;
 		this.CB = cb;
 		this.CheatCB = cheatCB;
+		this.VotedTime = -1;
 		base.RaisePropertyChanged(() => this.ContestNowState);
 	}
 }
