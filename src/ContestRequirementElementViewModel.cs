@@ -191,12 +191,14 @@ public class ContestRequirementElementViewModel : BaseViewModel
 		//     e.g. do a task in "[target boutique].
 		// 2) If it is a player task to switch boutiques, only show the text not the progress
 		//     e.g. go in to this boutique.
-		if(this._requirement.BoutiqueId > 0 && this._requirement.BoutiqueId != GameController.Instance.CurrentBoutiqueId)
+		if(this._requirement.BoutiqueId > 0 && this._requirement.BoutiqueId != GameController.Instance.CurrentBoutiqueId
+			&& (this._requirement.BoutiqueIdOr <= 0 || this._requirement.BoutiqueIdOr != GameController.Instance.CurrentBoutiqueId))
 		{
 			// Text only
 			this.reqFulFill = string.Empty;
 		}
-		else if(this._requirement.BoutiqueIdOr > 0 && this._requirement.BoutiqueIdOr != GameController.Instance.CurrentBoutiqueId) 
+		else if(this._requirement.BoutiqueIdOr > 0 && this._requirement.BoutiqueIdOr != GameController.Instance.CurrentBoutiqueId
+			&& (this._requirement.BoutiqueId <= 0 || this._requirement.BoutiqueId != GameController.Instance.CurrentBoutiqueId)) 
 		{
 			// Text only
 			this.reqFulFill = string.Empty;
