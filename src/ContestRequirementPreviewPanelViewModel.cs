@@ -45,11 +45,11 @@ public class ContestRequirementPreviewPanelViewModel : BaseViewModel
 	float _stopGameTime = 0.0f;
 	void _setActiveContest()
 	{
-		// An ActiveContestID of 0 means none is set, so a fixed contest ID is made active before
-		// reading it.
+		// An ActiveContestID of 0 means none is set, so the panel is left empty.
 		if(GameController.Instance.ContestRequirementService.ActiveContestID == 0)
 		{
-			GameController.Instance.ContestRequirementService.SetActiveContest(20244);
+			Collection = new ObservableCollection<ContestRequirementPreviewElementViewModel>();
+			return;
 		}
 		
 		int contestId = GameController.Instance.ContestRequirementService.ActiveContestID;
