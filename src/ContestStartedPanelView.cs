@@ -101,9 +101,8 @@ public class ContestStartedPanelView : BaseCollectionViewController<ContestStart
 
 		RewardName.text = ViewModel.RewardItemName;
         set.Bind(TextureRewardGreat).To(vm => vm.RewardGreatTextureName);
-        // Visibility is driven by whether ShowRewardGreatTextureHidden is null, via the IsNull
-        // converter.
-        set.Bind(ImageHidden.gameObject).For("active").To(vm => vm.ShowRewardGreatTextureHidden).WithConversion(Converters.IsNull);
+        // Visibility is driven directly by the ShowRewardGreatTextureHidden flag.
+        set.Bind(ImageHidden.gameObject).For("active").To(vm => vm.ShowRewardGreatTextureHidden);
 
         // Reposition lays out the coming-contest entries in the grid.
         ComingContestGrid.Reposition();
