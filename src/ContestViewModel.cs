@@ -964,9 +964,8 @@ public class ContestViewModel : BaseNetworkViewModel
         {
             return _snapCommand ?? (_snapCommand = new MvxCommand(() =>
             {
-                // Set before capture, so SubmitCommand treats a snapshot as taken even if the
-                // capture then fails.
-                _snapshoted = true;
+                // Set only when the capture succeeds, so SubmitCommand treats a snapshot as taken
+                // only if a texture exists.
                 // Other cameras are turned off for the capture; restoreCameras must run on both
                 // the success and the failure path, or the scene stays hidden.
                 var restoreCameras = HideAllOtherCameras();
@@ -974,6 +973,7 @@ public class ContestViewModel : BaseNetworkViewModel
                 {
                     restoreCameras();
                     TakenSnapshot(tex);
+                    _snapshoted = true;
                 }, () =>
                 {
                     restoreCameras();
@@ -1060,7 +1060,7 @@ public class ContestViewModel : BaseNetworkViewModel
             return _submitCommand ?? (_submitCommand = new MvxCommand(() =>
             {
                 // Needs a snapshot taken in this boutique session; the flag is reset in
-                // OnEnterSnapshotBoutique.
+                // OnEnterSnapshotBoutique and when the snapshot texture is removed.
                 if (!_snapshoted)
                 {
                     ShowAlert(AlertFactory.CreateContestNoSnapShotAlert());
@@ -1691,6 +1691,7 @@ public class ContestViewModel : BaseNetworkViewModel
             CanEnterCountStr = null;
         }
 
+        GameController.Instance.StatusBarViewModel.OnOpenPopup -= OnOpenPopup;
         GameController.Instance.StatusBarViewModel.OnOpenPopup += OnOpenPopup;
         GameController.Instance.StatusBarViewModel.SetStatus(StatusBarViewModel.StatusBarType.White);
         if (DirectGoToSnapshot == false)
@@ -4010,6 +4011,7 @@ public class ContestViewModel : BaseNetworkViewModel
     {
         var prevSnap = SnapshotTex;
         SnapshotTex = null;
+        _snapshoted = false;
         if (prevSnap != null)
         {
             ScreenCapturer.UnloadTexture(prevSnap);
