@@ -1176,10 +1176,9 @@ public class DatabaseManager : SQLiteDatabaseManager
 								{
 									Debug.LogError("ContentDealId: " + content.ContentDealId + "unlock id: "+ content.UnlockId);
 									Debug.LogException(e);
-									// Returning here ends the transaction body early. The
-									// remaining passes, default furniture and the bundling table
-									// are skipped, while the work done so far is still committed.
-									return;
+									// Only this content is skipped. The remaining contents,
+									// passes, default furniture and the bundling table still run.
+									continue;
 								}
 							}
 						}
@@ -1534,7 +1533,8 @@ public class DatabaseManager : SQLiteDatabaseManager
 			var bulk = 500;
 			foreach(var result in results) {
 				var values = string.Empty;
-				foreach(var obj in result) {
+				for(int i = 0; i < result.Length; i++) {
+					var obj = result[i];
 					string x = string.Empty;
 					if(obj == null || obj.ToString().Length == 0) {
 						x = string.Empty;
@@ -1542,7 +1542,7 @@ public class DatabaseManager : SQLiteDatabaseManager
 						x = obj.ToString().Replace("'","''");
 					}
 					values += "'" + x + "'";
-					if(obj != result[result.Length - 1]) {
+					if(i != result.Length - 1) {
 						values += ",";
 					}
 				}
@@ -1802,18 +1802,22 @@ public class DatabaseManager : SQLiteDatabaseManager
 			var count = 0;
 			string contestToolDataSql = string.Format("REPLACE INTO {0} ({1}) VALUES \n", mapping.TableName, columns);
 			var results = connection.Query(string.Format("SELECT * from {0}", mapping.TableName));
+			if(results.Count == 0) {
+				return string.Empty;
+			}
 			foreach(var result in results) {
 				var values = string.Empty;
-				foreach(var obj in result) {
+				for(int i = 0; i < result.Length; i++) {
+					var obj = result[i];
 					string x = string.Empty;
 					if(obj == null || obj.ToString().Length == 0) {
 						x = string.Empty;
 					} else {
-						x = obj.ToString().Replace("\\'","\\ '");
+						x = obj.ToString().Replace("\\","\\\\");
 						x = x.Replace("'","''");
 					}
 					values += "'" + x + "'";
-					if(obj != result[result.Length - 1]) {
+					if(i != result.Length - 1) {
 						values += ",";
 					}
 				}
@@ -1844,10 +1848,9 @@ public class DatabaseManager : SQLiteDatabaseManager
 		/// </summary>
 		string _exportItemDataForContestQuery(List<ContestBrand> contestBrandList, SQLiteConnection connection)
 		{
-			// Backslash-quote pairs are split apart before quotes are doubled, so a backslash can
-			// never pair with the doubled quote that follows it. For example, O'Neil becomes
-			// O''Neil.
-			Func<string, string> escape = value => value.Replace("\\'", "\\ '").Replace("'", "''");
+			// Backslashes are doubled before quotes are doubled, so a backslash can never pair
+			// with the doubled quote that follows it. For example, O'Neil becomes O''Neil.
+			Func<string, string> escape = value => value.Replace("\\", "\\\\").Replace("'", "''");
 			var contestItems = new Dictionary<string, ContestItem>();
 			var contestProps = new Dictionary<string, ContestProps>();
 			var contestFurnitures = new Dictionary<string, ContestFurniture>();
@@ -2159,7 +2162,8 @@ public class DatabaseManager : SQLiteDatabaseManager
 			// The column order must match the value order written in the loop below: 30 columns,
 			// with the last two timestamps always written as empty strings.
 			string columns = "item_id, display_name,vip_level, unlock_level, brand_id, collection_id, deal_id, is_vip_shop_item, is_vip_bundle_item, is_quest_item, is_award_item, meta_category_id, category_id, is_hidden, coin_cost, gem_cost, color_tag_id_1, color_tag_id_2, color_tag_id_3, feature_tag_id_1, feature_tag_id_2, feature_tag_id_3,feature_tag_id_4,feature_tag_id_5, feature_tag_id_6,app_library_3d_asset_id,app_library_json_asset_id,is_active,creation_datetime, update_datetime";
-			contestToolDataSql += string.Format("REPLACE INTO {0} ({1}) VALUES \n", "contest_item", columns);
+			if (contestItems.Count > 0)
+				contestToolDataSql += string.Format("REPLACE INTO {0} ({1}) VALUES \n", "contest_item", columns);
 			// The last record is found once from the dictionary's enumeration order so that the
 			// loop can close the final statement with a semicolon.
 			var lastItem = contestItems.LastOrDefault();
@@ -2217,7 +2221,8 @@ public class DatabaseManager : SQLiteDatabaseManager
 			count = 0;
 			// This list has 20 columns, the same count and order as the values built below.
 			columns = "furniture_id, display_name,vip_level, unlock_level, manufacturer_id, collection_id, deal_id, is_vip_bundle_item, is_quest_item, is_quest_event_item, meta_category_id, furniture_type_id, is_hidden, coin_cost, gem_cost, boutique_id,furniture_name,is_active,creation_datetime, update_datetime";
-			contestToolDataSql += string.Format("REPLACE INTO {0} ({1}) VALUES \n", "contest_furniture", columns);
+			if (contestFurnitures.Count > 0)
+				contestToolDataSql += string.Format("REPLACE INTO {0} ({1}) VALUES \n", "contest_furniture", columns);
 			var lastFurniture = contestFurnitures.LastOrDefault();
 			foreach (var pair in contestFurnitures) {
 				ContestFurniture contestFurniture = pair.Value;
@@ -2239,7 +2244,8 @@ public class DatabaseManager : SQLiteDatabaseManager
 
 			count = 0;
 			columns = "furniture_color_id, furniture_id, color_tag_id_1, color_tag_id_2, color_tag_id_3, feature_tag_id_1, feature_tag_id_2, feature_tag_id_3,feature_tag_id_4,feature_tag_id_5, feature_tag_id_6,creation_datetime, update_datetime";
-			contestToolDataSql += string.Format("REPLACE INTO {0} ({1}) VALUES \n", "contest_furniture_color_feature", columns);
+			if (contestFurnitureColors.Count > 0)
+				contestToolDataSql += string.Format("REPLACE INTO {0} ({1}) VALUES \n", "contest_furniture_color_feature", columns);
 			var lastColorFeature = contestFurnitureColors.LastOrDefault();
 			foreach (var pair in contestFurnitureColors) {
 				ContestFurnitureColorFeature colorFeature = pair.Value;
@@ -2263,7 +2269,8 @@ public class DatabaseManager : SQLiteDatabaseManager
 			// The column order follows the value order below, with boutique_id and is_active
 			// placed after the six feature tags.
 			columns = "wallpaper_id, display_name,vip_level, unlock_level, collection_id, deal_id, is_vip_bundle_item, is_quest_item, is_quest_event_item, meta_category_id, furniture_type_id, is_hidden, coin_cost, gem_cost, color_tag_id_1, color_tag_id_2, color_tag_id_3, feature_tag_id_1, feature_tag_id_2, feature_tag_id_3,feature_tag_id_4,feature_tag_id_5, feature_tag_id_6,boutique_id,is_active,creation_datetime, update_datetime";
-			contestToolDataSql += string.Format("REPLACE INTO {0} ({1}) VALUES \n", "contest_wallpaper", columns);
+			if (contestWallpapers.Count > 0)
+				contestToolDataSql += string.Format("REPLACE INTO {0} ({1}) VALUES \n", "contest_wallpaper", columns);
 			var lastWallpaper = contestWallpapers.LastOrDefault();
 			foreach (var pair in contestWallpapers) {
 				ContestWallpaper contestWallpaper = pair.Value;
@@ -2289,7 +2296,8 @@ public class DatabaseManager : SQLiteDatabaseManager
 			// Floor tiles add thumbnail_id before is_active, so this statement has 28 columns
 			// where the wallpaper statement has 27.
 			columns = "floor_tile_id, display_name,vip_level, unlock_level, collection_id, deal_id, is_vip_bundle_item, is_quest_item, is_quest_event_item, meta_category_id, furniture_type_id, is_hidden, coin_cost, gem_cost, color_tag_id_1, color_tag_id_2, color_tag_id_3, feature_tag_id_1, feature_tag_id_2, feature_tag_id_3,feature_tag_id_4,feature_tag_id_5, feature_tag_id_6,boutique_id,thumbnail_id,is_active,creation_datetime, update_datetime";
-			contestToolDataSql += string.Format("REPLACE INTO {0} ({1}) VALUES \n", "contest_floor_tile", columns);
+			if (contestFloorTiles.Count > 0)
+				contestToolDataSql += string.Format("REPLACE INTO {0} ({1}) VALUES \n", "contest_floor_tile", columns);
 			var lastFloorTile = contestFloorTiles.LastOrDefault();
 			foreach (var pair in contestFloorTiles) {
 				ContestFloorTile contestFloorTile = pair.Value;
@@ -2336,7 +2344,8 @@ public class DatabaseManager : SQLiteDatabaseManager
 			// The same column list serves as both the SELECT list and the REPLACE column list, so
 			// the two always stay in the same order.
 			var manufacturerRows = connection.Query(string.Format("SELECT {0} from {1} ", columns, connection.GetMapping<Manufacturer>().TableName));
-			contestToolDataSql += string.Format("\nREPLACE INTO {0} ({1}) VALUES \n", "manufacturer", columns);
+			if (manufacturerRows.Count > 0)
+				contestToolDataSql += string.Format("\nREPLACE INTO {0} ({1}) VALUES \n", "manufacturer", columns);
 			var lastManufacturer = manufacturerRows.LastOrDefault();
 			foreach (var row in manufacturerRows) {
 				contestToolDataSql += "('" + escape(row[0].ToString()) + "','" + escape(row[1].ToString()) + "','" + escape(row[2].ToString()) + "','" + escape(row[3].ToString()) + "')";
@@ -2353,7 +2362,8 @@ public class DatabaseManager : SQLiteDatabaseManager
 			// The prop statement lists product_id first. props_id and item_id come near the end,
 			// before the asset ids.
 			columns = "product_id, display_name,vip_level, unlock_level, brand_id, collection_id, deal_id, is_vip_shop_item, is_vip_bundle_item, is_quest_item, is_award_item, meta_category_id, category_id, is_hidden, coin_cost, gem_cost, color_tag_id_1, color_tag_id_2, color_tag_id_3, feature_tag_id_1, feature_tag_id_2, feature_tag_id_3,feature_tag_id_4,feature_tag_id_5, feature_tag_id_6,props_id, item_id,app_library_3d_asset_id,app_library_json_asset_id,is_active,creation_datetime, update_datetime";
-			contestToolDataSql += string.Format("REPLACE INTO {0} ({1}) VALUES \n", "contest_props", columns);
+			if (contestProps.Count > 0)
+				contestToolDataSql += string.Format("REPLACE INTO {0} ({1}) VALUES \n", "contest_props", columns);
 			var lastProp = contestProps.LastOrDefault();
 			foreach (var pair in contestProps) {
 				ContestProps contestProp = pair.Value;
