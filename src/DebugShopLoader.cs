@@ -33,7 +33,7 @@ public class DebugShopLoader : MonoBehaviour {
 	
 	public void LoadPrefab()
 	{
-		if(ShopPrefab!=null)
+		if(ShopPrefab!=null && rootobj == null) //do not create new when one is currently existing
 		{
 			rootobj = GameObject.Instantiate(ShopPrefab)as GameObject;	
 			Fixit();
