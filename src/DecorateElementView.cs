@@ -177,13 +177,13 @@ public class DecorateElementView : BaseCollectionViewCell
 
 	public void EnableInfo()
 	{
-		// On the first call the panel stays hidden, because the text is only filled after this
-		// check. Only a later call, after IsUpdatedInfo is set, shows it.
+		// The text is filled before this check, so IsUpdatedInfo is already set and the panel
+		// shows on the first call.
+		OnUpdateInfoChanged();
 		if(IsUpdatedInfo)
 		{
 			InfoContainer.SetActive(true);
 		}
-		OnUpdateInfoChanged();
 	}
 
 	protected override void Awake()
@@ -236,6 +236,7 @@ public class DecorateElementView : BaseCollectionViewCell
 			// Applies the current ShowUnlockButton value once after binding. The subscription
 			// above only reacts to later changes.
 			OnShowUnlockButtonChanged();
+			OnStateChanged(ViewModel, null);
 		});
 	}
 
