@@ -119,8 +119,8 @@ public class DressupAssetElementView : BaseCollectionViewCell<DressupElementView
 	}
 
 	/// <summary>
-	/// Fills the info panel's name and tag text. IsUpdatedInfo is set even when DressupObject is
-	/// null, so a later EnableInfo will open the panel.
+	/// Fills the info panel's name and tag text. IsUpdatedInfo is set only when DressupObject is
+	/// not null, so a later EnableInfo opens the panel only then.
 	/// </summary>
 	private void OnUpdateInfoChanged()
 	{
@@ -139,7 +139,7 @@ public class DressupAssetElementView : BaseCollectionViewCell<DressupElementView
 			Debug.LogError("DressupObject  is null");
 		}
 
-		IsUpdatedInfo = true;
+		IsUpdatedInfo = ViewModel.DressupObject != null;
 	}
 
 	/// <summary>
