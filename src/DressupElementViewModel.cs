@@ -348,7 +348,7 @@ public class DressupElementViewModel : BaseViewModel
         {
             if (value != _onSelected)
             {
-                _onSelected = true;
+                _onSelected = value;
             }
             RaisePropertyChanged(() => OnSelected);
         }
@@ -691,10 +691,9 @@ public class DressupElementViewModel : BaseViewModel
                     Locked = this.UserDataService.IsLocked(_dressupObject);
                 }
 
-              // HasStockedBefore was just reset to false, so the stockBefore argument passed here
-              // is always false. This line can only be true through cheating, a user unlock or a
-              // non-product, and never while Locked.
-              HasStockedBefore = GetStockedBefore(_dressupObject, UserStockUnlocked, HasStockedBefore) && !Locked ;
+              // The user's stock history is passed as stockBefore. This line can be true through
+              // cheating, a user unlock, a non-product or that history, and never while Locked.
+              HasStockedBefore = GetStockedBefore(_dressupObject, UserStockUnlocked, stockedBefore) && !Locked ;
             }
 
             if (_dressupObject is DressupViewModel.CurrentlyWornItem)
