@@ -778,6 +778,12 @@ public class DressupView : BaseViewController<DressupViewModel>
             DragDetector.OnPressDown -= OnPressDown;
         }
 
+        if (_dressupBgViewInstance != null)
+        {
+            Destroy(_dressupBgViewInstance.gameObject);
+            _dressupBgViewInstance = null;
+        }
+
         base.Dispose(disposing);
     }
 
