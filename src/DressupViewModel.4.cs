@@ -466,8 +466,9 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel
             else if (SelectedTab == DressupTabEnum.Accessory && DressupMode == DressupModeEnum.Mannequin)
             {
                 // For the mannequin, the list is the union of customization items across
-                // white-listed categories. The union starts from whatever _dressupObjects already
-                // holds, so earlier contents are carried over.
+                // white-listed categories. The union starts from an empty list, so earlier
+                // contents are not carried over.
+                this._dressupObjects = new IDressupObject[0];
                 foreach (var item in this._whiteList)
                 {
                     this._dressupObjects = this._dressupObjects.Union(this.UserDataService.GetYouCustomizationListByCategory(item.CategoryId).ToArray()).ToArray();
@@ -475,6 +476,7 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel
             }
             else if (SelectedTab == DressupTabEnum.Fashion && DressupMode == DressupModeEnum.Mannequin)
             {
+                this._dressupObjects = new IDressupObject[0];
                 foreach (var item in this._whiteList)
                 {
                     this._dressupObjects = this._dressupObjects.Union(this.UserDataService.GetYouCustomizationListByCategory(item.CategoryId).ToArray()).ToArray();
