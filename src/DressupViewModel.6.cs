@@ -177,7 +177,7 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel
                     // they are removed whenever one is active.
                     if (obj.UnlockType != UnlockTypeEnum.Pose && obj.UnlockType != UnlockTypeEnum.Expression)
                     {
-                        if (brandssToFilter.ContainsKey(itemObj.BrandId))
+                        if (itemObj != null && brandssToFilter.ContainsKey(itemObj.BrandId))
                         {
                             itemNotInTheBrand = true;
                         }
@@ -199,8 +199,8 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel
                 if (obj.UnlockType != UnlockTypeEnum.Pose && obj.UnlockType != UnlockTypeEnum.Expression)
                 {
                     // Any one of the three colour tags matching the selection is enough.
-                    if (intersectColorDict.ContainsKey(itemObj.ColorTagId1) || intersectColorDict.ContainsKey(itemObj.ColorTagId2) ||
-                        intersectColorDict.ContainsKey(itemObj.ColorTagId3))
+                    if (itemObj != null && (intersectColorDict.ContainsKey(itemObj.ColorTagId1) || intersectColorDict.ContainsKey(itemObj.ColorTagId2) ||
+                        intersectColorDict.ContainsKey(itemObj.ColorTagId3)))
                     {
                         itemNotInTheColor = true;
                     }
@@ -217,9 +217,9 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel
             {
                 if (obj.UnlockType != UnlockTypeEnum.Pose && obj.UnlockType != UnlockTypeEnum.Expression)
                 {
-                    if (intersectFeatureDict.ContainsKey(itemObj.FeatureTagId1) || intersectFeatureDict.ContainsKey(itemObj.FeatureTagId2) ||
+                    if (itemObj != null && (intersectFeatureDict.ContainsKey(itemObj.FeatureTagId1) || intersectFeatureDict.ContainsKey(itemObj.FeatureTagId2) ||
                         intersectFeatureDict.ContainsKey(itemObj.FeatureTagId3) || intersectFeatureDict.ContainsKey(itemObj.FeatureTagId4) ||
-                        intersectFeatureDict.ContainsKey(itemObj.FeatureTagId5) || intersectFeatureDict.ContainsKey(itemObj.FeatureTagId6))
+                        intersectFeatureDict.ContainsKey(itemObj.FeatureTagId5) || intersectFeatureDict.ContainsKey(itemObj.FeatureTagId6)))
                     {
                         itemNotInTheFeature = true;
                     }
