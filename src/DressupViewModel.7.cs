@@ -18,6 +18,7 @@ public partial class DressupViewModel: BaseViewModel, IDressupViewModel
         bool isBulkBuy = false;
         bool isGemItem;
         int cost = UserDataService.GetUnlockItemCost(dressupObject, out isGemItem);
+        int baseCost = cost;
         Item item = UserDataService.GetItem(dressupObject.GetItemId());
 		
 		TransactionPlace trans = tp;
@@ -48,7 +49,7 @@ public partial class DressupViewModel: BaseViewModel, IDressupViewModel
 				}
 				else
 				{
-					_commitBuyGemLookItem(dressupObject, isGemItem, cost, item, tempCallback, TransactionPlace.DRESSUP);
+					_commitBuyGemLookItem(dressupObject, isGemItem, baseCost, item, tempCallback, tp);
 				}
 				
 			}
