@@ -828,10 +828,9 @@ public partial class DressupViewModel : BaseViewModel,IDressupViewModel
                             StateService.Instance.GoToPopupState();
                         }
                         else {
-                            // FirstOrDefault returns null when the deal has no "item" entry with a
-                            // product, and reading UnlockId then throws. The deal content needs at
-                            // least one such entry.
-                            int dealItemId = this.UserDataService.GetSpecialDealContent(id).Where(x => x.UnlockType.Equals("item") && this.UserDataService.GetProductByItemId(x.UnlockId) != null).FirstOrDefault().UnlockId;
+                            // When the deal has no "item" entry with a product, dealItemId is 0
+                            // and the lookups below find nothing to select.
+                            int dealItemId = this.UserDataService.GetSpecialDealContent(id).Where(x => x.UnlockType.Equals("item") && this.UserDataService.GetProductByItemId(x.UnlockId) != null).Select(x => x.UnlockId).FirstOrDefault();
                             var item = this.UserDataService.GetItem(dealItemId);
                             if (item != null) {
 
