@@ -81,6 +81,7 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel {
 	protected class CharacterDressupManager : DressupManager {
 		public OmgCharacter Character { get; protected set; }
 		public DialogCharacter DressupCharacter { get; protected set; }
+		private Quaternion startRotation;
 
 		public CharacterDressupManager(UserDataService userDataService,
 									   OmgCharacter omgCharacter,
@@ -90,6 +91,7 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel {
 			Character = omgCharacter;
 			DressupCameraImpl = new OthoCameraImpl(Character.CharacterId);
 			DressupCharacter = DressupCameraImpl.GetDialogCharacter();
+			startRotation = DressupCharacter.CharacterComponent.transform.localRotation;
             if (resetPose) {
                 ResetPose();
             }
@@ -472,8 +474,8 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel {
             DressupCharacter.CharacterComponent.transform.Rotate(0, angle, 0);
 		}
         public override void ResetCharacterRotation() {
-            // Rotate is relative, so turning by (0, 0, 0) leaves the current rotation as it is.
-            DressupCharacter.CharacterComponent.transform.Rotate(0, 0, 0);
+            // Puts the model back to the rotation it had when the manager was created.
+            DressupCharacter.CharacterComponent.transform.localRotation = startRotation;
         }
 
         public override void lerpRotateCharacter(float deltaY, float sizeX) {
@@ -769,51 +771,49 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel {
 		#region implicit relays
 		public int ColorTagId1 {
 			get {
-				// These relays read the cached field directly, so they give null casts until
-				// Product has been read at least once, and they also do so when the item has no
-				// product.
-				return ((IDressupObject)this._Product).ColorTagId1;
+				// These relays read through Product, and give 0 when the item has no product.
+				return this.Product == null ? 0 : ((IDressupObject)this.Product).ColorTagId1;
 			}
 		}
 		public int ColorTagId2 {
 			get {
-				return ((IDressupObject)this._Product).ColorTagId2;
+				return this.Product == null ? 0 : ((IDressupObject)this.Product).ColorTagId2;
 			}
 		}
 		public int ColorTagId3 {
 			get {
-				return ((IDressupObject)this._Product).ColorTagId3;
+				return this.Product == null ? 0 : ((IDressupObject)this.Product).ColorTagId3;
 			}
 		}
 
 		public int FeatureTagId1 {
 			get {
-				return ((IDressupObject)this._Product).FeatureTagId1;
+				return this.Product == null ? 0 : ((IDressupObject)this.Product).FeatureTagId1;
 			}
 		}
 		public int FeatureTagId2 {
 			get {
-				return ((IDressupObject)this._Product).FeatureTagId2;
+				return this.Product == null ? 0 : ((IDressupObject)this.Product).FeatureTagId2;
 			}
 		}
 		public int FeatureTagId3 {
 			get {
-				return ((IDressupObject)this._Product).FeatureTagId3;
+				return this.Product == null ? 0 : ((IDressupObject)this.Product).FeatureTagId3;
 			}
 		}
 		public int FeatureTagId4 {
 			get {
-				return ((IDressupObject)this._Product).FeatureTagId4;
+				return this.Product == null ? 0 : ((IDressupObject)this.Product).FeatureTagId4;
 			}
 		}
 		public int FeatureTagId5 {
 			get {
-				return ((IDressupObject)this._Product).FeatureTagId5;
+				return this.Product == null ? 0 : ((IDressupObject)this.Product).FeatureTagId5;
 			}
 		}
 		public int FeatureTagId6 {
 			get {
-				return ((IDressupObject)this._Product).FeatureTagId6;
+				return this.Product == null ? 0 : ((IDressupObject)this.Product).FeatureTagId6;
 			}
 		}
 		#endregion
