@@ -23,6 +23,8 @@ public class DynamicWidthCollectionViewSource : MvxCollectionViewSource
 	public override void WillDisplayCell (UICollectionView collectionView, UICollectionViewCell cell, IndexPath indexPath)
 	{
 		ElementView e = cell.GetComponent<ElementView>();
+		if(e == null)
+			return;
 
 		e.Height = _height;
 		e.Sprite.keepAspectRatio = UIWidget.AspectRatioSource.Free;
