@@ -421,11 +421,19 @@ public class DynamoDBService
     public static void UpdateUserProfile(UserProfile userProfile, System.Action<LoadingStatus, string> callBack = null)
     {
         // Derived stats are recomputed only when the profile being sent is the player's own,
-        // matched by user_id. Note that RefreshMyUserProfile writes into MyUserProfile, not into
-        // the clone passed here, so a clone keeps its own copied values.
+        // matched by user_id. RefreshMyUserProfile writes into MyUserProfile, so the recomputed
+        // rankings, score, staff count and VIP values are then copied into the profile passed
+        // here.
         if ( (MyUserProfile != null) && 
             (userProfile.user_id == MyUserProfile.user_id)){
             RefreshMyUserProfile();
+            userProfile.best_fashion_ranking = MyUserProfile.best_fashion_ranking;
+            userProfile.best_boutique_ranking = MyUserProfile.best_boutique_ranking;
+            userProfile.best_makeup_ranking = MyUserProfile.best_makeup_ranking;
+            userProfile.challenges_score = MyUserProfile.challenges_score;
+            userProfile.staff_owned = MyUserProfile.staff_owned;
+            userProfile.vip_point = MyUserProfile.vip_point;
+            userProfile.vip_level = MyUserProfile.vip_level;
         }
         if (!GameController.Instance.IsSocialFeatureEnabled)
         {
@@ -551,8 +559,8 @@ public class DynamoDBService
             if(jsonData !=null)
             {
                 // A missing "time" key throws here, because the lookup yields null before ToString
-                // is called. The success callback is invoked on the request's thread, not through
-                // the main-thread dispatcher.
+                // is called. This handler already runs through the main-thread dispatcher, and so
+                // does the callback.
                 string serverTime = jsonData["time"].ToString();
                 if(!string.IsNullOrEmpty(serverTime) &&(tempCallBack !=null))
                 {
