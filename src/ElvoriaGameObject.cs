@@ -724,14 +724,17 @@ public class ElvoriaGameObject
 
 	public void SetTouchCollider(ColliderAdjustType type)
 	{
-		// Passes null to AdjustCollider when no touch collider exists, since nothing is created
-		// here.
-		AdjustCollider(GetTouchCollider(false), type);
+		// Does nothing when no touch collider exists, since nothing is created here.
+		var collider = GetTouchCollider(false);
+		if (collider != null)
+			AdjustCollider(collider, type);
 	}
 
 	public void SetTPathFindingCollider(ColliderAdjustType type)
 	{
-		AdjustCollider(GetPathFindingCollider(false), type);
+		var collider = GetPathFindingCollider(false);
+		if (collider != null)
+			AdjustCollider(collider, type);
 	}
 
 	List<Transform> spotList = new List<Transform>();
