@@ -30,7 +30,9 @@ namespace EvdaFen.CharacterSystem {
 				return asset1.AssetType.Equals(asset2.AssetType) && asset1.AppLibrary3DAssetId.Equals(asset2.AppLibrary3DAssetId) && asset1.AppLibraryJsonAssetId.Equals(asset2.AppLibraryJsonAssetId);
 			}
 			public int GetHashCode(TEquipableAsset asset) {
-				return asset.GetHashCode();
+				unchecked {
+					return (asset.AssetType.GetHashCode() * 397 ^ asset.AppLibrary3DAssetId.GetHashCode()) * 397 ^ asset.AppLibraryJsonAssetId.GetHashCode();
+				}
 			}
 		}
 
