@@ -170,11 +170,15 @@ namespace EvdaFen
                 Context = context
             };
 
-            // A message is stored only while Delay is on; otherwise it is built and not output
+            // A message is stored only while Delay is on; otherwise it is output
             // here.
             if (Delay)
             {
                 DelayedMessages.Add(trace);
+            }
+            else
+            {
+                TraceMessage(trace);
             }
         }
 
