@@ -1162,7 +1162,7 @@ namespace EvdaFen.Fob
 
 		/// <summary>
 		/// Inserts before referenceNode. The child is detached from its old parent first, so the
-		/// index is looked up before detaching and can shift when both share this parent.
+		/// index is adjusted for the removal when both share this parent.
 		/// </summary>
 		public bool InsertChildAt(BlendNode child, BlendNode referenceNode)
 		{
@@ -1171,9 +1171,14 @@ namespace EvdaFen.Fob
 			{
 				return false;
 			}
+			int num2 = this.m_children.IndexOf(child);
 			if (child.Parent != null)
 			{
 				child.Parent.RemoveChild(child);
+			}
+			if (num2 != -1 && num2 < num)
+			{
+				num--;
 			}
 			this.m_children.Insert(num, child);
 			child.m_parent = this;
@@ -1188,9 +1193,14 @@ namespace EvdaFen.Fob
 			{
 				return false;
 			}
+			int num2 = this.m_children.IndexOf(child);
 			if (child.Parent != null)
 			{
 				child.Parent.RemoveChild(child);
+			}
+			if (num2 != -1 && num2 < num)
+			{
+				num--;
 			}
 			this.m_children.Insert(num + 1, child);
 			child.m_parent = this;
