@@ -257,6 +257,7 @@ public partial class FobLoader
 		{
 			if (!SkipDuplicateBlock)
 				throw new DuplicateBlockException (blockResource.m_blockID);
+			return;
 		}
 		else
 		{
