@@ -222,14 +222,14 @@ namespace EvdaFen.Fob
         {
             // From http://answers.unity3d.com/questions/7789/calculating-tangents-vector4.html
 
-            int triangleCount = triangles.Length;
+            int triangleCount = (triangles != null) ? triangles.Length : 0;
             int vertexCount = vertices.Length;
 
             Vector4[] tangentArray = new Vector4[vertexCount];
             Vector3[] tan1 = new Vector3[vertexCount];
             Vector3[] tan2 = new Vector3[vertexCount];
 
-            int indexLimit = Math.Min(vertexCount, uv.Length);
+            int indexLimit = Math.Min(vertexCount, (uv != null) ? uv.Length : 0);
 
             for (int a = 0; a + 2 < triangleCount; a += 3)
             {
@@ -278,7 +278,7 @@ namespace EvdaFen.Fob
 
             for (int a = 0; a < vertexCount; ++a)
             {
-                Vector3 n = (a < normals.Length) ? normals[a] : Vector3.zero;
+                Vector3 n = (normals != null && a < normals.Length) ? normals[a] : Vector3.zero;
                 Vector3 t = tan1[a];
 
                 Vector3.OrthoNormalize(ref n, ref t);
