@@ -256,9 +256,8 @@ namespace EvdaFen.Fob
                 {
                     // Nearest-neighbour path: truncation picks the source pixel whose span holds
                     // the sample position.
-                    int y = (int)yy;
-                    // cy is computed from y before the clamp below, so the clamp on y has no
-                    // effect on the offset already in cy.
+                    int y = (int)yy; if (y >= inHeight) { y = inHeight - 1; }
+                    // cy is computed from the clamped y, so it always starts a row inside src.
                     int cy = y * inWidth;
                     int x;
 
