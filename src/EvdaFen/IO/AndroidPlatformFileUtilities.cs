@@ -167,6 +167,7 @@ namespace EvdaFen.IO
 			{
 				// Each managed thread opens its own APK zip handle and keeps it in this
 				// dictionary; the handles are never disposed here.
+				lock( apkThreadDictionary )
 				if( !apkThreadDictionary.ContainsKey( threadID ) )
 				{
 					string sourcePath = GetApplicationSourcePath ();
