@@ -82,17 +82,19 @@ namespace EvdaFen.IO.Compression.IonicAdapter
         {
             add
             {
-                // Each add wraps the handler in a new lambda, so remove cannot detach it; changing
-                // Cancel on the copied args never reaches the library.
+                // Each add wraps the handler in a new lambda, so remove cannot detach it; Cancel
+                // on the copied args is copied back to the library's args.
                 this.ZLibZipFile.ExtractProgress += (sender, e) =>
                 {
-                    value(sender, new ExtractProgressEventArgs()
+                    var args = new ExtractProgressEventArgs()
                     {
                         EventType = e.EventType,
                         EntriesExtracted = e.EntriesExtracted,
                         EntriesTotal = e.EntriesTotal,
                         Cancel = e.Cancel
-                    });
+                    };
+                    value(sender, args);
+                    e.Cancel = args.Cancel;
                 };
             }
             remove
