@@ -91,12 +91,13 @@ namespace EvdaFen.IO.Compression.TinyInflater
             // name and ignore baseDirectory.
             if (name.StartsWith("/"))
                 name = FileName.Substring(1);
-            outputFileName = Path.Combine(baseDirectory, name);
+            string combined = Path.Combine(baseDirectory, name);
 
             // Blocks entries whose names, with ".." or rooted parts, resolve outside
             // baseDirectory.
-            if (!IsInsideDirectory(baseDirectory, outputFileName))
+            if (!IsInsideDirectory(baseDirectory, combined))
                 throw new IOException("Entry is outside of the target directory: " + FileName);
+            outputFileName = combined;
 
             if (IsDirectory || FileName.EndsWith("/"))
             {
