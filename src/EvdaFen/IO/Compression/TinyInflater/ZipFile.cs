@@ -188,7 +188,7 @@ namespace EvdaFen.IO.Compression.TinyInflater
             {
                 var arg = new ExtractProgressEventArgs
                 {
-                    EventType = ZipProgressEventType.Extracting_AfterExtractAll,
+                    EventType = ZipProgressEventType.Extracting_AfterExtractEntry,
                     EntriesExtracted = n,
                     EntriesTotal = count,
                 };
