@@ -163,7 +163,13 @@ namespace EvdaFen.IO
                     flags = SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex;
                     _Connection = new SQLiteConnection(secureDocPath, flags, false);
                 }//   if(!checkOk)
-            } catch(Exception) {
+            } catch(Exception exception) {
+                EvdaFenDebugTrace.TaggedError(GetType().Name, "When setup {0}", exception.Message, exception);
+                // Reopen on the original name so later reads and writes have an open connection.
+                _Connection.Close();
+                flags = SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex;
+                _Connection = new SQLiteConnection(StoragePath.Instance.GetSecureDocumentPath(prefDBFileName), flags, false);
+                _Connection.CreateTable<PrefsKeyValue>();
             }
         }
 
