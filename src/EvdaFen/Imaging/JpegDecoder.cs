@@ -66,6 +66,7 @@ namespace EvdaFen.Imaging
 		{
 			_onHeaderReady = onHeaderReady;
 			y = 0;
+			targetLine = 0;
 			
 			// The handle lets the static callbacks find this instance from the native side; it is
 			// freed even if decoding throws.
