@@ -366,6 +366,12 @@ namespace EvdaFen.Imaging
 				inputStream.Seek (c.ChunkStreamPosition + chunkRead, SeekOrigin.Begin);
 				bytesToRead = inputStream.Read (InputBuffer, totalRead, bytesToRead);
 				
+				if (bytesToRead == 0 && chunkRead < c.ChunkLength)
+				{
+					hasMoreInput = false;
+					break;
+				}
+				
 				bytesAvailable += bytesToRead;
 				chunkRead += bytesToRead;
 				totalRead += bytesToRead;
