@@ -25,7 +25,7 @@ namespace EvdaFen.Imaging
         do
         {
         	int desiredCount = len - n;
-        	if ((stream.Length - stream.Position) < desiredCount)
+        	if (stream.CanSeek && (stream.Length - stream.Position) < desiredCount)
         	{
         		throw new EndOfStreamException();
         	} 
