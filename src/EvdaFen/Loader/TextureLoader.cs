@@ -165,7 +165,8 @@ namespace EvdaFen.Loader
 		{
 			// Resources paths have no extension, so the extension is dropped while the folder is
 			// kept, e.g. "ui/icon.png" becomes "ui/icon".
-			Texture2D t = Resources.Load<Texture2D>(Path.GetDirectoryName(FileName) + "/" + Path.GetFileNameWithoutExtension(FileName));
+			string directory = Path.GetDirectoryName(FileName);
+			Texture2D t = Resources.Load<Texture2D>((string.IsNullOrEmpty(directory) ? "" : directory + "/") + Path.GetFileNameWithoutExtension(FileName));
             Texture = t;
 			Progress = 1f;
 			yield break;
