@@ -161,7 +161,7 @@ namespace EvdaFen.Net.Datamodel
 
 				foreach (KeyValuePair<string, object> item in conditions)
 				{
-					if (row.ContainsKey(item.Key) && row[item.Key].Equals(item.Value))
+					if (row.ContainsKey(item.Key) && row[item.Key] != null && row[item.Key].Equals(item.Value))
 					{
 						validParametersCount++;
 
