@@ -168,11 +168,11 @@ namespace EvdaFen.Net.Datamodel
 		
 		public DataModelRequest Options(DataModel.Conditions options)
 		{
-			// options is never assigned in this class, so this loop needs it to be set before it
-			// is called.
+			// options starts empty on first use.
+			if (this.options == null) this.options = new DataModel.Conditions();
 			foreach (string key in options.Keys)
 			{
-				if (this.options[key] != options[key])
+				if (!this.options.ContainsKey(key) || this.options[key] != options[key])
 				{
 					this.options[key] = options[key];
 				}
@@ -267,6 +267,8 @@ namespace EvdaFen.Net.Datamodel
 		/// </summary>
 		public void Commit()
 		{
+			SuccessfulComeBack = false;
+			IsTimeOut = false;
 			Send(this);
 			if (SetTimeOut)
 			{
@@ -278,6 +280,8 @@ namespace EvdaFen.Net.Datamodel
 
         public void Commit(JsonRequest jsonRequest)
         {
+            SuccessfulComeBack = false;
+            IsTimeOut = false;
             Send(this, jsonRequest);
             if (SetTimeOut)
 			{
@@ -329,8 +333,9 @@ namespace EvdaFen.Net.Datamodel
 		/// </summary>
 		public void HandleDataMatrix(DataMatrix dataMatrix)
 		{
+			SuccessfulComeBack = true;
 			UIThreadDispatcher.Instance.EnqueueOnMainThread(delegate {
-				dataMatrixHandler(dataMatrix, this);
+				if (dataMatrixHandler != null) dataMatrixHandler(dataMatrix, this);
 			});
 		}
 		
@@ -342,7 +347,7 @@ namespace EvdaFen.Net.Datamodel
 			if (SetTimeOut && IsTimeOut)
 				return;
 			UIThreadDispatcher.Instance.EnqueueOnMainThread(delegate {
-				jsonResponseHandler(jsonResponse, this);
+				if (jsonResponseHandler != null) jsonResponseHandler(jsonResponse, this);
 			});
 		}
 		
@@ -386,11 +391,13 @@ namespace EvdaFen.Net.Datamodel
 			if ( conditions.ContainsKey("args") && conditions["args"] != null )
 			{
 				List<string> arr = new List<string>();
-				// Null arguments are skipped, so args (1, null, 2) and (1, 2) give the same key
-				// "1,2".
+				// Null arguments keep an empty slot, so args (1, null, 2) give the key
+				// "1,,2".
 				foreach ( object o in (object[])conditions["args"] ) 
 					if (o != null) 
                         arr.Add(o.ToString());
+					else
+						arr.Add(string.Empty);
 				argStr = string.Join(",", arr.ToArray());
 			}
 			conditions["args"] = argStr;
