@@ -119,6 +119,10 @@ namespace EvdaFen.Net.FileDownloader
 
             httpRequest.OnHeadersReceived += (obj) =>
             {
+                if (httpRequest.response.status == 200)
+                {
+                    OutputStream.SetLength(0);
+                }
                 if (string.IsNullOrEmpty(httpRequest.response.GetHeader("content-length")) == false)
                 {
                     int size = 0;
@@ -140,6 +144,11 @@ namespace EvdaFen.Net.FileDownloader
             while (!httpRequest.isDone && State != States.Cancelled)
             {
                 Thread.Sleep(1);
+            }
+
+            if (State == States.Cancelled)
+            {
+                return;
             }
 
             if (httpRequest.exception != null)
@@ -168,21 +177,20 @@ namespace EvdaFen.Net.FileDownloader
                     //partial content
                     break;
 
-                // For 304, 404 and other errors the error is raised and then execution falls
-                // through, so TriggerOnComplete still runs afterwards and overwrites the Failed
-                // state.
+                // For 304, 404 and other errors the error is raised and the method returns
+                // without raising completion.
                 case 304:
                     OutputStream.SetLength(0);
                     errorMessage = string.Format("HTTP response error: {0} {1}", httpRequest.response.status, httpRequest.response.message + ":" + this.Url);
                     TriggerOnError(new HTTPRequestFileDownloaderException(errorMessage));
-                    break;
+                    return;
 
                 case 404:
                     OutputStream.SetLength(0);
                     errorMessage = string.Format("HTTP response error: {0} {1}", httpRequest.response.status, httpRequest.response.message + ":" + this.Url);
 
                     TriggerOnError(new HTTPRequestFileDownloaderException(errorMessage));
-                    break;
+                    return;
 
                 // 416 means the requested start is at or past the end, so the existing content is
                 // treated as complete.
@@ -194,7 +202,7 @@ namespace EvdaFen.Net.FileDownloader
                 default:
                     errorMessage = string.Format("HTTP response error: {0} {1}", httpRequest.response.status, httpRequest.response.message + ":" + this.Url);
                     TriggerOnError(new HTTPRequestFileDownloaderException(errorMessage));
-                    break;
+                    return;
             }
 
             // Body bytes were buffered in memory instead of streamed; the stream is emptied and no
@@ -248,6 +256,7 @@ namespace EvdaFen.Net.FileDownloader
                             {
                                 case 200:
                                     //don't throw errors!!! ok
+                                    outputFileStream.SetLength(0);
                                     break;
 
                                 case 206:
@@ -280,6 +289,11 @@ namespace EvdaFen.Net.FileDownloader
                     while (!httpRequest.isDone && State != States.Cancelled)
                     {
                         Thread.Sleep(1);
+                    }
+
+                    if (State == States.Cancelled)
+                    {
+                        return;
                     }
 
                     if (httpRequest.exception != null)
