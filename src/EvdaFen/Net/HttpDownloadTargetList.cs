@@ -34,10 +34,13 @@ namespace EvdaFen.Net {
 		
 		public bool Remove(HttpDownloadTarget target) {
 			if (this.Contains(target)) {
-				this._bySources.Remove(target.Source);
-				// A null Destination would make Dictionary.Remove throw, but Contains returns
-				// false for such targets before this point is reached.
-				this._byDestination.Remove(target.Destination);
+				if (target.Source != null) {
+					this._bySources.Remove(target.Source);
+				}
+				// A null Destination would make Dictionary.Remove throw, so it is skipped here.
+				if (target.Destination != null) {
+					this._byDestination.Remove(target.Destination);
+				}
 				
 				return true;
 			}
@@ -47,8 +50,8 @@ namespace EvdaFen.Net {
 		
 		public bool Contains(HttpDownloadTarget target) {
 			// ContainsValue uses the Equals override, so an equal copy counts as contained; each
-			// call scans both dictionaries.
-			return this._bySources.ContainsValue(target) && this._byDestination.ContainsValue(target);
+			// call may scan both dictionaries.
+			return this._bySources.ContainsValue(target) || this._byDestination.ContainsValue(target);
 		}
 		
 		public bool ContainsSource(string source) {
