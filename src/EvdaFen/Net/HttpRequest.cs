@@ -161,6 +161,15 @@ namespace EvdaFen.Net
         public void AddPostData(string key, string value)
         {
             WWWForm.AddField(key, value);
+            RefreshFormHeaders();
+        }
+
+        private void RefreshFormHeaders()
+        {
+            if (httpHeaders == null)
+                return;
+            foreach (DictionaryEntry entry in WWWForm.headers)
+                httpHeaders[entry.Key] = entry.Value;
         }
 
         private Hashtable httpHeaders;
@@ -171,8 +180,8 @@ namespace EvdaFen.Net
                 if (httpHeaders == null)
                 {
                     // The headers are cloned once from the form the first time they are read.
-                    // Later changes to the form do not reach this table, so add headers through
-                    // AddHeader.
+                    // AddPostData and AddBinaryData copy the form's headers into this table again,
+                    // so add custom headers through AddHeader.
                     httpHeaders = (Hashtable)WWWForm.headers.Clone();
                 }
                 return httpHeaders;
@@ -187,6 +196,7 @@ namespace EvdaFen.Net
         public void AddBinaryData(string key, byte[] bytes, string filename, string mimetype)
         {
             WWWForm.AddBinaryData(key, bytes,  filename, mimetype);
+            RefreshFormHeaders();
         }
 
         public void Start()
@@ -247,12 +257,19 @@ namespace EvdaFen.Net
                     if (m_form == null || WWWForm.data.Length == 0)
                     {
                         WWW = new Http.Request("GET", Url);
+                        if (httpHeaders != null)
+                        {
+                            foreach (var item in httpHeaders.Keys)
+                            {
+                                WWW.AddHeader(item.ToString(), httpHeaders[item].ToString());
+                            }
+                        }
                     }
                     else
                     {
                         WWW = new Http.Request("POST", Url, WWWForm.data);
-                        // Custom headers are sent only with POST. A GET request carries none of
-                        // them.
+                        // Custom headers are always sent with POST. A GET request carries them
+                        // only once a header has been added.
                         foreach (var item in HttpHeaders.Keys)
                         {
                             WWW.AddHeader(item.ToString(), HttpHeaders[item].ToString());
