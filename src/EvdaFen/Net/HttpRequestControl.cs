@@ -67,8 +67,7 @@ namespace EvdaFen.Net {
 			catch (System.Exception ) {
 			}
 
-			// This runs before the named queues exist and sets the cookie string again, replacing
-			// the value read just above.
+			// This runs before the named queues exist.
 			CreateIfNeedThreads();
 			NamedQueues.Add("Default", new RequestControlQueue());
 			// Statistics calls get a pool of at most one thread, so they run one at a time in the
@@ -132,7 +131,6 @@ namespace EvdaFen.Net {
 				return;
 			}
 			if( ThreadList.Count == 0 ) {
-				CookieMonster = "sessionToken=abc123";
 				for( int i = 0; i < MaxRequestThreads; ++i )  {
 					Thread t = new Thread(RequestWorker);
 					t.Name = "Json Worker:" + i;
@@ -222,6 +220,8 @@ namespace EvdaFen.Net {
 				}
 			}
 
+			// The count is raised here, because OnCompleted or OnError lowers it again.
+			ConnectionCount++;
 			// A data model without its own named queue falls back to the Default pool.
 			if( (AllowRequestsToBeProcessed == true) && (NamedQueues.ContainsKey(RequestPool)) ) {
 				NamedQueues[RequestPool].RequestThreadPool.QueueWorkItem( () => {
