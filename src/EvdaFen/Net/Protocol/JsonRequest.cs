@@ -241,7 +241,12 @@ namespace EvdaFen.Net.Protocol
                 Hashtable jsonData = MiniJsonExtensions.hashtableFromJson(responseText);
 				JsonResponse response = new JsonResponse(this, jsonData);
 				// Execute invoke all ResponseHandlers.
+				try {
     				response.Execute();
+				} catch (Exception ex) {
+					Status = JsonRequestStatus.Failure;
+					EvdaFenDebugTrace.TaggedError(GetType().Name, "ResponseHandler(): {0}", ex.ToString());
+				}
 
 				// Check if all Requests got a response
 				IEnumerable<HeaderRequest> missedRequests = response.GetMissedRequests(Requests);
