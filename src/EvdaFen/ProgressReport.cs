@@ -160,6 +160,7 @@ namespace EvdaFen
                         {
                             TaskOfCompleted(completedTask);
                         }
+                        completedTaskIndex = Math.Max(completedTaskIndex, Tasks.IndexOf(completedTask) + 1);
                     }
                 }
 
