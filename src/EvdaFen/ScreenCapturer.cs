@@ -142,7 +142,7 @@ namespace EvdaFen
 		}
 		
 		/// <summary>
-		/// Disables every other camera. This camera clears only depth, on a transparent background,
+		/// Disables every other camera. This camera clears to a solid transparent background,
 		/// so only its own layer draws. Returns an action that puts back the saved states.
 		/// </summary>
 		Action HideAllOtherCameras()
@@ -161,9 +161,9 @@ namespace EvdaFen
 					clearFlags = camera.clearFlags;
 					backgroundColor = camera.backgroundColor;
 					
-					// With a depth-only clear the background keeps alpha 0 where nothing is drawn,
+					// With a solid transparent clear the background keeps alpha 0 where nothing is drawn,
 					// which ARGB32 captures keep.
-					camera.clearFlags = CameraClearFlags.Depth;
+					camera.clearFlags = CameraClearFlags.SolidColor;
 					camera.backgroundColor = new Color(0, 0, 0, 0);
 				}
 			}
@@ -302,7 +302,7 @@ namespace EvdaFen
 				File.Move(path,destinationPath);
 				Log("File moved");
 			}
-			catch(ArgumentException ex){
+			catch(Exception ex){
 				LogWarning("SrceenCap error: " + ex);
 				if (onCaptureFailed != null) {
 					onCaptureFailed();
