@@ -84,6 +84,7 @@ namespace EvdaFen.SelbeTia
 					selbeTiaConnection.Connection.Commit ();
 				}
 				selbeTiaConnection.Connection.Close ();
+				selbeTiaConnection = null;
 			}
 		}
 
