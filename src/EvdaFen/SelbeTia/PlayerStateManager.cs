@@ -52,7 +52,7 @@ namespace EvdaFen.SelbeTia
         }
 
         /// <summary>
-        /// Deletes the database rows, but the dictionaries keep their entries, so lookups still
+        /// Deletes the database rows and empties the dictionaries, so lookups no longer
         /// return the removed records.
         /// </summary>
         public void ResetAllData()
@@ -61,6 +61,8 @@ namespace EvdaFen.SelbeTia
             {
                 kv.Value.Remove();
             }
+            playerStateList.Clear();
+            appsPlayerStateList.Clear();
             // A zero timestamp makes the next request ask for all records.
             lastestUpdate = 0;
         }
