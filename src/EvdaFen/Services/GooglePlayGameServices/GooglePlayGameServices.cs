@@ -337,12 +337,14 @@ namespace EvdaFen.Services.GooglePlayGameServices
             // The delegate is declared as null first so that the lambda can refer to itself and
             // unsubscribe.
             Action<string> sCallback = null;
+            Action<string> fCallback = null;
             sCallback = (info) =>
             {
-                // Removing the handler before calling back means the callback runs only for the
+                // Removing the handlers before calling back means the callback runs only for the
                 // first success. It also means the callback can call SignIn again without being
                 // removed by this handler.
                 AuthenticationSucceeded -= sCallback;
+                AuthenticationFailed -= fCallback;
                 succeededCallback(info);
             };
 
@@ -350,12 +352,11 @@ namespace EvdaFen.Services.GooglePlayGameServices
             // missed.
             AuthenticationSucceeded += sCallback;
             
-            Action<string> fCallback = null;
             fCallback = (error) =>
             {                
-                // This removes only the failure handler. The success handler registered above
-                // stays subscribed until a success arrives.
+                // This removes both handlers, so neither fires for a later result.
                 AuthenticationFailed -= fCallback;
+                AuthenticationSucceeded -= sCallback;
                 failedCallback(error);
             };
 
@@ -373,9 +374,11 @@ namespace EvdaFen.Services.GooglePlayGameServices
         public void SilentSignIn(Action<string> succeededCallback, Action<string> failedCallback)
         {
             Action<string> sCallback = null;
+            Action<string> fCallback = null;
             sCallback = (info) =>
             {
                 AuthenticationSucceeded -= sCallback;
+                AuthenticationFailed -= fCallback;
                 succeededCallback(info);
             };
 
@@ -383,12 +386,11 @@ namespace EvdaFen.Services.GooglePlayGameServices
             // during the call is still delivered.
             AuthenticationSucceeded += sCallback;
 
-            Action<string> fCallback = null;
             fCallback = (error) =>
             {
-                // Only this handler is removed. The success handler stays subscribed until an
-                // AuthenticationSucceeded arrives.
+                // Both handlers are removed, so neither fires for a later result.
                 AuthenticationFailed -= fCallback;
+                AuthenticationSucceeded -= sCallback;
                 failedCallback(error);
             };
 
