@@ -492,6 +492,7 @@ namespace EvdaFen.Simulation
 
 				if (gesture.Phase == ContinuousGesturePhase.Started)
 				{
+					if (Time.time < _nextDragTime) return;
 					_dragGesture = gesture;
 					if (_dragGesture.Selection != null)
 					{
