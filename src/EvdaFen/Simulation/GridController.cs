@@ -240,6 +240,8 @@ namespace EvdaFen.Simulation
 
         protected virtual void Awake()
         {
+            _IdealPosition = transform.position;
+            _IdealRotation = transform.eulerAngles;
         }
 
         /// <summary>
