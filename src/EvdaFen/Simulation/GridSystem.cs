@@ -242,6 +242,8 @@ namespace EvdaFen.Simulation
 
             // Grid lines and occupancy overlay always start hidden on enable, whatever the
             // properties held before.
+            _showLine = false;
+            _showOccupied = false;
             SetShowLine(false);
             SetShowOccupied(false, _occupiedLayersToShow);
         }
