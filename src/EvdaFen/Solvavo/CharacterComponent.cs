@@ -249,20 +249,17 @@ namespace EvdaFen.Solvavo
             UndoHeelHeight();
             UndoShoeHeight();
 
-            LeftToe.localPosition = LTPostion;
-            RightToe.localPosition = RTPosition;
-            _Body.transform.localPosition = BodyPosition;
+            if (LeftToe != null)
+                LeftToe.localPosition = LTPostion;
+            if (RightToe != null)
+                RightToe.localPosition = RTPosition;
+            if (_Body)
+                _Body.transform.localPosition = BodyPosition;
 
-            if (heelheight != HeelHeight)
-            {
-                _HeelHeightDiff = heelheight - HeelHeight;
-                HeelHeight = heelheight;
-            }
-            if (shoeheight != ShoeHeight)
-            {
-                _ShoeHeightDiff = shoeheight - ShoeHeight;
-                ShoeHeight = shoeheight;
-            }
+            HeelHeight = heelheight;
+            _HeelHeightDiff = heelheight;
+            ShoeHeight = shoeheight;
+            _ShoeHeightDiff = shoeheight;
         }
 
         public void ValidateHeel()
@@ -494,7 +491,7 @@ namespace EvdaFen.Solvavo
         {
             switch (this.HeelMode)
             {
-                case HeelMode.Ground: _Body.transform.localPosition -= new Vector3(0, _HeelHeightDiff, 0); break;
+                case HeelMode.Ground: if (_Body) _Body.transform.localPosition -= new Vector3(0, _HeelHeightDiff, 0); break;
             }
             
             _HeelHeightDiff = 0;
@@ -515,7 +512,7 @@ namespace EvdaFen.Solvavo
         {
             switch (this.HeelMode)
             {
-                case HeelMode.Ground: _Body.transform.localPosition -= new Vector3(0, _ShoeHeightDiff, 0); break;
+                case HeelMode.Ground: if (_Body) _Body.transform.localPosition -= new Vector3(0, _ShoeHeightDiff, 0); break;
             }
 
             _ShoeHeightDiff = 0;
