@@ -119,7 +119,7 @@ namespace EvdaFen.Solvavo
         public IEnumerator ImportCoroutine(SolvavoLoader solvavo, ImportOptions options)
         {
             // Options are stored on the instance, so a later call replaces them for every
-            // subsequent step, including ImportAnimationClips.
+            // subsequent step.
             this.importOptions = options;
             return ImportCoroutine(solvavo.AssetId, solvavo.AssetDefinition, solvavo.FobLoaders, solvavo.DecompressedTextures);
         }
@@ -243,23 +243,23 @@ namespace EvdaFen.Solvavo
 
         /// <summary>
         /// This is the same clip building as in the coroutine but without yields. It reads the
-        /// stored importOptions, not opts, and appends to AnimationClips again on each call.
+        /// given opts, and appends to AnimationClips again on each call.
         /// </summary>
         public void ImportAnimationClips(ImportOptions opts)
         {
             AnimationClipBuilder animationClipBuilder = null;
-            if (!importOptions.IgnoreAnimation && importOptions.AnimationRoot)
+            if (!opts.IgnoreAnimation && opts.AnimationRoot)
             {
                 foreach (var track in FOBTracks)
                 {
                     if (animationClipBuilder == null)
                     {
                         animationClipBuilder = new AnimationClipBuilder();
-                        animationClipBuilder.SetBoneSources(importOptions.HeadComponent, importOptions.BodyComponent, importOptions.SolvavoComponent);
+                        animationClipBuilder.SetBoneSources(opts.HeadComponent, opts.BodyComponent, opts.SolvavoComponent);
                         animationClipBuilder.CharacterizeBones();
                     }
 
-                    var eCreateAnimationClip = animationClipBuilder.CreateAnimationClip(track, importOptions.AnimationRoot, assetId, importOptions.AnimationLayers, importOptions.WithUnknownLayer, importOptions.CombineLayers, importOptions.LegacyAnimation, importOptions.MecanimAnimation);
+                    var eCreateAnimationClip = animationClipBuilder.CreateAnimationClip(track, opts.AnimationRoot, assetId, opts.AnimationLayers, opts.WithUnknownLayer, opts.CombineLayers, opts.LegacyAnimation, opts.MecanimAnimation);
                     while (eCreateAnimationClip.MoveNext())
                     {
                     }
@@ -1443,7 +1443,7 @@ namespace EvdaFen.Solvavo
                         newMaterial.SetTextureScale(propertyName, scale);
 
                         string maskedPropertyName = GetMaskedPropertyName(propertyName);
-                        if (newMaterial.HasProperty(maskedPropertyName))
+                        if (maskedPropertyName != propertyName && newMaterial.HasProperty(maskedPropertyName))
                         {
                             Texture2D maskedTexture = solvavoComponent.CreateTexture(textureFileName, decompressedTextures, textureWrapMode, 1, false, string.Format("{0}Alpha", textureFileName));
 
@@ -1501,7 +1501,7 @@ namespace EvdaFen.Solvavo
                     // This fallback runs only when nothing else assigned a texture and the package
                     // holds exactly one decoded texture. In that case the single texture becomes
                     // the diffuse map.
-                    if (numTexturesAssigned == 0 && decompressedTextures.Count == 1)
+                    if (numTexturesAssigned == 0 && decompressedTextures != null && decompressedTextures.Count == 1)
                     {
                         // If there's ONLY one texture, assign it to diffuse.
                         var propertyName = "_MainTex";
