@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 
 using System.Xml.XPath;
@@ -60,14 +61,14 @@ namespace EvdaFen.Solvavo {
 				string heelHeight = string.Empty;
 				// A missing or unparsable heel value sets the height to 0 and leaves HasHeelHeight
 				// false, so 0 alone can't tell "absent" from a real 0.
-				if(!attrList.TryGetValue("heel", out heelHeight) || !float.TryParse(heelHeight, out HeelHeight)){
+				if(!attrList.TryGetValue("heel", out heelHeight) || !float.TryParse(heelHeight, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out HeelHeight)){
 					HeelHeight = 0f;
 				}else{
 					HasHeelHeight = true;
 				}
 				// The temporary string is reused for the shoe attribute.
 				heelHeight = string.Empty;
-				if(!attrList.TryGetValue("shoe", out heelHeight) || !float.TryParse(heelHeight, out ShoeHeight)){
+				if(!attrList.TryGetValue("shoe", out heelHeight) || !float.TryParse(heelHeight, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ShoeHeight)){
 					ShoeHeight = 0f;
 				}else{
 					HasShoeHeight = true;
