@@ -145,6 +145,7 @@ namespace EvdaFen.UserService
                 {
                     Debug.Log("Fucked!!!");
                     Mvx.Resolve<StatisticsService>().LogEvent("Startup_UploadBackup", "{\"ExceptionEvent\":\"Path Not found\"}");
+                    OnUploadFailure(new Exception("zip file path not found"));
                 }
                 else
                 {
