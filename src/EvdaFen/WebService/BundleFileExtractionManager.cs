@@ -125,6 +125,9 @@ namespace EvdaFen.WebService
 				BundleFileExtractionTask task = null;
 				lock(BundleFileExtractionTasks)
 				{
+					if (ExtractionWorkerCount >= MaxExtractionWorker)
+						return;
+
 					foreach (var btype in AcceptedBundleTypes)
 					{
 						var typeStr = btype.ToString().ToLower();
@@ -136,14 +139,15 @@ namespace EvdaFen.WebService
 							ExtractionWorkerCount++;
 							lock (task) task.State = BundleFileExtractionState.Extracting;
 
-							// Runs synchronously while the list lock is held; FinalizeTask locks
-							// the same list on this thread, which works because Monitor locks are
-							// reentrant.
-							ExtractBundleFile2(task);
+							// Extraction runs after the list lock is released, so enqueuing and
+							// progress reads are not blocked by it.
 							break;
 						}
 					}
 				}
+
+				if (task != null)
+					ExtractBundleFile2(task);
 			}
 		}
 
@@ -524,9 +528,10 @@ namespace EvdaFen.WebService
 			}
 
 			lock(BundleFileExtractionTasks)
+			{
 				BundleFileExtractionTasks.Remove(task);
-
-			ExtractionWorkerCount--;
+				ExtractionWorkerCount--;
+			}
 			// Frees the slot first, then schedules the next queued task on the pool instead of
 			// recursing on this thread.
 			TriggerExtractNextBundleFile();
