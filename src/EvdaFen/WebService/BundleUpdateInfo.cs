@@ -24,7 +24,7 @@ namespace EvdaFen.WebService {
 
         /// <summary>
         /// Static cache keyed by tag; shared by every service, and Dispose on any one instance
-        /// clears it and sets it to null, so later GetOrCreate calls would throw.
+        /// replaces it with an empty map, so later GetOrCreate calls create fresh instances.
         /// </summary>
         static Dictionary<string, BundleUpdateInfo> _BundleUpdateInfos = new Dictionary <string, BundleUpdateInfo> ();
 
@@ -135,9 +135,11 @@ namespace EvdaFen.WebService {
 
                 // update this tag if the usre is passing changed packinglist
                 if (packingList != null){
-                    // Unlike the constructor, this always uses the local SetPackingList and
-                    // ignores UseNewBundleUpdateService.
-                    _BundleUpdateInfos [tag].SetPackingList (packingList);
+                    // Like the constructor, the list goes to nbus when the new service is enabled.
+                    if (_BundleUpdateInfos [tag].BundleUpdateService.UseNewBundleUpdateService == true)
+                        _BundleUpdateInfos [tag].BundleUpdateService.nbus.SetPackingList (packingList);
+                    else
+                        _BundleUpdateInfos [tag].SetPackingList (packingList);
                     _BundleUpdateInfos [tag].Save();
                 }
 
@@ -533,7 +535,7 @@ namespace EvdaFen.WebService {
         }
 
         /// <summary>
-        /// Sets the static cache to null, which affects every tag instance, not only this one.
+        /// Resets the static cache to an empty map, which affects every tag instance, not only this one.
         /// </summary>
         public void Dispose()
         {
@@ -549,7 +551,7 @@ namespace EvdaFen.WebService {
                 if (_BundleUpdateInfos.Count > 0) {
                     _BundleUpdateInfos.Clear ();
                 }
-                _BundleUpdateInfos = null;
+                _BundleUpdateInfos = new Dictionary <string, BundleUpdateInfo> ();
             }
 
             this.BundleUpdateService = null;
