@@ -962,7 +962,7 @@ namespace EvdaFen.WebService
                     }
                     current = 0;
 
-                    totalBytesToCopy = ibundleFiles.Sum(x => Convert.ToInt64(x.BundleSize));
+                    totalBytesToCopy = dic.Values.Sum(x => Convert.ToInt64(x[0].BundleSize));
                     // InitialBundleRequiredSpace is twice the bundle total, because each zip is
                     // copied to temp and then unpacked. The check below compares only against the
                     // single total.
@@ -1085,6 +1085,7 @@ namespace EvdaFen.WebService
                 catch (System.Exception ex)
                 {
                     UnityEngine.Debug.LogException(ex);
+                    return false;
                 }
 
 
@@ -2036,6 +2037,7 @@ namespace EvdaFen.WebService
 				if (!nbus.IsPackingListValid || nbus.BundleInfoList.Count == 0) {
 					this.ErrorCompleteWithInvalidBundleData();
 					this.OnCheckForUpdateFailure();	
+					return;
 				}
 				this.CheckComplete();
 				
@@ -2130,8 +2132,6 @@ namespace EvdaFen.WebService
 			newProgress.FilesToProcess = this._downloadList.Count;
 			this.CurrentProgress = newProgress;
 			this.OverallProgress = this.CurrentProgress;
-
-			this.OnSetupFailure();
 		}
 
 		protected void UpdateCompleteWithNoDownloadNeeded()
@@ -2625,8 +2625,7 @@ namespace EvdaFen.WebService
 		/// <summary>
 		/// A direct-mode bundle is installed as-is by moving the downloaded file to
 		/// StreamingAssets/FilePath. If the old target cannot be deleted but holds the same bytes,
-		/// the method returns and keeps it. A locked, different target is retried for as long as it
-		/// stays locked.
+		/// the method returns and keeps it. A locked, different target fails the bundle.
 		/// </summary>
 		public void CopyFileDirectly(BundleFileInfo BundleInfo, string downloadedPath = "")
 		{
@@ -2636,7 +2635,7 @@ namespace EvdaFen.WebService
 			
 			StoragePath storage = StoragePath.Instance;
 		    string TargetFile = storage.GetStreamingAssetsPath(BundleInfo.FilePath);
-		    string currentFile = (downloadedPath==string.Empty) ? storage.GetTemporaryPath(
+		    string currentFile = (downloadedPath==string.Empty) ? this.GetTempPath(
 		    					 BundleInfo.Name)
 		    					 : downloadedPath;
 
@@ -2652,6 +2651,7 @@ namespace EvdaFen.WebService
 						if (AreIdenticalFiles(currentFile, TargetFile) ) {
 							return;
 						}
+						throw;
 					}
 				}
 
@@ -2662,11 +2662,12 @@ namespace EvdaFen.WebService
             }
 
 
-            // A failed move is only logged, so the caller still treats the bundle as installed.
+            // A failed move is logged and rethrown, so the caller does not record the bundle.
             try {
             	File.Move(currentFile, TargetFile);
 			} catch (Exception x) {
 				UnityEngine.Debug.LogException (x);
+				throw;
 			}
 		}
 
