@@ -235,11 +235,15 @@ namespace EvdaFen.WebService
             var newMd5Map = new Hashtable();
             foreach (BundleFileInfo bundleInfo in bundleInfos)
             {
-                // Keeps only the bundles whose server MD5 differs or is missing, each marked
-                // pending. Bundles whose MD5 matches are dropped from the map entirely.
+                // Bundles whose server MD5 differs or is missing are marked pending.
+                // Bundles whose MD5 matches keep their stored checksum.
                 if (string.IsNullOrEmpty(bundleInfo.Md5) || !bundleInfo.Md5.Equals(GetMd5(bundleInfo.Name)))
                 {
                     newMd5Map[bundleInfo.Name] = default(string);
+                }
+                else
+                {
+                    newMd5Map[bundleInfo.Name] = bundleInfo.Md5;
                 }
             }
             lock (md5Map)
@@ -263,9 +267,9 @@ namespace EvdaFen.WebService
                     var key = item as string;
                     var currentValue = GetMd5(key);
                     var testValue = bundleHistoryInfos.GetMd5(key);
-                    // An entry is cleared to null when the other history matches it or lacks it.
-                    // An entry is kept only when the other history has a different, non-empty MD5.
-                    if (string.IsNullOrEmpty(testValue) || testValue.Equals(currentValue))
+                    // An entry is cleared to null when the other history differs from it or lacks it.
+                    // An entry is kept only when the other history has the same, non-empty MD5.
+                    if (string.IsNullOrEmpty(testValue) || !testValue.Equals(currentValue))
                     {
                         h[key] = default(string);
                     }
