@@ -91,20 +91,27 @@ namespace EvdaFen.WebService
 				// and the next one starts from the beginning.
 				for(var j = 0; j < progresses.Count; j++)
 				{
-					if (i >= progresses.Count)//restart from the beginning
+					// Only the list read is locked: UpdateProgress fires state events whose handlers
+					// take other locks, so it runs outside the list lock.
+					DownloadProgress progress;
+					lock (progresses)
 					{
-						i = 0;
-						break;
+						if (i >= progresses.Count)//restart from the beginning
+						{
+							i = 0;
+							break;
+						}
+						progress = progresses[i];
 					}
 					
-					if (progresses[i] != null) //needs refresh
+					if (progress != null) //needs refresh
 					{
 						//if completed then remove the downloaded file
-						if (progresses[i].State == ProgressState.Complete)
+						if (progress.State == ProgressState.Complete)
 						{
 							// Complete entries leave the list without moving i, so the next entry
 							// moves into the same index.
-							RemoveProgress(progresses[i]);
+							RemoveProgress(progress);
 							if (progresses.Count == 0)
 							{
 								break;
@@ -112,7 +119,7 @@ namespace EvdaFen.WebService
 						}
 						else
 						{
-							progresses[i].UpdateProgress();
+							progress.UpdateProgress();
 							i ++;
 						}
 					}
