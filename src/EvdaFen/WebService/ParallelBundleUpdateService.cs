@@ -234,8 +234,7 @@ namespace EvdaFen.WebService
                 IsCheckForUpdateComplete = true;
                 LaunchingHandler.ParallelBundleUpdateService.GetCheckForUpdateProgress().State = ProgressState.Complete;
                 var updateProgress = LaunchingHandler.ParallelBundleUpdateService.GetCheckForUpdateProgress();
-                // The failure is turned into a completion when initial content is complete. The
-                // code after this if/else still runs afterwards in both cases.
+                // The failure is turned into a completion when initial content is complete.
                 OnCheckForUpdateProgressComplete(updateProgress);
             }
             else
@@ -247,15 +246,6 @@ namespace EvdaFen.WebService
                     progress.ErrorType,
                     progress.GetErrorMessage());
             }
-
-            // This runs on both paths, so after the earlier else branch the failure callback and
-            // the error statistic are queued a second time.
-            AttachConnectionDroppedEventForCheckForUpdate();
-            UIThreadDispatcher.Instance.EnqueueOnMainThread(LaunchingHandler.OnCheckForUpdateFailure);
-            StatisticsCollector.LogLaunchingStage(BundleUpdateServiceStatisticsCollector.LaunchStage.CheckForUpdate, BundleUpdateServiceStatisticsCollector.ProgressState.Error,
-                progress.Progress,
-                progress.ErrorType,
-                progress.GetErrorMessage());
         }
 
         private void OnCheckForUpdateProgressComplete(IStateAndProgress progress)
@@ -1466,12 +1456,12 @@ namespace EvdaFen.WebService
 
         private void SortQueuedBundleFiles()
         {
-            // The progress-queue lock is taken before the name-queue lock. EnqueueBundleFile takes
+            // The name-queue lock is taken before the progress-queue lock. EnqueueBundleFile takes
             // the name lock and then, through EnqueueBundleFileDownloadProgress, the progress
-            // lock, so this method and EnqueueBundleFile take the two locks in opposite orders.
-            lock (bundleFileDownloadProgressQueue)
+            // lock, so this method and EnqueueBundleFile take the two locks in the same order.
+            lock (bundleFileNameQueue)
             {
-                lock (bundleFileNameQueue)
+                lock (bundleFileDownloadProgressQueue)
                 {
                     // The union with the history names also brings in installed files, so that
                     // they can be checked again against the current hashes.
@@ -1595,8 +1585,8 @@ namespace EvdaFen.WebService
         public void TryCheckForUpdate()
         {
             // Until the connection test has run, this method subscribes itself to the test event
-            // and returns. The flag keeps it from subscribing more than once; it is never
-            // unsubscribed here.
+            // and returns. The flag keeps it from subscribing more than once; it is
+            // unsubscribed once the test has run.
             if (!IsInternetConnectionTested)
             {
                 if (!IsWaitingForInternetConnectionTest)
@@ -1608,6 +1598,8 @@ namespace EvdaFen.WebService
             }
             else
             {
+                if (IsWaitingForInternetConnectionTest)
+                    HttpRequest.OnInternetConnectionTested -= this.TryCheckForUpdate;
                 IsWaitingForInternetConnectionTest = false;
             }
 
