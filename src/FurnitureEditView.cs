@@ -142,8 +142,6 @@ public class FurnitureEditView : BaseView<FurnitureViewModel>
     }
 
     private void OnUpdateInfoChanged() {
-        // Once hidden here or below, the info button is never shown again by this method, even if
-        // info or tags arrive later.
         if (!GameController.Instance.UserDataService.IsAssetTagInfoUnlocked) {
             InfoButton.gameObject.SetActive(false);
             return;
@@ -165,8 +163,9 @@ public class FurnitureEditView : BaseView<FurnitureViewModel>
                 ViewModel.FurnitureNew.ColorTagId3
             })).Trim();
 
+        // Shows the button when tag names exist and hides it otherwise.
+        InfoButton.gameObject.SetActive(!string.IsNullOrEmpty(InfoText.text));
         if (string.IsNullOrEmpty(InfoText.text)) {
-            InfoButton.gameObject.SetActive(false);
             InfoContainer.SetActive(false);
         }
     }
@@ -199,9 +198,10 @@ public class FurnitureEditView : BaseView<FurnitureViewModel>
         if (GameController.Instance.RemoveFurnitureWithStock) {
             if (this.FurnitureView && this.FurnitureView.Attachment)
             {
-                // Only the attachment's sale state decides whether to confirm here; this
-                // furniture's own stock is not checked on this path.
-                if (this.FurnitureView.Attachment.ViewModel.FurnitureNew.OnSaleProductId > 0 && this.FurnitureView.Attachment.ViewModel.FurnitureNew.OnSaleQuantity > 0)
+                // Confirmation is asked when either the attachment or this furniture is still
+                // on sale.
+                if ((this.FurnitureView.Attachment.ViewModel.FurnitureNew.OnSaleProductId > 0 && this.FurnitureView.Attachment.ViewModel.FurnitureNew.OnSaleQuantity > 0)
+                    || (this.ViewModel.FurnitureNew.OnSaleProductId > 0 && this.ViewModel.FurnitureNew.OnSaleQuantity > 0))
                 {
                     var alert = AlertFactory.CreateConfirmRemoveFurnitureAlert();
                     GameController.Instance.MainMenuViewModel.ShowAlert(alert,()=>{
@@ -222,9 +222,8 @@ public class FurnitureEditView : BaseView<FurnitureViewModel>
                 this.ViewModel.RemoveFurnitureCommand.Execute(null);
                 return;
             }
-            // Without a FurnitureView this branch removes nothing, so under
-            // RemoveFurnitureWithStock the button does nothing unless FurnitureView is set.
-            if (this.FurnitureView)
+            // Without an attachment only this furniture is removed, whether or not
+            // FurnitureView is set.
             {
                 if (this.ViewModel.FurnitureNew.OnSaleProductId > 0 && this.ViewModel.FurnitureNew.OnSaleQuantity > 0)
                 {
