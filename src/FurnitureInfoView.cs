@@ -118,10 +118,10 @@ public class FurnitureInfoView : BaseView<FurnitureViewModel>
 				ViewModel.FurnitureNew.FeatureTagId2, ViewModel.FurnitureNew.FeatureTagId3, ViewModel.FurnitureNew.FeatureTagId4, ViewModel.FurnitureNew.FeatureTagId5,
 				ViewModel.FurnitureNew.FeatureTagId6 }) + " " + ViewModel.UserDataService.GetColorTagNames(new int[] { ViewModel.FurnitureNew.ColorTagId1, 
 				ViewModel.FurnitureNew.ColorTagId2, ViewModel.FurnitureNew.ColorTagId3 })).Trim();
-		// Only hides here; nothing in this method shows the button again once hidden.
+		// Shows the button when tag names exist and hides it otherwise.
+		InfoButton.gameObject.SetActive(!string.IsNullOrEmpty(InfoText.text));
 		if (string.IsNullOrEmpty(InfoText.text))
 		{
-			InfoButton.gameObject.SetActive(false);
 			InfoContainer.SetActive(false);
 		}
 	}
