@@ -110,6 +110,7 @@ public class FurnitureView : BaseCollectionViewCell<FurnitureViewModel>
 
     public int PropsId;
     private Props Props; //read from PropsId
+    private bool hadDisplayProduct;
 
     public UnityEvent InitComplete;
 
@@ -254,6 +255,7 @@ public class FurnitureView : BaseCollectionViewCell<FurnitureViewModel>
                     GridController.GridLayer = OccupiedLayer; //To inform the GridController the LayerMask to use for Raycast
                     GridController.OccupiedType = Registered;
                     AddOccupied();
+                    hadDisplayProduct = ViewModel.DisplayProduct != null;
                     if (ViewModel.DisplayProduct != null)
                     {
                         AddProductOccupied();
@@ -790,7 +792,7 @@ public class FurnitureView : BaseCollectionViewCell<FurnitureViewModel>
                 t.parent = ArtModel;
                 // The default wall locator sits one unit along ArtModel's forward direction, in
                 // local space.
-                t.localPosition = ArtModel.forward;
+                t.localPosition = Vector3.forward;
                 t.localRotation = Quaternion.identity;
                 t.localScale = Vector3.one;
 
@@ -1315,14 +1317,16 @@ public class FurnitureView : BaseCollectionViewCell<FurnitureViewModel>
     void OnDisplayProductChanged(object sender = null, PropertyChangedEventArgs e = null)
     {
         //DisplayProduct add/remove means to occupy/free the decoration(podium layer)
-        if (ViewModel.DisplayProduct != null)
+        bool hasDisplayProduct = ViewModel.DisplayProduct != null;
+        if (hasDisplayProduct && !hadDisplayProduct)
         {
             AddProductOccupied();
         }
-        else
+        else if (!hasDisplayProduct && hadDisplayProduct)
         {
             SubtractProductOccupied();
         }
+        hadDisplayProduct = hasDisplayProduct;
 
         StockFurniture(ViewModel.DisplayProduct);
     }
