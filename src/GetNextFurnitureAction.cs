@@ -96,6 +96,7 @@ public class GetNextFurnitureAction : RAINAction
 
             _pathfindingResult = ActionResult.RUNNING;
             _gridQueueResult = ActionResult.RUNNING;
+            startWaitAtEntranceTime = 0;
         }
     }
 
@@ -167,11 +168,12 @@ public class GetNextFurnitureAction : RAINAction
                     return ActionResult.FAILURE;
 
             }
-            catch
+            catch (System.Exception e)
             {
-
+                EvdaFenDebugTrace.TaggedError("ai", e.ToString());
+                return ActionResult.FAILURE;
             }
-            // Any exception is swallowed and the action falls through to the grid queue result,
+            // Any exception fails the action; otherwise it falls through to the grid queue result,
             // which is RUNNING until the square is granted.
             return _gridQueueResult;
         }
