@@ -52,6 +52,8 @@ namespace Http
 				Send(client,EOL  );
 				Send(client,"Host: "+  uri.Host );
 				Send(client,EOL  );
+				Send(client,"Connection: close" );
+				Send(client,EOL  );
 				// A blank line ends the request headers; sendDone is set by the first completed
 				// send, not the last.
 				Send(client,EOL  );
