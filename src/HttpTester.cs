@@ -386,7 +386,7 @@ public class HttpTester : MonoBehaviour
 
             // A path is counted done after success, or after the retry budget is spent; the buffer
             // is then cleared so TotalDownloaded adds each file once.
-            if ((Error == false) || (Retry == 0))
+            if ((Error == false) || (Retry <= 0))
             {
                 count++;
                 TotalDownloaded += ms.Length;
