@@ -66,9 +66,9 @@ public class IfTargetFurnitureQueueable : RAINDecision
             _actionSpotResult = _actionSpotPathfindingModule.Execute();
         }
 
-        if (_actionSpotResult == ActionResult.FAILURE)
+        if (_actionSpotResult != ActionResult.SUCCESS)
         {
-            return ActionResult.FAILURE;
+            return _actionSpotResult;
         }
 
         ActionResult result = ActionResult.SUCCESS;
