@@ -377,6 +377,7 @@ public partial class MainMenuViewModel : BaseViewModel
 				});
 				GameController.Instance.SoundService.PlaySoundEffect("LevelUp");
 			} else if (UserDataService.UserData.UserLevel == int.Parse (UserDataService.GetGeneralConfigValue (GeneralConfigType.SocialJoinClubLevel))) {
+				DoPopup ();
 			} else {
 				DoPopup ();
 			}
