@@ -242,6 +242,7 @@ public class MaterialComponent : MonoBehaviour
 
 
         List<MaterialCustomItem> Items = new List<MaterialCustomItem>();
+        List<MaterialCustomItem> otherItems = new List<MaterialCustomItem>();
         if (!IsUndo)
         {
             Items.AddRange(mc.Items);
@@ -315,10 +316,14 @@ public class MaterialComponent : MonoBehaviour
             {
                 if (IsUndo)
                 {
-                    mc.UndoItems.Push(item1);
+                    otherItems.Add(item1);
                 }
             }
 
+        }
+        for (int cnt = otherItems.Count - 1; cnt >= 0; cnt--)
+        {
+            mc.UndoItems.Push(otherItems[cnt]);
         }
     }
 
