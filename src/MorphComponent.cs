@@ -259,10 +259,10 @@ public class MorphComponent : MonoBehaviour, ISerializationCallbackReceiver
         float percentage = morphChannel.ParameterValue;
 
         // Advances index until the channel's target percentage at index - 2 exceeds the parameter,
-        // or index passes Targets.Length. The loop has no body; index is the only result, and it
+        // or index reaches Targets.Length. The loop has no body; index is the only result, and it
         // selects the curve segment below.
         for (;
-            index <= morphChannel.Targets.Length && percentage >= morphChannel.GetTargetPercentage(index - 2);
+            index < morphChannel.Targets.Length && percentage >= morphChannel.GetTargetPercentage(index - 2);
             ++index)
         {
         }
@@ -435,7 +435,7 @@ public class MorphComponent : MonoBehaviour, ISerializationCallbackReceiver
             float u2 = mcPercentage - prevMCPercentage;
             float u = u1 / u2;
 
-            if (extraControllers[0] == extraControllers[3] && ShortCircuit)
+            if (extraControllers[0] == extraControllers[3] && extraControllers[0] == baseVertices[i] && ShortCircuit)
                 continue;
 
             // The curve gives an absolute position. Only its difference from the base is added, so
