@@ -442,9 +442,9 @@ public class MysteryPanelViewModel : BaseViewModel
         List<MysterySetElementViewModel> tempSetList = new List<MysterySetElementViewModel>();
         List<MysterySetElementViewModel> tempOutDateSetList = new List<MysterySetElementViewModel>();
 
-        // OrderBy calls GetMysterySet(x).UnlockLevel without a null check, so a user set with no
-        // matching set throws here, even though the loop below skips nulls.
-        var allSets = GameController.Instance.MysteryService.UserMysterySetList.Where(x => x.State != MysteryService.UserMysterySetState.OUTDATE && x.State != MysteryService.UserMysterySetState.HIDDEN && x.State != MysteryService.UserMysterySetState.NONE).OrderBy(x => GameController.Instance.MysteryService.GetMysterySet(x).UnlockLevel).ToList();
+        // User sets with no matching set are dropped before ordering by unlock level, as the loop
+        // below skips them anyway.
+        var allSets = GameController.Instance.MysteryService.UserMysterySetList.Where(x => x.State != MysteryService.UserMysterySetState.OUTDATE && x.State != MysteryService.UserMysterySetState.HIDDEN && x.State != MysteryService.UserMysterySetState.NONE).Where(x => GameController.Instance.MysteryService.GetMysterySet(x) != null).OrderBy(x => GameController.Instance.MysteryService.GetMysterySet(x).UnlockLevel).ToList();
         foreach(var uset in allSets)
         {
             var set = GameController.Instance.MysteryService.GetMysterySet(uset);
