@@ -43,10 +43,12 @@ public class MysterySetElementView : BaseCollectionViewCell<MysterySetElementVie
 
 			// Two subscriptions: one fires when the UserMysterySet object is replaced, the other
 			// when its State changes; both redraw the cell.
-			this.AddDisposable(this.ViewModel.WeakSubscribe(() => this.ViewModel.UserMysterySet, (s, e) => this.OnUserMysteryBoxChanged()));
-			this.AddDisposable(this.ViewModel.UserMysterySet.WeakSubscribe(
-				() => this.ViewModel.UserMysterySet.State,
-				(s, e) => this.OnUserMysteryBoxChanged()));
+			this.AddDisposable(this.ViewModel.WeakSubscribe(() => this.ViewModel.UserMysterySet, (s, e) =>
+			{
+				this.SubscribeToUserMysterySetState();
+				this.OnUserMysteryBoxChanged();
+			}));
+			this.SubscribeToUserMysterySetState();
 			// Draws once right after binding, since neither subscription fires for the current
 			// values.
 			this.OnUserMysteryBoxChanged();
@@ -168,6 +170,20 @@ public class MysterySetElementView : BaseCollectionViewCell<MysterySetElementVie
 		}
 		
 
+	}
+
+	private IDisposable _stateSubscription;
+
+	private void SubscribeToUserMysterySetState()
+	{
+		if (this._stateSubscription != null)
+		{
+			this.RemoveDisposable(this._stateSubscription);
+		}
+		this._stateSubscription = this.ViewModel.UserMysterySet.WeakSubscribe(
+			() => this.ViewModel.UserMysterySet.State,
+			(s, e) => this.OnUserMysteryBoxChanged());
+		this.AddDisposable(this._stateSubscription);
 	}
 
 	private string ConvertBlue(string text)
