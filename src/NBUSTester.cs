@@ -69,8 +69,7 @@ public class NBUSTester : MonoBehaviour
         Thread.Sleep(delay);
 
         BUS.RemoveFromQueue("File_" + TaskID);
-        Counter--;
-        if (Counter == 0)
+        if (Interlocked.Decrement(ref Counter) == 0)
         {
             s.Release();
         }
