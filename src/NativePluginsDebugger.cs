@@ -89,6 +89,11 @@ public class NativePluginsDebugger : MonoBehaviour
             GCHandle tmpT = GCHandle.Alloc(arr, GCHandleType.Pinned);
             IntPtr pT = tmpT.AddrOfPinnedObject();
             ETC1EncoderWrapper.CopyCompressedData(id, pT);
+            tmpT.Free();
+            for (int m = 0; m < buffTmp.Length; m++)
+            {
+                buffTmp[m].Free();
+            }
             sw.Stop();
             Debug.Log("Done copy:" + sw.ElapsedMilliseconds);
 
@@ -221,6 +226,7 @@ public class NativePluginsDebugger : MonoBehaviour
             GCHandle tmpT = GCHandle.Alloc(arr, GCHandleType.Pinned);
             IntPtr pT = tmpT.AddrOfPinnedObject();
             ETC1EncoderWrapper.CopyCompressedData(id, pT);
+            tmpT.Free();
 
             System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
             sw.Reset();
@@ -256,6 +262,16 @@ public class NativePluginsDebugger : MonoBehaviour
         catch (Exception ex)
         {
             Debug.LogException(ex);
+        }
+        finally
+        {
+            for (int m = 0; m < buffTmp.Length; m++)
+            {
+                if (buffTmp[m].IsAllocated)
+                {
+                    buffTmp[m].Free();
+                }
+            }
         }
     }
 
@@ -340,6 +356,7 @@ public class NativePluginsDebugger : MonoBehaviour
                     // data.
                     allObj[index].Resize(width, height);
                     allObj[index].LoadRawTextureData(rawTextureData);
+                    allObj[index].Apply();
                 }
                 catch (Exception)
                 {
