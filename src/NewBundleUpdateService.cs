@@ -287,6 +287,10 @@ public class NewBundleUpdateService {
 								// outside targetPath.
 								if(!IsPathInsideFolder(targetPath, contentFilePath))
 									throw new IOException("Zip entry is outside of the target folder: " + entry.FileName);
+								if(entry.IsDirectory) {
+									Directory.CreateDirectory(contentFilePath);
+									continue;
+								}
 								string contentFileFolder = Path.GetDirectoryName(contentFilePath);
 
 								if(!Directory.Exists(contentFileFolder))
@@ -793,10 +797,14 @@ public class NewBundleUpdateService {
 			// based on history, check if any bundles/bundlefiles are outdated
 			if (BundleHistoryDict.Count > 0) {
 				Dictionary<string, BundleInfo> bundleInfoDict, bundleFileInfoDict;
+				Dictionary<string, string> historySnapshot;
+				lock(SaveHistoryLock) {
+					historySnapshot = new Dictionary<string, string>(BundleHistoryDict);
+				}
 				// use bundle info db to get bundle/bundle file info based on the file names in bundle history
-				BundleInfoDB.Instance.GetBundleInfosByNameList(BundleHistoryDict.Keys.ToArray(), out bundleInfoDict, out bundleFileInfoDict);
+				BundleInfoDB.Instance.GetBundleInfosByNameList(historySnapshot.Keys.ToArray(), out bundleInfoDict, out bundleFileInfoDict);
 
-				foreach (KeyValuePair<string, string> historyRow in BundleHistoryDict) {
+				foreach (KeyValuePair<string, string> historyRow in historySnapshot) {
 					// the name in bundle history is Bundle.Name
 					if (bundleInfoDict.ContainsKey(historyRow.Key)) {
 						BundleInfo bundleInfo = bundleInfoDict[historyRow.Key];
@@ -847,7 +855,9 @@ public class NewBundleUpdateService {
 
 				// The queue is saved once after the loop, because the enqueues above were made
 				// without autosave.
-				SaveDownloadQueueFile();
+				lock(QueuedBundleFileInfoLock) {
+					SaveDownloadQueueFile();
+				}
                 CleanUpHistory();
 			}
 			sw.Stop();
@@ -1050,7 +1060,7 @@ public class NewBundleUpdateService {
 		}
 		if(isNeedToSaveHistory)
 		{
-			HistorySave();
+			SaveHistory();
 			NeedToSaveHistory.Clear();
 			NeedToRemoveHistory.Clear();
 		}
