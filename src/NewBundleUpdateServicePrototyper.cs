@@ -953,7 +953,7 @@ public class BundlePackage
         string filename = "LocalData/SecureDocuments/" + "bundle-queue.json";
         string json = File.ReadAllText(filename);
         // Throws if the file is missing or its root is not a list of strings.
-        History = (List<string>)fastJSON.JSON.Parse(json);
+        History = new List<string>((string[])((ArrayList)fastJSON.JSON.Parse(json)).ToArray(typeof(string)));
         RuntimeQueue.Clear();
         // Rebuilds the runtime queue from saved History, so unfinished files are handed out again.
         for (int i = 0; i < History.Count; i++)
