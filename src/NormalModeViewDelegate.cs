@@ -89,8 +89,13 @@ public class NormalModeViewDelegate : FurnitureListViewDelegate
         
         FurnitureView furnitureView = this.GetFurnitureViewByIndexPath(collectionView, indexPath);
         
-        // Overwrites CurrentInfoView without despawning, so any view left from a selection stays
-        // alive.
+        // Despawns any view left from a selection before spawning the highlight view.
+        if (this.CurrentInfoView)
+        {
+            this.CurrentInfoView.Follow.Target = null;
+            this.CurrentInfoView.DataContext = null;
+            this.DespawnView(this.CurrentInfoView.gameObject);
+        }
         this.CurrentInfoView = this.SpawnView<FurnitureInfoView>();
         
         furnitureView.BoundsCenterChanged.AddListener(OnBoundsCenterChanged);
