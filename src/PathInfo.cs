@@ -32,7 +32,7 @@ public class PathInfo
         }
 
         // Remove the file name to get the pure directory path.
-        Directory = path.Replace(FileNameWithExt, string.Empty);
+        Directory = path.Substring(0, path.Length - FileNameWithExt.Length);
 
         // Text after the last dot, lowercased, so "Shop.XML" gives "xml"; a directory gets its
         // whole last segment here.
