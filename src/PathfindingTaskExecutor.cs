@@ -111,8 +111,8 @@ public class PathfindingTaskExecutor<TTaskRequester, TPathOriginator> {
     }
 
     /// <summary>
-    /// Reports once, after every contained search has completed. A group with no searches never
-    /// reports, which leaves the executor stuck in the running state.
+    /// Reports once, after every contained search has completed. A group with no searches reports
+    /// as soon as it is executed.
     /// </summary>
     private class MPathfindingGroupTask<MTPathOriginator> {
 
@@ -137,6 +137,12 @@ public class PathfindingTaskExecutor<TTaskRequester, TPathOriginator> {
             // The counter is set before any search starts, so a search that completes
             // synchronously cannot drive it to zero early.
             _taskCount = MPathfindingTasks.Count;
+            if (_taskCount == 0) {
+                if (_onComplete != null) {
+                    _onComplete(this);
+                }
+                return;
+            }
             foreach (var task in MPathfindingTasks) {
                 task.OnComplete += OnPathfindingTaskComplete;
                 task.Execute();
