@@ -132,7 +132,7 @@ public class ProfilePanelView : BaseNetworkViewController<ProfilePanelViewModel>
 
 
         // Weak subscriptions are registered as disposables so they are released with the view. The
-        // account service event below is a strong subscription and has no matching removal.
+        // account service event below is a strong subscription removed in Dispose.
         AddDisposable(ViewModel.WeakSubscribe(() => ViewModel.ConnectedFacebook, (s, e) => { OnConnectedFacebookChanged(); }));
 
         AddDisposable(ViewModel.WeakSubscribe(() => ViewModel.UserProfile, (s, e) => { OnUserProfileChanged(); }));
@@ -192,9 +192,8 @@ public class ProfilePanelView : BaseNetworkViewController<ProfilePanelViewModel>
             scoreString = string.Format("Score {0}%" , ViewModel.SelectedPortfolio.Score);
         }
         SelectedPorfolio.Init(ViewModel.SelectedPortfolio.Title, rankString, scoreString, ViewModel.SelectedPortfolio.URL,ViewModel.SelectedPortfolio.Contest);
-        // This handler is added each time a portfolio is selected and never removed, so a
-        // container that is reused gains one more subscription per selection.
-        SelectedPorfolio.OnDownloadClicked += (selectedPortfolio) => { ViewModel.ShowAlert(AlertFactory.CreatePortfolioSavedAlert(), null, null); };
+        // The handler is assigned, not added, so a reused container keeps a single one.
+        SelectedPorfolio.OnDownloadClicked = (selectedPortfolio) => { ViewModel.ShowAlert(AlertFactory.CreatePortfolioSavedAlert(), null, null); };
 
     }
 
@@ -251,6 +250,7 @@ public class ProfilePanelView : BaseNetworkViewController<ProfilePanelViewModel>
                     // default "Dress" category is opened.
                     ViewModel.ProgressViewModel.HideDownlaodCommand.Execute(null);
                     GameController.Instance.TurnOffDialogCamera();
+                    this.lastClicked = string.Empty;
                     this.PorfolioTypeToggles.OnClick("Dress");
                 }
                 break;
@@ -263,8 +263,7 @@ public class ProfilePanelView : BaseNetworkViewController<ProfilePanelViewModel>
     {
         var item = this.PorfolioTypeToggles.GetToggleItem(button);
         // Clicking the already active category does nothing, so the view model command and page
-        // reset are not repeated. The first "Dress" click after opening the portfolio tab is also
-        // skipped if Dress was the last category shown.
+        // reset are not repeated. Opening the portfolio tab clears the last category first.
         if (this.lastClicked == item.Name)
         {
             return;
@@ -609,5 +608,15 @@ public class ProfilePanelView : BaseNetworkViewController<ProfilePanelViewModel>
                 ProfileOptionEnabler.SetActive(false);
 
         }).SetId<Tweener>(ProfileOptionEnabler);
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        // Removes the account service handler added in ViewDidLoad.
+        if (ViewModel != null)
+        {
+            ViewModel.FacebookService.OnProfilePicChanged -= OnProfilePicChanged;
+        }
+        base.Dispose(disposing);
     }
 }
