@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Cirrious.CrossCore;
 using Cirrious.CrossCore.Core;
 using Cirrious.MvvmCross.Binding.BindingContext;
@@ -36,6 +37,8 @@ public class ProfileStatusElementView : BaseCollectionViewCell<ProfileStatusElem
 	public UIGrid MultiInfoGrid;
 
 	private bool IsCreated = false;
+
+	private readonly List<GameObject> multiRows = new List<GameObject>();
 
 	protected override void Awake()
 	{
@@ -85,12 +88,20 @@ public class ProfileStatusElementView : BaseCollectionViewCell<ProfileStatusElem
 		{
 			var mrps = (MutliRowProfileStatus)ViewModel.ProfileStatus;
 			MultiTitleLabel.text = mrps.Title;
-			// Rows are instantiated on every status change and nothing here removes earlier ones,
-			// so each change adds another full set under MultiInfoGrid.
+			// Rows are instantiated on every status change; rows from the previous change are
+			// destroyed first, so MultiInfoGrid holds only the current set.
+			foreach (var row in multiRows)
+			{
+				row.transform.SetParent(null);
+				UnityEngine.Object.Destroy(row);
+			}
+
+			multiRows.Clear();
 			foreach (var obj in mrps.StatusDic)
 			{
 				var sps = obj.Value;
 				var go = UnityEngine.Object.Instantiate(InfomationTemplete);
+				multiRows.Add(go);
 				var sb = go.GetComponent<MultiStatusBehaviour>();
 				sb.Icon.spriteName = sps.IconName;
 				sb.TitleLabel.text = sps.Title;
