@@ -507,16 +507,16 @@ public partial class QuestPanelViewModel : BaseViewModel {
 						UnlockImageName = null;
 					}
 
-					// The brand is looked up even when the product was not found. Furniture,
+					// The brand is looked up only when the product was found. Furniture,
 					// wallpaper and floor below follow the same pattern for the manufacturer.
-					brand = UserDataService.GetBrand(product.BrandId);
+					brand = product == null ? null : UserDataService.GetBrand(product.BrandId);
 				}
 				else if (_SelectedQuest.HaveUnlockFurniture()) {
 					Furniture furniture = UserDataService.GetFurniture(_SelectedQuest.UnlockId);
 					UnlockTextureName = furniture == null ? null : furniture.GetThumbnail();
 					UnlockImageName = null;
 					
-					man = UserDataService.GetManufacturer(furniture.ManufacturerId);
+					man = furniture == null ? null : UserDataService.GetManufacturer(furniture.ManufacturerId);
 				}
 				else if (_SelectedQuest.HaveUnlockWallpaper()) {
 					
@@ -524,7 +524,7 @@ public partial class QuestPanelViewModel : BaseViewModel {
 					UnlockTextureName = wallpaper == null ? null : wallpaper.WallpaperThumbnail;
 					UnlockImageName = null;
 					
-					man = UserDataService.GetManufacturer(wallpaper.BrandId);
+					man = wallpaper == null ? null : UserDataService.GetManufacturer(wallpaper.BrandId);
 				}
 				else if (_SelectedQuest.HaveUnlockFloorTile()) {
 					
@@ -532,7 +532,7 @@ public partial class QuestPanelViewModel : BaseViewModel {
 					UnlockTextureName = floor == null ? null : floor.FloorTileThumbnail;
 					UnlockImageName = null;
 					
-					man = UserDataService.GetManufacturer(floor.BrandId);
+					man = floor == null ? null : UserDataService.GetManufacturer(floor.BrandId);
 				}
 				else if (_SelectedQuest.HaveUnlockYouCustomization()) {
 					YouCustomization youC = UserDataService.GetYouCustomization(_SelectedQuest.UnlockId);
