@@ -297,9 +297,8 @@ public class QuestRewardViewModel : BaseViewModel
                 GameController.Instance.SoundService.PlaySoundEffect("QuestComplete");
 	        }
 			
-			// This reads FinishTargetQuestId without a null check, so it needs a registered
-			// OmgCrossPromoService whenever a quest is present.
-			if (CrossPromoService.FinishTargetQuestId == _finishedQuest.QuestId)
+			// This reads FinishTargetQuestId only when an OmgCrossPromoService is registered.
+			if (CrossPromoService != null && CrossPromoService.FinishTargetQuestId == _finishedQuest.QuestId)
 	        {
 	            GameController.Instance.QueuePopupService.EnqueuePopupState(QueuePopupService.QueuePopupState.CrossPromoFarewell);
 	        }
