@@ -28,7 +28,7 @@ public class SOLVAVOImporterTester : MonoBehaviour {
 		SolvavoLoader solvavo;
 		SolvavoAssetImporter importer = new SolvavoAssetImporter();
 		
-		solvavo = new SolvavoLoader("LocalData/SecureDocuments/StreamingAssets/3DPackages/Material/" + SOLVAVOFilename);
+		solvavo = new SolvavoLoader("3DPackages/Material/" + SOLVAVOFilename);
 		solvavo.Preload(null);
 		importer.Import(solvavo);
 		
