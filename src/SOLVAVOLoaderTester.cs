@@ -77,10 +77,10 @@ public class SOLVAVOLoaderTester : MonoBehaviour {
 	/// </summary>
 	public void WaitCount(WaitStruct ws)
 	{
-		ws.WaitCount--;
+		int remaining = Interlocked.Decrement(ref ws.WaitCount);
 		// Tests equality with zero, so an empty ID list starts at zero, goes to -1 and never
 		// reports.
-		if(ws.WaitCount == 0)
+		if(remaining == 0)
 		{
 			ws.sw.Stop();
 			UnityEngine.Debug.Log ("Waited for:"+ ws.sw.ElapsedMilliseconds);
@@ -120,7 +120,8 @@ public class SOLVAVOLoaderTester : MonoBehaviour {
 						{
 							// Callbacks from several workers can add to this list and decrement
 							// the count.
-							waitStruct.LoadedDecoders.Add(pair.Value);
+							lock(waitStruct.LoadedDecoders)
+								waitStruct.LoadedDecoders.Add(pair.Value);
 						}	
 					}
 					WaitCount(waitStruct);
