@@ -32,7 +32,7 @@ namespace SellaZo.CSVImporters
 					SpriteName = record.SpriteName,
 					Order = ParseInt(record.Order),
 					UnlockLevel = ParseInt(record.UnlockLevel),
-					CanDressup = record.CanDressup.Equals("1") ? true : false
+					CanDressup = "1".Equals(record.CanDressup) ? true : false
 				};
 				brand.Create();
 			}
