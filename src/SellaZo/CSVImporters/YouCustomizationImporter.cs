@@ -114,7 +114,7 @@ namespace SellaZo.CSVImporters
                 int itemId = 0;
 
                 // AssetId wins when both are set; a failed lookup leaves itemId at 0.
-                if (record.AssetId != null)
+                if (!string.IsNullOrEmpty(record.AssetId))
                 {
                     ImportedAssetId.TryGetValue(ParseInt(record.AssetId), out itemId);
                 }
