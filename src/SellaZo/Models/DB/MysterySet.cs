@@ -170,7 +170,7 @@ public class MysterySet: EvdaFen.Data.IDataAccessObject, SQLite.IDataSetter
 			if (dParts.Length == 1) {
 				diff = new TimeSpan(int.Parse(dParts[0]), 0, 0);
 			} else if (dParts.Length == 2) {
-				diff = new TimeSpan(int.Parse(dParts[0]), (int) (float.Parse(dParts[1])*0.1f*60f), 0); //convert to minutes
+				diff = new TimeSpan(int.Parse(dParts[0]), (int) (float.Parse("0." + dParts[1], System.Globalization.CultureInfo.InvariantCulture)*60f), 0); //convert to minutes
 			}
 			return diff;
 		}
