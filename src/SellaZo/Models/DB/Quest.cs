@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using EvdaFen.Data;
 using SQLite;
 
@@ -156,8 +157,8 @@ namespace SellaZo.Models.DB
 		/// <summary>
 		/// Reads the quest event's duration from the UserDataService resolved through Mvx, not from
 		/// this row, and turns its text form into hours and minutes. The digits after the dot are
-		/// multiplied by 0.1 and then by 60, so "2.5" gives 2h30m. "2.25" gives 25 * 6 = 150
-		/// minutes, not 15.
+		/// read as a fraction of an hour and multiplied by 60, so "2.5" gives 2h30m and "2.25"
+		/// gives 2h15m.
 		/// </summary>
 		public TimeSpan QuestEventTimeSpan {
 			get {
@@ -165,16 +166,15 @@ namespace SellaZo.Models.DB
 
 				float playedDuration = userDataService.GetQuestEvent(QuestEventId).Duration;
 
-				// The split assumes '.' is the decimal separator. In a culture that writes ','
-				// there is one part, and int.Parse throws on a value like "2,5".
-				string[] splittedDuration = playedDuration.ToString().Split(new char[]{'.'});
+				// The text is written with the invariant culture, so '.' is the decimal separator.
+				string[] splittedDuration = playedDuration.ToString(CultureInfo.InvariantCulture).Split(new char[]{'.'});
 
 				TimeSpan ts = new TimeSpan();
 
 				if(splittedDuration.Length == 1) {
 					ts = new TimeSpan(int.Parse(splittedDuration[0]), 0, 0);
 				} else if(splittedDuration.Length == 2) {
-					ts = new TimeSpan(int.Parse(splittedDuration[0]), (int)(float.Parse(splittedDuration[1]) * 0.1f * 60), 0);
+					ts = new TimeSpan(int.Parse(splittedDuration[0]), (int)Math.Round(float.Parse("0." + splittedDuration[1], CultureInfo.InvariantCulture) * 60), 0);
 				}
 
 				return ts;
