@@ -430,8 +430,8 @@ namespace SellaZo.Models.DB
         }
 
         /// <summary>
-        /// DeviceId is a mapped string column, yet only PreviousVersion is accepted here. Passing
-        /// "DeviceId" leaves that field unchanged.
+        /// Both mapped string columns, PreviousVersion and DeviceId, are accepted here. An unknown
+        /// name leaves every field as it was.
         /// </summary>
         public virtual void SetString(String columnName, String value)
         {
@@ -442,6 +442,9 @@ namespace SellaZo.Models.DB
             {
                 case "PreviousVersion":
                     _PreviousVersion = value;
+                    break;
+                case "DeviceId":
+                    _DeviceId = value;
                     break;
             }
         }
