@@ -682,6 +682,8 @@ namespace SellaZo.Services
 				// Each call retains one reference on the texture set. DespawnAsset must run once
 				// per spawn to balance it.
 				Texture2D[] textures = GetTexture(textureSolvavoFileName, exceptionCallback);
+				if (textures == null)
+					return solvavo;
                 
 				MaterialPropertyBlockSetter materialPropertyBlockSetter = solvavoTransform.GetComponent<MaterialPropertyBlockSetter>();
 				if (!materialPropertyBlockSetter)
