@@ -22,8 +22,8 @@ public class DailyRewardService : MvxNotifyPropertyChanged
 	}
 	
 	/// <summary>
-	/// The reset boundary is fixed at 15:00, and it is compared against the hour of the stored UTC
-	/// timestamp.
+	/// The reset boundary is fixed at 15:00, and the stored UTC timestamp is compared against the
+	/// most recent boundary.
 	/// </summary>
 	public TimeSpan ResetHour
 	{
@@ -74,9 +74,8 @@ public class DailyRewardService : MvxNotifyPropertyChanged
     }
 
     /// <summary>
-    /// A reward is allowed once more than 24 hours have passed. It is also allowed whenever the
-    /// last claim's hour is before 15, so a claim stored at 14:00 UTC counts as eligible again
-    /// right away.
+    /// A reward is allowed once more than 24 hours have passed. It is also allowed when the
+    /// last claim was stored before the most recent 15:00 UTC reset boundary.
     /// </summary>
     public bool CanGetReward
     {
@@ -96,7 +95,9 @@ public class DailyRewardService : MvxNotifyPropertyChanged
 			}
             
 			
-            if (LastRecieveDate.Hour < ResetHour.Hours)
+			DateTime resetTime = lastRecieve.Date.Add(ResetHour);
+			if (lastRecieve < resetTime) resetTime = resetTime.AddDays(-1);
+            if (LastRecieveDate < resetTime)
             {
                 return true;
             }
@@ -109,7 +110,7 @@ public class DailyRewardService : MvxNotifyPropertyChanged
 	{
 		get
 		{
-			return GameTime.StartGameServerTime;
+			return GameTime.StartGameServerTime.AddSeconds(GameTime.TimeSinceReturn);
 		}
 	}
 
