@@ -102,7 +102,7 @@ namespace SellaZo.Services
 		/// <summary>
 		/// Each position also sets the shared dialog camera's depth and clip planes, so the latest
 		/// call applies to every character under that camera. The near and far planes must contain
-		/// the z offset; for example Left puts z 2.25 between 1.5 and 2.8.
+		/// the z offset; for example Left puts z 2.25 between 1.5 and 3.7.
 		/// </summary>
 		public virtual void SetPosition(DialogPosition p)
 		{
@@ -111,7 +111,7 @@ namespace SellaZo.Services
 			{
 				GameController.Instance.DialogCamera.depth = 3.0f;
 				GameController.Instance.DialogCamera.nearClipPlane = 1.5f;
-				GameController.Instance.DialogCamera.farClipPlane = 2.8f;
+				GameController.Instance.DialogCamera.farClipPlane = 3.7f;
 				_characterComponent.transform.localPosition = new Vector3(-0.62f, -1.38f, 2.25f);
 				_characterComponent.transform.localRotation = Quaternion.Euler(0.0f, -15.0f, 0.0f);
 			}
@@ -119,7 +119,7 @@ namespace SellaZo.Services
 			{
 				GameController.Instance.DialogCamera.depth = 3.0f;
 				GameController.Instance.DialogCamera.nearClipPlane = 1.5f;
-				GameController.Instance.DialogCamera.farClipPlane = 2.8f;
+				GameController.Instance.DialogCamera.farClipPlane = 3.7f;
 				_characterComponent.transform.localPosition = new Vector3(1.1f, -1.5f, 3.0f);
 				_characterComponent.transform.localRotation = Quaternion.Euler(0.0f, 15.0f, 0.0f);
 			}
