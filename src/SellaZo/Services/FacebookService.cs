@@ -130,6 +130,7 @@ namespace SellaZo.Services
         /// </summary>
         public void LogOut() {
             FacebookCombo.logout();
+            FacebookId = "none";
             Me = null;
             ProfilePic = null;
             if (OnProfilePicChanged != null) {
