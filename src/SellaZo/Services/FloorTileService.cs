@@ -705,7 +705,12 @@ namespace SellaZo.Services
                 for (int j = 0; j < _columnCount; j++)
                 {
                     // Cells that already match the saved tile and rotation are skipped inside
-                    // _paintEmptyTile, so they cost nothing.
+                    // _paintEmptyTile, so they cost nothing. Cells already painted this session
+                    // are skipped here, so they are not counted twice.
+                    if (_workingTileGrid[_maxRowCount * j + i] != -1)
+                    {
+                        continue;
+                    }
                     _paintEmptyTile(i, j, worldPosition);
                 }
             }
@@ -1249,7 +1254,7 @@ namespace SellaZo.Services
         }
 
         /// <summary>
-        /// This expects the stored JSON to be a plain array of tile ids. Any decode or cast failure
+        /// This reads the stored tile grid of tile indices and maps them to tile ids. Any decode or cast failure
         /// is logged, and the tiles read so far are returned. Ids that are not found add null
         /// entries.
         /// </summary>
@@ -1259,10 +1264,11 @@ namespace SellaZo.Services
             List<OmgFloorTile> omgFloorTiles = new List<OmgFloorTile>();
             try
             {
-                ArrayList tidleGridArray = (ArrayList) db_userBoutique.FloorTileIdGrid.jsonDecode();
+                Hashtable hash = (Hashtable) db_userBoutique.FloorTileIdGrid.jsonDecode();
+                ArrayList tidleGridArray = (ArrayList) hash[TileGrid];
                 foreach (var tileId in tidleGridArray)
                 {
-                    int id = (int)Convert.ToDouble(tileId);
+                    int id = _omgFloorTileIdsByTileOrder[(int)Convert.ToDouble(tileId)];
                     OmgFloorTile omgFloorTile = GetOmgFloorTile( id );
 
                     omgFloorTiles.Add( omgFloorTile );
