@@ -796,8 +796,8 @@ namespace SellaZo.Services
                     RefreshRegisterState();
 
                 }else{
-                    // This assignment replaces any amount already pending; it does not add to it.
-                    CoinsTobeAddedToRegister = amount;
+                    // This adds to any amount already pending.
+                    CoinsTobeAddedToRegister += amount;
                 }
             }
         }
