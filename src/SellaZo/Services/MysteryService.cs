@@ -363,7 +363,8 @@ namespace SellaZo.Services
 							SetMysterySetState(us, UserMysterySetState.HIDDEN);
 							return false;
 						}
-						if (set.IsLevelUnlocked(UserDataService) && set.IsQuestUnlocked(QuestService))
+						if ((us.State == UserMysterySetState.HIDDEN || us.State == UserMysterySetState.NONE || us.State == UserMysterySetState.LOCK)
+						    && set.IsLevelUnlocked(UserDataService) && set.IsQuestUnlocked(QuestService))
 						{
 							SetMysterySetState(us, UserMysterySetState.NEWS);
 						}
@@ -394,6 +395,11 @@ namespace SellaZo.Services
 						}
 						return false;
 					}	
+
+					if (!set.IsLevelUnlocked(UserDataService) || !set.IsQuestUnlocked(QuestService))
+					{
+						return false;
+					}
 
 					return true;
 				}
@@ -605,15 +611,14 @@ namespace SellaZo.Services
 		{
 			UserDataService.AddUserUnlockItem(targetContent);
 
-			// Only the first pool entry with a matching ContentId is removed, in any set, and the
-			// content type is not compared. The set's state becomes progress, or finish when its
-			// pool empties.
+			// Only the first pool entry with a matching content type and id is removed, in any set.
+			// The set's state becomes progress, or finish when its pool empties.
 			foreach (var set in _MysterySetGachaPool)
 			{
 				int i = 0;
 				foreach(var content in set.Value)
 				{
-					if (content.ContentId == targetContent.ContentId)
+					if (content.ContentTypeName == targetContent.ContentTypeName && content.ContentId == targetContent.ContentId)
 					{
 						var us = UserMysterySetList.Where(x=>x.MysterySetId == set.Key.MysterySetId).FirstOrDefault();
 
@@ -1031,6 +1036,7 @@ namespace SellaZo.Services
 				break;
 				case MysteryBoxTypeEnum.Item:
 				case MysteryBoxTypeEnum.Pose:
+				case MysteryBoxTypeEnum.Expression:
 					// content item selected, remove from pool
 					bool removedFromPool = false;
 					// Only the first matching content is removed. The loop breaks straight after
@@ -1040,7 +1046,7 @@ namespace SellaZo.Services
 						int i = 0;
 						foreach(var content in set.Value)
 						{
-							if (content.ContentId == uBox.ContentId)
+							if (content.ContentTypeName == uBox.ContentTypeName && content.ContentId == uBox.ContentId)
 							{
 								var us = UserMysterySetList.Where(x=>x.MysterySetId == set.Key.MysterySetId).FirstOrDefault();
 
