@@ -1269,6 +1269,18 @@ namespace SellaZo.Services
                     {
                         //copy file and set to download complete
                         CopyFileDirectly(bundleInfoName,downloadPath);
+                        if (File.Exists(downloadPath) || !File.Exists(StoragePath.Instance.GetStreamingAssetsPath(new string[] { bundleInfoName })))
+                        {
+                            lock (_NewBundleDownloadProgressDictLock)
+                            {
+                                NewBundleDownloadProgressDict[bundleInfoName].DownloadState = NewBundleDownloadProgress.BundleDownloadState.DownloadError;
+                            }
+                            if (newBundleProgress.OnError != null)
+                            {
+                                newBundleProgress.OnError();
+                            }
+                            return;
+                        }
                         lock (_NewBundleDownloadProgressDictLock)
                         {
                             NewBundleDownloadProgressDict[bundleInfoName].DownloadState = NewBundleDownloadProgress.BundleDownloadState.Complete;
@@ -2910,6 +2922,7 @@ namespace SellaZo.Services
                 }
                 catch (Exception e) {
  	                Debug.LogException(e);
+                    break;
                 }
             }
             var fileInfoPath = destFilePath;
