@@ -682,8 +682,8 @@ namespace SellaZo.Services
             public const string KickUser = "Kick_User";
             public const string DelineUser = "Deline_User";
             public const string AcceptUser = "Accept_User";
-            public const string ShareDressupOutfit = "Share_Outfit_from_Challenge";
-            public const string ShareChallengeOutfit = "Share_Outfit_from_Dressup";
+            public const string ShareDressupOutfit = "Share_Outfit_from_Dressup";
+            public const string ShareChallengeOutfit = "Share_Outfit_from_Challenge";
             public const string ViewSharedOutfit = "View_shared_outfit";
             public const string ViewSharedBoutique = "View_shared_boutique";
             public const string Chat = "Chat";
