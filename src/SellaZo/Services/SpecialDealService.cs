@@ -188,6 +188,10 @@ namespace SellaZo.Services
 				}
 
 				omgSpecialDeal.UserSpecialDeal.StopDateTime = stopDateTime;
+				if (_nextTimeup == DateTime.MinValue || stopDateTime < _nextTimeup)
+				{
+					_nextTimeup = stopDateTime;
+				}
                 omgSpecialDeal.UserSpecialDeal.Save();
 				// New deals go to the front, so the most recent deal is shown first.
 				ActiveDeals.Insert(0, omgSpecialDeal);
@@ -535,7 +539,7 @@ namespace SellaZo.Services
 					// In C#, -1 % n is -1, so the check below wraps index 0 back to the last
 					// index.
 					currentDealIndex = --currentDealIndex % ActiveDeals.Count();
-					if (currentDealIndex == -1)
+					if (currentDealIndex < 0)
 					{
 						currentDealIndex = ActiveDeals.Count() - 1;
 					}
