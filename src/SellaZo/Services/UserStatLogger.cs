@@ -239,11 +239,11 @@ namespace SellaZo.Services
 		}
 
 		public int DaysSinceInstall {
-			// This uses the same key as DaysPlayed, so the two properties always read and write
-			// one shared value.
-			get { return Preferences.Instance.GetInt(DaysPlayedPrefTag); }
+			// This uses its own key, separate from DaysPlayed, so the two properties hold
+			// independent values.
+			get { return Preferences.Instance.GetInt(DaysSinceInstallPrefTag); }
 			set {
-				Preferences.Instance.SetInt(DaysPlayedPrefTag, value);
+				Preferences.Instance.SetInt(DaysSinceInstallPrefTag, value);
 				Preferences.Instance.Save();
 			}
 		}
@@ -665,6 +665,7 @@ namespace SellaZo.Services
 		public const string SessionNumberPrefTag = "SessionNumber";
 		public const string TotalSessionTimePrefTag = "TotalSessionTime";
 		public const string DaysPlayedPrefTag = "DaysPlayed";
+		public const string DaysSinceInstallPrefTag = "DaysSinceInstall";
 		public const string TransactionSequencePrefTag = "TransactionSequence";
 		public const string LastPlayDatePrefTag = "LastPlayDate";
 		public const string IsIapFakePrefTag = "IsIapFake";
