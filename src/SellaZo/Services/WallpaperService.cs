@@ -113,6 +113,14 @@ namespace SellaZo.Services {
                     }
                 }
             }
+            // Walls of the leveled prefab with no matching position reuse the last saved entry.
+            for (int slotIdx = 0; slotIdx < omgWallpapers.Length; slotIdx++)
+            {
+                if (omgWallpapers[slotIdx] == null)
+                {
+                    omgWallpapers[slotIdx] = defWallpapers[defWallpapers.Count - 1];
+                }
+            }
             // clean up
             UnityEngine.Object.DestroyImmediate(tmpBoutiqueGameObject);
             UnityEngine.Object.DestroyImmediate(tmpBoutiqueGameObject2);
