@@ -740,7 +740,7 @@ using SellaZo.Services;
                         _onUnlockOrBuyFinish(dressupObject, success, isGemItem, cost);
                     }
                     if (callback != null)
-                        callback(success);
+                        callback(successs);
                 }, TransactionPlace.EARLY_UNLOCK_DRESS);
         }
     }
