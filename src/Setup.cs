@@ -371,6 +371,7 @@ public class Setup : BaseSetup
     /// </summary>
     public static void TransferPlayerPreferences(bool force = false)
     {
+        PreferencesDB prefDB = null;
         try
         {
             if (!Preferences.Instance.HasKey("Fix") || force)
@@ -383,9 +384,9 @@ public class Setup : BaseSetup
                 Stopwatch timer = new Stopwatch();
                 timer.Start();
                 
-                PreferencesDB prefDB = null;
+                prefDB = null;
                 // When the store is database-backed, every write goes into a single transaction,
-                // which is ended only after "Fix" is set.
+                // which is ended after "Fix" is set, or when the transfer fails.
                 if (Preferences.Instance.GetImpl() is PreferencesDB)
                 {
                     prefDB = (PreferencesDB)Preferences.Instance.GetImpl();
@@ -441,6 +442,7 @@ public class Setup : BaseSetup
                 {
                     PreferencesDB prefDB2 = (PreferencesDB)Preferences.Instance.GetImpl();
                     prefDB2.EndTransaction();
+                    prefDB = null;
                 }
                 
                 timer.Stop();
@@ -450,6 +452,10 @@ public class Setup : BaseSetup
         }
         catch (Exception)
         {
+            if (prefDB != null)
+            {
+                prefDB.EndTransaction();
+            }
         }
     }
 
