@@ -155,9 +155,9 @@ public class SingleAvatarDialogViewModel : BaseViewModel
         _slideshowId = parameters.SlideShowId;
         _slideList = UserDataService.GetSlideListBySlideshowId(_slideshowId);
 
-		// Counts distinct Order values, so several slides sharing one order (prompt plus choices)
-		// make one step.
-		_TotalSlideCount = _slideList.GroupBy(x => x.Order).Select(y => y.First()).ToList().Count;
+		// The highest Order value, so several slides sharing one order (prompt plus choices) make
+		// one step and a gap in the orders still reaches the last one.
+		_TotalSlideCount = _slideList == null || _slideList.Count == 0 ? 0 : _slideList.Max(x => x.Order);
 
 		// An empty list closes the dialog at once, before any state is entered.
 		if (_slideList == null || _slideList.Count == 0) {
@@ -461,9 +461,9 @@ public class SingleAvatarDialogViewModel : BaseViewModel
 
 		_slideIndex++;
 		EvdaFenCrashReporter.Instance.LogBreadCrumbs("Slide show id: " + _slideshowId);
-		// Ends once the index reaches the count of distinct orders, e.g. three orders end after
+		// Ends once the index reaches the highest order, e.g. orders up to three end after
 		// the third advance.
-		if (_slideList == null || _slideIndex == _TotalSlideCount)
+		if (_slideList == null || _slideIndex >= _TotalSlideCount)
 		{
 			FinishDialog();
 			return;
