@@ -26,6 +26,7 @@ public class SkinBindComponent : MonoBehaviour
 
     public bool DoBake = false;
     public bool Laplacian = false;
+    private Mesh lastBakedMesh;
 
     #endregion
 
@@ -226,7 +227,7 @@ public class SkinBindComponent : MonoBehaviour
         {
             SkinnedMeshRenderer smr = this.GetComponent<SkinnedMeshRenderer>();
 
-            Mesh bakedMesh = new Mesh();
+            Mesh bakedMesh = smr ? new Mesh() : null;
 
             if (smr)
             {
@@ -234,6 +235,7 @@ public class SkinBindComponent : MonoBehaviour
 
                 Mesh newMesh = MeshHelper.DuplicateMesh(bakedMesh);
                 MeshHelper.Subdivide(newMesh, SubDivideLevel);
+                Destroy(bakedMesh);
 
 
                 bakedMesh = newMesh;
@@ -256,6 +258,9 @@ public class SkinBindComponent : MonoBehaviour
                     filter = gameObject.AddComponent<MeshFilter>();
                 }
 
+                if (lastBakedMesh)
+                    Destroy(lastBakedMesh);
+                lastBakedMesh = bakedMesh;
                 filter.sharedMesh = bakedMesh;
 
 
