@@ -125,7 +125,11 @@ public class SlotPanelView : BaseCollectionViewController<SlotPanelViewModel>
         // Scrolls only when the target lies more than three slots below the top visible one;
         // targets above it or close by leave the view as it is.
         if (slotDifference > 3)
-            ScrollView.SetDragAmount(0, slotDifference * 135, false);
+        {
+            float scrollable = ScrollView.bounds.size.y - ScrollView.panel.finalClipRegion.w;
+            if (scrollable > 0f)
+                ScrollView.SetDragAmount(0, Mathf.Clamp01(ViewModel.ScrollToSlotNumber * 135f / scrollable), false);
+        }
     }
 
     public void UpdateClipPanel(object sender = null, System.ComponentModel.PropertyChangedEventArgs e = null)

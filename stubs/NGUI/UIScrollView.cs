@@ -22,6 +22,9 @@ public class UIScrollView : MonoBehaviour
 
     Bounds ContentBounds { get { return NGUIMath.CalculateRelativeWidgetBounds(transform, transform); } }
 
+    // The box around the content, in the scroll view's own space.
+    public Bounds bounds { get { return ContentBounds; } }
+
     // The visible area in the scroll view's own space: x min, y min, x max, y max.
     Vector4 ViewArea()
     {
