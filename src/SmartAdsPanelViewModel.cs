@@ -85,7 +85,7 @@ public class SmartAdsPanelViewModel : BaseViewModel
 
     public void ShowVedioAds()
     {
-		// Both branches show the gems-zone video. Only the logged tap type differs between them.
+		// Each branch shows the video for the zone matching the current reward type.
 		if (IsGemsRewards)
 		{
 			ShowGemsVedio();
@@ -93,7 +93,7 @@ public class SmartAdsPanelViewModel : BaseViewModel
 		}
 		else
 		{
-            ShowGemsVedio();
+            ShowCoinsVedio();
             Cirrious.CrossCore.Mvx.Resolve<StatisticsService>().LogAdButtonTap("coin", RewardCoinsAmount, 0);
 		}
 
