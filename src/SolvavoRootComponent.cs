@@ -377,7 +377,7 @@ public class SolvavoRootComponent : MonoBehaviour, ISerializationCallbackReceive
 		foreach (SkinnedMeshRenderer renderer in SkinnedMeshRenderers)
 		{
 			GameObject go = renderer.gameObject;
-			UnityEngine.Material material = renderer.sharedMaterial;
+			UnityEngine.Material[] materials = renderer.sharedMaterials;
 			Mesh mesh = renderer.sharedMesh;
 
 			Mesh newMesh = new Mesh();
@@ -395,7 +395,7 @@ public class SolvavoRootComponent : MonoBehaviour, ISerializationCallbackReceive
 			DestroyImmediate(renderer);
 
 			MeshRenderer newRenderer = go.AddComponent<MeshRenderer>();
-			newRenderer.sharedMaterial = material;
+			newRenderer.sharedMaterials = materials;
 			meshRenderers[index] = newRenderer;
 
 			MeshFilter newFilter = go.AddComponent<MeshFilter>();
