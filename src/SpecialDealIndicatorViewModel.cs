@@ -113,6 +113,9 @@ public class SpecialDealIndicatorViewModel : BaseViewModel
     // afterwards, so the countdown fills in on the next tick.
     _updateTime();
 
+    if (_currentDeal == null) {
+      return;
+    }
     OmgGoogleAnalyticsService.Instance.LogSpecialDealWithLevel("ShowDealIcon", _currentDeal.SpecialDealId, this.UserDataService.UserData.UserLevel);
     // The shown-id list is saved, so the Tenjin event fires once per deal id, while the Google
     // Analytics event above fires on every load.
