@@ -133,9 +133,9 @@ public class SpecialDealView : BaseViewController<SpecialDealViewModel>
 			if (DealRewardContainer != null)
 			{
 				DealRewardContainer.SetActive (true);
-				// This tween is appended from inside the sequence's own callback, while the
+				// This tween is started on its own from inside the sequence's callback, since the
 				// sequence is already playing.
-				seq.Append (DealRewardContainer.transform.DOLocalMoveY (0, TweenDuration));
+				DealRewardContainer.transform.DOLocalMoveY (0, TweenDuration);
 			}
 		});
 		seq.Play();
