@@ -179,6 +179,8 @@ public class SpecialDealViewModel : BaseViewModel {
 			return;
 
 		InfoLabel = CurrentDeal.SpecialDealInfo.DealName;
+		if (IapService.Instance.IapInfoList != null)
+			OnListChanged ();
 
 		ObservableCollection<DealElementViewModel> SpecialDealTempList = new ObservableCollection<DealElementViewModel>();
 		IList<SpecialDealContent> SpecialDealElementList = this.UserDataService.GetSpecialDealContent (CurrentDeal.SpecialDealId);
@@ -406,6 +408,8 @@ public class SpecialDealViewModel : BaseViewModel {
 					// Deals with a remote image download it on the main-thread dispatcher and save
 					// it keyed by id and version; the texture name changes only after the save
 					// reports a path, and a failed download keeps the previous texture.
+					var dealId = CurrentDeal.SpecialDealId;
+					var dealVersion = GameController.Instance.SpecialDealService.DealUrlVersionDict[dealId];
 					UIThreadDispatcher.Instance.EnqueueOnMainThread(
 						SpecialDealService.LoadImageAsyncEnumerator(
 							GameController.Instance.SpecialDealService.DealUrlDict[CurrentDeal.SpecialDealId], 
@@ -413,11 +417,12 @@ public class SpecialDealViewModel : BaseViewModel {
 								if(success) {
 									// save
 									GameController.Instance.SpecialDealService.SaveToGallery(
-										CurrentDeal.SpecialDealId,
-										GameController.Instance.SpecialDealService.DealUrlVersionDict[CurrentDeal.SpecialDealId],
+										dealId,
+										dealVersion,
 										data,
 										(string filepath) => {
-											SpecialDealTextureName = filepath;
+											if (CurrentDeal != null && CurrentDeal.SpecialDealId == dealId)
+												SpecialDealTextureName = filepath;
 
 											UnityEngine.Debug.Log("filepath: " + filepath);
 										}
@@ -487,6 +492,8 @@ public class SpecialDealViewModel : BaseViewModel {
 
 				if (GameController.Instance.SpecialDealService.DealEnableUrlDict[CurrentDeal.SpecialDealId]) {
 
+					var dealId = CurrentDeal.SpecialDealId;
+					var dealVersion = GameController.Instance.SpecialDealService.DealUrlVersionDict[dealId];
 					UIThreadDispatcher.Instance.EnqueueOnMainThread(
 						SpecialDealService.LoadImageAsyncEnumerator(
 							GameController.Instance.SpecialDealService.DealUrlDict[CurrentDeal.SpecialDealId], 
@@ -494,11 +501,12 @@ public class SpecialDealViewModel : BaseViewModel {
 								if(success) {
 									// save
 									GameController.Instance.SpecialDealService.SaveToGallery(
-										CurrentDeal.SpecialDealId,
-										GameController.Instance.SpecialDealService.DealUrlVersionDict[CurrentDeal.SpecialDealId],
+										dealId,
+										dealVersion,
 										data,
 										(string filepath) => {
-											SpecialDealTextureName = filepath;
+											if (CurrentDeal != null && CurrentDeal.SpecialDealId == dealId)
+												SpecialDealTextureName = filepath;
 
 											UnityEngine.Debug.Log("filepath: " + filepath);
 										}
