@@ -183,18 +183,22 @@ public class StaffAIModel : CharacterAIModel
         // Removes the task that just finished. The new head, if there is one, becomes the active
         // task.
         _staffTaskQueue.Dequeue();
-        try
+        while (_staffTaskQueue.Count > 0)
         {
-            // If DoTask throws, the exception is logged and the staff manager is still notified
-            // below.
-            if (_staffTaskQueue.Count > 0)
+            try
             {
+                // If DoTask throws, the exception is logged, that task fails and is dropped, the
+                // next one is tried, and the staff manager is still notified below.
                 DoTask(_staffTaskQueue.Peek());
+                break;
             }
-        }
-        catch (Exception e) //Stop the staff from locking up from null exceptions. 
-        {
-            Debug.LogException(e);
+            catch (Exception e) //Stop the staff from locking up from null exceptions. 
+            {
+                Debug.LogException(e);
+                FurnitureToHandle = null;
+                CharacterToHandle = null;
+                _staffTaskQueue.Dequeue().DoFailureAction();
+            }
         }
 
         // Runs after the targets are cleared and the next task has been started, so the manager
