@@ -188,7 +188,7 @@ public class StaffTaskManager : IStaffTaskManager
             var targetShopper = GameController.Instance.CharacterService.GetCharacterViewByCharacterCount(staffTask.TargetShopperId);
             // Failure is checked before availability, so an unreachable task is dropped rather
             // than queued.
-            if (staffTask.Failed) // all paths are unreachable
+            if (staffTask.Failed || !targetShopper) // all paths are unreachable
             {
                 staffTask.DoFailureAction();
                 return;
@@ -221,12 +221,12 @@ public class StaffTaskManager : IStaffTaskManager
             var targetUserFurniture = GameController.Instance.FurnitureService.GetFurnitureView(staffTask.TargetUserFurnitureId);
             // A fixture with an attachment is treated like an unreachable one and can fail the
             // task even when paths were found.
-            if (targetUserFurniture.FurnitureNew.AttachmentId != 0)
+            if (targetUserFurniture && targetUserFurniture.FurnitureNew.AttachmentId != 0)
             {
                 staffTask.MarkHasAttachment(); // this will be regarded as unreacable
             }
 
-            if (staffTask.Failed) // all path are unreachable
+            if (staffTask.Failed || !targetUserFurniture) // all path are unreachable
             {
                 staffTask.DoFailureAction();
                 return;
