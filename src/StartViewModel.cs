@@ -888,12 +888,12 @@ public class StartViewModel : BaseViewModel, IOmgBundleUpdateServiceCallback
         string app_source = EvdaFen.IO.StoragePath.Instance.GetStreamingAssetsPath("app.db");
         var app_source_update = EvdaFen.IO.StoragePath.Instance.GetTemporaryPath("app.db");
         // A pending app.db in the temporary path wins over the packaged one. File.Copy is called
-        // without overwrite, so it throws if the target already exists.
+        // with overwrite, so it replaces any copy already in the target path.
         if (System.IO.File.Exists(app_source_update))
         {
             sw.Reset();
             sw.Start();
-            System.IO.File.Copy(app_source_update, app_source);
+            System.IO.File.Copy(app_source_update, app_source, true);
             UnityEngine.Debug.Log(string.Format("copy test app db={0}s", sw.Elapsed.TotalSeconds));
         }
         else
@@ -1122,16 +1122,15 @@ public class StartViewModel : BaseViewModel, IOmgBundleUpdateServiceCallback
                                             reward_unlock.UnlockType = "item";
                                             reward_unlock.UnlockId = contest_fix.NewRewardItemId;
                                             SourceDbConn.Insert(reward_unlock);
+                                            has_replaced_list.Add(contest_fix.NewRewardItemId);
                                         }
                                     }
 
                                 }
                             }
 
-                            // The new id is recorded and the key is stored even when nothing was
-                            // replaced. Every entry in needToFixes is therefore marked as applied
-                            // after this pass.
-                            has_replaced_list.Add(contest_fix.NewRewardItemId);
+                            // The key is stored even when nothing was replaced. Every entry in
+                            // needToFixes is therefore marked as applied after this pass.
                             EvdaFen.IO.Preferences.Instance.SetInt(key, contest_fix.FixCount );
                         }
                         // All preference updates from the loop are persisted with a single save,
