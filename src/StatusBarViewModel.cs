@@ -285,7 +285,10 @@ public partial class StatusBarViewModel : BaseViewModel
         else if (i == 2)
         {
             GameController.Instance.IsIapPanelShowing = true;
-            ShowViewModel<VIPPanelViewModel>();
+            ShowViewModel<VIPPanelViewModel>(null, null, delegate (object temp)
+            {
+                GameController.Instance.IsIapPanelShowing = false;
+            });
         }
         else if (i == 3)
         {
