@@ -170,6 +170,8 @@ public class TattooRenderer : ShaderBinaryBlend
             {
                 switch (RTQuality)
                 {
+                    case Quality.R4096:
+                        return 8192;
                     case Quality.R2048:
                         return 4096;
                     case Quality.R1024:
@@ -334,8 +336,12 @@ public class TattooRenderer : ShaderBinaryBlend
                 // stack in array order.
                 renderCamera.Render();
 
-                // A new Texture2D is allocated on every layer here. The previous one is not
-                // destroyed.
+                // A new Texture2D is allocated on every layer here. The previous one is
+                // destroyed first.
+                if (RenderedTexture != null)
+                {
+                    DestroyImmediate(RenderedTexture);
+                }
                 RenderedTexture = new Texture2D(renderCamera.pixelWidth, renderCamera.pixelHeight, TextureFormat.RGB24, false);
                 RenderedTexture.ReadPixels(new Rect(0, 0, RenderedTexture.width, RenderedTexture.height), 0, 0);
                 RenderedTexture.Apply();
