@@ -198,6 +198,7 @@ public class TestBoutiqueLoader : MonoBehaviour {
 		AssetBundle bundle = AssetBundle.LoadFromMemory(tmthb.bytes);
 		GameObject prefab = (GameObject)bundle.LoadAsset(gameObjectName);
 		GameObject it = (GameObject)UnityEngine.Object.Instantiate(prefab);
+		bundle.Unload(false);
 		it.transform.position=UnityEngine.Random.insideUnitCircle*3;
 	}
 	[ContextMenu("Load NewAssetbundle")]
@@ -209,6 +210,7 @@ public class TestBoutiqueLoader : MonoBehaviour {
 		AssetBundle bundle = AssetBundle.LoadFromMemory(tmthb.bytes);
 		GameObject prefab = (GameObject)bundle.LoadAsset(gameObjectName);
 		GameObject it = (GameObject)UnityEngine.Object.Instantiate(prefab);
+		bundle.Unload(false);
 		it.transform.position=UnityEngine.Random.insideUnitCircle*3;
 	}
 
@@ -382,6 +384,7 @@ public class TestBoutiqueLoader : MonoBehaviour {
 			GameObject prefab = (GameObject)bundle.LoadAsset(assetname);
 			stats.LogEvent("TesterLoader", "{\"Event\":\"SyncLoading:Instantiation(New)\"}");
 			GameObject it = (GameObject)UnityEngine.Object.Instantiate(prefab);
+			bundle.Unload(false);
 			it.transform.position = UnityEngine.Random.insideUnitCircle * 3;
 		}
 	}
@@ -405,6 +408,7 @@ public class TestBoutiqueLoader : MonoBehaviour {
 			GameObject prefab = (GameObject)bundle.LoadAsset(assetname);
 			stats.LogEvent("TesterLoader", "{\"Event\":\"SyncLoading:Instantiation\"}");
 			GameObject it = (GameObject)UnityEngine.Object.Instantiate(prefab);
+			bundle.Unload(false);
 			it.transform.position = UnityEngine.Random.insideUnitCircle * 3;
 		}
 	}
@@ -420,11 +424,12 @@ public class TestBoutiqueLoader : MonoBehaviour {
         }
 
 		stats.LogEvent("TesterLoader", "{\"Event\":\"AsyncLoading:LoadAsset\"}");
-		// The bundle is never unloaded, so loading the same bundle a second time in one session
-		// fails in Unity; the Loaded dictionary keeps the boutique loaders from doing that.
+		// The bundle is unloaded once the piece is created, keeping the instantiated objects, so
+		// the same bundle can be loaded again later in the session.
 		GameObject prefab = (GameObject)ABCR.assetBundle.LoadAsset(assetname);
 		stats.LogEvent("TesterLoader", "{\"Event\":\"AsyncLoading:Instantiation\"}");
 		GameObject it = (GameObject)UnityEngine.Object.Instantiate(prefab);
+		ABCR.assetBundle.Unload(false);
 		// insideUnitCircle gives a Vector2, so each piece lands at a random point within radius 3
 		// of the origin on the X/Y plane with Z = 0.
 		it.transform.position = UnityEngine.Random.insideUnitCircle * 3;
