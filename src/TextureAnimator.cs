@@ -41,6 +41,11 @@ public class TextureAnimator : MonoBehaviour {
         }).SetId(transform);
 	}
 
+    void OnDisable()
+    {
+        DOTween.Kill(transform);
+    }
+
     /// <summary>
     /// The tween is keyed by transform, so the same id is used to stop it here.
     /// </summary>
