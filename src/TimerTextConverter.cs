@@ -23,15 +23,15 @@ public class TimerTextConverter : MvxValueConverter
         {
             if (total == 1)
             { 
-                // With a cap of 1, days keep one decimal, so 129600 s gives "1.5d"; hours are
-                // whole so that format prints whole numbers.
+                // With a cap of 1, days and hours keep one decimal, so 129600 s gives "1.5d"
+                // and 5400 s "1.5h".
                 result.AppendFormat("{0:0.#}d", timeSpan.TotalDays);
             }
             else
             {
                 result.AppendFormat("{0:0}d", (int)timeSpan.TotalDays);
             }
-            if (total > 0)
+            if (total >= 0)
             {
                 enabledTotal += 1;
             }
@@ -40,13 +40,13 @@ public class TimerTextConverter : MvxValueConverter
         {
             if (total == 1)
             {
-                result.AppendFormat("{0:0.#}h", timeSpan.Hours);
+                result.AppendFormat("{0:0.#}h", timeSpan.TotalHours);
             }
             else
             {
                 result.AppendFormat("{0:0}h", timeSpan.Hours);
             }
-            if (total > 0)
+            if (total >= 0)
             {
                 enabledTotal += 1;
             }
@@ -54,7 +54,7 @@ public class TimerTextConverter : MvxValueConverter
         if ((enabledTotal > 0 && enabledTotal < total) || (enabledTotal == 0 && timeSpan.Minutes > 0))
         {
             result.AppendFormat("{0:0}m", timeSpan.Minutes);
-            if (total > 0)
+            if (total >= 0)
             {
                 enabledTotal += 1;
             }
@@ -62,7 +62,7 @@ public class TimerTextConverter : MvxValueConverter
         if ((enabledTotal > 0 && enabledTotal < total) || (enabledTotal == 0 && timeSpan.Seconds > 0))
         {
             result.AppendFormat("{0:0}s", timeSpan.Seconds);
-            if (total > 0)
+            if (total >= 0)
             {
                 enabledTotal += 1;
             }
