@@ -60,15 +60,15 @@ public class ToggleManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns false for an unknown name; otherwise defers to the shared-container check rather
-    /// than the item's own IsOn.
+    /// Returns false for an unknown name; otherwise checks the item's own IsOn as well as the
+    /// shared-container check.
     /// </summary>
     public bool IsOn(string name)
     {
         foreach (ToggleItem item in ToggleItemList)
         {
             if (name == item.Name)
-                return IsSameAsActiveContainer(item);
+                return item.IsOn || IsSameAsActiveContainer(item);
         }
 
         return false;
