@@ -48,7 +48,7 @@ public class UIFollow : MonoBehaviour {
         _vp = _mainCamera.WorldToViewportPoint(Target.position + Offset);
         // Allows a 10% margin past each edge, so the object hides only once Target is well off
         // screen.
-        _isViewport = (_vp.x > -0.1f && _vp.x < 1.1f && _vp.y > -0.1f && _vp.y < 1.1f);
+        _isViewport = (_vp.z > 0f && _vp.x > -0.1f && _vp.x < 1.1f && _vp.y > -0.1f && _vp.y < 1.1f);
 
         if (_isViewport) {
             // Visibility is toggled through the UIPanel when one applies, and otherwise through
