@@ -39,10 +39,10 @@ namespace UIKit {
 		#region Methods
 
 		/// <summary>
-		/// Defaults to zero sections, unlike UICollectionViewSource, which defaults to one.
+		/// Defaults to one section, like UICollectionViewSource.
 		/// </summary>
 		public virtual int NumberOfSections(UICollectionView collectionView) {
-			return 0;
+			return 1;
 		}
 
 		public virtual UICollectionReusableView GetViewForSupplementaryElement(UICollectionView collectionView,
