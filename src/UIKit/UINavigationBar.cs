@@ -143,7 +143,7 @@ namespace UIKit {
 		}
 
 		void ReplaceVisibleNavigationItemPushingFromLeft(UINavigationItem newItem) {
-			if (_topItem == null) {
+			if (_topItem == null || _topItem == newItem) {
 				ReplaceVisibleNavigationItemWith(newItem);
 				return;
 			}
