@@ -176,17 +176,16 @@ public class DressupAssetElementView : BaseCollectionViewCell<DressupElementView
 	}
 
 	/// <summary>
-	/// The panel opens only once the text has been filled at least once; the text is refreshed
-	/// after the check, so the first call only fills it.
+	/// The text is filled before the check, so the panel opens on the first call.
 	/// </summary>
 	public void EnableInfo()
 	{
+		OnUpdateInfoChanged();
 		if (IsUpdatedInfo)
 		{
 			InfoContainer.SetActive(true);
 			ViewModel.DressupObject.IsShowingInfo = true;
 		}
-		OnUpdateInfoChanged();
 	}
 
 	#endregion
