@@ -133,14 +133,12 @@ public class ProductElementView : BaseCollectionViewCell<ProductElementViewModel
 	
 	public void EnableInfo()
 	{
-		// On the first call the container stays hidden, because the text has not been built yet.
-		// It only refreshes here.
+		// The text is built before this check, so the container shows on the first call.
+		OnUpdateInfoChanged();
 		if(IsUpdatedInfo)
 		{
 			InfoContainer.SetActive(true);
 		}
-        
-        OnUpdateInfoChanged();
 	}
 	
 	protected override void Awake()
