@@ -76,10 +76,10 @@ public class TileApplierPopover : BaseView<TileApplierViewModel>
 			}
 		}
 
-		// Hidden when tag info is locked or there are no tags; the button is not shown again here.
+		// Hidden when tag info is locked or there are no tags, and shown otherwise.
+		InfoButton.gameObject.SetActive(GameController.Instance.UserDataService.IsAssetTagInfoUnlocked && !string.IsNullOrEmpty(InfoText.text));
 		if (!GameController.Instance.UserDataService.IsAssetTagInfoUnlocked || string.IsNullOrEmpty(InfoText.text))
 		{
-			InfoButton.gameObject.SetActive(false);
 			InfoContainer.SetActive(false);
 		}
 	}
