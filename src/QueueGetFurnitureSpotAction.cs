@@ -106,7 +106,10 @@ public class QueueGetFurnitureSpotAction : RAINAction
             {
                 return ActionResult.RUNNING;
             }
-        }catch{}
+        }catch(System.Exception e){
+            EvdaFen.EvdaFenDebugTrace.TaggedError("ai", e.ToString());
+            return ActionResult.FAILURE;
+        }
         // Success comes only from the grid callback, not from pathfinding alone.
         return _gridQueueResult;
     }
