@@ -311,9 +311,18 @@ namespace EvdaFen.Net.Protocol
 		{
 			if (this.Children != null && this.Children.Count > 0)
 			{
+				// A handler that throws is logged and the next child still runs, so each call gets
+				// its reply once.
 				foreach (JsonResponse jsonResponse in this.Children)
 				{
-					jsonResponse.Execute();
+					try
+					{
+						jsonResponse.Execute();
+					}
+					catch (Exception e)
+					{
+						EvdaFenDebugTrace.TaggedError(this.GetType().Name, "ExecuteChildren[#{0}] : {1}", jsonResponse.RequestId, e.ToString());
+					}
 				}
 			}
 		}
