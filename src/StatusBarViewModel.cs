@@ -1199,7 +1199,7 @@ public partial class StatusBarViewModel : BaseViewModel
     public void DoShareOutfit(string msg, string bgTexture, string url)
     {
         var isUsedBg = !string.IsNullOrEmpty(bgTexture);
-        var analyticsName = isUsedBg? "Share_Outfit_from_Dressup": "Share_Outfit_from_Challenge";
+        var analyticsName = isUsedBg? "Share_Outfit_from_Challenge": "Share_Outfit_from_Dressup";
         OmgGoogleAnalyticsService.Instance.LogSocialWithLevelEvent(analyticsName, UserDataService.UserData.UserLevel);
 
         var user_character = UserDataService.GetUserCharacterByCharacterId(1);
