@@ -204,7 +204,7 @@ public class DailySpecialElementView : BaseCollectionViewCell<DailySpecialElemen
 			Debug.LogError("DressupObject  is null" );
 		}
 
-		IsUpdatedInfo = true;
+		IsUpdatedInfo = this.ViewModel.DressupObject != null;
 	}
 
 
