@@ -181,8 +181,8 @@ public class WinnerItemsElementView : global::BaseCollectionViewCell<WinnerItems
 
 
 
-        // Set even when DressupObject is null, so EnableInfo may still open an empty panel.
-        this.IsUpdatedInfo = true;
+        // Set only when DressupObject is not null, so EnableInfo opens the panel only then.
+        this.IsUpdatedInfo = ViewModel.DressupObject != null;
     }
 
     /// <summary>
