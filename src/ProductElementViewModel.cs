@@ -119,8 +119,7 @@ public class ProductElementViewModel: BaseViewModel
         get { return _onSelected; }
         set
         {
-            // Any assignment, including false, sets this to true.
-            _onSelected = true;
+            _onSelected = value;
             RaisePropertyChanged(() => OnSelected);
         }
     }
