@@ -421,6 +421,8 @@ namespace SellaZo.Models.Document.UI
 		{
 			// Removes the handler added in InitTab.
 			this.ViewControllerSelected -= OnViewControllerSelected;
+			if (this.ViewModel != null)
+				this.ViewModel.FacebookService.OnProfilePicChanged -= OnProfilePicChanged;
 			base.Dispose(disposing);
 		}
 
