@@ -28,7 +28,7 @@ public class BoosterTimerTextConverter : MvxValueConverter
             {
                 result.AppendFormat("{0:0}d", (int)timeSpan.TotalDays);
             }
-            if (total > 0)
+            if (total >= 0)
             {
                 enabledTotal += 1;
             }
@@ -37,13 +37,13 @@ public class BoosterTimerTextConverter : MvxValueConverter
         {
             if (total == 1)
             {
-                result.AppendFormat("{0:0.#}h", timeSpan.Hours);
+                result.AppendFormat("{0:0.#}h", timeSpan.TotalHours);
             }
             else
             {
                 result.AppendFormat("{0:0}h", timeSpan.Hours);
             }
-            if (total > 0)
+            if (total >= 0)
             {
                 enabledTotal += 1;
             }
@@ -51,7 +51,7 @@ public class BoosterTimerTextConverter : MvxValueConverter
         if ((enabledTotal > 0 && enabledTotal < total) || (enabledTotal == 0 && timeSpan.Minutes > 0))
         {
             result.AppendFormat("{0:0}m", timeSpan.Minutes);
-            if (total > 0)
+            if (total >= 0)
             {
                 enabledTotal += 1;
             }
@@ -59,7 +59,7 @@ public class BoosterTimerTextConverter : MvxValueConverter
         if ((enabledTotal > 0 && enabledTotal < total) || (enabledTotal == 0 && timeSpan.Seconds > 0))
         {
             result.AppendFormat("{0:0}s", timeSpan.Seconds);
-            if (total > 0)
+            if (total >= 0)
             {
                 enabledTotal += 1;
             }
