@@ -29,7 +29,7 @@ public class ContestVoteTimerTextConverter : MvxValueConverter
             {
                 result.AppendFormat("{0:0}d", (int)timeSpan.TotalDays);
             }
-            if (total > 0)
+            if (total >= 0)
             {
                 enabledTotal += 1;
             }
@@ -38,13 +38,13 @@ public class ContestVoteTimerTextConverter : MvxValueConverter
         {
             if (total == 1)
             {
-                result.AppendFormat("{0:0.#}h", timeSpan.Hours);
+                result.AppendFormat("{0:0.#}h", timeSpan.TotalHours);
             }
             else
             {
                 result.AppendFormat("{0:0}h", timeSpan.Hours);
             }
-            if (total > 0)
+            if (total >= 0)
             {
                 enabledTotal += 1;
             }
@@ -52,7 +52,7 @@ public class ContestVoteTimerTextConverter : MvxValueConverter
         if ((enabledTotal > 0 && enabledTotal < total) || (enabledTotal == 0 && timeSpan.Minutes > 0))
         {
             result.AppendFormat("{0:0}m", timeSpan.Minutes);
-            if (total > 0)
+            if (total >= 0)
             {
                 enabledTotal += 1;
             }
@@ -60,7 +60,7 @@ public class ContestVoteTimerTextConverter : MvxValueConverter
         if ((enabledTotal > 0 && enabledTotal < total) || (enabledTotal == 0 && timeSpan.Seconds > 0))
         {
             result.AppendFormat("{0:0}s", timeSpan.Seconds);
-            if (total > 0)
+            if (total >= 0)
             {
                 enabledTotal += 1;
             }
