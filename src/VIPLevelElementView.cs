@@ -125,14 +125,14 @@ public class VIPLevelElementView : BaseCollectionViewCell<VIPLevelElementViewMod
             if (!scrollview.canMoveHorizontally)
             {
                 var panelLocalPos = panel.cachedTransform.localPosition;
-                localPos.x = panelLocalPos.x;
+                targetPosition.x = panelLocalPos.x;
             }
             if (!scrollview.canMoveVertically)
             {
-                localPos.y = panel.cachedTransform.localPosition.y;
+                targetPosition.y = panel.cachedTransform.localPosition.y;
             }
-            // The target is built before the axis clamps, so those clamps on localPos do not move
-            // it.
+            // The axis clamps above change the target, so the panel keeps its position on a locked
+            // axis.
             var springPanel = SpringPanel.Begin(panel.cachedGameObject, targetPosition, 6f);
             // After the spring settles, the scroll view is pulled back inside its content bounds.
             springPanel.onFinished = () =>
