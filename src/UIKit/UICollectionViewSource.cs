@@ -42,7 +42,7 @@ namespace UIKit {
 		}
 
 		/// <summary>
-		/// One section by default, unlike UICollectionViewDataSource, which reports zero.
+		/// One section by default, like UICollectionViewDataSource.
 		/// </summary>
 		public virtual int NumberOfSections(UICollectionView collectionView) {
 			return 1;
