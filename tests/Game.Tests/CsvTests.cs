@@ -121,6 +121,11 @@ namespace Game.Tests
                 try
                 {
                     c.Execute("delete from bundle_download_info");
+                    // Content with no slide backgrounds, and a feature tag's and the contest's names
+                    // ending with a backslash.
+                    c.Execute("delete from slide_bg");
+                    c.Execute("update feature_tag set display_name = ? where feature_tag_id = 1", @"Casual\");
+                    c.Execute("update contest set title = ? where contest_id = 30001", @"City Walk\");
                     var brands = new List<ContestBrand> { new ContestBrand(1, "Basic Line", "casual") };
                     new BalancingExporter().GenerateBundlingTable(c, brands);
                 }
@@ -138,9 +143,13 @@ namespace Game.Tests
             string update = File.ReadAllText(Path.Combine(data, "sql_update.sql"));
             Assert.Contains("REPLACE INTO product", update);
             Assert.Contains("'Blue Shirt'", update);
+            // An empty table writes no statement, and MySQL reads the backslash doubled as one.
+            Assert.DoesNotContain("REPLACE INTO slide_bg", update);
+            Assert.Contains(@"('1','Casual\\')", update);
             string contest = File.ReadAllText(Path.Combine(data, "sql_contest_update.sql"));
             Assert.Contains("INSERT INTO contest", contest);
             Assert.Contains("'30001'", contest);
+            Assert.Contains(@"title = 'City Walk\\'", contest);
         }
 
         [Fact]

@@ -202,6 +202,20 @@ namespace Game.Tests
             Assert.True(service.HasUserUnlockItem(set.RewardContentTypeName, set.RewardContentId));
         }
     
+        /// <summary>
+        /// Job 21 from the player: a user's saved mystery set that the content no longer has (set
+        /// 99, new) is left out of the mystery panel's collections, which list the content's set 1.
+        /// </summary>
+        [Fact]
+        public void FromThePlayerTheMysteryPanelsCollectionsListTheContentsSetAndLeaveOutASavedSetTheContentNoLongerHas()
+        {
+            string data = BootTests.SavedUser("mystery", saved =>
+                saved.Execute("insert into user_mystery_set (mystery_set_id, state) values (?, ?)", 99, MysteryService.UserMysterySetState.NEWS));
+            string output = BootTests.Play(data, DressupTests.Welcome + "click UINavigationController/ContentView/MainMenuView/StatusBarView/MysteryBtn\nframes 30\n"
+                + "click MysteryPanelView/ToggleManager/COLLECTION\nframes 30\ntree\nquit\n");
+            Assert.Equal(new[] { "UnlockLevelLabel \"Lv 3\"" }, System.Text.RegularExpressions.Regex.Matches(output, "UnlockLevelLabel .*").Select(m => m.Value));
+        }
+
         [Fact]
         public void ATipsBoostBoughtWithGemsCostsTheScenePriceAndRunsForItsPeriod()
         {
@@ -393,6 +407,26 @@ namespace Game.Tests
             deals.OnQuestComplete(QuestService.FirstQuestId);
             Assert.Empty(deals.ActiveDeals);
             Assert.Equal(1, starter.UserSpecialDeal.TotalSeen);
+        }
+
+        [Fact]
+        public void WhenTheShownDealRunsOutThePopupStepsBackFromItToTheLastDealStillOn()
+        {
+            UserDataService service = Start();
+            OmgIapService store = Store(service);
+            SpecialDealService deals = GameController.Instance.SpecialDealService;
+            // The content's deals that follow quests, all on offer at once.
+            deals.CheatUnlockAllDeal(false, new[] { 1, 3, 4, 5 });
+            var popup = new SpecialDealViewModel(service);
+            popup.Init();
+            // The shown deal runs out (its stop time moved back) while the popup is open; three stay on.
+            popup.CurrentDeal.UserSpecialDeal.StopDateTime = deals.GetCurrentTime().AddSeconds(-1);
+            deals.UpdateActiveDeals();
+            Assert.Equal(3, deals.ActiveDeals.Count);
+            Assert.True(popup.CanPressPrevious);
+            popup.PreviousDealCommand.Execute(null);
+            Assert.Same(deals.ActiveDeals.Last(), popup.CurrentDeal);
+            store.Dispose();
         }
 
         [Fact]

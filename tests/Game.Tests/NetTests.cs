@@ -10,6 +10,7 @@ using EvdaFen.Diagnostics;
 using EvdaFen.IO;
 using EvdaFen.Net;
 using EvdaFen.Net.Datamodel;
+using EvdaFen.Net.FileDownloader;
 using EvdaFen.Threading;
 using EvdaFen.WebService;
 using GameServerStandIn;
@@ -226,6 +227,19 @@ namespace Game.Tests
             request.DownloadProcessThreaddable();
             Assert.Equal(1, failures);
             Assert.Equal(3, Server.WithState(() => Server.Log.Count(l => l == "GET missing/file.txt")));
+        }
+
+        // A stream download of a file the server doesn't have fails once: the error, and no completion.
+        [Fact]
+        public void StreamDownloadOfAMissingFileRaisesTheErrorAndNotCompletion()
+        {
+            var calls = new List<string>();
+            var http = new HTTPRequestFileDownloader(Server.BaseUrl + "bundles/missing_picture.png", new MemoryStream());
+            http.OnError += (d, e) => calls.Add("Error " + http.HTTPStatusCode);
+            http.OnComplete += d => calls.Add("Complete");
+            http.Download();
+            Assert.Equal(new[] { "Error 404" }, calls);
+            Assert.Equal(States.Failed, http.State);
         }
 
         // Job 27, newer generation: the check brings the bundle info database from the stand-in,

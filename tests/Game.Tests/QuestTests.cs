@@ -210,6 +210,36 @@ namespace Game.Tests
             UnityEngine.Object.Destroy(reporter.gameObject);
         }
 
+        [Fact]
+        public void ADialogWhoseSlideOrdersSkipANumberStillShowsItsLastSlide()
+        {
+            QuestService quests = Start();
+            RunQueued();
+            UserDataService user = quests.UserDataService;
+            var screens = new Screens();
+            Mvx.RegisterSingleton<Cirrious.MvvmCross.Views.IMvxViewDispatcher>(screens);
+            var reporter = new GameObject("CrashReporter").AddComponent<EvdaFen.Diagnostics.EvdaFenCrashReporter>();
+            GameController.Instance.StatusBarViewModel = (StatusBarViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(StatusBarViewModel));
+            // The talk's dialog (slideshow 3) gets a slide of order 3 after its order 1, with no order 2.
+            Slide line = user.Connection.Table<Slide>().Where(s => s.SlideshowId == 3).First();
+            line.SlideId = 9;
+            line.Order = 3;
+            line.Content = "Then come back to me.";
+            user.Connection.Insert(line);
+
+            var panel = new QuestPanelViewModel(user);
+            panel.Init();
+            panel.QuestList[0].SelectQuestCommand.Execute(null);
+            screens.PlayDialog();
+            panel.TaskList[0].SelectTaskCommand.Execute(null);
+            Assert.Equal(new[]
+            {
+                "Mia Stone: [ffffff]Put some Basic Line clothes on the rack.[-]",
+                "Mia Stone: [ffffff]Then come back to me.[-]",
+            }, screens.PlayDialog());
+            UnityEngine.Object.Destroy(reporter.gameObject);
+        }
+
         /// <summary>What the dress-up screen does: the figure of the character in the dress-up
         /// camera wears each item picked, then its quest check hands the figure to the quests.</summary>
         static DialogCharacter Dress(int characterId, params int[] itemIds)
@@ -368,9 +398,10 @@ namespace Game.Tests
         /// <summary>
         /// Job 14 from the player's scene (one start a test class), Grand Opening rewarded: Growing Up's task page lists its
         /// task, with the quest list hidden and only its coins and XP rows; its reward popup shows those two rows only.
+        /// Job 3: two level-ups queued at once, the second for the clubs' level, leave the popup queue to its end.
         /// </summary>
         [Fact]
-        public void GrowingUpsTaskPageAndRewardPopupShowOnlyItsCoinsAndXpRows()
+        public void GrowingUpsTaskPageAndRewardPopupShowOnlyItsCoinsAndXpRowsAndTwoLevelUpsAtOnceLeadBackToTheNormalMenu()
         {
             string data = BootTests.SavedUser("quest-rows", saved => saved.Execute("update user_quest set state = 'rewarded' where quest_id = ?", QuestService.FirstQuestId));
             BootTests.InProcess(data, menu =>
@@ -386,7 +417,20 @@ namespace Game.Tests
                 GameController.Instance.QuestService.ForceFinishQuest(4002);
                 panel.ViewModel.CloseCommand.Execute(null);
                 BootTests.Shown<DailySpecialPanelView>().ViewModel.CloseCommand.Execute(null);
-                Assert.Equal(new[] { "1000", "80" }, rows(BootTests.Shown<QuestRewardView>().Grid));
+                QuestRewardView reward = BootTests.Shown<QuestRewardView>();
+                Assert.Equal(new[] { "1000", "80" }, rows(reward.Grid));
+
+                // Collected, the reward's deal follows; two levels gained meanwhile queue two level-ups: one panel
+                // (level 3, the clubs' level), then the second entry passes on and the menu goes back to normal.
+                reward.ViewModel.CollectCommand.Execute(null);
+                SpecialDealView deal = BootTests.Shown<SpecialDealView>();
+                UserDataService user = menu.ViewModel.UserDataService;
+                user.EarnXp(user.GetLevelConfig(1).RequireXp + user.GetLevelConfig(2).RequireXp);
+                deal.ViewModel.CloseCommand.Execute(null);
+                LevelUpPanelView levelUp = BootTests.Shown<LevelUpPanelView>();
+                Assert.Equal("You Reached Level 3!", levelUp.TitleLabel.text);
+                levelUp.ViewModel.CloseCommand.Execute(null);
+                FrameLoop.WaitFor(() => menu.ViewModel.CurrentState == MainState.Normal);
             });
         }
     }

@@ -340,10 +340,11 @@ namespace Game.Tests
         /// <summary>
         /// A staff member works her tasks in the order they came: the first one at once, the next
         /// only when the first has ended (with its success or failure action); then, back from a
-        /// register, she goes back to register duty.
+        /// register, she goes back to register duty. A queued assist whose shopper has left fails
+        /// when its turn comes, and she takes the next task.
         /// </summary>
         [Fact]
-        public void StaffWorksTasksInArrivalOrderAndReturnsToTheRegister()
+        public void StaffWorksTasksInArrivalOrderReturnsToTheRegisterAndDropsAQueuedAssistWhoseShopperHasLeft()
         {
             UserDataService service = Start();
             GameController game = GameController.Instance;
@@ -374,6 +375,14 @@ namespace Game.Tests
             Assert.Equal(new[] { "stock", "register failed" }, done);
             Assert.True(staff.AvailableForBoth);
             Assert.Equal(StaffAIModel.Behaviour.REGISTER, staff.GetBehaviour(body.transform));
+
+            // An assist (as a shopper's bubble asks it) waits behind a stock; the shopper is gone when the stock ends.
+            staff.AssignStaffTask(StaffTask.Create(HandleActionType.Stock, rack.UserFurnitureId));
+            staff.AssignStaffTask(StaffTask.Create(HandleActionType.Assist, 0, 1).AddFailureAction(() => done.Add("assist failed")));
+            staff.HandleActionSuccess();
+            Assert.Equal(new[] { "stock", "register failed", "assist failed" }, done);
+            staff.AssignStaffTask(StaffTask.Create(HandleActionType.Stock, rack.UserFurnitureId));
+            Assert.Same(rack, staff.FindFurnitureToHandle());
         }
 
         // A 6 x 6 boutique grid with a row of furniture across it at x = 3 (the right side walled off).
