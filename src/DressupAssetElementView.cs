@@ -119,8 +119,8 @@ public class DressupAssetElementView : BaseCollectionViewCell<DressupElementView
 	}
 
 	/// <summary>
-	/// Fills the info panel's name and tag text. IsUpdatedInfo is set even when DressupObject is
-	/// null, so a later EnableInfo will open the panel.
+	/// Fills the info panel's name and tag text. IsUpdatedInfo is set only when DressupObject is
+	/// not null, so a later EnableInfo opens the panel only then.
 	/// </summary>
 	private void OnUpdateInfoChanged()
 	{
@@ -139,7 +139,7 @@ public class DressupAssetElementView : BaseCollectionViewCell<DressupElementView
 			Debug.LogError("DressupObject  is null");
 		}
 
-		IsUpdatedInfo = true;
+		IsUpdatedInfo = ViewModel.DressupObject != null;
 	}
 
 	/// <summary>
@@ -176,17 +176,16 @@ public class DressupAssetElementView : BaseCollectionViewCell<DressupElementView
 	}
 
 	/// <summary>
-	/// The panel opens only once the text has been filled at least once; the text is refreshed
-	/// after the check, so the first call only fills it.
+	/// The text is filled before the check, so the panel opens on the first call.
 	/// </summary>
 	public void EnableInfo()
 	{
+		OnUpdateInfoChanged();
 		if (IsUpdatedInfo)
 		{
 			InfoContainer.SetActive(true);
 			ViewModel.DressupObject.IsShowingInfo = true;
 		}
-		OnUpdateInfoChanged();
 	}
 
 	#endregion
