@@ -101,6 +101,18 @@ namespace Game.Tests
             UIThreadDispatcher.Instance.Run();
         }
 
+        /// <summary>The quest panel's surroundings: these screens as the view dispatcher, the crash
+        /// reporter, which the dialogs leave their steps with, and the main menu's status bar, which
+        /// the panel hides (the main menu itself is not made here).</summary>
+        static Screens PanelScreens(out EvdaFen.Diagnostics.EvdaFenCrashReporter reporter)
+        {
+            var screens = new Screens();
+            Mvx.RegisterSingleton<Cirrious.MvvmCross.Views.IMvxViewDispatcher>(screens);
+            reporter = new GameObject("CrashReporter").AddComponent<EvdaFen.Diagnostics.EvdaFenCrashReporter>();
+            GameController.Instance.StatusBarViewModel = (StatusBarViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(StatusBarViewModel));
+            return screens;
+        }
+
         /// <summary>The screens the view models ask the view dispatcher for, in order, and the view
         /// models closed.</summary>
         public class Screens : Cirrious.MvvmCross.Views.IMvxViewDispatcher
@@ -153,13 +165,8 @@ namespace Game.Tests
             QuestService quests = Start();
             RunQueued();
             UserDataService user = quests.UserDataService;
-            var screens = new Screens();
-            Mvx.RegisterSingleton<Cirrious.MvvmCross.Views.IMvxViewDispatcher>(screens);
+            Screens screens = PanelScreens(out var reporter);
             Mvx.RegisterSingleton(new OmgCrossPromoService(new EvdaFen.Diagnostics.StatisticsCollector(EvdaFen.ApplicationDetails.CurrentDetails)));
-            // The crash reporter, which the dialogs leave their steps with, and the main menu's status
-            // bar, which the panel hides (the main menu itself is not made here).
-            var reporter = new GameObject("CrashReporter").AddComponent<EvdaFen.Diagnostics.EvdaFenCrashReporter>();
-            GameController.Instance.StatusBarViewModel = (StatusBarViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(StatusBarViewModel));
 
             var panel = new QuestPanelViewModel(user);
             panel.Init();
@@ -216,10 +223,7 @@ namespace Game.Tests
             QuestService quests = Start();
             RunQueued();
             UserDataService user = quests.UserDataService;
-            var screens = new Screens();
-            Mvx.RegisterSingleton<Cirrious.MvvmCross.Views.IMvxViewDispatcher>(screens);
-            var reporter = new GameObject("CrashReporter").AddComponent<EvdaFen.Diagnostics.EvdaFenCrashReporter>();
-            GameController.Instance.StatusBarViewModel = (StatusBarViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(StatusBarViewModel));
+            Screens screens = PanelScreens(out var reporter);
             // The talk's dialog (slideshow 3) gets a slide of order 3 after its order 1, with no order 2.
             Slide line = user.Connection.Table<Slide>().Where(s => s.SlideshowId == 3).First();
             line.SlideId = 9;
