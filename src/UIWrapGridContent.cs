@@ -186,13 +186,12 @@ public class UIWrapGridContent : MonoBehaviour
             float diff = t.localPosition.y - center.y;
             if (diff < -extents)
             {
-                // Only the result for the last child that moved is kept, because each call
-                // overwrites allWithinRange.
-                allWithinRange = WrapContentUpdateItem(t, i, extendOffset);
+                // Any child that cannot move makes the result false.
+                if (!WrapContentUpdateItem(t, i, extendOffset)) allWithinRange = false;
             }
             else if (diff > extents)
             {
-                allWithinRange = WrapContentUpdateItem(t, i, -extendOffset);
+                if (!WrapContentUpdateItem(t, i, -extendOffset)) allWithinRange = false;
             }
             else if (mFirstTime)
             {
@@ -215,7 +214,7 @@ public class UIWrapGridContent : MonoBehaviour
         pos.y = pos.y + extendOffset;
         // y grows downward as the index grows, hence the minus sign; for example y = -300 with
         // step 50 and i = 3 in 2 columns gives 6 + 1 = 7.
-        int realIndex = -Mathf.RoundToInt(pos.y / (this.itemSize / this.GridColumns)) + (i % GridColumns); ;
+        int realIndex = -Mathf.RoundToInt(pos.y / ((float)this.itemSize / this.GridColumns)) + (i % GridColumns); ;
 
         bool withinRange = this.minIndex <= realIndex && realIndex < this.maxIndex;
         if (withinRange)
@@ -278,8 +277,6 @@ public class UIWrapGridContent : MonoBehaviour
                 }
                 else
                 {
-                    // Unlike the vertical case, one out-of-range child is enough to make the
-                    // result false.
                     allWithinRange = false;
                 }
             }
@@ -405,7 +402,7 @@ public class UIWrapGridContent : MonoBehaviour
                     offset.x = xoffset;
                     break;
                 case UIScrollView.Movement.Vertical:
-                    offset.y = xoffset;
+                    offset.y = -xoffset;
                     break;
             }
             mScroll.MoveRelative(offset);
@@ -538,8 +535,8 @@ public class UIWrapGridContent : MonoBehaviour
             int actualIndex = absoluteIndex / this.GridColumns;
             int actualChildCount = (int)(mChildren.Count / GridColumns);
 
-            // Divides by zero when there are fewer children than GridColumns.
-            int loopcount = actualIndex / actualChildCount;
+            // No extra wrapping is done when there are fewer children than GridColumns.
+            int loopcount = actualChildCount > 0 ? actualIndex / actualChildCount : 0;
             for (int i = 0; i < loopcount; i++)
             {
                 this.WrapContent();
