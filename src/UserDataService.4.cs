@@ -190,7 +190,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
 
 	public bool IsVIPLevelReached(VIPLevelConfig config)
 	{
-		return config.VipLevel > CurrentVIPLevelConfig.VipLevel;
+		return config.VipLevel <= CurrentVIPLevelConfig.VipLevel;
 	}
 
 	public int getVipOrderTime(int vipLevel, int originTime) {
