@@ -779,9 +779,8 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
         }).ToArray();
 
         // Removals and inserts share one transaction, so the table never holds a half-updated
-        // outfit. The return inside the loop only leaves the lambda, not the method: the
-        // transaction still commits, with the removals and any inserts made before the first
-        // unowned item, and later items in newOutfit are not inserted.
+        // outfit. Items in newOutfit that are not owned, or have zero quantity, are skipped,
+        // and the remaining items are still inserted.
         Connection.RunInTransaction(() =>
         {
             foreach (var item in removeItems)
@@ -794,7 +793,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
                 var ownedItem = GetUserItem(item.ItemId);
                 if (ownedItem == null || ownedItem.Quantity < 1)
                 {
-                    return;
+                    continue;
                 }
 
                 UserMannequinWornItem wornItem = new UserMannequinWornItem()
