@@ -61,7 +61,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
 
         /// <summary>
         /// Worked example: offline 100 + asset clean-up 20 + furniture clean-up 5 + shopper assist
-        /// 10 gives 135 coins. AssetCleanUpGemGain is not part of TotalGemGain.
+        /// 10 gives 135 coins. AssetCleanUpGemGain is part of TotalGemGain.
         /// </summary>
         public int TotalCoinGain
         {
@@ -75,7 +75,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
         {
             get
             {
-                return ShopperAssistGemGain;
+                return AssetCleanUpGemGain + ShopperAssistGemGain;
             }
         }
 
