@@ -82,11 +82,10 @@ public partial class UserDataService : IDataAccessObject
     public int GetMaxCharacter()
     {
         LevelConfig levelConfig = GetLevelConfig(UserData.UserLevel);
-        int maxCharacter = 12;
+        int maxCharacter = 18;
         // The checks go from the highest memory threshold to the lowest, so the smallest threshold
         // that still applies wins. For example, 2000 MB gives 12 and 1000 MB gives 9. Devices with
-        // 4500 MB or more keep the starting value of 12, which is lower than the 18 and 15 allowed
-        // in the two bands below them.
+        // 4500 MB or more keep the starting value of 18, the same as the band below them.
         if (SystemInfo.systemMemorySize < 4500)
         {
             maxCharacter = 18;
