@@ -162,8 +162,8 @@ public class UserProfile : LambdaJsonConverter {
     public UserProfile Clone()
     {
         // This is a shallow copy. The three lists are shared with the source, so editing a list on
-        // the clone also changes the original. last_login_time is not copied and stays
-        // DateTime.MinValue, so a clone always reads Idle.
+        // the clone also changes the original. last_login_time is copied, so a clone keeps the
+        // source's online status.
         UserProfile profile = new UserProfile {
             user_id = this.user_id,
             user_display_name = this.user_display_name,
@@ -192,7 +192,8 @@ public class UserProfile : LambdaJsonConverter {
             challenges_score = this.challenges_score,
             staff_owned = this.staff_owned,
             vip_level = this.vip_level,
-            vip_point = this.vip_point
+            vip_point = this.vip_point,
+            last_login_time = this.last_login_time
         };
         return profile;
     }
