@@ -72,7 +72,10 @@ public class VIPLevelElementViewModel : BaseViewModel
         }
         else
         {
-            OnClickAction(VIPLevelConfig);
+            if (OnClickAction != null)
+            {
+                OnClickAction(VIPLevelConfig);
+            }
         }
     }
 
