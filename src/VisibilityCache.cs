@@ -21,7 +21,7 @@ public class VisibilityCache : MonoBehaviour
     {
         if (this.Renderers == null || this.Renderers.Length == 0)
         {
-            this.Renderers = GetComponentsInChildren<Renderer>();
+            this.Renderers = GetComponentsInChildren<Renderer>(true);
         }
 
         if (Touch == null)
