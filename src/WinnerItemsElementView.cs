@@ -153,8 +153,8 @@ public class WinnerItemsElementView : global::BaseCollectionViewCell<WinnerItems
         this.CurrencyIcon.spriteName = GameController.Instance.GetCurrencySpriteName(ViewModel.CurrencyType);
         this.BuyBtn.gameObject.SetActive(!ViewModel.IsSold);
         this.SplitSprite.gameObject.SetActive(true);
-        // DressupObject must be non-null here, unlike the guarded path in OnUpdateInfoChanged.
-        if (ViewModel.DressupObject.GetUnlockLevel() > GameController.Instance.UserDataService.UserData.UserLevel)
+        // DressupObject may be null here, as in the guarded path in OnUpdateInfoChanged.
+        if (ViewModel.DressupObject != null && ViewModel.DressupObject.GetUnlockLevel() > GameController.Instance.UserDataService.UserData.UserLevel)
         {
             this.UnlockLabel.text =  "Unlock";
             this.UnlockLabel.fontSize = 22;
