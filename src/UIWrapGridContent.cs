@@ -161,9 +161,8 @@ public class UIWrapGridContent : MonoBehaviour
     public bool WrapContentScrollMovementVertical()
     {
         // Half the span covered by all children; for example itemSize 100, 2 columns and 10
-        // children give 50 * 10 * 0.5 = 250. itemSize / GridColumns is integer division, so 100 /
-        // 3 becomes 33.
-        float extents = (itemSize / this.GridColumns) * mChildren.Count * 0.5f;
+        // children give 50 * 10 * 0.5 = 250.
+        float extents = ((float)itemSize / this.GridColumns) * mChildren.Count * 0.5f;
         Vector3[] corners = mPanel.worldCorners;
         for (int j = 0; j < 4; ++j)
         {
