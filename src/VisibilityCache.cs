@@ -50,7 +50,7 @@ public class VisibilityCache : MonoBehaviour
     /// </summary>
     public void Init()
     {
-        this.Renderers = GetComponentsInChildren<Renderer>();
+        this.Renderers = GetComponentsInChildren<Renderer>(true);
         Transform t = transform.Find("Touch");
         if (t)
         {
