@@ -375,6 +375,20 @@ namespace Game.Tests
             Assert.True(gems);
         }
 
+        // Job 10's mannequin save: an item of the outfit that no piece stocks is left out, and the
+        // stocked items after it are still saved.
+        [Fact]
+        public void AMannequinsOutfitSavesTheStockedItemsAfterOneThatIsNotStocked()
+        {
+            UserDataService user = Start();
+            FurnitureService shop = GameController.Instance.FurnitureService;
+            shop.AddProduct(shop.GetEmptyFurnituresByType(1).First(), user.GetProduct(1));
+            var mannequin = new UserFurniture { FurnitureId = 7 };
+            user.AddFurniture(mannequin);
+            user.SaveUserMannequinWornItems(mannequin, new[] { user.GetItem(102), user.GetItem(101) });
+            Assert.Equal(new[] { 101 }, user.GetUserMannequinWornItemList(mannequin.UserFurnitureId).Select(w => w.ItemId));
+        }
+
         // Rules: floor tile and wallpaper counts.
 
         [Fact]
