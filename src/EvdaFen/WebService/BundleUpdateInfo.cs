@@ -129,26 +129,28 @@ namespace EvdaFen.WebService {
             string tag = "general", 
             Hashtable packingList = null)
         {
+            lock (_BundleUpdateInfos) {
 
-            // code to manage multiple tag updates for the same project
-            if (_BundleUpdateInfos.ContainsKey(tag)) {
+                // code to manage multiple tag updates for the same project
+                if (_BundleUpdateInfos.ContainsKey(tag)) {
 
-                // update this tag if the usre is passing changed packinglist
-                if (packingList != null){
-                    // Like the constructor, the list goes to nbus when the new service is enabled.
-                    if (_BundleUpdateInfos [tag].BundleUpdateService.UseNewBundleUpdateService == true)
-                        _BundleUpdateInfos [tag].BundleUpdateService.nbus.SetPackingList (packingList);
-                    else
-                        _BundleUpdateInfos [tag].SetPackingList (packingList);
-                    _BundleUpdateInfos [tag].Save();
+                    // update this tag if the usre is passing changed packinglist
+                    if (packingList != null){
+                        // Like the constructor, the list goes to nbus when the new service is enabled.
+                        if (_BundleUpdateInfos [tag].BundleUpdateService.UseNewBundleUpdateService == true)
+                            _BundleUpdateInfos [tag].BundleUpdateService.nbus.SetPackingList (packingList);
+                        else
+                            _BundleUpdateInfos [tag].SetPackingList (packingList);
+                        _BundleUpdateInfos [tag].Save();
+                    }
+
+                    return _BundleUpdateInfos[tag];
                 }
 
-                return _BundleUpdateInfos[tag];
+                var newbi = new BundleUpdateInfo (bundleUpdateService, packingList, tag);
+                _BundleUpdateInfos [tag] = newbi;
+                return _BundleUpdateInfos [tag];
             }
-
-            var newbi = new BundleUpdateInfo (bundleUpdateService, packingList, tag);
-            _BundleUpdateInfos [tag] = newbi;
-            return _BundleUpdateInfos [tag];
         }
 
         /**
