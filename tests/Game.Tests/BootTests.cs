@@ -1,8 +1,8 @@
-// Job 1 from the program's start: the player (its own process, as a user runs it) builds the boot
+// The game's start from the program's start: the player (its own process, as a user runs it) builds the boot
 // scene, and AppDelegate goes through Setup, App and StartViewModel (content check against the server
 // stand-in, app.db, user.db created) to the main menu, whose status bar shows the user's values; the
 // next start opens the same user.db; with the servers out of reach it takes its no-connection path.
-// Job 2: the restart message quits the running game, and the start that follows comes back to the
+// A restart: the restart message quits the running game, and the start that follows comes back to the
 // main menu with what the user had.
 using System;
 using System.Diagnostics;

@@ -375,7 +375,7 @@ namespace Game.Tests
             Assert.True(gems);
         }
 
-        // Job 10's mannequin save: an item of the outfit that no piece stocks is left out, and the
+        // The dress-up's mannequin save: an item of the outfit that no piece stocks is left out, and the
         // stocked items after it are still saved.
         [Fact]
         public void AMannequinsOutfitSavesTheStockedItemsAfterOneThatIsNotStocked()

@@ -109,7 +109,7 @@ namespace Game.Tests
             return game;
         }
 
-        // Job 13 through ContestService as the game joins it (app.db from the CSVs, user.db, the
+        // Contests through ContestService as the game joins it (app.db from the CSVs, user.db, the
         // services of GameController.Init): the current contest's requirement (two Basic Line items
         // worn) blocks entry until the outfit meets it; the player enters, votes on two others'
         // entries once the server's clock has passed the entry's end, and once it has passed the
@@ -224,7 +224,7 @@ namespace Game.Tests
             }
         }
 
-        // Job 13 through the contest screen (ContestViewModel) as the main menu opens it: the
+        // Contests through the contest screen (ContestViewModel) as the main menu opens it: the
         // current contest is listed with its requirement; entry needs a key and opens the dress-up,
         // whose unmet requirement (counted on the contest indicator) holds the entry back until the
         // outfit meets it; after the entry closes the vote tab's timer runs and the player votes on
@@ -364,7 +364,7 @@ namespace Game.Tests
             token.Dispose();
         }
 
-        // Job 13 from the main menu: the servers' configuration offers the winner items; the winning
+        // Contests from the main menu: the servers' configuration offers the winner items; the winning
         // entry's items (a top and a skirt) are listed, each with its price.
         [Fact]
         public void TheWinnerItemsPanelListsTheWinningEntrysItemsWithTheirPrices()

@@ -1,4 +1,4 @@
-// Tests of the developers' testers and debuggers (job 32): the developer windows from the program's
+// Tests of the developers' testers and debuggers: the developer windows from the program's
 // start; DebugComponent's context-menu items on the databases the game makes (user.db by
 // DatabaseManager, playerPrefs.db by the preferences).
 using System;

@@ -34,7 +34,7 @@ namespace Game.Tests
         const string Next = "click UINavigationController/ContentView/SingleAvatarDialogView/BtnNextMessage\nframes 20\n";
         internal const string Welcome = "frames 150\n" + Next + Next + Next + "click UINavigationController/ContentView/QuestPanelView/BtnClose\nframes 150\n";
 
-        // Job 10 from the player: dress up for Anna, tops, two items tried on, the blouse designed (its
+        // From the player: dress up for Anna, tops, two items tried on, the blouse designed (its
         // coins spent) and worn, Back saves and leaves; reopened, the blouse is worn.
         [Fact]
         public void Job10_FromThePlayerADesignedTopIsWornSavedAndWornAgainWhenDressUpReopens()
@@ -59,7 +59,7 @@ namespace Game.Tests
             Assert.Contains("WornSprite", blouse);
         }
 
-        // Job 10's mannequin from the player: bought (level 2 and a ready order of Blue Shirts stand in
+        // A mannequin from the player: bought (level 2 and a ready order of Blue Shirts stand in
         // for the play before it), stocked, dressed in the top designed in its dress up, saved by Back;
         // reopened, the top is worn.
         [Fact]

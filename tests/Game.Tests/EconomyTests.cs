@@ -203,7 +203,7 @@ namespace Game.Tests
         }
     
         /// <summary>
-        /// Job 21 from the player: a user's saved mystery set that the content no longer has (set
+        /// Mystery sets from the player: a user's saved mystery set that the content no longer has (set
         /// 99, new) is left out of the mystery panel's collections, which list the content's set 1.
         /// </summary>
         [Fact]
@@ -273,7 +273,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 7 from the player, with the harbor's level bundle on offer: the harbor bought on the
+        /// A second boutique from the player, with the harbor's level bundle on offer: the harbor bought on the
         /// map starts with its own default furniture and none of the main street's furniture or
         /// staff, and the Harbor Staff quest, done by the purchase, gives it Nina; a tap on it while
         /// current loads nothing; the main street shows its own again.
@@ -478,7 +478,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 22 from the main menu: the servers' general settings turn the deal collector on; each
+        /// Special deals from the main menu: the servers' general settings turn the deal collector on; each
         /// deal bought from the deal popup (the billing made to pay by the test) shows the collector's
         /// button in the status bar, and the fourth unlocks the first reward set.
         /// </summary>

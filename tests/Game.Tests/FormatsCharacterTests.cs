@@ -1,4 +1,4 @@
-// Job 28: Solvavo bundles written here (definition XML, FOB files, textures in a zip) load through
+// Solvavo bundles written here (definition XML, FOB files, textures in a zip) load through
 // SolvavoLoader into engine objects; a character is assembled from them and an equipable asset is put on and
 // taken off through EquipableAssetController.
 using System;

@@ -214,7 +214,7 @@ namespace Game.Tests
         /// <summary>
         /// From the main menu (the player's scene; one start a test class): the level-up panel lists the
         /// products the new level unlocks by name and brand; the settings' style groups list each group by
-        /// name, its link button opening the group's link; (job 23) points reaching VIP1 open its level-up
+        /// name, its link button opening the group's link; VIP points reaching VIP1 open its level-up
         /// panel, which lists the level's bonuses, a cell each.
         /// </summary>
         [Fact]

@@ -57,7 +57,7 @@ namespace Game.Tests
             };
         }
 
-        // Job 31: statistics events and crash reports reach the server.
+        // Statistics events and crash reports reach the server.
         [Fact]
         public void LoggedEventsAndCrashReportsReachTheServer()
         {
@@ -123,7 +123,7 @@ namespace Game.Tests
             return service;
         }
 
-        // Job 27: the parallel bundle update service checks the stand-in, downloads and extracts two
+        // Content bundles: the parallel bundle update service checks the stand-in, downloads and extracts two
         // bundles (a broken download is retried on resume); a second check finds nothing new.
         [Fact]
         public void BundlesAreCheckedDownloadedAndExtracted()
@@ -242,7 +242,7 @@ namespace Game.Tests
             Assert.Equal(States.Failed, http.State);
         }
 
-        // Job 27, newer generation: the check brings the bundle info database from the stand-in,
+        // Content bundles, newer generation: the check brings the bundle info database from the stand-in,
         // which lists both bundles; they download and extract and are kept in the bundle history; a
         // second check fetches nothing.
         [Fact]
@@ -331,7 +331,7 @@ namespace Game.Tests
             return screen.Service;
         }
 
-        // Job 27 from the game's side, as the loading screen drives it: setup, check, initial
+        // Content bundles from the game's side, as the loading screen drives it: setup, check, initial
         // download and its progress. A bundle that fails to extract keeps the player out; at the
         // next start only that bundle is fetched again, and the player enters the game.
         [Fact]

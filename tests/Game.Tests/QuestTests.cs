@@ -400,9 +400,9 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 14 from the player's scene (one start a test class), Grand Opening rewarded: Growing Up's task page lists its
+        /// Quests from the player's scene (one start a test class), Grand Opening rewarded: Growing Up's task page lists its
         /// task, with the quest list hidden and only its coins and XP rows; its reward popup shows those two rows only.
-        /// Job 3: two level-ups queued at once, the second for the clubs' level, leave the popup queue to its end.
+        /// Two level-ups queued at once, the second for the clubs' level, leave the popup queue to its end.
         /// </summary>
         [Fact]
         public void GrowingUpsTaskPageAndRewardPopupShowOnlyItsCoinsAndXpRowsAndTwoLevelUpsAtOnceLeadBackToTheNormalMenu()

@@ -1,7 +1,7 @@
 // Tests of the shop simulation's rules through the project's classes: the queue of characters on a
 // square (the register), and which spots around furniture a character can reach on the boutique grid;
 // and the shop's jobs through the game's services on the shipped CSVs: ordering stock into the slots
-// and stocking it on furniture (job 8), customers buying from the shelves (job 9).
+// and stocking it on furniture, customers buying from the shelves.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -88,7 +88,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 8: an order fills an empty slot and is paid in the product's currency (gems when it
+        /// Ordering stock: an order fills an empty slot and is paid in the product's currency (gems when it
         /// has a gem cost, else coins, as the order panel pays); it arrives when its order time has
         /// passed in game time; a rush pays the gems the remaining time costs and makes it ready at
         /// once; stocking a ready slot puts the product's quantity on a furniture and empties the slot.
@@ -207,7 +207,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 9, the customer's rules through the game's customer model on the boutique's
+        /// The customer's rules through the game's customer model on the boutique's
         /// furniture: a stocked shelf is interesting, so the customer examines it and picks its
         /// product up; carrying it she goes to try it on, where the try action plays the product
         /// behaviour's try sequence; having decided to buy she pays at a
@@ -270,7 +270,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 9's sales report, shown from the main menu: a cell for each boutique's income, and a
+        /// The sales report, shown from the main menu: a cell for each boutique's income, and a
         /// bar for each of the last seven days, as high against the tallest as its sales against the best day's.
         /// </summary>
         [Fact]
@@ -295,7 +295,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 8's order screen from the player, opened from slot 0: each tab lists its group's categories.
+        /// The order screen from the player, opened from slot 0: each tab lists its group's categories.
         /// </summary>
         [Fact]
         public void TheOrderScreensTabsListTheirGroupsCategories()
@@ -311,7 +311,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Jobs 7 and 8's tag info, from level 4: the design popup's and, for a designed product, the
+        /// The tag info, from level 4: the design popup's and, for a designed product, the
         /// order view's tags show only once their info button is tapped; the designed product shows its name.
         /// </summary>
         [Fact]

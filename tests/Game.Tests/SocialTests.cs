@@ -141,7 +141,7 @@ namespace Game.Tests
     using EvdaFen.WebService.Social;
     using SellaZo.Services;
 
-    /// <summary>The social jobs (15 to 19) through the game's services, on the game's databases as GameController.Init joins them.</summary>
+    /// <summary>The social features (clubs, chat, profiles, friends, events) through the game's services, on the game's databases as GameController.Init joins them.</summary>
     public class SocialJobsTests
     {
         static readonly GameServer Server = TestServer.Instance;
@@ -276,7 +276,7 @@ namespace Game.Tests
             return result;
         }
 
-        // Job 15: the own profile founds a club through the create panel (an empty name is refused
+        // Clubs: the own profile founds a club through the create panel (an empty name is refused
         // there, before the service is asked, and costs nothing; the club costs its price once), a
         // second player finds it by name, asks to join, the leader accepts; the leader edits the
         // club's name and description, lists the members, and the second player leaves.
@@ -372,7 +372,7 @@ namespace Game.Tests
             return OtherPlayer(device);
         }
 
-        // Job 17: the profile panel shows the own profile (from the local game, the name edited
+        // Profiles: the profile panel shows the own profile (from the local game, the name edited
         // through the social service), and another player's profile with the portfolio read from
         // that player's latest cloud backup (their user.db: a ranked fashion contest entry, not the
         // preferences database beside it).
@@ -427,7 +427,7 @@ namespace Game.Tests
             DynamoDBService.SelectedProfile = null;
         }
 
-        // Job 18: the device logs in (its profile is found by the device), links an account and
+        // Friends and accounts: the device logs in (its profile is found by the device), links an account and
         // a new device that logs in with that account gets the same profile; a friend request is
         // sent, confirmed and its notification deleted; friends, mentorship and progress sync go
         // through the studio's social clients. (Progress goes up and back down as the cloud backup:
@@ -488,7 +488,7 @@ namespace Game.Tests
             Assert.Equal("progress/" + to + ".zip", Ask("SelbeTiaProgressSyncWebService", "ActionUpdateProgress", to, "omg", "progress/" + to + ".zip")["source_path"]);
         }
 
-        // Job 19 (loop events): an event and its schedule from the stand-in start; the device
+        // Loop events: an event and its schedule from the stand-in start; the device
         // enters, scores in a challenge, uploads its picture and the ranking shows it among the
         // other entrants.
         [Fact]
@@ -546,7 +546,7 @@ namespace Game.Tests
             Assert.Equal(50, events.GetUserRank(7).RankScore);
         }
 
-        // Job 19 (cross promotion): the stand-in promotes a second app with a quest of this app;
+        // Cross promotion: the stand-in promotes a second app with a quest of this app;
         // the cross promotion service takes the apps and quests in, lists the quest with its opening
         // slides, and the game's cross promotion service puts them into the slideshows; the quest is
         // accepted, a level reached, the quest completed and rewarded (once), and all reset.
@@ -692,7 +692,7 @@ namespace Game.Tests
             Assert.Equal("omg_club9", chat.ClubChannelName("omg_club9"));
         }
 
-        // Job 16: a message sent in the club's chat reaches a second member's chat client, and the
+        // Club chat: a message sent in the club's chat reaches a second member's chat client, and the
         // club's chat history gives the messages back in the order they were sent.
         [Fact]
         public void ClubChatMessageReachesAnotherMember()

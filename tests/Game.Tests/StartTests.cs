@@ -88,7 +88,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "24-01-01 00:00:09", "24-01-01 00:00:06", "24-01-01 00:00:07", "24-01-01 00:00:08" }, System.IO.File.ReadAllLines(path));
         }
 
-        /// <summary>Job 9 at a returning start: the returning sales report, a cell for each boutique's income while away, a bar for each of the seven days.</summary>
+        /// <summary>At a returning start: the returning sales report, a cell for each boutique's income while away, a bar for each of the seven days.</summary>
         [Fact]
         public void TheReturningSalesReportListsTheIncomeWhileAwayAndDrawsTheWeeksBars()
         {
