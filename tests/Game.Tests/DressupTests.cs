@@ -37,7 +37,7 @@ namespace Game.Tests
         // From the player: dress up for Anna, tops, two items tried on, the blouse designed (its
         // coins spent) and worn, Back saves and leaves; reopened, the blouse is worn.
         [Fact]
-        public void Job10_FromThePlayerADesignedTopIsWornSavedAndWornAgainWhenDressUpReopens()
+        public void FromThePlayerADesignedTopIsWornSavedAndWornAgainWhenDressUpReopens()
         {
             const string dressup = "UINavigationController/ContentView/MainMenuView/UINavigationController/ContentView/DressupView/";
             const string cells = dressup + "ScrollView/ProductCollectionView/Grid/DressupAssetElementView ";
@@ -63,7 +63,7 @@ namespace Game.Tests
         // for the play before it), stocked, dressed in the top designed in its dress up, saved by Back;
         // reopened, the top is worn.
         [Fact]
-        public void Job10_FromThePlayerAMannequinIsDressedAndItsOutfitSavedAndWornWhenReopened()
+        public void FromThePlayerAMannequinIsDressedAndItsOutfitSavedAndWornWhenReopened()
         {
             const string menu = "UINavigationController/ContentView/MainMenuView/UINavigationController/ContentView/";
             const string cell = menu + "DressupView/ScrollView/ProductCollectionView/Grid/DressupAssetElementView 0/";
@@ -195,7 +195,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job11_ALookBoughtWithCoinsIsTheUsersAndWornAfterTheSave()
+        public void ALookBoughtWithCoinsIsTheUsersAndWornAfterTheSave()
         {
             UserDataService user = QuestTests.Start().UserDataService;
             EvdaFen.Diagnostics.StatisticsCollector.Instantiate(EvdaFen.ApplicationDetails.CurrentDetails);
@@ -224,7 +224,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job12_AdviceAskedFromDressUpSendsTheOutfitPictureToTheServerEvenWithAnEmptyMessage()
+        public void AdviceAskedFromDressUpSendsTheOutfitPictureToTheServerEvenWithAnEmptyMessage()
         {
             if (!EvdaFen.Threading.UIThreadDispatcher.Instantiated)
                 EvdaFen.Threading.UIThreadDispatcher.Instantiate();
