@@ -88,7 +88,7 @@ namespace Player
                     }
             }
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_SERVER_URL")))
-                Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:8787/");
+                Environment.SetEnvironmentVariable("GAME_SERVER_URL", GameServerStandIn.GameServer.DefaultUrl);
             Console.WriteLine("player: assets " + Environment.GetEnvironmentVariable("GAME_ASSETS_DIR") + ", servers " + Environment.GetEnvironmentVariable("GAME_SERVER_URL"));
             if (GameServerStandIn.GameServer.StartFromSetting() != null)
                 Console.WriteLine("player: game-server stand-in started at " + Environment.GetEnvironmentVariable("GAME_SERVER_URL"));
