@@ -88,8 +88,7 @@ namespace UnityEngine
         public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
         {
             float f = 1f / Mathf.Tan(fov * Mathf.Deg2Rad / 2f);
-            var m = new Matrix4x4 { m00 = f / aspect, m11 = f, m22 = (zFar + zNear) / (zNear - zFar), m23 = 2f * zFar * zNear / (zNear - zFar), m32 = -1f };
-            return m;
+            return new Matrix4x4 { m00 = f / aspect, m11 = f, m22 = (zFar + zNear) / (zNear - zFar), m23 = 2f * zFar * zNear / (zNear - zFar), m32 = -1f };
         }
 
         // inverse: Gauss-Jordan elimination with partial pivoting; zero when singular.
