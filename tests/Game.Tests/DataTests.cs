@@ -211,14 +211,14 @@ namespace Game.Tests
             var db = new DatabaseManager { Name = "user.db" };
             db.Connect();
             db.Upgrade(new[] { 4, 34, 0 });
-            var c2 = db.Connection;
-            Assert.Equal("ok", c2.ExecuteScalar<string>("PRAGMA integrity_check"));
-            UserData user = c2.Find<UserData>(1);
+            var connection = db.Connection;
+            Assert.Equal("ok", connection.ExecuteScalar<string>("PRAGMA integrity_check"));
+            UserData user = connection.Find<UserData>(1);
             Assert.Equal(250, user.UserCoin);
-            Assert.Equal("Mia's phone", c2.ExecuteScalar<string>("select device_id from user_data"));
+            Assert.Equal("Mia's phone", connection.ExecuteScalar<string>("select device_id from user_data"));
             Assert.Equal(signOut, user.SignOutTime);
-            Assert.Equal(737, c2.Table<UserUnlockItem>().First().UnlockId);
-            Assert.Equal(0, c2.Table<UserMysteryBox>().Count());
+            Assert.Equal(737, connection.Table<UserUnlockItem>().First().UnlockId);
+            Assert.Equal(0, connection.Table<UserMysteryBox>().Count());
             db.Disconnect();
         }
 

@@ -323,10 +323,10 @@ namespace Game.Tests
             edited.ClubDisplayName = string.Empty;
             edited.ClubDescription = "Green & black";
             Assert.Equal("SUCCESS", Wait<string>(done => clubs.UpdateClubInfo(edited, (status, info) => done(status.ToString()))));
-            var info2 = Wait<List<ClubInfo>>(done => clubs.GetClubById(club.ClubId, (status, list) => done(list))).Single();
-            Assert.Equal("Tea Room", info2.ClubDisplayName);
-            Assert.Equal("Green & black", info2.ClubDescription);
-            Assert.Equal("2", info2.ClubMember);
+            var stored = Wait<List<ClubInfo>>(done => clubs.GetClubById(club.ClubId, (status, list) => done(list))).Single();
+            Assert.Equal("Tea Room", stored.ClubDisplayName);
+            Assert.Equal("Green & black", stored.ClubDescription);
+            Assert.Equal("2", stored.ClubMember);
 
             var members = Wait<List<UserProfile>>(done => clubs.GetClubMemberByClubId(club.ClubId, (status, list) => done(list)));
             Assert.Equal(new[] { me.user_id, other.user_id }.OrderBy(x => x), members.Select(m => m.user_id).OrderBy(x => x));
