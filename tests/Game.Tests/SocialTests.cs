@@ -142,7 +142,7 @@ namespace Game.Tests
     using SellaZo.Services;
 
     /// <summary>The social features (clubs, chat, profiles, friends, events) through the game's services, on the game's databases as GameController.Init joins them.</summary>
-    public class SocialJobsTests
+    public class SocialFeaturesTests
     {
         static readonly GameServer Server = TestServer.Instance;
         static GameController game;
@@ -156,7 +156,7 @@ namespace Game.Tests
             public void ShowAlert<TView>(Alert alert, Action<Alert> onClose) { lock (Alerts) Alerts.Add(alert); }
         }
 
-        public SocialJobsTests()
+        public SocialFeaturesTests()
         {
             if (game != null) return;
             if (!UIThreadDispatcher.Instantiated)
