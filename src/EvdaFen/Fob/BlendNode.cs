@@ -109,9 +109,9 @@ namespace EvdaFen.Fob
 			get
 			{
 				int value = (int)this.intParams["opacity"];
-				int num = ((value < 0) ? 0 : value);
-				num = ((num > 255) ? 255 : num);
-				return (byte)num;
+				int clamped = ((value < 0) ? 0 : value);
+				clamped = ((clamped > 255) ? 255 : clamped);
+				return (byte)clamped;
 			}
 			set
 			{
@@ -154,8 +154,8 @@ namespace EvdaFen.Fob
 		{
 			get
 			{
-				Vector4 vector = (Vector4)this.vectorParams["uvScale"];
-				return new Vector2(vector.x, vector.y);
+				Vector4 scale = (Vector4)this.vectorParams["uvScale"];
+				return new Vector2(scale.x, scale.y);
 			}
 			set
 			{
@@ -167,8 +167,8 @@ namespace EvdaFen.Fob
 		{
 			get
 			{
-				Vector4 vector = (Vector4)this.vectorParams["uvOffset"];
-				return new Vector2(vector.x, vector.y);
+				Vector4 offset = (Vector4)this.vectorParams["uvOffset"];
+				return new Vector2(offset.x, offset.y);
 			}
 			set
 			{
@@ -295,9 +295,9 @@ namespace EvdaFen.Fob
 			set
 			{
 				this.canceled = value ?? new BlendNode.SharedCancelStateObject();
-				foreach (BlendNode current in this.m_children)
+				foreach (BlendNode child in this.m_children)
 				{
-					current.SharedCancelState = this.canceled;
+					child.SharedCancelState = this.canceled;
 				}
 			}
 		}
@@ -356,8 +356,8 @@ namespace EvdaFen.Fob
 			{
 				while (enumerator.MoveNext())
 				{
-					BlendNode current = enumerator.Current;
-					this.AddChild((BlendNode)current.Clone());
+					BlendNode child = enumerator.Current;
+					this.AddChild((BlendNode)child.Clone());
 				}
 			}
 		}
@@ -454,7 +454,7 @@ namespace EvdaFen.Fob
 			base.DeserializeCore(reader);
 			this.Name = reader.ReadString();
 			// This byte is consumed only to keep the stream aligned; its value is not used.
-			byte num = reader.ReadByte();
+			reader.ReadByte();
 			this.Opacity = reader.ReadByte();
 			this.BlendOperation = (BlendOperation)reader.ReadByte();
 			this.DeserializeBlendNodeSpecific(reader);
@@ -462,8 +462,7 @@ namespace EvdaFen.Fob
 			{
 				BlockHeader blockHeader = FobLoader.DeserializeHeader(reader);
 				DataSubType blockType = (DataSubType)blockHeader.m_blockType;
-				DataSubType dataSubType = blockType;
-				if (dataSubType != DataSubType.SUBTYPE_PARAMETER_BLOCK)
+				if (blockType != DataSubType.SUBTYPE_PARAMETER_BLOCK)
 				{
 					// An unknown sub-block is skipped by its declared size only when the loader
 					// allows it, and otherwise it aborts the load.
@@ -493,47 +492,47 @@ namespace EvdaFen.Fob
 		/// </summary>
 		private void DeserializeParameters(BinaryReader reader)
 		{
-			Dictionary<string, object> dictionary = BlockResource.ReadParameters(reader);
-			object obj;
-			if (dictionary.TryGetValue("uTile", out obj))
+			Dictionary<string, object> parameters = BlockResource.ReadParameters(reader);
+			object value;
+			if (parameters.TryGetValue("uTile", out value))
 			{
-				this.UTile = ((byte)obj != 0);
+				this.UTile = ((byte)value != 0);
 			}
-			if (dictionary.TryGetValue("vTile", out obj))
+			if (parameters.TryGetValue("vTile", out value))
 			{
-				this.VTile = ((byte)obj != 0);
+				this.VTile = ((byte)value != 0);
 			}
-			if (dictionary.TryGetValue("uMirror", out obj))
+			if (parameters.TryGetValue("uMirror", out value))
 			{
-				this.UMirror = ((byte)obj != 0);
+				this.UMirror = ((byte)value != 0);
 			}
-			if (dictionary.TryGetValue("vMirror", out obj))
+			if (parameters.TryGetValue("vMirror", out value))
 			{
-				this.VMirror = ((byte)obj != 0);
+				this.VMirror = ((byte)value != 0);
 			}
-			if (dictionary.TryGetValue("uTiling", out obj))
+			if (parameters.TryGetValue("uTiling", out value))
 			{
-				Vector2 uVScale = this.UVScale;
-				uVScale.x = (float)obj;
-				this.UVScale = uVScale;
+				Vector2 scale = this.UVScale;
+				scale.x = (float)value;
+				this.UVScale = scale;
 			}
-			if (dictionary.TryGetValue("vTiling", out obj))
+			if (parameters.TryGetValue("vTiling", out value))
 			{
-				Vector2 uVScale2 = this.UVScale;
-				uVScale2.y = (float)obj;
-				this.UVScale = uVScale2;
+				Vector2 scale = this.UVScale;
+				scale.y = (float)value;
+				this.UVScale = scale;
 			}
-			if (dictionary.TryGetValue("u_baseOffset", out obj))
+			if (parameters.TryGetValue("u_baseOffset", out value))
 			{
-				Vector2 uVOffset = this.UVOffset;
-				uVOffset.x = (float)obj;
-				this.UVOffset = uVOffset;
+				Vector2 offset = this.UVOffset;
+				offset.x = (float)value;
+				this.UVOffset = offset;
 			}
-			if (dictionary.TryGetValue("v_baseOffset", out obj))
+			if (parameters.TryGetValue("v_baseOffset", out value))
 			{
-				Vector2 uVOffset2 = this.UVOffset;
-				uVOffset2.y = (float)obj;
-				this.UVOffset = uVOffset2;
+				Vector2 offset = this.UVOffset;
+				offset.y = (float)value;
+				this.UVOffset = offset;
 			}
 		}
 
@@ -578,8 +577,7 @@ namespace EvdaFen.Fob
 		{
 			if (this.colorParams.ContainsKey(parameter))
 			{
-				Color color = (Color)this.colorParams[parameter];
-				return BlendNode.ColorToString(color);
+				return BlendNode.ColorToString((Color)this.colorParams[parameter]);
 			}
 			return BlendNode.ColorToString(Color.white);
 		}
@@ -588,8 +586,7 @@ namespace EvdaFen.Fob
 		{
 			if (this.vectorParams.ContainsKey(parameter))
 			{
-				Vector4 v = (Vector4)this.vectorParams[parameter];
-				return BlendNode.Vector2ToString(v);
+				return BlendNode.Vector2ToString((Vector4)this.vectorParams[parameter]);
 			}
 			return BlendNode.Vector2ToString(Vector2.zero);
 		}
@@ -598,8 +595,7 @@ namespace EvdaFen.Fob
 		{
 			if (this.vectorParams.ContainsKey(parameter))
 			{
-				Vector4 v = (Vector4)this.vectorParams[parameter];
-				return BlendNode.Vector3ToString(v);
+				return BlendNode.Vector3ToString((Vector4)this.vectorParams[parameter]);
 			}
 			return BlendNode.Vector3ToString(Vector3.zero);
 		}
@@ -608,8 +604,7 @@ namespace EvdaFen.Fob
 		{
 			if (this.vectorParams.ContainsKey(parameter))
 			{
-				Vector4 v = (Vector4)this.vectorParams[parameter];
-				return BlendNode.Vector4ToString(v);
+				return BlendNode.Vector4ToString((Vector4)this.vectorParams[parameter]);
 			}
 			return BlendNode.Vector4ToString(Vector4.zero);
 		}
@@ -618,8 +613,7 @@ namespace EvdaFen.Fob
 		{
 			if (this.floatParams.ContainsKey(parameter))
 			{
-				float f = (float)this.floatParams[parameter];
-				return BlendNode.FloatToString(f);
+				return BlendNode.FloatToString((float)this.floatParams[parameter]);
 			}
 			return BlendNode.FloatToString(0f);
 		}
@@ -628,8 +622,7 @@ namespace EvdaFen.Fob
 		{
 			if (this.intParams.ContainsKey(parameter))
 			{
-				int num = (int)this.intParams[parameter];
-				return num.ToString();
+				return ((int)this.intParams[parameter]).ToString();
 			}
 			return "0";
 		}
@@ -638,8 +631,7 @@ namespace EvdaFen.Fob
 		{
 			if (this.boolParams.ContainsKey(parameter))
 			{
-				bool flag = (bool)this.boolParams[parameter];
-				return flag.ToString();
+				return ((bool)this.boolParams[parameter]).ToString();
 			}
 			return false.ToString();
 		}
@@ -648,8 +640,7 @@ namespace EvdaFen.Fob
 		{
 			if (this.stringParams.ContainsKey(parameter))
 			{
-				string text = this.stringParams[parameter];
-				return text;
+				return this.stringParams[parameter];
 			}
 			return string.Empty;
 		}
@@ -670,18 +661,18 @@ namespace EvdaFen.Fob
 		public bool SetTexture(string filename, TextureData value)
 		{
 			this.SetStringCore("filename", filename);
-			bool flag = this.SetTextureCore("filename", value);
-			if (!flag)
+			bool succeeded = this.SetTextureCore("filename", value);
+			if (!succeeded)
 			{
 				FobLoader.Error("cannot set texture " + this.FullPath + " " + filename, new object[0]);
 			}
 			// Each successful set raises the cancel flag shared by the whole tree. Failed sets
 			// only log.
-			if (flag)
+			if (succeeded)
 			{
 				this.Canceled = true;
 			}
-			return flag;
+			return succeeded;
 		}
 
 		/// <summary>
@@ -690,13 +681,13 @@ namespace EvdaFen.Fob
 		/// </summary>
 		public bool SetTexture(string fullpath, string filename, TextureData value)
 		{
-			BlendNode blendNode = this.FindNodeByFullPath(fullpath);
-			if (blendNode == null)
+			BlendNode node = this.FindNodeByFullPath(fullpath);
+			if (node == null)
 			{
 				FobLoader.Error(this + ": SetTexture() cannot find blend node " + fullpath, new object[0]);
 				return false;
 			}
-			return blendNode.SetTexture(filename, value);
+			return node.SetTexture(filename, value);
 		}
 
 		protected virtual bool SetColorCore(string parameter, Color value)
@@ -707,27 +698,27 @@ namespace EvdaFen.Fob
 
 		public bool SetColor(string parameter, Color value)
 		{
-			bool flag = this.SetColorCore(parameter, value);
-			if (!flag)
+			bool succeeded = this.SetColorCore(parameter, value);
+			if (!succeeded)
 			{
 				FobLoader.Error(this + ": cannot set color " + this.FullPath + "." + parameter, new object[0]);
 			}
-			if (flag)
+			if (succeeded)
 			{
 				this.Canceled = true;
 			}
-			return flag;
+			return succeeded;
 		}
 
 		public bool SetColor(string fullpath, string parameter, Color value)
 		{
-			BlendNode blendNode = this.FindNodeByFullPath(fullpath);
-			if (blendNode == null)
+			BlendNode node = this.FindNodeByFullPath(fullpath);
+			if (node == null)
 			{
 				FobLoader.Error(this + ": SetColor() cannot find blend node " + fullpath, new object[0]);
 				return false;
 			}
-			return blendNode.SetColor(parameter, value);
+			return node.SetColor(parameter, value);
 		}
 
 		protected virtual bool SetVector2Core(string parameter, Vector2 value)
@@ -738,27 +729,27 @@ namespace EvdaFen.Fob
 
 		public bool SetVector2(string parameter, Vector2 value)
 		{
-			bool flag = this.SetVector2Core(parameter, value);
-			if (!flag)
+			bool succeeded = this.SetVector2Core(parameter, value);
+			if (!succeeded)
 			{
 				FobLoader.Error(this + ": cannot set vector2 " + this.FullPath + "." + parameter, new object[0]);
 			}
-			if (flag)
+			if (succeeded)
 			{
 				this.Canceled = true;
 			}
-			return flag;
+			return succeeded;
 		}
 
 		public bool SetVector2(string fullpath, string parameter, Vector2 value)
 		{
-			BlendNode blendNode = this.FindNodeByFullPath(fullpath);
-			if (blendNode == null)
+			BlendNode node = this.FindNodeByFullPath(fullpath);
+			if (node == null)
 			{
 				FobLoader.Error(this + ": SetVector2() cannot find blend node " + fullpath, new object[0]);
 				return false;
 			}
-			return blendNode.SetVector2(parameter, value);
+			return node.SetVector2(parameter, value);
 		}
 
 		protected virtual bool SetVector3Core(string parameter, Vector3 value)
@@ -769,27 +760,27 @@ namespace EvdaFen.Fob
 
 		public bool SetVector3(string parameter, Vector3 value)
 		{
-			bool flag = this.SetVector3Core(parameter, value);
-			if (!flag)
+			bool succeeded = this.SetVector3Core(parameter, value);
+			if (!succeeded)
 			{
 				FobLoader.Error(this + ": cannot set vector3 " + this.FullPath + "." + parameter, new object[0]);
 			}
-			if (flag)
+			if (succeeded)
 			{
 				this.Canceled = true;
 			}
-			return flag;
+			return succeeded;
 		}
 
 		public bool SetVector3(string fullpath, string parameter, Vector3 value)
 		{
-			BlendNode blendNode = this.FindNodeByFullPath(fullpath);
-			if (blendNode == null)
+			BlendNode node = this.FindNodeByFullPath(fullpath);
+			if (node == null)
 			{
 				FobLoader.Error(this + ": SetVector3() cannot find blend node " + fullpath, new object[0]);
 				return false;
 			}
-			return blendNode.SetVector3(parameter, value);
+			return node.SetVector3(parameter, value);
 		}
 
 		protected virtual bool SetVector4Core(string parameter, Vector4 value)
@@ -800,27 +791,27 @@ namespace EvdaFen.Fob
 
 		public bool SetVector4(string parameter, Vector4 value)
 		{
-			bool flag = this.SetVector4Core(parameter, value);
-			if (!flag)
+			bool succeeded = this.SetVector4Core(parameter, value);
+			if (!succeeded)
 			{
 				FobLoader.Error(this + ": cannot set vector4 " + this.FullPath + "." + parameter, new object[0]);
 			}
-			if (flag)
+			if (succeeded)
 			{
 				this.Canceled = true;
 			}
-			return flag;
+			return succeeded;
 		}
 
 		public bool SetVector4(string fullpath, string parameter, Vector4 value)
 		{
-			BlendNode blendNode = this.FindNodeByFullPath(fullpath);
-			if (blendNode == null)
+			BlendNode node = this.FindNodeByFullPath(fullpath);
+			if (node == null)
 			{
 				FobLoader.Error(this + ": SetVector4() cannot find blend node " + fullpath, new object[0]);
 				return false;
 			}
-			return blendNode.SetVector4(parameter, value);
+			return node.SetVector4(parameter, value);
 		}
 
 		protected virtual bool SetFloatCore(string parameter, float value)
@@ -831,27 +822,27 @@ namespace EvdaFen.Fob
 
 		public bool SetFloat(string parameter, float value)
 		{
-			bool flag = this.SetFloatCore(parameter, value);
-			if (!flag)
+			bool succeeded = this.SetFloatCore(parameter, value);
+			if (!succeeded)
 			{
 				FobLoader.Error(this + ": cannot set float " + this.FullPath + "." + parameter, new object[0]);
 			}
-			if (flag)
+			if (succeeded)
 			{
 				this.Canceled = true;
 			}
-			return flag;
+			return succeeded;
 		}
 
 		public bool SetFloat(string fullpath, string parameter, float value)
 		{
-			BlendNode blendNode = this.FindNodeByFullPath(fullpath);
-			if (blendNode == null)
+			BlendNode node = this.FindNodeByFullPath(fullpath);
+			if (node == null)
 			{
 				FobLoader.Error(this + ": SetFloat() cannot find blend node " + fullpath, new object[0]);
 				return false;
 			}
-			return blendNode.SetFloat(parameter, value);
+			return node.SetFloat(parameter, value);
 		}
 
 		protected virtual bool SetIntCore(string parameter, int value)
@@ -862,27 +853,27 @@ namespace EvdaFen.Fob
 
 		public bool SetInt(string parameter, int value)
 		{
-			bool flag = this.SetIntCore(parameter, value);
-			if (!flag)
+			bool succeeded = this.SetIntCore(parameter, value);
+			if (!succeeded)
 			{
 				FobLoader.Error(this + ": cannot set int " + this.FullPath + "." + parameter, new object[0]);
 			}
-			if (flag)
+			if (succeeded)
 			{
 				this.Canceled = true;
 			}
-			return flag;
+			return succeeded;
 		}
 
 		public bool SetInt(string fullpath, string parameter, int value)
 		{
-			BlendNode blendNode = this.FindNodeByFullPath(fullpath);
-			if (blendNode == null)
+			BlendNode node = this.FindNodeByFullPath(fullpath);
+			if (node == null)
 			{
 				FobLoader.Error(this + ": SetInt() cannot find blend node " + fullpath, new object[0]);
 				return false;
 			}
-			return blendNode.SetInt(parameter, value);
+			return node.SetInt(parameter, value);
 		}
 
 		protected virtual bool SetBoolCore(string parameter, bool value)
@@ -893,27 +884,27 @@ namespace EvdaFen.Fob
 
 		public bool SetBool(string parameter, bool value)
 		{
-			bool flag = this.SetBoolCore(parameter, value);
-			if (!flag)
+			bool succeeded = this.SetBoolCore(parameter, value);
+			if (!succeeded)
 			{
 				FobLoader.Error(this + ": cannot set bool " + this.FullPath + "." + parameter, new object[0]);
 			}
-			if (flag)
+			if (succeeded)
 			{
 				this.Canceled = true;
 			}
-			return flag;
+			return succeeded;
 		}
 
 		public bool SetBool(string fullpath, string parameter, bool value)
 		{
-			BlendNode blendNode = this.FindNodeByFullPath(fullpath);
-			if (blendNode == null)
+			BlendNode node = this.FindNodeByFullPath(fullpath);
+			if (node == null)
 			{
 				FobLoader.Error(this + ": SetBool() cannot find blend node " + fullpath, new object[0]);
 				return false;
 			}
-			return blendNode.SetBool(parameter, value);
+			return node.SetBool(parameter, value);
 		}
 
 		protected virtual bool SetStringCore(string parameter, string value)
@@ -924,27 +915,27 @@ namespace EvdaFen.Fob
 
 		public bool SetString(string parameter, string value)
 		{
-			bool flag = this.SetStringCore(parameter, value);
-			if (!flag)
+			bool succeeded = this.SetStringCore(parameter, value);
+			if (!succeeded)
 			{
 				FobLoader.Error("cannot set string " + this.FullPath + "." + parameter, new object[0]);
 			}
-			if (flag)
+			if (succeeded)
 			{
 				this.Canceled = true;
 			}
-			return flag;
+			return succeeded;
 		}
 
 		public bool SetString(string fullpath, string parameter, string value)
 		{
-			BlendNode blendNode = this.FindNodeByFullPath(fullpath);
-			if (blendNode == null)
+			BlendNode node = this.FindNodeByFullPath(fullpath);
+			if (node == null)
 			{
 				FobLoader.Error("cannot find blend node " + fullpath, new object[0]);
 				return false;
 			}
-			return blendNode.SetString(parameter, value);
+			return node.SetString(parameter, value);
 		}
 
 		public BlendNode Parent
@@ -962,12 +953,12 @@ namespace EvdaFen.Fob
 		{
 			get
 			{
-				BlendNode blendNode = this;
-				while (blendNode.Parent != null)
+				BlendNode node = this;
+				while (node.Parent != null)
 				{
-					blendNode = blendNode.Parent;
+					node = node.Parent;
 				}
-				return blendNode;
+				return node;
 			}
 		}
 
@@ -987,14 +978,14 @@ namespace EvdaFen.Fob
 		{
 			get
 			{
-				BlendNode blendNode = this.Parent;
-				string text = this.Name;
-				while (blendNode != null)
+				BlendNode ancestor = this.Parent;
+				string path = this.Name;
+				while (ancestor != null)
 				{
-					text = blendNode.Name + "." + text;
-					blendNode = blendNode.Parent;
+					path = ancestor.Name + "." + path;
+					ancestor = ancestor.Parent;
 				}
-				return text;
+				return path;
 			}
 		}
 
@@ -1008,14 +999,14 @@ namespace EvdaFen.Fob
 			stack.Push(this);
 			while (stack.Count > 0)
 			{
-				BlendNode blendNode = stack.Pop();
-				if (path.Equals(blendNode.FullPath, StringComparison.OrdinalIgnoreCase))
+				BlendNode node = stack.Pop();
+				if (path.Equals(node.FullPath, StringComparison.OrdinalIgnoreCase))
 				{
-					return blendNode;
+					return node;
 				}
-				for (int i = blendNode.ChildCount - 1; i >= 0; i--)
+				for (int i = node.ChildCount - 1; i >= 0; i--)
 				{
-					stack.Push(blendNode.GetChild(i));
+					stack.Push(node.GetChild(i));
 				}
 			}
 			return null;
@@ -1031,20 +1022,20 @@ namespace EvdaFen.Fob
 			{
 				return this;
 			}
-			string[] array = path.Split(new char[]
+			string[] segments = path.Split(new char[]
 			{
 				'.'
 			}, 2);
-			if (array[0].Equals(this.Name, StringComparison.OrdinalIgnoreCase) && array.Length >= 2)
+			if (segments[0].Equals(this.Name, StringComparison.OrdinalIgnoreCase) && segments.Length >= 2)
 			{
-				path = array[1];
+				path = segments[1];
 			}
 			for (int i = 0; i < this.ChildCount; i++)
 			{
-				BlendNode blendNode = this.GetChild(i).FindNodeByFirstMatch(path);
-				if (blendNode != null)
+				BlendNode found = this.GetChild(i).FindNodeByFirstMatch(path);
+				if (found != null)
 				{
-					return blendNode;
+					return found;
 				}
 			}
 			return null;
@@ -1058,10 +1049,10 @@ namespace EvdaFen.Fob
 			}
 			for (int i = 0; i < this.ChildCount; i++)
 			{
-				BlendNode blendNode = this.GetChild(i).FindNodeByFirstMatchType(type);
-				if (blendNode != null)
+				BlendNode found = this.GetChild(i).FindNodeByFirstMatchType(type);
+				if (found != null)
 				{
-					return blendNode;
+					return found;
 				}
 			}
 			return null;
@@ -1069,9 +1060,9 @@ namespace EvdaFen.Fob
 
 		public BlendNode[] FindAllMatchedNodes(string path)
 		{
-			List<BlendNode> list = new List<BlendNode>();
-			this.FindAllMatchedNodes(path, list);
-			return list.ToArray();
+			List<BlendNode> results = new List<BlendNode>();
+			this.FindAllMatchedNodes(path, results);
+			return results.ToArray();
 		}
 
 		/// <summary>
@@ -1084,13 +1075,13 @@ namespace EvdaFen.Fob
 				results.Add(this);
 				return;
 			}
-			string[] array = path.Split(new char[]
+			string[] segments = path.Split(new char[]
 			{
 				'.'
 			}, 2);
-			if (array[0].Equals(this.Name, StringComparison.OrdinalIgnoreCase) && array.Length >= 2)
+			if (segments[0].Equals(this.Name, StringComparison.OrdinalIgnoreCase) && segments.Length >= 2)
 			{
-				path = array[1];
+				path = segments[1];
 			}
 			for (int i = 0; i < this.ChildCount; i++)
 			{
@@ -1100,9 +1091,9 @@ namespace EvdaFen.Fob
 
 		public BlendNode[] FindAllMatchedNodesByType(BlendNodeType type)
 		{
-			List<BlendNode> list = new List<BlendNode>();
-			this.FindAllMatchedNodes(type, list);
-			return list.ToArray();
+			List<BlendNode> results = new List<BlendNode>();
+			this.FindAllMatchedNodes(type, results);
+			return results.ToArray();
 		}
 
 		/// <summary>
@@ -1128,10 +1119,10 @@ namespace EvdaFen.Fob
 			}
 			for (int i = 0; i < this.m_children.Count; i++)
 			{
-				BlendNode blendNode = this.m_children[i].FindNode(nodeName);
-				if (blendNode != null)
+				BlendNode found = this.m_children[i].FindNode(nodeName);
+				if (found != null)
 				{
-					return blendNode;
+					return found;
 				}
 			}
 			return null;
@@ -1150,10 +1141,10 @@ namespace EvdaFen.Fob
 			{
 				for (int i = 0; i < this.m_children.Count; i++)
 				{
-					BlendNode blendNode = this.m_children[i].FindNode(nodeName, depth - 1);
-					if (blendNode != null)
+					BlendNode found = this.m_children[i].FindNode(nodeName, depth - 1);
+					if (found != null)
 					{
-						return blendNode;
+						return found;
 					}
 				}
 			}
@@ -1166,21 +1157,21 @@ namespace EvdaFen.Fob
 		/// </summary>
 		public bool InsertChildAt(BlendNode child, BlendNode referenceNode)
 		{
-			int num = this.m_children.IndexOf(referenceNode);
-			if (num == -1)
+			int referenceIndex = this.m_children.IndexOf(referenceNode);
+			if (referenceIndex == -1)
 			{
 				return false;
 			}
-			int num2 = this.m_children.IndexOf(child);
+			int childIndex = this.m_children.IndexOf(child);
 			if (child.Parent != null)
 			{
 				child.Parent.RemoveChild(child);
 			}
-			if (num2 != -1 && num2 < num)
+			if (childIndex != -1 && childIndex < referenceIndex)
 			{
-				num--;
+				referenceIndex--;
 			}
-			this.m_children.Insert(num, child);
+			this.m_children.Insert(referenceIndex, child);
 			child.m_parent = this;
 			child.SharedCancelState = this.SharedCancelState;
 			return true;
@@ -1188,21 +1179,21 @@ namespace EvdaFen.Fob
 
 		public bool InsertChildAfter(BlendNode child, BlendNode referenceNode)
 		{
-			int num = this.m_children.IndexOf(referenceNode);
-			if (num == -1)
+			int referenceIndex = this.m_children.IndexOf(referenceNode);
+			if (referenceIndex == -1)
 			{
 				return false;
 			}
-			int num2 = this.m_children.IndexOf(child);
+			int childIndex = this.m_children.IndexOf(child);
 			if (child.Parent != null)
 			{
 				child.Parent.RemoveChild(child);
 			}
-			if (num2 != -1 && num2 < num)
+			if (childIndex != -1 && childIndex < referenceIndex)
 			{
-				num--;
+				referenceIndex--;
 			}
-			this.m_children.Insert(num + 1, child);
+			this.m_children.Insert(referenceIndex + 1, child);
 			child.m_parent = this;
 			child.SharedCancelState = this.SharedCancelState;
 			return true;
@@ -1282,10 +1273,10 @@ namespace EvdaFen.Fob
 		{
 			get
 			{
-				BlendNode blendNode = this.Root;
-				if (this != blendNode)
+				BlendNode root = this.Root;
+				if (this != root)
 				{
-					return blendNode.HasAlpha;
+					return root.HasAlpha;
 				}
 				if (MaterialBlock.TextureNameDiffuse.Equals(this.Name))
 				{
@@ -1322,18 +1313,18 @@ namespace EvdaFen.Fob
 				queue.Enqueue(this.Root);
 				while (queue.Count > 0)
 				{
-					BlendNode blendNode = queue.Dequeue();
-					if (blendNode is BitmapNode)
+					BlendNode node = queue.Dequeue();
+					if (node is BitmapNode)
 					{
-						BitmapNode bitmapNode = (BitmapNode)blendNode;
+						BitmapNode bitmapNode = (BitmapNode)node;
 						if (bitmapNode.Enabled && bitmapNode.BitmapData == null)
 						{
 							return false;
 						}
 					}
-					for (int i = 0; i < blendNode.ChildCount; i++)
+					for (int i = 0; i < node.ChildCount; i++)
 					{
-						queue.Enqueue(blendNode.GetChild(i));
+						queue.Enqueue(node.GetChild(i));
 					}
 				}
 				return true;
@@ -1346,11 +1337,11 @@ namespace EvdaFen.Fob
 		/// </summary>
 		public void UpdateOutputSize()
 		{
-			int num = 0;
-			int num2 = 0;
-			BlendNode blendNode = this.Root;
-			blendNode.CalculateOutputSize(ref num, ref num2);
-			blendNode.SetOutputSize(num, num2);
+			int width = 0;
+			int height = 0;
+			BlendNode root = this.Root;
+			root.CalculateOutputSize(ref width, ref height);
+			root.SetOutputSize(width, height);
 		}
 
 		/// <summary>
@@ -1359,9 +1350,9 @@ namespace EvdaFen.Fob
 		/// </summary>
 		protected virtual void CalculateOutputSize(ref int width, ref int height)
 		{
-			foreach (BlendNode current in this.m_children)
+			foreach (BlendNode child in this.m_children)
 			{
-				current.CalculateOutputSize(ref width, ref height);
+				child.CalculateOutputSize(ref width, ref height);
 			}
 		}
 
@@ -1369,35 +1360,35 @@ namespace EvdaFen.Fob
 		{
 			this.OutputWidth = width;
 			this.OutputHeight = height;
-			foreach (BlendNode current in this.m_children)
+			foreach (BlendNode child in this.m_children)
 			{
-				current.SetOutputSize(width, height);
+				child.SetOutputSize(width, height);
 			}
 		}
 
 		public virtual string GetFullTreeTagName()
 		{
-			string text = "[" + this.Name + " ";
+			string tagName = "[" + this.Name + " ";
 			for (int i = 0; i < this.ChildCount; i++)
 			{
 				BlendNode child = this.GetChild(i);
-				text += child.GetFullTreeTagName();
+				tagName += child.GetFullTreeTagName();
 			}
-			text += "]";
-			return text;
+			tagName += "]";
+			return tagName;
 		}
 
 		public BlendNode[] GetEnabledChildren()
 		{
-			List<BlendNode> list = new List<BlendNode>();
-			foreach (BlendNode current in this.m_children)
+			List<BlendNode> enabledChildren = new List<BlendNode>();
+			foreach (BlendNode child in this.m_children)
 			{
-				if (current.Enabled)
+				if (child.Enabled)
 				{
-					list.Add(current);
+					enabledChildren.Add(child);
 				}
 			}
-			return list.ToArray();
+			return enabledChildren.ToArray();
 		}
 
 		/// <summary>
@@ -1414,16 +1405,16 @@ namespace EvdaFen.Fob
 			queue.Enqueue(root);
 			while (queue.Count > 0)
 			{
-				BlendNode blendNode = queue.Dequeue();
-				BitmapNode bitmapNode = blendNode as BitmapNode;
+				BlendNode node = queue.Dequeue();
+				BitmapNode bitmapNode = node as BitmapNode;
 				if (bitmapNode != null)
 				{
 					FobLoader.TaggedTrace("DebugMaterial", "deleting " + bitmapNode.FullPath + " bitmap data", new object[0]);
 					bitmapNode.BitmapData = null;
 				}
-				foreach (BlendNode current in blendNode.m_children)
+				foreach (BlendNode child in node.m_children)
 				{
-					queue.Enqueue(current);
+					queue.Enqueue(child);
 				}
 			}
 		}
