@@ -412,22 +412,22 @@ public class PageContainer : MonoBehaviour
 
 	public IList GetPageList(int page)
 	{
-		List<object> list = new List<object>();
+		List<object> pageItems = new List<object>();
 		// The slice is [page*per, page*per+per) clamped to Count. For example, page 2 at 6 per
 		// page with 13 items returns only index 12.
-		int num = page * this.ElementPerPage;
-		int num2 = num + this.ElementPerPage;
+		int start = page * this.ElementPerPage;
+		int end = start + this.ElementPerPage;
 		int count = this._List.Count;
-		int num3 = count;
-		if (count > num2)
+		int stop = count;
+		if (count > end)
 		{
-			num3 = num2;
+			stop = end;
 		}
-		for (int i = num; i < num3; i++)
+		for (int i = start; i < stop; i++)
 		{
-			list.Add(this._List[i]);
+			pageItems.Add(this._List[i]);
 		}
-		return list;
+		return pageItems;
 	}
 
 	public int MaxPage
@@ -436,13 +436,13 @@ public class PageContainer : MonoBehaviour
 		{
 			// Ceiling division. For example, 13 items at 6 per page gives 2 full pages plus 1
 			// remainder, so 3 pages. This getter also writes Max as a side effect.
-			int num = this._List.Count / this.ElementPerPage;
+			int pageCount = this._List.Count / this.ElementPerPage;
 			if ((float)this._List.Count % (float)this.ElementPerPage > 0f)
 			{
-				num++;
+				pageCount++;
 			}
-			this.Max = num;
-			return num;
+			this.Max = pageCount;
+			return pageCount;
 		}
 	}
 
@@ -531,7 +531,7 @@ public class ProducerConsumerTester : MonoBehaviour
 	{
 		while (!this.Exit)
 		{
-			bool flag = false;
+			bool stopRequested = false;
 			Debug.Log("Acquiring the lock");
 			int count = 0;
 			Action action;
@@ -549,12 +549,12 @@ public class ProducerConsumerTester : MonoBehaviour
 					action = this._actions.Dequeue();
 					if (action == null)
 					{
-						flag = true;
+						stopRequested = true;
 						break;
 					}
 				}
 			}
-			if (flag)
+			if (stopRequested)
 			{
 				break;
 			}
@@ -645,7 +645,7 @@ public class RenderTextureReader : MonoBehaviour
 		if (this.TheTexture != null)
 		{
 			RenderTexture.active = (RenderTexture)this.RTTexture;
-			this.TheTexture.ReadPixels(new Rect(0f, 0f, (float)this.RTTexture.width, (float)this.RTTexture.height), 0, 0);
+			this.TheTexture.ReadPixels(new Rect(0f, 0f, this.RTTexture.width, this.RTTexture.height), 0, 0);
 			this.TheTexture.Apply();
 		}
 	}
@@ -676,14 +676,14 @@ public class RestartScene : MonoBehaviour
 
 	private void Update()
 	{
-		int num = 0;
+		int objectCount = 0;
 		foreach (UnityEngine.Object obj in UnityEngine.Object.FindObjectsOfType(typeof(GameObject)))
 		{
-			num++;
+			objectCount++;
 		}
 		// Start destroys every other GameObject. Once only this one is left, the active scene
 		// reloads once, guarded by IsLoadingScene.
-		if (num == 1 && !this.IsLoadingScene)
+		if (objectCount == 1 && !this.IsLoadingScene)
 		{
 			this.IsLoadingScene = true;
 			Debug.Log("RestartScene NOW!");
@@ -707,17 +707,17 @@ public class SalesGraph : MonoBehaviour
 		{
 			return;
 		}
-		float num = (float)Mathf.Max(values);
-		float num2 = (float)(this.ImageVertialLine.width - this.ReservedSpaceForCrown);
-		int num3 = 0;
-		bool flag = false;
+		float maxValue = Mathf.Max(values);
+		float maxBarHeight = this.ImageVertialLine.width - this.ReservedSpaceForCrown;
+		int crownIndex = 0;
+		bool showCrown = false;
 		for (int i = this.SalesGraphBars.Length - 1; i >= 0; i--)
 		{
 			this.SalesGraphBars[i].ImageGrown.gameObject.SetActive(false);
 			// Bars are scaled against the largest value. When every value is zero or below, all
 			// heights are zero. The crown space is kept free above the tallest bar.
-			float num4 = (num > 0f) ? ((float)values[i] / num) : 0f;
-			this.SalesGraphBars[i].ImageBar.height = (int)(num2 * num4);
+			float heightRatio = (maxValue > 0f) ? ((float)values[i] / maxValue) : 0f;
+			this.SalesGraphBars[i].ImageBar.height = (int)(maxBarHeight * heightRatio);
 			this.SalesGraphBars[i].LabelTag.text = tags[i];
 			// With highlighting on, every bar whose tag lacks "today" (case-insensitive) is greyed
 			// out.
@@ -727,20 +727,20 @@ public class SalesGraph : MonoBehaviour
 			}
 			if (i == goldCrownIndex)
 			{
-				flag = true;
+				showCrown = true;
 			}
 			// The last index scanned with the maximum value gets the crown. Because the loop runs
 			// backwards, this is the lowest such index. The crown shows only when goldCrownIndex
 			// is within range, and it is not placed on that index itself.
-			if (num4 == 1f)
+			if (heightRatio == 1f)
 			{
-				num3 = i;
+				crownIndex = i;
 			}
 		}
-		if (flag)
+		if (showCrown)
 		{
-			this.SalesGraphBars[num3].ImageGrown.gameObject.SetActive(true);
-			this.SalesGraphBars[num3].ImageGrown.spriteName = "crown_gold";
+			this.SalesGraphBars[crownIndex].ImageGrown.gameObject.SetActive(true);
+			this.SalesGraphBars[crownIndex].ImageGrown.spriteName = "crown_gold";
 		}
 	}
 
@@ -775,13 +775,13 @@ public class SceneUtils : MonoBehaviour
 	[ContextMenu("Check")]
 	private void Check()
 	{
-		BaseGridController[] array = UnityEngine.Object.FindObjectsOfType<BaseGridController>();
-		if (array != null)
+		BaseGridController[] controllers = UnityEngine.Object.FindObjectsOfType<BaseGridController>();
+		if (controllers != null)
 		{
-			Debug.Log("Object count:" + array.Length);
-			for (int i = 0; i < array.Length; i++)
+			Debug.Log("Object count:" + controllers.Length);
+			for (int i = 0; i < controllers.Length; i++)
 			{
-				Debug.Log("Game Object:" + array[i].gameObject.name, array[i].gameObject);
+				Debug.Log("Game Object:" + controllers[i].gameObject.name, controllers[i].gameObject);
 			}
 		}
 		else
