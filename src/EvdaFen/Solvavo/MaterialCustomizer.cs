@@ -138,20 +138,20 @@ namespace EvdaFen.Solvavo
 		/// </summary>
 		static public int HashString(string str)
 		{
-			int len	= str.Length;
-			char[] chArray	= str.ToCharArray();
-			int num;
-			int num1 = num	= 0;
-			while (num1 < len)
+			int length	= str.Length;
+			char[] chars	= str.ToCharArray();
+			int hash;
+			int index = hash	= 0;
+			while (index < length)
 			{
-				num	+= chArray[num1];
-				num	+= num << 10;
-				num	^= num >> 6;
-				num1++;
+				hash	+= chars[index];
+				hash	+= hash << 10;
+				hash	^= hash >> 6;
+				index++;
 			}
-			int num3	= num + (num << 3);
-			int num4	= num3 ^ num3 >> 11;
-			return num4 + (num4 << 15);
+			int mixed	= hash + (hash << 3);
+			int folded	= mixed ^ mixed >> 11;
+			return folded + (folded << 15);
 		}	
 
 		/// <summary>
@@ -345,8 +345,8 @@ namespace EvdaFen.Solvavo
 			if ("Float".Equals(item.type) && "opacity_percent".Equals(item.parameter)) {
 				item.type = "Int";
 				item.parameter = "opacity";
-				var val = Mathf.Clamp((int)(MaterialCustomizer.StringToFloat(item.value) * 255f / 100f),0,255);
-				item.value = val.ToString();
+				var opacity = Mathf.Clamp((int)(MaterialCustomizer.StringToFloat(item.value) * 255f / 100f),0,255);
+				item.value = opacity.ToString();
 			}
 			
 			items.Add(item);
