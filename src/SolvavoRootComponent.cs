@@ -192,7 +192,7 @@ public class SolvavoRootComponent : MonoBehaviour, ISerializationCallbackReceive
 	{
 		if (bone.IsChildOf(transform))
 		{
-			bool flag = false;
+			bool bonesAdded = false;
 			Transform[] transforms = bone.GetComponentsInChildren<Transform>();
 			foreach (Transform transform in transforms)
 			{
@@ -202,10 +202,10 @@ public class SolvavoRootComponent : MonoBehaviour, ISerializationCallbackReceive
 				
 				Bones.Add(transform.name, transform);
 				
-				flag = true;
+				bonesAdded = true;
 			}
 
-			if (flag) SaveBoneMapChanges();
+			if (bonesAdded) SaveBoneMapChanges();
 		}
 	}
 
@@ -230,7 +230,7 @@ public class SolvavoRootComponent : MonoBehaviour, ISerializationCallbackReceive
 
 	public void RemoveAllBones(Transform bone)
 	{
-		bool flag = false;
+		bool bonesRemoved = false;
 		// removeKey is not reset per transform, so a key found earlier stays set for later
 		// transforms; Remove of an absent key is harmless.
 		string removeKey = null;
@@ -251,11 +251,11 @@ public class SolvavoRootComponent : MonoBehaviour, ISerializationCallbackReceive
 			if (removeKey != null)
 			{
 				Bones.Remove(removeKey);
-				flag = true;
+				bonesRemoved = true;
 			}
 		}
 
-		if (flag) SaveBoneMapChanges();
+		if (bonesRemoved) SaveBoneMapChanges();
 	}
 
 	public void SetLayer(int layer)
