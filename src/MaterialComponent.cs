@@ -257,21 +257,21 @@ public class MaterialComponent : MonoBehaviour
                 Items.Add(item);
             }
         }
-        foreach (MaterialCustomItem item1 in Items)
+        foreach (MaterialCustomItem customItem in Items)
         {
             // This changes the item itself, not a copy, so the eyelash color is routed to the
             // eye_lash material from then on.
-            if (item1.matName == "head_Material" && item1.target == ".Eyelash_Color")
+            if (customItem.matName == "head_Material" && customItem.target == ".Eyelash_Color")
             {
-                item1.matName = "eye_lash";
+                customItem.matName = "eye_lash";
             }
 
-            if (item1.matName == MaterialName)
+            if (customItem.matName == MaterialName)
             {
                 CustomizerDelegate blendfunc;
-                if (CustomizerDelegates.TryGetValue(item1.parameter, out blendfunc))
+                if (CustomizerDelegates.TryGetValue(customItem.parameter, out blendfunc))
                 {
-                    string targ = item1.target;
+                    string targ = customItem.target;
                     string targetNode = string.Empty;
                     int idx = targ.LastIndexOf('.');
                     if (idx != -1)
@@ -288,16 +288,16 @@ public class MaterialComponent : MonoBehaviour
                     // The undo entry starts as a copy of the item. Handlers then overwrite fields
                     // with the previous material state, for example undo.value with the old color.
                     MaterialCustomItem undo = new MaterialCustomItem();
-                    undo.matName = item1.matName;
-                    undo.target = item1.target;
-                    undo.parameter = item1.parameter;
-                    undo.type = item1.type;
-                    undo.value = item1.value;
-                    undo.undo_tex = item1.undo_tex;
-                    undo.undo_tex2 = item1.undo_tex2;
+                    undo.matName = customItem.matName;
+                    undo.target = customItem.target;
+                    undo.parameter = customItem.parameter;
+                    undo.type = customItem.type;
+                    undo.value = customItem.value;
+                    undo.undo_tex = customItem.undo_tex;
+                    undo.undo_tex2 = customItem.undo_tex2;
                     blendfunc(
                         mc,
-                        item1,
+                        customItem,
                         ref undo,
                         Material,
                         targetNode,
@@ -309,14 +309,14 @@ public class MaterialComponent : MonoBehaviour
                 }
                 else
                 {
-                    Debug.Log("Unsupported function:" + item1.parameter);
+                    Debug.Log("Unsupported function:" + customItem.parameter);
                 }
             }
             else
             {
                 if (IsUndo)
                 {
-                    otherItems.Add(item1);
+                    otherItems.Add(customItem);
                 }
             }
 
@@ -745,7 +745,7 @@ public class MaterialComponent : MonoBehaviour
 
         string id = mc.AssetId + ":" + item.value;
 
-        int idx2 = 0;
+        int layerIndex = 0;
         bool found = false;
         if (Undo)
         {
@@ -762,7 +762,7 @@ public class MaterialComponent : MonoBehaviour
 
             for (int cnt = 0; cnt < Layers.Count; cnt++)
             {
-                idx2 = cnt;
+                layerIndex = cnt;
                 if (Layers[cnt].Id == id)
                 {
                     found = true;
@@ -771,7 +771,7 @@ public class MaterialComponent : MonoBehaviour
             }
             if (found)
             {
-                Layers.RemoveAt(idx2);
+                Layers.RemoveAt(layerIndex);
             }
         }
         else
