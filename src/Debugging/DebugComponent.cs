@@ -486,7 +486,7 @@ namespace Debugging
 
 			var bufferSize = 128*1024;
 			
-			int num = bunFiles.Length;
+			int remaining = bunFiles.Length;
 			try
 			{
 				for(int i=0;i<bunFiles.Length;++i)
@@ -515,8 +515,8 @@ namespace Debugging
 						
 					}
 					
-					num--;
-					Console.WriteLine("Remaining:" + num);
+					remaining--;
+					Console.WriteLine("Remaining:" + remaining);
 
 				}
 			}

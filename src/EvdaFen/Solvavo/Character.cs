@@ -1570,18 +1570,18 @@ namespace EvdaFen.Solvavo
             // Morph channels are reset first, so a face shape replaces the earlier one instead of
             // adding to it.
             this.Head.SolvavoComponent.ResetMorphChannelParameters();
-            Dictionary<string, float> dictionary = new Dictionary<string, float>();
+            Dictionary<string, float> morphWeights = new Dictionary<string, float>();
             if (properties != null)
             {
                 foreach (DictionaryEntry dictionaryEntry in properties)
                 {
                     // Each value is converted to float; a key that is not a string or a value that
                     // cannot be converted throws and leaves the channels reset.
-                    dictionary.Add((string)dictionaryEntry.Key, Convert.ToSingle(dictionaryEntry.Value));
+                    morphWeights.Add((string)dictionaryEntry.Key, Convert.ToSingle(dictionaryEntry.Value));
                 }
             }
 
-            this.Head.SolvavoComponent.ApplyMorph(dictionary);
+            this.Head.SolvavoComponent.ApplyMorph(morphWeights);
         }
 
         /// <summary>
