@@ -315,16 +315,16 @@ namespace EvdaFen.Net
 
 			private static byte Hex2Byte(byte[] b, int offset)
 			{
-				byte ret = (byte)0;
+				byte ret = 0;
 				for (int i = offset; i < offset + 2; i++)
 				{
-					ret *= (byte)16;
-					int b2 = (int)b[i];
-					if (b2 >= 0x30 && b2 <= 0x39) b2 -= 0x30;
-					else if (b2 >= 0x41 && b2 <= 0x4b) b2 -= 0x37;
-					else if (b2 >= 0x61 && b2 <= 0x66) b2 -= 0x57;
-					if (b2 > 0xf) return (byte)0x3f; // '?'
-					ret += (byte)b2;
+					ret *= 16;
+					int digit = b[i];
+					if (digit >= 0x30 && digit <= 0x39) digit -= 0x30;
+					else if (digit >= 0x41 && digit <= 0x4b) digit -= 0x37;
+					else if (digit >= 0x61 && digit <= 0x66) digit -= 0x57;
+					if (digit > 0xf) return (byte)0x3f; // '?'
+					ret += (byte)digit;
 				}
 				return ret;
 			}
