@@ -31,9 +31,9 @@ namespace EvdaFen.SelbeTia
 
             ITableQuery<PlayerStateRecord> psrList = db.Table<PlayerStateRecord>();
 
-            List<PlayerStateRecord> list = System.Linq.Enumerable.ToList<PlayerStateRecord>(psrList);
+            List<PlayerStateRecord> records = System.Linq.Enumerable.ToList<PlayerStateRecord>(psrList);
 
-            foreach (PlayerStateRecord psr in list)
+            foreach (PlayerStateRecord psr in records)
             {
                 if (!playerStateList.ContainsKey(psr.PsrId))
                 {
@@ -111,10 +111,10 @@ namespace EvdaFen.SelbeTia
             ArrayList dataList = data["data"] as ArrayList;
             ArrayList titleList = data["title"] as ArrayList;
             int total = 0;
-            foreach (ArrayList list in dataList)
+            foreach (ArrayList row in dataList)
             {
-                total = list.Count;
-                int psrId = int.Parse(list[0] as string);
+                total = row.Count;
+                int psrId = int.Parse(row[0] as string);
                 PlayerStateRecord psr = GetPlayerStateRecord(psrId);
                 bool isCreateMode = false;
                 if (psr == null)
@@ -125,7 +125,7 @@ namespace EvdaFen.SelbeTia
                 }
                 for (int i = 1; i < total; i++)
                 {
-                    string val = list[i] as string;
+                    string val = row[i] as string;
                     string tit = titleList[i] as string;
                     // Columns with unknown titles are skipped, so new server fields do not break
                     // the update.
