@@ -1242,13 +1242,13 @@ namespace EvdaFen.WebService
                     // An undecodable or non-array queue file yields an empty list rather than
                     // null, so the null check that follows always passes and a bad file simply
                     // restores nothing.
-                    var list = MiniJSON.jsonDecode(json) as ArrayList ?? new ArrayList();
-                    if (list != null)
+                    var savedNames = MiniJSON.jsonDecode(json) as ArrayList ?? new ArrayList();
+                    if (savedNames != null)
                     {
                         var bundleFiles = BundleUpdateInfo.GetOrCreate(this, DefaultTag);
                         bundleFileNameQueue = new List<string>();
 
-                        foreach (var fileName in list)
+                        foreach (var fileName in savedNames)
                         {
                             var tempfileName = fileName.ToString();
                             // A leading "*" marks a file that was saved while tagged outdated; the
