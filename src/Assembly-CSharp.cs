@@ -149,41 +149,37 @@ public class OrthographicCameraSetup : MonoBehaviour
 			this.Camera.clearFlags = CameraClearFlags.SolidColor;
 			try
 			{
-				RenderTexture temporary = RenderTexture.GetTemporary(width, height, 24, RenderTextureFormat.ARGB32);
+				RenderTexture captureTexture = RenderTexture.GetTemporary(width, height, 24, RenderTextureFormat.ARGB32);
 				// When GetTemporary returns null, neither callback fires and the clear flags stay
 				// SolidColor.
-				if (temporary != null)
+				if (captureTexture != null)
 				{
-					RenderTexture targetTexture = this.Camera.targetTexture;
+					RenderTexture previousTarget = this.Camera.targetTexture;
 					// The camera renders into the temporary texture, and RenderTexture.active is
 					// pointed at it so ReadPixels reads from it rather than from the screen.
-					this.Camera.targetTexture = temporary;
+					this.Camera.targetTexture = captureTexture;
 					this.Camera.targetTexture.antiAliasing = 8;
-					RenderTexture active = RenderTexture.active;
+					RenderTexture previousActive = RenderTexture.active;
 					RenderTexture.active = this.Camera.targetTexture;
 					// The same scene is rendered twice, once over black and once over white.
 					// Pixels that differ between the two shots show where the background shows
 					// through, which lets a caller recover transparency.
 					this.Camera.backgroundColor = Color.black;
 					this.Camera.Render();
-					Texture2D texture2D = null;
-					texture2D = new Texture2D(width, height, TextureFormat.ARGB32, false);
-					texture2D.ReadPixels(new Rect(0f, 0f, (float)texture2D.width, (float)texture2D.height), 0, 0);
-					texture2D.Apply();
-					Texture2D blackBG = texture2D;
+					Texture2D blackBG = new Texture2D(width, height, TextureFormat.ARGB32, false);
+					blackBG.ReadPixels(new Rect(0f, 0f, blackBG.width, blackBG.height), 0, 0);
+					blackBG.Apply();
 					this.Camera.backgroundColor = Color.white;
 					this.Camera.Render();
-					Texture2D texture2D2 = null;
-					texture2D2 = new Texture2D(width, height, TextureFormat.ARGB32, false);
-					texture2D2.ReadPixels(new Rect(0f, 0f, (float)texture2D2.width, (float)texture2D2.height), 0, 0);
-					texture2D2.Apply();
-					Texture2D whiteBG = texture2D2;
+					Texture2D whiteBG = new Texture2D(width, height, TextureFormat.ARGB32, false);
+					whiteBG.ReadPixels(new Rect(0f, 0f, whiteBG.width, whiteBG.height), 0, 0);
+					whiteBG.Apply();
 					// The target texture, the temporary buffer and the active render texture are
 					// released or restored before the callback runs, so the callback sees the
 					// camera in its normal state.
-					this.Camera.targetTexture = targetTexture;
-					RenderTexture.ReleaseTemporary(temporary);
-					RenderTexture.active = active;
+					this.Camera.targetTexture = previousTarget;
+					RenderTexture.ReleaseTemporary(captureTexture);
+					RenderTexture.active = previousActive;
 					this.Camera.clearFlags = oldClearFlag;
 					if (onCaptured != null)
 					{
@@ -202,9 +198,9 @@ public class OrthographicCameraSetup : MonoBehaviour
 				}
 			}
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			Debug.LogError("Capture error:" + ex2.Message);
+			Debug.LogError("Capture error:" + ex.Message);
 			if (onCaptureFailed != null)
 			{
 				onCaptureFailed();
