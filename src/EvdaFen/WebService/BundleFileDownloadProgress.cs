@@ -115,9 +115,9 @@ namespace EvdaFen.WebService
 					// of all three phases.
 					if (totalProgress == 0)
 					{
-						var datProgress = (float) base.Progress;
-						var extProgress = (float) ExtractProgress;
-						var movProgress = (float) MoveProgress;
+						var datProgress = base.Progress;
+						var extProgress = ExtractProgress;
+						var movProgress = MoveProgress;
 						
 						if (datProgress == 1 && extProgress == 1 && movProgress == 1)//whole progress could be unity..,
 						{

@@ -234,7 +234,7 @@ namespace EvdaFen.WebService
 
 					// Extraction writes straight to the target folder, so the move phase is
 					// reported once, as already finished (count of count).
-					MoveProgress((int)zip.Entries.Count, (int)zip.Entries.Count, task);
+					MoveProgress(zip.Entries.Count, zip.Entries.Count, task);
 				}
 
 				swTotal.Stop();

@@ -755,7 +755,7 @@ namespace EvdaFen.WebService
 
         private void SetupAndCleanupTempFolder()
         {
-            string tempBundlesFolder = this.GetTempPath((string)string.Empty);
+            string tempBundlesFolder = this.GetTempPath(string.Empty);
             Directory.CreateDirectory(tempBundlesFolder);
         }
 
