@@ -164,9 +164,9 @@ namespace EvdaFen
                     }
                 }
 
-                var task1 = Tasks.FirstOrDefault(x => x.Process == process);
-                if (task1 != null)
-                    task1.ProcessProgress = progress;
+                var reportingTask = Tasks.FirstOrDefault(x => x.Process == process);
+                if (reportingTask != null)
+                    reportingTask.ProcessProgress = progress;
                 
                 // overall progress
                 var preOperations = Tasks.TakeWhile(x => x.Process != process).ToList();

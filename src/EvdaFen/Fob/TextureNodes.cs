@@ -73,7 +73,7 @@ namespace EvdaFen.Fob
         public Vector2 PixelOffset
         {
             // The offset is kept as a Vector4 and only x and y are read back.
-            get { var vector = (Vector4)vectorParams["pixelOffset"]; return new Vector2(vector.x, vector.y); }
+            get { var offset = (Vector4)vectorParams["pixelOffset"]; return new Vector2(offset.x, offset.y); }
             set { SetVector2("pixelOffset", value); }
         }
 
@@ -97,7 +97,7 @@ namespace EvdaFen.Fob
 
         public Rect ClipRectangle
         {
-            get { var vector = (Vector4)vectorParams["clipRect"]; return new Rect(vector.x, vector.y, vector.z, vector.w); }
+            get { var clip = (Vector4)vectorParams["clipRect"]; return new Rect(clip.x, clip.y, clip.z, clip.w); }
             // Stored as x, y, width, height; the getter reads them back in that order.
             set { vectorParams["clipRect"] = new UnityEngine.Vector4(value.xMin, value.yMin, value.width, value.height); }
         }

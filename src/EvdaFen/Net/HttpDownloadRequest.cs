@@ -155,8 +155,8 @@ namespace EvdaFen.Net {
 				    }
 
 				    int identifier = data[i] % 36;
-				    char identifier2 = (char)((identifier < 26) ? (identifier + 97) : ((identifier - 26) + 48));
-				    builder.Append(identifier2);
+				    char symbol = (char)((identifier < 26) ? (identifier + 97) : ((identifier - 26) + 48));
+				    builder.Append(symbol);
 
 				}
 

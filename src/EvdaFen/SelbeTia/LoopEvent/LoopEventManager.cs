@@ -31,8 +31,8 @@ namespace EvdaFen.SelbeTia.LoopEvent
         public LoopEventManager()
 		{
 			var db = GlobalData.GetDB ();
-			var recordList = db.Table<EventInfo> ();
-			var eiList = recordList.ToList ();
+			var infoTable = db.Table<EventInfo> ();
+			var eiList = infoTable.ToList ();
 			foreach (var record in eiList) {
 				eventInfoList.Add (record.EId, record);
 
@@ -50,8 +50,8 @@ namespace EvdaFen.SelbeTia.LoopEvent
 				}
 			}
 
-			var recordList2 = db.Table<EventSchedule> ();
-			var esList = recordList2.ToList ();
+			var scheduleTable = db.Table<EventSchedule> ();
+			var esList = scheduleTable.ToList ();
 			foreach (var record in esList) {
 				eventSchList.Add (record.EsId, record);
 
@@ -65,8 +65,8 @@ namespace EvdaFen.SelbeTia.LoopEvent
 				}
 			}
 
-			var recordList3 = db.Table<EventRank> ();
-			var erList = recordList3.ToList ();
+			var rankTable = db.Table<EventRank> ();
+			var erList = rankTable.ToList ();
 			foreach (var record in erList) {
 				// Rankings are keyed by EventId, so each event holds at most one ranking. A
 				// repeated EventId in the table makes Add throw.
