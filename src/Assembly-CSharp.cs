@@ -77,7 +77,7 @@ public class OrthographicCameraSetup : MonoBehaviour
 
 	public void SetupDressupCamera()
 	{
-		this.CharacterRoot.transform.localScale = new Vector3(1f, 1f, 1f);
+		this.CharacterRoot.transform.localScale = new Vector3(DressupCameraScale, DressupCameraScale, DressupCameraScale);
 		this.Camera.rect = new Rect(0f, 0f, 1f, 1f);
 		float y = 0f;
 		this.Camera.depth = 2f;
@@ -111,7 +111,7 @@ public class OrthographicCameraSetup : MonoBehaviour
 		// twice before revert overwrites the saved values with the snapshot ones.
 		this._oldMask = GameController.Instance.OrthographicCameraSetup.Camera.cullingMask;
 		this._oldCamDepth = GameController.Instance.OrthographicCameraSetup.Camera.depth;
-		this.CharacterRoot.transform.localScale = new Vector3(1.03f, 1.03f, 1.03f);
+		this.CharacterRoot.transform.localScale = new Vector3(ContestCameraScale, ContestCameraScale, ContestCameraScale);
 		// The snapshot camera renders only the Dialog and UI layers.
 		this.Camera.cullingMask = (1 << LayerMask.NameToLayer("Dialog") | 1 << LayerMask.NameToLayer("UI"));
 		this.Camera.depth = 3f;
@@ -126,7 +126,7 @@ public class OrthographicCameraSetup : MonoBehaviour
 		// The revert sets the rect to the 90%-height value from ResetCameraSettings, not the full
 		// rect that SetupDressupCamera uses.
 		this.Camera.rect = new Rect(0f, 0f, 1f, 0.9f);
-		this.CharacterRoot.transform.localScale = new Vector3(1f, 1f, 1f);
+		this.CharacterRoot.transform.localScale = new Vector3(DressupCameraScale, DressupCameraScale, DressupCameraScale);
 	}
 
 	public void TakeSnapShotWith2Textures(int width, int height, Action<Texture2D, Texture2D> onCaptured = null, Action onCaptureFailed = null)
@@ -284,7 +284,7 @@ public class OrthographicCameraSetup : MonoBehaviour
 		switch (panLevel)
 		{
 		case 0:
-			a = new Vector3(0f, -2.15f, 0f);
+			a = new Vector3(0f, _maxPanY, 0f);
 			break;
 		case 1:
 			a = new Vector3(0f, -1.075f, 0f);

@@ -156,7 +156,7 @@ namespace EvdaFen.Fob
                     continue;
                 }
 
-                if (vertexBoneWeightList.Length > 4)
+                if (vertexBoneWeightList.Length > MaxBone)
                 {
                     // This will have some chance make the result of normalization quite different.
                     SortWeights(vertexBoneWeightList);
