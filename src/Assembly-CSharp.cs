@@ -224,35 +224,35 @@ public class OrthographicCameraSetup : MonoBehaviour
 			// callback fires before the new tween starts.
 			this._sequence.Kill(true);
 		}
-		Vector3 a = Vector3.zero;
-		Vector3 v = Vector3.one;
+		Vector3 targetPosition = Vector3.zero;
+		Vector3 targetScale = Vector3.one;
 		switch (zoomLevel)
 		{
 		case 0:
-			a = Vector3.zero;
-			v = Vector3.one;
+			targetPosition = Vector3.zero;
+			targetScale = Vector3.one;
 			break;
 		case 1:
 			// Position offsets and scales grow together, so the zoomed body stays framed. Level 1
 			// is 2.2x at y -2.15, level 2 is 4x at y -5.3, and any other level returns to zero
 			// offset and unit scale.
-			a = new Vector3(0f, -2.15f, 0f);
-			v = new Vector3(2.2f, 2.2f, 2.2f);
+			targetPosition = new Vector3(0f, -2.15f, 0f);
+			targetScale = new Vector3(2.2f, 2.2f, 2.2f);
 			break;
 		case 2:
-			a = new Vector3(0f, -5.3f, 0f);
-			v = new Vector3(4f, 4f, 4f);
+			targetPosition = new Vector3(0f, -5.3f, 0f);
+			targetScale = new Vector3(4f, 4f, 4f);
 			break;
 		}
 		this._sequence = DOTween.Sequence();
 		this._sequence.Insert(0f, DOTween.To(() => this._body.transform.localPosition, delegate(Vector3 x)
 		{
 			this._body.transform.localPosition = x;
-		}, a, 0.5f));
+		}, targetPosition, 0.5f));
 		this._sequence.Insert(0f, DOTween.To(() => this._body.transform.localScale, delegate(Vector3 x)
 		{
 			this._body.transform.localScale = x;
-		}, v, 0.5f));
+		}, targetScale, 0.5f));
 		this._sequence.AppendCallback(delegate()
 		{
 			if (cb != null)
@@ -280,24 +280,24 @@ public class OrthographicCameraSetup : MonoBehaviour
 		{
 			this._sequence.Kill(true);
 		}
-		Vector3 a = Vector3.zero;
+		Vector3 targetPosition = Vector3.zero;
 		switch (panLevel)
 		{
 		case 0:
-			a = new Vector3(0f, _maxPanY, 0f);
+			targetPosition = new Vector3(0f, _maxPanY, 0f);
 			break;
 		case 1:
-			a = new Vector3(0f, -1.075f, 0f);
+			targetPosition = new Vector3(0f, -1.075f, 0f);
 			break;
 		case 2:
-			a = new Vector3(0f, 0f, 0f);
+			targetPosition = new Vector3(0f, 0f, 0f);
 			break;
 		}
 		this._sequence = DOTween.Sequence();
 		this._sequence.Insert(0f, DOTween.To(() => this._body.transform.localPosition, delegate(Vector3 x)
 		{
 			this._body.transform.localPosition = x;
-		}, a, 0.5f));
+		}, targetPosition, 0.5f));
 		this._sequence.AppendCallback(delegate()
 		{
 			if (cb != null)
