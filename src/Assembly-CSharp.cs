@@ -827,23 +827,23 @@ public class SelectedPorfolioContainer : MonoBehaviour
 	{
 	}
 
-	public void Init(string title, string rank, string score, string texturePath, Contest c)
+	public void Init(string title, string rank, string score, string texturePath, Contest contest)
 	{
 		this.Container.gameObject.SetActive(true);
 		this.TitleLabel.text = title;
-		if (c.IsFashionContest)
+		if (contest.IsFashionContest)
 		{
 			this.ImageContestType.spriteName = "category_dresses";
 		}
-		else if (c.IsBoutiqueContest)
+		else if (contest.IsBoutiqueContest)
 		{
 			this.ImageContestType.spriteName = "icon_boutique_contest";
 		}
-		else if (c.IsMakeupContest)
+		else if (contest.IsMakeupContest)
 		{
 			this.ImageContestType.spriteName = "icon_makeup_contest";
 		}
-		else if (c.IsDailyContest)
+		else if (contest.IsDailyContest)
 		{
 			this.ImageContestType.spriteName = "show";
 		}
