@@ -225,7 +225,7 @@ namespace Assets.Project.Views.UI
             {
                 UIScrollView scrollView = panel.GetComponent<UIScrollView>();
                 
-                var pos = (Vector3)(base.transform.position);
+                var pos = base.transform.position;
                 Vector3 offset = -panel.cachedTransform.InverseTransformPoint(pos);
                 // Shifted by half the sprite width so the spring lands on the cell's centre rather
                 // than its pivot.
