@@ -77,7 +77,7 @@ public class OrthographicCameraSetup : MonoBehaviour
 
 	public void SetupDressupCamera()
 	{
-		this.CharacterRoot.transform.localScale = new Vector3(1f, 1f, 1f);
+		this.CharacterRoot.transform.localScale = new Vector3(DressupCameraScale, DressupCameraScale, DressupCameraScale);
 		this.Camera.rect = new Rect(0f, 0f, 1f, 1f);
 		float y = 0f;
 		this.Camera.depth = 2f;
@@ -111,7 +111,7 @@ public class OrthographicCameraSetup : MonoBehaviour
 		// twice before revert overwrites the saved values with the snapshot ones.
 		this._oldMask = GameController.Instance.OrthographicCameraSetup.Camera.cullingMask;
 		this._oldCamDepth = GameController.Instance.OrthographicCameraSetup.Camera.depth;
-		this.CharacterRoot.transform.localScale = new Vector3(1.03f, 1.03f, 1.03f);
+		this.CharacterRoot.transform.localScale = new Vector3(ContestCameraScale, ContestCameraScale, ContestCameraScale);
 		// The snapshot camera renders only the Dialog and UI layers.
 		this.Camera.cullingMask = (1 << LayerMask.NameToLayer("Dialog") | 1 << LayerMask.NameToLayer("UI"));
 		this.Camera.depth = 3f;
@@ -126,7 +126,7 @@ public class OrthographicCameraSetup : MonoBehaviour
 		// The revert sets the rect to the 90%-height value from ResetCameraSettings, not the full
 		// rect that SetupDressupCamera uses.
 		this.Camera.rect = new Rect(0f, 0f, 1f, 0.9f);
-		this.CharacterRoot.transform.localScale = new Vector3(1f, 1f, 1f);
+		this.CharacterRoot.transform.localScale = new Vector3(DressupCameraScale, DressupCameraScale, DressupCameraScale);
 	}
 
 	public void TakeSnapShotWith2Textures(int width, int height, Action<Texture2D, Texture2D> onCaptured = null, Action onCaptureFailed = null)
@@ -149,41 +149,37 @@ public class OrthographicCameraSetup : MonoBehaviour
 			this.Camera.clearFlags = CameraClearFlags.SolidColor;
 			try
 			{
-				RenderTexture temporary = RenderTexture.GetTemporary(width, height, 24, RenderTextureFormat.ARGB32);
+				RenderTexture captureTexture = RenderTexture.GetTemporary(width, height, 24, RenderTextureFormat.ARGB32);
 				// When GetTemporary returns null, neither callback fires and the clear flags stay
 				// SolidColor.
-				if (temporary != null)
+				if (captureTexture != null)
 				{
-					RenderTexture targetTexture = this.Camera.targetTexture;
+					RenderTexture previousTarget = this.Camera.targetTexture;
 					// The camera renders into the temporary texture, and RenderTexture.active is
 					// pointed at it so ReadPixels reads from it rather than from the screen.
-					this.Camera.targetTexture = temporary;
+					this.Camera.targetTexture = captureTexture;
 					this.Camera.targetTexture.antiAliasing = 8;
-					RenderTexture active = RenderTexture.active;
+					RenderTexture previousActive = RenderTexture.active;
 					RenderTexture.active = this.Camera.targetTexture;
 					// The same scene is rendered twice, once over black and once over white.
 					// Pixels that differ between the two shots show where the background shows
 					// through, which lets a caller recover transparency.
 					this.Camera.backgroundColor = Color.black;
 					this.Camera.Render();
-					Texture2D texture2D = null;
-					texture2D = new Texture2D(width, height, TextureFormat.ARGB32, false);
-					texture2D.ReadPixels(new Rect(0f, 0f, (float)texture2D.width, (float)texture2D.height), 0, 0);
-					texture2D.Apply();
-					Texture2D blackBG = texture2D;
+					Texture2D blackBG = new Texture2D(width, height, TextureFormat.ARGB32, false);
+					blackBG.ReadPixels(new Rect(0f, 0f, blackBG.width, blackBG.height), 0, 0);
+					blackBG.Apply();
 					this.Camera.backgroundColor = Color.white;
 					this.Camera.Render();
-					Texture2D texture2D2 = null;
-					texture2D2 = new Texture2D(width, height, TextureFormat.ARGB32, false);
-					texture2D2.ReadPixels(new Rect(0f, 0f, (float)texture2D2.width, (float)texture2D2.height), 0, 0);
-					texture2D2.Apply();
-					Texture2D whiteBG = texture2D2;
+					Texture2D whiteBG = new Texture2D(width, height, TextureFormat.ARGB32, false);
+					whiteBG.ReadPixels(new Rect(0f, 0f, whiteBG.width, whiteBG.height), 0, 0);
+					whiteBG.Apply();
 					// The target texture, the temporary buffer and the active render texture are
 					// released or restored before the callback runs, so the callback sees the
 					// camera in its normal state.
-					this.Camera.targetTexture = targetTexture;
-					RenderTexture.ReleaseTemporary(temporary);
-					RenderTexture.active = active;
+					this.Camera.targetTexture = previousTarget;
+					RenderTexture.ReleaseTemporary(captureTexture);
+					RenderTexture.active = previousActive;
 					this.Camera.clearFlags = oldClearFlag;
 					if (onCaptured != null)
 					{
@@ -202,9 +198,9 @@ public class OrthographicCameraSetup : MonoBehaviour
 				}
 			}
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			Debug.LogError("Capture error:" + ex2.Message);
+			Debug.LogError("Capture error:" + ex.Message);
 			if (onCaptureFailed != null)
 			{
 				onCaptureFailed();
@@ -228,35 +224,35 @@ public class OrthographicCameraSetup : MonoBehaviour
 			// callback fires before the new tween starts.
 			this._sequence.Kill(true);
 		}
-		Vector3 a = Vector3.zero;
-		Vector3 v = Vector3.one;
+		Vector3 targetPosition = Vector3.zero;
+		Vector3 targetScale = Vector3.one;
 		switch (zoomLevel)
 		{
 		case 0:
-			a = Vector3.zero;
-			v = Vector3.one;
+			targetPosition = Vector3.zero;
+			targetScale = Vector3.one;
 			break;
 		case 1:
 			// Position offsets and scales grow together, so the zoomed body stays framed. Level 1
 			// is 2.2x at y -2.15, level 2 is 4x at y -5.3, and any other level returns to zero
 			// offset and unit scale.
-			a = new Vector3(0f, -2.15f, 0f);
-			v = new Vector3(2.2f, 2.2f, 2.2f);
+			targetPosition = new Vector3(0f, -2.15f, 0f);
+			targetScale = new Vector3(2.2f, 2.2f, 2.2f);
 			break;
 		case 2:
-			a = new Vector3(0f, -5.3f, 0f);
-			v = new Vector3(4f, 4f, 4f);
+			targetPosition = new Vector3(0f, -5.3f, 0f);
+			targetScale = new Vector3(4f, 4f, 4f);
 			break;
 		}
 		this._sequence = DOTween.Sequence();
 		this._sequence.Insert(0f, DOTween.To(() => this._body.transform.localPosition, delegate(Vector3 x)
 		{
 			this._body.transform.localPosition = x;
-		}, a, 0.5f));
+		}, targetPosition, 0.5f));
 		this._sequence.Insert(0f, DOTween.To(() => this._body.transform.localScale, delegate(Vector3 x)
 		{
 			this._body.transform.localScale = x;
-		}, v, 0.5f));
+		}, targetScale, 0.5f));
 		this._sequence.AppendCallback(delegate()
 		{
 			if (cb != null)
@@ -284,24 +280,24 @@ public class OrthographicCameraSetup : MonoBehaviour
 		{
 			this._sequence.Kill(true);
 		}
-		Vector3 a = Vector3.zero;
+		Vector3 targetPosition = Vector3.zero;
 		switch (panLevel)
 		{
 		case 0:
-			a = new Vector3(0f, -2.15f, 0f);
+			targetPosition = new Vector3(0f, _maxPanY, 0f);
 			break;
 		case 1:
-			a = new Vector3(0f, -1.075f, 0f);
+			targetPosition = new Vector3(0f, -1.075f, 0f);
 			break;
 		case 2:
-			a = new Vector3(0f, 0f, 0f);
+			targetPosition = new Vector3(0f, 0f, 0f);
 			break;
 		}
 		this._sequence = DOTween.Sequence();
 		this._sequence.Insert(0f, DOTween.To(() => this._body.transform.localPosition, delegate(Vector3 x)
 		{
 			this._body.transform.localPosition = x;
-		}, a, 0.5f));
+		}, targetPosition, 0.5f));
 		this._sequence.AppendCallback(delegate()
 		{
 			if (cb != null)
@@ -412,22 +408,22 @@ public class PageContainer : MonoBehaviour
 
 	public IList GetPageList(int page)
 	{
-		List<object> list = new List<object>();
+		List<object> pageItems = new List<object>();
 		// The slice is [page*per, page*per+per) clamped to Count. For example, page 2 at 6 per
 		// page with 13 items returns only index 12.
-		int num = page * this.ElementPerPage;
-		int num2 = num + this.ElementPerPage;
+		int start = page * this.ElementPerPage;
+		int end = start + this.ElementPerPage;
 		int count = this._List.Count;
-		int num3 = count;
-		if (count > num2)
+		int stop = count;
+		if (count > end)
 		{
-			num3 = num2;
+			stop = end;
 		}
-		for (int i = num; i < num3; i++)
+		for (int i = start; i < stop; i++)
 		{
-			list.Add(this._List[i]);
+			pageItems.Add(this._List[i]);
 		}
-		return list;
+		return pageItems;
 	}
 
 	public int MaxPage
@@ -436,13 +432,13 @@ public class PageContainer : MonoBehaviour
 		{
 			// Ceiling division. For example, 13 items at 6 per page gives 2 full pages plus 1
 			// remainder, so 3 pages. This getter also writes Max as a side effect.
-			int num = this._List.Count / this.ElementPerPage;
+			int pageCount = this._List.Count / this.ElementPerPage;
 			if ((float)this._List.Count % (float)this.ElementPerPage > 0f)
 			{
-				num++;
+				pageCount++;
 			}
-			this.Max = num;
-			return num;
+			this.Max = pageCount;
+			return pageCount;
 		}
 	}
 
@@ -531,7 +527,7 @@ public class ProducerConsumerTester : MonoBehaviour
 	{
 		while (!this.Exit)
 		{
-			bool flag = false;
+			bool stopRequested = false;
 			Debug.Log("Acquiring the lock");
 			int count = 0;
 			Action action;
@@ -549,12 +545,12 @@ public class ProducerConsumerTester : MonoBehaviour
 					action = this._actions.Dequeue();
 					if (action == null)
 					{
-						flag = true;
+						stopRequested = true;
 						break;
 					}
 				}
 			}
-			if (flag)
+			if (stopRequested)
 			{
 				break;
 			}
@@ -645,7 +641,7 @@ public class RenderTextureReader : MonoBehaviour
 		if (this.TheTexture != null)
 		{
 			RenderTexture.active = (RenderTexture)this.RTTexture;
-			this.TheTexture.ReadPixels(new Rect(0f, 0f, (float)this.RTTexture.width, (float)this.RTTexture.height), 0, 0);
+			this.TheTexture.ReadPixels(new Rect(0f, 0f, this.RTTexture.width, this.RTTexture.height), 0, 0);
 			this.TheTexture.Apply();
 		}
 	}
@@ -676,14 +672,14 @@ public class RestartScene : MonoBehaviour
 
 	private void Update()
 	{
-		int num = 0;
+		int objectCount = 0;
 		foreach (UnityEngine.Object obj in UnityEngine.Object.FindObjectsOfType(typeof(GameObject)))
 		{
-			num++;
+			objectCount++;
 		}
 		// Start destroys every other GameObject. Once only this one is left, the active scene
 		// reloads once, guarded by IsLoadingScene.
-		if (num == 1 && !this.IsLoadingScene)
+		if (objectCount == 1 && !this.IsLoadingScene)
 		{
 			this.IsLoadingScene = true;
 			Debug.Log("RestartScene NOW!");
@@ -707,17 +703,17 @@ public class SalesGraph : MonoBehaviour
 		{
 			return;
 		}
-		float num = (float)Mathf.Max(values);
-		float num2 = (float)(this.ImageVertialLine.width - this.ReservedSpaceForCrown);
-		int num3 = 0;
-		bool flag = false;
+		float maxValue = Mathf.Max(values);
+		float maxBarHeight = this.ImageVertialLine.width - this.ReservedSpaceForCrown;
+		int crownIndex = 0;
+		bool showCrown = false;
 		for (int i = this.SalesGraphBars.Length - 1; i >= 0; i--)
 		{
 			this.SalesGraphBars[i].ImageGrown.gameObject.SetActive(false);
 			// Bars are scaled against the largest value. When every value is zero or below, all
 			// heights are zero. The crown space is kept free above the tallest bar.
-			float num4 = (num > 0f) ? ((float)values[i] / num) : 0f;
-			this.SalesGraphBars[i].ImageBar.height = (int)(num2 * num4);
+			float heightRatio = (maxValue > 0f) ? ((float)values[i] / maxValue) : 0f;
+			this.SalesGraphBars[i].ImageBar.height = (int)(maxBarHeight * heightRatio);
 			this.SalesGraphBars[i].LabelTag.text = tags[i];
 			// With highlighting on, every bar whose tag lacks "today" (case-insensitive) is greyed
 			// out.
@@ -727,20 +723,20 @@ public class SalesGraph : MonoBehaviour
 			}
 			if (i == goldCrownIndex)
 			{
-				flag = true;
+				showCrown = true;
 			}
 			// The last index scanned with the maximum value gets the crown. Because the loop runs
 			// backwards, this is the lowest such index. The crown shows only when goldCrownIndex
 			// is within range, and it is not placed on that index itself.
-			if (num4 == 1f)
+			if (heightRatio == 1f)
 			{
-				num3 = i;
+				crownIndex = i;
 			}
 		}
-		if (flag)
+		if (showCrown)
 		{
-			this.SalesGraphBars[num3].ImageGrown.gameObject.SetActive(true);
-			this.SalesGraphBars[num3].ImageGrown.spriteName = "crown_gold";
+			this.SalesGraphBars[crownIndex].ImageGrown.gameObject.SetActive(true);
+			this.SalesGraphBars[crownIndex].ImageGrown.spriteName = "crown_gold";
 		}
 	}
 
@@ -775,13 +771,13 @@ public class SceneUtils : MonoBehaviour
 	[ContextMenu("Check")]
 	private void Check()
 	{
-		BaseGridController[] array = UnityEngine.Object.FindObjectsOfType<BaseGridController>();
-		if (array != null)
+		BaseGridController[] controllers = UnityEngine.Object.FindObjectsOfType<BaseGridController>();
+		if (controllers != null)
 		{
-			Debug.Log("Object count:" + array.Length);
-			for (int i = 0; i < array.Length; i++)
+			Debug.Log("Object count:" + controllers.Length);
+			for (int i = 0; i < controllers.Length; i++)
 			{
-				Debug.Log("Game Object:" + array[i].gameObject.name, array[i].gameObject);
+				Debug.Log("Game Object:" + controllers[i].gameObject.name, controllers[i].gameObject);
 			}
 		}
 		else
@@ -831,23 +827,23 @@ public class SelectedPorfolioContainer : MonoBehaviour
 	{
 	}
 
-	public void Init(string title, string rank, string score, string texturePath, Contest c)
+	public void Init(string title, string rank, string score, string texturePath, Contest contest)
 	{
 		this.Container.gameObject.SetActive(true);
 		this.TitleLabel.text = title;
-		if (c.IsFashionContest)
+		if (contest.IsFashionContest)
 		{
 			this.ImageContestType.spriteName = "category_dresses";
 		}
-		else if (c.IsBoutiqueContest)
+		else if (contest.IsBoutiqueContest)
 		{
 			this.ImageContestType.spriteName = "icon_boutique_contest";
 		}
-		else if (c.IsMakeupContest)
+		else if (contest.IsMakeupContest)
 		{
 			this.ImageContestType.spriteName = "icon_makeup_contest";
 		}
-		else if (c.IsDailyContest)
+		else if (contest.IsDailyContest)
 		{
 			this.ImageContestType.spriteName = "show";
 		}
