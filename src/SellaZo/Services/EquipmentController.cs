@@ -85,46 +85,46 @@ namespace SellaZo.Services {
                             {
                                 // QualityStruct is a value type. The field is copied, edited and
                                 // written back, because a copy's changes would otherwise be lost.
-                                EquipmentController.QualityStruct cache5 = this.EquipmentQualityStruct;
-                                cache5.Compressed = true;
-                                cache5.Quality = ShaderBinaryBlend.Quality.R128;
-                                cache5.Colorbits = ShaderBinaryBlend.Colorbits.ARGB;
-                                cache5.TextureFormat = TextureFormat.RGB565;
-                                cache5.MaxBatch = 1;
-                                this.EquipmentQualityStruct = cache5;
+                                EquipmentController.QualityStruct qualityStruct = this.EquipmentQualityStruct;
+                                qualityStruct.Compressed = true;
+                                qualityStruct.Quality = ShaderBinaryBlend.Quality.R128;
+                                qualityStruct.Colorbits = ShaderBinaryBlend.Colorbits.ARGB;
+                                qualityStruct.TextureFormat = TextureFormat.RGB565;
+                                qualityStruct.MaxBatch = 1;
+                                this.EquipmentQualityStruct = qualityStruct;
                             }
                             else
                             {
-                                EquipmentController.QualityStruct cache6 = this.EquipmentQualityStruct;
-                                cache6.Compressed = true;
-                                cache6.Quality = ShaderBinaryBlend.Quality.R64;
-                                cache6.Colorbits = ShaderBinaryBlend.Colorbits.RGB565;
-                                cache6.TextureFormat = TextureFormat.RGB565;
-                                cache6.MaxBatch = 1;
-                                this.EquipmentQualityStruct = cache6;
+                                EquipmentController.QualityStruct qualityStruct = this.EquipmentQualityStruct;
+                                qualityStruct.Compressed = true;
+                                qualityStruct.Quality = ShaderBinaryBlend.Quality.R64;
+                                qualityStruct.Colorbits = ShaderBinaryBlend.Colorbits.RGB565;
+                                qualityStruct.TextureFormat = TextureFormat.RGB565;
+                                qualityStruct.MaxBatch = 1;
+                                this.EquipmentQualityStruct = qualityStruct;
                             }
                             break;
 
                         case EquipmentController.EquipmentQualityEnum.DRESSUP:
                             if(Application.platform == RuntimePlatform.IPhonePlayer)
                             {
-                                EquipmentController.QualityStruct cache = this.EquipmentQualityStruct;
-                                cache.Compressed = true;
-                                cache.Quality = ShaderBinaryBlend.Quality.R512;
-                                cache.Colorbits = ShaderBinaryBlend.Colorbits.ARGB;
-                                cache.TextureFormat = TextureFormat.RGB565;
-                                cache.MaxBatch = 1;
-                                this.EquipmentQualityStruct = cache;
+                                EquipmentController.QualityStruct qualityStruct = this.EquipmentQualityStruct;
+                                qualityStruct.Compressed = true;
+                                qualityStruct.Quality = ShaderBinaryBlend.Quality.R512;
+                                qualityStruct.Colorbits = ShaderBinaryBlend.Colorbits.ARGB;
+                                qualityStruct.TextureFormat = TextureFormat.RGB565;
+                                qualityStruct.MaxBatch = 1;
+                                this.EquipmentQualityStruct = qualityStruct;
                             }
                             else
                             {
-                                EquipmentController.QualityStruct cache2 = this.EquipmentQualityStruct;
-                                cache2.Compressed = true;
-                                cache2.Quality = ShaderBinaryBlend.Quality.R512;
-                                cache2.Colorbits = ShaderBinaryBlend.Colorbits.RGB565;
-                                cache2.TextureFormat = TextureFormat.RGB565;
-                                cache2.MaxBatch = 1;
-                                this.EquipmentQualityStruct = cache2;
+                                EquipmentController.QualityStruct qualityStruct = this.EquipmentQualityStruct;
+                                qualityStruct.Compressed = true;
+                                qualityStruct.Quality = ShaderBinaryBlend.Quality.R512;
+                                qualityStruct.Colorbits = ShaderBinaryBlend.Colorbits.RGB565;
+                                qualityStruct.TextureFormat = TextureFormat.RGB565;
+                                qualityStruct.MaxBatch = 1;
+                                this.EquipmentQualityStruct = qualityStruct;
                             }
                             break;
 
@@ -136,77 +136,77 @@ namespace SellaZo.Services {
                                 // dialogs drop from R512 to R256.
                                 if(EvdaFen.SystemInfo.SystemMemorySize > 1024)
                                 {
-                                    EquipmentController.QualityStruct cache7 = this.EquipmentQualityStruct;
-                                    cache7.Compressed = true;
-                                    cache7.Quality = ShaderBinaryBlend.Quality.R512;
-                                    cache7.Colorbits = ShaderBinaryBlend.Colorbits.ARGB;
-                                    cache7.TextureFormat = TextureFormat.RGB565;
-                                    cache7.MaxBatch = 1;
-                                    this.EquipmentQualityStruct = cache7;
+                                    EquipmentController.QualityStruct qualityStruct = this.EquipmentQualityStruct;
+                                    qualityStruct.Compressed = true;
+                                    qualityStruct.Quality = ShaderBinaryBlend.Quality.R512;
+                                    qualityStruct.Colorbits = ShaderBinaryBlend.Colorbits.ARGB;
+                                    qualityStruct.TextureFormat = TextureFormat.RGB565;
+                                    qualityStruct.MaxBatch = 1;
+                                    this.EquipmentQualityStruct = qualityStruct;
                                 }
                                 else
                                 {
-                                    EquipmentController.QualityStruct cache8 = this.EquipmentQualityStruct;
-                                    cache8.Compressed = true;
-                                    cache8.Quality = ShaderBinaryBlend.Quality.R256;
-                                    cache8.Colorbits = ShaderBinaryBlend.Colorbits.ARGB;
-                                    cache8.TextureFormat = TextureFormat.RGB565;
-                                    cache8.MaxBatch = 1;
-                                    this.EquipmentQualityStruct = cache8;
+                                    EquipmentController.QualityStruct qualityStruct = this.EquipmentQualityStruct;
+                                    qualityStruct.Compressed = true;
+                                    qualityStruct.Quality = ShaderBinaryBlend.Quality.R256;
+                                    qualityStruct.Colorbits = ShaderBinaryBlend.Colorbits.ARGB;
+                                    qualityStruct.TextureFormat = TextureFormat.RGB565;
+                                    qualityStruct.MaxBatch = 1;
+                                    this.EquipmentQualityStruct = qualityStruct;
                                 }
                             }
                             else if(useReducedQuality)
                             {
-                                EquipmentController.QualityStruct cache9 = this.EquipmentQualityStruct;
-                                cache9.Compressed = true;
-                                cache9.Quality = ShaderBinaryBlend.Quality.R256;
-                                cache9.Colorbits = ShaderBinaryBlend.Colorbits.RGB565;
-                                cache9.TextureFormat = TextureFormat.RGB565;
-                                cache9.MaxBatch = 1;
-                                this.EquipmentQualityStruct = cache9;
+                                EquipmentController.QualityStruct qualityStruct = this.EquipmentQualityStruct;
+                                qualityStruct.Compressed = true;
+                                qualityStruct.Quality = ShaderBinaryBlend.Quality.R256;
+                                qualityStruct.Colorbits = ShaderBinaryBlend.Colorbits.RGB565;
+                                qualityStruct.TextureFormat = TextureFormat.RGB565;
+                                qualityStruct.MaxBatch = 1;
+                                this.EquipmentQualityStruct = qualityStruct;
                             }
                             else if(EvdaFen.SystemInfo.SystemMemorySize > 1536)
                             {
-                                EquipmentController.QualityStruct cache4 = this.EquipmentQualityStruct;
-                                cache4.Compressed = true;
-                                cache4.Quality = ShaderBinaryBlend.Quality.R512;
-                                cache4.Colorbits = ShaderBinaryBlend.Colorbits.RGB565;
-                                cache4.TextureFormat = TextureFormat.RGB565;
-                                cache4.MaxBatch = 1;
-                                this.EquipmentQualityStruct = cache4;
+                                EquipmentController.QualityStruct qualityStruct = this.EquipmentQualityStruct;
+                                qualityStruct.Compressed = true;
+                                qualityStruct.Quality = ShaderBinaryBlend.Quality.R512;
+                                qualityStruct.Colorbits = ShaderBinaryBlend.Colorbits.RGB565;
+                                qualityStruct.TextureFormat = TextureFormat.RGB565;
+                                qualityStruct.MaxBatch = 1;
+                                this.EquipmentQualityStruct = qualityStruct;
                             }
                             else
                             {
-                                EquipmentController.QualityStruct cache3 = this.EquipmentQualityStruct;
-                                cache3.Compressed = true;
-                                cache3.Quality = ShaderBinaryBlend.Quality.R512;
-                                cache3.Colorbits = ShaderBinaryBlend.Colorbits.RGB565;
-                                cache3.TextureFormat = TextureFormat.RGB565;
-                                cache3.MaxBatch = 1;
-                                this.EquipmentQualityStruct = cache3;
+                                EquipmentController.QualityStruct qualityStruct = this.EquipmentQualityStruct;
+                                qualityStruct.Compressed = true;
+                                qualityStruct.Quality = ShaderBinaryBlend.Quality.R512;
+                                qualityStruct.Colorbits = ShaderBinaryBlend.Colorbits.RGB565;
+                                qualityStruct.TextureFormat = TextureFormat.RGB565;
+                                qualityStruct.MaxBatch = 1;
+                                this.EquipmentQualityStruct = qualityStruct;
                             }
                             break;
 
                         case EquipmentController.EquipmentQualityEnum.NONE:
                             if(Application.platform == RuntimePlatform.IPhonePlayer)
                             {
-                                EquipmentController.QualityStruct cache10 = this.EquipmentQualityStruct;
-                                cache10.Compressed = true;
-                                cache10.Quality = ShaderBinaryBlend.Quality.R128;
-                                cache10.Colorbits = ShaderBinaryBlend.Colorbits.ARGB;
-                                cache10.TextureFormat = TextureFormat.RGB565;
-                                cache10.MaxBatch = 1;
-                                this.EquipmentQualityStruct = cache10;
+                                EquipmentController.QualityStruct qualityStruct = this.EquipmentQualityStruct;
+                                qualityStruct.Compressed = true;
+                                qualityStruct.Quality = ShaderBinaryBlend.Quality.R128;
+                                qualityStruct.Colorbits = ShaderBinaryBlend.Colorbits.ARGB;
+                                qualityStruct.TextureFormat = TextureFormat.RGB565;
+                                qualityStruct.MaxBatch = 1;
+                                this.EquipmentQualityStruct = qualityStruct;
                             }
                             else
                             {
-                                EquipmentController.QualityStruct cache11 = this.EquipmentQualityStruct;
-                                cache11.Compressed = true;
-                                cache11.Quality = ShaderBinaryBlend.Quality.R64;
-                                cache11.Colorbits = ShaderBinaryBlend.Colorbits.RGB565;
-                                cache11.TextureFormat = TextureFormat.RGB565;
-                                cache11.MaxBatch = 1;
-                                this.EquipmentQualityStruct = cache11;
+                                EquipmentController.QualityStruct qualityStruct = this.EquipmentQualityStruct;
+                                qualityStruct.Compressed = true;
+                                qualityStruct.Quality = ShaderBinaryBlend.Quality.R64;
+                                qualityStruct.Colorbits = ShaderBinaryBlend.Colorbits.RGB565;
+                                qualityStruct.TextureFormat = TextureFormat.RGB565;
+                                qualityStruct.MaxBatch = 1;
+                                this.EquipmentQualityStruct = qualityStruct;
                             }
                             break;
                     }
@@ -231,12 +231,12 @@ namespace SellaZo.Services {
 
              public Item[] GetEquippedCosmeticsItems()
              {
-                   List<Item> list = new List<Item>();
+                   List<Item> cosmeticItems = new List<Item>();
                    for(int i = 0; i < this.AppliedCosmeticsList.Count; i++)
                    {
-                         list.Add(this.AppliedCosmeticsList[i].item);
+                         cosmeticItems.Add(this.AppliedCosmeticsList[i].item);
                    }
-                   return list.ToArray();
+                   return cosmeticItems.ToArray();
              }
 
              public bool HaveFacialCosmeticsLoaded()
@@ -494,10 +494,10 @@ namespace SellaZo.Services {
                    string assetId = AssetSolvavoService.GetAnimationClipNameByPath(solvavoFileName, Character.AnimLayers.All);
                    // Adds an Animation component when none exists, so the clip lookup below always
                    // has a component to read.
-                   Animation component = this.CharacterComponent.GetComponent<Animation>();
-                   if(!component)
+                   Animation characterAnimation = this.CharacterComponent.GetComponent<Animation>();
+                   if(!characterAnimation)
                    {
-                         component = this.CharacterComponent.gameObject.AddComponent<Animation>();
+                         characterAnimation = this.CharacterComponent.gameObject.AddComponent<Animation>();
                    }
                    Character.AnimLayers layer = Character.AnimLayers.ExceptHead;
                    if(templateSolvavo != null && templateSolvavo.AnimationClips.Count > 0)
@@ -509,28 +509,28 @@ namespace SellaZo.Services {
                          string assetIdFromPath = SolvavoBundle.GetAssetIdFromPath(solvavoFileName);
                          for(int i = 0; i < templateSolvavo.AnimationClips.Count; i++)
                          {
-                               // Walks each set bit of the layer mask. num shifts right until it
-                               // reaches zero, while num2 tracks the matching bit. For example, a
+                               // Walks each set bit of the layer mask. remainingBits shifts right until it
+                               // reaches zero, while bit tracks the matching bit. For example, a
                                // mask of 0b0101 checks bits 1 and 4 and stops after the third
                                // shift.
-                               ushort num = (ushort) layer;
-                               int num2 = 1;
-                               while(num > 0)
+                               ushort remainingBits = (ushort) layer;
+                               int bit = 1;
+                               while(remainingBits > 0)
                                {
-                                     Character.AnimLayers animLayers = layer & (Character.AnimLayers) num2;
+                                     Character.AnimLayers animLayers = layer & (Character.AnimLayers) bit;
                                      if(animLayers > 0)
                                      {
                                            string animationClipName = SolvavoAssetImporter.AnimationClipBuilder.GetAnimationClipName(assetIdFromPath, animLayers);
                                            // Only clips the template defines for this layer and
                                            // that are currently on the component are removed.
                                            // RemoveClip is never called for absent names.
-                                           if(templateSolvavo.AnimationClips[i].ContainsKey(animLayers) && component[animationClipName] != null)
+                                           if(templateSolvavo.AnimationClips[i].ContainsKey(animLayers) && characterAnimation[animationClipName] != null)
                                            {
-                                                 component.RemoveClip(animationClipName);
+                                                 characterAnimation.RemoveClip(animationClipName);
                                            }
                                      }
-                                     num >>= 1;
-                                     num2 <<= 1;
+                                     remainingBits >>= 1;
+                                     bit <<= 1;
                                }
                          }
                    }
@@ -550,18 +550,18 @@ namespace SellaZo.Services {
                    {
                          this.AssetSolvavoService.ImportAnimation(templateSolvavo, equipment.solvavoRootComponent, this.CharacterComponent.transform);
                    }
-                   bool flag3 = false;
-                   Animation component = this.CharacterComponent.GetComponent<Animation>();
-                   if(!component)
+                   bool playAtOnce = false;
+                   Animation characterAnimation = this.CharacterComponent.GetComponent<Animation>();
+                   if(!characterAnimation)
                    {
-                         component = this.CharacterComponent.gameObject.AddComponent<Animation>();
+                         characterAnimation = this.CharacterComponent.gameObject.AddComponent<Animation>();
                    }
                    // An Animation with no clips yet is started with Play. Otherwise the clip
                    // crossfades over 0.01 s, so clips already running on that layer are replaced
                    // almost immediately.
-                   if(component.GetClipCount() == 0)
+                   if(characterAnimation.GetClipCount() == 0)
                    {
-                         flag3 = true;
+                         playAtOnce = true;
                    }
                    // By default every layer except the head is animated.
                    Character.AnimLayers layer = Character.AnimLayers.ExceptHead;
@@ -576,36 +576,36 @@ namespace SellaZo.Services {
                          string assetIdFromPath = SolvavoBundle.GetAssetIdFromPath(solvavoFileName);
                          for(int i = 0; i < templateSolvavo.AnimationClips.Count; i++)
                          {
-                               ushort num = (ushort) layer;
-                               int num2 = 1;
-                               while(num > 0)
+                               ushort remainingBits = (ushort) layer;
+                               int bit = 1;
+                               while(remainingBits > 0)
                                {
-                                     Character.AnimLayers animLayers = layer & (Character.AnimLayers) num2;
+                                     Character.AnimLayers animLayers = layer & (Character.AnimLayers) bit;
                                      if(animLayers > 0)
                                      {
                                            string animationClipName = SolvavoAssetImporter.AnimationClipBuilder.GetAnimationClipName(assetIdFromPath, animLayers);
                                            if(templateSolvavo.AnimationClips[i].ContainsKey(animLayers))
                                            {
-                                                 if(component[animationClipName] == null)
+                                                 if(characterAnimation[animationClipName] == null)
                                                  {
                                                        // The layer bit's numeric value is used as the
                                                        // Animation layer. Each body part therefore gets its
                                                        // own layer, and StopSameLayer only stops clips of
                                                        // that part.
-                                                       this.AddAnimation(component, "body", templateSolvavo.AnimationClips[i][animLayers], animLayers, (int) animLayers);
+                                                       this.AddAnimation(characterAnimation, "body", templateSolvavo.AnimationClips[i][animLayers], animLayers, (int) animLayers);
                                                  }
-                                                 if(flag3)
+                                                 if(playAtOnce)
                                                  {
-                                                       component.Play(animationClipName, PlayMode.StopSameLayer);
+                                                       characterAnimation.Play(animationClipName, PlayMode.StopSameLayer);
                                                  }
                                                  else
                                                  {
-                                                       component.CrossFade(animationClipName, 0.01f, PlayMode.StopSameLayer);
+                                                       characterAnimation.CrossFade(animationClipName, 0.01f, PlayMode.StopSameLayer);
                                                  }
                                            }
                                      }
-                                     num >>= 1;
-                                     num2 <<= 1;
+                                     remainingBits >>= 1;
+                                     bit <<= 1;
                                }
                          }
                    }
@@ -615,11 +615,11 @@ namespace SellaZo.Services {
              public void AdjustHeelHeight()
              {
                    this.ResetHeelHeight();
-                   float num = 0f;
-                   float num2 = 0f;
-                   num = this.GetMaxShoeHeight();
-                   num2 = this.GetMaxHeelHeight();
-                   this.CharacterComponent.SetShoesParameters(num2, num);
+                   float shoeHeight = 0f;
+                   float heelHeight = 0f;
+                   shoeHeight = this.GetMaxShoeHeight();
+                   heelHeight = this.GetMaxHeelHeight();
+                   this.CharacterComponent.SetShoesParameters(heelHeight, shoeHeight);
                    this.CharacterComponent.ValidateHeel();
              }
 
@@ -636,15 +636,15 @@ namespace SellaZo.Services {
              /// </summary>
              public float GetMaxHeelHeight()
              {
-                   float num = 0f;
+                   float maxHeelHeight = 0f;
                    foreach(KeyValuePair<Item, Equipment> current in this._equipList)
                    {
-                         if(current.Value.solvavoRootComponent != null && current.Value.solvavoRootComponent.HeelHeight > num)
+                         if(current.Value.solvavoRootComponent != null && current.Value.solvavoRootComponent.HeelHeight > maxHeelHeight)
                          {
-                               num = current.Value.solvavoRootComponent.HeelHeight;
+                               maxHeelHeight = current.Value.solvavoRootComponent.HeelHeight;
                          }
                    }
-                   return num;
+                   return maxHeelHeight;
              }
 
              /// <summary>
@@ -653,19 +653,19 @@ namespace SellaZo.Services {
              /// </summary>
              public float GetMaxShoeHeight()
              {
-                   float num = 0f;
+                   float maxShoeHeight = 0f;
                    foreach(KeyValuePair<Item, Equipment> current in this._equipList)
                    {
-                         if(current.Key.ShoeHeight > num)
+                         if(current.Key.ShoeHeight > maxShoeHeight)
                          {
-                               num = current.Key.ShoeHeight;
+                               maxShoeHeight = current.Key.ShoeHeight;
                          }
-                         if(current.Value.solvavoRootComponent != null && current.Value.solvavoRootComponent.ShoeHeight > num)
+                         if(current.Value.solvavoRootComponent != null && current.Value.solvavoRootComponent.ShoeHeight > maxShoeHeight)
                          {
-                               num = current.Value.solvavoRootComponent.ShoeHeight;
+                               maxShoeHeight = current.Value.solvavoRootComponent.ShoeHeight;
                          }
                    }
-                   return num;
+                   return maxShoeHeight;
              }
 
              /// <summary>
@@ -726,10 +726,10 @@ namespace SellaZo.Services {
                                // Each equipment gets its own clone. Unapplying one item therefore
                                // removes only what that item applied, even when two items share a
                                // bundle.
-                               MaterialCustomizer materialCustomizer2 = materialCustomizer.Clone();
-                               this.CharacterComponent.ApplyMaterialCustomizer(materialCustomizer2);
-                               this.AppliedMaterialCustomizers[equipment] = materialCustomizer2;
-                               foreach(MaterialCustomItem current in materialCustomizer2.Items)
+                               MaterialCustomizer clonedCustomizer = materialCustomizer.Clone();
+                               this.CharacterComponent.ApplyMaterialCustomizer(clonedCustomizer);
+                               this.AppliedMaterialCustomizers[equipment] = clonedCustomizer;
+                               foreach(MaterialCustomItem current in clonedCustomizer.Items)
                                {
                                      // Material names are matched against the enum names as
                                      // strings. Renaming a CosmeticPart member stops those
@@ -794,14 +794,14 @@ namespace SellaZo.Services {
                                // The tattoo's conflict layer ids are checked in order. The first
                                // id found in either conflict list decides the part. If no id is in
                                // either list, the part is FullBody.
-                               List<int> list = Enumerable.ToList<int>(item.GetConflictLayerIds());
-                               for(int i = 0; i < list.Count; i++)
+                               List<int> conflictLayerIds = Enumerable.ToList<int>(item.GetConflictLayerIds());
+                               for(int i = 0; i < conflictLayerIds.Count; i++)
                                {
-                                     if(Enumerable.Contains<int>(this.UpperLimbsTattooConflictIds, list[i]))
+                                     if(Enumerable.Contains<int>(this.UpperLimbsTattooConflictIds, conflictLayerIds[i]))
                                      {
                                            return CosmeticPart.UpperLimbs;
                                      }
-                                     if(Enumerable.Contains<int>(this.LowerLimbsTattooConflictIds, list[i]))
+                                     if(Enumerable.Contains<int>(this.LowerLimbsTattooConflictIds, conflictLayerIds[i]))
                                      {
                                            return CosmeticPart.LowerLimbs;
                                      }
@@ -824,14 +824,14 @@ namespace SellaZo.Services {
                    {
                          if(jsonType == "eyebrow_color" || jsonType == "eye_color" || jsonType == "eyelash_color" || jsonType == "lip_color" || jsonType == "skin_color")
                          {
-                               Hashtable hashtable = MiniJsonExtensions.hashtableFromJson(item.JsonData);
+                               Hashtable colorHt = MiniJsonExtensions.hashtableFromJson(item.JsonData);
                                try
                                {
                                      // A missing "r", "g" or "b" key gives null, and
                                      // Convert.ToSingle turns null into 0. A malformed value
                                      // throws, and the handler logs the item id and skips that
                                      // item.
-                                     Color color = new Color(Convert.ToSingle(hashtable["r"]), Convert.ToSingle(hashtable["g"]), Convert.ToSingle(hashtable["b"]), 1f);
+                                     Color color = new Color(Convert.ToSingle(colorHt["r"]), Convert.ToSingle(colorHt["g"]), Convert.ToSingle(colorHt["b"]), 1f);
                                      materialCustomizer.AddColor(item.JsonType, color);
                                      if(item.JsonType == "skin_color")
                                      {
@@ -891,10 +891,9 @@ namespace SellaZo.Services {
                          MaterialCustomizer materialCustomizer = new MaterialCustomizer();
                          materialCustomizer.AssetId = "MaterialCustomizer for " + this.CharacterComponent.name;
                          Item[] equippedItems = this.GetEquippedItems();
-                         Item[] array = equippedItems;
-                         for(int i = 0; i < array.Length; i++)
+                         for(int i = 0; i < equippedItems.Length; i++)
                          {
-                               Item item = array[i];
+                               Item item = equippedItems[i];
                                // Non-json items are skipped.
                                if(!(item.AssetType != "json"))
                                {
