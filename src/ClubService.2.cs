@@ -101,8 +101,7 @@ public class ClubService : IDataAccessObject, INotifyPropertyChanged
         {
             // Used only by UpdateClubInfo; the other requests take the platform from
             // BuildPlatform.
-            string text = "ggl";
-            return text;
+            return "ggl";
         }
     }
 
@@ -147,7 +146,7 @@ public class ClubService : IDataAccessObject, INotifyPropertyChanged
     /// </summary>
     private ClubInfo GetClubInfo(Dictionary<string, string> data)
     {
-        string text = "yyyy-MM-dd HH:mm:ss";
+        string dateFormat = "yyyy-MM-dd HH:mm:ss";
         ClubInfo result = new ClubInfo();
 		result.ClubDisplayName = Uri.UnescapeDataString(data["club_display_name"]);
         result.ClubId = data["club_id"];
@@ -158,7 +157,7 @@ public class ClubService : IDataAccessObject, INotifyPropertyChanged
         });
         result.ClubMaxMember = data["member_limit"];
         result.ClubMember = data["current_member"];
-        result.CreateDate = DateTime.ParseExact(data["create_date"], text, CultureInfo.InvariantCulture);
+        result.CreateDate = DateTime.ParseExact(data["create_date"], dateFormat, CultureInfo.InvariantCulture);
 		// "none" is the server's value for an empty description. It is checked both before and
 		// after unescaping, so an encoded "none" also comes out as empty.
 		result.ClubDescription = !data["description"].Equals("none") ? Uri.UnescapeDataString(data["description"]) : string.Empty;
@@ -283,19 +282,19 @@ public class ClubService : IDataAccessObject, INotifyPropertyChanged
         // The cache is rebuilt on every server search, so it holds only the latest result set.
         this._ClubList = new Dictionary<string, ClubInfo>();
         Action<LoadingStatus, List<ClubInfo>> tempCallBack = callback;
-        string text = clubName;
+        string searchTerm = clubName;
         SocialWebService socialService = new SocialWebService();
         // The term is lowercased, trimmed and URL-escaped before sending. The original clubName
         // still decides below between search and list.
-        text = Uri.EscapeDataString(text.ToLower().Trim());
-        Debug.Log("search club : " + text);
+        searchTerm = Uri.EscapeDataString(searchTerm.ToLower().Trim());
+        Debug.Log("search club : " + searchTerm);
         EvdaFen.Net.Datamodel.DataModel.JsonResponseHandler responseHandler = delegate(JsonResponse jsonResponse, DataModelRequest dataModelRequest)
         {
             Hashtable jsonData = jsonResponse.GetJsonData();
-            Dictionary<string, string> dictionary = new Dictionary<string, string>();
+            Dictionary<string, string> clubData = new Dictionary<string, string>();
             foreach (DictionaryEntry dictionaryEntry in jsonData)
             {
-                dictionary.Add(dictionaryEntry.Key.ToString(), dictionaryEntry.Value.ToString());
+                clubData.Add(dictionaryEntry.Key.ToString(), dictionaryEntry.Value.ToString());
                 // Only array values carry club records; scalar keys are just copied. An empty
                 // array ends the handler with EMPTY straight away.
                 if (dictionaryEntry.Value is ArrayList)
@@ -306,16 +305,16 @@ public class ClubService : IDataAccessObject, INotifyPropertyChanged
                         tempCallBack(LoadingStatus.EMPTY, null);
                         return;
                     }
-                    foreach (object obj in arrayList)
+                    foreach (object record in arrayList)
                     {
-                        dictionary = new Dictionary<string, string>();
-                        foreach (DictionaryEntry dictionaryEntry2 in (obj as Hashtable))
+                        clubData = new Dictionary<string, string>();
+                        foreach (DictionaryEntry field in (record as Hashtable))
                         {
-                            dictionary.Add(dictionaryEntry2.Key.ToString(), dictionaryEntry2.Value.ToString());
+                            clubData.Add(field.Key.ToString(), field.Value.ToString());
                         }
-                        if (dictionary.ContainsKey("club_display_name"))
+                        if (clubData.ContainsKey("club_display_name"))
                         {
-                            ClubInfo clubInfo = this.GetClubInfo(dictionary);
+                            ClubInfo clubInfo = this.GetClubInfo(clubData);
                             // Results are keyed by display name, so a second club with the same
                             // name is dropped and only the first is kept.
                             if (!this._ClubList.ContainsKey(clubInfo.ClubDisplayName))
@@ -336,7 +335,7 @@ public class ClubService : IDataAccessObject, INotifyPropertyChanged
         };
         Dictionary<string, string> parameters = new Dictionary<string, string>();
         parameters["gameName"] = EvdaFenApplicationDetails.CurrentDetails.AppCode;
-        parameters["clubName"] = text;
+        parameters["clubName"] = searchTerm;
         parameters["lastEvaluatedKey"] = string.Empty;
         parameters["limit"] = this.MaxSearchClubCount.ToString();
         parameters["platform"] = BuildPlatform.GetCurrentPlatform(true).ToString();
@@ -432,7 +431,7 @@ public class ClubService : IDataAccessObject, INotifyPropertyChanged
         {
             Hashtable jsonData = jsonResponse.GetJsonData();
             Dictionary<string, string> msg = new Dictionary<string, string>();
-            List<UserProfile> list = new List<UserProfile>();
+            List<UserProfile> members = new List<UserProfile>();
             foreach (DictionaryEntry dictionaryEntry in jsonData)
             {
                 msg.Add(dictionaryEntry.Key.ToString(), dictionaryEntry.Value.ToString());
@@ -449,26 +448,26 @@ public class ClubService : IDataAccessObject, INotifyPropertyChanged
                         }
                         return;
                     }
-                    foreach (object obj in arrayList)
+                    foreach (object record in arrayList)
                     {
                         msg = new Dictionary<string, string>();
-                        foreach (DictionaryEntry dictionaryEntry2 in (obj as Hashtable))
+                        foreach (DictionaryEntry field in (record as Hashtable))
                         {
-                            msg.Add(dictionaryEntry2.Key.ToString(), dictionaryEntry2.Value.ToString());
+                            msg.Add(field.Key.ToString(), field.Value.ToString());
                         }
-                        list.Add(new UserProfile(msg));
+                        members.Add(new UserProfile(msg));
                     }
                     // Members are sorted by club_position as a string, in ordinal-culture order,
                     // so position values decide who appears first.
-                    list = list.OrderBy(x => x.club_position).ToList<UserProfile>();
+                    members = members.OrderBy(x => x.club_position).ToList<UserProfile>();
                 }
             }
             // The bound list is replaced even when no callback was given, which is how GetMyClub
             // refreshes members.
-            this.MyClubMemberList = list;
+            this.MyClubMemberList = members;
             if (tempCallBack != null)
             {
-                tempCallBack(LoadingStatus.SUCCESS, list);
+                tempCallBack(LoadingStatus.SUCCESS, members);
             }
         };
         Dictionary<string, string> parameters = new Dictionary<string, string>();
@@ -508,7 +507,7 @@ public class ClubService : IDataAccessObject, INotifyPropertyChanged
         {
             Hashtable jsonData = jsonResponse.GetJsonData();
             Dictionary<string, string> msg = new Dictionary<string, string>();
-            List<UserProfile> list = new List<UserProfile>();
+            List<UserProfile> requests = new List<UserProfile>();
             foreach (DictionaryEntry dictionaryEntry in jsonData)
             {
                 msg.Add(dictionaryEntry.Key.ToString(), dictionaryEntry.Value.ToString());
@@ -519,29 +518,29 @@ public class ClubService : IDataAccessObject, INotifyPropertyChanged
                     {
                         // An empty request list still clears the bound list, so old requests don't
                         // stay visible after the last one is handled.
-                        this.MyClubRequestList = list;
+                        this.MyClubRequestList = requests;
                         if (tempCallBack != null)
                         {
                             tempCallBack(LoadingStatus.EMPTY, new List<UserProfile>());
                         }
                         return;
                     }
-                    foreach (object obj in arrayList)
+                    foreach (object record in arrayList)
                     {
                         msg = new Dictionary<string, string>();
-                        foreach (DictionaryEntry dictionaryEntry2 in (obj as Hashtable))
+                        foreach (DictionaryEntry field in (record as Hashtable))
                         {
-                            msg.Add(dictionaryEntry2.Key.ToString(), dictionaryEntry2.Value.ToString());
+                            msg.Add(field.Key.ToString(), field.Value.ToString());
                         }
-                        list.Add(new UserProfile(msg));
+                        requests.Add(new UserProfile(msg));
                     }
                 }
             }
-            GameController.Instance.LogWarning("Finish rquest: " + list.Count);
-            this.MyClubRequestList = list;
+            GameController.Instance.LogWarning("Finish rquest: " + requests.Count);
+            this.MyClubRequestList = requests;
             if (tempCallBack != null)
             {
-                tempCallBack(LoadingStatus.SUCCESS, list);
+                tempCallBack(LoadingStatus.SUCCESS, requests);
             }
         };
         Dictionary<string, string> parameters = new Dictionary<string, string>();
@@ -1056,10 +1055,10 @@ public class ClubService : IDataAccessObject, INotifyPropertyChanged
                         tempCallBack(LoadingStatus.EMPTY, this.History);
                         return;
                     }
-                    foreach (object obj in arrayList)
+                    foreach (object chatLine in arrayList)
                     {
                         // Each array item is passed to ChatInfo as its ToString text.
-                        this.History.Add(new ChatInfo(obj.ToString()));
+                        this.History.Add(new ChatInfo(chatLine.ToString()));
                     }
                 }
             }
