@@ -1725,7 +1725,7 @@ public class ContestViewModel : BaseNetworkViewModel
             // Vote order: the least voted contests first.
             sorted = _contestService.GetVoteList().OrderBy(x=>x.AverageVotedCount).ToList();
         }
-        var list = new List<ContestElementViewModel>();
+        var rows = new List<ContestElementViewModel>();
 
         var selectId = 0;
         if (_selectedCev != null)
@@ -1787,11 +1787,11 @@ public class ContestViewModel : BaseNetworkViewModel
                 {
                     // With vote limits on, only the first two listed contests give a voting
                     // reward; final-round contests always do.
-                    cev.IsDisableVoteReward = (list.Count >= 2 && !contest.FinalRoundStarted);
+                    cev.IsDisableVoteReward = (rows.Count >= 2 && !contest.FinalRoundStarted);
                 }
             }
             cev.UpdateInEnter(currentTime);
-            list.Add(cev);
+            rows.Add(cev);
             if (contest.ContestId == selectId)
             {
                 _selectedCev = cev;
@@ -1822,17 +1822,17 @@ public class ContestViewModel : BaseNetworkViewModel
         if (MainTag == ContestViewModel.MainMenuTag.Vote)
         {
             if (GameController.Instance.IsChallengeLimitVote)
-                list = list.OrderBy(x => x.IsDisableVoteReward).ThenBy(x => x.Contest.FinalRoundStarted).ToList();
+                rows = rows.OrderBy(x => x.IsDisableVoteReward).ThenBy(x => x.Contest.FinalRoundStarted).ToList();
         }
-        MainMenuContestList = new ObservableCollection<ContestElementViewModel>(list);
+        MainMenuContestList = new ObservableCollection<ContestElementViewModel>(rows);
 
         if (_selectedCev != null)
         {
             SelectedContest(_selectedCev);
         }
-        else if (list.Count > 0)
+        else if (rows.Count > 0)
         {
-            SelectedContest(list[0]);
+            SelectedContest(rows[0]);
         }
         else
         {
@@ -3683,21 +3683,21 @@ public class ContestViewModel : BaseNetworkViewModel
         {
             sorted = _contestService.JoinedFinishContest;
         }
-        var list = new List<ContestElementViewModel>();
+        var rows = new List<ContestElementViewModel>();
         foreach (var contest in sorted)
         {
             var cev = new ContestElementViewModel(contest, SelectedContestInResult, CheatSelectedContestInResult);
             cev.IsCheating = this.UserDataService.UserData.IsCheating;
             var uc = _contestService.GetUserContest(contest.ContestId);
             cev.UpdateInResult(uc != null && uc.Rewarded == 0 && ResultNowTag == ResultTag.Joined);
-            list.Add(cev);
+            rows.Add(cev);
         }
         if (ResultNowTag == ResultTag.Joined)
         {
-            list = list.OrderByDescending(x => x.CanCollect).ToList();
+            rows = rows.OrderByDescending(x => x.CanCollect).ToList();
         }
 
-        TotalResultContests = list; 
+        TotalResultContests = rows; 
         var nowCev = SetupWrapResultContestList();
         if (needDefaultSelect)
         {
@@ -3732,7 +3732,7 @@ public class ContestViewModel : BaseNetworkViewModel
         {
             sorted = _contestService.JoinedFinishContest;
         }
-        var list = new List<ContestElementViewModel>();
+        var rows = new List<ContestElementViewModel>();
         ContestElementViewModel nowCev = null;
         foreach (var contest in sorted)
         {
@@ -3740,19 +3740,19 @@ public class ContestViewModel : BaseNetworkViewModel
             cev.IsCheating = this.UserDataService.UserData.IsCheating;
             var uc = _contestService.GetUserContest(contest.ContestId);
             cev.UpdateInResult(uc != null && uc.Rewarded == 0 && ResultNowTag == ResultTag.Joined);
-            list.Add(cev);
+            rows.Add(cev);
             
         }
         if (ResultNowTag == ResultTag.Joined)
         {
-            list = IEnumerableExtensions.LinqlessOrderBy(list, x => x.CanCollect).ToList();
+            rows = IEnumerableExtensions.LinqlessOrderBy(rows, x => x.CanCollect).ToList();
         }
-        TotalResultContests = list;
+        TotalResultContests = rows;
         nowCev = SetupWrapResultContestList(selectContest);
         if (nowCev != null)
         {
             SelectedContestInResult(nowCev);
-            TriggerResultContentScrollToIndex = list.IndexOf(nowCev);
+            TriggerResultContentScrollToIndex = rows.IndexOf(nowCev);
         }
         RaisePropertyChanged(() => TriggerResultContentChanged);
 
@@ -3785,14 +3785,14 @@ public class ContestViewModel : BaseNetworkViewModel
     /// </summary>
     ContestElementViewModel SetupWrapResultContestList(Contest selectContest = null)
     {
-        var num = Math.Min(TotalResultContests.Count, ContainerMaxSize);
-        if (ResultContestList != null && num == ResultContestList.Count)
+        var poolSize = Math.Min(TotalResultContests.Count, ContainerMaxSize);
+        if (ResultContestList != null && poolSize == ResultContestList.Count)
         {
             ResultContestList = SetupTotalResultList(TotalResultContests, 0);
         }
         else
         {
-            ResultContestList = SetupTotalResultList(TotalResultContests, num);
+            ResultContestList = SetupTotalResultList(TotalResultContests, poolSize);
         }
 
         ReInitAllItems();
@@ -4178,7 +4178,7 @@ public class ContestViewModel : BaseNetworkViewModel
                         sorted = _contestService.GetCheatBoutiqueContestList();
                     }
 
-                    var list = new List<ContestElementViewModel>();
+                    var rows = new List<ContestElementViewModel>();
                     var selectId = 0;
                     if (_selectedCev != null)
                     {
@@ -4192,7 +4192,7 @@ public class ContestViewModel : BaseNetworkViewModel
                         var cev = new ContestElementViewModel(contest, SelectedContest, CheatSelectedContestInResult);
                         cev.IsCheating = this.UserDataService.UserData.IsCheating;
                         cev.UpdateInEnter(currentTime);
-                        list.Add(cev);
+                        rows.Add(cev);
                         if (cev.Contest.ContestId == selectId)
                         {
                             _selectedCev = cev;
@@ -4200,16 +4200,16 @@ public class ContestViewModel : BaseNetworkViewModel
                     }
 
                     // Shown newest first, the reverse of the service order.
-                    list.Reverse();
-                    MainMenuContestList = new ObservableCollection<ContestElementViewModel>(list);
+                    rows.Reverse();
+                    MainMenuContestList = new ObservableCollection<ContestElementViewModel>(rows);
 
                     if (_selectedCev != null)
                     {
                         SelectedContest(_selectedCev);
                     }
-                    else if (list.Count > 0)
+                    else if (rows.Count > 0)
                     {
-                        SelectedContest(list[0]);
+                        SelectedContest(rows[0]);
                     }
                     else
                     {
@@ -4237,16 +4237,16 @@ public class ContestViewModel : BaseNetworkViewModel
                         sorted = _contestService.GetCheatBoutiqueContestList();
                     }
 
-                    var list = new List<ContestElementViewModel>();
+                    var rows = new List<ContestElementViewModel>();
                     foreach (var contest in sorted)
                     {
                         var cev = new ContestElementViewModel(contest, SelectedContestInResult, CheatSelectedContestInResult);
                         cev.IsCheating = this.UserDataService.UserData.IsCheating;
                         var uc = _contestService.GetUserContest(contest.ContestId);
                         cev.UpdateInResult(uc != null && uc.Rewarded == 0 && ResultNowTag == ResultTag.Joined);
-                        list.Add(cev);
+                        rows.Add(cev);
                     }
-                    TotalResultContests = list;
+                    TotalResultContests = rows;
                     var nowCev = SetupWrapResultContestList();
                     if (TotalResultContests.Count > 0)
                     {
