@@ -82,13 +82,13 @@ public class AskForAdviceViewModel: BaseNetworkViewModel
             return new MvxCommand<string>( DoSendAdvice);
         }
     }
-    private void DoSendAdvice(string obj)
+    private void DoSendAdvice(string adviceText)
     {
         // Stored before the callback runs, so FinalText holds the text even when no handler is
         // attached.
-        FinalText = obj;
+        FinalText = adviceText;
         if (OnSendAdvice != null) {
-            OnSendAdvice (obj);
+            OnSendAdvice (adviceText);
         }
     }
 

@@ -3964,7 +3964,7 @@ public class ContestViewModel : BaseNetworkViewModel
         GameController.Instance.SetSnapCamera(true);
     }
 
-    void OnSendAdvice(string obj)
+    void OnSendAdvice(string adviceText)
 	{
         GameController.Instance.MainMenuViewModel.AskForAdvice.Enabled = false;
 		string[] randomImageKey = new string[]{

@@ -349,7 +349,7 @@ public class DecorateViewModel : BaseNetworkViewModel
 	}
 		
 
-	void OnSendAdvice(string str)
+	void OnSendAdvice(string adviceText)
 	{
 		AskForAdvice.Enabled = false;
 		string timeStamp = UnbiasedTime.Instance.Now().ToString();
