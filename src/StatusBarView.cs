@@ -611,8 +611,8 @@ public class StatusBarView : BaseViewController<StatusBarViewModel>
 		// and the callback is never invoked.
 		if (ChatListPanel.transform.localPosition.y >= 20f)
 		{
-			Vector3 vector = ChatListPanel.transform.localPosition + new Vector3(0f, y);
-			SpringPanel.Begin(ChatListPanel.gameObject, vector, 8f).onFinished = delegate
+			Vector3 targetPosition = ChatListPanel.transform.localPosition + new Vector3(0f, y);
+			SpringPanel.Begin(ChatListPanel.gameObject, targetPosition, 8f).onFinished = delegate
 			{
 				callBack?.Invoke();
 			};
@@ -621,59 +621,56 @@ public class StatusBarView : BaseViewController<StatusBarViewModel>
 
 	private void OnNewRequestCloseBtnClicked(GameObject go)
 	{
-		string nEW_REQUEST_PREF_KEY = ClubService.NEW_REQUEST_PREF_KEY;
 		// Saving every current request id marks them all as seen, so OnRequestUpdate hides the
 		// notice until a new id appears.
-		List<string> list = ViewModel.ClubService.MyClubRequestList.Select((UserProfile x) => x.user_id).ToList();
-		Preferences.Instance.SetArrayList(nEW_REQUEST_PREF_KEY, new ArrayList(list));
+		List<string> requestIds = ViewModel.ClubService.MyClubRequestList.Select((UserProfile x) => x.user_id).ToList();
+		Preferences.Instance.SetArrayList(ClubService.NEW_REQUEST_PREF_KEY, new ArrayList(requestIds));
 		SetNewRequestObject(enable: false);
 	}
 
 	private void OnNewRequestGoBtnClicked(GameObject go)
 	{
 		SetNewRequestObject(enable: false);
-		string nEW_REQUEST_PREF_KEY = ClubService.NEW_REQUEST_PREF_KEY;
-		List<string> list = ViewModel.ClubService.MyClubRequestList.Select((UserProfile x) => x.user_id).ToList();
-		Preferences.Instance.SetArrayList(nEW_REQUEST_PREF_KEY, new ArrayList(list));
+		List<string> requestIds = ViewModel.ClubService.MyClubRequestList.Select((UserProfile x) => x.user_id).ToList();
+		Preferences.Instance.SetArrayList(ClubService.NEW_REQUEST_PREF_KEY, new ArrayList(requestIds));
 		ViewModel.InfoClickedCommand.Execute(true);
 	}
 
 	private void OnRequestUpdate()
 	{
-		string nEW_REQUEST_PREF_KEY = ClubService.NEW_REQUEST_PREF_KEY;
 		// A count of exactly 1 gives "Request". A count of 0 or 2 or more gives "Requests".
 		string textString = $"You have {ViewModel.ClubService.MyClubRequestList.Count} Request{((ViewModel.ClubService.MyClubRequestList.Count <= 1) ? string.Empty : "s")}";
-		bool flag = false;
+		bool hasNewRequest = false;
 		// Only a club leader in Normal club status can see the notice. For anyone else the flag
 		// stays false and the container is hidden.
 		if (DynamoDBService.MyUserProfile.IsLeader && ViewModel.ClubService.ClubStatus == ClubStatus.YESCLUB)
 		{
-			List<string> list = ViewModel.ClubService.MyClubRequestList.Select((UserProfile x) => x.user_id).ToList();
+			List<string> requestIds = ViewModel.ClubService.MyClubRequestList.Select((UserProfile x) => x.user_id).ToList();
 			// Requests count as new if any current user_id is missing from the ids saved when the
 			// notice was last closed. With no saved key, any pending request counts.
-			if (Preferences.Instance.HasKey(nEW_REQUEST_PREF_KEY))
+			if (Preferences.Instance.HasKey(ClubService.NEW_REQUEST_PREF_KEY))
 			{
-				List<string> list2 = Preferences.Instance.GetArrayList(nEW_REQUEST_PREF_KEY, new ArrayList()).ToList<string>();
-				foreach (string item in list)
+				List<string> seenIds = Preferences.Instance.GetArrayList(ClubService.NEW_REQUEST_PREF_KEY, new ArrayList()).ToList<string>();
+				foreach (string item in requestIds)
 				{
-					if (!list2.Contains(item))
+					if (!seenIds.Contains(item))
 					{
-						flag = true;
+						hasNewRequest = true;
 					}
 				}
 			}
 			else
 			{
-				flag = ViewModel.ClubService.MyClubRequestList.Count > 0;
+				hasNewRequest = ViewModel.ClubService.MyClubRequestList.Count > 0;
 			}
-			if (flag && !ViewModel.IsOpenChat)
+			if (hasNewRequest && !ViewModel.IsOpenChat)
 			{
 				// The badge count goes up on every update that still has unseen ids while chat is
 				// closed, so it can rise more than once for the same requests.
 				ViewModel.SocialNotifyCount++;
 			}
 		}
-		SetNewRequestObject(flag);
+		SetNewRequestObject(hasNewRequest);
 		SetNewRequestText(textString);
 	}
 
@@ -699,18 +696,18 @@ public class StatusBarView : BaseViewController<StatusBarViewModel>
 		// GetComponentsInChildren includes RootPanel itself at index 0, so the root ends up at
 		// PanelDepth + 1 and each later panel one higher. With PanelDepth 10 the panels get 11,
 		// 12, 13 and so on, in hierarchy order, inactive ones included.
-		UIPanel[] componentsInChildren = RootPanel.gameObject.GetComponentsInChildren<UIPanel>(includeInactive: true);
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		UIPanel[] panels = RootPanel.gameObject.GetComponentsInChildren<UIPanel>(includeInactive: true);
+		for (int i = 0; i < panels.Length; i++)
 		{
-			if (componentsInChildren[i].gameObject.name.Equals("OutfitPanel"))
+			if (panels[i].gameObject.name.Equals("OutfitPanel"))
 			{
 				// OutfitPanel's depth is forced to be non-negative even when PanelDepth is
 				// negative enough to push the sum below zero.
-				componentsInChildren[i].depth = Mathf.Abs(RootPanel.depth + (i + 1));
+				panels[i].depth = Mathf.Abs(RootPanel.depth + (i + 1));
 			}
 			else
 			{
-				componentsInChildren[i].depth = RootPanel.depth + (i + 1);
+				panels[i].depth = RootPanel.depth + (i + 1);
 			}
 		}
 	}
@@ -749,8 +746,8 @@ public class StatusBarView : BaseViewController<StatusBarViewModel>
 		// processedText holds only the part of the description that fits the label. If it is
 		// shorter, four more characters are cut to make room for the ellipsis. For example, a
 		// 120-character description that fits as 80 becomes 76 characters plus "...".
-		int num = ViewModel.ClubService.MyClubInfo.ClubDescription.Length - ClubDescription.processedText.Length;
-		if (num > 0)
+		int hiddenLength = ViewModel.ClubService.MyClubInfo.ClubDescription.Length - ClubDescription.processedText.Length;
+		if (hiddenLength > 0)
 		{
 			ClubDescription.text = ClubDescription.processedText.Substring(0, ClubDescription.processedText.Length - 4) + "...";
 		}
@@ -863,7 +860,7 @@ public class StatusBarView : BaseViewController<StatusBarViewModel>
 		// The closed target is one container width left of ChatContainerPosX and the open target
 		// is one width right. With width 400 the container moves to ChatContainerPosX - 400 or
 		// ChatContainerPosX + 400.
-		float num = (0f - ChatContainer.width);
+		float offsetX = (0f - ChatContainer.width);
 		if (ViewModel.IsOpenChat)
 		{
 			if (ViewModel.ShowPanelMask)
@@ -880,11 +877,11 @@ public class StatusBarView : BaseViewController<StatusBarViewModel>
 				ViewModel.OnOpenedChatWindow();
 				ViewModel.OnOpenedChatWindow = null;
 			}
-			num = Mathf.Abs(ChatContainer.width);
+			offsetX = Mathf.Abs(ChatContainer.width);
 		}
 		DG.Tweening.Sequence sequence = DOTween.Sequence();
 		sequence.AppendInterval(0.1f);
-		sequence.Append(ChatContainer.transform.DOLocalMoveX(ChatContainerPosX + num, 0.2f));
+		sequence.Append(ChatContainer.transform.DOLocalMoveX(ChatContainerPosX + offsetX, 0.2f));
 		sequence.AppendInterval(0.1f);
 		// The state is checked again after the 0.1 + 0.2 + 0.1 second run, because IsOpenChat may
 		// have flipped back in the meantime. The close button and list panel are only switched off
