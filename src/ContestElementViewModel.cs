@@ -275,7 +275,7 @@ public class ContestElementViewModel : BaseViewModel
 		// none of the three branches and leaves the state unchanged.
 		if (this.TargetContest.StartTimestamp < serverTimestamp && this.TargetContest.EndTimestamp > serverTimestamp)
 		{
-			this.RemainTime = (float)(this.TargetContest.EndTimestamp - serverTimestamp);
+			this.RemainTime = this.TargetContest.EndTimestamp - serverTimestamp;
 			if (this.ContestNowState != ContestElementViewModel.ContestState.InProcess)
 			{
 				this.ContestNowState = ContestElementViewModel.ContestState.InProcess;
@@ -305,14 +305,14 @@ public class ContestElementViewModel : BaseViewModel
 		// Estimated voting length grows with the elapsed time and shrinks as the average vote
 		// count rises; for example, 3600 s elapsed with an average of 50 gives 51/51*3600 = 3600
 		// s.
-		float num = 51f / (this.TargetContest.AverageVotedCount + 1f) * (float)this.VotedTime;
-		int num2 = this.TargetContest.MaxVotingHours * 3600;
-		int num3 = this.TargetContest.MinVotingHours * 3600;
+		float estimatedVotingSeconds = 51f / (this.TargetContest.AverageVotedCount + 1f) * this.VotedTime;
+		int maxVotingSeconds = this.TargetContest.MaxVotingHours * 3600;
+		int minVotingSeconds = this.TargetContest.MinVotingHours * 3600;
 		// Clamps the estimate to the range from MinVotingHours to MaxVotingHours, expressed in
 		// seconds.
-		float num4 = Mathf.Min(Mathf.Max((float)num3, num), (float)num2);
+		float votingSeconds = Mathf.Min(Mathf.Max(minVotingSeconds, estimatedVotingSeconds), maxVotingSeconds);
 		// Never negative; it counts down from EndTimestamp plus the clamped voting length.
-		this.RemainTime = Mathf.Max(0f, (float)this.TargetContest.EndTimestamp + num4 - (float)serverTimestamp);
+		this.RemainTime = Mathf.Max(0f, this.TargetContest.EndTimestamp + votingSeconds - serverTimestamp);
 		if (this.ContestNowState == ContestElementViewModel.ContestState.Voting)
 		{
 			this.InVotingFinalRound = this.TargetContest.FinalRoundStarted;
@@ -320,7 +320,7 @@ public class ContestElementViewModel : BaseViewModel
 			{
 				// Early round while at least (Max - EarlyRound) hours remain; for example, Max 24
 				// and Early 6 means 64800 s or more left.
-				this.InVotingEarlylRound = (this.RemainTime >= (float)((this.TargetContest.MaxVotingHours - this.TargetContest.EarlyRoundHours) * 3600));
+				this.InVotingEarlylRound = (this.RemainTime >= (this.TargetContest.MaxVotingHours - this.TargetContest.EarlyRoundHours) * 3600);
 			}
 			else
 			{
