@@ -241,31 +241,31 @@ public class ContestIndicatorViewModel : BaseViewModel
 			return;
 		}
 		this.ShowTick = false;
-		var list = GameController.Instance.ContestRequirementService.CurrentContestRequirements;
-		if (list == null)
+		var requirements = GameController.Instance.ContestRequirementService.CurrentContestRequirements;
+		if (requirements == null)
 		{
 			return;
 		}
-		int num = 0;
-		int num2 = 0;
-		foreach (ContestRequirement item in list)
+		int requirementCount = 0;
+		int metCount = 0;
+		foreach (ContestRequirement item in requirements)
 		{
-			num++;
+			requirementCount++;
 			if (item.IsMetRequirement)
 			{
-				num2++;
+				metCount++;
 			}
 		}
 		// An empty requirement list shows "view" instead of "0 of 0".
-		if (num == 0)
+		if (requirementCount == 0)
 		{
 			this.StatusMessage = "view";
 		}
 		else
 		{
 			// Produces text such as "2 of 3", and a tick is shown once all requirements are met.
-			this.StatusMessage = string.Format("{0} of {1}", num2, num);
-			if (num2 >= num)
+			this.StatusMessage = string.Format("{0} of {1}", metCount, requirementCount);
+			if (metCount >= requirementCount)
 			{
 				this.ShowTick = true;
 			}
