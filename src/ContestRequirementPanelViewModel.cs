@@ -533,12 +533,12 @@ public class ContestRequirementPanelViewModel : BaseViewModel
 
             // True when the player is in the required boutique (either id), or when the
             // requirement names no boutique at all.
-            var boo = requirement.BoutiqueId > 0 && GameController.Instance.CurrentBoutiqueId == requirement.BoutiqueId ||
+            var inRequiredBoutique = requirement.BoutiqueId > 0 && GameController.Instance.CurrentBoutiqueId == requirement.BoutiqueId ||
                 requirement.BoutiqueIdOr > 0 && GameController.Instance.CurrentBoutiqueId == requirement.BoutiqueIdOr ||
                 requirement.BoutiqueId == 0 && requirement.BoutiqueIdOr == 0;
             // Outside the required boutique, the boutique icon replaces any icon chosen above, and
             // BoutiqueId takes precedence over BoutiqueIdOr.
-            if (!boo)
+            if (!inRequiredBoutique)
             {
                 if (requirement.BoutiqueId > 0)
                 {
@@ -598,18 +598,18 @@ public class ContestRequirementPanelViewModel : BaseViewModel
     {
         if(req.BoutiqueId > 0 || req.BoutiqueIdOr > 0)
         {
-            var flag = false;
+            var inRequiredBoutique = false;
             if(req.BoutiqueId > 0 && GameController.Instance.CurrentBoutiqueId == req.BoutiqueId)
             {
-                flag = true;
+                inRequiredBoutique = true;
             }
 
             if (req.BoutiqueIdOr > 0 && GameController.Instance.CurrentBoutiqueId == req.BoutiqueIdOr)
             {
-                flag = true;
+                inRequiredBoutique = true;
             }
 
-            if(!flag)
+            if(!inRequiredBoutique)
             {
                 Boutique bout = null;
                 if (req.BoutiqueId > 0) {

@@ -60,8 +60,8 @@ public class ContestRequirementPreviewPanelViewModel : BaseViewModel
 			UnityEngine.Debug.Log("_contest != null");
 		
 		Collection = new ObservableCollection<ContestRequirementPreviewElementViewModel>();
-		var list = GameController.Instance.ContestRequirementService.CurrentContestRequirements;
-		foreach(var req in list )
+		var requirements = GameController.Instance.ContestRequirementService.CurrentContestRequirements;
+		foreach(var req in requirements )
 		{
 			int iconTypeInt = 0;
 			string path = null;
