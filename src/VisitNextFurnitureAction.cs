@@ -85,7 +85,7 @@ public class VisitNextFurnitureAction : RAINAction
     public override ActionResult Execute(AI ai)
     {
         // The current time, read once and used for every timer comparison in this tick.
-        float flag = Time.time;
+        float now = Time.time;
         // OverConfidence & OverShy
         if (_characterModule.AIModel.NeedAssist)
         {
@@ -94,7 +94,7 @@ public class VisitNextFurnitureAction : RAINAction
             {
                 firstNeedAssist = false;
                 firstWaitAssist = true;
-                startNeedAssistTimer = flag;
+                startNeedAssistTimer = now;
                 timeStoped = 0;
                 firstResetAutoToPose = true;
             }
@@ -107,7 +107,7 @@ public class VisitNextFurnitureAction : RAINAction
                 _characterModule.AIModel.OnNormalEnterAgain = false;
                 if (_characterModule.AIModel.OnDisableTime > 0)
                 {
-                    timeStoped = flag - _characterModule.AIModel.OnDisableTime;
+                    timeStoped = now - _characterModule.AIModel.OnDisableTime;
                     _characterModule.AIModel.OnDisableTime = 0;
                 }
             }
@@ -118,10 +118,10 @@ public class VisitNextFurnitureAction : RAINAction
             {
                 if(firstOnNormalLeave)
                 {
-                    startStopTimer = flag;
+                    startStopTimer = now;
                     firstOnNormalLeave = false;
                 }
-                timeStoped = flag - startStopTimer;
+                timeStoped = now - startStopTimer;
             }
                 
             // Entering WaitForAssist starts the separate 60 s window and clears the pause
@@ -131,7 +131,7 @@ public class VisitNextFurnitureAction : RAINAction
                 if (firstWaitAssist)
                 {
                     firstWaitAssist = false;
-                    startWaitAssistTimer = flag;
+                    startWaitAssistTimer = now;
                     timeStoped = 0;
                     firstResetAutoToPose = true;
                 }
@@ -161,7 +161,7 @@ public class VisitNextFurnitureAction : RAINAction
             {
                 // RUNNING is returned here only when a new waiting animation must be queued.
                 // Otherwise control falls through to PlayAnimation.
-                if (flag - startWaitAssistTimer < waitAssistTimer + timeStoped)
+                if (now - startWaitAssistTimer < waitAssistTimer + timeStoped)
                 {
                     if (!_animationModule.IsDoingAction() && _animationModule.GetAnimationQueueCount() == 0)
                     {
@@ -184,7 +184,7 @@ public class VisitNextFurnitureAction : RAINAction
                 // While readyToEnd is set or the icon is shown, the 18 s timeout does not apply.
                 if (!readyToEnd && !GameController.Instance.CharacterService.CheckIconEnabled)
                 {
-                    if (flag - startNeedAssistTimer < needAssistTimer + timeStoped)
+                    if (now - startNeedAssistTimer < needAssistTimer + timeStoped)
                     {
                         if (!_animationModule.IsDoingAction() && _animationModule.GetAnimationQueueCount() == 0)
                         {
