@@ -184,10 +184,10 @@ public class Category : IDataAccessObject
 				{ "CategoryId", 0 }, { "ParentCategoryId", 1 }, { "Order", 2 }, { "UnlockLevel", 3 }, { "MetaCategoryId", 4 }, { "DressupUnlockLevel", 5 }, { "UITabGroup", 6 }
 			};
 		}
-		int num;
-		if (columnName != null && Category._nameToColumnIndexMap.TryGetValue(columnName, out num))
+		int columnIndex;
+		if (columnName != null && Category._nameToColumnIndexMap.TryGetValue(columnName, out columnIndex))
 		{
-			switch (num)
+			switch (columnIndex)
 			{
 				case 0:
 					this.CategoryId = value;

@@ -175,11 +175,11 @@ public class Character : IDataAccessObject
 				{ "Weight2", 14 }, { "Occasion3", 15 }, { "Weight3", 16 }, { "Occasion4", 17 }, { "Weight4", 18 }, { "Occasion5", 19 }, { "Weight5", 20 }, { "UnlockQuestId", 21 }
 			};
 		}
-		int num;
+		int columnIndex;
 		// A null name is checked first because Dictionary lookup throws on a null key.
-		if (columnName != null && Character._nameToColumnIndexMap.TryGetValue(columnName, out num))
+		if (columnName != null && Character._nameToColumnIndexMap.TryGetValue(columnName, out columnIndex))
 		{
-			switch (num)
+			switch (columnIndex)
 			{
 				case 0:
 					this.CharacterId = value;

@@ -49,13 +49,13 @@ namespace SellaZo.Models.DB
 					Furniture._propertyNames.Add("MaxQtyGemUnlockCost", 18);
 					Furniture._propertyNames.Add("OccupiedLayer", 19);
 				}
-				int num;
+				int propertyIndex;
 				// Column names are matched exactly and case-sensitively against property names,
 				// not against the snake_case database column names. Unknown names are ignored
 				// silently.
-				if (Furniture._propertyNames.TryGetValue(columnName, out num))
+				if (Furniture._propertyNames.TryGetValue(columnName, out propertyIndex))
 				{
-					switch (num)
+					switch (propertyIndex)
 					{
 					case 0:
 						this.FurnitureId = value;
@@ -587,10 +587,10 @@ namespace SellaZo.Models.DB
 					FurnitureColor._propertyNames.Add("FeatureTagId6", 10);
 					FurnitureColor._propertyNames.Add("MetaCategoryId", 11);
 				}
-				int num;
-				if (FurnitureColor._propertyNames.TryGetValue(columnName, out num))
+				int propertyIndex;
+				if (FurnitureColor._propertyNames.TryGetValue(columnName, out propertyIndex))
 				{
-					switch (num)
+					switch (propertyIndex)
 					{
 					case 0:
 						this.FurnitureColorId = value;
