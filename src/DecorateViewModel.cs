@@ -897,9 +897,9 @@ public class DecorateViewModel : BaseNetworkViewModel
 	/// Leaving or resetting the decorate state comes first. The jump itself is queued on the main
 	/// thread so it runs after that state change.
 	/// </summary>
-	public void OnContestRequirementGoCallback(object obj)
+	public void OnContestRequirementGoCallback(object goParameter)
 	{
-		ContestRequirementGoParameter param = (ContestRequirementGoParameter)obj;
+		ContestRequirementGoParameter param = (ContestRequirementGoParameter)goParameter;
 		if(param == null)
 			return;
 		if(param.ShortcutCondition != null)

@@ -714,11 +714,11 @@ public partial class DressupViewModel : BaseViewModel,IDressupViewModel
     /// and IntValueOr 12 targets id 12. Labels it does not match, and "Color" and "feature", leave
     /// the screen unchanged.
     /// </summary>
-    public void OnContestRequirementGoCallback(object obj)
+    public void OnContestRequirementGoCallback(object goParameter)
     {
         // This is a direct cast, so an argument of another type throws InvalidCastException before
         // the null check. Only a null argument reaches the check and is ignored.
-        var parameter = (ContestRequirementGoParameter)obj;
+        var parameter = (ContestRequirementGoParameter)goParameter;
 
         if (parameter != null) {
             if (parameter.ShortcutCondition != null) {

@@ -316,11 +316,11 @@ public partial class MainMenuViewModel : BaseViewModel
 		}
 	}
 	
-	public void OnContestRequirementGoCallback(object obj) 
+	public void OnContestRequirementGoCallback(object goParameter) 
 	{
 		// A direct cast, so an argument of another type throws here instead of reaching the null
 		// check.
-		ContestRequirementGoParameter reqGoParam = (ContestRequirementGoParameter)obj;
+		ContestRequirementGoParameter reqGoParam = (ContestRequirementGoParameter)goParameter;
 
 		if( reqGoParam != null && reqGoParam.ShortcutCondition != null ) {
 			if( reqGoParam.Requirement.RequirementType == "BoutiqueStockItem" ) {
@@ -352,7 +352,7 @@ public partial class MainMenuViewModel : BaseViewModel
 				// The order shortcut runs only when neither the item check nor the brand check
 				// blocked it.
 				if( !isHiddenBlocking ) {
-					GameController.Instance.MainMenuViewModel.OrderViewModel.OnContestRequirementGoCallback(obj);
+					GameController.Instance.MainMenuViewModel.OrderViewModel.OnContestRequirementGoCallback(goParameter);
 				}
 
 			} else if( reqGoParam.Requirement.RequirementType == "BoutiqueMannequin" ||  reqGoParam.Requirement.RequirementType == "BoutiqueDressStaff" ) {
@@ -383,10 +383,10 @@ public partial class MainMenuViewModel : BaseViewModel
 				}
 
 				if( !isHiddenBlocking ) {
-					this.DecorateViewModel.OnContestRequirementGoCallback(obj);
+					this.DecorateViewModel.OnContestRequirementGoCallback(goParameter);
 				}
 			} else {
-				this.DecorateViewModel.OnContestRequirementGoCallback(obj);
+				this.DecorateViewModel.OnContestRequirementGoCallback(goParameter);
 			}
 		}
 	}

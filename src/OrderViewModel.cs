@@ -1169,9 +1169,9 @@ public class OrderViewModel
             _selectProductOnFinishScroll = false;
         }
     }
-    public void OnContestRequirementGoCallback(object obj)
+    public void OnContestRequirementGoCallback(object goParameter)
     {
-        ContestRequirementGoParameter param = (ContestRequirementGoParameter)obj;
+        ContestRequirementGoParameter param = (ContestRequirementGoParameter)goParameter;
         if(param != null && param.ShortcutCondition != null)
         {
             // Only the "BoutiqueStockItem" requirement is handled. Other requirement types are
@@ -1221,9 +1221,9 @@ public class OrderViewModel
     
 
 
-    private void _contestRequirementGoHandling(object obj)
+    private void _contestRequirementGoHandling(object goParameter)
     {
-        ContestRequirementGoParameter param = (ContestRequirementGoParameter)obj;
+        ContestRequirementGoParameter param = (ContestRequirementGoParameter)goParameter;
         if (param != null && param.ShortcutCondition != null)
         {
             var shortcut = param.ShortcutCondition;
