@@ -1360,13 +1360,13 @@ public partial class StatusBarViewModel : BaseViewModel
                 string sep = ";;";
                 // Paths arrive joined by ";;". At least three parts are required, or the index
                 // access throws.
-                string[] array = paths.Split(new string[]
+                string[] pathParts = paths.Split(new string[]
                 {
                     sep
                 }, StringSplitOptions.None);
-                string firstPath = array[0];
-                string secondPath = array[1];
-                string thirdPath = array[2];
+                string firstPath = pathParts[0];
+                string secondPath = pathParts[1];
+                string thirdPath = pathParts[2];
                 ChatInfo chatInfo = ChatService.SendShareBoutiqueMessage(firstPath, secondPath, thirdPath);
                 ChatElementViewModel vm = CreateChatElement(chatInfo.UnescapeDataString());
                 AddToChatListImmediately(vm);
