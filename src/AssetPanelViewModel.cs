@@ -197,9 +197,9 @@ public class AssetPanelViewModel : BaseViewModel
     /// Replaces the list reference as is. No property change is raised, so bound views see it only
     /// after SetAssetList or an element refresh.
     /// </summary>
-    public void setDisplayProductList(IList<Product> list)
+    public void setDisplayProductList(IList<Product> products)
     {
-        _displayProductList = list;
+        _displayProductList = products;
         return;
     }
 
@@ -743,10 +743,10 @@ public class AssetPanelViewModel : BaseViewModel
         // the time check.
         if (categoryIdList.Count > 0)
         {
-            foreach (Product obj in selectedList)
+            foreach (Product product in selectedList)
             {
-                var itemData = UserDataService.GetItem(obj.GetItemId());
-                var propData = UserDataService.GetProps(obj.PropsId);
+                var itemData = UserDataService.GetItem(product.GetItemId());
+                var propData = UserDataService.GetProps(product.PropsId);
                 bool keep = false;
                 foreach (int categoryId in categoryIdList)
                 {
@@ -755,47 +755,47 @@ public class AssetPanelViewModel : BaseViewModel
 
                     // Products backed by props match on the product's own category id. Item-backed
                     // products match on the item's category id.
-                    if (propData != null && obj.CategoryId == categoryId)
+                    if (propData != null && product.CategoryId == categoryId)
                         keep = true;
                 }
 
                 if (!keep)
-                    removeList.Add(obj);
+                    removeList.Add(product);
             }
         }
 
         if (brandIdList.Count > 0)
         {
-            foreach (Product obj in selectedList)
+            foreach (Product product in selectedList)
             {
-                var itemData = UserDataService.GetItem(obj.GetItemId());
-                var propData = UserDataService.GetProps(obj.PropsId);
+                var itemData = UserDataService.GetItem(product.GetItemId());
+                var propData = UserDataService.GetProps(product.PropsId);
                 bool keep = false;
                 foreach (int brandId in brandIdList)
                 {
                     if (itemData != null && itemData.BrandId == brandId)
                         keep = true;
 
-                    if (propData != null && obj.BrandId == brandId)
+                    if (propData != null && product.BrandId == brandId)
                         keep = true;
                 }
 
                 if (!keep)
-                    removeList.Add(obj);
+                    removeList.Add(product);
             }
         }
 
         if (timeDict.Count > 0)
         {
-            foreach (Product obj in selectedList)
+            foreach (Product product in selectedList)
             {
                 bool keep = false;
                 // Order time is compared after the current VIP level adjusts it. Range bounds are
                 // inclusive, for example a range of [0, 60] keeps a time of exactly 60.
-                var timeNum = UserDataService.getVipOrderTime(UserDataService.CurrentVIPLevelConfig.VipLevel, obj.OrderTime);
-                foreach (var entry1 in timeDict)
+                var orderTime = UserDataService.getVipOrderTime(UserDataService.CurrentVIPLevelConfig.VipLevel, product.OrderTime);
+                foreach (var timeRange in timeDict)
                 {
-                    if (entry1.Value[0] <= timeNum && timeNum <= entry1.Value[1])
+                    if (timeRange.Value[0] <= orderTime && orderTime <= timeRange.Value[1])
                     {
                         keep = true;
                         break;
@@ -803,15 +803,15 @@ public class AssetPanelViewModel : BaseViewModel
                 }
 
                 if (!keep)
-                    removeList.Add(obj);
+                    removeList.Add(product);
             }
         }
 
         // Removal of the first three filters must happen before the colour step, because the
         // colour step only checks products that are still in the list.
-        foreach (Product obj in removeList)
+        foreach (Product product in removeList)
         {
-            selectedList.Remove(obj);
+            selectedList.Remove(product);
         }
 
         // In the colour step, categories 51 to 70 read their tags from the props record, except
@@ -819,14 +819,14 @@ public class AssetPanelViewModel : BaseViewModel
         // one of the three tags matching any chosen colour keeps the product.
         if (colorIdDict.Count > 0)
         {
-            foreach (Product obj in selectedList)
+            foreach (Product product in selectedList)
             {
-                var itemData = UserDataService.GetItem(obj.GetItemId());
-                var propData = UserDataService.GetProps(obj.PropsId);
+                var itemData = UserDataService.GetItem(product.GetItemId());
+                var propData = UserDataService.GetProps(product.PropsId);
                 bool keep = false;
                 foreach (var entry in colorIdDict)
                 {
-                    if (obj.CategoryId < 51 || obj.CategoryId > 70)
+                    if (product.CategoryId < 51 || product.CategoryId > 70)
                     {
                         if (itemData != null)
                         {
@@ -841,7 +841,7 @@ public class AssetPanelViewModel : BaseViewModel
                         }
                     }
 
-                    if (obj.CategoryId >= 51 && obj.CategoryId <= 70 && obj.CategoryId != 59 && propData != null)
+                    if (product.CategoryId >= 51 && product.CategoryId <= 70 && product.CategoryId != 59 && propData != null)
                     {
                         if (propData.ColorTagId1 == entry.Key || propData.ColorTagId2 == entry.Key ||
                             propData.ColorTagId3 == entry.Key)
@@ -852,14 +852,14 @@ public class AssetPanelViewModel : BaseViewModel
                 }
 
                 if (!keep)
-                    removeList.Add(obj);
+                    removeList.Add(product);
             }
 
             // removeList still holds earlier entries. List.Remove returns false for items already
             // gone, so removing them again does no harm.
-            foreach (Product obj in removeList)
+            foreach (Product product in removeList)
             {
-                selectedList.Remove(obj);
+                selectedList.Remove(product);
             }
         }
 
@@ -867,14 +867,14 @@ public class AssetPanelViewModel : BaseViewModel
         // and are removed together with name misses at the end.
         if (featureIdDict.Count > 0)
         {
-            foreach (Product obj in selectedList)
+            foreach (Product product in selectedList)
             {
-                var itemData = UserDataService.GetItem(obj.GetItemId());
-                var propData = UserDataService.GetProps(obj.PropsId);
+                var itemData = UserDataService.GetItem(product.GetItemId());
+                var propData = UserDataService.GetProps(product.PropsId);
                 bool keep = false;
                 foreach (var entry in featureIdDict)
                 {
-                    if (obj.CategoryId < 51 || obj.CategoryId > 70)
+                    if (product.CategoryId < 51 || product.CategoryId > 70)
                     {
                         if (itemData != null)
                         {
@@ -889,7 +889,7 @@ public class AssetPanelViewModel : BaseViewModel
                         }
                     }
 
-                    if (obj.CategoryId >= 51 && obj.CategoryId <= 70 && obj.CategoryId != 59 && propData != null)
+                    if (product.CategoryId >= 51 && product.CategoryId <= 70 && product.CategoryId != 59 && propData != null)
                     {
                         if (propData.FeatureTagId1 == entry.Key || propData.FeatureTagId2 == entry.Key ||
                            propData.FeatureTagId3 == entry.Key || propData.FeatureTagId4 == entry.Key ||
@@ -901,7 +901,7 @@ public class AssetPanelViewModel : BaseViewModel
                 }
 
                 if (!keep)
-                    removeList.Add(obj);
+                    removeList.Add(product);
             }
         }
 
@@ -910,7 +910,7 @@ public class AssetPanelViewModel : BaseViewModel
         // plain number is matched as an exact id.
         if (OrderViewFiliterParm.IsFilteringName && !string.IsNullOrEmpty(OrderViewFiliterParm.FilteringName))
         {
-            foreach (Product obj in selectedList)
+            foreach (Product product in selectedList)
             {
                 int idxResult = 0;
                 if (OrderViewFiliterParm.FilteringName.Contains(","))
@@ -924,12 +924,12 @@ public class AssetPanelViewModel : BaseViewModel
                         // entry equals its id.
                         if (Int32.TryParse(idArray[i], out idInt))
                         {
-                            if (obj.GetId() == idInt)
+                            if (product.GetId() == idInt)
                                 isOutOfRange = false;
                         }
                     }
                     if (isOutOfRange)
-                        removeList.Add(obj);
+                        removeList.Add(product);
                 }
                 else if (OrderViewFiliterParm.FilteringName.Contains("-"))
                 {
@@ -945,11 +945,11 @@ public class AssetPanelViewModel : BaseViewModel
                             // end, no product matches and every product is removed.
                             for (int i = start; i <= end; i++)
                             {
-                                if (obj.GetId() == i)
+                                if (product.GetId() == i)
                                     isOutOfRange = false;
                             }
                             if (isOutOfRange)
-                                removeList.Add(obj);
+                                removeList.Add(product);
                         }
                         else break;
                     }
@@ -959,22 +959,22 @@ public class AssetPanelViewModel : BaseViewModel
                 {
                     // The product name is lowercased but the search text is not, so a search
                     // containing capitals matches nothing.
-                    if (!obj.Name.ToLower().Contains(OrderViewFiliterParm.FilteringName))
-                        removeList.Add(obj);
+                    if (!product.Name.ToLower().Contains(OrderViewFiliterParm.FilteringName))
+                        removeList.Add(product);
                 }
                 else
                 {
-                    if (obj.GetId() != idxResult)
+                    if (product.GetId() != idxResult)
                     {
-                        removeList.Add(obj);
+                        removeList.Add(product);
                     }
                 }
             }
         }
 
-        foreach (Product obj in removeList)
+        foreach (Product product in removeList)
         {
-            selectedList.Remove(obj);
+            selectedList.Remove(product);
         }
 
         SortProductList(selectedList, AssetSortOrder);
@@ -1231,16 +1231,16 @@ public class AssetPanelViewModel : BaseViewModel
             // Once every time range has been found, later products skip the time scan.
             if (timeList.Count != FilterParm.TimeRange.Count)
             {
-                int num = UserDataService.getVipOrderTime(UserDataService.CurrentVIPLevelConfig.VipLevel, d.OrderTime);
+                int orderTime = UserDataService.getVipOrderTime(UserDataService.CurrentVIPLevelConfig.VipLevel, d.OrderTime);
                 for (int i = 0; i < FilterParm.TimeRange.Count; i++)
                 {
-                    if (FilterParm.TimeRange.ElementAt(i).Value[0] <= num && num <= FilterParm.TimeRange.ElementAt(i).Value[1])
+                    if (FilterParm.TimeRange.ElementAt(i).Value[0] <= orderTime && orderTime <= FilterParm.TimeRange.ElementAt(i).Value[1])
                     {
                         if (!timeList.ContainsKey(FilterParm.TimeRange.ElementAt(i).Key))
                             timeList.Add(FilterParm.TimeRange.ElementAt(i).Key, FilterParm.TimeRange.ElementAt(i).Value);
                         // A time on the border of two ranges also adds the next range. For
                         // example, with ranges [0,60] and [60,120], a time of 60 adds both.
-                        if (i != FilterParm.TimeRange.Count - 1 && FilterParm.TimeRange.ElementAt(i + 1).Value[0] <= num && num <= FilterParm.TimeRange.ElementAt(i + 1).Value[1])
+                        if (i != FilterParm.TimeRange.Count - 1 && FilterParm.TimeRange.ElementAt(i + 1).Value[0] <= orderTime && orderTime <= FilterParm.TimeRange.ElementAt(i + 1).Value[1])
                         {
                             if (!timeList.ContainsKey(FilterParm.TimeRange.ElementAt(i + 1).Key))
                                 timeList.Add(FilterParm.TimeRange.ElementAt(i + 1).Key, FilterParm.TimeRange.ElementAt(i + 1).Value);
