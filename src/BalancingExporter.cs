@@ -221,35 +221,35 @@ public class BalancingExporter
 
 		// The SELECT uses the same header, so objects[i] lines up with specificHeaders[i] in the
 		// update clause below.
-		List<object[]> list = connection.Query(string.Format("SELECT {0} from {1} ",header,mapping.TableName));
+		List<object[]> rows = connection.Query(string.Format("SELECT {0} from {1} ",header,mapping.TableName));
 
-		foreach(object[] objects in list)
+		foreach(object[] objects in rows)
 		{
 			string baseLine = string.Format("INSERT INTO {0} ({1}) VALUES \n",mapping.TableName,header);
 			string value = "(";
 			string overwriteLine = string.Empty;
 			for(int i = 0 ; i < objects.Length ; i++)
 			{
-				object obj = objects[i];
-				string text = string.Empty;
+				object cell = objects[i];
+				string escapedValue = string.Empty;
 				// Null and empty values both become the empty string '', so the export cannot tell
 				// them apart.
-				if(obj == null || obj.ToString().Length == 0)
+				if(cell == null || cell.ToString().Length == 0)
 				{
-					text = string.Empty;
+					escapedValue = string.Empty;
 				}
 				else
 				{
 					// Each backslash is doubled first. Then each single quote is doubled. For
 					// example, O'Neil becomes O''Neil. This order keeps a backslash from escaping
 					// the quote that closes the value.
-					text = obj.ToString().Replace(@"\",@"\\");
-		            text = text.Replace("'","''");
+					escapedValue = cell.ToString().Replace(@"\",@"\\");
+		            escapedValue = escapedValue.Replace("'","''");
 				}
-	            value += "'" + text + "'";
+	            value += "'" + escapedValue + "'";
 	            // Each column is assigned the same quoted value as in VALUES, for example brand =
 	            // 'x', so a duplicate key overwrites every listed column.
-	            overwriteLine += string.Format("{0} = {1} ",specificHeaders[i],(text!=string.Empty) ? "'"+text+"'" : "''" );
+	            overwriteLine += string.Format("{0} = {1} ",specificHeaders[i],(escapedValue!=string.Empty) ? "'"+escapedValue+"'" : "''" );
 	            if(i != objects.Length - 1)
 				{
 					value += ",";
@@ -293,32 +293,32 @@ public class BalancingExporter
 
 		string baseLine = string.Format("REPLACE INTO {0} ({1}) VALUES \n",mapping.TableName,header);
 
-		List<object[]> list = connection.Query(string.Format("SELECT * from {0}",mapping.TableName));
+		List<object[]> rows = connection.Query(string.Format("SELECT * from {0}",mapping.TableName));
 
-		if(list.Count == 0)
+		if(rows.Count == 0)
 		{
 			return string.Empty;
 		}
 
-		foreach(object[] objects in list)
+		foreach(object[] objects in rows)
 		{
 			string value = string.Empty;
 			for (int i = 0; i < objects.Length; i++)
             {
-            	object obj = objects[i];
-            	string text = string.Empty;
-				if(obj == null || obj.ToString().Length == 0)
+            	object cell = objects[i];
+            	string escapedValue = string.Empty;
+				if(cell == null || cell.ToString().Length == 0)
 				{
-					text = string.Empty;
+					escapedValue = string.Empty;
 				}
 				else
 				{
 					// Same escaping as the contest export: double each backslash, then
 					// double the single quotes.
-					text = obj.ToString().Replace(@"\",@"\\");
-		            text = text.Replace("'","''");
+					escapedValue = cell.ToString().Replace(@"\",@"\\");
+		            escapedValue = escapedValue.Replace("'","''");
 				}
-	            value += "'" + text + "'";
+	            value += "'" + escapedValue + "'";
 	            if(i != objects.Length - 1)
 				{
 					value += ",";
@@ -333,7 +333,7 @@ public class BalancingExporter
 				baseLine += string.Format("({0}){1}\n",value,";\n");
 				// The last row is found by reference comparison with the final list entry, so no
 				// header is left open after the final statement.
-				if(objects != list[list.Count-1])
+				if(objects != rows[rows.Count-1])
 				{
 					baseLine += string.Format("REPLACE INTO {0} ({1}) VALUES \n",mapping.TableName,header);
 				}
@@ -343,7 +343,7 @@ public class BalancingExporter
 				batchCount ++;
 				// Ordinary rows end with a comma. The last row of the whole table ends the
 				// statement instead.
-				baseLine += string.Format("({0}){1}\n",value,(objects == list[list.Count-1]) ? ";\n" : ",");
+				baseLine += string.Format("({0}){1}\n",value,(objects == rows[rows.Count-1]) ? ";\n" : ",");
 			}
 
 		}
