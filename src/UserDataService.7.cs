@@ -537,15 +537,15 @@ public partial class UserDataService : IDataAccessObject, System.ComponentModel.
         {
             _colorTagDict = Connection.Table<ColorTag>().ToDictionary(x => x.ColorTagId);
         }
-        List<ColorTag> list = new List<ColorTag>();
+        List<ColorTag> colorTags = new List<ColorTag>();
         foreach (int id in ids)
         {
             if (_colorTagDict.ContainsKey(id))
             {
-                list.Add(_colorTagDict[id]);
+                colorTags.Add(_colorTagDict[id]);
             }
         }
-        return list;
+        return colorTags;
     }
 
     public ColorTag GetColorTag(int id)
@@ -603,15 +603,15 @@ public partial class UserDataService : IDataAccessObject, System.ComponentModel.
             _featureTagDict = Connection.Table<FeatureTag>().ToDictionary(x => x.FeatureTagId);
         }
 
-        List<FeatureTag> list = new List<FeatureTag>();
+        List<FeatureTag> featureTags = new List<FeatureTag>();
         foreach (int id in ids)
         {
             if (_featureTagDict.ContainsKey(id))
             {
-                list.Add(_featureTagDict[id]);
+                featureTags.Add(_featureTagDict[id]);
             }
         }
-        return list;
+        return featureTags;
     }
 
     public FeatureTag GetFeatureTag(int id)
