@@ -79,20 +79,20 @@ public class ChatElementViewModel : BaseViewModel
 	{
 		get
 		{
-			string text = string.Empty;
+			string timeAgo = string.Empty;
 
 			// Uses whole components of the span: 45 days gives "1 month ago", 65 gives "2 months
 			// ago", 1 day 5 hours gives "1 day ago".
 			var timeSpan = DateTime.Now.ToUniversalTime().Subtract(ChatInfo.Date);			
 
 			// Spans over 10000 days, such as an unset default date, show no text at all.
-			if(timeSpan.Days > 10000) return text;
-			if(timeSpan.Days > 29) text = string.Format("{0} month{1} ago", timeSpan.Days / 30, (timeSpan.Days / 30 <= 1) ? string.Empty : "s");
-			else if(timeSpan.Days > 0) text = string.Format("{0} day{1} ago", timeSpan.Days, (timeSpan.Days <= 1) ? string.Empty : "s");
-			else if(timeSpan.Hours > 0) text = string.Format("{0} hour{1} ago", timeSpan.Hours, (timeSpan.Hours <= 1) ? string.Empty : "s");
-			else if(timeSpan.Minutes > 0) text = string.Format("{0} minute{1} ago", timeSpan.Minutes, (timeSpan.Minutes <= 1) ? string.Empty : "s");
+			if(timeSpan.Days > 10000) return timeAgo;
+			if(timeSpan.Days > 29) timeAgo = string.Format("{0} month{1} ago", timeSpan.Days / 30, (timeSpan.Days / 30 <= 1) ? string.Empty : "s");
+			else if(timeSpan.Days > 0) timeAgo = string.Format("{0} day{1} ago", timeSpan.Days, (timeSpan.Days <= 1) ? string.Empty : "s");
+			else if(timeSpan.Hours > 0) timeAgo = string.Format("{0} hour{1} ago", timeSpan.Hours, (timeSpan.Hours <= 1) ? string.Empty : "s");
+			else if(timeSpan.Minutes > 0) timeAgo = string.Format("{0} minute{1} ago", timeSpan.Minutes, (timeSpan.Minutes <= 1) ? string.Empty : "s");
 			// Messages under a minute old, or dated in the future, give an empty string.
-			return text;
+			return timeAgo;
 		}
 	}
 	
