@@ -334,7 +334,7 @@ public partial class MainMenuViewModel : BaseViewModel
 	/// string argument carries the PreviousState of the last social panel into the next one, so
 	/// club and profile panels can return to where they were opened from.
 	/// </summary>
-	public void DoPopup(string obj)
+	public void DoPopup(string previousState)
 	{
 		// Returning while paused or with no GameController stops the chain; nothing here retries,
 		// so a later DoPopup call is needed to resume the queue.
@@ -505,7 +505,7 @@ public partial class MainMenuViewModel : BaseViewModel
 				Setup.RegisterSocialMediaService();
 			} 
 			ProfilePanelViewModel.Params p = new ProfilePanelViewModel.Params();
-			p.PreviousState = obj;
+			p.PreviousState = previousState;
 			ShowViewModel<ProfilePanelViewModel> (p, null, (t) => {
 				// A non-null close result is passed on as the next PreviousState, so the next
 				// social panel knows where to return.
@@ -518,7 +518,7 @@ public partial class MainMenuViewModel : BaseViewModel
 		}
 		else if(item == QueuePopupService.QueuePopupState.ClubInfoEdit){
 			ClubInfoEditViewModel.Params p = new ClubInfoEditViewModel.Params ();
-			p.PreviousState = obj;
+			p.PreviousState = previousState;
 			ShowViewModel<ClubInfoEditViewModel>(p, null, 
 				(t)=>{if (t != null) {
 						DoPopup (t.ToString ());
@@ -529,7 +529,7 @@ public partial class MainMenuViewModel : BaseViewModel
 		}
 		else if(item == QueuePopupService.QueuePopupState.ClubFind){
 			ClubFindPanelViewModel.Params p = new ClubFindPanelViewModel.Params();
-			p.PreviousState = obj;
+			p.PreviousState = previousState;
 			ShowViewModel<ClubFindPanelViewModel> (p, null, (t) => {
 				if (t != null) {
 					DoPopup (t.ToString ());
@@ -540,7 +540,7 @@ public partial class MainMenuViewModel : BaseViewModel
 		}
 		else if(item == QueuePopupService.QueuePopupState.ClubCreate){
 			ClubCreatePanelViewModel.Params p = new ClubCreatePanelViewModel.Params ();
-			p.FROM = obj;
+			p.FROM = previousState;
 			ShowViewModel<ClubCreatePanelViewModel>(p, null, (t)=>{
 				if (t != null) {
 					DoPopup (t.ToString ());
@@ -553,7 +553,7 @@ public partial class MainMenuViewModel : BaseViewModel
 			GameController.Instance.LogError("ClubService.SelectedClubId: "+ClubService.SelectedClubId);
 			ClubInfoPanelViewModel.Params p = new ClubInfoPanelViewModel.Params();
 			p.clubId = ClubService.SelectedClubId;
-			p.PreviousState = obj;
+			p.PreviousState = previousState;
 			ShowViewModel<ClubInfoPanelViewModel>(p, null, 
 				(t)=>{ 
 					if (t != null) {
