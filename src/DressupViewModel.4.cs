@@ -158,19 +158,19 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel
         if (!_dressupManager.RemovePrevious[currentPreviousIndex - 1])
         {
 
-            foreach (IDressupObject obj in _dressupManager.PreviousWornList[currentPreviousIndex - 1])
+            foreach (IDressupObject wornObject in _dressupManager.PreviousWornList[currentPreviousIndex - 1])
             {
 
                 // Poses and expressions are equipped with true as the second argument, everything
                 // else with false.
-                if (obj.UnlockType == SellaZo.Models.DB.UnlockTypeEnum.Pose ||
-                    obj.UnlockType == SellaZo.Models.DB.UnlockTypeEnum.Expression)
+                if (wornObject.UnlockType == SellaZo.Models.DB.UnlockTypeEnum.Pose ||
+                    wornObject.UnlockType == SellaZo.Models.DB.UnlockTypeEnum.Expression)
                 {
-                    _dressupManager.Equip(obj, true);
+                    _dressupManager.Equip(wornObject, true);
                 }
                 else
                 {
-                    _dressupManager.Equip(obj, false);
+                    _dressupManager.Equip(wornObject, false);
                 }
             }
         }
@@ -296,11 +296,11 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel
             if (_FashionCatAllList == null)
             {
                 _FashionCatAllList = new List<IDressupObject>();
-                IList<IDressupObject> list = this.UserDataService.ProductList.Values.ToArray();
+                IList<IDressupObject> products = this.UserDataService.ProductList.Values.ToArray();
 
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < products.Count; i++)
                 {
-                    IDressupObject product = list[i];
+                    IDressupObject product = products[i];
                     var item = this.UserDataService.GetItem(product.GetItemId());
 
                     if (item != null)
@@ -367,10 +367,10 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel
         // does not exclude bags or purses.
         if (brandId == 0) // All brands
         {
-            IList<IDressupObject> list = this.UserDataService.ProductList.Values.ToArray();
+            IList<IDressupObject> products = this.UserDataService.ProductList.Values.ToArray();
 
             IList<IDressupObject> resultList = new List<IDressupObject>();
-            foreach (var product in list)
+            foreach (var product in products)
             {
                 var item = this.UserDataService.GetItem(product.GetItemId());
                 if (item != null)
@@ -388,10 +388,10 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel
         }
         else
         {
-            List<SellaZo.Models.DB.Product> list = this.UserDataService.GetProductListByBrand(brandId).ToList();
+            List<SellaZo.Models.DB.Product> products = this.UserDataService.GetProductListByBrand(brandId).ToList();
 
             List<IDressupObject> resultList = new List<IDressupObject>();
-            foreach (var product in list)
+            foreach (var product in products)
             {
                 var item = this.UserDataService.GetItem(product.ItemId);
                 if (item != null && this.UserDataService.CanDressup(item.CategoryId))
@@ -578,21 +578,21 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel
             return;
         }
 
-        var list = new List<DressupElementViewModel>();
+        var elements = new List<DressupElementViewModel>();
 
         // On the daily special tab the element is looked up in the special and on-sale lists;
         // everywhere else only DressupObjectList is searched.
         if (SelectedTab == DressupTabEnum.DailySpecial)
         {
-            list.AddRange(TodaySpecialDressupObjectList.Select((x) => { return (DressupElementViewModel)x; }));
-            list.AddRange(OnSaleDressupObjectList.Select((x) => { return (DressupElementViewModel)x; }));
+            elements.AddRange(TodaySpecialDressupObjectList.Select((x) => { return (DressupElementViewModel)x; }));
+            elements.AddRange(OnSaleDressupObjectList.Select((x) => { return (DressupElementViewModel)x; }));
         }
         else
         {
-            list.AddRange(DressupObjectList);
+            elements.AddRange(DressupObjectList);
         }
 
-        var elementVM = list.Where(x => x.DressupObject == dressupObject).FirstOrDefault();
+        var elementVM = elements.Where(x => x.DressupObject == dressupObject).FirstOrDefault();
         if (elementVM == null)
         {
             return;
