@@ -595,15 +595,15 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel
 		// do not resolve to a category are skipped.
 		_whiteList = new List<Category>();
 
-		List<SellaZo.Models.DB.MannequinSetting> list = UserDataService.GetMannequinSettingList (pf.FurnitureId);
+		List<SellaZo.Models.DB.MannequinSetting> mannequinSettings = UserDataService.GetMannequinSettingList (pf.FurnitureId);
 
-		foreach (var x in list) {
+		foreach (var x in mannequinSettings) {
 			if(x.ListType == "white" && x.DefinitionType == "category")
 			{
-				Category obj = UserDataService.GetCategory(x.DefinitionId);
-				if(obj != null)
+				Category category = UserDataService.GetCategory(x.DefinitionId);
+				if(category != null)
 				{
-					_whiteList.Add(obj);
+					_whiteList.Add(category);
 				}
 			}
 		}
