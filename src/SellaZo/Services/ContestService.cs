@@ -675,18 +675,18 @@ namespace SellaZo.Services
         /// </summary>
         public int GetCanEnterCount()
         {
-            var list = GetEnterList();
+            var enterList = GetEnterList();
 
             int result = 0;
-            for (int i = 0; i < list.Count; ++i)
+            for (int i = 0; i < enterList.Count; ++i)
             {
-                if (!GameController.Instance.OmgBundleUpdateService.IsContestBgDownloaded(list[i]))
+                if (!GameController.Instance.OmgBundleUpdateService.IsContestBgDownloaded(enterList[i]))
                     continue;
 
-                if (list[i].UnlockLevel > _userDataService.UserData.UserLevel)
+                if (enterList[i].UnlockLevel > _userDataService.UserData.UserLevel)
                     continue;
 
-                if (HasJoinContest(list[i].ContestId))
+                if (HasJoinContest(enterList[i].ContestId))
                     continue;
 
                 result++;
@@ -1990,12 +1990,12 @@ namespace SellaZo.Services
                     {
                         if (t.Value is ArrayList)
                         {
-                            ArrayList list = t.Value as ArrayList;
-                            foreach (var tt in list)
+                            ArrayList records = t.Value as ArrayList;
+                            foreach (var tt in records)
                             {
-                                Hashtable obj = tt as Hashtable;
-                                string displayName = obj["user_display_name"].ToString();
-                                string userId = obj["user_id"].ToString();
+                                Hashtable record = tt as Hashtable;
+                                string displayName = record["user_display_name"].ToString();
+                                string userId = record["user_id"].ToString();
                                 if (!temp.ContainsKey(userId))
                                 {
                                     temp.Add(userId, displayName);
