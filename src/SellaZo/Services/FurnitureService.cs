@@ -1077,14 +1077,14 @@ namespace SellaZo.Services
 
         public int getIdleFurnitureNumber()
         {
-            int num = 0;
+            int idleCount = 0;
             foreach(var v in _furnitureViewList){
                 if (v.ViewModel.State== FurnitureViewModel.PopoverState.Idle && v.ViewModel.FurnitureNew.OnSaleProductId == 0)
                 {
-                   num ++;
+                   idleCount ++;
                 }            
             }
-            return num;
+            return idleCount;
         }
 
         /// <summary>
