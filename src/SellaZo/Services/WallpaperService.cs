@@ -225,8 +225,8 @@ namespace SellaZo.Services {
                     IsFirstTimeOpenUpdatedBoutique.Add(false);
                     SaveIsFirstTimeOpenUpdatedBoutique();
                 }
-                ArrayList array = MiniJSON.jsonDecode(userBoutique.WallpaperIdGrid) as ArrayList;
-                foreach (var item in array) {
+                ArrayList wallpaperIds = MiniJSON.jsonDecode(userBoutique.WallpaperIdGrid) as ArrayList;
+                foreach (var item in wallpaperIds) {
                     var wallpaperId = (int)Convert.ToDouble(item);
                     omgWallpapers.Add(GetOmgWallpaper(wallpaperId));
                 }
@@ -392,21 +392,21 @@ namespace SellaZo.Services {
                         for (int i = 0; i < orTags.Length; i++) {                            
                             string[] andTags = orTags[i].Split(new char[] { 'o' }, StringSplitOptions.RemoveEmptyEntries);                            
                             if (isTag) {
-                                foreach (var item3 in andTags) {
+                                foreach (var tagToken in andTags) {
                                     // A group counts as a miss unless one of its tokens matches. A
                                     // token with neither 'c' nor 'f' never matches.
                                     isTag = false;
-                                    if (item3.Contains("c")) {
+                                    if (tagToken.Contains("c")) {
                                         // int.Parse throws on a token whose text before the letter
                                         // is not a number.
-                                        var tagId = int.Parse(item3.Split(new char[] { 'c' }, StringSplitOptions.RemoveEmptyEntries)[0]);
+                                        var tagId = int.Parse(tagToken.Split(new char[] { 'c' }, StringSplitOptions.RemoveEmptyEntries)[0]);
                                         if (tagId == item.Wallpaper.ColorTagId1 || tagId == item.Wallpaper.ColorTagId2 || tagId == item.Wallpaper.ColorTagId3) {
                                             isTag = true;
                                             break;
                                         }
-                                    } else if (item3.Contains("f")) {
+                                    } else if (tagToken.Contains("f")) {
 
-                                        var tagId = int.Parse(item3.Split(new char[] { 'f' }, StringSplitOptions.RemoveEmptyEntries)[0]);
+                                        var tagId = int.Parse(tagToken.Split(new char[] { 'f' }, StringSplitOptions.RemoveEmptyEntries)[0]);
                                         if (tagId == item.Wallpaper.FeatureTagId1 || tagId == item.Wallpaper.FeatureTagId2 || tagId == item.Wallpaper.FeatureTagId3 || tagId == item.Wallpaper.FeatureTagId4 || tagId == item.Wallpaper.FeatureTagId5 || tagId == item.Wallpaper.FeatureTagId6) {
                                             isTag = true;
                                             break;
@@ -461,8 +461,8 @@ namespace SellaZo.Services {
             var currentBoutique = _userDataService.GetBoutique(_currentBoutiqueId);
             Dictionary<IAssetTag, int> wallpaperDict = new Dictionary<IAssetTag, int>() {
             };
-            var list = _wallpaperController.GetAllUsedWallpapers();
-            foreach (var item in list) {
+            var usedWallpapers = _wallpaperController.GetAllUsedWallpapers();
+            foreach (var item in usedWallpapers) {
                 if (item.Wallpaper.WallpaperId == currentBoutique.DefaultWallpaperId) {
                     continue;
                 }
