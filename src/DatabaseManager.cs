@@ -431,13 +431,13 @@ public class DatabaseManager : SQLiteDatabaseManager
 						queryResult = connection.Query("SELECT type,name,sql,tbl_name FROM sqlite_master UNION SELECT type,name,sql,tbl_name FROM sqlite_temp_master;");
 						for(int i = 0; i < queryResult.Count; i++) 
 						{
-							var obj = queryResult[i];
-							if(obj[0].ToString()== "index") 
+							var schemaRow = queryResult[i];
+							if(schemaRow[0].ToString()== "index") 
 							{
-								indexObjects.Add(obj);
-							} else if (obj[0].ToString() == "table" && obj[3].ToString() != "sqlite_sequence")
+								indexObjects.Add(schemaRow);
+							} else if (schemaRow[0].ToString() == "table" && schemaRow[3].ToString() != "sqlite_sequence")
 							{
-								tableObjects.Add(obj);
+								tableObjects.Add(schemaRow);
 							}
 						}
 					
@@ -860,11 +860,11 @@ public class DatabaseManager : SQLiteDatabaseManager
 						DateTime date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Local);
 						TimeSpan timeSpan = DateTime.Now - date;
 						int secondsElapsed = (int)timeSpan.TotalSeconds;
-						string num = secondsElapsed.ToString();
+						string secondsText = secondsElapsed.ToString();
 						// The version string is the last three digits of the seconds elapsed since
 						// 1970 in local time. For example, 1700000123 seconds gives "123", so
 						// versions repeat every 1,000 seconds.
-						string dbModifiedTime = num.Substring(num.Length - 3);
+						string dbModifiedTime = secondsText.Substring(secondsText.Length - 3);
 						// save app db version here.
 						GeneralConfig dbModifiedTimeEntity = new GeneralConfig();
 						dbModifiedTimeEntity.Key = "app_db_version";
@@ -1534,14 +1534,14 @@ public class DatabaseManager : SQLiteDatabaseManager
 			foreach(var result in results) {
 				var values = string.Empty;
 				for(int i = 0; i < result.Length; i++) {
-					var obj = result[i];
-					string x = string.Empty;
-					if(obj == null || obj.ToString().Length == 0) {
-						x = string.Empty;
+					var cell = result[i];
+					string escapedValue = string.Empty;
+					if(cell == null || cell.ToString().Length == 0) {
+						escapedValue = string.Empty;
 					} else {
-						x = obj.ToString().Replace("'","''");
+						escapedValue = cell.ToString().Replace("'","''");
 					}
-					values += "'" + x + "'";
+					values += "'" + escapedValue + "'";
 					if(i != result.Length - 1) {
 						values += ",";
 					}
@@ -1808,15 +1808,15 @@ public class DatabaseManager : SQLiteDatabaseManager
 			foreach(var result in results) {
 				var values = string.Empty;
 				for(int i = 0; i < result.Length; i++) {
-					var obj = result[i];
-					string x = string.Empty;
-					if(obj == null || obj.ToString().Length == 0) {
-						x = string.Empty;
+					var cell = result[i];
+					string escapedValue = string.Empty;
+					if(cell == null || cell.ToString().Length == 0) {
+						escapedValue = string.Empty;
 					} else {
-						x = obj.ToString().Replace("\\","\\\\");
-						x = x.Replace("'","''");
+						escapedValue = cell.ToString().Replace("\\","\\\\");
+						escapedValue = escapedValue.Replace("'","''");
 					}
-					values += "'" + x + "'";
+					values += "'" + escapedValue + "'";
 					if(i != result.Length - 1) {
 						values += ",";
 					}
