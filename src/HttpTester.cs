@@ -77,7 +77,7 @@ public class HttpTester : MonoBehaviour
 			// Copy of the loop index, so each closure would see its own value rather than the
 			// final one.
 			int UsedID = i;
-			IWorkItemResult obj = STP.QueueWorkItem(()=>
+			IWorkItemResult workItemResult = STP.QueueWorkItem(()=>
 			{
 					var sw = new ms.Stopwatch();
 					sw.Start();
@@ -88,7 +88,7 @@ public class HttpTester : MonoBehaviour
 					return;
 
 			});
-            res[i] = obj;
+            res[i] = workItemResult;
 		}
 	}
 
@@ -111,7 +111,7 @@ public class HttpTester : MonoBehaviour
     [ContextMenu("Test GlobalIP")]
     public void GetGlobalIP()
     {
-        Http.Request obj = null;
+        Http.Request request = null;
         uint UsedAddress=0;
         Country HitCountry = null;
 		long el1 = 0;
@@ -121,14 +121,14 @@ public class HttpTester : MonoBehaviour
         using (var ms = new MemoryStream())
         {
             {
-                obj = new Http.Request("GET", "http://icanhazip.com/");
-                obj.acceptGzip = false;
-                obj.OutputStream = ms;
+                request = new Http.Request("GET", "http://icanhazip.com/");
+                request.acceptGzip = false;
+                request.OutputStream = ms;
 
-                obj.Send();
+                request.Send();
                 // Busy-waits on the calling thread, so the editor blocks until the request ends;
                 // el1 holds only the network time.
-                while (!obj.isDone)
+                while (!request.isDone)
                 {
                     Thread.Sleep(1);
                 }
@@ -233,14 +233,14 @@ public class HttpTester : MonoBehaviour
         Debug.Log("Done waiting!:" + myStopWatch.ElapsedMilliseconds);
     }
 
-    private void Http_OnComplete(EvdaFen.Net.FileDownloader.IFileDownloader obj)
+    private void Http_OnComplete(EvdaFen.Net.FileDownloader.IFileDownloader downloader)
     {
         Debug.Log("http Filedownloader onComplete");
     }
 
-    private void Http_OnError(EvdaFen.Net.FileDownloader.IFileDownloader arg1, System.Exception arg2)
+    private void Http_OnError(EvdaFen.Net.FileDownloader.IFileDownloader downloader, System.Exception error)
     {
-        Debug.Log("http Filedownloader onError:" + arg2);
+        Debug.Log("http Filedownloader onError:" + error);
     }
 
     /// <summary>
