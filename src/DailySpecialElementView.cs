@@ -198,8 +198,8 @@ public class DailySpecialElementView : BaseCollectionViewCell<DailySpecialElemen
 
         if (this.ViewModel.DressupObject != null) {
 			this.InfoName.text = this.ViewModel.Name;
-            var obj = this.ViewModel.UserDataService.GetItem(this.ViewModel.DressupObject.GetItemId());
-			this.UpdateInfoText(obj);
+            var item = this.ViewModel.UserDataService.GetItem(this.ViewModel.DressupObject.GetItemId());
+			this.UpdateInfoText(item);
 		}else{
 			Debug.LogError("DressupObject  is null" );
 		}
@@ -208,21 +208,21 @@ public class DailySpecialElementView : BaseCollectionViewCell<DailySpecialElemen
 	}
 
 
-	private void UpdateInfoText(Item obj)
+	private void UpdateInfoText(Item item)
 	{
-			if (obj != null)
+			if (item != null)
             {
                 this.InfoText.text = (this.ViewModel.UserDataService.GetFeatureTagNames(new int[] {
-                        obj.FeatureTagId1,
-                        obj.FeatureTagId2,
-                        obj.FeatureTagId3,
-                        obj.FeatureTagId4,
-                        obj.FeatureTagId5,
-                        obj.FeatureTagId6,
+                        item.FeatureTagId1,
+                        item.FeatureTagId2,
+                        item.FeatureTagId3,
+                        item.FeatureTagId4,
+                        item.FeatureTagId5,
+                        item.FeatureTagId6,
                     }) + " " + this.ViewModel.UserDataService.GetColorTagNames(new int[] {
-                        obj.ColorTagId1,
-                        obj.ColorTagId2,
-                        obj.ColorTagId3
+                        item.ColorTagId1,
+                        item.ColorTagId2,
+                        item.ColorTagId3
                     })).Trim();
             }
             else

@@ -114,58 +114,58 @@ public class DecorateElementView : BaseCollectionViewCell
 		IsUpdatedInfo = true;
 	}
 
-	void UpdateInfoText(SellaZo.Services.OmgDisplayFurniture obj)
+	void UpdateInfoText(SellaZo.Services.OmgDisplayFurniture displayFurniture)
 	{
-		InfoName.text = obj.FurnitureInfo.DisplayName;
+		InfoName.text = displayFurniture.FurnitureInfo.DisplayName;
 		// Feature tags and colour tags are joined by one space. Trim drops that space, and any
 		// edge spaces, when either list yields empty text.
 		InfoText.text = (ViewModel.UserDataService.GetFeatureTagNames(new int[] {
-			obj.FurnitureInfo.FeatureTagId1,
-			obj.FurnitureInfo.FeatureTagId2,
-			obj.FurnitureInfo.FeatureTagId3,
-			obj.FurnitureInfo.FeatureTagId4,
-			obj.FurnitureInfo.FeatureTagId5,
-			obj.FurnitureInfo.FeatureTagId6
+			displayFurniture.FurnitureInfo.FeatureTagId1,
+			displayFurniture.FurnitureInfo.FeatureTagId2,
+			displayFurniture.FurnitureInfo.FeatureTagId3,
+			displayFurniture.FurnitureInfo.FeatureTagId4,
+			displayFurniture.FurnitureInfo.FeatureTagId5,
+			displayFurniture.FurnitureInfo.FeatureTagId6
 		}) + " " + ViewModel.UserDataService.GetColorTagNames(new int[] {
-			obj.FurnitureInfo.ColorTagId1,
-			obj.FurnitureInfo.ColorTagId2,
-			obj.FurnitureInfo.ColorTagId3
+			displayFurniture.FurnitureInfo.ColorTagId1,
+			displayFurniture.FurnitureInfo.ColorTagId2,
+			displayFurniture.FurnitureInfo.ColorTagId3
 				
 		})).Trim();
 	}
 
-	void UpdateInfoText(OmgWallpaper obj)
+	void UpdateInfoText(OmgWallpaper wallpaper)
 	{
-		InfoName.text = obj.Wallpaper.DisplayName;
+		InfoName.text = wallpaper.Wallpaper.DisplayName;
 		InfoText.text = (GameController.Instance.UserDataService.GetFeatureTagNames(new int[] {
-			obj.Wallpaper.FeatureTagId1,
-			obj.Wallpaper.FeatureTagId2,
-			obj.Wallpaper.FeatureTagId3,
-			obj.Wallpaper.FeatureTagId4,
-			obj.Wallpaper.FeatureTagId5,
-			obj.Wallpaper.FeatureTagId6
+			wallpaper.Wallpaper.FeatureTagId1,
+			wallpaper.Wallpaper.FeatureTagId2,
+			wallpaper.Wallpaper.FeatureTagId3,
+			wallpaper.Wallpaper.FeatureTagId4,
+			wallpaper.Wallpaper.FeatureTagId5,
+			wallpaper.Wallpaper.FeatureTagId6
 		}) + " " + GameController.Instance.UserDataService.GetColorTagNames(new int[] {
-			obj.Wallpaper.ColorTagId1,
-			obj.Wallpaper.ColorTagId2,
-			obj.Wallpaper.ColorTagId3
+			wallpaper.Wallpaper.ColorTagId1,
+			wallpaper.Wallpaper.ColorTagId2,
+			wallpaper.Wallpaper.ColorTagId3
 				
 		})).Trim();
 	}
 
-	void UpdateInfoText(OmgFloorTile obj)
+	void UpdateInfoText(OmgFloorTile floorTile)
 	{
-		InfoName.text = obj.FloorTile.DisplayName;
+		InfoName.text = floorTile.FloorTile.DisplayName;
 		InfoText.text = (GameController.Instance.UserDataService.GetFeatureTagNames(new int[] {
-			obj.FloorTile.FeatureTagId1,
-			obj.FloorTile.FeatureTagId2,
-			obj.FloorTile.FeatureTagId3,
-			obj.FloorTile.FeatureTagId4,
-			obj.FloorTile.FeatureTagId5,
-			obj.FloorTile.FeatureTagId6
+			floorTile.FloorTile.FeatureTagId1,
+			floorTile.FloorTile.FeatureTagId2,
+			floorTile.FloorTile.FeatureTagId3,
+			floorTile.FloorTile.FeatureTagId4,
+			floorTile.FloorTile.FeatureTagId5,
+			floorTile.FloorTile.FeatureTagId6
 		}) + " " + GameController.Instance.UserDataService.GetColorTagNames(new int[] {
-			obj.FloorTile.ColorTagId1,
-			obj.FloorTile.ColorTagId2,
-			obj.FloorTile.ColorTagId3
+			floorTile.FloorTile.ColorTagId1,
+			floorTile.FloorTile.ColorTagId2,
+			floorTile.FloorTile.ColorTagId3
 				
 		})).Trim();
 	}

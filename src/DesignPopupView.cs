@@ -115,7 +115,7 @@ public class DesignPopupView : BaseViewController<DesignPopupViewModel>
     /// Builds the tag text for the current product. While tag info is locked the button is hidden
     /// and no text is set.
     /// </summary>
-    void OnUpdateInfoChanged(IAssetTag obj)
+    void OnUpdateInfoChanged(IAssetTag assetTag)
     {
         if (!GameController.Instance.UserDataService.IsAssetTagInfoUnlocked)
         {
@@ -123,21 +123,21 @@ public class DesignPopupView : BaseViewController<DesignPopupViewModel>
             return;
         }
 
-        if (obj != null)
+        if (assetTag != null)
         {
             // Six feature tags and three colour tags joined by a space; Trim drops the stray space
             // when one side is empty.
             this.InfoText.text = (ViewModel.UserDataService.GetFeatureTagNames(new int[] {
-                 obj.FeatureTagId1,
-                 obj.FeatureTagId2,
-                 obj.FeatureTagId3,
-                 obj.FeatureTagId4,
-                 obj.FeatureTagId5,
-                 obj.FeatureTagId6
+                 assetTag.FeatureTagId1,
+                 assetTag.FeatureTagId2,
+                 assetTag.FeatureTagId3,
+                 assetTag.FeatureTagId4,
+                 assetTag.FeatureTagId5,
+                 assetTag.FeatureTagId6
                 }) + " " + ViewModel.UserDataService.GetColorTagNames(new int[] {
-                    obj.ColorTagId1,
-                    obj.ColorTagId2,
-                    obj.ColorTagId3
+                    assetTag.ColorTagId1,
+                    assetTag.ColorTagId2,
+                    assetTag.ColorTagId3
                 })
 
                        ).Trim();

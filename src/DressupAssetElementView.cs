@@ -147,15 +147,15 @@ public class DressupAssetElementView : BaseCollectionViewCell<DressupElementView
 	/// group leaves no stray space. With no item record, poses and expressions keep the info
 	/// button, while any other type hides it and closes the panel.
 	/// </summary>
-	private void UpdateInfoText(Item obj)
+	private void UpdateInfoText(Item item)
 	{
-		if (obj != null)
+		if (item != null)
 		{
 			InfoText.text = (ViewModel.UserDataService.GetFeatureTagNames(
-				obj.FeatureTagId1, obj.FeatureTagId2, obj.FeatureTagId3,
-				obj.FeatureTagId4, obj.FeatureTagId5, obj.FeatureTagId6) + " " +
+				item.FeatureTagId1, item.FeatureTagId2, item.FeatureTagId3,
+				item.FeatureTagId4, item.FeatureTagId5, item.FeatureTagId6) + " " +
 				ViewModel.UserDataService.GetColorTagNames(
-				obj.ColorTagId1, obj.ColorTagId2, obj.ColorTagId3)).Trim();
+				item.ColorTagId1, item.ColorTagId2, item.ColorTagId3)).Trim();
 		}
 		else
 		{

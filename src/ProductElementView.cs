@@ -93,16 +93,16 @@ public class ProductElementView : BaseCollectionViewCell<ProductElementViewModel
 		IsUpdatedInfo = true;
 	}
 	
-	private void UpdateInfoText(Item obj, Props props)
+	private void UpdateInfoText(Item item, Props props)
 	{
 		// An Item takes precedence over Props. If neither exists, the info button and container
 		// are hidden.
-		if (obj != null)
+		if (item != null)
         {
             int[] featureTagIDs, colorTagIDs;
 
-            featureTagIDs = new int[6]  { obj.FeatureTagId1, obj.FeatureTagId2, obj.FeatureTagId3, obj.FeatureTagId4, obj.FeatureTagId5, obj.FeatureTagId6 };
-            colorTagIDs   = new int[3]  { obj.ColorTagId1,   obj.ColorTagId2,   obj.ColorTagId3 };
+            featureTagIDs = new int[6]  { item.FeatureTagId1, item.FeatureTagId2, item.FeatureTagId3, item.FeatureTagId4, item.FeatureTagId5, item.FeatureTagId6 };
+            colorTagIDs   = new int[3]  { item.ColorTagId1,   item.ColorTagId2,   item.ColorTagId3 };
 
             InfoText.text  = ViewModel.UserDataService.GetFeatureTagNames(featureTagIDs) + " " + ViewModel.UserDataService.GetColorTagNames(colorTagIDs);
             // Trim removes the separating space when one of the tag-name lists is empty.

@@ -69,7 +69,7 @@ public class SpecialDealElementView : BaseCollectionViewCell<DealElementViewMode
         IsUpdatedInfo = true;
     }
 
-    private void UpdateInfoText(SellaZo.Models.DB.Item obj)
+    private void UpdateInfoText(SellaZo.Models.DB.Item item)
     {
     }
 

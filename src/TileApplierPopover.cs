@@ -84,22 +84,22 @@ public class TileApplierPopover : BaseView<TileApplierViewModel>
 		}
 	}
 
-	private void UpdateInfoText(OmgWallpaper obj)
+	private void UpdateInfoText(OmgWallpaper wallpaper)
 	{
 		// Six feature tag ids then three color tag ids, joined by a space that Trim drops when one
 		// side is empty.
-		InfoText.text = (GameController.Instance.UserDataService.GetFeatureTagNames(new int[] { obj.Wallpaper.FeatureTagId1,
-				obj.Wallpaper.FeatureTagId2, obj.Wallpaper.FeatureTagId3, obj.Wallpaper.FeatureTagId4, obj.Wallpaper.FeatureTagId5,
-				obj.Wallpaper.FeatureTagId6 }) + " " + GameController.Instance.UserDataService.GetColorTagNames(new int[] { obj.Wallpaper.ColorTagId1, 
-				obj.Wallpaper.ColorTagId2, obj.Wallpaper.ColorTagId3 })).Trim();
+		InfoText.text = (GameController.Instance.UserDataService.GetFeatureTagNames(new int[] { wallpaper.Wallpaper.FeatureTagId1,
+				wallpaper.Wallpaper.FeatureTagId2, wallpaper.Wallpaper.FeatureTagId3, wallpaper.Wallpaper.FeatureTagId4, wallpaper.Wallpaper.FeatureTagId5,
+				wallpaper.Wallpaper.FeatureTagId6 }) + " " + GameController.Instance.UserDataService.GetColorTagNames(new int[] { wallpaper.Wallpaper.ColorTagId1, 
+				wallpaper.Wallpaper.ColorTagId2, wallpaper.Wallpaper.ColorTagId3 })).Trim();
 	}
 
-	private void UpdateInfoText(OmgFloorTile obj)
+	private void UpdateInfoText(OmgFloorTile floorTile)
 	{
-		InfoText.text = (GameController.Instance.UserDataService.GetFeatureTagNames(new int[] { obj.FloorTile.FeatureTagId1,
-				obj.FloorTile.FeatureTagId2, obj.FloorTile.FeatureTagId3, obj.FloorTile.FeatureTagId4, obj.FloorTile.FeatureTagId5,
-				obj.FloorTile.FeatureTagId6 }) + " " + GameController.Instance.UserDataService.GetColorTagNames(new int[] { obj.FloorTile.ColorTagId1, 
-				obj.FloorTile.ColorTagId2, obj.FloorTile.ColorTagId3 })).Trim();
+		InfoText.text = (GameController.Instance.UserDataService.GetFeatureTagNames(new int[] { floorTile.FloorTile.FeatureTagId1,
+				floorTile.FloorTile.FeatureTagId2, floorTile.FloorTile.FeatureTagId3, floorTile.FloorTile.FeatureTagId4, floorTile.FloorTile.FeatureTagId5,
+				floorTile.FloorTile.FeatureTagId6 }) + " " + GameController.Instance.UserDataService.GetColorTagNames(new int[] { floorTile.FloorTile.ColorTagId1, 
+				floorTile.FloorTile.ColorTagId2, floorTile.FloorTile.ColorTagId3 })).Trim();
 	}
 
 	public void OnInfoButtonClicked(bool value)

@@ -189,16 +189,16 @@ public class WinnerItemsElementView : global::BaseCollectionViewCell<WinnerItems
     /// Builds feature tags then color tags separated by a space; Trim drops the space when either
     /// part is empty.
     /// </summary>
-    private void UpdateInfoText(Item obj)
+    private void UpdateInfoText(Item item)
     {
-        if (obj != null)
+        if (item != null)
         {
-            this.InfoText.text = (ViewModel.UserDataService.GetFeatureTagNames(obj.FeatureTagId1, obj.FeatureTagId2, obj.FeatureTagId3,
-                obj.FeatureTagId4,
-                obj.FeatureTagId5, obj.FeatureTagId6) +
+            this.InfoText.text = (ViewModel.UserDataService.GetFeatureTagNames(item.FeatureTagId1, item.FeatureTagId2, item.FeatureTagId3,
+                item.FeatureTagId4,
+                item.FeatureTagId5, item.FeatureTagId6) +
                                   " " +
-                                  ViewModel.UserDataService.GetColorTagNames(obj.ColorTagId1, obj.ColorTagId2,
-                                      obj.ColorTagId3)).Trim();
+                                  ViewModel.UserDataService.GetColorTagNames(item.ColorTagId1, item.ColorTagId2,
+                                      item.ColorTagId3)).Trim();
             return;
         }
 
