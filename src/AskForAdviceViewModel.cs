@@ -99,8 +99,8 @@ public class AskForAdviceViewModel: BaseNetworkViewModel
     /// <summary>
     /// The view drives Enabled through this command, which raises the change notice for bindings.
     /// </summary>
-    private void DoSetEnable(bool obj)
+    private void DoSetEnable(bool enabled)
     {
-        Enabled = obj;
+        Enabled = enabled;
     }
 }

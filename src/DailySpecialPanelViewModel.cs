@@ -216,11 +216,11 @@ public class DailySpecialPanelViewModel : BaseViewModel
 		ItemList = viewmodels;
 	}
 	
-	public void OnBuyItem(IDressupObject obj)
+	public void OnBuyItem(IDressupObject dressupObject)
 	{
-		TargetDressupObjectThumbnail = obj.GetThumbnail();
+		TargetDressupObjectThumbnail = dressupObject.GetThumbnail();
 		
-		var item = this.UserDataService.GetItem(obj.GetItemId());
+		var item = this.UserDataService.GetItem(dressupObject.GetItemId());
 		
 		// The display name comes from the customization record first, then from the product; if
 		// neither exists the previous name is kept.
@@ -242,7 +242,7 @@ public class DailySpecialPanelViewModel : BaseViewModel
 		
 		// Set last so that a binding on TargetDressupObject sees the thumbnail and name already
 		// updated.
-		TargetDressupObject = obj;
+		TargetDressupObject = dressupObject;
 	}
 	
 	protected override bool DoClose()

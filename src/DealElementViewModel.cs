@@ -205,11 +205,11 @@ public class DealElementViewModel : BaseViewModel
 	/// Joins feature tag names and color tag names with a space. Trim drops the stray space when
 	/// either part is empty.
 	/// </summary>
-	private string GetTag(IAssetTag obj)
+	private string GetTag(IAssetTag assetTag)
 	{
-		return (UserDataService.GetFeatureTagNames (new int[]{obj.FeatureTagId1, obj.FeatureTagId2, 
-			obj.FeatureTagId3, obj.FeatureTagId4, obj.FeatureTagId5, obj.FeatureTagId6})
-			+ " " + UserDataService.GetColorTagNames (new int[]{obj.ColorTagId1, 
-				obj.ColorTagId2, obj.ColorTagId3})).Trim();
+		return (UserDataService.GetFeatureTagNames (new int[]{assetTag.FeatureTagId1, assetTag.FeatureTagId2, 
+			assetTag.FeatureTagId3, assetTag.FeatureTagId4, assetTag.FeatureTagId5, assetTag.FeatureTagId6})
+			+ " " + UserDataService.GetColorTagNames (new int[]{assetTag.ColorTagId1, 
+				assetTag.ColorTagId2, assetTag.ColorTagId3})).Trim();
 	}
 }

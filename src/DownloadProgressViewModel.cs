@@ -93,13 +93,13 @@ public class DownloadProgressViewModel : BaseViewModel
 	/// Error handler only: it logs type, message, progress and state but leaves IsDownloading
 	/// unchanged.
 	/// </summary>
-	private void OnBundleError(IStateAndProgress obj)
+	private void OnBundleError(IStateAndProgress stateAndProgress)
 	{
 		string error = string.Empty;
-		error += string.Format("Error Type: {0}\n", obj.ErrorType.ToString () );
-		error += string.Format("Error Msge: {0}\n", obj.GetErrorMessage () );
-		error += string.Format("Progress : {0}\n", obj.Progress.ToString () );
-		error += string.Format("State : {0}\n", obj.State.ToString () );
+		error += string.Format("Error Type: {0}\n", stateAndProgress.ErrorType.ToString () );
+		error += string.Format("Error Msge: {0}\n", stateAndProgress.GetErrorMessage () );
+		error += string.Format("Progress : {0}\n", stateAndProgress.Progress.ToString () );
+		error += string.Format("State : {0}\n", stateAndProgress.State.ToString () );
 
 		GameController.Instance.LogError (error);
 	}

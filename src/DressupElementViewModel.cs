@@ -1028,9 +1028,9 @@ public class DressupElementViewModel : BaseViewModel
         }
     }
     
-    public void UpdateElement (IDressupObject obj, float delay)
+    public void UpdateElement (IDressupObject dressupObject, float delay)
     {
-        DressupObject = obj;
+        DressupObject = dressupObject;
         Refresh(delay);
     }
 

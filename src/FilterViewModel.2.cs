@@ -303,12 +303,12 @@ public class FilterViewModel : BaseViewModel
     /// Marks the clicked tab as selected, saves it as the remembered tab, and rebuilds the tag list
     /// for it. Unknown names fall through to default and leave the tag list empty.
     /// </summary>
-    public void OnElementClick(string str)
+    public void OnElementClick(string filterDetail)
     {
-        filterParm.SelectedElement = str;
+        filterParm.SelectedElement = filterDetail;
         foreach (var item in Collection)
         {
-            if (item.FilterDetail == str)
+            if (item.FilterDetail == filterDetail)
             {
                 item.ItemSelected = true;
             }
@@ -319,7 +319,7 @@ public class FilterViewModel : BaseViewModel
         }
         var collection = new List<FilterSubElementViewModel>();
 
-        switch (str)
+        switch (filterDetail)
         {
             case "Owned":
                 {

@@ -1033,13 +1033,13 @@ namespace SellaZo.Services
 
         public static BundleUpdateService.TextureQuality NowTextureQuality = BundleUpdateService.TextureQuality.hd_pvretc1;
 
-        private void OnBundleError(IStateAndProgress obj)
+        private void OnBundleError(IStateAndProgress stateAndProgress)
         {
             var msg = string.Empty;
-            msg += string.Format("Error Type: {0}\n", obj.ErrorType.ToString());
-            msg += string.Format("Error Msge: {0}]n", obj.GetErrorMessage());
-            msg += string.Format("Progress : {0}]n", obj.Progress.ToString());
-            msg += string.Format("State : {0}]n", obj.State.ToString());
+            msg += string.Format("Error Type: {0}\n", stateAndProgress.ErrorType.ToString());
+            msg += string.Format("Error Msge: {0}]n", stateAndProgress.GetErrorMessage());
+            msg += string.Format("Progress : {0}]n", stateAndProgress.Progress.ToString());
+            msg += string.Format("State : {0}]n", stateAndProgress.State.ToString());
             Debug.LogError(msg);
         }
         private void _DownloadBundleByTags(Dictionary<string, int> tagsToDownloadWithLevel, NewBundleProgress newBundleProgress, bool forceDownload = false, bool needCheckDownloadHistory = true)
