@@ -383,8 +383,8 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
 
 	public ExpandBoutique GetExpandBoutique(int boutiqueId, int boutiqueLevel)
 	{
-		var list = ExpandBoutiqueList.Where(x=> x.Value.BoutiqueId == boutiqueId && x.Value.BoutiqueLevel == boutiqueLevel);
-		var eb = list.FirstOrDefault();
+		var matches = ExpandBoutiqueList.Where(x=> x.Value.BoutiqueId == boutiqueId && x.Value.BoutiqueLevel == boutiqueLevel);
+		var eb = matches.FirstOrDefault();
 		// The default KeyValuePair has a null Value, so IsTNull is used here instead of a null
 		// check. Without a match, null is returned.
 		if (!eb.IsTNull()) { return eb.Value; }
@@ -414,11 +414,11 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
 		if (HasNextExpandBoutiqueLevel(boutiqueId))
 		{
 			var ub = GetUserBoutiqueByBoutiqueId(boutiqueId);
-			var list = GetExpandBoutiqueByBoutiqueId(boutiqueId);
+			var expandBoutiques = GetExpandBoutiqueByBoutiqueId(boutiqueId);
 			
 			// This can still be null if the table skips a level number between the current one and
 			// the last one.
-			expandBoutique = list.Where(x => x.BoutiqueLevel == ub.BoutiqueLevel + 1).FirstOrDefault();
+			expandBoutique = expandBoutiques.Where(x => x.BoutiqueLevel == ub.BoutiqueLevel + 1).FirstOrDefault();
 		}
 		
 		return expandBoutique;
@@ -428,10 +428,10 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
 	{
 		ExpandBoutique expandBoutique = null;
 		
-		var list = GetExpandBoutiqueByBoutiqueId(boutiqueId);
+		var expandBoutiques = GetExpandBoutiqueByBoutiqueId(boutiqueId);
 		// The list is sorted by BoutiqueLevel, so the last item is the highest level. An empty
 		// list gives null.
-		expandBoutique = list.LastOrDefault();
+		expandBoutique = expandBoutiques.LastOrDefault();
 
 		return expandBoutique;
 	}

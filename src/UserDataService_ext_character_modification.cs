@@ -239,8 +239,7 @@ public partial class UserDataService : IDataAccessObject
     // User BoutiqueId does not always match the In game boutiqueId.(UserBoutiqueId != BoutiqueId)
     public List<UserFurniture> GetUserFurnitureListByBoutiqueId(int BoutiqueId)
     {
-		var list = UserFurnitureList.Where(x => x.UserBoutiqueId == BoutiqueId).ToList();
-        return list;
+		return UserFurnitureList.Where(x => x.UserBoutiqueId == BoutiqueId).ToList();
     }
 
     public Reward GetFurnitureReward(Furniture furniture)
@@ -596,8 +595,8 @@ public partial class UserDataService : IDataAccessObject
     public Boutique GetBoutiqueBySlotId(int slotId)
     
     {
-		var list = SlotList.Where(x => x.SlotId == slotId).ToList();
-		var slot = list.FirstOrDefault();
+		var slots = SlotList.Where(x => x.SlotId == slotId).ToList();
+		var slot = slots.FirstOrDefault();
 		// An unknown slotId leaves slot null, and reading BoutiqueId from it throws.
 		return GetBoutique(slot.BoutiqueId);
     }
@@ -605,8 +604,7 @@ public partial class UserDataService : IDataAccessObject
 	public List<UserSlot> GetSlotListByBoutiqueId(int boutiqueId)
     {
         // This assumes every cached UserSlot has its Slot set. A null Slot throws here.
-        var list = UserSlotList.Where(x => x.Slot.BoutiqueId == boutiqueId).ToList();
-        return list;
+        return UserSlotList.Where(x => x.Slot.BoutiqueId == boutiqueId).ToList();
     }
 
     void CheckSlotProduct(UserSlot userSlot)
