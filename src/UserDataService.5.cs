@@ -80,8 +80,8 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
             if (_UserVIPRewardItemDict == null)
             {
                 _UserVIPRewardItemDict = new Dictionary<string, UserVIPRewardItem>();
-                var list = Connection.Table<UserVIPRewardItem>().ToList();
-                foreach (var u in list)
+                var rewardItems = Connection.Table<UserVIPRewardItem>().ToList();
+                foreach (var u in rewardItems)
                 {
                     // Key format is "{VIPLevel}_{ItemType}_{ItemId}", for example
                     // "3_furniture_12". When rows repeat a key, only the first one read is kept.
@@ -191,8 +191,7 @@ public partial class UserDataService : IDataAccessObject, INotifyPropertyChanged
         // The deal table is loaded once; ToDictionary throws if two rows share a SpecialDealId.
         if (_userSpecialDealDict == null)
         {
-            var list = Connection.Table<UserSpecialDeal>();
-            _userSpecialDealDict = list.ToDictionary(x => x.SpecialDealId, x => x);
+            _userSpecialDealDict = Connection.Table<UserSpecialDeal>().ToDictionary(x => x.SpecialDealId, x => x);
         }
 
         foreach (var userDeal in _userSpecialDealDict)
