@@ -1084,7 +1084,7 @@ public partial class QuestPanelViewModel : BaseViewModel {
 
 	private ObservableCollection<QuestCompletedElementViewModel> SetupWrapQuestCompletedList(int take = 0)
 	{
-		ObservableCollection<QuestCompletedElementViewModel> list = new ObservableCollection<QuestCompletedElementViewModel>();
+		ObservableCollection<QuestCompletedElementViewModel> completedList = new ObservableCollection<QuestCompletedElementViewModel>();
 		for (int i = 0; i < TotalQuestCompletedList.Count; i++) {
 
 			// A take of 0 means no limit.
@@ -1094,9 +1094,9 @@ public partial class QuestPanelViewModel : BaseViewModel {
 
 			QuestCompletedElementViewModel viewModel = new QuestCompletedElementViewModel 
 				(TotalQuestCompletedList [i].Quest, TotalQuestCompletedList [i].CharacterTextureName, TotalQuestCompletedList [i].TextureRewardedItemName);
-			list.Add (viewModel);
+			completedList.Add (viewModel);
 		}
-		return list;
+		return completedList;
 	}
 
 	private void OnLeaveQuestCompleted() {
