@@ -116,13 +116,13 @@ public class TestBoutiqueLoader : MonoBehaviour {
 			
 			
 			
-			List<UserFurniture> list = query.ToList();
+			List<UserFurniture> userFurnitures = query.ToList();
 			
-			Debug.Log("Found!!:"+list.Count);
+			Debug.Log("Found!!:"+userFurnitures.Count);
 			
-			for (int i=0;i<list.Count;i++)
+			for (int i=0;i<userFurnitures.Count;i++)
 			{
-				int furnitureID=list[i].FurnitureId;
+				int furnitureID=userFurnitures[i].FurnitureId;
 				// First() throws if the game database has no Furniture row for an id found in the
 				// user database; the whole listing then stops.
 				var fun = AppDbConn.Table<SellaZo.Models.DB.Furniture>().Where(x => x.FurnitureId == furnitureID).First();
@@ -242,13 +242,13 @@ public class TestBoutiqueLoader : MonoBehaviour {
 
 
 
-		List<UserFurniture> list = query.ToList();
+		List<UserFurniture> userFurnitures = query.ToList();
 		
-		Debug.Log("Found!!:"+list.Count);
+		Debug.Log("Found!!:"+userFurnitures.Count);
 
-		for (int i=0;i<list.Count;i++)
+		for (int i=0;i<userFurnitures.Count;i++)
 		{
-			int furnitureID=list[i].FurnitureId;
+			int furnitureID=userFurnitures[i].FurnitureId;
 			var fun = (from ItemCurrent in AppDbConn.Table<SellaZo.Models.DB.Furniture>() where ItemCurrent.FurnitureId == furnitureID select ItemCurrent).First();
 
 			// Loaded is a field and is never cleared, so a bundle loaded once is skipped on every
@@ -275,13 +275,13 @@ public class TestBoutiqueLoader : MonoBehaviour {
 		
 		
 		
-		List<UserFurniture> list = query.ToList();
+		List<UserFurniture> userFurnitures = query.ToList();
 		
-		Debug.Log("Found!!:"+list.Count);
+		Debug.Log("Found!!:"+userFurnitures.Count);
 		
-		for (int i=0;i<list.Count;i++)
+		for (int i=0;i<userFurnitures.Count;i++)
 		{
-			int furnitureID=list[i].FurnitureId;
+			int furnitureID=userFurnitures[i].FurnitureId;
 			var fun = (from ItemCurrent in AppDbConn.Table<SellaZo.Models.DB.Furniture>() where ItemCurrent.FurnitureId == furnitureID select ItemCurrent).First();
 			
 			if(!Loaded.ContainsKey(fun.BundleName))
