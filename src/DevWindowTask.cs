@@ -53,9 +53,9 @@ public class DevWindowTask
 		{
 			// OnShow fires only on an actual change. The constructor's assignment fires nothing
 			// because no handler is attached yet.
-			bool flag = !(this._visible == value);
+			bool changed = !(this._visible == value);
 			this._visible = value;
-			if ((flag) && (this.OnShow != null))
+			if ((changed) && (this.OnShow != null))
 			{
 				this.OnShow(this._visible);
 			}

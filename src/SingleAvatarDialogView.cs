@@ -105,8 +105,8 @@ public class SingleAvatarDialogView : BaseCollectionViewController<SingleAvatarD
   }
   
   void OnSlideBGTextureChange() {
-    bool flag = ViewModel.SlideBGTexture == null;
-    if (flag) {
+    bool hasNoBackground = ViewModel.SlideBGTexture == null;
+    if (hasNoBackground) {
       //Dialog has no background
       TextureUnderlay.gameObject.SetActive(false);
       

@@ -37,13 +37,13 @@ public class UISpriteColorTargetBinding : MvxConvertingTargetBinding
 
     protected override void SetValueImpl(object target, object value)
     {
-        UISprite component = (UISprite)target;
+        UISprite sprite = (UISprite)target;
 
-        if (component == null)
+        if (sprite == null)
             return;
 
         // The cast throws if the bound value is not a Color.
-        component.color = (Color)value;
+        sprite.color = (Color)value;
     }
 
 }

@@ -430,9 +430,9 @@ namespace SellaZo.Services
 			ResetAI();
 			_characterComponent.transform.position = spawnPosition;
 
-			AstarAIPath component = _characterComponent.GetComponentInChildren<AstarAIPath>();
+			AstarAIPath aiPath = _characterComponent.GetComponentInChildren<AstarAIPath>();
 			// Clears any path target left from an earlier run before the AI is activated.
-			component.TargetPosition = null;
+			aiPath.TargetPosition = null;
 			_aiRig.AI.IsActive = true;
 		}
 
