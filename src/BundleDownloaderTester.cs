@@ -720,11 +720,11 @@ public class BundleDownloaderTester : MonoBehaviour
     public void ResetLoadLocation()
     {
         // Does nothing when no object named AppDelegate is in the scene.
-        GameObject obj = GameObject.Find("AppDelegate");
+        GameObject appDelegateObject = GameObject.Find("AppDelegate");
 
-        if(obj != null)
+        if(appDelegateObject != null)
         {
-            AppDelegate appDel = obj.GetComponent<AppDelegate>();
+            AppDelegate appDel = appDelegateObject.GetComponent<AppDelegate>();
 
             EvdaFen.Net.HttpRequest.CurrentLoadLocation = appDel.LoadLocation;
         }

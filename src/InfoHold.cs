@@ -35,9 +35,9 @@ public class InfoHold : MonoBehaviour {
 
 	public void SendEventWithValue() {
 		string eventStr = ValuePanelName.GetComponent<InputField> ().text;
-		string val = ValuePanelValue.GetComponent<InputField> ().text;
+		string eventValue = ValuePanelValue.GetComponent<InputField> ().text;
 		BaseTenjin instance = Tenjin.getInstance ("COOLKEY");
-		instance.SendEvent (eventStr, val);
+		instance.SendEvent (eventStr, eventValue);
 		ClearAll ();
 	}
 

@@ -223,10 +223,10 @@ public partial class MainMenuViewModel : BaseViewModel
                         }
                     case "item":
                         {
-                            var item2 = UserDataService.GetItem(item.Value.UnlockId);
-                            if (item2 != null && item2.DealId > 0 && !bought_special_deals_ids.Contains(item2.DealId))
+                            var unlockItem = UserDataService.GetItem(item.Value.UnlockId);
+                            if (unlockItem != null && unlockItem.DealId > 0 && !bought_special_deals_ids.Contains(unlockItem.DealId))
                             {
-                                Debug.Log("Item " + item2.ItemId + ": " + item2.DealId);
+                                Debug.Log("Item " + unlockItem.ItemId + ": " + unlockItem.DealId);
                                 valid_deal_id = false;
                             }
                             break;
@@ -437,10 +437,10 @@ public partial class MainMenuViewModel : BaseViewModel
             // that enables cheating.
             if (ToggleTime % 1 == 0)
             {
-                GameObject obj = GameObject.Find("DevManager(NGUI)");
-                if (obj != null)
+                GameObject devManager = GameObject.Find("DevManager(NGUI)");
+                if (devManager != null)
                 {
-                    DebugConsoleButton dcl = obj.GetComponent<DebugConsoleButton>();
+                    DebugConsoleButton dcl = devManager.GetComponent<DebugConsoleButton>();
                     if (dcl != null)
                     {
                         dcl.enabled = !dcl.enabled;

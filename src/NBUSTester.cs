@@ -125,19 +125,19 @@ public class NBUSTester : MonoBehaviour
         System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
         sw.Start();
         string pl = System.IO.File.ReadAllText(packingPath);
-        System.Collections.Hashtable obj = fastJSON.JSON.Parse(pl) as System.Collections.Hashtable;
+        System.Collections.Hashtable packing = fastJSON.JSON.Parse(pl) as System.Collections.Hashtable;
         sw.Stop();
 
         // Only parse time is measured; the stopwatch stops before the sections are read.
         Debug.Log("Time take to parse:" + sw.ElapsedMilliseconds);
 
-        System.Collections.ArrayList Tags = (System.Collections.ArrayList)obj["tags"];
-        System.Collections.Hashtable Platforms = (System.Collections.Hashtable)obj["platforms"];
-        System.Collections.Hashtable Bundles = (System.Collections.Hashtable)obj["bundles"];
-        System.Collections.ArrayList image_qualities = (System.Collections.ArrayList)obj["image_qualities"];
-        System.Collections.ArrayList texture_qualities = (System.Collections.ArrayList)obj["texture_qualities"];
-        System.Collections.Hashtable dependency_list = (System.Collections.Hashtable)obj["dependency_list"];
-        System.Collections.Hashtable info = (System.Collections.Hashtable)obj["info"];
+        System.Collections.ArrayList Tags = (System.Collections.ArrayList)packing["tags"];
+        System.Collections.Hashtable Platforms = (System.Collections.Hashtable)packing["platforms"];
+        System.Collections.Hashtable Bundles = (System.Collections.Hashtable)packing["bundles"];
+        System.Collections.ArrayList image_qualities = (System.Collections.ArrayList)packing["image_qualities"];
+        System.Collections.ArrayList texture_qualities = (System.Collections.ArrayList)packing["texture_qualities"];
+        System.Collections.Hashtable dependency_list = (System.Collections.Hashtable)packing["dependency_list"];
+        System.Collections.Hashtable info = (System.Collections.Hashtable)packing["info"];
 
         // Order matters: the map must be built before TestFileIO walks it.
         ParseBundles(Bundles);
