@@ -15,9 +15,9 @@ public class ChoiceUrl
 	public ChoiceUrl (IDictionary res,List<object> pChoices)
 	{
 		
-		foreach(object obj in pChoices)
+		foreach(object choiceKey in pChoices)
 		{
-			String key= obj.ToString();
+			String key= choiceKey.ToString();
 			IDictionary v = (IDictionary)res[key];
 			
 			ChoiceUrlsBO choice = new ChoiceUrlsBO(v);

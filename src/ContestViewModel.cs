@@ -2964,8 +2964,8 @@ public class ContestViewModel : BaseNetworkViewModel
                             {
                                 //specificitem
                                 case "SpecificItem":
-                                    var item1 = this.UserDataService.GetItem(contentValue);
-                                    imagePath = item1.Thumbnail;
+                                    var specificItem = this.UserDataService.GetItem(contentValue);
+                                    imagePath = specificItem.Thumbnail;
                                     break;
                                 //award 
                                 case "AwardItem":

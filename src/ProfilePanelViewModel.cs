@@ -868,9 +868,9 @@ public class ProfilePanelViewModel : BaseNetworkViewModel
                 // Club members and clubs the player has asked to join are told to refresh, so they
                 // show the new name.
                 ChatService.SendUpdateClubInfo();
-                foreach (string obj in DynamoDBService.MyUserProfile.request_club_ids)
+                foreach (string clubId in DynamoDBService.MyUserProfile.request_club_ids)
                 {
-                    ChatService.PublishSingleMsg(obj, new ChatInfo()
+                    ChatService.PublishSingleMsg(clubId, new ChatInfo()
                     {
                         MessageType = ChatType.UPDATE_CLUB
                     });
@@ -950,9 +950,9 @@ public class ProfilePanelViewModel : BaseNetworkViewModel
                 OmgGoogleAnalyticsService.Instance.LogSocialWithLevelEvent("Update_Description", int.Parse(DynamoDBService.MyUserProfile.user_level));
 
                 ChatService.SendUpdateClubInfo();
-                foreach (string obj in DynamoDBService.MyUserProfile.request_club_ids)
+                foreach (string clubId in DynamoDBService.MyUserProfile.request_club_ids)
                 {
-                    ChatService.PublishSingleMsg(obj, new ChatInfo()
+                    ChatService.PublishSingleMsg(clubId, new ChatInfo()
                     {
                         MessageType = ChatType.UPDATE_CLUB
                     });

@@ -97,9 +97,9 @@ public class ProfileStatusElementView : BaseCollectionViewCell<ProfileStatusElem
 			}
 
 			multiRows.Clear();
-			foreach (var obj in mrps.StatusDic)
+			foreach (var statusEntry in mrps.StatusDic)
 			{
-				var sps = obj.Value;
+				var sps = statusEntry.Value;
 				var go = UnityEngine.Object.Instantiate(InfomationTemplete);
 				multiRows.Add(go);
 				var sb = go.GetComponent<MultiStatusBehaviour>();

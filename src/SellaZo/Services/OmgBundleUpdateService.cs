@@ -2120,11 +2120,11 @@ namespace SellaZo.Services
             for (int i = 0; i < Items.Count; i++)
             {
                 string item = Items[i];
-                Item item2 = this.GameController.UserDataService.GetItem(int.Parse(item));
-                if (item2.AssetType == "solvavo")
+                Item itemRecord = this.GameController.UserDataService.GetItem(int.Parse(item));
+                if (itemRecord.AssetType == "solvavo")
                 {
                     string solvavoFileName = string.Empty;
-                    solvavoFileName = item2.MaterialColorHdPvretc1PackageFileName;
+                    solvavoFileName = itemRecord.MaterialColorHdPvretc1PackageFileName;
                     solvavoFileName = Path.GetFileName(solvavoFileName);
                     if (_pbus.HaveFile(solvavoFileName))
                     {
