@@ -29,8 +29,8 @@ public class AssetTagListGenerator
             if (productView.OnSaleQuantity <= 0)
                 continue; // no need for this product tags - IF user don't have this item
 
-            var list = _userDataService.GetAssetTagList(StyleTag.ObjectTypeEnum.Product, productView.OnSaleProductId);
-            foreach (StyleTag st in list)
+            var styleTags = _userDataService.GetAssetTagList(StyleTag.ObjectTypeEnum.Product, productView.OnSaleProductId);
+            foreach (StyleTag st in styleTags)
             {
                 if (!t.ContainsKey(st.TagName))
                     t.Add(st.TagName, st.Score);

@@ -508,9 +508,9 @@ public partial class DressupViewModel : BaseViewModel, IDressupViewModel {
 
 			// Starts from the saved mannequin items. Entries whose item can no longer be found are
 			// dropped.
-			var list = UserDataService.GetUserMannequinWornItemList(OmgFurniture.UserFurniture.UserFurnitureId).ToList();
+			var savedWornItems = UserDataService.GetUserMannequinWornItemList(OmgFurniture.UserFurniture.UserFurnitureId).ToList();
 
-			foreach (var x in list) {
+			foreach (var x in savedWornItems) {
 				var item = UserDataService.GetItem(x.ItemId);
 				if (item == null) { continue; }
 				CurrentlyWornItems.Add(item);

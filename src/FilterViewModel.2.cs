@@ -160,14 +160,14 @@ public class FilterViewModel : BaseViewModel
                 categoryList = new String[] { "Feature", "Color", "Owned", "Brand", "Quest" };
             }
 		}
-        var list = new List<FilterElementViewModel>();
+        var elements = new List<FilterElementViewModel>();
         for(var i=0; i < categoryList.Length; i++)
         {
             var filterVM = new FilterElementViewModel(categoryList[i], OnElementClick, false);
-            list.Add(filterVM);
+            elements.Add(filterVM);
           
         }
-        Collection = new ObservableCollection<FilterElementViewModel>(list);
+        Collection = new ObservableCollection<FilterElementViewModel>(elements);
         // These lookups come from the owning screen's view model through GameController, so that
         // screen must already exist before Init runs. FilterTimeDict and FilterTattooList stay
         // null in the positions that do not assign them.

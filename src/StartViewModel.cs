@@ -1191,15 +1191,15 @@ public class StartViewModel : BaseViewModel, IOmgBundleUpdateServiceCallback
 
                         // Fix wearitem bug
                         EvdaFen.Diagnostics.EvdaFenCrashReporter.StaticLogBreadCrumbs("Startup Upgrading database:Fix part 1");
-                        var list = db.Table<UserCharacterWornItem>().Where(x => x.ItemId == 1583);
-                        if (list != null)
+                        var wornItems = db.Table<UserCharacterWornItem>().Where(x => x.ItemId == 1583);
+                        if (wornItems != null)
                         {
-                            foreach (var t1 in list)
+                            foreach (var wornItem in wornItems)
                             {
-                                t1.ItemId = 2885;
+                                wornItem.ItemId = 2885;
                                 // Save goes through the global DAO connection. This works only
                                 // because SaveDAOStatics has pointed that connection at db.
-                                t1.Save();
+                                wornItem.Save();
                             }
                         }
 

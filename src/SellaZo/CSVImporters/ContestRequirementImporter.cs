@@ -1183,10 +1183,10 @@ namespace SellaZo.CSVImporters {
 			if(isExceptionConditon) {
 				// The check reads back every requirement stored for this contest, including ones
 				// from earlier imports. It does not look only at the rows written in this pass.
-				List<ContestRequirement> list = Connection.Table<ContestRequirement>().Where(x => x.ContestId == contestId).ToList();
+				List<ContestRequirement> requirements = Connection.Table<ContestRequirement>().Where(x => x.ContestId == contestId).ToList();
 				bool isException = false;
 				string message = string.Empty;
-				foreach(ContestRequirement req in list) {
+				foreach(ContestRequirement req in requirements) {
 					int contentCount = Connection.Table<ContestRequirementContent>().Where(x => x.ContestRequirementId == req.ContestRequirementId).Count();
 					// A requirement counts as incomplete only when it has no content rows and no
 					// meta category on either side.
@@ -1199,7 +1199,7 @@ namespace SellaZo.CSVImporters {
 				}
 				// This branch is reached when the contest has no stored requirements at all or has
 				// an incomplete one. The dump below lists only the first three slots.
-				if(list.Count == 0 || isException) {
+				if(requirements.Count == 0 || isException) {
 
 					string report = string.Empty;
 
