@@ -48,7 +48,7 @@ public class ContestElementView : BaseCollectionViewCell<ContestElementViewModel
 			set.Bind(BtnSelf).To(vm => vm.SelectCommand);
 			set.Bind(ImageSelected.gameObject).For(passColor).To( vm => vm.IsSelected);
 			// The 3 is passed as the converter parameter to ContestVoteTimerText.
-			set.Bind(LabelRemainTime).To( vm => vm.RemainTime).WithConversion(Converters.ContestVoteTimerText,(int)3);
+			set.Bind(LabelRemainTime).To( vm => vm.RemainTime).WithConversion(Converters.ContestVoteTimerText,3);
 
 
 			// Each debug button sends its own parameter, 0 to 4, to the same CheatCommand; they

@@ -186,7 +186,7 @@ public partial class UserDataService: IDataAccessObject
                     // 5.5 % 4 gives 2.5 hours until the next refill.
                     double calcHours = MysteryService.TimePeriod - span.TotalHours % MysteryService.TimePeriod;
                     
-                    int totalSec2 = (int)(calcHours*(double)3600);
+                    int totalSec2 = (int)(calcHours*3600);
                     GameController.Instance.LogWarning("total hours: "+span.TotalHours+"\ncalculatedHours: "+calcHours+"\ntotalSec: "+totalSec2+ "\npercent: "+(span.TotalHours%MysteryService.TimePeriod));
                     TimeSpan calcTime = new TimeSpan(0, 0, totalSec2);
                     GameController.Instance.LogWarning(string.Format("server time: {0}\nNextBoxDate: {1}\n span: {2}\ncalculated: {3}", serverTime, UserData.NextMysteryBoxDate, span, calcTime));
@@ -212,7 +212,7 @@ public partial class UserDataService: IDataAccessObject
                     // The extra second puts the next date just past the boundary, so a check at
                     // that exact moment does not refill twice.
                     UserData.NextMysteryBoxDate = serverTime.AddSeconds(totalSec2 + 1);
-                    GameController.Instance.LogWarning("set to: "+serverTime.AddSeconds((double)totalSec2)+ " sec: "+totalSec2);
+                    GameController.Instance.LogWarning("set to: "+serverTime.AddSeconds(totalSec2)+ " sec: "+totalSec2);
                     RefillMysteryPicks(); 
                     GameController.Instance.MysteryService.RefreshBoxes(9);
 

@@ -669,7 +669,7 @@ using SellaZo.Services;
                                     StatisticsService.GetTransactionSubSubTypeByCategory(item.CategoryId),
                                     cost, item.ItemId, item.ItemName);
                                 OmgGoogleAnalyticsService.Instance.LogEconomyGemOutEvent("EarlyUnlock_Look", UserDataService.UserData.UserLevel, cost);
-                                OmgGoogleAnalyticsService.Instance.LogEvent("UnlockEarly", "Look", dressupObject.GetName(), (long)1);
+                                OmgGoogleAnalyticsService.Instance.LogEvent("UnlockEarly", "Look", dressupObject.GetName(), 1);
 
                                 // The category display name is turned into an event suffix with
                                 // all whitespace removed. For example, " Evening Gown " becomes
@@ -710,7 +710,7 @@ using SellaZo.Services;
                                 // must be that type.
                                 GameController.Instance.QuestService.DesignProduct((Product)dressupObject, false);
                                 OmgGoogleAnalyticsService.Instance.LogEconomyGemOutEvent("EarlyUnlock_Product", UserDataService.UserData.UserLevel, cost);
-                                OmgGoogleAnalyticsService.Instance.LogEvent("UnlockEarly", "Product", dressupObject.GetName(), (long)1);
+                                OmgGoogleAnalyticsService.Instance.LogEvent("UnlockEarly", "Product", dressupObject.GetName(), 1);
 
                                 string categoryName = UserDataService.GetCategory(item.CategoryId).DisplayName;
                                 categoryName = categoryName.Trim();
