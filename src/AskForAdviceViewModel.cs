@@ -82,13 +82,13 @@ public class AskForAdviceViewModel: BaseNetworkViewModel
             return new MvxCommand<string>( DoSendAdvice);
         }
     }
-    private void DoSendAdvice(string obj)
+    private void DoSendAdvice(string adviceText)
     {
         // Stored before the callback runs, so FinalText holds the text even when no handler is
         // attached.
-        FinalText = obj;
+        FinalText = adviceText;
         if (OnSendAdvice != null) {
-            OnSendAdvice (obj);
+            OnSendAdvice (adviceText);
         }
     }
 
@@ -99,8 +99,8 @@ public class AskForAdviceViewModel: BaseNetworkViewModel
     /// <summary>
     /// The view drives Enabled through this command, which raises the change notice for bindings.
     /// </summary>
-    private void DoSetEnable(bool obj)
+    private void DoSetEnable(bool enabled)
     {
-        Enabled = obj;
+        Enabled = enabled;
     }
 }

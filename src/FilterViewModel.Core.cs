@@ -160,14 +160,14 @@ public class FilterViewModel : BaseViewModel
                 categoryList = new String[] { "Feature", "Color", "Owned", "Brand", "Quest" };
             }
 		}
-        var list = new List<FilterElementViewModel>();
+        var elements = new List<FilterElementViewModel>();
         for(var i=0; i < categoryList.Length; i++)
         {
             var filterVM = new FilterElementViewModel(categoryList[i], OnElementClick, false);
-            list.Add(filterVM);
+            elements.Add(filterVM);
           
         }
-        Collection = new ObservableCollection<FilterElementViewModel>(list);
+        Collection = new ObservableCollection<FilterElementViewModel>(elements);
         // These lookups come from the owning screen's view model through GameController, so that
         // screen must already exist before Init runs. FilterTimeDict and FilterTattooList stay
         // null in the positions that do not assign them.
@@ -303,12 +303,12 @@ public class FilterViewModel : BaseViewModel
     /// Marks the clicked tab as selected, saves it as the remembered tab, and rebuilds the tag list
     /// for it. Unknown names fall through to default and leave the tag list empty.
     /// </summary>
-    public void OnElementClick(string str)
+    public void OnElementClick(string filterDetail)
     {
-        filterParm.SelectedElement = str;
+        filterParm.SelectedElement = filterDetail;
         foreach (var item in Collection)
         {
-            if (item.FilterDetail == str)
+            if (item.FilterDetail == filterDetail)
             {
                 item.ItemSelected = true;
             }
@@ -319,7 +319,7 @@ public class FilterViewModel : BaseViewModel
         }
         var collection = new List<FilterSubElementViewModel>();
 
-        switch (str)
+        switch (filterDetail)
         {
             case "Owned":
                 {

@@ -1033,13 +1033,13 @@ namespace SellaZo.Services
 
         public static BundleUpdateService.TextureQuality NowTextureQuality = BundleUpdateService.TextureQuality.hd_pvretc1;
 
-        private void OnBundleError(IStateAndProgress obj)
+        private void OnBundleError(IStateAndProgress stateAndProgress)
         {
             var msg = string.Empty;
-            msg += string.Format("Error Type: {0}\n", obj.ErrorType.ToString());
-            msg += string.Format("Error Msge: {0}]n", obj.GetErrorMessage());
-            msg += string.Format("Progress : {0}]n", obj.Progress.ToString());
-            msg += string.Format("State : {0}]n", obj.State.ToString());
+            msg += string.Format("Error Type: {0}\n", stateAndProgress.ErrorType.ToString());
+            msg += string.Format("Error Msge: {0}]n", stateAndProgress.GetErrorMessage());
+            msg += string.Format("Progress : {0}]n", stateAndProgress.Progress.ToString());
+            msg += string.Format("State : {0}]n", stateAndProgress.State.ToString());
             Debug.LogError(msg);
         }
         private void _DownloadBundleByTags(Dictionary<string, int> tagsToDownloadWithLevel, NewBundleProgress newBundleProgress, bool forceDownload = false, bool needCheckDownloadHistory = true)
@@ -2120,11 +2120,11 @@ namespace SellaZo.Services
             for (int i = 0; i < Items.Count; i++)
             {
                 string item = Items[i];
-                Item item2 = this.GameController.UserDataService.GetItem(int.Parse(item));
-                if (item2.AssetType == "solvavo")
+                Item itemRecord = this.GameController.UserDataService.GetItem(int.Parse(item));
+                if (itemRecord.AssetType == "solvavo")
                 {
                     string solvavoFileName = string.Empty;
-                    solvavoFileName = item2.MaterialColorHdPvretc1PackageFileName;
+                    solvavoFileName = itemRecord.MaterialColorHdPvretc1PackageFileName;
                     solvavoFileName = Path.GetFileName(solvavoFileName);
                     if (_pbus.HaveFile(solvavoFileName))
                     {
