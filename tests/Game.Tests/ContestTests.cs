@@ -365,7 +365,8 @@ namespace Game.Tests
         }
 
         // Contests from the main menu: the servers' configuration offers the winner items; the winning
-        // entry's items (a top and a skirt) are listed, each with its price.
+        // entry's items (a top and a skirt) are listed, each with its price: the top, today's daily
+        // special, at its design cost of 50 less the day's discount.
         [Fact]
         public void TheWinnerItemsPanelListsTheWinningEntrysItemsWithTheirPrices()
         {
@@ -377,7 +378,8 @@ namespace Game.Tests
                 WinnerItemsPanelView panel = BootTests.Shown<WinnerItemsPanelView>();
                 var cells = panel.CollectionView.GetComponentsInChildren<WinnerItemsElementView>();
                 Assert.Equal(new[] { "White Blouse", "Denim Skirt" }, cells.Select(c => c.InfoName.text));
-                Assert.Equal(new[] { "18", "19" }, cells.Select(c => c.PriceLabel.text));
+                var onSale = Mathf.RoundToInt(50 * (1 - GameController.Instance.UserDataService.GetDiscountPercent(cells[0].ViewModel.DressupObject)));
+                Assert.Equal(new[] { onSale.ToString(), "19" }, cells.Select(c => c.PriceLabel.text));
             });
         }
 
