@@ -62,6 +62,7 @@ namespace UnityEngine
         public AudioClip GetAudioClip(bool threeD, bool stream) { return GetAudioClip(threeD); }
         public void Dispose() { }
         public static string EscapeURL(string s) { return WebUtility(s); }
+        public static string UnEscapeURL(string s) { return Uri.UnescapeDataString((s ?? "").Replace("+", " ")); }
         static string WebUtility(string s) { return Uri.EscapeDataString(s ?? "").Replace("%20", "+"); }
     }
 }

@@ -217,6 +217,19 @@ namespace Game.Tests
             }
         }
 
+        // The session cookie, saved to the preferences, reads back as it was set when the
+        // cookies are loaded again at the next start, spaces and punctuation included.
+        [Fact]
+        public void SessionCookieReadsBackAsSetAfterReload()
+        {
+            EvdaFen.Net.Service.Session.Start("a b;c=d");
+            var cookies = typeof(HttpRequest).Assembly.GetType("EvdaFen.Net.HttpCookie");
+            var flags = System.Reflection.BindingFlags.NonPublic;
+            cookies.GetMethod("Load", flags | System.Reflection.BindingFlags.Instance, Type.EmptyTypes)
+                .Invoke(cookies.GetField("Singleton", flags | System.Reflection.BindingFlags.Static).GetValue(null), null);
+            Assert.Equal("a b;c=d", EvdaFen.Net.Service.Session.SessionId);
+        }
+
         // A failing download is tried MaxRetries more times, then fails once.
         [Fact]
         public void FailingRequestIsRetriedMaxRetriesTimes()

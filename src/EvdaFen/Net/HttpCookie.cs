@@ -35,7 +35,7 @@ namespace EvdaFen.Net {
 						if ((key != null) && (key != string.Empty)) {
 							string val = pair.Length > 1 ? pair[1] : string.Empty;
 						
-							this[key] = val;
+							this[UnityEngine.WWW.UnEscapeURL(key)] = UnityEngine.WWW.UnEscapeURL(val);
 						}
 					}
 				}
@@ -46,9 +46,8 @@ namespace EvdaFen.Net {
 			StringBuilder serialized = new StringBuilder();
 			
 			foreach (KeyValuePair<string, string> pair in this) {
-				// Keys and values are URL-escaped here but not unescaped in Unserialize, so a
-				// value with escapable characters comes back in escaped form after a save and
-				// reload.
+				// Keys and values are URL-escaped here and unescaped in Unserialize, so a value
+				// holding ';', ' ' or '=' comes back as it was after a save and reload.
 				serialized.AppendFormat("{0}={1}; ", UnityEngine.WWW.EscapeURL(pair.Key), UnityEngine.WWW.EscapeURL(pair.Value));
 			}
 			
