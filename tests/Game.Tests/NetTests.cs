@@ -312,6 +312,9 @@ namespace Game.Tests
 
             BundleUpdateInfo.GetOrCreate(service, "general", null).GetBundleInfo("shelf_b.zip").Priority = 2;
             Assert.Equal(new[] { "shelf_b.zip", "shelf_c.zip", "shelf_a.zip" }, service.GetQueuedBundleFiles().Select(f => f.Name).ToArray());
+            // A bundle compared with itself, as a sort or a sorted set does, is equal to it.
+            var shelfA = service.BundleFileDownloadProgressManager.GetOrCreate("shelf_a.zip");
+            Assert.Equal(0, new BundleDownloadProgressComparer(service).Compare(shelfA, shelfA));
         }
 
         /// <summary>The loading screen's part: it asks for the update check once setup is done.</summary>

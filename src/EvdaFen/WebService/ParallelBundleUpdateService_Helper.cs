@@ -76,10 +76,8 @@ namespace EvdaFen.WebService
                 }
             }
 
-            // This never returns 0, even when a progress is compared with itself or two OrderIds
-            // are equal. Sorted collections that rely on a 0 result to find or remove an item will
-            // not match an equal entry.
-            return p1.OrderId >= p2.OrderId ? 1 : -1;
+            // Equal OrderIds, as when a progress is compared with itself, return 0.
+            return p1.OrderId.CompareTo(p2.OrderId);
         }
     }
 
