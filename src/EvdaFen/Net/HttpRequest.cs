@@ -885,10 +885,10 @@ namespace EvdaFen.Net
 
             
             // Trigger different connection available/dropped events if changed
-            Boolean StatusChanged = IsInternetConnectionAvailable != result;
+            Boolean StatusChanged = _IsInternetConnectionAvailable != result;
             IsInternetConnectionAvailable = result;
             IsTesting = false;
-            if (IsInternetConnectionAvailable)
+            if (_IsInternetConnectionAvailable)
             {
                 LastAvailableDateTime = DateTime.Now;
                 TriggerOnInternetConnectionStillAvailable();
@@ -900,7 +900,7 @@ namespace EvdaFen.Net
 
             if (StatusChanged)
             {
-                if (IsInternetConnectionAvailable)
+                if (_IsInternetConnectionAvailable)
                 {
                     TriggerOnInternetConnectionAvailable();
                 }
