@@ -7,7 +7,7 @@ namespace EvdaFen.WebService.SelbeTia
 	/// 
 	///   Service:            EvdaFen_SelbeTia_SelbeTiaMentorship
 	///   Primary Key Column: mentorship_id
-	///   Columns:            mentorship_id,mentor_id,mentor_id,status
+	///   Columns:            mentorship_id,mentor_id,user_id,status
 	///   Defined Actions:    findGetFriendList(user_id)
 	///                       actionAddFriend(user_id,user_input)
 	///                       actionAcceptFriend(userA_id,userB_id)
@@ -20,7 +20,7 @@ namespace EvdaFen.WebService.SelbeTia
 		/// <summary>
 		/// Constructor for EvdaFen_SelbeTia_SelbeTiaMentorship
 		/// </summary>
-		public SelbeTiaMentorshipSystemWebService() : base("EvdaFen_SelbeTia_SelbeTiaMentorship", "mentorship_id,mentor_id,mentor_id,status", "findGetFriendList:user_id;actionAddFriend:user_id,user_input;actionAcceptFriend:userA_id,userB_id;actionDeclineFriend:userA_id,userB_id;actionAddFriendByFacebook:user_id,facebook_id;actionRemoveFriend:userA_id,userB_id")
+		public SelbeTiaMentorshipSystemWebService() : base("EvdaFen_SelbeTia_SelbeTiaMentorship", "mentorship_id,mentor_id,user_id,status", "findGetFriendList:user_id;actionAddFriend:user_id,user_input;actionAcceptFriend:userA_id,userB_id;actionDeclineFriend:userA_id,userB_id;actionAddFriendByFacebook:user_id,facebook_id;actionRemoveFriend:userA_id,userB_id")
 		{
 		}
 
