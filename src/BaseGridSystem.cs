@@ -255,13 +255,17 @@ public class BaseGridSystem : BasicGridSystem {
 			return;
 		}
 		var squareQueue = GetCharacterQueue(square[0], square[1]);
-		// This removes the queue head, not necessarily the leaving AI. It therefore assumes the
-		// caller is first in line.
-		var removedCharacter = squareQueue.RemoveFirst();
+		// The leaver may still be waiting behind the head; only when it held the square is the
+		// next character notified.
+		var leavingCharacter = new AIWrapper() { AI = ai };
+		var wasFirst = leavingCharacter.Equals(squareQueue.First());
+		squareQueue.Leave(leavingCharacter);
 		
 		// The next character is notified before the leaver's entry is removed, so any callback
 		// that calls back into this grid still sees the leaver as occupying.
-		NotifyFirstCharacter(square);
+		if (wasFirst) {
+			NotifyFirstCharacter(square);
+		}
 			
 		_occupyPositions.Remove(ai);
 	}
@@ -289,6 +293,16 @@ public class BaseGridSystem : BasicGridSystem {
 	private class AIWrapper {
 		public AI AI;
 		public System.Action OnSquareAvailable; 
+		
+		// A character holds one queue place at most, so its place is found by its AI.
+		public override bool Equals(object obj) {
+			var other = obj as AIWrapper;
+			return other != null && other.AI == AI;
+		}
+		
+		public override int GetHashCode() {
+			return AI == null ? 0 : AI.GetHashCode();
+		}
 	}
 	
 	public Vector3 GetRandomFreePosition() {

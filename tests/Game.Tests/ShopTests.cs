@@ -189,6 +189,19 @@ namespace Game.Tests
             third.LeaveSquare();
             Assert.Equal(new[] { "first", "urgent", "second", "third" }, served);
             Assert.True(first.IsSquareEmpty(register));
+
+            // One waiting in line leaves: the one at the square keeps it, and the next after the leaver follows.
+            served.Clear();
+            first.RequestSquare(register, 0, () => served.Add("first"));
+            second.RequestSquare(register, 0, () => served.Add("second"));
+            third.RequestSquare(register, 0, () => served.Add("third"));
+            second.LeaveSquare();
+            Assert.Equal(new[] { "first" }, served);
+            Assert.True(first.IsOccupyingSquare());
+            first.LeaveSquare();
+            third.LeaveSquare();
+            Assert.Equal(new[] { "first", "third" }, served);
+            Assert.True(first.IsSquareEmpty(register));
         }
 
         [Fact]
