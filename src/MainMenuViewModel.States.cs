@@ -297,18 +297,23 @@ public partial class MainMenuViewModel : BaseViewModel
 	}
 
 	/// <summary>
-	/// Both report panels are opened together, and each one's close resumes the popup chain.
+	/// Both report panels are opened together, and the popup chain resumes once both are closed.
 	/// </summary>
 	public void Show()
 	{
+		int openReports = 2;
 		ShowViewModel<ReturningSalesReportPanelViewModel>(null, null, t =>
 		{
-			DoPopup();
+			if (--openReports == 0) {
+				DoPopup();
+			}
 		});
 
 		ShowViewModel<SalesReportPanelViewModel>(null, null, t =>
 		{
-			DoPopup();
+			if (--openReports == 0) {
+				DoPopup();
+			}
 		});
 	}
 

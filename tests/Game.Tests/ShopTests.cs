@@ -304,6 +304,17 @@ namespace Game.Tests
                 Assert.True(tallest > 0);
                 // (A widget's least height is 2.)
                 Assert.Equal(values.Select(v => Math.Max(2, v * tallest / values.Max())), bars.Select(b => b.ImageBar.height));
+
+                // Both reports shown together: the popup queue moves on once, after both are closed.
+                QueuePopupService queue = GameController.Instance.QueuePopupService;
+                Action<UIButton> tap = button => { EngineHost.RunFrames(30, 1f / 30f); Assert.True(NGUIHost.Click(button.gameObject)); EngineHost.RunFrames(30, 1f / 30f); };
+                tap(report.CollectButton);
+                queue.EnqueuePopupState(QueuePopupService.QueuePopupState.SalesReport);
+                queue.EnqueuePopupState(QueuePopupService.QueuePopupState.SalesReport);
+                menu.ViewModel.Show();
+                tap(BootTests.Shown<ReturningSalesReportPanelView>().CollectButton);
+                tap(BootTests.Shown<SalesReportPanelView>().CollectButton);
+                Assert.Equal(1, queue.QueueCount);
             });
         }
 
