@@ -90,11 +90,11 @@ public class DealCollectorPanelView : BaseCollectionViewController<DealCollector
         int pageDiff = (int)Math.Ceiling((System.Math.Max(scrollViewCurPos.x, originPosX) - System.Math.Min(scrollViewCurPos.x, originPosX)) / ImageMain.width);
         // Content moving left (smaller x) means advancing to later pages; moving right goes back.
         int newPage = scrollViewCurPos.x < originPosX ?  ViewModel.CurrentPageNumber + pageDiff : ViewModel.CurrentPageNumber - pageDiff;
-        // Clamped to 0..MaxPageNumber so a long fling cannot jump past the first or last page.
+        // Clamped to 0..MaxPageNumber - 1 so a long fling cannot jump past the first or last page.
         if (newPage < 0)
             newPage = 0;
-        if (newPage > ViewModel.MaxPageNumber)
-            newPage = ViewModel.MaxPageNumber;
+        if (newPage > ViewModel.MaxPageNumber - 1)
+            newPage = ViewModel.MaxPageNumber - 1;
         ViewModel.jumpToPage(newPage);
     }
 

@@ -527,6 +527,12 @@ namespace Game.Tests
                 Assert.Equal(pages.Length, collector.DealIndicatorCollection.GetComponentsInChildren<Assets.Project.Views.UI.DealCollectorIndicatorView>().Length);
                 Assert.Equal(new[] { "Style Pack", "Contest Pack", "Growth Pack", "Starter Pack" },
                     new[] { pages[0].SpecialDealNameLabel1, pages[0].SpecialDealNameLabel2, pages[0].SpecialDealNameLabel3, pages[0].SpecialDealNameLabel4 }.Select(l => l.text));
+                // A fling far past the last page shows the last page.
+                UIScrollView scroll = collector.DealCollectorScrollView;
+                scroll.onDragStarted();
+                scroll.transform.localPosition -= new UnityEngine.Vector3(collector.ImageMain.width * (pages.Length + 2), 0, 0);
+                scroll.onDragFinished();
+                Assert.Equal(pages.Length - 1, collector.ViewModel.CurrentPageNumber);
                 NGUIHost.Click(pages[0].BtnDeal4.gameObject);
                 UnityEngine.EngineHost.RunFrames(30);
                 var review = UnityEngine.Object.FindObjectOfType<DealReviewPanelView>();
