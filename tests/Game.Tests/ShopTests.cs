@@ -189,6 +189,19 @@ namespace Game.Tests
             third.LeaveSquare();
             Assert.Equal(new[] { "first", "urgent", "second", "third" }, served);
             Assert.True(first.IsSquareEmpty(register));
+
+            // One waiting in line leaves: the one at the square keeps it, and the next after the leaver follows.
+            served.Clear();
+            first.RequestSquare(register, 0, () => served.Add("first"));
+            second.RequestSquare(register, 0, () => served.Add("second"));
+            third.RequestSquare(register, 0, () => served.Add("third"));
+            second.LeaveSquare();
+            Assert.Equal(new[] { "first" }, served);
+            Assert.True(first.IsOccupyingSquare());
+            first.LeaveSquare();
+            third.LeaveSquare();
+            Assert.Equal(new[] { "first", "third" }, served);
+            Assert.True(first.IsSquareEmpty(register));
         }
 
         [Fact]
@@ -291,6 +304,17 @@ namespace Game.Tests
                 Assert.True(tallest > 0);
                 // (A widget's least height is 2.)
                 Assert.Equal(values.Select(v => Math.Max(2, v * tallest / values.Max())), bars.Select(b => b.ImageBar.height));
+
+                // Both reports shown together: the popup queue moves on once, after both are closed.
+                QueuePopupService queue = GameController.Instance.QueuePopupService;
+                Action<UIButton> tap = button => { EngineHost.RunFrames(30, 1f / 30f); Assert.True(NGUIHost.Click(button.gameObject)); EngineHost.RunFrames(30, 1f / 30f); };
+                tap(report.CollectButton);
+                queue.EnqueuePopupState(QueuePopupService.QueuePopupState.SalesReport);
+                queue.EnqueuePopupState(QueuePopupService.QueuePopupState.SalesReport);
+                menu.ViewModel.Show();
+                tap(BootTests.Shown<ReturningSalesReportPanelView>().CollectButton);
+                tap(BootTests.Shown<SalesReportPanelView>().CollectButton);
+                Assert.Equal(1, queue.QueueCount);
             });
         }
 
