@@ -351,9 +351,10 @@ public class ContestRequirementPanelViewModel : BaseViewModel
                         {
                             case "SpecificItem":
                                 var item = UserDataService.GetItem(id);
-                                // Unlike the other cases, the item is not null-checked, so an
-                                // unknown id throws here.
-                                iconName = item.Thumbnail;
+                                if (item != null)
+                                {
+                                    iconName = item.Thumbnail;
+                                }
                                 break;
                             case "AwardItem":
                                 imageTypeId = 1;

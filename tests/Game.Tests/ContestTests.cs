@@ -381,6 +381,24 @@ namespace Game.Tests
             });
         }
 
+        // The requirement panel lists each requirement of the active contest; an item condition
+        // naming an item that the content lacks shows the question mark.
+        [Fact]
+        public void TheRequirementPanelListsARequirementWhoseItemIsUnknown()
+        {
+            UserDataService userData;
+            DatabaseManager db;
+            var game = Boot(out userData, out db);
+            var requirements = game.ContestRequirementService;
+            requirements.SetActiveContest(game.ContestService.ContestDictionary.Values.Single().ContestId);
+            requirements.CurrentContestRequirements.Add(Requirement("SpecificItem", 99999));
+            var panel = new ContestRequirementPanelViewModel(userData);
+            panel.Init(new ContestRequirementPanelViewModel.Parameters { Type = ContestIndicatorPosition.Boutique });
+            Assert.Equal(requirements.CurrentContestRequirements.Count, panel.Collection.Count);
+            Assert.Equal("question_mark", panel.Collection.Last().TaskImageName);
+            db.Disconnect();
+        }
+
         // The vote timer: the voting length grows with the time since the entry closed and shrinks
         // as entries get votes, held between 12 and 48 hours (18 for a daily contest), in the early
         // round while 40 hours or more remain, fixed from the first look on; the label shows up to
