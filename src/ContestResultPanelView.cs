@@ -43,17 +43,17 @@ public class ContestResultPanelView : BaseCollectionViewController<ContestResult
     public UISprite TopHighReward;
 
     /// <summary>
-    /// Textures built by LoadTexture are assigned at runtime, so the four image widgets are
-    /// destroyed here once the base view has been disposed.
+    /// Textures built by LoadTexture are assigned at runtime, so the four image widgets' textures
+    /// are destroyed here once the base view has been disposed.
     /// </summary>
     protected override void Dispose(bool disposing)
     {
         base.Dispose(disposing);
 
-        DestroyImmediate(WinnerBoutiqueImage);
-        DestroyImmediate(WinnerFashionImage);
-        DestroyImmediate(UserSubmitedBoutiqueImage);
-        DestroyImmediate(UserSubmitedFashionImage);
+        DestroyImmediate(WinnerBoutiqueImage.mainTexture);
+        DestroyImmediate(WinnerFashionImage.mainTexture);
+        DestroyImmediate(UserSubmitedBoutiqueImage.mainTexture);
+        DestroyImmediate(UserSubmitedFashionImage.mainTexture);
     }
 
     protected override void ViewDidLoad()
@@ -246,6 +246,7 @@ public class ContestResultPanelView : BaseCollectionViewController<ContestResult
         {
             // Null data clears the widget rather than leaving an earlier image in place.
             tex.mainTexture = null;
+            DestroyImmediate(texture);
         }
     }
 }

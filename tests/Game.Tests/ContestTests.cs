@@ -381,6 +381,31 @@ namespace Game.Tests
             });
         }
 
+        // The result popup: the player's and the winner's pictures show in the contest's layout;
+        // collecting closes the popup and destroys the textures made for them.
+        [Fact]
+        public void TheResultPopupShowsBothPicturesAndDestroysThemWhenClosed()
+        {
+            BootTests.InProcess(Path.Combine(Path.GetTempPath(), "result-" + Guid.NewGuid().ToString("N")), menu =>
+            {
+                var contests = GameController.Instance.ContestService;
+                var contest = contests.ContestDictionary.Values.Single();
+                var mine = contests.UserContestDictionary[contest.ContestId] = new UserContest { ContestId = contest.ContestId, Ranking = 2, TotalUser = 10, Rewarded = 1 };
+                byte[] picture = new Texture2D(8, 8).EncodeToPNG();
+                contests.ContestResultPopupDataQueue.Add(new ContestService.ResultPopupData { Contest = contest, UserContest = mine, RewardItem = menu.ViewModel.UserDataService.GetItem(109),
+                    WinnerData = new ContestService.TopTenData { Rank = 1, Score = 100 }, UserSubmittedImageRaw = picture, WinnerImageRaw = picture });
+                GameController.Instance.QueuePopupService.EnqueuePopupState(QueuePopupService.QueuePopupState.ContestResult);
+                menu.ViewModel.DoPopup();
+                var popup = BootTests.Shown<ContestResultPanelView>();
+                var pictures = contest.IsBoutiqueContest ? new[] { popup.UserSubmitedBoutiqueImage.mainTexture, popup.WinnerBoutiqueImage.mainTexture }
+                    : new[] { popup.UserSubmitedFashionImage.mainTexture, popup.WinnerFashionImage.mainTexture };
+                Assert.All(pictures, t => Assert.Equal(8, t.width));
+                popup.ViewModel.CollectRewardCommand.Execute(null);
+                WaitFor(() => UnityEngine.Object.FindObjectOfType<ContestResultPanelView>() == null);
+                Assert.All(pictures, t => Assert.False((bool)t));
+            });
+        }
+
         // The requirement panel lists each requirement of the active contest; an item condition
         // naming an item that the content lacks shows the question mark.
         [Fact]
