@@ -211,6 +211,44 @@ namespace Game.Tests
             }
         }
 
+        // Contest reward item tags: a colour name that no colour tag has (a typo) is logged like an
+        // unknown feature; its row keeps its other tags and the rows after it are still read.
+        [Fact]
+        public void RewardItemTagsSkipAnUnknownColourAndReadOn()
+        {
+            string data = Setup();
+            string csv = Path.Combine(data, "Assets", "Project", "CSV");
+            Directory.CreateDirectory(csv);
+            File.WriteAllText(Path.Combine(csv, "OMG Challenges - AwardTags.csv"), "Import,ItemId,Feature1,Feature2,Feature3,Feature4,Feature5,Color1,Color2,Color3,AssetId,RewardItemName\n"
+                + "Y,108,Formal,,,,,Rde,,,1006,Red Dress\nY,109,,,,,,Red,,,1007,Red Skirt\n");
+            string assets = Environment.GetEnvironmentVariable("GAME_ASSETS_DIR");
+            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", Path.Combine(data, "Assets"));
+            ISQLiteConnection backup = IDataAccessObjectExtensionMethods.Connection;
+            using (var c = new SQLiteConnection(Path.Combine(data, "tags.db"), false))
+            {
+                IDataAccessObjectExtensionMethods.Connection = c;
+                try
+                {
+                    c.CreateTable<ColorTag>();
+                    c.CreateTable<FeatureTag>();
+                    c.CreateTable<Item>();
+                    c.Insert(new ColorTag { ColorTagId = 1, DisplayName = "Red" });
+                    c.Insert(new FeatureTag { FeatureTagId = 4, DisplayName = "Formal" });
+                    c.Insert(new Item { ItemId = 108, AppLibrary3DAssetId = 1006 });
+                    c.Insert(new Item { ItemId = 109, AppLibrary3DAssetId = 1007 });
+                    ImportWith(new ContestRewardItemTagImporter("OMG Challenges - AwardTags.csv"), c);
+                    Item dress = c.Table<Item>().Where(x => x.ItemId == 108).First();
+                    Assert.Equal((0, 4), (dress.ColorTagId1, dress.FeatureTagId1));
+                    Assert.Equal(1, c.Table<Item>().Where(x => x.ItemId == 109).First().ColorTagId1);
+                }
+                finally
+                {
+                    IDataAccessObjectExtensionMethods.Connection = backup;
+                    Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", assets);
+                }
+            }
+        }
+
         /// <summary>
         /// These importers read only through their internal overload that takes the connection.
         /// </summary>

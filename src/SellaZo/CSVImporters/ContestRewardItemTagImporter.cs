@@ -104,21 +104,42 @@ namespace SellaZo.CSVImporters
 			msg += record.Feature4 + ", ";
 			msg += record.Feature5 + ", ";
 
-			// Colour names are looked up without a presence check, so an unknown colour throws
-			// KeyNotFoundException and stops the whole import.
+			// An unknown colour name is reported with the missing features below and leaves its
+			// slot as it was.
 			if (record.Color1 != null)
 			{
-				item.ColorTagId1 = this._colorTagDict[record.Color1].ColorTagId;
+				if (this._colorTagDict.ContainsKey(record.Color1))
+				{
+					item.ColorTagId1 = this._colorTagDict[record.Color1].ColorTagId;
+				}
+				else
+				{
+					missingTag += record.Color1 + ", ";
+				}
 			}
 
 			if (record.Color2 != null)
 			{
-				item.ColorTagId2 = this._colorTagDict[record.Color2].ColorTagId;
+				if (this._colorTagDict.ContainsKey(record.Color2))
+				{
+					item.ColorTagId2 = this._colorTagDict[record.Color2].ColorTagId;
+				}
+				else
+				{
+					missingTag += record.Color2 + ", ";
+				}
 			}
 
 			if (record.Color3 != null)
 			{
-				item.ColorTagId3 = this._colorTagDict[record.Color3].ColorTagId;
+				if (this._colorTagDict.ContainsKey(record.Color3))
+				{
+					item.ColorTagId3 = this._colorTagDict[record.Color3].ColorTagId;
+				}
+				else
+				{
+					missingTag += record.Color3 + ", ";
+				}
 			}
 
 			// An unknown feature name is logged here on its own and again in the combined message
@@ -187,7 +208,7 @@ namespace SellaZo.CSVImporters
 				}
 			}
 
-			// Missing features do not stop the row: the found tags are still saved and the
+			// Missing tags do not stop the row: the found tags are still saved and the
 			// unmatched slots keep their earlier values.
 			if (!string.IsNullOrEmpty(missingTag))
 			{
