@@ -546,6 +546,32 @@ namespace Game.Tests
             Assert.Equal(50, events.GetUserRank(7).RankScore);
         }
 
+        // Loop events: when the ranking lists events to reset, the system is ready once the reset
+        // is acknowledged, also when it was started without a callback.
+        [Fact]
+        public void LoopEventIsReadyAfterAResetWithoutACallback()
+        {
+            new EvdaFen.SelbeTia.CrossPromoService().InitSelbetiaDB();
+            var ranks = DomainModels.Actions["EvdaFen_SelbeTia_EventSystem.actionGetUserRankingRel"];
+            var plain = ranks.Answer;
+            ranks.Answer = (server, args) =>
+            {
+                var answer = (JObject)plain(server, args);
+                answer["data"]["reset_eids"] = new JArray("7");
+                return answer;
+            };
+            try
+            {
+                LoopEventSystem.Instantiate("omg", "1.4.2");
+                LoopEventSystem.Instance.InitLoopEvent();
+                WaitFor(() => LoopEventSystem.Instance.IsReady);
+            }
+            finally
+            {
+                ranks.Answer = plain;
+            }
+        }
+
         // Cross promotion: the stand-in promotes a second app with a quest of this app;
         // the cross promotion service takes the apps and quests in, lists the quest with its opening
         // slides, and the game's cross promotion service puts them into the slideshows; the quest is

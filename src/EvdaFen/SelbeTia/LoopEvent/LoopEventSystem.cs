@@ -287,11 +287,10 @@ public class LoopEventSystem
         var request = new EvdaFen.Net.Datamodel.DataModel.Conditions();
         EvdaFen.Net.Datamodel.DataModel.JsonResponseHandler responseHandler = delegate (EvdaFen.Net.Protocol.JsonResponse jsonResponse, EvdaFen.Net.Datamodel.DataModelRequest dataModelRequest2)
         {
+            // As in GetUserRankPrivate, eventReady is set whether or not a callback is pending.
+            eventReady = true;
             if (initCallBack != null)
             {
-                // Unlike the branch in GetUserRankPrivate, eventReady is set here only when a
-                // callback is pending.
-                eventReady = true;
                 UIThreadDispatcher.Instance.ExecuteOnMainThread(initCallBack);
                 initCallBack = null;
             }
