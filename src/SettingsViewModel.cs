@@ -716,6 +716,8 @@ public class SettingsViewModel : BaseNetworkViewModel
 	
 												GetHighestLevelUserDB (hashtable);
 	
+											} else {
+												LoadStatus = LoadingStatus.FAIL;
 											}
 										});
 	
@@ -749,6 +751,10 @@ public class SettingsViewModel : BaseNetworkViewModel
 						UpdateFacebookConnect(true);
 						LoadStatus = LoadingStatus.SUCCESS;
 					}
+				}
+				else
+				{
+					LoadStatus = LoadingStatus.FAIL;
 				}
 
 			}, fbId);

@@ -211,6 +211,31 @@ namespace Game.Tests
                 Assert.Contains(archive.EntryFileNames, n => n.EndsWith("ref_data"));
         }
 
+        // Settings: a social login whose profile lookup then fails (the server errs) ends the
+        // settings' loading.
+        [Fact]
+        public void SettingsStopLoadingWhenTheProfileLookupAfterALoginFails()
+        {
+            StartMenu();
+            new Menu().Show<SettingsViewModel>(null, null);
+            SettingsViewModel settings = Shown<SettingsView>().ViewModel;
+            GameController.Instance.IsSocialFeatureEnabled = true;
+            var profiles = GameServerStandIn.DomainModels.Actions["Social_Social.actionGetUserProfile_1"];
+            var found = profiles.Answer;
+            profiles.Answer = (server, args) => throw new InvalidOperationException("profiles unavailable");
+            try
+            {
+                // What the login button sets before the login's profile lookup.
+                settings.LoadStatus = LoadingStatus.LOADING;
+                settings.PrepareFacebookLogin("1234");
+                FrameLoop.WaitFor(() => settings.LoadStatus != LoadingStatus.LOADING);
+            }
+            finally
+            {
+                profiles.Answer = found;
+            }
+        }
+
         /// <summary>
         /// From the main menu (the player's scene; one start a test class): the level-up panel lists the
         /// products the new level unlocks by name and brand; the settings' style groups list each group by
