@@ -364,31 +364,15 @@ namespace Game.Tests
             token.Dispose();
         }
 
-        // Contests from the main menu: the servers' configuration offers the winner items; the winning
-        // entry's items (a top and a skirt) are listed, each with its price: the top, today's daily
-        // special, at its design cost of 50 less the day's discount.
+        // Contests from the main menu (one boot a process): the result popup shows the player's and the
+        // winner's pictures in the contest's layout; collecting closes it and destroys the textures made
+        // for them. The servers' configuration offers the winner items; the winning entry's items (a top
+        // and a skirt) are listed, each with its price: the top, today's daily special, at its design
+        // cost of 50 less the day's discount.
         [Fact]
-        public void TheWinnerItemsPanelListsTheWinningEntrysItemsWithTheirPrices()
+        public void TheResultPopupDestroysItsPicturesAndTheWinnerItemsPanelListsTheItemsWithTheirPrices()
         {
             BootTests.InProcess(Path.Combine(Path.GetTempPath(), "winner-" + Guid.NewGuid().ToString("N")), menu =>
-            {
-                Assert.True(GameController.Instance.EnableContestWinnerItem);
-                menu.ViewModel.ContestViewModel.ItemList = "102,109";
-                menu.ViewModel.ContestViewModel.ShowWinnerItemsPanelCommand.Execute(null);
-                WinnerItemsPanelView panel = BootTests.Shown<WinnerItemsPanelView>();
-                var cells = panel.CollectionView.GetComponentsInChildren<WinnerItemsElementView>();
-                Assert.Equal(new[] { "White Blouse", "Denim Skirt" }, cells.Select(c => c.InfoName.text));
-                var onSale = Mathf.RoundToInt(50 * (1 - GameController.Instance.UserDataService.GetDiscountPercent(cells[0].ViewModel.DressupObject)));
-                Assert.Equal(new[] { onSale.ToString(), "19" }, cells.Select(c => c.PriceLabel.text));
-            });
-        }
-
-        // The result popup: the player's and the winner's pictures show in the contest's layout;
-        // collecting closes the popup and destroys the textures made for them.
-        [Fact]
-        public void TheResultPopupShowsBothPicturesAndDestroysThemWhenClosed()
-        {
-            BootTests.InProcess(Path.Combine(Path.GetTempPath(), "result-" + Guid.NewGuid().ToString("N")), menu =>
             {
                 var contests = GameController.Instance.ContestService;
                 var contest = contests.ContestDictionary.Values.Single();
@@ -405,6 +389,14 @@ namespace Game.Tests
                 popup.ViewModel.CollectRewardCommand.Execute(null);
                 WaitFor(() => UnityEngine.Object.FindObjectOfType<ContestResultPanelView>() == null);
                 Assert.All(pictures, t => Assert.False((bool)t));
+                Assert.True(GameController.Instance.EnableContestWinnerItem);
+                menu.ViewModel.ContestViewModel.ItemList = "102,109";
+                menu.ViewModel.ContestViewModel.ShowWinnerItemsPanelCommand.Execute(null);
+                WinnerItemsPanelView panel = BootTests.Shown<WinnerItemsPanelView>();
+                var cells = panel.CollectionView.GetComponentsInChildren<WinnerItemsElementView>();
+                Assert.Equal(new[] { "White Blouse", "Denim Skirt" }, cells.Select(c => c.InfoName.text));
+                var onSale = Mathf.RoundToInt(50 * (1 - GameController.Instance.UserDataService.GetDiscountPercent(cells[0].ViewModel.DressupObject)));
+                Assert.Equal(new[] { onSale.ToString(), "19" }, cells.Select(c => c.PriceLabel.text));
             });
         }
 
