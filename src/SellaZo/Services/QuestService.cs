@@ -4024,8 +4024,9 @@ namespace SellaZo.Services
         }
 
         /// <summary>
-        /// Deletes the quest's task and quest rows and drops them from the dictionaries. The
-        /// per-type index is left as it is, and GetTask returns null for the removed ids.
+        /// Deletes the quest's task and quest rows and drops them from the dictionaries and the
+        /// available list. The per-type index is left as it is, and GetTask returns null for the
+        /// removed ids.
         /// </summary>
         public void RemoveQuestFromDB(int questId)
         {
@@ -4044,6 +4045,7 @@ namespace SellaZo.Services
                     }
                 }
                 _omgQuestDictionary.Remove(q.QuestId);
+                _availQuest.Remove(q.QuestId);
                 q.UserQuest.Remove();
             }
         }
