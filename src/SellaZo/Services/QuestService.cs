@@ -3273,7 +3273,7 @@ namespace SellaZo.Services
         /// <summary>
         /// Adds the quest first if it is missing, forced past both the outdated check and the
         /// start-time wait. The finish is queued after that add, so it finds the quest in the
-        /// dictionary.
+        /// dictionary, unless AddQuest skipped it (no tasks, or a daily quest in group B).
         /// </summary>
         public void ForceFinishQuest(int questId, bool goToPopupState = true)
         {
@@ -3282,7 +3282,11 @@ namespace SellaZo.Services
             }
             UIThreadDispatcher.Instance.EnqueueOnMainThread(delegate
             {
-            OmgQuest q = _omgQuestDictionary[questId];
+            OmgQuest q = GetQuest(questId);
+            if (q == null)
+                {
+                    return;
+                }
             if (q.IsFinished() || q.IsRewarded())
                 {
                     GameController.Instance.LogWarning(string.Format("ForceFinishQuest Quest Id: {0} already finished", questId));
