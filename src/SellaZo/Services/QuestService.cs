@@ -1607,8 +1607,8 @@ namespace SellaZo.Services
                                 if(t.VariableD == 0 || t.VariableD == dealId)
                                 {  
                                     // A positive VariableZ means each distinct item counts only
-                                    // once. Stocked item ids are kept in preferences under a
-                                    // per-task key, so the rule holds across sessions.
+                                    // once. Stocked item (or props) ids are kept in preferences
+                                    // under a per-task key, so the rule holds across sessions.
                                     if(t.VariableZ > 0)
                                     {                                       
                                          List<int> itemList = new List<int>();
@@ -1621,10 +1621,10 @@ namespace SellaZo.Services
                                             }
                                          }
                                 
-                                        if(!itemList.Contains(item.ItemId)) //for preventing user stock same item twice
+                                        if(!itemList.Contains(p.UnlockId)) //for preventing user stock same item twice
                                         {
                                             ProgresssTask(t);
-                                            itemList.Add(item.ItemId);
+                                            itemList.Add(p.UnlockId);
                                             Preferences.Instance.SetArrayList("stock_list_for_task_"+taskId, new ArrayList(itemList));
                                             Preferences.Instance.Save();
                                         }                                       
@@ -1689,10 +1689,10 @@ namespace SellaZo.Services
                                         }
                                     }
 
-                                    if(!itemList.Contains(itm.ItemId)) //for preventing user stock same item twice
+                                    if(!itemList.Contains(p.UnlockId)) //for preventing user stock same item twice
                                     {
                                         ProgresssTask(t);
-                                        itemList.Add(itm.ItemId);
+                                        itemList.Add(p.UnlockId);
                                         Preferences.Instance.SetArrayList("stock_list_for_task_"+taskId, new ArrayList(itemList));
                                         Preferences.Instance.Save();
                                     }                                       
