@@ -323,7 +323,14 @@ namespace Game.Tests
             UserDataService user = quests.UserDataService;
             user.Connection.Execute("DELETE FROM user_task WHERE task_id = ?", 5);
 
-            // The next start: a new game controller makes its services on the same user data.
+            QuestService reloaded = Restart(user);
+            Assert.Equal(new[] { QuestService.FirstQuestId, 4004 }, reloaded.AvailQuestIdList.OrderBy(id => id));
+            Assert.Equal(new[] { 1, 2, 0 }, reloaded.GetQuest(4004).TaskList.Select(t => t.UserTask.FulfillCount));
+        }
+
+        /// <summary>The next start: a new game controller makes its services on the same user data.</summary>
+        static QuestService Restart(UserDataService user)
+        {
             TileController tiles = GameController.Instance.TileController;
             OmgBundleUpdateService bundles = GameController.Instance.OmgBundleUpdateService;
             new GameObject("GameController").AddComponent<GameController>();
@@ -331,9 +338,52 @@ namespace Game.Tests
             GameController.Instance.OmgBundleUpdateService = bundles;
             GameController.Instance.Init(user);
             RunQueued();
-            QuestService reloaded = GameController.Instance.QuestService;
-            Assert.Equal(new[] { QuestService.FirstQuestId, 4004 }, reloaded.AvailQuestIdList.OrderBy(id => id));
-            Assert.Equal(new[] { 1, 2, 0 }, reloaded.GetQuest(4004).TaskList.Select(t => t.UserTask.FulfillCount));
+            return GameController.Instance.QuestService;
+        }
+
+        [Fact]
+        public void StockingAPropsProductARemovedQuestAndAQuestAddQuestSkipsLeaveTheOtherQuestsWorking()
+        {
+            QuestService quests = Start();
+            RunQueued();
+            UserDataService user = quests.UserDataService;
+            // The data's stocking tasks count each product once (VariableZ 1): Grand Opening's of any
+            // brand, Runway Ready's two of category 6; Growing Up's task is an expansion; the bag product
+            // is props only.
+            user.Connection.Execute("UPDATE task SET variable_y = 0, variable_z = 1 WHERE task_id = 2");
+            user.Connection.Execute("UPDATE task SET task_type = '21' WHERE task_id = 3");
+            user.Connection.Execute("UPDATE task SET task_type = '2', variable_x = 0, variable_y = 6, variable_z = 1, variable_n = 2 WHERE task_id = 4");
+            user.Connection.Execute("UPDATE product SET item_id = 0 WHERE product_id = 6");
+            quests = Restart(user);
+            quests.AddQuest(4002);
+            quests.AddQuest(4003);
+            RunQueued();
+
+            Product bag = user.Connection.Table<Product>().Where(p => p.ProductId == 6).First();
+            quests.StockProduct(bag, 1);
+            quests.StockProduct(bag, 1);
+            Assert.Equal(new[] { 1, 1 }, new[] { 2, 4 }.Select(id => user.GetUserTaskTable().First(t => t.TaskId == id).FulfillCount));
+
+            // Growing Up removed from the database: an expansion and the quest indicator pass it by.
+            quests.GetQuest(QuestService.FirstQuestId).IsNew = false;
+            quests.RemoveQuestFromDB(4002);
+            quests.ExpandBoutique(2);
+            quests.RefreshNewQuestIndicator();
+            Assert.Equal(new[] { QuestService.FirstQuestId, 4003 }, quests.AvailQuestIdList);
+            Assert.True(quests.ShowNewQuestIndicator);
+
+            // A daily quest is never added in group B, so its forced finish passes it by too.
+            Preferences.Instance.SetString(UserConfigKey.DailyQuestIds, "4005");
+            Preferences.Instance.SetString(UserConfigKey.DailyQuestGroup, "B");
+            GameController.Instance.IsDailyQuestABTest = true;
+            var errors = new List<string>();
+            Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) errors.Add(message); };
+            Application.logMessageReceived += log;
+            quests.ForceFinishQuest(4005);
+            RunQueued();
+            Application.logMessageReceived -= log;
+            Assert.Empty(errors);
+            Assert.Null(quests.GetQuest(4005));
         }
 
         [Fact]
