@@ -1527,14 +1527,13 @@ namespace SellaZo.Services
                 foreach(int taskId in _taskTypeToOmgTask[21])
                 {
                     OmgTask t = GetTask(taskId);
-                    // A task tied to another boutique is skipped before the null check, so GetTask
-                    // must find it.
-                    if ((t.VariableX > 0) && (t.VariableX != GameController.Instance.CurrentBoutiqueId))
-                        continue;
                     if(t == null || t.IsTaskFinish())
                     {
                         continue;
                     }
+                    // A task tied to another boutique is skipped.
+                    if ((t.VariableX > 0) && (t.VariableX != GameController.Instance.CurrentBoutiqueId))
+                        continue;
 
                     if(level >= t.VariableN)
                     {
@@ -1608,8 +1607,8 @@ namespace SellaZo.Services
                                 if(t.VariableD == 0 || t.VariableD == dealId)
                                 {  
                                     // A positive VariableZ means each distinct item counts only
-                                    // once. Stocked item ids are kept in preferences under a
-                                    // per-task key, so the rule holds across sessions.
+                                    // once. Stocked item (or props) ids are kept in preferences
+                                    // under a per-task key, so the rule holds across sessions.
                                     if(t.VariableZ > 0)
                                     {                                       
                                          List<int> itemList = new List<int>();
@@ -1622,10 +1621,10 @@ namespace SellaZo.Services
                                             }
                                          }
                                 
-                                        if(!itemList.Contains(item.ItemId)) //for preventing user stock same item twice
+                                        if(!itemList.Contains(p.UnlockId)) //for preventing user stock same item twice
                                         {
                                             ProgresssTask(t);
-                                            itemList.Add(item.ItemId);
+                                            itemList.Add(p.UnlockId);
                                             Preferences.Instance.SetArrayList("stock_list_for_task_"+taskId, new ArrayList(itemList));
                                             Preferences.Instance.Save();
                                         }                                       
@@ -1690,10 +1689,10 @@ namespace SellaZo.Services
                                         }
                                     }
 
-                                    if(!itemList.Contains(itm.ItemId)) //for preventing user stock same item twice
+                                    if(!itemList.Contains(p.UnlockId)) //for preventing user stock same item twice
                                     {
                                         ProgresssTask(t);
-                                        itemList.Add(itm.ItemId);
+                                        itemList.Add(p.UnlockId);
                                         Preferences.Instance.SetArrayList("stock_list_for_task_"+taskId, new ArrayList(itemList));
                                         Preferences.Instance.Save();
                                     }                                       
@@ -3274,7 +3273,7 @@ namespace SellaZo.Services
         /// <summary>
         /// Adds the quest first if it is missing, forced past both the outdated check and the
         /// start-time wait. The finish is queued after that add, so it finds the quest in the
-        /// dictionary.
+        /// dictionary, unless AddQuest skipped it (no tasks, or a daily quest in group B).
         /// </summary>
         public void ForceFinishQuest(int questId, bool goToPopupState = true)
         {
@@ -3283,7 +3282,11 @@ namespace SellaZo.Services
             }
             UIThreadDispatcher.Instance.EnqueueOnMainThread(delegate
             {
-            OmgQuest q = _omgQuestDictionary[questId];
+            OmgQuest q = GetQuest(questId);
+            if (q == null)
+                {
+                    return;
+                }
             if (q.IsFinished() || q.IsRewarded())
                 {
                     GameController.Instance.LogWarning(string.Format("ForceFinishQuest Quest Id: {0} already finished", questId));
@@ -4025,8 +4028,9 @@ namespace SellaZo.Services
         }
 
         /// <summary>
-        /// Deletes the quest's task and quest rows and drops them from the dictionaries. The
-        /// per-type index is left as it is, and GetTask returns null for the removed ids.
+        /// Deletes the quest's task and quest rows and drops them from the dictionaries and the
+        /// available list. The per-type index is left as it is, and GetTask returns null for the
+        /// removed ids.
         /// </summary>
         public void RemoveQuestFromDB(int questId)
         {
@@ -4045,6 +4049,7 @@ namespace SellaZo.Services
                     }
                 }
                 _omgQuestDictionary.Remove(q.QuestId);
+                _availQuest.Remove(q.QuestId);
                 q.UserQuest.Remove();
             }
         }
