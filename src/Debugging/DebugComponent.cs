@@ -197,10 +197,14 @@ namespace Debugging
 				{
 					var val = ret[i];
 					// Indexes are held back and run after every CREATE TABLE, because an index
-					// statement fails if its table does not yet exist.
+					// statement fails if its table does not yet exist. Automatic indexes of PRIMARY KEY
+					// and UNIQUE constraints have no SQL; their CREATE TABLE makes them again.
 					if(val[0].ToString() == "index")
 					{
-						indexes.Add(val);
+						if(val[2] != null)
+						{
+							indexes.Add(val);
+						}
 						continue;
 					}
 					if(val[0].ToString() == "table")

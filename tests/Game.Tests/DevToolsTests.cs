@@ -114,6 +114,26 @@ namespace Game.Tests
             }
         }
 
+        // Database Ops: a table with a text primary key and a unique column (whose automatic
+        // indexes SQLite lists without SQL) is cloned with its rows and its indexes.
+        [Fact]
+        public void DatabaseOpsClonesATableWithKeyIndexes()
+        {
+            string userDb = NewUserDb();
+            using (var conn = new SQLiteConnection(userDb, false))
+            {
+                conn.Execute("CREATE TABLE dev_note (name TEXT PRIMARY KEY, code TEXT UNIQUE, body TEXT)");
+                conn.Execute("INSERT INTO dev_note (name, code, body) VALUES (?, ?, ?)", "first", "a1", "it's noted");
+            }
+
+            Debugger().DBOps();
+
+            string clonePath = StoragePath.Instance.GetSecureDocumentPath("user-clone.db");
+            Assert.Equal(Dump(userDb)["dev_note"], Dump(clonePath)["dev_note"]);
+            using (var clone = new SQLiteConnection(clonePath, false))
+                Assert.Equal(2, clone.ExecuteScalar<int>("SELECT count(*) FROM sqlite_master WHERE type = 'index' AND tbl_name = 'dev_note'"));
+        }
+
         /// <summary>The game's preferences file with a few keys, copied to the name the repair reads.</summary>
         static string BrokenPrefsCopy(bool damage)
         {
