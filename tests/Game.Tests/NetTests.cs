@@ -79,6 +79,20 @@ namespace Game.Tests
             UnityEngine.Object.Destroy(reporter.gameObject);
         }
 
+        // The statistics service built as the game's setup builds it (its one collector in both
+        // lists) sends an event once, with the service's default parameters.
+        [Fact]
+        public void StatisticsServiceSendsAnEventOnceWithItsDefaultParameters()
+        {
+            var stats = StatisticsCollector.Instantiate(Details());
+            var service = new StatisticsService(new IStatisticsCollectable[] { stats }, new IEventLoggable[] { stats }, new Dictionary<string, object> { { "store", "north" } });
+            service.LogEvent("DealOpened", new Dictionary<string, object> { { "deal", 5 } });
+            WaitFor(() => Events("DealOpened").Count == 1);
+            Thread.Sleep(300);
+            var opened = Assert.Single(Events("DealOpened"));
+            Assert.Contains("\"store\"", (string)opened["parm_string"]);
+        }
+
         static void WriteBundle(string name, string entry, string text)
         {
             using (var zip = new ZipFile())

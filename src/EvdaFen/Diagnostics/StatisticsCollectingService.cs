@@ -7,8 +7,9 @@ using SellaZo.Models.DB;
 namespace EvdaFen.Diagnostics
 {
     /// <summary>
-    /// Fans every logging call out to each collector in list order; one collector throwing stops
-    /// the rest from receiving that call.
+    /// Fans every logging call out to each collector in list order (events with parameters go to
+    /// the event logging service when there is one); one collector throwing stops the rest from
+    /// receiving that call.
     /// </summary>
     public abstract class StatisticsCollectingService:IStatisticsCollectable
     {
@@ -69,7 +70,12 @@ namespace EvdaFen.Diagnostics
         }
         public void LogEvent(string eventName, Dictionary<string, object> parameters)
         {
-            StatisticsCollectables.ForEach(x=>x.LogEvent (eventName, parameters));
+            // An event logging service takes the event, with its default parameters, in place of
+            // the collectors (the setup lists its one collector in both).
+            if (EventLoggingService != null)
+                EventLoggingService.LogEvent(eventName, parameters);
+            else
+                StatisticsCollectables.ForEach(x=>x.LogEvent (eventName, parameters));
         }
 
         /// <summary>
