@@ -62,6 +62,7 @@ public class MaterialComponent : MonoBehaviour
 
     Dictionary<string, CustomizerDelegate> CustomizerDelegates;
     Dictionary<string, CustomizerDelegate> NewCustomizerDelegates;
+    Dictionary<MaterialCustomItem, MaterialCustomItem> LegacyUndoItems = new Dictionary<MaterialCustomItem, MaterialCustomItem>();
 
     public Texture2D ClonedTexture;
     private ShaderBinaryBlend.Quality RTQuality = ShaderBinaryBlend.Quality.R512;
@@ -459,7 +460,8 @@ public class MaterialComponent : MonoBehaviour
             return;
         }
 
-        Color col = item.color_val;
+        // An undo sets back the color that the apply saved in its undo record.
+        Color col = Undo ? MaterialCustomizer.StringToColor(undo.value) : item.color_val;
         string color_param = GetColorParamNameForNode(finalNode);
         if (UeMat.HasProperty(color_param))
         {
@@ -474,7 +476,7 @@ public class MaterialComponent : MonoBehaviour
 
     private void Apply_Color1(MaterialCustomizer mc, MaterialCustomItem item, ref MaterialCustomItem undo, Material UeMat, string finalNode, bool Undo)
     {
-        Color col = item.color_val;
+        Color col = Undo ? MaterialCustomizer.StringToColor(undo.value) : item.color_val;
         if (UeMat.HasProperty("_Color"))
         {
             Color ucol = UeMat.GetColor("_Color");
@@ -485,7 +487,7 @@ public class MaterialComponent : MonoBehaviour
 
     private void Apply_Color2(MaterialCustomizer mc, MaterialCustomItem item, ref MaterialCustomItem undo, Material UeMat, string finalNode, bool Undo)
     {
-        Color col = item.color_val;
+        Color col = Undo ? MaterialCustomizer.StringToColor(undo.value) : item.color_val;
         if (UeMat.HasProperty("_Color2"))
         {
             Color ucol = UeMat.GetColor("_Color2");
@@ -496,7 +498,7 @@ public class MaterialComponent : MonoBehaviour
 
     private void Apply_Color3(MaterialCustomizer mc, MaterialCustomItem item, ref MaterialCustomItem undo, Material UeMat, string finalNode, bool Undo)
     {
-        Color col = item.color_val;
+        Color col = Undo ? MaterialCustomizer.StringToColor(undo.value) : item.color_val;
         if (UeMat.HasProperty("_Color3"))
         {
             Color ucol = UeMat.GetColor("_Color3");
@@ -737,8 +739,19 @@ public class MaterialComponent : MonoBehaviour
                 {
                     targetNode = targ.Substring(idx + 1);
                 }
-                MaterialCustomItem fakeundo = new MaterialCustomItem();
-                blendfunc(mc, item, ref fakeundo, Material, targetNode, Undo);
+                // The handler's undo record is kept by item from apply to undo, as the old path
+                // keeps it on its stack, so the undo restores what the apply replaced.
+                MaterialCustomItem legacyUndo;
+                if (!Undo || !LegacyUndoItems.TryGetValue(item, out legacyUndo))
+                {
+                    legacyUndo = new MaterialCustomItem();
+                    legacyUndo.value = item.value;
+                }
+                blendfunc(mc, item, ref legacyUndo, Material, targetNode, Undo);
+                if (Undo)
+                    LegacyUndoItems.Remove(item);
+                else
+                    LegacyUndoItems[item] = legacyUndo;
             }
             return;
         }

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using EvdaFen.CharacterSystem;
+using EvdaFen.Imaging;
 using EvdaFen.IO;
 using EvdaFen.Solvavo;
 using EvdaFen.Threading;
@@ -165,6 +166,41 @@ namespace Game.Tests
             Assert.Equal(FormatsTests.Pixel(1, 0, true), skinTexture.GetPixels32()[3 * 4 + 1]);
             Assert.Equal(new[] { "Belly" }, body.GetComponent<MorphComponent>().MorphChannels.Keys);
             Assert.NotNull(body.GetComponent<SkinBindComponent>());
+        }
+
+        // Undoing a material customizer puts back what applying it replaced: a tattoo texture on the
+        // operation path (its texture made for the item is released) and an eye color on the old path.
+        [Fact]
+        public void UndoingAMaterialCustomizerPutsBackTheTextureAndColorItReplaced()
+        {
+            var root = new GameObject("head").AddComponent<SolvavoRootComponent>();
+            var skin = root.gameObject.AddComponent<MaterialComponent>();
+            skin.MaterialName = "head_Material";
+            skin.SolvavoComponent = root;
+            skin.Material = new Material(null) { name = "head_Material" };
+            var before = new Texture2D(2, 2);
+            skin.Material.SetTexture("_TattooTex1", before);
+            var stream = new MemoryStream(FormatsTests.Png(4, 4, true));
+            TextureDecoder decoder = TextureDecoder.Create(stream);
+            decoder.Decode(stream, null);
+            var tattoo = new MaterialCustomizer { AssetId = "7" };
+            tattoo.DecompressedTextures["rose"] = decoder;
+            tattoo.AddItem(new MaterialCustomItem { operation = "Tex", matName = "head_Material", type = "Texture", target = "tattoo.tattoo1_bitmap", parameter = "filename", value = "rose" });
+
+            skin.Apply(tattoo);
+            Assert.Equal("7:rose", skin.Material.GetTexture("_TattooTex1").name);
+            skin.Apply(tattoo, true);
+            Assert.Same(before, skin.Material.GetTexture("_TattooTex1"));
+            Assert.DoesNotContain(root.Textures, t => t && t.name == "7:rose");
+
+            var eye = root.gameObject.AddComponent<MaterialComponent>();
+            eye.MaterialName = "eye_color_L";
+            eye.Material = new Material(null) { name = "eye_color_L", color = new Color(0.25f, 0.5f, 0.75f, 1f) };
+            var eyeColor = new MaterialCustomizer().AddEyeColor(Color.green);
+            eye.Apply(eyeColor);
+            Assert.Equal(Color.green, eye.Material.color);
+            eye.Apply(eyeColor, true);
+            Assert.Equal(new Color(0.25f, 0.5f, 0.75f, 1f), eye.Material.color);
         }
     }
 }
