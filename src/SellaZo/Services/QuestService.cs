@@ -1527,13 +1527,13 @@ namespace SellaZo.Services
                 foreach(int taskId in _taskTypeToOmgTask[21])
                 {
                     OmgTask t = GetTask(taskId);
+                    // A task tied to another boutique is skipped; a removed task (null) is skipped below.
+                    if ((t != null) && (t.VariableX > 0) && (t.VariableX != GameController.Instance.CurrentBoutiqueId))
+                        continue;
                     if(t == null || t.IsTaskFinish())
                     {
                         continue;
                     }
-                    // A task tied to another boutique is skipped.
-                    if ((t.VariableX > 0) && (t.VariableX != GameController.Instance.CurrentBoutiqueId))
-                        continue;
 
                     if(level >= t.VariableN)
                     {
