@@ -302,19 +302,15 @@ public partial class MainMenuViewModel : BaseViewModel
 	public void Show()
 	{
 		int openReports = 2;
-		ShowViewModel<ReturningSalesReportPanelViewModel>(null, null, t =>
+		Action<object> reportClosed = t =>
 		{
 			if (--openReports == 0) {
 				DoPopup();
 			}
-		});
+		};
+		ShowViewModel<ReturningSalesReportPanelViewModel>(null, null, reportClosed);
 
-		ShowViewModel<SalesReportPanelViewModel>(null, null, t =>
-		{
-			if (--openReports == 0) {
-				DoPopup();
-			}
-		});
+		ShowViewModel<SalesReportPanelViewModel>(null, null, reportClosed);
 	}
 
 	/// <summary>
