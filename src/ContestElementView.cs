@@ -135,7 +135,7 @@ public class ContestElementView : BaseCollectionViewCell<ContestElementViewModel
 		
 		switch (ViewModel.ContestNowState)
 		{
-		// Entering shows either the entered, can-enter or locked marker, and only on the Enter
+		// InProcess (entering) shows either the entered, can-enter or locked marker, and only on the Enter
 		// tab.
 		case ContestElementViewModel.ContestState.InProcess:
             LabelRemainTime.gameObject.SetActive(true);
