@@ -331,6 +331,22 @@ namespace Game.Tests
             Assert.Equal(0, new BundleDownloadProgressComparer(service).Compare(shelfA, shelfA));
         }
 
+        // A bundle history disposed and then got again for its file is a working one, loaded from
+        // the file, not the disposed instance.
+        [Fact]
+        public void BundleHistoryGotAfterDisposeIsLoadedAgainFromItsFile()
+        {
+            SetUpStorage();
+            const string file = "bundle-history.disposed.json";
+            DeleteFile(StoragePath.Instance.GetSecureDocumentPath(file));
+            var history = BundleHistoryInfo.Get(file);
+            history.SetMd5("shelf_a.zip", "e28b3bedfb944afee01edd565655804f");
+            history.Dispose();
+
+            var again = BundleHistoryInfo.Get(file);
+            Assert.Equal("e28b3bedfb944afee01edd565655804f", again.GetMd5("shelf_a.zip"));
+        }
+
         /// <summary>The loading screen's part: it asks for the update check once setup is done.</summary>
         class LoadingScreen : IOmgBundleUpdateServiceCallback
         {

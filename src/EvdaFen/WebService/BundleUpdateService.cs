@@ -119,10 +119,10 @@ namespace EvdaFen.WebService
             }
             lock (_BundleHistoryInfos)
             {
-                // creates a missing BundleHistoryInfo
-                if (_BundleHistoryInfos.ContainsKey(filename) == false)
+                // creates a missing BundleHistoryInfo, or a fresh one for a disposed instance
+                if (_BundleHistoryInfos.ContainsKey(filename) == false || _BundleHistoryInfos[filename].md5Map == default(Hashtable))
                 {
-                    _BundleHistoryInfos.Add(filename, new BundleHistoryInfo(filename));
+                    _BundleHistoryInfos[filename] = new BundleHistoryInfo(filename);
                 }
                 return _BundleHistoryInfos[filename];
             }
@@ -385,7 +385,7 @@ namespace EvdaFen.WebService
 
         public void Dispose()
         {
-            // After Dispose, any member that locks md5Map will throw.
+            // After Dispose, any member that locks md5Map will throw; Get loads a fresh instance from the file.
             md5Map = (Hashtable) null;
         }
 
