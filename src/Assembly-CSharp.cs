@@ -635,8 +635,8 @@ public class RenderTextureReader : MonoBehaviour
 	[ContextMenu("ReadAndSave")]
 	public void ReadAndSave()
 	{
-		this.TheCamera.Render();
 		this.QuadMaterial.SetTexture("_MainTex", this.TheBaseSkinTexture);
+		this.TheCamera.Render();
 		this.TheTexture = new Texture2D(this.TheCamera.pixelWidth, this.TheCamera.pixelHeight, TextureFormat.RGB24, false);
 		if (this.TheTexture != null)
 		{
