@@ -188,6 +188,33 @@ namespace Game.Tests
             Assert.Equal(gets, BundleGets());
         }
 
+        // The bundle update service's own download and extract: a bundle with a file entry that
+        // cannot be written (a folder of the same bundle stands at its path) fails, and its md5 is
+        // not recorded as installed.
+        [Fact]
+        public void BundleWithAnEntryThatCannotBeWrittenIsNotRecordedAsInstalled()
+        {
+            foreach (var old in Directory.GetFiles(Server.BundleFolder)) File.Delete(old);
+            using (var zip = new ZipFile())
+            {
+                zip.AddEntry("shop_c/rack/shelf.txt", "shelf C");
+                zip.AddEntry("shop_c/rack", "rack C");
+                zip.Save(Path.Combine(Server.BundleFolder, "shop_c.zip"));
+            }
+            SetUpStorage();
+            var service = BundleUpdateService.GetOrCreate<BundleUpdateService>("Shop_ExtractService", new CheckForUpdateSettings { TextureQuality = BundleUpdateService.TextureQuality.hd, ImageQuality = BundleUpdateService.ImageQuality._2x }, null, false);
+            service.Setup();
+            WaitFor(() => service.IsSetupComplete);
+            service.CheckForUpdate();
+            WaitFor(() => service.IsCheckForUpdateComplete);
+            // (the history file outlives the test run)
+            service.BundleHistoryInfo.RemoveMd5("shop_c.zip");
+            service.DownloadBundle("shop_c");
+            WaitFor(() => service.CurrentProgress.State == BundleUpdateProgressState.Error || service.CurrentProgress.State == BundleUpdateProgressState.UpdateComplete);
+            Assert.Equal(BundleUpdateProgressState.Error, service.CurrentProgress.State);
+            Assert.Null(service.BundleHistoryInfo.GetMd5("shop_c.zip"));
+        }
+
         // A domain-model call sends its arguments in declared order; the answer's data reaches the
         // call's handler, and a server exception reaches its error handler.
         [Fact]

@@ -2771,9 +2771,13 @@ namespace EvdaFen.WebService
 	                        	entry.Extract(s);
 								s.Close();
 							} catch (System.Exception ex) {
-								// An entry that fails to extract is logged and skipped, and the
-								// remaining entries still run.
+								// A file entry that fails to extract is logged and rethrown, so the
+								// bundle fails and is not recorded. A folder entry cannot be opened
+								// as a file; its folder was made above, so it is only logged.
 								UnityEngine.Debug.LogException(ex);
+								if (!entry.IsDirectory) {
+									throw;
+								}
 							}
 						
 
