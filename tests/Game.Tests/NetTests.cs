@@ -93,6 +93,29 @@ namespace Game.Tests
             Assert.Contains("\"store\"", (string)opened["parm_string"]);
         }
 
+        // A persistent event logged while offline (the bundle service's events, Persistent with no
+        // token handler) is kept and reaches the server once the connection is back.
+        [Fact]
+        public void PersistentEventLoggedOfflineIsSentWhenBackOnline()
+        {
+            SetUpStorage();
+            HttpRequest.Init();
+            var stats = StatisticsCollector.Instantiate(Details());
+            var reachability = NetworkStatus.NetworkReachability;
+            try
+            {
+                NetworkStatus.NetworkReachability = NetworkStatus.AdapterConnectivity.NotReachable;
+                stats.LogEvent("ShelfOffline", new Dictionary<string, object> { { "shelf", 4 } }, true);
+                NetworkStatus.NetworkReachability = NetworkStatus.AdapterConnectivity.ReachableViaLocalAreaNetwork;
+                HttpRequest.ExecuteOnInternetConnectionAvailable();
+                WaitFor(() => Events("ShelfOffline").Count == 1);
+            }
+            finally
+            {
+                NetworkStatus.NetworkReachability = reachability;
+            }
+        }
+
         static void WriteBundle(string name, string entry, string text)
         {
             using (var zip = new ZipFile())

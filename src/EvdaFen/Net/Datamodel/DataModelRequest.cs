@@ -569,11 +569,11 @@ namespace EvdaFen.Net.Datamodel
 						ContainerData[key] = dataModelConditions[key];
 					}
 					PersistentModelRequest PersistentModelRequest = new PersistentModelRequest(ContainerData, modelRequest.GetPriority());
-                    // The offline request is stored and queued only when a token handler is given;
-                    // otherwise it is built and discarded.
+                    // The offline request is always stored and queued; its token goes to the token
+                    // handler when one is given.
+                    PersistentModelRequest.Add(PersistentModelRequest);
                     if (modelRequest.PersistentTokenHandler != null)
                     {
-                        PersistentModelRequest.Add(PersistentModelRequest);
                         modelRequest.PersistentTokenHandler(PersistentModelRequest.Token);
                     }
 				}
